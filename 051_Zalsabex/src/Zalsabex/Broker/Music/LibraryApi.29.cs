@@ -68,6 +68,16 @@ namespace Zalsabex.Broker.Music
       }
     }
 
+    /// <summary>
+    /// The albums recommended from an album (the album details' Recommended mode), as
+    /// Discover_DiscoographyAlbums finds them, handed back as a query.
+    /// </summary>
+    public void GetRecommendedAlbums(AlbumLite album, Sooid profileid, MediaSource source, GetAlbumsMode mode, PerformerAlbumQueryCriteria criteria, ResultCallback<Query<AlbumLite>> cb_result)
+    {
+      Post(clientcx => Discover_DiscoographyAlbums(clientcx, album, profileid, result =>
+        cb_result(result.IsSuccess ? new Result<Query<AlbumLite>>(result.Value.ToQuery()) : new Result<Query<AlbumLite>>((Result)result))));
+    }
+
     [ClientPublic]
     public void Games_GetInfoForTracks(ClientContext clientcx, IEnumerable<TrackBase> trackids, ResultCallback<IList<TrackEditInfo>> cb_result)
     {

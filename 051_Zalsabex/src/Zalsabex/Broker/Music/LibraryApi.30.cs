@@ -207,7 +207,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 
 		if (_library.State.Metadata.RecommendationContext.Collections.Count > 0 && sourceId != 0)
 		{
-			var result = await _library.State.Metadata.Discover_AlbumAlsoFrom(_library.State.Metadata.RecommendationContext, sourceId, profileid, ContentPreferencesString);
+			var result = await _library.State.Metadata.Discover_AlbumTimelineAlbums(_library.State.Metadata.RecommendationContext, sourceId, profileid, ContentPreferencesString);
 			// Results that match one of the requested album's source ids are replaced by the
 			// caller's own album object, so the client gets back the instance it asked about
 			// rather than the mapped copy.

@@ -548,48 +548,10 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 	}
 
 	/// <summary>
-	/// Returns the daily picks boxes from the discovery service; NotFound when discovery is
-	/// unsupported, has no collections, or the call fails.
+	/// The daily picks boxes, as GetDailyPicks builds them.
 	/// </summary>
 	public void DailyPicks(ResultCallback<DataList<DailyPicksBox>> cb_result, DailyPicksParameters parameters, Sooid profileid)
 	{
-		Post(async delegate (ClientContext clientcx)
-		{
-			if (!_library.State.Config.DiscoveryFeaturesSupported)
-			{
-				clientcx.Post(delegate
-				{
-					cb_result(Status.NotFound);
-				});
-				return;
-			}
-
-			if (_library.State.Metadata.RecommendationContext.Collections.Count > 0)
-			{
-				Result<DailyPicksBoxCollection> result = await _library.State.Metadata.Discover_GetDailyPicksBoxes(_library.State.Metadata.RecommendationContext, profileid, ContentPreferencesString, parameters);
-
-				if (result.IsSuccess)
-				{
-					clientcx.Post(delegate
-					{
-						cb_result(result.Value.DailyPicksBoxes);
-					});
-				}
-				else
-				{
-					clientcx.Post(delegate
-					{
-						cb_result(Status.NotFound);
-					});
-				}
-
-				return;
-			}
-
-			clientcx.Post(delegate
-			{
-				cb_result(Status.NotFound);
-			});
-		});
+		GetDailyPicks(profileid, parameters, cb_result);
 	}
 }

@@ -358,9 +358,9 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>,
         if (service.IsSuccess)
         {
             var ret = service.Value.mixes
-                .Select(x => new Mix(_library, x))
+                .Select(x => (Api.Mix)new Mix(_library, x))
                 .ToDataList();
-            clientcx.Post(() => cb_result(ret));
+            clientcx.Post(() => cb_result(new Result<DataList<Api.Mix>>(ret)));
         }
         else
         {
@@ -388,7 +388,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>,
         var service = await promise;
 
         if (service.IsSuccess)
-            clientcx.Post(() => cb_result(new Mix(_library, service.Value)));
+            clientcx.Post(() => cb_result(new Result<Api.Mix>(new Mix(_library, service.Value.mix))));
         else
             clientcx.Post(() => cb_result(Status.NotFound));
     }

@@ -16,7 +16,7 @@ namespace Zalsabex.Broker.Music
 	using Quality = Eldelin.Broker.Mobile.Quality;
 	public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Api.Library
 	{
-		async void GetSuggestedMix(Sooid mixid, string languagePreferences, ResultCallback<Zalsabex.Broker.Api.Mix> cb_result, Zalsabex.Concurrency.ClientContext clientcx)
+		async void GetSuggestedMix(Sooid mixid, IList<string> languagePreferences, ResultCallback<Zalsabex.Broker.Api.Mix> cb_result, Zalsabex.Concurrency.ClientContext clientcx)
 		{
 			if (!_library.State.Config.DiscoveryFeaturesSupported)
 			{

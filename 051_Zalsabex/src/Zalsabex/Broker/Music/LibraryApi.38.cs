@@ -23,7 +23,7 @@ namespace Zalsabex.Broker.Music
         {
             if (!EnsureLoaded(clientcx, cb_result))
                 return;
-            var performer = _library.TryGetIndexedPerformer(profileid);
+            var performer = _library.GetPerformerById(TinySooid.Get(profileid), false, true);
 
             // With no source id or no catalogue client, an empty browser is still created and
             // managed, so the caller always receives a browser.
@@ -230,47 +230,13 @@ namespace Zalsabex.Broker.Music
 				clientcx.Post (() => cb_result (info));
 			});
 		}
+		/// <summary>
+		/// The counts for the works, as GetWorkCounts(mode, only_complete_performances, works)
+		/// computes them.
+		/// </summary>
 		public async Task<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.WorkCounts>> GetWorkCounts (System.Collections.Generic.IList<Zalsabex.Broker.Api.WorkLite> works, Zalsabex.Broker.Api.GetWorkCountsMode mode)
 		{
-			var result = new Zalsabex.Broker.Api.WorkCounts [works.Count];
-			// Maps each requested work to its slot in the result. If the same work appears twice,
-			// the later index wins and the earlier slot keeps its default counts.
-			var rev = new Dictionary<Zalsabex.Broker.Api.WorkLite, int>();
-
-			for (int i = 0, count = works.Count; i < count; i++)
-				rev[works[i]] = i;
-
-			// In SameWorkAndSourceId mode a track matches only when its source id differs from the
-			// work's source id. Any other mode matches on work id alone. Tracks are ordered only
-			// when exactly one work is asked for.
-			var cq = await _library.QueryCountableTracks (StringComparison.OrdinalIgnoreCase, false,
-				(k, x) => { if(mode == Zalsabex.Broker.Api.GetWorkCountsMode.SameWorkId) return x.WorkId == k.WorkId; else if(mode == Zalsabex.Broker.Api.GetWorkCountsMode.SameWorkAndSourceId) return x.WorkId == k.WorkId && x.SourceId != k.SourceId; else return x.WorkId == k.WorkId; }, works, works.Count == 1 ? QueryFlags.OrderTracks : QueryFlags.None,
-				(string k, LibraryTrack x, int i) => true, null, 0, int.MaxValue,
-				(a, b, c, d, e, f) => a, null, null, false);
-
-            // If the query fails, every slot keeps its default counts and no error reaches the
-            // caller.
-            if (cq.IsSuccess)
-            {
-                for (int i = 0, count = cq.Value.Items.Count; i < count; i++)
-                {
-                    var item = cq.Value.Items [i];
-                    var wc = cq.Value.Group[item];
-                    var counts = new Zalsabex.Broker.Api.WorkCounts (wc.Track, wc.TotalDurationMs, wc.DownloadableTracks, wc.TotalDownloadSizeBytes);
-                    // A track can belong to several requested works, so its counts are added to
-                    // the slot of every work it belongs to.
-                    for (int j = 0, jcount = cq.Value.Membership[item].Count; j < jcount; j++)
-                    {
-                        var w = cq.Value.Membership[item][j];
-
-                        // Works not in the request are skipped.
-                        if (rev.TryGetValue (w, out var widx))
-                            result[widx] = result[widx] + counts;
-                    }
-                }
-            }
-
-			return new Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.WorkCounts> (result);
+			return await GetWorkCounts (mode, false, works);
 		}
 	}
 }

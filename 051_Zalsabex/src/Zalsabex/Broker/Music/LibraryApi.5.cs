@@ -109,7 +109,7 @@ namespace Zalsabex.Broker.Music
             }
         }
 
-        int Zalsabex.Broker.Api.Library.TrackCount
+        public int TrackCount
         {
             get
             {

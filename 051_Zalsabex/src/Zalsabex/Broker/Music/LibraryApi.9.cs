@@ -335,9 +335,12 @@ namespace Zalsabex.Broker.Music
                     if (!EnsureLoaded(clientcx, cb_result))
                         return;
 
-                    var tracks = _library.EnumerateTracksInContainer(albumid.AlbumId, EnumerateFlags.WithOutOfMarket | EnumerateFlags.WithUnavailable).Select(item => item.Track.ToTrackLite()).WhereNotNull().ToList();                    
+                    // The album's tracks in order, hidden ones left out; an album the library lacks
+                    // gives an empty list.
+                    var album = _library.GetAlbumById(albumid.AlbumId);
+                    IList<TrackLite> tracks = album == null ? new List<TrackLite>() : album.TracksInOrder.Where(x => !x.IsHidden).Select(x => (TrackLite)x).ToList();
 
-                    _OnMutationResult(cb_result, tracks);
+                    clientcx.Post(() => cb_result(new Result<IList<TrackLite>>(tracks)));
                 });
         }
 
@@ -350,9 +353,11 @@ namespace Zalsabex.Broker.Music
                 if (!EnsureLoaded(clientcx, cb_result))
                     return;
 
-                var tracks =_library.EnumerateTracksInContainer(albumid.AlbumId).Select(item => item.Track.ToTrackLite(ignore_hidden_json: true)).WhereNotNull().ToList();
+                // The album's tracks in order, hidden ones included.
+                var album = _library.GetAlbumById(albumid.AlbumId);
+                IList<TrackLite> tracks = album == null ? new List<TrackLite>() : album.TracksInOrder.Select(x => (TrackLite)x).ToList();
 
-                _OnMutationResult(cb_result, tracks);
+                clientcx.Post(() => cb_result(new Result<IList<TrackLite>>(tracks)));
             });
         }        
 
