@@ -257,7 +257,7 @@ namespace Zalsabex.Storage
         public IEnumerable<DeleteStatus> Delete(IEnumerable<Sooid> filekeys)
         {
             // Reports a single NotSupported status however many keys are passed.
-            yield return DeleteStatus.NotSupported;
+            yield return DeleteStatus.FailedNotSupported;
         }
 
         public void Dispose()
@@ -413,19 +413,19 @@ namespace Zalsabex.Storage
                     return Zalsabex.Storage.MediaFileType.M4A;
 
                 case Eldelin.Msg.Music.Dump.MediaFileType.Mp4:
-                    return Zalsabex.Storage.MediaFileType.Mp4;
+                    return Zalsabex.Storage.MediaFileType.Audio_MP4;
 
                 case Eldelin.Msg.Music.Dump.MediaFileType.Mp3:
-                    return Zalsabex.Storage.MediaFileType.Mp3;
+                    return Zalsabex.Storage.MediaFileType.Audio_MP3;
 
                 case Eldelin.Msg.Music.Dump.MediaFileType.Flac:
-                    return Zalsabex.Storage.MediaFileType.Flac;
+                    return Zalsabex.Storage.MediaFileType.Audio_Flac;
 
                 case Eldelin.Msg.Music.Dump.MediaFileType.Wav:
-                    return Zalsabex.Storage.MediaFileType.Wav;
+                    return Zalsabex.Storage.MediaFileType.Audio_Wav;
 
                 case Eldelin.Msg.Music.Dump.MediaFileType.Aif:
-                    return Zalsabex.Storage.MediaFileType.Aif;
+                    return Zalsabex.Storage.MediaFileType.Audio_Aiff;
 
                 case Eldelin.Msg.Music.Dump.MediaFileType.Alac:
                     return Zalsabex.Storage.MediaFileType.Alac;
@@ -434,7 +434,7 @@ namespace Zalsabex.Storage
                     return Zalsabex.Storage.MediaFileType.AppleLossless;
 
                 case Eldelin.Msg.Music.Dump.MediaFileType.Ogg:
-                    return Zalsabex.Storage.MediaFileType.Ogg;
+                    return Zalsabex.Storage.MediaFileType.Audio_Ogg;
 
                 case Eldelin.Msg.Music.Dump.MediaFileType.Ape:
                     return Zalsabex.Storage.MediaFileType.Ape;
@@ -443,7 +443,7 @@ namespace Zalsabex.Storage
                     return Zalsabex.Storage.MediaFileType.Vorbis;
 
                 case Eldelin.Msg.Music.Dump.MediaFileType.Wma:
-                    return Zalsabex.Storage.MediaFileType.Wma;
+                    return Zalsabex.Storage.MediaFileType.Audio_Wma;
 
                 case Eldelin.Msg.Music.Dump.MediaFileType.Shn:
                     return Zalsabex.Storage.MediaFileType.Shn;
@@ -455,7 +455,7 @@ namespace Zalsabex.Storage
                     return Zalsabex.Storage.MediaFileType.Tta;
 
                 case Eldelin.Msg.Music.Dump.MediaFileType.Dsf:
-                    return Zalsabex.Storage.MediaFileType.Dsf;
+                    return Zalsabex.Storage.MediaFileType.Audio_Dsf;
 
                 // An unmapped media type throws, which in GetMediaFiles drops that file and in a
                 // batch ends the whole load.

@@ -14,7 +14,7 @@ namespace Zalsabex.Storage
     {
         public Guid UniqueId;
         public string DisplayName;
-        public StorageBackendType Type;
+        public Eldelin.Msg.Music.Dump.StorageBackendType Type;
         public Collection CollectionDump;
         public List<string> IgnorePatterns = new List<string>();
         public List<string> IgnoreContains = new List<string>();

@@ -327,7 +327,17 @@ namespace Zalsabex.Storage
         Audio_Qobuz = 27,
         Playlist_Qobuz = 28,
         Audio_KKBox = 29,
-        Playlist_KKBox = 30
+        Playlist_KKBox = 30,
+        Mov = 31,
+        M4P = 32,
+        M4A = 33,
+        Alac = 34,
+        AppleLossless = 35,
+        Ape = 36,
+        Vorbis = 37,
+        Shn = 38,
+        Wv = 39,
+        Tta = 40
     }
 
     public delegate void StorageBackendAvailabilityChangedDelegate(IStorageBackend sender, bool isavailable,
@@ -369,7 +379,19 @@ namespace Zalsabex.Storage
         AppFolder,
         Tidal,
         Qobuz,
-        KKBox
+        KKBox,
+        Excluded,
+        Local,
+        Nas,
+        NtfsChangeJournal,
+        Upnp,
+        Airplay,
+        WebService,
+        Welratra,
+        CloudDrive,
+        Volatile,
+        Lastfm,
+        Local2
     }
 
     public delegate void StorageClientEvent(StorageClient client);

@@ -338,7 +338,7 @@ namespace Zalsabex.Broker
                             // Unnamed backends are numbered from 1 in the order of this dump, so
                             // the first unnamed one becomes "Backend #1".
                             var config = new Zalsabex.Storage.DumpStorageConfig { UniqueId= backend.StorageBackendId, DisplayName ="Collection Dump: " + ( backend.DisplayName ?? "Backend #" + ++unnamedbackends ), 
-                                                                              Type=(Zalsabex.Storage.StorageBackendType)backend.Type, CollectionDump=dump };
+                                                                              Type=backend.Type, CollectionDump=dump };
                             var storage = new Zalsabex.Storage.DumpStorage ( config );
                             Modules.Core.StorageManager.ManageStorageBackend( storage );
                         }

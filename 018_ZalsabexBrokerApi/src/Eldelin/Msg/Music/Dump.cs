@@ -185,6 +185,7 @@ public class MediaFile : IMessage
   public MediaFileType Type { get; set; }
   public byte[] Signature { get; set; }
   public string ClumpingPath { get; set; }
+  public string UserVisiblePath { get; set; }
   public long Size { get; set; }
   public List<Tag> Tags { get; set; } = new List<Tag>();
 
@@ -199,6 +200,7 @@ public void SetField(string name, object value)
             case "Type": Type = (MediaFileType)value; return;
             case "Signature": Signature = (byte[])value; return;
             case "ClumpingPath": ClumpingPath = (string)value; return;
+            case "UserVisiblePath": UserVisiblePath = (string)value; return;
             case "Size": Size = (long)value; return;
         }
         throw new FormatException("Unknown field MediaFile/" + name);
@@ -216,6 +218,7 @@ public void Serialize(IMessageWriter writer)
     writer.WriteField("Type", Type);
     writer.WriteField("Signature", Signature);
     writer.WriteField("ClumpingPath", ClumpingPath);
+    writer.WriteField("UserVisiblePath", UserVisiblePath);
     writer.WriteField("Size", Size);
     writer.BeginArray("Tags");
     foreach (var m in Tags) writer.WriteObject("Tags", m);
@@ -233,6 +236,7 @@ public void Clear()
     Type = default(MediaFileType);
     Signature = null;
     ClumpingPath = null;
+    UserVisiblePath = null;
     Size = 0;
     Tags.Clear();
 }
@@ -304,6 +308,22 @@ public enum MediaFileType
     OggVorbis,
     TidalStreaming,
     Deezer,
+    Mov,
+    M4P,
+    M4A,
+    Mp4,
+    Mp3,
+    Flac,
+    Wav,
+    Aif,
+    AppleLossless,
+    Ogg,
+    Ape,
+    Vorbis,
+    Shn,
+    Wv,
+    Tta,
+    Dsf,
 }
 
 /// <summary>
@@ -329,6 +349,18 @@ public enum StorageBackendType
     Tidal,
     Qobuz,
     KKBox,
+    Excluded,
+    Local,
+    Nas,
+    NtfsChangeJournal,
+    Upnp,
+    Airplay,
+    WebService,
+    Welratra,
+    CloudDrive,
+    Volatile,
+    Lastfm,
+    Local2,
 }
 
 /// <summary>
