@@ -16,5 +16,11 @@ namespace Zalsabex.Broker.Api {
         /// Albums suggested for the performer rather than linked to them.
         /// </summary>
         Recommended     = 4,
+        /// <summary>
+        /// The subject id is a contributor, a performance or a work rather than a performer.
+        /// </summary>
+        AlbumsForContributor = 5,
+        AlbumsForPerformance = 6,
+        AlbumsContainingWork = 7,
     }
 }

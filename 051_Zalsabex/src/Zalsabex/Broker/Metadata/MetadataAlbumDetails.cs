@@ -604,7 +604,7 @@ namespace Zalsabex.Broker.Metadata {
         /// </summary>
         public void GetAlbums(Sooid profileid, MediaSource source, GetAlbumsMode mode, PerformerAlbumQueryCriteria criteria, ResultCallback<Query<Zalsabex.Broker.Api.AlbumLite>> cb_result)
         {
-            if (mode == GetAlbumsMode.RecommendedForMe)
+            if (mode == GetAlbumsMode.Recommended)
             {
                 if (!_metacx.Module.State.Config.DiscoveryFeaturesSupported)
                 {

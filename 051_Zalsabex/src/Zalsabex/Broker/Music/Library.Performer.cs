@@ -2190,7 +2190,7 @@ break;
 }
   
 #line 5398
-case CreditType.PerformedBy:
+case CreditType.Performer:
 {
   
 #line 5400
@@ -2200,7 +2200,7 @@ break;
 }
   
 #line 5403
-case CreditType.Soloists:
+case CreditType.MainPerformer:
 {
   
 #line 5405
@@ -2321,7 +2321,7 @@ break;
 }
   
 #line 5471
-case CreditType.PerformedBy:
+case CreditType.Performer:
 {
   
 #line 5473
@@ -2331,7 +2331,7 @@ break;
 }
   
 #line 5476
-case CreditType.Soloists:
+case CreditType.MainPerformer:
 {
   
 #line 5478

@@ -628,7 +628,7 @@ namespace Zalsabex.Broker.Music
 				};
 
 				switch (mode) {
-				case GetAlbumsMode.ByPerformer:
+				case GetAlbumsMode.MainAlbums:
 					albumquery.RequireMainPerformers = _albumlite.MainPerformers.Select(x => x).ToList();
 					// With no main performers the query is flagged instead of matching every
 					// album.
@@ -640,7 +640,7 @@ namespace Zalsabex.Broker.Music
 					albumquery.RequireTypes.Add(AlbumType.Show);
 					albumquery.RequireTypes.Add(AlbumType.Radio);
 					break;
-				case GetAlbumsMode.OtherAlbumsByPerformer:
+				case GetAlbumsMode.OtherAlbums:
 					albumquery.RequireMainPerformers = _albumlite.MainPerformers.Select(x => x).ToList();
 					if (albumquery.RequireMainPerformers.Count == 0) {
 						albumquery.RequiresMissingItems = true;
@@ -650,7 +650,7 @@ namespace Zalsabex.Broker.Music
 					albumquery.ExcludeTypes.Add(AlbumType.Show);
 					albumquery.ExcludeTypes.Add(AlbumType.Radio);
 					break;
-				case GetAlbumsMode.Features:
+				case GetAlbumsMode.AppearsOn:
 					albumquery.RequirePerformers = _albumlite.MainPerformers.Select(x => x).ToList();
 					albumquery.ExcludeMainPerformers = _albumlite.MainPerformers.Select(x => x).ToList();
 					break;

@@ -314,7 +314,7 @@ namespace Zalsabex.Broker.Music
             bool has_stored = WaveformFormat.IsComplete(stored_waveform);
             long? stamp = in_library ? localtrack.StreamAnalysisFrameCount : usable?.StreamAnalysisFrameCount;
 
-            bool slow = _state.Settings.OnDemandAnalysisSpeed == AnalysisSpeed.Slow;
+            bool slow = _state.Settings.OnDemandAnalysisSpeed == AnalysisSpeed.Normal;
 
             // Whether the cloud is asked first, and under which label.
             string cloud_label = StreamingWaveformRules.MayAskTheCloud(
@@ -1200,7 +1200,7 @@ namespace Zalsabex.Broker.Music
 
                     // Priority jobs follow the on-demand speed setting. Queue jobs follow the
                     // background speed setting.
-                    var slow = is_priority ? _state.Settings.OnDemandAnalysisSpeed == AnalysisSpeed.Slow : _state.Settings.AnalysisSpeed == AnalysisSpeed.Slow;
+                    var slow = is_priority ? _state.Settings.OnDemandAnalysisSpeed == AnalysisSpeed.Normal : _state.Settings.AnalysisSpeed == AnalysisSpeed.Normal;
 
                     CallingThread.Current.DoThreadPoolWork(cx =>
                     {

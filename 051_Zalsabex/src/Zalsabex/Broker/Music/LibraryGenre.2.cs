@@ -224,7 +224,7 @@ static class LibraryGenreUtils
     /// </summary>
     public static DataList<BrowserGenre>
     ComputeBrowserGenreList(
-        Library library,
+        this Library library,
         GetGenreParameters p,
         IEnumerable<LibraryGenre> genres,
         Func<LibraryGenre, LibraryBrowserGenre> GetOrCreateBrowserGenre

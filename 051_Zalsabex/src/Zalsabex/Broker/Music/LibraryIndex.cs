@@ -704,7 +704,7 @@ namespace Zalsabex.Broker.Music
                 _Increment(LibraryStat.AlbumsWithExtendedMetadata, album.IsIdentified ? 1 : 0);
                 _Increment(LibraryStat.AlbumsWithCovers, album.MainImage != null ? 1 : 0);
                 _Increment(LibraryStat.MultiDiscAlbumsCount, album.MediaCount.GetValueOrDefault(1) > 1 ? 1 : 0);
-                _Increment(LibraryStat.IdentifiedMultiDiscAlbumsCount, (album.MediaCount.GetValueOrDefault(1) > 1 && album.IsIdentified) ? 1 : 0);
+                _Increment(LibraryStat.MultiDiscAlbumsIdentifiedCount, (album.MediaCount.GetValueOrDefault(1) > 1 && album.IsIdentified) ? 1 : 0);
 
                 _Increment(GetMediaCountHistogramEnum(album));
 
@@ -751,7 +751,7 @@ namespace Zalsabex.Broker.Music
                 _Decrement(LibraryStat.AlbumsWithExtendedMetadata, album.IsIdentified ? 1 : 0);
                 _Decrement(LibraryStat.AlbumsWithCovers, album.MainImage != null ? 1 : 0);
                 _Decrement(LibraryStat.MultiDiscAlbumsCount, album.MediaCount.GetValueOrDefault(1) > 1 ? 1 : 0);
-                _Decrement(LibraryStat.IdentifiedMultiDiscAlbumsCount, (album.MediaCount.GetValueOrDefault(1) > 1 && album.IsIdentified) ? 1 : 0);
+                _Decrement(LibraryStat.MultiDiscAlbumsIdentifiedCount, (album.MediaCount.GetValueOrDefault(1) > 1 && album.IsIdentified) ? 1 : 0);
                 _Decrement(GetMediaCountHistogramEnum(album));
 
                 SearchIndex.Remove(album);

@@ -678,12 +678,12 @@ namespace Zalsabex.Broker.Music
 
                 switch(mode)
                 {
-                    case Api.GetAlbumsMode.MainPerformed        : critLibrary.RequireMainPerformers.Add(_performerlite); critLibrary.RequireTypes.Add(Api.AlbumType.Main); critLibrary.RequireTypes.Add(Api.AlbumType.Single); critLibrary.RequireTypes.Add(Api.AlbumType.Compilation); critLibrary.RequireTypes.Add(Api.AlbumType.Production); break; //Exclude: AlbumType.Classical, AlbumType.Opera are not included
-                    // MainProduced excludes exactly the four types that MainPerformed requires, so
+                    case Api.GetAlbumsMode.MainAlbums           : critLibrary.RequireMainPerformers.Add(_performerlite); critLibrary.RequireTypes.Add(Api.AlbumType.Main); critLibrary.RequireTypes.Add(Api.AlbumType.Single); critLibrary.RequireTypes.Add(Api.AlbumType.Compilation); critLibrary.RequireTypes.Add(Api.AlbumType.Production); break; //Exclude: AlbumType.Classical, AlbumType.Opera are not included
+                    // OtherAlbums excludes exactly the four types that MainAlbums requires, so
                     // for this performer's main albums the two modes never overlap.
-                    case Api.GetAlbumsMode.MainProduced         : critLibrary.RequireMainPerformers.Add(_performerlite); critLibrary.ExcludeTypes.Add(Api.AlbumType.Main);    critLibrary.ExcludeTypes.Add(Api.AlbumType.Single);    critLibrary.ExcludeTypes.Add(Api.AlbumType.Compilation);    critLibrary.ExcludeTypes.Add(Api.AlbumType.Production); break; //Include: Album, Ep, Single, Compilation, ProductionAlbum otherwise albums can be clumped in 'other' sections.
-                    case Api.GetAlbumsMode.Performed            : critLibrary.RequirePerformers.Add(_performerlite); critLibrary.ExcludeMainPerformers.Add(_performerlite); break;
-                    case Api.GetAlbumsMode.Produced             : critLibrary.RequireProduction.Add(_performerlite); critLibrary.ExcludeMainPerformers.Add(_performerlite); break;
+                    case Api.GetAlbumsMode.OtherAlbums          : critLibrary.RequireMainPerformers.Add(_performerlite); critLibrary.ExcludeTypes.Add(Api.AlbumType.Main);    critLibrary.ExcludeTypes.Add(Api.AlbumType.Single);    critLibrary.ExcludeTypes.Add(Api.AlbumType.Compilation);    critLibrary.ExcludeTypes.Add(Api.AlbumType.Production); break; //Include: Album, Ep, Single, Compilation, ProductionAlbum otherwise albums can be clumped in 'other' sections.
+                    case Api.GetAlbumsMode.AppearsOn            : critLibrary.RequirePerformers.Add(_performerlite); critLibrary.ExcludeMainPerformers.Add(_performerlite); break;
+                    case Api.GetAlbumsMode.Production           : critLibrary.RequireProduction.Add(_performerlite); critLibrary.ExcludeMainPerformers.Add(_performerlite); break;
 
                     default:                                      cb_result(Base.Status.NotSupported); return;
                 }

@@ -959,7 +959,7 @@ namespace Zalsabex.Broker.Music
         public int ClumpingVersion => _clumpingversion;
 
         string FolderItem.PathName => Read(self => FolderUtils.GetFileName(self._clumpingpath));
-        long? FolderItem.FileSize => Read(self => self._filesize);
+        public long? FileSize => Read(self => self._filesize);
         int? FolderItem.TrackCount => 1;
         DateTime? FolderItem.ModificationTime => Read(self => self._mtime);
         DateTime? FolderItem.AddedTime => Read(self => self._ctime);

@@ -203,7 +203,7 @@ namespace Zalsabex.Broker.Music {
 		/// A service counts only when the configuration supports it and its session is logged in.
 		/// Zenvenex and Local are never included.
 		/// </summary>
-		public static HashSet<MediaSource> GetLoggedInMediaSources(Library library) {
+		public static HashSet<MediaSource> GetLoggedInMediaSources(this Library library) {
 			HashSet<MediaSource> loggedInSources = new HashSet<MediaSource>();
 
 			if (library.State.Config.TidalSupported && library.State.Tidal.IsLoggedIn)

@@ -224,7 +224,7 @@ public class PerformerAlbumsGroupKeyComputation
                     {
                         return album.IsVariousArtists ? _compilations_key : _appearance_albums_key;
                     }
-                    if (credit.Type == CreditType.Soloist)
+                    if (credit.Type == CreditType.MainPerformer)
                     {
                         return album.IsVariousArtists ? _compilations_key : _appearance_albums_key;
                     }
@@ -248,7 +248,7 @@ public class PerformerAlbumsGroupKeyComputation
                         {
                             return album.IsVariousArtists ? _compilations_key : _appearance_albums_key;
                         }
-                        if (credit.Type == CreditType.Soloist)
+                        if (credit.Type == CreditType.MainPerformer)
                         {
                             return album.IsVariousArtists ? _compilations_key : _appearance_albums_key;
                         }

@@ -254,7 +254,7 @@ public class TrackBrowserFilterInfo : SharedObject<TrackBrowserFilterInfo, Media
                                 else if (credit.Type == CreditType.Ensemble) {
                                     ensembleset.Add(credit.Performer);
                                 }
-                                else if (credit.Type == CreditType.Performer || credit.Type == CreditType.Soloist) {
+                                else if (credit.Type == CreditType.Performer || credit.Type == CreditType.MainPerformer) {
                                     performerset.Add(credit.Performer);
                                 }
                             }

@@ -315,18 +315,18 @@ namespace Zalsabex.Broker.Music
             if (filter.PerformersMode == CriteriaMode.And)
             {
                 // Soloist and Performer credits both count as a performer here.
-                if (_requireperformers.Length > 0 && !_requireperformers.All(p => track.AnyCredit(cred => (cred.Type == CreditType.Soloist || cred.Type == CreditType.Performer) && cred.Performer == p)))
+                if (_requireperformers.Length > 0 && !_requireperformers.All(p => track.AnyCredit(cred => (cred.Type == CreditType.MainPerformer || cred.Type == CreditType.Performer) && cred.Performer == p)))
                     return false;
 
-                if (_excludeperformers.Length > 0 && _excludeperformers.Any(p => track.AnyCredit(cred => (cred.Type == CreditType.Soloist || cred.Type == CreditType.Performer) && cred.Performer == p)))
+                if (_excludeperformers.Length > 0 && _excludeperformers.Any(p => track.AnyCredit(cred => (cred.Type == CreditType.MainPerformer || cred.Type == CreditType.Performer) && cred.Performer == p)))
                     return false;
             }
             else
             {
-                if (_requireperformers.Length > 0 && !_requireperformers.Any(p => track.AnyCredit(cred => (cred.Type == CreditType.Soloist || cred.Type == CreditType.Performer) && cred.Performer == p)))
+                if (_requireperformers.Length > 0 && !_requireperformers.Any(p => track.AnyCredit(cred => (cred.Type == CreditType.MainPerformer || cred.Type == CreditType.Performer) && cred.Performer == p)))
                     return false;
 
-                if (_excludeperformers.Length > 0 && _excludeperformers.Any(p => track.AnyCredit(cred => (cred.Type == CreditType.Soloist || cred.Type == CreditType.Performer) && cred.Performer == p)))
+                if (_excludeperformers.Length > 0 && _excludeperformers.Any(p => track.AnyCredit(cred => (cred.Type == CreditType.MainPerformer || cred.Type == CreditType.Performer) && cred.Performer == p)))
                     return false;
             }
 
@@ -334,18 +334,18 @@ namespace Zalsabex.Broker.Music
             {
                 // Only production staff whose role name CreditUtil.IsNotableProductionRole accepts
                 // are considered, so other production credits never satisfy or exclude.
-                if (_requireproducers.Length > 0 && !_requireproducers.All(p => track.AnyCredit(cred => cred.Type == CreditType.ProductionStaff && CreditUtil.IsNotableProductionRole(cred.Role.Name) && cred.Performer == p)))
+                if (_requireproducers.Length > 0 && !_requireproducers.All(p => track.AnyCredit(cred => cred.Type == CreditType.Production && CreditUtil.IsNotableProductionRole(cred.Role.Name) && cred.Performer == p)))
                     return false;
 
-                if (_excludeproducers.Length > 0 && _excludeproducers.Any(p => track.AnyCredit(cred => cred.Type == CreditType.ProductionStaff && CreditUtil.IsNotableProductionRole(cred.Role.Name) && cred.Performer == p)))
+                if (_excludeproducers.Length > 0 && _excludeproducers.Any(p => track.AnyCredit(cred => cred.Type == CreditType.Production && CreditUtil.IsNotableProductionRole(cred.Role.Name) && cred.Performer == p)))
                     return false;
             }
             else
             {
-                if (_requireproducers.Length > 0 && !_requireproducers.Any(p => track.AnyCredit(cred => cred.Type == CreditType.ProductionStaff && CreditUtil.IsNotableProductionRole(cred.Role.Name) && cred.Performer == p)))
+                if (_requireproducers.Length > 0 && !_requireproducers.Any(p => track.AnyCredit(cred => cred.Type == CreditType.Production && CreditUtil.IsNotableProductionRole(cred.Role.Name) && cred.Performer == p)))
                     return false;
 
-                if (_excludeproducers.Length > 0 && _excludeproducers.Any(p => track.AnyCredit(cred => cred.Type == CreditType.ProductionStaff && CreditUtil.IsNotableProductionRole(cred.Role.Name) && cred.Performer == p)))
+                if (_excludeproducers.Length > 0 && _excludeproducers.Any(p => track.AnyCredit(cred => cred.Type == CreditType.Production && CreditUtil.IsNotableProductionRole(cred.Role.Name) && cred.Performer == p)))
                     return false;
             }
 
@@ -461,7 +461,7 @@ namespace Zalsabex.Broker.Music
         {
             foreach (LibraryCredit credit in track.Credits)
             {
-                if (credit.Type == CreditType.Ensemble || credit.Type == CreditType.Conductor || credit.Type == CreditType.Soloist || credit.Type == CreditType.Performer)
+                if (credit.Type == CreditType.Ensemble || credit.Type == CreditType.Conductor || credit.Type == CreditType.MainPerformer || credit.Type == CreditType.Performer)
                 {
                     if (TextFilterHelper.MatchKeyTextFilterFast(_keytextfilter, credit.Performer.GetFilterKey(_env)))
                         return true;
