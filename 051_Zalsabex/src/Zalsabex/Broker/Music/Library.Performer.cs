@@ -3792,6 +3792,19 @@ return _profilelistenlaterdata.Any((x) => x.ProfileId == profileid && x.IsPendin
 
 }
 
+// The profile's own mark on the performer: favorite or banned first, then listen-later, else
+// Cleared.
+internal ProfileMediaState ProfileState(Sooid profileid)
+{
+if (GetIsFavorite(profileid.GuidData))
+return ProfileMediaState.Favorite;
+if (GetIsBanned(profileid.GuidData))
+return ProfileMediaState.Banned;
+if (GetIsListenLater(profileid.GuidData))
+return ProfileMediaState.ListenLater;
+return ProfileMediaState.Cleared;
+}
+
 
 
 

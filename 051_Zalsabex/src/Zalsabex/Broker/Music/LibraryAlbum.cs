@@ -3789,5 +3789,49 @@ namespace Zalsabex.Broker.Music
         {
             return _profilelistenlaterdata.Any(x => x.ProfileId == profileid && x.IsPending);
         }
+
+        /// <summary>
+        /// The profile's own mark on the album: favorite or banned first, then listen-later, else
+        /// Cleared.
+        /// </summary>
+        internal ProfileMediaState ProfileState(Sooid profileid)
+        {
+            if (GetIsFavorite(profileid.GuidData))
+                return ProfileMediaState.Favorite;
+            if (GetIsBanned(profileid.GuidData))
+                return ProfileMediaState.Banned;
+            if (GetIsListenLater(profileid.GuidData))
+                return ProfileMediaState.ListenLater;
+            return ProfileMediaState.Cleared;
+        }
+
+        /// <summary>
+        /// The album's own mark, else that of one of its main performers, else that of one of its
+        /// tracks.
+        /// </summary>
+        internal ProfileMediaState RecursiveProfileState(Sooid profileid)
+        {
+            var state = ProfileState(profileid);
+            if (state != ProfileMediaState.Cleared)
+                return state;
+            foreach (var performer in MainPerformers)
+            {
+                state = performer.ProfileState(profileid);
+                if (state != ProfileMediaState.Cleared)
+                    return state;
+            }
+            foreach (var track in Tracks)
+            {
+                state = track.ProfileState(profileid);
+                if (state != ProfileMediaState.Cleared)
+                    return state;
+            }
+            return ProfileMediaState.Cleared;
+        }
+
+        internal int MinutesPlayed(Sooid profileid)
+        {
+            return GetSecondsPlayed(profileid.GuidData) / 60;
+        }
     }
 }

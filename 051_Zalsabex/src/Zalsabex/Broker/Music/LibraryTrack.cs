@@ -1140,6 +1140,21 @@ namespace Zalsabex.Broker.Music
             return _listenlaterdata.Any(x => x.ProfileId == profileid && x.IsPending);
         }
 
+        /// <summary>
+        /// The profile's own mark on the track: favorite or banned first, then listen-later, else
+        /// Cleared.
+        /// </summary>
+        internal ProfileMediaState ProfileState(Sooid profileid)
+        {
+            if (GetIsFavorite(profileid.GuidData))
+                return ProfileMediaState.Favorite;
+            if (GetIsBanned(profileid.GuidData))
+                return ProfileMediaState.Banned;
+            if (GetIsListenLater(profileid.GuidData))
+                return ProfileMediaState.ListenLater;
+            return ProfileMediaState.Cleared;
+        }
+
         internal int GetPlayCount(Guid profileid)
         {
             for(var i = 0; i < _lastplay.Length; ++i)

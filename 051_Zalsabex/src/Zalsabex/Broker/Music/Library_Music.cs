@@ -236,6 +236,11 @@ namespace Zalsabex.Broker.Music
     Favorite = 0x01,
     Banned = 0x02,
     Cleared = 0x03,
+    /// <summary>
+    /// Not stored with favorite and ban data: listen-later marks live in their own records, and
+    /// this value only reports them (LibraryAlbum.ProfileState and its siblings).
+    /// </summary>
+    ListenLater = 0x04,
   }
 
   public enum QueryPerformanceDirtyMethod

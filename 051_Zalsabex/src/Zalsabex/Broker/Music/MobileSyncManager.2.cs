@@ -161,12 +161,12 @@ namespace Zalsabex.Broker.Music
 						// Identification is checked with the flag set to false. An item not found
 						// this way counts as not pending, so only items known to be
 						// mid-identification keep the loop waiting.
-						Album? x = _library.GetAlbumByServiceId(id, false);
+						LibraryAlbum? x = _library.GetAlbumByServiceId(id, false);
 						return x?.IsIdentificationInProgress ?? false;
 					}).ToList();
 					trackImportDonePendingIds = waitingForAddToLibraryTrackIds.Where(id => _library.GetTrackByServiceId(id, true) is null).ToList();
 					trackIdentifyDonePendingIds = waitingForAddToLibraryTrackIds.Where(id => {
-						Track? x = _library.GetTrackByServiceId(id, false);
+						LibraryTrack? x = _library.GetTrackByServiceId(id, false);
 						// A track waits for identification of its album, not of the track itself.
 						return x?.Album.IsIdentificationInProgress ?? false;
 					}).ToList();
@@ -235,7 +235,7 @@ namespace Zalsabex.Broker.Music
 					// fetched only once.
 					var ids = unfound.Select(x => TinySooid.Get(x.Item2)).ToHashSet();
 					Log.WriteDebug($"[mobilesync] fetching {ids.Count} missing tracks from streaming services");
-					await _state.Metadata.GetTrackLitesAsync(ids, _state.Metadata.StreamingContext);
+					await _state.Metadata.GetTrackLitesAsync(ids, _state.Metadata.StreamingContext, null);
 				}
 
 				// Entries are re-read from the cache whether or not a fetch happened, since

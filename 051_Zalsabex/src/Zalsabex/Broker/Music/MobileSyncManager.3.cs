@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Base;
 using Meltelio;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Mobile;
@@ -230,11 +231,11 @@ public partial class MobileSyncManager : IDisposable
         // same sooid parsing logic as for tags and playlist ids: sync recent ids have the profileid at the end appended with 8 characters to anonymize them
         // we remove these in clouddataapi and just store the sync id here (32 chars only)
         var recentid = Sooid.Parse( mutation.recentId.Substring( 0, 32 ) );
-        // Only PlayTime ids can be deleted here. Ids of any other type are silently ignored.
-        if ( recentid.Type != (int)Sooid.ItemType.PlayTime )
+        // Only recent ids can be deleted here. Ids of any other type are silently ignored.
+        if ( recentid.Type != SooidType.Recent )
             return;
 
-        LibRun( () => _library.DeleteRecents( profileid.GuidData, new[] { recentid.LongData } ) );
+        _library.DeleteRecents( profileid.GuidData, new[] { recentid.LongData } );
     }
 
     void SyncRecentMutation( RecentMutation mutation )
@@ -249,36 +250,36 @@ public partial class MobileSyncManager : IDisposable
         switch ( mutation.objectType )
         {
             case "album":
-                _library.LibraryApi.ReportRecent( profileid!.Value, mutation.type, albumId: mutation.objectId.TinySooidFromApi(), timestamp: timestamp );
+                _library.LibraryApi.ReportRecent( profileid!.Value, mutation.type, albumid: mutation.objectId.TinySooidFromApi(), timestamp: timestamp );
                 break;
             case "track":
-                _library.LibraryApi.ReportRecent( profileid!.Value, mutation.type, trackId: mutation.objectId.TinySooidFromApi(), timestamp: timestamp );
+                _library.LibraryApi.ReportRecent( profileid!.Value, mutation.type, trackid: mutation.objectId.TinySooidFromApi(), timestamp: timestamp );
                 break;
             case "composition":
-                _library.LibraryApi.ReportRecent( profileid!.Value, mutation.type, compositionId: mutation.objectId.TinySooidFromApi(), timestamp: timestamp );
+                _library.LibraryApi.ReportRecent( profileid!.Value, mutation.type, workid: mutation.objectId.TinySooidFromApi(), timestamp: timestamp );
                 break;
             case "artist":
-                _library.LibraryApi.ReportRecent( profileid!.Value, mutation.type, artistId: mutation.objectId.TinySooidFromApi(), timestamp: timestamp );
+                _library.LibraryApi.ReportRecent( profileid!.Value, mutation.type, performerid: mutation.objectId.TinySooidFromApi(), timestamp: timestamp );
                 break;
             case "genre":
                 // Genre ids are passed through unconverted, and text entries use mutation.text
                 // instead of objectId.
-                _library.LibraryApi.ReportRecent( profileid!.Value, mutation.type, genreId: mutation.objectId, timestamp: timestamp );
+                _library.LibraryApi.ReportRecent( profileid!.Value, mutation.type, genre: mutation.objectId, timestamp: timestamp );
                 break;
             case "text":
                 _library.LibraryApi.ReportRecent( profileid!.Value, mutation.type, text: mutation.text, timestamp: timestamp );
                 break;
             case "tag":
-                _library.LibraryApi.ReportRecent( profileid!.Value, mutation.type, tagId: mutation.objectId.SooidFromApi(), timestamp: timestamp );
+                _library.LibraryApi.ReportRecent( profileid!.Value, mutation.type, tagid: mutation.objectId.SooidFromApi(), timestamp: timestamp );
                 break;
             case "playlist":
-                _library.LibraryApi.ReportRecent( profileid!.Value, mutation.type, playlistId: mutation.objectId.SooidFromApi(), timestamp: timestamp );
+                _library.LibraryApi.ReportRecent( profileid!.Value, mutation.type, playlistid: mutation.objectId.SooidFromApi(), timestamp: timestamp );
                 break;
             case "mix":
-                _library.LibraryApi.ReportRecent( profileid!.Value, mutation.type, mixId: mutation.objectId.SooidFromApi(), timestamp: timestamp );
+                _library.LibraryApi.ReportRecent( profileid!.Value, mutation.type, mixid: mutation.objectId.SooidFromApi(), timestamp: timestamp );
                 break;
             case "station":
-                _library.LibraryApi.ReportRecent( profileid!.Value, mutation.type, stationId: mutation.objectId.SooidFromApi(), timestamp: timestamp );
+                _library.LibraryApi.ReportRecent( profileid!.Value, mutation.type, channelid: mutation.objectId.SooidFromApi(), timestamp: timestamp );
                 break;
         }
     }
@@ -304,15 +305,15 @@ public partial class MobileSyncManager : IDisposable
     Sooid? GetProfileId( string profileId ) =>
         profileId is null
             ? ( Sooid? )null
-            : new Sooid( ( int )Sooid.ItemType.ProfileId, Guid.Parse( profileId ) );
+            : new Sooid( SooidType.Profile, Guid.Parse( profileId ) );
 
-    Api.Profile GetProfile( string profileId )
+    Profile GetProfile( string profileId )
     {
         Sooid? sooid;
         if ( profileId == null )
             sooid = null;
         else
-            sooid = new Sooid( ( int )Sooid.ItemType.ProfileId, Guid.Parse( profileId ) );
+            sooid = new Sooid( SooidType.Profile, Guid.Parse( profileId ) );
 
         return _library.Env.GetProfile( sooid );
     }

@@ -99,18 +99,17 @@ namespace Zalsabex.Broker.Music
 
 			// Only objects whose timestamp is at or after sincewhen are listed as updated library
 			// data. An older object still gets its markers, but not its metadata again.
-			void jfp(string itemType, string itemId, DateTime itemTimeStamp) // json format partial
+			void jfp(string itemType, string itemId, long itemTimeStamp) // json format partial
 			{
-				if (itemTimeStamp >= sincewhen)
+				if (itemTimeStamp >= sincewhen.Ticks)
 				{
-					var e = new MobileSyncObject
+					var e = new MobileSyncMetadataObject
 					{
 						objectType = itemType,
-						objectId = itemId,
-						timestamp = xstos(itemTimeStamp)
+						objectId = itemId
 					};
 
-					response.libraryData.updated.Add(e);
+					response.metadataObjects.updated.Add(e);
 				}
 			}
 
@@ -535,7 +534,7 @@ namespace Zalsabex.Broker.Music
 			}
 
 			var most_played_playlists = goodplaylists
-				.OrderByDescending(x => x.Count);
+				.OrderByDescending(x => x.ItemCount ?? 0);
 
 			Log.WriteTrace($"  ScorePlaylistsForDownloadSmart");
 			Log.WriteTrace($"    recently_modified_playlists.Count {recently_modified_playlists.Count()}");
@@ -564,6 +563,17 @@ namespace Zalsabex.Broker.Music
 			{
 				AddToScores(p, "all", 0, Bonus(p));
 			}
+
+			// The first score for a playlist creates its entry. A later one replaces it only when
+			// its total is higher, so the entry keeps its best category.
+			void AddToScores(Playlist obj, string category, double baseScore, double bonus)
+			{
+				var total = baseScore + bonus;
+				if (!scores.TryGetValue(obj, out var r) || total > r.Score)
+				{
+					scores[obj] = new SmartDownloadScore { Item = obj, Score = total, Category = category, BaseScore = baseScore, Bonus = bonus };
+				}
+			}
 		}
 
 		public void ScoreAlbumsForDownloadSmart
@@ -583,7 +593,7 @@ namespace Zalsabex.Broker.Music
 
 			// The albums come in import-date order, so Take(20) below keeps the 20 most recently
 			// imported albums that are inside the threshold.
-			var allalbums = _library.Index.GetOrderedAlbums(new AlbumImportDateOrdering(sortenv)).Where(x => x.IsDownloadSupported);
+			var allalbums = _library.Index.GetOrderedAlbums(new AlbumImportDateOrdering(sortenv, false)).Where(x => x.IsDownloadSupported);
 			var recent_threshold = DateTime.UtcNow - TimeSpan.FromDays(Album_RecentlyAddedDateThresholdDays);
 			var recently_added_albums = allalbums
 				.Where(x => x.ImportDate >= recent_threshold)
@@ -599,16 +609,16 @@ namespace Zalsabex.Broker.Music
 			var recently_played_albums = libinfo.LoadRecents(profile.ProfileId.GuidData)
 				.Where(x => x.Type == "play" || x.Type == "radio")
 				.OrderByDescending(x => x.Time)
-				.Select(x => x.Item)
-				.Where(x => x.Album != null) // we must make sure we are getting LibraryAlbums and not Radio albums that are not downloadable
+				.Select(x => _library.RealizeRecent(profile, x))
+				.Where(x => x?.Album != null) // we must make sure we are getting LibraryAlbums and not Radio albums that are not downloadable
 				.Select(x => x.Album as LibraryAlbum)
 				.ToList()
 				.Take(20)
 				.ToList();
 
-			var favorited_albums = _library.Albums.Where(x => x.RecursiveProfileState(profile.ProfileId) == ProfileMediaState.Favorite && x.IsDownloadSupported && x.IncompleteData == false).ToList();
+			var favorited_albums = _library.Albums.Where(x => x.RecursiveProfileState(profile.ProfileId) == ProfileMediaState.Favorite && x.IsDownloadSupported && x.IsIdentificationInProgress == false).ToList();
 
-			var very_played_albums = _library.Albums.Where(x => x.MinutesPlayed(profile.ProfileId) > 87 && x.IsDownloadSupported && x.IncompleteData == false).ToList(); // Albums are considered to have been played for approximately a full album length. I added 3 minutes extra to account for different songs being played at varying times.
+			var very_played_albums = _library.Albums.Where(x => x.MinutesPlayed(profile.ProfileId) > 87 && x.IsDownloadSupported && x.IsIdentificationInProgress == false).ToList(); // Albums are considered to have been played for approximately a full album length. I added 3 minutes extra to account for different songs being played at varying times.
 
 			// An album counts here only if it is in listen-later by way of something and at least
 			// one of its own tracks is in listen-later.
@@ -616,20 +626,20 @@ namespace Zalsabex.Broker.Music
 						&& item.RecursiveProfileState(profile.ProfileId) == ProfileMediaState.ListenLater // album is in listenlater somewhere (could be an artist)
 						&& item.Tracks.Where(trackitem => trackitem.ProfileState(profile.ProfileId) == ProfileMediaState.ListenLater).Any() // At least one track is downloaded
 						&& item.IsDownloadSupported
-						&& item.IncompleteData == false).ToList();
+						&& item.IsIdentificationInProgress == false).ToList();
 
 			var listenlater_albums_with_main_performer = _library.Albums.Where(item => (bannedItems == null || !bannedItems.Contains(item.AlbumId.TinySooidToApi())) // not manually removed
 						&& item.RecursiveProfileState(profile.ProfileId) == ProfileMediaState.ListenLater // album is in listenlater somewhere (could be an artist or track)
-						&& item.Artist.ProfileState(profile.ProfileId) == ProfileMediaState.ListenLater // album's main performer is in ListenLater
+						&& item.MainPerformers.Any(performer => performer.ProfileState(profile.ProfileId) == ProfileMediaState.ListenLater) // album's main performer is in ListenLater
 						&& item.IsDownloadSupported
-						&& item.IncompleteData == false).ToList();
+						&& item.IsIdentificationInProgress == false).ToList();
 
 			// ProfileState, not RecursiveProfileState, so this matches only albums put into
 			// listen-later directly.
 			var listenlater_albums_complete = _library.Albums.Where(item => (bannedItems == null || !bannedItems.Contains(item.AlbumId.TinySooidToApi())) // not manually removed
 						&& item.ProfileState(profile.ProfileId) == ProfileMediaState.ListenLater // the album is in ListenLater, not the performer
 						&& item.IsDownloadSupported
-						&& item.IncompleteData == false).ToList();
+						&& item.IsIdentificationInProgress == false).ToList();
 
 			Log.WriteTrace($"    recently_played_albums.Count {recently_played_albums.Count()}");
 			Log.WriteTrace($"    favorited_albums.Count {favorited_albums.Count()}");
@@ -703,13 +713,48 @@ namespace Zalsabex.Broker.Music
 					// Download ids are stored in API form and must be turned back before the
 					// library lookup.
 					var id = kvp.Key.TinySooidFromApi();
-					var album = _library.GetAlbumById(id, true, includeInvisible: false);
+					var album = _library.GetAlbumById(id, true);
 					if (album != null && album.DuplicateOf != null)
 					{
 						scores.Remove(album.DuplicateOf);
 					}
 				}
 			}
+
+			// The multiple-items bonus: the share of the album categories above that this album
+			// hits, scaled to MaxBonus, so it never lifts an album past the next base score.
+			double Bonus(LibraryAlbum album)
+			{
+				var categories = new[] { listenlater_albums_complete, listenlater_albums_with_tracks, listenlater_albums_with_main_performer, recently_added_albums, recently_played_albums, very_played_albums, favorited_albums };
+				double hits = categories.Count(c => c.Contains(album));
+				return Math.Min(MaxBonus, MaxBonus * hits / categories.Length);
+			}
+
+			// The first score for an album creates its entry. A later one replaces it only when its
+			// total is higher, so the entry keeps its best category.
+			void AddToScores(LibraryAlbum obj, string category, double baseScore, double bonus)
+			{
+				var total = baseScore + bonus;
+				if (!scores.TryGetValue(obj, out var r) || total > r.Score)
+				{
+					scores[obj] = new SmartDownloadScore { Item = obj, Score = total, Category = category, BaseScore = baseScore, Bonus = bonus };
+				}
+			}
+		}
+
+		// The user's removed-downloads ids are in API form; a playlist counts as holding a removed
+		// item when its own id or the album of one of its library tracks is among them.
+		private static bool DoesPlaylistContainBannedItem(Playlist playlist, ISet<string>? bannedItems)
+		{
+			if (bannedItems == null || bannedItems.Count == 0)
+				return false;
+			return bannedItems.Contains(ObjectIdString(playlist))
+				|| playlist.Items.Select(x => x.Track as LibraryTrack).Any(x => x?.Album != null && bannedItems.Contains(ObjectIdString(x.Album)));
+		}
+
+		private static bool IsItemPresentInIds(LibraryAlbum album, ISet<string>? ids)
+		{
+			return ids != null && ids.Contains(ObjectIdString(album));
 		}
 
 		private double GetDownloadedItemAge(Dictionary<string, Download> downloads, string itemId)

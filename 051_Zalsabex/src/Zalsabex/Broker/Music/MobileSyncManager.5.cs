@@ -310,8 +310,8 @@ public partial class MobileSyncManager : IDisposable
             foreach (var profile in _library.State.Accounts.Account.Profiles)
             {
                 var scores_by_object = new Dictionary<object, SmartDownloadScore>();
-                ScoreAlbumsForDownloadSmart(scores_by_object, profile, null);
-                ScorePlaylistsForDownloadSmart(scores_by_object, profile, null);
+                ScoreAlbumsForDownloadSmart(scores_by_object, (Profile)profile, null);
+                ScorePlaylistsForDownloadSmart(scores_by_object, (Profile)profile, null);
 
                 // The file name holds the profile GUID, so profiles with the same name do not
                 // overwrite each other. Spaces and dots in the name become underscores.
@@ -384,7 +384,7 @@ public partial class MobileSyncManager : IDisposable
             childrenIds = playlist_folder.Children.Select(x => MobileApiHelperExtensions.SooidToApi(x.PlaylistFolderId)).Concat(playlist_folder.Playlists.Select(x => MobileApiHelperExtensions.SooidToApi(x.PlaylistId))).ToList(),
             name = playlist_folder.Name,
             folderType = MobileApiHelperExtensions.PlaylistFolderTypeToApi(playlist_folder.FolderType),
-            modificationTime = (playlist_folder.ModificationTime ?? DateTime.MinValue).ToString("o"),
+            modificationTime = (((Broker.Api.PlaylistFolder)playlist_folder).ModificationTime ?? DateTime.MinValue).ToString("o"),
             canEdit = playlist_folder.IsZalsabexFolder,
             canDelete = playlist_folder.IsZalsabexFolder,
             allowSubFolders = playlist_folder.IsZalsabexFolder,
@@ -421,6 +421,74 @@ public partial class MobileSyncManager : IDisposable
             isDownloadSupported = playlist.IsDownloadSupported,
             parentId = MobileApiHelperExtensions.SooidToApi(playlist.PlaylistFolderId)
         };
+    }
+
+    /// <summary>
+    /// The ids of what the tag takes in (through the tags it includes too), with their hash, built
+    /// again only when the library or the tag changed since the cached copy. Null with a null hash
+    /// while tag expansion is switched off.
+    /// </summary>
+    private (MobileSyncTagExpansion, string) GetOrComputeExpansionCached(LibraryExplicitTag tag, string tagIdApi)
+    {
+        if (!_enableTagExpansionBit.GetBool(false))
+        {
+            return (null, null);
+        }
+        if (_expansionCache.TryGetValue(tagIdApi, out var cached) && cached.LibraryVersion == _libraryMutationVersion && cached.TagTimestamp == tag.Timestamp)
+        {
+            return (cached.Expansion, cached.Hash);
+        }
+
+        var expansion = new MobileSyncTagExpansion
+        {
+            albumIds = _library.Albums.Where(x => tag.AcceptsAlbum(new List<LibraryTag>(), x)).Select(x => MobileApiHelperExtensions.TinySooidToApi(MobileApiHelperExtensions.AlbumIdForMobile(x))).ToList(),
+            artistIds = _library.Performers.Where(x => tag.AcceptsPerformer(new List<LibraryTag>(), x)).Select(x => MobileApiHelperExtensions.TinySooidToApi(x.PerformerId)).ToList(),
+            composerIds = _library.Performers.Where(x => tag.AcceptsComposer(new List<LibraryTag>(), x)).Select(x => MobileApiHelperExtensions.TinySooidToApi(x.PerformerId)).ToList(),
+            trackIds = _library.Tracks.Where(x => tag.AcceptsTrack(new List<LibraryTag>(), x)).Select(x => MobileApiHelperExtensions.TinySooidToApi(MobileApiHelperExtensions.TrackIdForMobile(x))).ToList(),
+            compositionIds = _library.Works.Where(x => tag.AcceptsWork(new List<LibraryTag>(), x)).Select(x => MobileApiHelperExtensions.TinySooidToApi(x.WorkId)).ToList(),
+        };
+        var hash = ComputeMobileSyncTagExpansion(expansion);
+        _expansionCache[tagIdApi] = new CachedTagExpansion { LibraryVersion = _libraryMutationVersion, TagTimestamp = tag.Timestamp, Expansion = expansion, Hash = hash };
+        return (expansion, hash);
+    }
+
+    /// <summary>
+    /// A tag as the mobile client holds it: its available items and up to four of its images.
+    /// </summary>
+    private MobileSyncTag ToMobileApi(LibraryExplicitTag tag, MobileSyncTagExpansion expansion, Base.LocalizationDict localDict)
+    {
+        var images = new HashSet<Zalsabex.Broker.Api.Image>();
+        tag.AccumulateImages(_library, tag.Profile, images, new HashSet<LibraryTag>());
+        return new MobileSyncTag
+        {
+            tagId = MobileApiHelperExtensions.SooidToApi(tag.TagId),
+            profileId = tag.Profile?.ProfileId.GuidData.ToString(),
+            name = tag.Name,
+            imageUris = images.Take(4).Select(x => MobileApiHelperExtensions.ImageToApi(x)).ToList(),
+            items = tag.Items.Where(x => x.IsAvailable).Select(ToMobileSyncTagItem).Where(x => x != null).ToList(),
+            itemCount = tag.ItemCount,
+            modificationTime = tag.ModifiedTime.ToString("o"),
+            creationTime = tag.CreatedTime.ToString("o"),
+            expansion = expansion,
+        };
+
+        // Items of kinds the client does not show (playlists, nested tags) are left out.
+        MobileSyncTagItem ToMobileSyncTagItem(LibraryTagItem item)
+        {
+            if (item.Album != null)
+                return new MobileSyncTagItem { objectType = "album", objectId = MobileApiHelperExtensions.TinySooidToApi(MobileApiHelperExtensions.AlbumIdForMobile(item.Album)) };
+            if (item.Track != null)
+                return new MobileSyncTagItem { objectType = "track", objectId = MobileApiHelperExtensions.TinySooidToApi(MobileApiHelperExtensions.TrackIdForMobile(item.Track)) };
+            if (item.Performer != null)
+                return new MobileSyncTagItem { objectType = "artist", objectId = MobileApiHelperExtensions.TinySooidToApi(item.Performer.PerformerId) };
+            if (item.Composer != null)
+                return new MobileSyncTagItem { objectType = "artist", objectId = MobileApiHelperExtensions.TinySooidToApi(item.Composer.PerformerId) };
+            if (item.Work != null)
+                return new MobileSyncTagItem { objectType = "composition", objectId = MobileApiHelperExtensions.TinySooidToApi(item.Work.WorkId) };
+            if (item.Genre != null)
+                return new MobileSyncTagItem { objectType = "genre", objectId = item.Genre.Name };
+            return null;
+        }
     }
 
     /// <summary>
@@ -586,6 +654,82 @@ public partial class MobileSyncManager : IDisposable
         {
             throw new InvalidOperationException();
         }
+    }
+
+    /// <summary>
+    /// The inverse of ObjectIdString: an id in tiny form ("type:9:id") names an album, any other
+    /// a playlist. Null when the id names neither.
+    /// </summary>
+    private object GetObjectForId(string id)
+    {
+        if (id.Split(':').ElementAtOrDefault(1) == "9")
+        {
+            return _library.GetAlbumById(id.TinySooidFromApi(), quiet: true);
+        }
+        return _library.PlaylistManager.TryGetPlaylist(id.SooidFromApi(), out var playlist) ? playlist : null;
+    }
+
+    /// <summary>
+    /// Ids that were not scored (an item gone from the library) count as 0, so their downloads
+    /// are the first to be removed.
+    /// </summary>
+    private static double ScoreForId(Dictionary<string, double> scores_by_id, string id)
+    {
+        return scores_by_id.TryGetValue(id, out var score) ? score : 0;
+    }
+
+    /// <summary>
+    /// A candidate for download: an album that supports downloading or a playable playlist, that
+    /// the device does not hold yet.
+    /// </summary>
+    private bool IsPlayableId(ref Dictionary<string, Download> downloads, string id)
+    {
+        if (downloads.ContainsKey(id))
+        {
+            return false;
+        }
+        return GetObjectForId(id) switch
+        {
+            LibraryAlbum album => album.IsDownloadSupported,
+            Playlist playlist => IsPlayable(playlist, null),
+            _ => false,
+        };
+    }
+
+    private Task<long> GetAllowedDownloadSize(Dictionary<string, Download> downloads, Eldelin.Broker.Mobile.Quality quality, string itemId)
+    {
+        return GetAllowedDownloadSize(downloads, quality, GetObjectForId(itemId));
+    }
+
+    /// <summary>
+    /// The bytes an item takes on the device: what its download took when the device holds it,
+    /// else the estimate of its downloadable library tracks at the quality. 0 for an item that
+    /// is gone or has nothing to download.
+    /// </summary>
+    private Task<long> GetAllowedDownloadSize(Dictionary<string, Download> downloads, Eldelin.Broker.Mobile.Quality quality, object item)
+    {
+        if (item is null)
+        {
+            return Task.FromResult(0L);
+        }
+        if (downloads.TryGetValue(ObjectIdString(item), out var download))
+        {
+            return Task.FromResult(download.downloadSizeBytes);
+        }
+        IEnumerable<LibraryTrack> tracks = item switch
+        {
+            LibraryAlbum album => album.Tracks,
+            Playlist playlist => playlist.Items.Select(x => x.Track as LibraryTrack).Where(x => x != null),
+            _ => Enumerable.Empty<LibraryTrack>(),
+        };
+        long size = 0;
+        foreach (var track in tracks.Where(x => x.IsDownloadSupported))
+        {
+            // A negative estimate means the file is served as it is.
+            var estimate = _library.LibraryApi.GetEstimatedTranscodedDownloadSizeBytes(track, quality);
+            size += estimate >= 0 ? estimate : track.FileSize ?? 0;
+        }
+        return Task.FromResult(size);
     }
 
     internal static ObjectId ObjectForObject(object o)

@@ -547,25 +547,25 @@ namespace Zalsabex.Broker.Music
             // then as service ids without resolving to commercial releases. If neither matches,
             // the result is null.
             long soid = albumIdString.TinySooidFromApi();
-            LibraryAlbum libalbum = _library.GetAlbumById(soid, overrideLocationFilter: true, allowPartial: true);
-            libalbum = libalbum ?? _library.GetAlbumByServiceId(soid, resolveToCommercial: false);
+            LibraryAlbum libalbum = _library.GetAlbumById(soid, quiet: true);
+            libalbum = libalbum ?? _library.GetAlbumByServiceId(soid);
             return libalbum;
         }
 
         private LibraryTrack GetMutationLibraryTrack(string trackIdString)
         {
             long soid = trackIdString.TinySooidFromApi();
-            LibraryTrack trLibTrack = _library.GetTrackById(soid, overrideLocationFilter: true, allowPartial: true);
-            trLibTrack = trLibTrack ?? _library.GetTrackByServiceId(soid, resolveToCommercial: false);
+            LibraryTrack trLibTrack = _library.GetTrackById(soid, quiet: true);
+            trLibTrack = trLibTrack ?? _library.GetTrackByServiceId(soid);
             return trLibTrack;
         }
 
         private TrackLite GetMutationTrack(string trackIdString)
         {
             long soid = trackIdString.TinySooidFromApi();
-            TrackLite tlSearchRes = _library.GetTrackById(soid, overrideLocationFilter: true, allowPartial: true);
+            TrackLite tlSearchRes = _library.GetTrackById(soid, quiet: true);
             TrackLite trackLite = tlSearchRes;
-            trackLite = trackLite ?? _library.GetTrackByServiceId(soid, resolveToCommercial: false);
+            trackLite = trackLite ?? _library.GetTrackByServiceId(soid);
             // Tracks get a third fallback to a TrackLite that need not be in the library.
             trackLite = trackLite ?? _library.GetTrackLite(soid);
             return trackLite;

@@ -32,7 +32,7 @@ public partial class MobileSyncManager : IDisposable
             // timestamp is compared, so the client sees the playlist as it is after those changes.
             b.ApplyPendingSmartPlaylistChanges();
 
-            var mb = ToMobileApi(b);
+            var mb = ToMobileSyncPlaylist(b);
             if (req.supportsSmartPlaylists) {
                 mb.focusFilterBlob = b.GetFocusBlob();
             }
@@ -301,7 +301,7 @@ public partial class MobileSyncManager : IDisposable
 
         foreach (var listenLaterItemTemp in validitems)
         {
-            var i = ToMobileApi(listenLaterItemTemp);
+            var i = ToMobileSyncListenLaterItem(listenLaterItemTemp);
             // Items that ToMobileApi cannot convert are neither sent nor recorded in the client
             // state, so if the client already had them they are reported as removed.
             if (i != null)
