@@ -20,6 +20,7 @@ namespace MusicDb
     byte[] _SmartCriteria;
     string _Name;
     string _Description;
+    string _AnalyticsState;
     Nullable<long> _ImageId;
     Nullable<System.Sooid> _ProfileId;
     Nullable<System.Guid> _BrokerId;
@@ -141,6 +142,18 @@ namespace MusicDb
       set
       {
         this._Description = value;
+      }
+    }
+
+    public string AnalyticsState
+    {
+      get
+      {
+        return this._AnalyticsState;
+      }
+      set
+      {
+        this._AnalyticsState = value;
       }
     }
 
@@ -363,6 +376,13 @@ namespace MusicDb
           return;
         }
         break;
+      case 'A':
+        if (name == "AnalyticsState")
+        {
+          this.AnalyticsState = (string)value;
+          return;
+        }
+        break;
       case 'I':
         if (name == "ImageId")
         {
@@ -453,6 +473,7 @@ namespace MusicDb
       tgt.SmartCriteria = this.SmartCriteria;
       tgt.Name = this.Name;
       tgt.Description = this.Description;
+      tgt.AnalyticsState = this.AnalyticsState;
       tgt.ImageId = this.ImageId;
       tgt.ProfileId = this.ProfileId;
       tgt.BrokerId = this.BrokerId;
@@ -487,6 +508,8 @@ namespace MusicDb
         writer.WriteField("Name", this._Name);
       if (this._Description != null)
         writer.WriteField("Description", this._Description);
+      if (this._AnalyticsState != null)
+        writer.WriteField("AnalyticsState", this._AnalyticsState);
       if (this._ImageId.HasValue)
         writer.WriteField("ImageId", this._ImageId.Value);
       if (this._ProfileId.HasValue)
@@ -553,6 +576,7 @@ namespace MusicDb
       this._SmartCriteria = null;
       this._Name = null;
       this._Description = null;
+      this._AnalyticsState = null;
       this._ImageId = default(Nullable<long>);
       this._ProfileId = default(Nullable<System.Sooid>);
       this._BrokerId = default(Nullable<System.Guid>);

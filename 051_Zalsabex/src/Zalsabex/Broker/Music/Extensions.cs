@@ -29,7 +29,7 @@ namespace Zalsabex.Broker.Music
 		public static FeaturedGenre GetFeaturedGenre(this Library library, GetDiscoverDataParameters p, string genre)
 		{
 			LibraryGenre genre2 = library.GetGenre(genre);
-			Image image = genre2.GetImage(library);
+			var image = genre2.GetImage(library);
 			return new FeaturedGenre
 			{
 				Genre = genre2,
@@ -40,7 +40,7 @@ namespace Zalsabex.Broker.Music
 		public static FeaturedGenre GetFeaturedGenre(this Library library, GetHomeDataParameters p, string genre)
 		{
 			LibraryGenre genre2 = library.GetGenre(genre);
-			Image image = genre2.GetImage(library);
+			var image = genre2.GetImage(library);
 			return new FeaturedGenre
 			{
 				Genre = genre2,
@@ -891,7 +891,7 @@ namespace Zalsabex.Broker.Music
 			{
 				Grouping = Base.Utils.Parse<ServiceProxies.BrowseService.AlbumGrouping>(spec.Grouping.ToString()),
 				Ordering = Base.Utils.Parse<ServiceProxies.BrowseService.AlbumOrdering>(spec.Ordering.ToString()),
-				OrderingIsAscending = spec.OrderingIsAscending,
+				OrderingIsAscending = spec.OrderingIsAscending ?? false,
 				Filter = new ServiceProxies.BrowseService.AlbumFilterSpec
 				{
 					TextFilter = spec.Filter.TextFilter,
@@ -942,7 +942,7 @@ namespace Zalsabex.Broker.Music
 			{
 				Grouping = Base.Utils.Parse<ServiceProxies.BrowseService.WorkGrouping>(spec.Grouping.ToString()),
 				Ordering = Base.Utils.Parse<ServiceProxies.BrowseService.WorkOrdering>(spec.Ordering.ToString()),
-				OrderingIsAscending = spec.OrderingIsAscending,
+				OrderingIsAscending = spec.OrderingIsAscending ?? false,
 				CatalogNumberingSystem = spec.CatalogNumberingSystem,
 				Filter = new ServiceProxies.BrowseService.WorkFilterSpec
 				{
@@ -969,7 +969,7 @@ namespace Zalsabex.Broker.Music
 			{
 				Grouping = Base.Utils.Parse<ServiceProxies.BrowseService.TrackGrouping>(spec.Grouping.ToString()),
 				Ordering = Base.Utils.Parse<ServiceProxies.BrowseService.TrackOrdering>(spec.Ordering.ToString()),
-				OrderingIsAscending = spec.OrderingIsAscending,
+				OrderingIsAscending = spec.OrderingIsAscending ?? false,
 				Filter = new ServiceProxies.BrowseService.TrackFilterSpec
 				{
 					TextFilter = spec.Filter.TextFilter,

@@ -126,10 +126,10 @@ namespace Zalsabex.Broker.Music
          _SetMediaState(
             profileid,
             mediaid: sid,
-            mediastate: ConvertMediaState( state ),
-            libtrackid: licid,
-            sourceid: sourceid,
-            servicemediaid: mediaid );
+            state: ConvertMediaState( state ),
+            libraryid: licid,
+            metadataid: sourceid,
+            contentid: mediaid );
       }
 
       /// <summary>
@@ -206,10 +206,10 @@ namespace Zalsabex.Broker.Music
          _SetMediaState(
             profileid,
             mediaid: sid,
-            mediastate: ConvertMediaState( state ),
-            libtrackid: licid,
-            sourceid: sourceid,
-            servicemediaid: mediaid );
+            state: ConvertMediaState( state ),
+            libraryid: licid,
+            metadataid: sourceid,
+            contentid: mediaid );
       }
 
       public void FavoriteOrBan( Sooid profileid,
@@ -281,10 +281,10 @@ namespace Zalsabex.Broker.Music
          _SetMediaState(
             profileid,
             mediaid: sid,
-            mediastate: ConvertMediaState( state ),
-            libtrackid: licid,
-            sourceid: sourceid,
-            servicemediaid: mediaid );
+            state: ConvertMediaState( state ),
+            libraryid: licid,
+            metadataid: sourceid,
+            contentid: mediaid );
       }
 
       public void FavoriteOrBan( Sooid profileid,
@@ -351,10 +351,10 @@ namespace Zalsabex.Broker.Music
          _SetMediaState(
             profileid,
             mediaid: sid,
-            mediastate: ConvertMediaState( state ),
-            libtrackid: licid,
-            sourceid: sourceid,
-            servicemediaid: mediaid );
+            state: ConvertMediaState( state ),
+            libraryid: licid,
+            metadataid: sourceid,
+            contentid: mediaid );
       }
 
       public void FavoriteOrBan( Sooid profileid,

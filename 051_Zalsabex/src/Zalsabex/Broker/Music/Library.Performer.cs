@@ -17,6 +17,8 @@ using Zalsabex.Metadata;
 using Zalsabex.Audio;
 
 using DirtyFlag = Eldelin.Broker.Music.DirtyFlag;
+using GenreAssociationType = Eldelin.Broker.Music.GenreAssociationType;
+using LocalizationPicker = Zalsabex.Broker.Api.LocalizationPicker;
 
 namespace Zalsabex.Broker.Music
 {
@@ -584,7 +586,7 @@ if(_name != name)
 #line 4433
 _name = env.Library.Dedupe(name);
 _sortkey = env.Library.Dedupe(KeyNameHelper.DefaultSortKey(_name, false));
-_filterkey = env.Library.Dedupe(KeyNameHelper.DefaultFilterKey(_name, isPerformerLite: true));
+_filterkey = env.Library.Dedupe(KeyNameHelper.DefaultFilterKey(_name, literal: true));
 
 }
 
@@ -5087,7 +5089,7 @@ else
 {
   
 #line 6950
-_filterkey = KeyNameHelper.DefaultFilterKey(text, isPerformerLite: true);
+_filterkey = KeyNameHelper.DefaultFilterKey(text, literal: true);
 
 }
 

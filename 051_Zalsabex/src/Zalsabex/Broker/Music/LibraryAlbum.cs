@@ -1606,7 +1606,7 @@ namespace Zalsabex.Broker.Music
         /// </summary>
         internal NullDateValue GetDate(AlbumDatePreference pref)
         {
-            if (pref == AlbumDatePreference.Original)
+            if (pref == AlbumDatePreference.OriginalReleaseDate)
             {
                 return _originalreleasedate.HasValue ? _originalreleasedate : _releasedate;
             }

@@ -16,7 +16,7 @@ using Eldelin;
 using Zalsabex;
 using Debug = Eldelin.Debug;
 using Log = Base.Log;
-using ImageFormat = Zalsabex.Media.ImageFormat;
+using ImageFormat = Meltelio.ImageFormat;
 using Meltelio;
 using System.Threading;
 using System.Text.RegularExpressions;
@@ -599,7 +599,7 @@ namespace Zalsabex.Broker.Music
                 // The frame count the stream declares, so the next play can
                 // tell whether the stored waveform still matches the stream.
                 long? stream_frame_count = null;
-                if (Zalsabex.Media.ServiceManager.AudioExtractionService.GetFileFormat(mediaurl, out var streamformat) == Zalsabex.Media.Status.OK)
+                if (Zalsabex.Media.ServiceManager.AudioExtractionService.GetFileFormat(mediaurl, out var streamformat) == Zalsabex.Media.Status.Success)
                     stream_frame_count = streamformat.FrameCount;
 
                 cx.Post(() =>
@@ -640,7 +640,7 @@ namespace Zalsabex.Broker.Music
             {
                 Zalsabex.Media.Status header = Zalsabex.Media.ServiceManager.AudioExtractionService.GetFileFormat(mediaurl, out AudioFileInfo streamformat);
                 AudioFileInfo songformat = streamformat;
-                if (header != Zalsabex.Media.Status.OK)
+                if (header != Zalsabex.Media.Status.Success)
                 {
                     Debug.WriteWarning("[analysis/streaming] keeping the stored waveform for trackid={0}, could not read the stream header: {1}", trackid, header);
                     return;
@@ -666,12 +666,12 @@ namespace Zalsabex.Broker.Music
                 StreamingWaveformRules.StopsDecode(_CanProceedPriority, _streaming_cancel, fullycached),
                 out var lengthms, out var noisestartms, out var noiseendms, out var isdts, out var loudness, out var loudnessrange, out var truepeak, out var peakamp, out var samples, out var mqa_orfs, out var frame_count, out var channels, out var sample_rate, out var seekTable, false, 1000, answered);
             decode_clock.Stop();
-            if (analysis == Zalsabex.Media.Status.CanceledOperation)
+            if (analysis == Zalsabex.Media.Status.Canceled)
             {
                 Debug.WriteTrace("[analysis/streaming] analysis of trackid={0} canceled", trackid);
                 return;
             }
-            if (analysis != Zalsabex.Media.Status.OK)
+            if (analysis != Zalsabex.Media.Status.Success)
             {
                 Debug.WriteWarning("[analysis/streaming] analysis of trackid={0} failed with {1}", trackid, analysis);
                 return;
@@ -1249,7 +1249,7 @@ namespace Zalsabex.Broker.Music
                                 null);
                             sw.Stop();
 
-                            if (analysis == Zalsabex.Media.Status.OK)
+                            if (analysis == Zalsabex.Media.Status.Success)
                             {
                                 string spectrogram = null;
                                 string mime_type = null;
@@ -1412,7 +1412,7 @@ namespace Zalsabex.Broker.Music
                                 // completion. needs_requeue is false on this path.
                                 return;
                             }
-                            else if (analysis == Zalsabex.Media.Status.DecodeError)
+                            else if (analysis == Zalsabex.Media.Status.CorruptFile)
                             {
                                 Debug.WriteWarning("[analysis] corrupt excn for trackid=" + librarytrack.TrackId);
 
@@ -1432,22 +1432,22 @@ namespace Zalsabex.Broker.Music
                                     _library.UpdateTrack(localtrack, null, null);
                                 });
                             }
-                            else if (analysis == Zalsabex.Media.Status.UnsupportedOperation)
+                            else if (analysis == Zalsabex.Media.Status.NotSupported)
                             {
                                 Debug.WriteWarning("[analysis] unsupported excn for trackid=" + librarytrack.TrackId);
                             }
-                            else if (analysis == Zalsabex.Media.Status.CanceledOperation)
+                            else if (analysis == Zalsabex.Media.Status.Canceled)
                             {
                                 if (is_priority)
                                     Debug.WriteTrace("[analysis] canceled for priority trackid=" + librarytrack.TrackId);
                                 else
                                     Debug.WriteTrace("[analysis] canceled for trackid=" + librarytrack.TrackId);
                             }
-                            else if (analysis == Zalsabex.Media.Status.IOError)
+                            else if (analysis == Zalsabex.Media.Status.IoFailure)
                             {
                                 Debug.WriteWarning("[analysis] I/O failure for trackid=" + librarytrack.TrackId);
                             }
-                            else if (analysis != Zalsabex.Media.Status.OK)
+                            else if (analysis != Zalsabex.Media.Status.Success)
                             {
                                 if (check_cancel())
                                     return;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Base;
 using Zalsabex.Broker.Api;
 
 namespace Zalsabex.Broker.Music

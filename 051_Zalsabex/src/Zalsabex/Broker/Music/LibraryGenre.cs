@@ -8,6 +8,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Eldelin.Broker;
 using Eldelin.Broker.Music;
+using Image = Zalsabex.Broker.Api.Image;
 
 namespace Zalsabex.Broker.Music;
 

@@ -76,8 +76,8 @@ namespace Zalsabex.Broker.Music
                     {
                         // Use the default index path.
                         candidate = new TantivyLibrarySearchAdapter(
-                            indexPath: null,
-                            enableSpelling: enableSpelling);
+                            indexBasePath: null,
+                            useSpellingCorrection: enableSpelling);
                     }
                     catch (Exception ex)
                     {
@@ -143,12 +143,7 @@ namespace Zalsabex.Broker.Music
 
             try
             {
-                var albumDocument = LibraryAlbumDocumentFactory.Create(
-                    album: album,
-                    isIdentified: album.IsIdentified,
-                    isFavorite: album.GetIsFavoriteAnyProfile(),
-                    totalSecondsPlayed: (long)album.GetTotalSecondsPlayed()
-                );
+                var albumDocument = LibraryAlbumDocumentFactory.Create(album);
 
                 Add(albumDocument);
 
@@ -187,11 +182,7 @@ namespace Zalsabex.Broker.Music
 
             try
             {
-                var albumDocument = LibraryAlbumDocumentFactory.Create(
-                    album: album,
-                    isIdentified: album.IsIdentified,
-                    isFavorite: album.GetIsFavoriteAnyProfile(),
-                    totalSecondsPlayed: (long)album.GetTotalSecondsPlayed());
+                var albumDocument = LibraryAlbumDocumentFactory.Create(album);
 
                 Remove(albumDocument);
             }
@@ -233,12 +224,12 @@ namespace Zalsabex.Broker.Music
 
                 var trackDocument = LibraryTrackDocumentFactory.Create(
                     track: libraryTrack,
-                    additionalCredits: libraryTrack.Credits.ToList().Select(x => x.Performer.Name).ToList(),
-                    additionalComposers: classicalComposers.Select(x => x.Name).ToList(),
+                    secondaryPerformers: libraryTrack.Credits.ToList().Select(x => x.Performer.Name).ToList(),
+                    classicalComposers: classicalComposers.Select(x => x.Name).ToList(),
                     isIdentified: libraryTrack.IsIdentified,
                     isFavorite: libraryTrack.GetIsFavoriteAnyProfile(),
-                    totalSecondsPlayed: libraryTrack.Album?.Popularity ?? 0.0,
-                    mainPerformerPopularity: libraryTrack.Album?.MainPerformers.Select(x => x.PerformerPopularity ?? 0.0).ToArray()
+                    albumPopularity: libraryTrack.Album?.Popularity ?? 0.0,
+                    performerPopularities: libraryTrack.Album?.MainPerformers.Select(x => x.PerformerPopularity ?? 0.0).ToArray()
                 );
                 Add(trackDocument);
 
@@ -262,7 +253,7 @@ namespace Zalsabex.Broker.Music
                     track: track,
                     isIdentified: false,
                     isFavorite: false,
-                    totalSecondsPlayed: 0.0);
+                    albumPopularity: 0.0);
 
                 Remove(trackDocument);
             }
@@ -1075,9 +1066,9 @@ namespace Zalsabex.Broker.Music
 
                         // The result count sums TotalResults over seven categories, so one item in
                         // two categories counts twice.
-                        var resultCount = result.Tracks.TotalResults + result.Albums.TotalResults +
-                            result.Performers.TotalResults + result.Composers.TotalResults +
-                            result.Works.TotalResults + result.Genres.TotalResults + result.Labels.TotalResults;
+                        var resultCount = result.Tracks.Total + result.Albums.Total +
+                            result.Performers.Total + result.Composers.Total +
+                            result.Works.Total + result.Genres.Total + result.Labels.Total;
 
                         // Queries are written unquoted, so a query containing a comma spans extra
                         // CSV columns.

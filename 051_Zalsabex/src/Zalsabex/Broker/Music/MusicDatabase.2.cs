@@ -368,11 +368,11 @@ public partial class MusicDatabase : System.IDisposable
 		var bytes = bbuf.ToArray();
 		bbuf.Release();
 		// Types that read from their rows require a rows read first. The write is made with
-		// overwrite: false.
+		// keepSideBlob: false.
 		if (_ReadsFromItsRows(key[0]))
 		{
 			_RequireRowsRead(key[0]);
-			_PutRows(key, msg, bytes, overwrite: false);
+			_PutRows(key, msg, bytes, keepSideBlob: false);
 			return;
 		}
 		var recordtype = key[0];
@@ -795,31 +795,22 @@ public partial class MusicDatabase : System.IDisposable
 		var columns = PromotedAccessors.RowsColumnCount(recordtype);
 		var item = typed.ReadRecordCommitted<(MergedRead Kind, global::Messaging.IMessage? Message, PromotedAccessors.UnknownEnumNameException? Exception)>(_MergedSelect(recordtype), _ChildQueries(recordtype), tail, delegate (Sqlite.Kv.RecordCursor cursor)
 		{
-			var values = new System.Text.Json.JsonElement[columns];
-			for (var i = 0; i < columns; i++)
-			{
-				values[i] = cursor.ReadColumn(i);
-			}
-			PromotedAccessors.CheckChildCounts(recordtype, cursor.ChildCounts);
+			PromotedAccessors.CheckChildCounts(recordtype, cursor);
 			// The Blob column is at index columns, right after the row columns. A blob present
-			// means decode it, then apply the row values over it, but only when the blob's type
+			// means decode it, then read the row values onto it, but only when the blob's type
 			// matches.
 			if (!cursor.IsNull(columns))
 			{
-				if (!cursor.TryReadBytes(columns, out var data))
-				{
-					return (MergedRead.Unloadable, null, null);
-				}
-				var decoded = DecodeBinaryMessage(Base.ByteBuffer.Get(data!));
+				var decoded = DecodeBinaryMessage(Base.ByteBuffer.Get(cursor.Blob(columns)));
 				if (decoded == null)
 				{
 					return (MergedRead.Unloadable, null, null);
 				}
 				if (decoded.MessageTypeName == PromotedAccessors.MessageTypeName(recordtype))
 				{
-					PromotedAccessors.Apply(recordtype, decoded, values, cursor.Rows);
+					PromotedAccessors.ReadOnto(recordtype, decoded, cursor);
 				}
-				return (MergedRead.Decoded, decoded, null);
+				return (MergedRead.Message, decoded, null);
 			}
 			// A row with no blob can only be rebuilt if the columns cover every field. Otherwise
 			// the missing blob is reported as corruption.
@@ -829,9 +820,9 @@ public partial class MusicDatabase : System.IDisposable
 			}
 			try
 			{
-				var created = PromotedAccessors.Create(recordtype, values, cursor.Rows);
-				PromotedAccessors.Apply(recordtype, created, values, cursor.Rows);
-				return (MergedRead.Decoded, created, null);
+				var created = PromotedAccessors.Create(recordtype, cursor);
+				PromotedAccessors.ReadOnto(recordtype, created, cursor);
+				return (MergedRead.Message, created, null);
 			}
 			catch (PromotedAccessors.UnknownEnumNameException exception)
 			{

@@ -767,7 +767,7 @@ namespace Zalsabex.Broker.Music
         /// indexed rows.
         /// </summary>
         public IEnumerable<long> GetTrackIdsByAlbumId(long albumid)
-            => !IsIndexed ? _GetTrackIdsByAlbumIdFromKv(albumid) : _GetTrackIdsByAlbumIdFromRows(albumid);
+            => !IsIndexed ? _GetTrackIdsByAlbumIdFromKv(albumid) : _LiveTrackIdsForAlbum(albumid);
 
         private IEnumerable<long> _GetTrackIdsByAlbumIdFromKv(long albumid)
         {
@@ -777,8 +777,8 @@ namespace Zalsabex.Broker.Music
                 // The key is the prefix byte, then the album id, then the track id, and only the
                 // track id is yielded.
                 var index = 1; //Skip the 'o'
-                BinaryHelper.ReadSooid(kvp.Key, ref index); //Skip over the albumid
-                yield return BinaryHelper.ReadSooid(kvp.Key, ref index);
+                BinaryHelper.ReadLong(kvp.Key, ref index); //Skip over the albumid
+                yield return BinaryHelper.ReadLong(kvp.Key, ref index);
             }
         }
 
@@ -788,10 +788,10 @@ namespace Zalsabex.Broker.Music
             while (pair.MoveNext(out var kvp))
             {
                 var index = 1;
-                BinaryHelper.ReadSooid(kvp.Key, ref index); //Skip over the workid
-                var refid = BinaryHelper.ReadSooid(kvp.Key, ref index);
-                // The mapping type is stored in the last byte of the key, after both ids.
-                var type = (WorkMappingType)kvp.Key[^1];
+                BinaryHelper.ReadLong(kvp.Key, ref index); //Skip over the workid
+                var refid = BinaryHelper.ReadLong(kvp.Key, ref index);
+                // The explicit flag is stored in the last byte of the key, after both ids.
+                var type = kvp.Key[^1] != 0;
                 yield return new WorkMapping(workid, refid, type);
             }
         }
@@ -802,9 +802,9 @@ namespace Zalsabex.Broker.Music
             while (pair.MoveNext(out var kvp))
             {
                 var index = 1;
-                var workid = BinaryHelper.ReadSooid(kvp.Key, ref index);
-                var refid = BinaryHelper.ReadSooid(kvp.Key, ref index);
-                var type = (WorkMappingType)kvp.Key[^1];
+                var workid = BinaryHelper.ReadLong(kvp.Key, ref index);
+                var refid = BinaryHelper.ReadLong(kvp.Key, ref index);
+                var type = kvp.Key[^1] != 0;
                 yield return new WorkMapping(workid, refid, type);
             }
         }
@@ -817,10 +817,10 @@ namespace Zalsabex.Broker.Music
                 var index = 1; //read entry prefix
                 // Every performer mapping is scanned, and only entries whose source id matches are
                 // kept.
-                var refid = BinaryHelper.ReadSooid(kvp.Key, ref index);
+                var refid = BinaryHelper.ReadLong(kvp.Key, ref index);
                 if (refid != performerid) continue;
 
-                var targetter = BinaryHelper.ReadSooid(kvp.Key, ref index);
+                var targetter = BinaryHelper.ReadLong(kvp.Key, ref index);
 
                 var type = (PerformerMappingType)kvp.Key[^1];
                 yield return new PerformerMapping(refid, targetter, type);
@@ -833,8 +833,8 @@ namespace Zalsabex.Broker.Music
             while (pair.MoveNext(out var kvp))
             {
                 var index = 1;
-                var refid = BinaryHelper.ReadSooid(kvp.Key, ref index);
-                var targetter = BinaryHelper.ReadSooid(kvp.Key, ref index);
+                var refid = BinaryHelper.ReadLong(kvp.Key, ref index);
+                var targetter = BinaryHelper.ReadLong(kvp.Key, ref index);
                 var type = (PerformerMappingType)kvp.Key[^1];
                 yield return new PerformerMapping(refid, targetter, type);
             }
