@@ -49,6 +49,18 @@ public class NullDate : IEquatable<NullDate>, IComparable<NullDate>
     /// </summary>
     public DateTime ToDateTime() => new DateTime(Year ?? 1, Month ?? 1, Day ?? 1);
 
+    /// <summary>
+    /// As ToDateTime, for a date whose year is known and whose parts are valid; false otherwise,
+    /// leaving dt as it was.
+    /// </summary>
+    public bool TryGetDateTime(ref DateTime dt)
+    {
+        if (Year == null || !IsValid)
+            return false;
+        dt = ToDateTime();
+        return true;
+    }
+
     public string ToYYYYMMDDString() => ToBinary().ToString("D8", CultureInfo.InvariantCulture);
 
     /// <summary>

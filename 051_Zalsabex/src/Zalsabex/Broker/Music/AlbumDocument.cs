@@ -86,7 +86,7 @@ namespace Zalsabex.Broker.Music
 				Title = work.Title,
 				CatalogNumbers = [.. work.CatalogNumbers.Select(x => x.SystemName + x.Number)],
 				Composers = [.. work.Composers.Select(x => x.Name)],
-				LibraryWork = work,
+				LibraryWork = work as LibraryWork,
 				Popularity = work.Popularity.GetValueOrDefault(),
 			};
 		}
@@ -105,7 +105,7 @@ namespace Zalsabex.Broker.Music
 				PerformerId = performer.PerformerId.ToString(),
 				Name = performer.Name,
 				AlsoKnownAs = [.. names],
-				LibraryPerformer = performer,
+				LibraryPerformer = performer as LibraryPerformer,
 				PerformerPopularity = performer.PerformerPopularity.GetValueOrDefault(),
 				ComposerPopularity = performer.ComposerPopularity.GetValueOrDefault(),
 			};
@@ -134,7 +134,7 @@ namespace Zalsabex.Broker.Music
 			return new LibraryGenreDocument {
 				Id = genre.Name,
 				Name = genre.Name,
-				LibraryGenre = genre,
+				LibraryGenre = genre as LibraryGenre,
 			};
 		}
 	}
@@ -146,7 +146,7 @@ namespace Zalsabex.Broker.Music
 			return new LibraryLabelDocument {
 				Id = label.Name,
 				Name = label.Name,
-				Label = label
+				Label = label as LibraryLabel
 			};
 		}
 	}
@@ -158,7 +158,7 @@ namespace Zalsabex.Broker.Music
 			return new LibraryTagDocument {
 				Id = tag.TagId.ToString(),
 				Name = tag.Name,
-				Tag = tag
+				Tag = tag as LibraryTag
 			};
 		}
 	}

@@ -217,7 +217,7 @@ namespace Zalsabex.Broker.Music
                     }
                     // only tracks still blank — never overwrite what's already there
                     List<Track> blank = byalbum.Where(t => string.IsNullOrWhiteSpace(t.MediaTitle)).ToList();
-                    Log.WriteDebug($"{byalbum.Key}: {discs} discs, MD2 returned {album.Value.discs.Length} disc rows, {titles.Count} titled");
+                    Log.WriteDebug($"{byalbum.Key}: {discs} discs, MD2 returned {album.Value.discs.Count} disc rows, {titles.Count} titled");
                     Log.WriteDebug($"{byalbum.Key}: md2 discs=[{string.Join(",", titles.Keys.OrderBy(x => x))}] "
                         + $"untitled tracks={blank.Count} on discs=[{string.Join(",", blank.Select(t => t.MediaNumber?.ToString() ?? "null").Distinct())}]");
                     if (titles.Count == 0)

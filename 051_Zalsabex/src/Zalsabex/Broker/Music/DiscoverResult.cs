@@ -809,10 +809,11 @@ namespace Zalsabex.Broker.Music
         }
 
         /// <summary>
-        /// Rounds a year down to its decade. Example: 1987 gives 1980.
+        /// Rounds a year down to its decade. Example: 1987 gives 1980; an unknown year gives 0.
         /// </summary>
-        private int decade(int d)
+        private int decade(int? year)
         {
+            var d = year ?? 0;
             return d - (d % 10);
         }
 

@@ -29,30 +29,30 @@ public static class ExcelDump
 
         try
         {
-            if (sid.Type == (int)Sids.Type.RoviAlbum)
+            if (sid.Type == SooidType.RoviAlbum)
                 return "rovi:" + sid.StringData;
 
-            if (sid.Type == (int)Sids.Type.RoviGroup)
+            if (sid.Type == SooidType.RoviReleaseGroup)
                 return "rovi:" + sid.StringData;
 
-            if (sid.Type == (int)Sids.Type.RoviPerformance)
+            if (sid.Type == SooidType.RoviPerformance)
                 return "rovi:" + sid.StringData;
 
-            if (sid.Type == (int)Sids.Type.RoviWork)
+            if (sid.Type == SooidType.RoviWork)
                 return "rovi:" + sid.StringData;
 
-            if (sid.Type == (int) Sids.Type.MusicBrainzAlbum)
+            if (sid.Type == SooidType.MusicBrainzAlbum)
                 return "mb:" + sid.GuidData.ToString("N");
 
-            if (sid.Type == (int) Sids.Type.MusicBrainzTrack)
+            if (sid.Type == SooidType.MusicBrainzTrack)
                 return "mb:" + sid.GuidData.ToString("N");
 
             // This type reads StringData while the other MusicBrainz types read GuidData formatted
             // without dashes.
-            if (sid.Type == (int) Sids.Type.MusicBrainzWork)
+            if (sid.Type == SooidType.MusicBrainzWork)
                 return "mb:" + sid.StringData;
 
-            if (sid.Type == (int) Sids.Type.MusicBrainzArtistProper)
+            if (sid.Type == SooidType.MusicBrainzPerformer)
                 return "mb:" + sid.GuidData.ToString("N");
             
         }
@@ -143,7 +143,7 @@ public static class ExcelDump
 
         Task<Result<IList<AlbumLite>>>? album_prefetch = album_sids.Count == 0
             ? null
-            : metadata.GetAlbumLitesAsync(album_sids.Select(TinySooid.Get));
+            : metadata.GetAlbumLitesAsync(album_sids.Select(TinySooid.Get), metadata.StreamingContext, null);
 
         if (spec.DumpAll || spec.DumpAllTracks)
             spec.Tracks.Replace(library.Tracks);
@@ -165,7 +165,7 @@ public static class ExcelDump
 
         Task<Result<IList<TrackLite>>>? track_prefetch = track_sids.Count == 0
             ? null
-            : metadata.GetTrackLitesAsync(track_sids.Select(x => TinySooid.Get(x)));
+            : metadata.GetTrackLitesAsync(track_sids.Select(x => TinySooid.Get(x)), metadata.StreamingContext, null);
 
         // Works: try fast library resolution, but also collect work sids for async prefetch
         var work_source_sids = new List<long>();
@@ -352,28 +352,28 @@ public static class ExcelDump
         foreach (var iid in spec.Tracks.Where(x=>x is not null).Select(x => x.TrackId))
         {
             if (tracks_by_id.TryGetValue(iid, out var item))
-                tracks.Add(item);
+                tracks.Add((ISortableTrack)item);
         }
 
         var works = new List<ISortableWork>();
         foreach (var iid in spec.Works.Select(x => x.WorkId))
         {
             if (works_by_id.TryGetValue(iid, out var item))
-                works.Add(item);
+                works.Add((ISortableWork)item);
         }
 
         var albums = new List<ISortableAlbum>();
         foreach (var iid in spec.Albums.Select(x => x.AlbumId))
         {
             if (albums_by_id.TryGetValue(iid, out var item))
-                albums.Add(item);
+                albums.Add((ISortableAlbum)item);
         }
 
         var performers = new List<ISortablePerformer>();
         foreach (var iid in spec.Performers.Select(x => x.PerformerId))
         {
             if (performers_by_id.TryGetValue(iid, out var item))
-                performers.Add(item);
+                performers.Add((ISortablePerformer)item);
         }
 
         // When order is kept, rows follow the spec order, including any duplicates it holds.
@@ -382,7 +382,7 @@ public static class ExcelDump
             var track_comparer = ComparerFactory.CreateTrackComparer(env, (TrackOrdering.TrackTitle), OrderingDirection.Ascending);
             tracks.Sort(track_comparer);
 
-            var works_comparer = ComparerFactory.CreateWorkComparer(env, WorkOrdering.Composer, OrderingDirection.Ascending);
+            var works_comparer = ComparerFactory.CreateWorkComparer(env, WorkOrdering.Composer, OrderingDirection.Ascending, null);
             works.Sort(works_comparer);
 
             var album_comparer = ComparerFactory.CreateAlbumComparer(env, AlbumOrdering.MainPerformerName, OrderingDirection.Ascending);
@@ -403,8 +403,8 @@ public static class ExcelDump
             albums.Count, tracks.Count, works.Count, performers.Count, timer.ElapsedMilliseconds);
         timer.Restart();
 
-        // Event tracking is turned off since the workbook is only written once and saved.
-        var doc = new XLWorkbook(XLEventTracking.Disabled);
+        // The workbook is only written once and saved; this ClosedXML keeps no event tracking.
+        var doc = new XLWorkbook();
 
         {
             if (albums.Count > 0)
@@ -466,7 +466,7 @@ public static class ExcelDump
                         sheet.Cell(row, col++).SetValue(la.SourceIds.Count == 0 ? "" : _FormatId(la.SourceIds[0]));
                         sheet.Cell(row, col++).SetValue(la.IsDuplicate ? "yes" : "no");
                         sheet.Cell(row, col++).SetValue(la.IsHidden ? "yes" : "no");
-                        sheet.Cell(row, col++).SetValue(string.Join(", ", la.Tracks.Select(x => x.Format).Distinct().Select(x => x.ToDisplayString())));
+                        sheet.Cell(row, col++).SetValue(string.Join(", ", la.Tracks.Select(x => x.Format).Distinct().Select(x => TinyFileFormat.ToDisplayString(x))));
                         sheet.Cell(row, col++).SetValue(string.Join(", ", la.Tags.Select(x => x.Name)));
 
                         row += 1;

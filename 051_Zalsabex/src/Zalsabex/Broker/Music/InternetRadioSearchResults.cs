@@ -131,7 +131,7 @@ namespace Zalsabex.Broker.Music
             _meta_tracks.Clear ();
 
             // Starting the Library search first as we will need it later to instanciate a library LibraryTrack from a remote track
-            var librarysearchtask = _library.Index.SearchIndex.SearchLibrary2(_params.Terms, _params.MaxCount, SearchTrace.Start());
+            var librarysearchtask = _library.Index.SearchIndex.SearchLibrary2(_params.Terms, _params.MaxCount, SearchTrace.Start(), System.Threading.CancellationToken.None);
 
             Task<Result<IList<MetadataSearchResult<TrackLite>>>> streamingsearchtask = null;
 

@@ -120,7 +120,7 @@ namespace Zalsabex.Broker.Music
 
     public HashSet<FolderItem> Items => _items;
 
-    public Folder Parent => _parent;
+    public LibraryFolder Parent => _parent;
 
     public override void OnAlive(LibraryMutationEnv env)
     {

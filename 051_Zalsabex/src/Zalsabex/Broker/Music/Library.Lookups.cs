@@ -75,6 +75,19 @@ namespace Zalsabex.Broker.Music
             return trackids.Select(x => GetTrackById(x, true));
         }
 
+        // the ids among these that name a track of the library.
+        public IEnumerable<long> GetTrackIds(IEnumerable<long> ids)
+        {
+            return ids.Where(x => GetTrackById(x, true) != null).ToList();
+        }
+
+        // the performers whose name folds to the same filter key as this one.
+        public IList<PerformerLite> GetPerformerByKeyNameRequest(string keyname)
+        {
+            var key = KeyNameHelper.DefaultFilterKey(keyname, literal: true);
+            return Performers.Where(x => x.FilterKey == key).ToList<PerformerLite>();
+        }
+
         // the path the track's file is shown under, as stored when it was imported.
         public string GetDisplayPath(LibraryTrack track)
         {
@@ -137,13 +150,13 @@ namespace Zalsabex.Broker.Music
         // a file once skipped and now extracted is no longer skipped.
         internal void NotifyExtractedFile(MusicStorageBackend backend, MediaFile file)
         {
-            NotifySkippedFileDeleted(backend, file);
+            NotifySkippedFileDeleted(backend, file.Key);
         }
 
         // true when the file was a skipped one (and is now gone from the list).
-        internal bool NotifySkippedFileDeleted(MusicStorageBackend backend, MediaFile file)
+        internal bool NotifySkippedFileDeleted(MusicStorageBackend backend, Sooid filekey)
         {
-            var key = new SkippedFileKey(backend, file.Key);
+            var key = new SkippedFileKey(backend, filekey);
             if (!_skippedfiles.TryGetValue(key, out var old))
                 return false;
             old.Detach(_env);

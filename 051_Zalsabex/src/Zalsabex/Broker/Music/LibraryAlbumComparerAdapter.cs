@@ -27,7 +27,7 @@ namespace Zalsabex.Broker.Music
         {
             private readonly IComparer<ISortableTrack> _comp;
             public TrackLiteComparerAdapter(IComparer<ISortableTrack> comp) { _comp = comp; }
-            public int Compare(Zalsabex.Broker.Api.TrackLite x, Zalsabex.Broker.Api.TrackLite y) => _comp.Compare(x, y);
+            public int Compare(Zalsabex.Broker.Api.TrackLite x, Zalsabex.Broker.Api.TrackLite y) => _comp.Compare((ISortableTrack)x, (ISortableTrack)y);
             public override bool Equals(object o)
             {
                 var a = o as TrackLiteComparerAdapter;
@@ -45,7 +45,7 @@ namespace Zalsabex.Broker.Music
             /// Sorts playlist entries by their track alone, so two entries holding the same track
             /// compare as equal whatever else differs between them.
             /// </summary>
-            public int Compare(PlaylistItem x, PlaylistItem y) => _comp.Compare(x.Track, y.Track);
+            public int Compare(PlaylistItem x, PlaylistItem y) => _comp.Compare((ISortableTrack)x.Track, (ISortableTrack)y.Track);
             public override bool Equals(object o)
             {
                 var a = o as PlaylistItemComparerAdapter;

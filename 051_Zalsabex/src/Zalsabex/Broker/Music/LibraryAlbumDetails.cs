@@ -12,6 +12,8 @@ using Zalsabex.Broker.Metadata;
 using A = Zalsabex.Broker.Api.AlbumLite;
 
 using AuxFileImageType = Eldelin.Broker.Music.AuxFileImageType;
+using AlbumRelationshipType = Eldelin.Msg.Metadata.AlbumRelationshipType;
+using SmartComparer = Zendazo.Lib.SmartComparer;
 using static Zalsabex.Broker.Transport.Extensions;
 
 namespace Zalsabex.Broker.Music

@@ -92,7 +92,7 @@ public struct LibraryAlbumFormat: Zalsabex.Broker.Api.AlbumFormat
 	/// <summary>
 	/// Unknown layout maps to null so the summary omits it.
 	/// </summary>
-	public string? ChannelLayout => _channellayout == Zalsabex.Audio.StreamChannelLayout.Unknown ? null : _channellayout.ToDisplayString();
+	public string? ChannelLayout => _channellayout == Zalsabex.Audio.StreamChannelLayout.Unknown ? null : Zalsabex.Audio.StreamChannelLayoutUtils.ToDisplayString(_channellayout);
 
 	public string? FormatString => Zalsabex.Broker.Api.AlbumFormatText.Compact(
 		IsMixed,

@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using Zalsabex.Broker.Api;
 using RRD1354 = Zalsabex.BitsManagement.Bits;
 using Zalsabex.Audio;
+using AlbumRelationshipType = Eldelin.Msg.Metadata.AlbumRelationshipType;
 
 namespace Zalsabex.Broker.Music {
    /// <summary>

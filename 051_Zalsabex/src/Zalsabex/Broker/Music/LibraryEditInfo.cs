@@ -1174,7 +1174,7 @@ namespace Zalsabex.Broker.Music {
 
         private static List<PerformerLite> GetPerformerLiteList(Library library, IEnumerable<long> ids) {
             // Performer ids that do not resolve are dropped.
-            return ids.Select(x => library.GetPerformerById(x)).Where(x => x != null).ToList();
+            return ids.Select(x => library.GetPerformerById(x)).Where(x => x != null).ToList<PerformerLite>();
         }
 
         /// <summary>

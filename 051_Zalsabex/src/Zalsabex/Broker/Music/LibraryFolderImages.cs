@@ -7,6 +7,9 @@ using Zalsabex; // RetryBudget, CallingThreadWatchdog, MetadataBatchGate
 using Zalsabex.Storage; // StorageManagerStorageBackendDelegate
 
 using AuxFileImageType = Eldelin.Broker.Music.AuxFileImageType;
+using AuxFileType = MusicDb.AuxFileType;
+using LocalAlbum = MusicDb.LocalAlbum;
+using LocalAuxFile = MusicDb.LocalAuxFile;
 
 namespace Zalsabex.Broker.Music {
     /// <summary>

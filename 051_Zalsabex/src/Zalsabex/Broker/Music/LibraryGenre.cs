@@ -8,9 +8,10 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Eldelin.Broker;
 using Eldelin.Broker.Music;
-using Image = Zalsabex.Broker.Api.Image;
 
 namespace Zalsabex.Broker.Music;
+
+using Image = Zalsabex.Broker.Api.Image;
 
 #pragma clang diagnostic push
 #pragma ide diagnostic ignored "OCUnusedGlobalDeclarationInspection"

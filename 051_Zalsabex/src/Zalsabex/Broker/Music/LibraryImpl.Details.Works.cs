@@ -447,7 +447,7 @@ namespace Zalsabex.Broker.Music
                             if( _streaming_pending_work.Count == 1 )
                             {
                                 _library.State.Metadata.GetWork( WorkId,
-                                    GetWorkMode.Context,
+                                    GetWorkMode.Basic,
                                     _library.State.Metadata.StreamingContext,
                                     (Result<Broker_Work> result) =>
                                     {

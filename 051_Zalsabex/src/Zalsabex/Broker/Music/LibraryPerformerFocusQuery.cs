@@ -9,6 +9,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Eldelin.Broker;
 using Eldelin.Broker.Music;
+using PerformerRelationshipType = Eldelin.Msg.Metadata.PerformerRelationshipType;
 
 namespace Zalsabex.Broker.Music
   {

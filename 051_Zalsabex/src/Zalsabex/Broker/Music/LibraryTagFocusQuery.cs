@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Messaging;
 using Zalsabex.Broker.Api;
 using Eldelin.Broker;
+using Zalsabex.Broker.Music.QueryExtensions;
 
 namespace Zalsabex.Broker.Music
 {
@@ -133,13 +134,13 @@ namespace Zalsabex.Broker.Music
 
          /// <summary>
          /// Returns 1 when the requested direction matches the ordering's natural direction, and -1
-         /// to reverse it. Unspecified uses the natural direction, which is descending for dates
+         /// to reverse it. Default uses the natural direction, which is descending for dates
          /// and ascending for names.
          /// </summary>
          private int _Flip(OrderingDirection defdir)
          {
             var dir = _ordering.Direction;
-            if (dir == OrderingDirection.Unspecified) dir = defdir;
+            if (dir == OrderingDirection.Default) dir = defdir;
             if (dir != defdir) return -1;
             return 1;
          }
@@ -148,8 +149,8 @@ namespace Zalsabex.Broker.Music
          {
             switch (_ordering.Ordering)
             {
-               case TagOrdering.DateAdded:    return _Flip(OrderingDirection.Descending) * _CompareCreatedTime(x.LibraryTag, y.LibraryTag);
-               case TagOrdering.DateModified: return _Flip(OrderingDirection.Descending) * _CompareModifiedTime(x.LibraryTag, y.LibraryTag);
+               case TagOrdering.CreatedTime:  return _Flip(OrderingDirection.Descending) * _CompareCreatedTime(x.LibraryTag, y.LibraryTag);
+               case TagOrdering.ModifiedTime: return _Flip(OrderingDirection.Descending) * _CompareModifiedTime(x.LibraryTag, y.LibraryTag);
                // Any ordering other than the two date orderings sorts by name.
                default:                       return _Flip(OrderingDirection.Ascending)  * _CompareName(x.LibraryTag, y.LibraryTag);
             }
@@ -186,8 +187,8 @@ namespace Zalsabex.Broker.Music
          {
             Version         = 1,
             UiLanguage      = criteria.UiLanguage,
-            Ordering        = criteria.Ordering.Ordering.ToQueryEnum(),
-            Direction       = criteria.Ordering.Direction.ToQueryEnum(),
+            Ordering        = ((int)criteria.Ordering.Ordering).ToQueryEnum(),
+            Direction       = ((int)criteria.Ordering.Direction).ToQueryEnum(),
             TextFilter      = criteria.TextFilter,
             RequireProfiles = criteria.RequireProfiles,
             IncludeTagsWithNoProfile = criteria.IncludeTagsWithNoProfile,
@@ -221,8 +222,8 @@ namespace Zalsabex.Broker.Music
          {
             Version         = 1,
             UiLanguage      = criteria.UiLanguage,
-            Ordering        = criteria.Ordering.Ordering.ToQueryEnum(),
-            Direction       = criteria.Ordering.Direction.ToQueryEnum(),
+            Ordering        = ((int)criteria.Ordering.Ordering).ToQueryEnum(),
+            Direction       = ((int)criteria.Ordering.Direction).ToQueryEnum(),
             TextFilter      = criteria.TextFilter,
          });
       }

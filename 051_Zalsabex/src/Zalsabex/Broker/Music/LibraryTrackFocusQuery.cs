@@ -145,7 +145,7 @@ namespace Zalsabex.Broker.Music
         /// </summary>
         public int? EstimatedMaximumCount
         {
-            get { return _library.LibraryApi.TrackCount; }
+            get { return ((Zalsabex.Broker.Api.Library)_library.LibraryApi).TrackCount; }
         }
         
         public void NotifyEndUpdates()

@@ -1015,7 +1015,7 @@ internal class LibraryTrackMatcher
         // list.
         if (_criteria.RequireFileFormats.Count > 0 && _Contains(_criteria.RequireFileFormats, track.ApiFileFormat) == false)
         {
-            if (!track.ContentSource.IsServiceMedia() || !_criteria.RequireFileFormats.Contains(Eldelin.Broker.Api.Utils.StreamingSourceToFileFormat(track.ContentSource)))
+            if (!track.ContentSource.IsServiceMedia() || !_criteria.RequireFileFormats.Contains(Zalsabex.Broker.Api.Utils.StreamingSourceToFileFormat(track.ContentSource)))
             {
                 return false;
             }
@@ -1025,7 +1025,7 @@ internal class LibraryTrackMatcher
         // mapped from its streaming source.
         if (_criteria.ExcludeFileFormats.Count > 0)
         {
-            if (_Contains(_criteria.ExcludeFileFormats, track.ApiFileFormat) || (track.ContentSource.IsServiceMedia() && _criteria.ExcludeFileFormats.Contains(Eldelin.Broker.Api.Utils.StreamingSourceToFileFormat(track.ContentSource))))
+            if (_Contains(_criteria.ExcludeFileFormats, track.ApiFileFormat) || (track.ContentSource.IsServiceMedia() && _criteria.ExcludeFileFormats.Contains(Zalsabex.Broker.Api.Utils.StreamingSourceToFileFormat(track.ContentSource))))
             {
                 return false;
             }

@@ -567,7 +567,7 @@ namespace Zalsabex.Broker.Music {
 		/// Replaces each "[[link|text]]" with only its text. Afterwards it unescapes "\[" and "\]"
 		/// in the whole string, including places outside links. Null gives null.
 		/// </summary>
-		public static string StripLinks(string text) {
+		public static string StripLinks(this string text) {
 			var TextRE = "\\[\\[[^|]+\\|(?'text'[^\\[\\]]+|[\\w\\\\\\[\\\\\\]]+)\\]\\]";
 
 			string GetName(Match m) => $"{m.Groups["text"]}";
@@ -1455,7 +1455,7 @@ namespace Zalsabex.Broker.Music {
 		/// In linkified mode, each link id is rewritten to its compact numeric form. The Map is
 		/// always left empty.
 		/// </summary>
-		public static LocalizedTextLookup ConvertLocalizedTextToApi(IList<Eldelin.Msg.Metadata.LocalizedText> localizedText, string type, bool linkifiedText = false) {
+		public static LocalizedTextLookup ConvertLocalizedTextToApi(this IList<Eldelin.Msg.Metadata.LocalizedText> localizedText, string type, bool linkifiedText = false) {
 			if (localizedText == null)
 				return null;
 
@@ -1474,7 +1474,7 @@ namespace Zalsabex.Broker.Music {
 			return rv;
 		}
 
-		public static LocalizedTextLookup ConvertLocalizedTextToApi(IList<Zalsabex.ServiceProxies.MetadataService2.LocalizedText> localizedText, string type, bool linkifiedText = false) {
+		public static LocalizedTextLookup ConvertLocalizedTextToApi(this IList<Zalsabex.ServiceProxies.MetadataService2.LocalizedText> localizedText, string type, bool linkifiedText = false) {
 			if (localizedText == null)
 				return null;
 

@@ -23,7 +23,7 @@ namespace Zalsabex.Broker.Music {
                 options.SettleInterval = hourly.Value;
             }
 
-            var store = new RegistryYearInSoundStore(logger: log);
+            var store = new RegistryYearInSoundStore(null, log);
             // Legacy state is removed before the scheduler starts, so the first due-time read
             // never sees it.
             YearInSoundLegacyState.Remove(store, state.Database.DataDirectory, log);

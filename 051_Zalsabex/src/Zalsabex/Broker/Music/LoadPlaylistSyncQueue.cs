@@ -22,7 +22,7 @@ namespace Zalsabex.Broker.Music
         /// </summary>
         public IList<Sooid> ServiceState = new List<Sooid>();
 
-        public LoadPlaylistSyncQueue(PlaylistSyncQueue syncqueue)
+        public LoadPlaylistSyncQueue(MusicDb.PlaylistSyncQueue syncqueue)
         {
             foreach (var item in syncqueue.Items)
             {

@@ -53,7 +53,7 @@ namespace Zalsabex.Broker.Music
         {
             // Op must parse as a LoadPlaylistSyncQueueOp, and its value must fit in one byte when
             // written.
-            Op =  Utils.Parse<LoadPlaylistSyncQueueOp>(item.Op);
+            Op =  Base.Utils.Parse<LoadPlaylistSyncQueueOp>(item.Op);
             InsertIndex = item.InsertIndex;
 
             foreach (var p in item.InsertItems)

@@ -42,8 +42,8 @@ namespace Zalsabex.Broker.Music {
                 // Service playlists are left alone, so they report Success with an empty list.
                 if (!_playlist.Type.IsServicePlaylist())
                 {
-                    Api.Playlist playlist = (Api.Playlist) _playlist;
-                    List<Api.PlaylistItem> originalItems = playlist.Items.ToList();
+                    var playlist = (Playlist) _playlist;
+                    List<Api.PlaylistItem> originalItems = playlist.Items.ToList<Api.PlaylistItem>();
                     int improveCount = 0;
 
                     if (!await stats.ForEachChunkAsync(originalItems.Count, i =>
@@ -59,7 +59,7 @@ namespace Zalsabex.Broker.Music {
                                 if (matched.IsPlayable && matched.LibraryTrackId is not null &&
                                     matched.LibraryTrackId != (orig_item.Track.LibraryTrackId ?? 0))
                                 {
-                                    improved_item = new Api.PlaylistItem(_library.Env, matched);
+                                    improved_item = new PlaylistItem(_library.Env, matched);
                                     ++improveCount;
                                 }
                             }

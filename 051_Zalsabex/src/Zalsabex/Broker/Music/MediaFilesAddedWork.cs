@@ -372,7 +372,7 @@ namespace Zalsabex.Broker.Music
 
                                 // Removed aux files are included in the lookup so a revived one
                                 // that is still referenced is not reported again.
-                                var item = _backend.Library.GetAuxFileById(auxid, includeremoved: true);
+                                var item = _backend.Library.GetAuxFileById(auxid);
                                 if (item == null || item.RefCount == 0)
                                 {
                                     imported_aux_files.Add(auxid);

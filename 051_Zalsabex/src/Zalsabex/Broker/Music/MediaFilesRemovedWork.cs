@@ -143,7 +143,7 @@ namespace Zalsabex.Broker.Music
                                         aux = (MusicDb.LocalAuxFile)aux.Clone();
                                         aux.IsDeleted = true;
 
-                                        var libraryaux = _backend.Library.GetAuxFileById(auxdata.AuxFileId, includeremoved:true);
+                                        var libraryaux = _backend.Library.GetAuxFileById(auxdata.AuxFileId);
                                         if(libraryaux != null)
                                             Debug.WriteDebug("[music/storage]     " + libraryaux);
 

@@ -759,19 +759,19 @@ namespace Zalsabex.Broker.Music
                                                 {
                                                     return true;
                                                 }
-                                                if (t.Album.GetAllSortKeys().Any(sk => IsFuzzyMatch(sk, seg)))
+                                                if (((ISortableAlbum)t.Album).GetAllSortKeys().Any(sk => IsFuzzyMatch(sk, seg)))
                                                 {
                                                     return true;
                                                 }
-                                                if (t.Album.GetAllPerformedBySortKeys().Any(sk => IsFuzzyMatch(sk, seg)))
+                                                if (((ISortableAlbum)t.Album).GetAllPerformedBySortKeys().Any(sk => IsFuzzyMatch(sk, seg)))
                                                 {
                                                     return true;
                                                 }
-                                                if (t.Album.MainPerformers.Any(mp => mp.GetAllSortKeys().Any(sk => IsFuzzyMatch(sk, seg)) || mp.GetAlsoKnownAsSortKeys().Any(aka => IsFuzzyMatch(aka, seg))))
+                                                if (t.Album.MainPerformers.Any(mp => ((ISortablePerformer)mp).GetAllSortKeys().Any(sk => IsFuzzyMatch(sk, seg)) || mp.GetAlsoKnownAsSortKeys().Any(aka => IsFuzzyMatch(aka, seg))))
                                                 {
                                                     return true;
                                                 }
-                                                if (t.Credits.Where(x => x.Type == CreditType.Composer || x.Type == CreditType.Conductor || x.Type == CreditType.Ensemble).Select(x => x.Performer).Any(mp => mp.GetAllSortKeys().Any(sk => IsFuzzyMatch(sk, seg)) || mp.GetAlsoKnownAsSortKeys().Any(aka => IsFuzzyMatch(aka, seg))))
+                                                if (t.Credits.Where(x => x.Type == CreditType.Composer || x.Type == CreditType.Conductor || x.Type == CreditType.Ensemble).Select(x => x.Performer).Any(mp => ((ISortablePerformer)mp).GetAllSortKeys().Any(sk => IsFuzzyMatch(sk, seg)) || mp.GetAlsoKnownAsSortKeys().Any(aka => IsFuzzyMatch(aka, seg))))
                                                 {
                                                     return true;
                                                 }

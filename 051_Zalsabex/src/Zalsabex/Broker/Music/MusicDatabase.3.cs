@@ -135,8 +135,13 @@ namespace Zalsabex.Broker.Music
         {
             // This is an unordered scan over the whole file key prefix, and only values are
             // decoded, never keys.
+            // The key holds the backend guid and then the file key, after the type byte.
             foreach (var pair in _LoadPrefixedByUnordered(KEY(FILEKEY_DATA)))
-                yield return DecodeBinaryMessage<FileKeyData>(pair.Value);
+            {
+                var index = 1;
+                var storagebackendid = BinaryHelper.ReadGuid(pair.Key, ref index);
+                yield return new FileKeyData(pair.Value, storagebackendid, BinaryHelper.ReadSooid(pair.Key, ref index));
+            }
         }
 
         /// <summary>
@@ -152,7 +157,9 @@ namespace Zalsabex.Broker.Music
 
             while (pair.MoveNext(out var kvp))
             {
-                yield return DecodeBinaryMessage<FileKeyData>(kvp.Value);
+                var index = 1;
+                BinaryHelper.ReadGuid(kvp.Key, ref index);
+                yield return new FileKeyData(kvp.Value, storagebackendid, BinaryHelper.ReadSooid(kvp.Key, ref index));
             }
         }
 

@@ -479,11 +479,11 @@ public partial class MusicDatabase : IDisposable
 
     public IMessage DecodeBinaryMessage(byte[] s) => this.PELRAVIADecodeWrap(() => global::Messaging.PELRAVIAMessageHelper.DecodeBinaryMessage(s));
 
-    public T DecodeBinaryMessage<T>(byte[] s) => this.PELRAVIADecodeWrap(() => global::Messaging.PELRAVIAMessageHelper.DecodeBinaryMessage<T>(s));
+    public T DecodeBinaryMessage<T>(byte[] s) where T : global::Messaging.IMessage => this.PELRAVIADecodeWrap(() => global::Messaging.PELRAVIAMessageHelper.DecodeBinaryMessage<T>(s));
 
     public IMessage DecodeBinaryMessage(ByteBuffer s) => this.PELRAVIADecodeWrap(() => global::Messaging.PELRAVIAMessageHelper.DecodeBinaryMessage(s));
 
-    public T DecodeBinaryMessage<T>(ByteBuffer s) => this.PELRAVIADecodeWrap(() => global::Messaging.PELRAVIAMessageHelper.DecodeBinaryMessage<T>(s));
+    public T DecodeBinaryMessage<T>(ByteBuffer s) where T : global::Messaging.IMessage => this.PELRAVIADecodeWrap(() => global::Messaging.PELRAVIAMessageHelper.DecodeBinaryMessage<T>(s));
 #endregion
 
 #region Migration Methods
@@ -547,6 +547,63 @@ public partial class MusicDatabase : IDisposable
         }
     }
 #endregion
+
+    /// <summary>
+    /// Run one step of the ladder and keep what it counted. A column fill skips its own fill when
+    /// an earlier step of this boot already wrote the columns of its record type: the promotion
+    /// move, or the fill before it. The rows step stamps here, once its rows are filled and read
+    /// back; the rows and tags steps report their counts.
+    /// </summary>
+    private void _RunStep(LadderStep step)
+    {
+        // The local track fills before this one that ran in this boot.
+        bool wroteLocalTracks = _promotedThisBoot
+            || ScalarStep is { FillSkipped: false } || LocalMetadataStep is { FillSkipped: false }
+            || LocalTrackListsStep is { FillSkipped: false };
+        switch (step)
+        {
+            case LadderStep.Promotion:
+                _PromoteRecords();
+                break;
+            case LadderStep.Rows:
+            {
+                var counts = _FillRowsFromBlobs();
+                _StampMigrationVersion();
+                ReportEvent(RowsMigrationEventType, RowsMigrationProperties(_step!.Value.From, _step.Value.To, counts, null));
+                break;
+            }
+            case LadderStep.Indexes:
+                IndexStep = _FillLocalTrackColumnsAndDropKvIndexes();
+                break;
+            case LadderStep.Scalars:
+                ScalarStep = _FillLocalTrackScalars(_promotedThisBoot);
+                break;
+            case LadderStep.Tags:
+            {
+                var counts = _MoveTagsToTables();
+                ReportEvent(TagsMigrationEventType, TagsMigrationProperties(_step!.Value.From, _step.Value.To, counts));
+                break;
+            }
+            case LadderStep.LocalMetadata:
+                LocalMetadataStep = _FillLocalTrackMetadata(wroteLocalTracks);
+                break;
+            case LadderStep.LocalTrackLists:
+                LocalTrackListsStep = _FillLocalTrackLists(wroteLocalTracks);
+                break;
+            case LadderStep.WaveformLyrics:
+                WaveformLyricsStep = _FillLocalTrackWaveformLyrics(wroteLocalTracks);
+                break;
+            case LadderStep.MetadataTrack:
+                MetadataTrackStep = _FillMetadataTrack();
+                break;
+            case LadderStep.LocalizedTitle:
+                LocalizedTitleStep = _FillLocalizedTitle(MetadataTrackStep is { FillSkipped: false });
+                break;
+            case LadderStep.BlobStrip:
+                _StripLocalTrackBlobs();
+                break;
+        }
+    }
 
     #region migration versions 9 through 13
     /// <summary>

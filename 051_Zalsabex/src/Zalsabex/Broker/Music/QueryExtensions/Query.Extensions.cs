@@ -39,7 +39,7 @@ namespace Zalsabex.Broker.Music.QueryExtensions
 			return albums
 				.Select(x => library.GetAlbumByPersistentId(PersistentAlbumId.FromBinary(x)))
 				.Where(x => x != null)
-				.ToList();
+				.ToList<AlbumLite>();
 		}
 		/// <summary>
 		/// Sets requires_missing_items when any stored id fails to resolve. It only ever sets the
@@ -50,7 +50,7 @@ namespace Zalsabex.Broker.Music.QueryExtensions
 			var result = albums
 				.Select(x => library.GetAlbumByPersistentId(PersistentAlbumId.FromBinary(x)))
 				.Where(x => x != null)
-				.ToList();
+				.ToList<AlbumLite>();
 
 			if (result.Count != albums.Count)
 				requires_missing_items = true;
@@ -73,14 +73,14 @@ namespace Zalsabex.Broker.Music.QueryExtensions
 			return tracks
 				.Select(x => library.GetTrackByPersistentId(PersistentTrackId.FromBinary(x)))
 				.Where(x => x != null)
-				.ToList();
+				.ToList<TrackLite>();
 		}
 		public static IList<TrackLite> FromQueryTrackList(this IList<byte[]> tracks, Library library, ref bool requires_missing_items)
 		{
 			var result = tracks
 				.Select(x => library.GetTrackByPersistentId(PersistentTrackId.FromBinary(x)))
 				.Where(x => x != null)
-				.ToList();
+				.ToList<TrackLite>();
 
 			if (result.Count != tracks.Count)
 				requires_missing_items = true;
@@ -108,7 +108,7 @@ namespace Zalsabex.Broker.Music.QueryExtensions
 				.Concat(library.GetTags(old_tags))
 				.Distinct()
 				.Where(x => x != null)
-				.ToList();
+				.ToList<TagLite>();
 
 			if (result.Count != tags.Count)
 				requires_missing_items = true;
@@ -130,14 +130,14 @@ namespace Zalsabex.Broker.Music.QueryExtensions
 			return performers
 				.Select(x => library.GetPerformerByPersistentId(PersistentPerformerId.FromBinary(x)))
 				.Where(x => x != null)
-				.ToList();
+				.ToList<PerformerLite>();
 		}
 		public static IList<PerformerLite> FromQueryPerformerList(this IList<byte[]> performers, Library library, ref bool requires_missing_items)
 		{
 			var result = performers
 				.Select(x => library.GetPerformerByPersistentId(PersistentPerformerId.FromBinary(x)))
 				.Where(x => x != null)
-				.ToList();
+				.ToList<PerformerLite>();
 
 			if (result.Count != performers.Count)
 				requires_missing_items = true;

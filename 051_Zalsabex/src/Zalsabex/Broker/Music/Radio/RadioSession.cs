@@ -1015,7 +1015,7 @@ namespace Zalsabex.Broker.Music.Radio {
             var badtags = new HashSet<LibraryTag>();
             var p = new TagAccumulateSwimParameters
             {
-                Profile = _library.State.Accounts.GetProfile(_profileid),
+                Profile = (Profile)_library.State.Accounts.GetProfile(_profileid),
                 AllowDupes = false,
                 AllowBanned = false,
             };

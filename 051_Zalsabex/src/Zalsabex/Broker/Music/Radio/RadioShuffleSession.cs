@@ -309,7 +309,7 @@ public class RadioShuffleSession : SharedObject<RadioShuffleSession,MediaThread>
         // Duplicates are disallowed when gathering tracks from a tag. The bounce-tag set is filled
         // by the call but not used afterwards.
         TagAccumulateSwimParameters p = new TagAccumulateSwimParameters{
-            Profile = _library.State.Accounts.GetProfile(_profileid),
+            Profile = (Profile)_library.State.Accounts.GetProfile(_profileid),
             AllowDupes = false,
             AllowBanned = allowbanned,
         };
