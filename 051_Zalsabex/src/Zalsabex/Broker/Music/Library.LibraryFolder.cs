@@ -122,6 +122,13 @@ namespace Zalsabex.Broker.Music
 
     public LibraryFolder Parent => _parent;
 
+    // the folders above this one, nearest first; with include_self the folder itself leads.
+    public IEnumerable<LibraryFolder> GetAncestors(bool include_self)
+    {
+      for (var folder = include_self ? this : _parent; folder != null; folder = folder._parent)
+        yield return folder;
+    }
+
     public override void OnAlive(LibraryMutationEnv env)
     {
       if (_parent != null)

@@ -1314,6 +1314,14 @@ namespace Zalsabex.Broker.Music {
 			return Sooid.Empty;
 		}
 
+		/// <summary>
+		/// A track's quality key (TrackQuality.Parse), for library and metadata tracks alike: both
+		/// sort as ISortableTrack.
+		/// </summary>
+		public static ulong GetQuality(this TrackLite track, bool ignoreContentSource = false, bool verbose = false) {
+			return ((ISortableTrack)track).GetQuality(ignoreContentSource, verbose);
+		}
+
 		 public static bool IsLossless(this FileFormat? fileformat) {
 			 if (fileformat != null) {
 				switch (fileformat) {

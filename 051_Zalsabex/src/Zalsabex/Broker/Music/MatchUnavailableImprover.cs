@@ -162,7 +162,7 @@ namespace Zalsabex.Broker.Music
                         {
                             Log.WriteDebug(
                                 "\nGroup [playlist item id = " + e.Key.ToString() + "]\n   "
-                                + e.Candidates.Select(x => $"[trackid={x.Candidate?.TrackId}] [title={x.Candidate?.Title}] [contentsource={x.Candidate?.ContentSource}] [format={x.Candidate?.Format}] [quality={x.Candidate?.GetQuality(keep_bnd: false, keep_multipath: false)}] [playable quality={GetPlayableQuality(x.Candidate)}]").Join("\n   ")
+                                + e.Candidates.Select(x => $"[trackid={x.Candidate?.TrackId}] [title={x.Candidate?.Title}] [contentsource={x.Candidate?.ContentSource}] [format={x.Candidate?.Format}] [quality={x.Candidate?.GetQuality()}] [playable quality={GetPlayableQuality(x.Candidate)}]").Join("\n   ")
                                 + "\nBest Candidate: " + best.Candidate?.TrackId);
                         }
                         // Keys are unique per group, so Add cannot throw on a duplicate playlist
