@@ -17,6 +17,8 @@ using Zalsabex.Metadata;
 using Zalsabex.Audio;
 
 using DirtyFlag = Eldelin.Broker.Music.DirtyFlag;
+using GenreAssociationType = Eldelin.Broker.Music.GenreAssociationType;
+using LocalizationPicker = Zalsabex.Broker.Api.LocalizationPicker;
 
 namespace Zalsabex.Broker.Music
 {
@@ -584,7 +586,7 @@ if(_name != name)
 #line 4433
 _name = env.Library.Dedupe(name);
 _sortkey = env.Library.Dedupe(KeyNameHelper.DefaultSortKey(_name, false));
-_filterkey = env.Library.Dedupe(KeyNameHelper.DefaultFilterKey(_name, isPerformerLite: true));
+_filterkey = env.Library.Dedupe(KeyNameHelper.DefaultFilterKey(_name, literal: true));
 
 }
 
@@ -2190,7 +2192,7 @@ break;
 }
   
 #line 5398
-case CreditType.PerformedBy:
+case CreditType.Performer:
 {
   
 #line 5400
@@ -2200,7 +2202,7 @@ break;
 }
   
 #line 5403
-case CreditType.Soloists:
+case CreditType.MainPerformer:
 {
   
 #line 5405
@@ -2321,7 +2323,7 @@ break;
 }
   
 #line 5471
-case CreditType.PerformedBy:
+case CreditType.Performer:
 {
   
 #line 5473
@@ -2331,7 +2333,7 @@ break;
 }
   
 #line 5476
-case CreditType.Soloists:
+case CreditType.MainPerformer:
 {
   
 #line 5478
@@ -3792,6 +3794,19 @@ return _profilelistenlaterdata.Any((x) => x.ProfileId == profileid && x.IsPendin
 
 }
 
+// The profile's own mark on the performer: favorite or banned first, then listen-later, else
+// Cleared.
+internal ProfileMediaState ProfileState(Sooid profileid)
+{
+if (GetIsFavorite(profileid.GuidData))
+return ProfileMediaState.Favorite;
+if (GetIsBanned(profileid.GuidData))
+return ProfileMediaState.Banned;
+if (GetIsListenLater(profileid.GuidData))
+return ProfileMediaState.ListenLater;
+return ProfileMediaState.Cleared;
+}
+
 
 
 
@@ -5074,7 +5089,7 @@ else
 {
   
 #line 6950
-_filterkey = KeyNameHelper.DefaultFilterKey(text, isPerformerLite: true);
+_filterkey = KeyNameHelper.DefaultFilterKey(text, literal: true);
 
 }
 

@@ -135,8 +135,13 @@ namespace Zalsabex.Broker.Music
         {
             // This is an unordered scan over the whole file key prefix, and only values are
             // decoded, never keys.
+            // The key holds the backend guid and then the file key, after the type byte.
             foreach (var pair in _LoadPrefixedByUnordered(KEY(FILEKEY_DATA)))
-                yield return DecodeBinaryMessage<FileKeyData>(pair.Value);
+            {
+                var index = 1;
+                var storagebackendid = BinaryHelper.ReadGuid(pair.Key, ref index);
+                yield return new FileKeyData(pair.Value, storagebackendid, BinaryHelper.ReadSooid(pair.Key, ref index));
+            }
         }
 
         /// <summary>
@@ -152,7 +157,9 @@ namespace Zalsabex.Broker.Music
 
             while (pair.MoveNext(out var kvp))
             {
-                yield return DecodeBinaryMessage<FileKeyData>(kvp.Value);
+                var index = 1;
+                BinaryHelper.ReadGuid(kvp.Key, ref index);
+                yield return new FileKeyData(kvp.Value, storagebackendid, BinaryHelper.ReadSooid(kvp.Key, ref index));
             }
         }
 
@@ -767,7 +774,7 @@ namespace Zalsabex.Broker.Music
         /// indexed rows.
         /// </summary>
         public IEnumerable<long> GetTrackIdsByAlbumId(long albumid)
-            => !IsIndexed ? _GetTrackIdsByAlbumIdFromKv(albumid) : _GetTrackIdsByAlbumIdFromRows(albumid);
+            => !IsIndexed ? _GetTrackIdsByAlbumIdFromKv(albumid) : _LiveTrackIdsForAlbum(albumid);
 
         private IEnumerable<long> _GetTrackIdsByAlbumIdFromKv(long albumid)
         {
@@ -777,8 +784,8 @@ namespace Zalsabex.Broker.Music
                 // The key is the prefix byte, then the album id, then the track id, and only the
                 // track id is yielded.
                 var index = 1; //Skip the 'o'
-                BinaryHelper.ReadSooid(kvp.Key, ref index); //Skip over the albumid
-                yield return BinaryHelper.ReadSooid(kvp.Key, ref index);
+                BinaryHelper.ReadLong(kvp.Key, ref index); //Skip over the albumid
+                yield return BinaryHelper.ReadLong(kvp.Key, ref index);
             }
         }
 
@@ -788,10 +795,10 @@ namespace Zalsabex.Broker.Music
             while (pair.MoveNext(out var kvp))
             {
                 var index = 1;
-                BinaryHelper.ReadSooid(kvp.Key, ref index); //Skip over the workid
-                var refid = BinaryHelper.ReadSooid(kvp.Key, ref index);
-                // The mapping type is stored in the last byte of the key, after both ids.
-                var type = (WorkMappingType)kvp.Key[^1];
+                BinaryHelper.ReadLong(kvp.Key, ref index); //Skip over the workid
+                var refid = BinaryHelper.ReadLong(kvp.Key, ref index);
+                // The explicit flag is stored in the last byte of the key, after both ids.
+                var type = kvp.Key[^1] != 0;
                 yield return new WorkMapping(workid, refid, type);
             }
         }
@@ -802,9 +809,9 @@ namespace Zalsabex.Broker.Music
             while (pair.MoveNext(out var kvp))
             {
                 var index = 1;
-                var workid = BinaryHelper.ReadSooid(kvp.Key, ref index);
-                var refid = BinaryHelper.ReadSooid(kvp.Key, ref index);
-                var type = (WorkMappingType)kvp.Key[^1];
+                var workid = BinaryHelper.ReadLong(kvp.Key, ref index);
+                var refid = BinaryHelper.ReadLong(kvp.Key, ref index);
+                var type = kvp.Key[^1] != 0;
                 yield return new WorkMapping(workid, refid, type);
             }
         }
@@ -817,10 +824,10 @@ namespace Zalsabex.Broker.Music
                 var index = 1; //read entry prefix
                 // Every performer mapping is scanned, and only entries whose source id matches are
                 // kept.
-                var refid = BinaryHelper.ReadSooid(kvp.Key, ref index);
+                var refid = BinaryHelper.ReadLong(kvp.Key, ref index);
                 if (refid != performerid) continue;
 
-                var targetter = BinaryHelper.ReadSooid(kvp.Key, ref index);
+                var targetter = BinaryHelper.ReadLong(kvp.Key, ref index);
 
                 var type = (PerformerMappingType)kvp.Key[^1];
                 yield return new PerformerMapping(refid, targetter, type);
@@ -833,8 +840,8 @@ namespace Zalsabex.Broker.Music
             while (pair.MoveNext(out var kvp))
             {
                 var index = 1;
-                var refid = BinaryHelper.ReadSooid(kvp.Key, ref index);
-                var targetter = BinaryHelper.ReadSooid(kvp.Key, ref index);
+                var refid = BinaryHelper.ReadLong(kvp.Key, ref index);
+                var targetter = BinaryHelper.ReadLong(kvp.Key, ref index);
                 var type = (PerformerMappingType)kvp.Key[^1];
                 yield return new PerformerMapping(refid, targetter, type);
             }
