@@ -41,6 +41,9 @@ namespace PetitSearch
         public QueryScore SearchQuery { get; }
         public IList<FieldScore> FieldScores { get; }
 
+        /// <summary>The queries that found the document: the one of SearchQuery, or none.</summary>
+        public IList<QueryScore> SearchQueries => SearchQuery == null ? null : new[] { SearchQuery };
+
         /// <summary>
         /// Merges the hits of one document from several queries, given in ascending score order.
         /// </summary>

@@ -67,6 +67,15 @@ namespace Zalsabex
             return Regex.Replace(DropArticle(Fold(s)), @"[^\p{L}\p{N}]+", "");
         }
 
+        /// <summary>
+        /// The merge key of s, prefixed by the key of a qualifier as DefaultWorkMergeKey does with
+        /// a composer; every caller passes no qualifier (null), which gives DefaultMergeKey(s).
+        /// </summary>
+        public static string DefaultMergeKey(string s, string qualifier)
+        {
+            return DefaultWorkMergeKey(s, qualifier);
+        }
+
         public static string DefaultWorkMergeKey(string title, string composer = null)
         {
             if (title == null)

@@ -20,4 +20,9 @@ public static class NullDateStrings
         var d = s.ToNullDate();
         return d is null ? NullDateValue.Empty : d.ToNullDateValue();
     }
+
+    /// <summary>
+    /// The calendar day of the time in the "yyyyMMdd" form, as NullDate writes it.
+    /// </summary>
+    public static string ToYYYYMMDDString(this System.DateTime dt) => new NullDate(dt).ToYYYYMMDDString();
 }

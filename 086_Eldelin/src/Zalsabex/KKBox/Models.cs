@@ -196,6 +196,14 @@ namespace Zalsabex.KKBox
                 OriginalJson = o.ToJDictionary(),
             };
         }
+
+        /// <summary>
+        /// Writable only by its owner; the service's own playlists (no owner) are read-only.
+        /// </summary>
+        public bool GetIsReadOnly(string userid)
+        {
+            return Owner == null || Owner.UserId != userid;
+        }
     }
 
     public class Category

@@ -12,7 +12,7 @@ namespace Zalsabex.Broker.Music;
 
 public class AlbumBrowserFilterInfo : SharedObject<AlbumBrowserFilterInfo, MediaThread>, Zalsabex.Broker.Api.AlbumBrowserFilterInfo
 {
-    public AlbumBrowserFilterInfo(Library library, AlbumBrowserLibraryFilter topfilter, bool isinlibrary, Profile profile, AlbumFilterInfo? browse_filterinfo, IEnumerable<AlbumBrowserItem> items, HashSet<LibraryAlbum> libraryunfiltered, SortEnv sortEnv, LibraryPerformer? performer = null, PerformerAlbumsGroupKeyComputation? groupkey = null)
+    public AlbumBrowserFilterInfo(Library library, AlbumBrowserLibraryFilter topfilter, bool isinlibrary, Api.Profile profile, AlbumFilterInfo? browse_filterinfo, IEnumerable<AlbumBrowserItem> items, HashSet<LibraryAlbum> libraryunfiltered, SortEnv sortEnv, LibraryPerformer? performer = null, PerformerAlbumsGroupKeyComputation? groupkey = null)
     {
         // The profile's id scopes the favourite and last-play lookups to this user.
         var per_user_key = profile.ProfileId.GuidData;

@@ -29,7 +29,7 @@ namespace Zalsabex.Broker.Music {
 
 		private readonly PerformerAlbumsGroupKeyComputation _groupkey;
 
-		public AlbumBrowserLibraryFilter(Library library, Profile profile, AlbumBrowserSpec spec, LibraryPerformer performer=null, LibraryWork work=null, PerformerAlbumsGroupKeyComputation groupkey = null, SortEnv sortEnv = null) : base(library, profile) {
+		public AlbumBrowserLibraryFilter(Library library, Api.Profile profile, AlbumBrowserSpec spec, LibraryPerformer performer=null, LibraryWork work=null, PerformerAlbumsGroupKeyComputation groupkey = null, SortEnv sortEnv = null) : base(library, profile) {
 			_spec=spec;
 			_performer=performer;
 			_work=work;

@@ -18,11 +18,11 @@ namespace Zalsabex.Broker.Music
       private bool _scuttle;
 
       protected readonly Library _library;
-      protected readonly Profile _profile;
+      protected readonly Api.Profile _profile;
       protected readonly Sooid _profileid;
       protected readonly Guid _profileidguid;
 
-      public BrowserLibraryFilterBase(Library library, Profile profile)
+      public BrowserLibraryFilterBase(Library library, Api.Profile profile)
       {
          _library = library;
          _profile = profile;

@@ -25,7 +25,7 @@ namespace Zalsabex.Broker.Music
         }
 
         // this library is the only broker's, so the broker id names no other source.
-        public TrackLite GetTrackLite(Guid brokerid, long trackid)
+        public TrackLite GetTrackLite(Guid? brokerid, long trackid)
         {
             return GetTrackLite(trackid);
         }

@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using Base;
 using Eldelin.Broker;
 using Zalsabex.Concurrency;
 

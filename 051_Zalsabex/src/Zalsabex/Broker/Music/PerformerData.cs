@@ -59,7 +59,7 @@ namespace Zalsabex.Broker.Music
                 // With no metadata the lists start empty rather than null, so the overlay steps
                 // below can always concatenate onto them.
                 Relationships = new System.Collections.Generic.List<PerformerRelationshipData>();
-                Images = new System.Collections.Generic.List<Image>();
+                Images = new System.Collections.Generic.List<Eldelin.Msg.Metadata.Image>();
                 RelatedUrls = new System.Collections.Generic.List<RelatedUrlData>();
             }
 
@@ -154,7 +154,7 @@ namespace Zalsabex.Broker.Music
         public Zalsabex.Broker.Api.Biography Biography { get; private set; }
         public Zalsabex.Broker.Api.Biography ClassicalBiography { get; private set; }
         public System.Collections.Generic.IList<PerformerRelationshipData> Relationships { get; private set; }
-        public System.Collections.Generic.IList<Image> Images { get; private set; }
+        public System.Collections.Generic.IList<Eldelin.Msg.Metadata.Image> Images { get; private set; }
         public System.Collections.Generic.IList<RelatedUrlData> RelatedUrls { get; private set; }
     }
 

@@ -416,7 +416,7 @@ public class PerformerQueryInfo: SharedObject<PerformerQueryInfo, MediaThread>, 
 		_library.QueryManager.Manage(c);
 		_queries.Add(c);
 		// Captures c, so _Compute can tell by reference which facet fields point at this query.
-		c.Changed += a => {
+		((Api.Query<Api.PerformerLite>)c).Changed += a => {
 			WriteBarrier();
 			_Compute(c);
 			OnChanged();

@@ -894,7 +894,7 @@ namespace Zalsabex.Broker.Music
                 return;
             }
 
-            var track_query = new Query<LibraryTrack, TrackLite, MediaThread>(track_focus_query, CurrentOwnerToken, null, ev_should_update, _library);
+            var track_query = new Query<LibraryTrack, TrackLite, MediaThread>(track_focus_query, SharedState<MediaThread>.CurrentOwnerToken, null, ev_should_update, _library);
 
             _library.QueryManager.Manage(track_query);
 
@@ -921,7 +921,7 @@ namespace Zalsabex.Broker.Music
             // on its own client context.
             foreach (var (cx, cb_result2, virtquery) in _pending_virtual_query_results.TakeAll())
             {
-                cx.Post(() => cb_result2(virtquery));
+                cx.Post(() => cb_result2(new Result<Api.VirtualPlaylistItemQuery>(virtquery)));
             }
         }
 
@@ -943,7 +943,7 @@ namespace Zalsabex.Broker.Music
                 _bit_track_query_update_interval_unconditional.GetInt(300000),
                 _bit_track_query_update_interval.GetInt(30000));
 
-            if (policy == SmartPlaylistUpdate.Never)
+            if (policy == SmartPlaylistUpdate.None)
             {
                 Log.WriteDebug($"[query debug] name={_name} didn't update elapsedms={elapsedms} _sw_since_last_update ms={_sw_since_last_update.ElapsedMilliseconds}, changedcount: {changedcount}");
                 return false;
@@ -1837,7 +1837,7 @@ namespace Zalsabex.Broker.Music
         /// </summary>
         public void GeneratePlaylistImprover(ResultCallback cb_result)
         {
-            var owner = CurrentOwnerToken;
+            var owner = SharedState<MediaThread>.CurrentOwnerToken;
             Post(() =>
             {
                 if (_type == PlaylistType.Smart)
@@ -1873,7 +1873,7 @@ namespace Zalsabex.Broker.Music
 
         public void ReleasePlaylistImprover(ResultCallback cb_result)
         {
-            var owner = CurrentOwnerToken;
+            var owner = SharedState<MediaThread>.CurrentOwnerToken;
             Post(() =>
             {
                 if (_type == PlaylistType.Smart)

@@ -11,6 +11,8 @@ using Zalsabex;
 using Zalsabex.Kv;
 using Eldelin;
 using Debug = Eldelin.Debug;
+using PlaylistType = Zalsabex.Broker.Api.PlaylistType;
+using PlaylistFolderType = Zalsabex.Broker.Api.PlaylistFolderType;
 
 namespace Zalsabex.Broker.Music
 {
@@ -151,7 +153,7 @@ namespace Zalsabex.Broker.Music
                         var newPlFolder = new MusicDb.PlaylistFolder
                         {
                             PlaylistFolderId = new Sooid((byte) 10, profileId.Value.GuidData),
-                            PlaylistFolderType = Base.Utils.Parse<MusicDb.PlaylistFolderType>(PlaylistFolderType.UserPlaylistFolder),
+                            PlaylistFolderType = Base.Utils.Parse<MusicDb.PlaylistFolderType>(PlaylistFolderType.Profile),
                             Name = profile.Name,
                             ParentId = PlaylistManagerV2.RootFolderId,
                         };
@@ -198,15 +200,15 @@ namespace Zalsabex.Broker.Music
                     case PlaylistType.KKBox:
                         playlist.PlaylistFolderId = PlaylistManagerV2.KKBoxFolderId;
                         break;
-                    case PlaylistType.ImportedPlaylist:
+                    case PlaylistType.File:
                         playlist.PlaylistFolderId = PlaylistManagerV2.ImportedFolderId;
                         playlist.IsReadOnly = true;
                         break;
-                    case PlaylistType.ITunesPlaylist:
+                    case PlaylistType.ITunes:
                         playlist.PlaylistFolderId = PlaylistManagerV2.ITunesFolderId;
                         playlist.IsReadOnly = true;
                         break;
-                    case PlaylistType.UserPlaylist:
+                    case PlaylistType.Eldelin:
                         // Since the migration is happening before we connect to the actual state,
                         // we have to assume that connected profiles here are valid.
                         // If a single playlist is found, put it at root no matter the playlist's owner
@@ -259,7 +261,7 @@ namespace Zalsabex.Broker.Music
                 var sharedPl = new MusicDb.PlaylistFolder
                 {
                     PlaylistFolderId = sharedFolderId,
-                    PlaylistFolderType = Base.Utils.Parse<MusicDb.PlaylistFolderType>(PlaylistFolderType.SharedPlaylistFolder),
+                    PlaylistFolderType = Base.Utils.Parse<MusicDb.PlaylistFolderType>(PlaylistFolderType.Shared),
                     Name = "Shared Playlists",
                     ParentId = PlaylistManagerV2.RootFolderId,
                 };

@@ -142,10 +142,10 @@ namespace Zalsabex.Broker.Music {
 
                 var type = default( string );
                 switch ( _improverType ) {
-                    case Api.PlaylistImproverType.Unavailable: type = "unavailable_match"; break;
-                    case Api.PlaylistImproverType.LibraryTracks: type = "library_match"; break;
-                    case Api.PlaylistImproverType.DeDupe: type = "duplicates_removed"; break;
-                    case Api.PlaylistImproverType.Upgrade: type = "upgrade_quality"; break;
+                    case Api.PlaylistImproverType.MatchUnavailable: type = "unavailable_match"; break;
+                    case Api.PlaylistImproverType.MatchToLibrary: type = "library_match"; break;
+                    case Api.PlaylistImproverType.RemoveDuplicates: type = "duplicates_removed"; break;
+                    case Api.PlaylistImproverType.UpgradeQuality: type = "upgrade_quality"; break;
                 }
                 // Improver types not listed in the switch report no analytics event.
                 if( type != null ) {
@@ -191,7 +191,7 @@ namespace Zalsabex.Broker.Music {
                 var groups = await PlaylistCandidateGroups.CreateAsync(
                 originalItems,
                 item => item.IsValid && item.Track.RecordingId.HasValue,
-                item => ( item.Track.RecordingId.Value, GetPlayableQuality( item.Track, mode == Mode.MustBeBetter ) ),
+                item => ( recordingId: item.Track.RecordingId.Value, quality: GetPlayableQuality( item.Track, mode == Mode.MustBeBetter ) ),
                 ctok,
                 256,
                 ms =>
@@ -318,7 +318,7 @@ namespace Zalsabex.Broker.Music {
                 return Base.Status.Canceled;
 
             // The count of distinct track ids is recorded for the Upgrade improver only.
-            if(_improverType == Api.PlaylistImproverType.Upgrade)
+            if(_improverType == Api.PlaylistImproverType.UpgradeQuality)
                 stats.SetDistinctTrackIds( groups.Keys.Count );
 
             var playlist_lowercase = playlist.Type.ToString().ToLowerInvariant();

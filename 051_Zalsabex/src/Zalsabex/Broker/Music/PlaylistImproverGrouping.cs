@@ -62,13 +62,13 @@ namespace Zalsabex.Broker.Music
         /// Yields (item index, candidate) pairs in ascending item order; items whose key has no
         /// candidate are skipped, and a cancel returns null.
         /// </summary>
-        public async Task<IList<(int, TCandidate)>> ExpandAsync<TCandidate>(
+        public async Task<IList<(int originalItemIndex, TCandidate candidate)>> ExpandAsync<TCandidate>(
             IReadOnlyDictionary<TKey, TCandidate> candidates,
             CancellationToken ctok,
             int itemsPerSlice = 256,
             Action<double> observeStretch = null)
         {
-            var expanded = new List<(int, TCandidate)>();
+            var expanded = new List<(int originalItemIndex, TCandidate candidate)>();
             var completed = await PlaylistImproverChunking.ForEachAsync(_itemGroups.Length, i =>
             {
                 var groupIndex = _itemGroups[i];

@@ -104,7 +104,7 @@ namespace Zalsabex.Broker.Music
       }
       else if (file.Type == MediaFileType.Playlist_KKBox)
       {
-        var tplaylist = KKBox.Playlist.Parse(Base.JSON.JsonDecode(file.Tags.First("playlist")));
+        var tplaylist = Zalsabex.KKBox.Playlist.Parse(Base.JSON.JsonDecode(file.Tags.First("playlist")));
 
         var ttracks = file.Tags.First("playlisttracks");
         var tracksooids = ttracks.Split(_newline_separators, StringSplitOptions.RemoveEmptyEntries).Select(x => Sooid.Decode(x));
@@ -278,9 +278,9 @@ namespace Zalsabex.Broker.Music
           CreatePlaylist(null, _GetPlaylistType(file.Tags, backend.Type), name, description, items,
                          backend.UniqueId, TinySooid.Get(file.Key),
                          file.CreationTime, file.ModificationTime, GetUserModificationTime(file),
-                         folder: playlistfolderid,
-                         readonly_without_db: playlist.GetIsReadOnly(_state.Tidal.UserId),
-                         album_folder_lru_spec: null, track_folder_lru_spec: null);
+                         playlistfolderid: playlistfolderid,
+                         isreadonly: playlist.GetIsReadOnly(_state.Tidal.UserId),
+                         albumcriteria: null, trackcriteria: null);
         }
         catch (Exception e)
         {
@@ -304,9 +304,9 @@ namespace Zalsabex.Broker.Music
           CreatePlaylist(null, _GetPlaylistType(file.Tags, backend.Type), name, description, items,
                          backend.UniqueId, TinySooid.Get(file.Key),
                          file.CreationTime, file.ModificationTime, GetUserModificationTime(file),
-                         folder: playlistfolderid,
-                         readonly_without_db: playlist.GetIsReadOnly(_state.Qobuz.UserId),
-                         album_folder_lru_spec: null, track_folder_lru_spec: null);
+                         playlistfolderid: playlistfolderid,
+                         isreadonly: playlist.GetIsReadOnly(_state.Qobuz.UserId),
+                         albumcriteria: null, trackcriteria: null);
         }
         catch (Exception e)
         {
@@ -330,9 +330,9 @@ namespace Zalsabex.Broker.Music
           CreatePlaylist(null, _GetPlaylistType(file.Tags, backend.Type), name, description, items,
                          backend.UniqueId, TinySooid.Get(file.Key),
                          file.CreationTime, file.ModificationTime, GetUserModificationTime(file),
-                         folder: playlistfolderid,
-                         readonly_without_db: playlist.GetIsReadOnly(_state.KKBox.UserId),
-                         album_folder_lru_spec: null, track_folder_lru_spec: null);
+                         playlistfolderid: playlistfolderid,
+                         isreadonly: playlist.GetIsReadOnly(_state.KKBox.UserId),
+                         albumcriteria: null, trackcriteria: null);
         }
         catch (Exception e)
         {
@@ -359,9 +359,9 @@ namespace Zalsabex.Broker.Music
                          null, GetFileKeyItems(tags.Tracks, backend.UniqueId),
                          backend.UniqueId, TinySooid.Get(file.Key),
                          file.CreationTime, file.ModificationTime, GetUserModificationTime(file),
-                         folder: folderid,
-                         readonly_without_db: true, // local/read-only
-                         album_folder_lru_spec: null, track_folder_lru_spec: null);
+                         playlistfolderid: folderid,
+                         isreadonly: true, // local/read-only
+                         albumcriteria: null, trackcriteria: null);
         }
         catch (Exception e)
         {

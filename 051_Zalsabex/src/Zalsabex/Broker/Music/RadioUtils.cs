@@ -15,6 +15,7 @@ namespace Zalsabex.Broker.Music
     using PerformerLite = Zalsabex.Broker.Api.PerformerLite;
     using AlbumLite = Zalsabex.Broker.Api.AlbumLite;
     using TrackLite = Zalsabex.Broker.Api.TrackLite;
+    using PerformerRelationshipType = Eldelin.Msg.Metadata.PerformerRelationshipType;
     /// <summary>
     /// Helpers deciding what a listener profile may hear and picking radio seeds. Bans are checked
     /// per profile; "dupes" means hidden albums or tracks.

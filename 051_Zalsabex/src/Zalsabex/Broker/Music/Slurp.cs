@@ -1207,7 +1207,7 @@ namespace Zalsabex.Broker.Music
             var items = new JList();
             var orig_push_ts = last_push_ts;
 
-            foreach (var playlist in _library.PlaylistManager.AllPlaylists)
+            foreach (Playlist playlist in _library.PlaylistManager.AllPlaylists)
             {
                 if (_isdisposed)
                     return;
@@ -1237,12 +1237,12 @@ namespace Zalsabex.Broker.Music
 
                 // The callback-based GetItems is wrapped in a task and awaited, so playlists are
                 // read one at a time. A failure skips only that playlist.
-                var tcs = new TaskCompletionSource<Result<Query<PlaylistItem>>>();
+                var tcs = new TaskCompletionSource<Result<Query<Api.PlaylistItem>>>();
                 playlist.GetItems(res => {
                     if (res.IsSuccess)
-                        tcs.SetResult(new Result<Query<PlaylistItem>>(res.Value));
+                        tcs.SetResult(new Result<Query<Api.PlaylistItem>>(res.Value));
                     else
-                        tcs.SetResult(new Result<Query<PlaylistItem>>(res));
+                        tcs.SetResult(new Result<Query<Api.PlaylistItem>>(res));
                 });
                 var items_result = await tcs.Task;
                 if (items_result.IsFailure)

@@ -22,7 +22,7 @@ public class TrackBrowserFilterInfo : SharedObject<TrackBrowserFilterInfo, Media
     /// libraryunfiltered group must be non-empty, because its first track supplies the work, album,
     /// source and quality.
     /// </summary>
-    public TrackBrowserFilterInfo(Library library, TrackBrowserLibraryFilter topfilter, bool isinlibrary, Profile profile, TrackFilterInfo browse_filterinfo, IEnumerable<TrackBrowserItem[]> items, IEnumerable<LibraryTrack[]> libraryunfiltered, SortEnv sortEnv, LibraryPerformer performer = null) {
+    public TrackBrowserFilterInfo(Library library, TrackBrowserLibraryFilter topfilter, bool isinlibrary, Api.Profile profile, TrackFilterInfo browse_filterinfo, IEnumerable<TrackBrowserItem[]> items, IEnumerable<LibraryTrack[]> libraryunfiltered, SortEnv sortEnv, LibraryPerformer performer = null) {
         var profileidguid = profile.ProfileId.GuidData;
         var qualities = new Dictionary<string, int>();
         var sources = new Dictionary<MediaSource, int>();
@@ -235,7 +235,7 @@ public class TrackBrowserFilterInfo : SharedObject<TrackBrowserFilterInfo, Media
 
                         foreach (var credit in track.Credits) {
                             // Only filterable credits feed the role and person histograms.
-                            if (Metadata.Credits.FilterableCredits.IsFilterableCredit(credit.Type.CreditTypeName(), credit.Role.Name)) {
+                            if (Zalsabex.Metadata.Credits.FilterableCredits.IsFilterableCredit(credit.Type.CreditTypeName(), credit.Role.Name)) {
                                 // Roles are gathered only for credits whose performer equals the
                                 // performer argument.
                                 if (credit.Performer == performer) {
@@ -427,7 +427,7 @@ public class TrackBrowserFilterInfo : SharedObject<TrackBrowserFilterInfo, Media
             // Each facet passes its mode and the combined required and excluded values. A null
             // topfilter passes null for both.
             Genres = genres.Finish(topfilter?.Spec.Filter.GenresMode, topfilter?.Spec.Filter.RequireGenres.Concat(topfilter.Spec.Filter.ExcludeGenres).Select(x => x.Name));
-            var localDict = Zalsabex.Broker.Base.LocalizationDict.Instance;
+            var localDict = global::Base.LocalizationDict.Instance;
             var sortLang = sortEnv.Language;
             var comparer = System.Collections.Generic.Comparer<GenreLite>.Create(Compare);
             GenreObjects = genreObjects.Finish(topfilter?.Spec.Filter.GenresMode, topfilter?.Spec.Filter.RequireGenres.Concat(topfilter.Spec.Filter.ExcludeGenres), comparer);
@@ -454,7 +454,7 @@ public class TrackBrowserFilterInfo : SharedObject<TrackBrowserFilterInfo, Media
     /// Treats each item and each track as a one-element group, so every track is counted
     /// separately.
     /// </summary>
-    public TrackBrowserFilterInfo(Library library, TrackBrowserLibraryFilter topfilter, bool isinlibrary, Profile profile, TrackFilterInfo browse_filterinfo, IEnumerable<TrackBrowserItem> items, IEnumerable<LibraryTrack> libraryunfiltered, SortEnv sortEnv, LibraryPerformer performer = null) : this(library, topfilter, isinlibrary, profile, browse_filterinfo, items.Select(x => new TrackBrowserItem[] { x }), libraryunfiltered.Select(x => new LibraryTrack[] { x }), sortEnv, performer) { }
+    public TrackBrowserFilterInfo(Library library, TrackBrowserLibraryFilter topfilter, bool isinlibrary, Api.Profile profile, TrackFilterInfo browse_filterinfo, IEnumerable<TrackBrowserItem> items, IEnumerable<LibraryTrack> libraryunfiltered, SortEnv sortEnv, LibraryPerformer performer = null) : this(library, topfilter, isinlibrary, profile, browse_filterinfo, items.Select(x => new TrackBrowserItem[] { x }), libraryunfiltered.Select(x => new LibraryTrack[] { x }), sortEnv, performer) { }
 
     public bool IsInLibrary { get; private set; }
 

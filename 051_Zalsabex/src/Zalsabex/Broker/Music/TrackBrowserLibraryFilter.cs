@@ -29,7 +29,7 @@ namespace Zalsabex.Broker.Music
         private readonly LibraryWork[] _excludeworks;
         private readonly bool _has_complete_performances;
 
-        public TrackBrowserLibraryFilter(Library library, Profile profile, TrackBrowserSpec spec, LibraryPerformer performer = null, LibraryWork work = null, bool has_complete_performances = false)
+        public TrackBrowserLibraryFilter(Library library, Api.Profile profile, TrackBrowserSpec spec, LibraryPerformer performer = null, LibraryWork work = null, bool has_complete_performances = false)
             : base(library, profile)
         {
             _spec = spec;

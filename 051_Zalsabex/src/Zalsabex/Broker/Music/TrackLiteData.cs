@@ -154,8 +154,8 @@ namespace Zalsabex.Broker.Music {
       IsCorrupt = local.IsCorrupt ?? false;
       Format = TinyFileFormat.Pack(local.Format, local.SampleRate, local.BitsPerSample, local.Channels);
       ChannelLayout = StreamChannelLayoutUtils.Parse(local.ChannelLayout);
-      // A layout that parses as None is replaced by one guessed from the channel count.
-      if (ChannelLayout == StreamChannelLayout.None) { ChannelLayout = StreamChannelLayoutUtils.GuessChannelLayout(local.Channels); }
+      // A layout that parses as Unknown is replaced by one guessed from the channel count.
+      if (ChannelLayout == StreamChannelLayout.Unknown) { ChannelLayout = StreamChannelLayoutUtils.GuessChannelLayout(local.Channels); }
       BitRate = local.BitRate;
       FrameCount = local.FrameCount;
       LengthMs = local.LengthMs;

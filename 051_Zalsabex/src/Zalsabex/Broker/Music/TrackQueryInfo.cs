@@ -8,6 +8,7 @@ using Zalsabex.Broker.Api;
 using System.Linq;
 using Zalsabex.Broker.Music;
 using Zalsabex.Audio;
+using static Zalsabex.Client.Models.Extensions;
 
 namespace Zalsabex.Broker.Music
 {
@@ -833,7 +834,7 @@ namespace Zalsabex.Broker.Music
 					if (track.FileFormat.HasValue && !track.ContentSource.IsServiceMedia())
 						fileformathisto.Add (track.ApiFileFormat.Value);
 					if (track.ContentSource.IsServiceMedia())
-						fileformathisto.Add (Eldelin.Broker.Api.Utils.StreamingSourceToFileFormat(track.ContentSource));
+						fileformathisto.Add (Zalsabex.Broker.Api.Utils.StreamingSourceToFileFormat(track.ContentSource));
 				}
 				if (_genres_query == query)
 				{

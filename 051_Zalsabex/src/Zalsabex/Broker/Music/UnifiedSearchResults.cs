@@ -122,10 +122,10 @@ public class UnifiedSearchResults : SharedObject<UnifiedSearchResults, MediaThre
 
         // A fresh index is built on every search, so tag edits and deletions show up immediately.
         // Deleted tags are left out before indexing.
-        var tagIndex = SearchIndex<RescoreTagDocument>.Create(enableCleanup: true, enablePhoneticExpansion: true);
+        var tagIndex = SearchIndex<RescoreTagDocument>.Create(storeDocuments: true);
         await tagIndex.IndexDocuments(documents);
 
-        var results = await tagIndex.Search(new SearchRequest(String: query, Limit: 10));
+        var results = await tagIndex.Search(new SearchRequest(query, Size: 10));
 
         return results.Hits.Select(x => x.Document.Tag.GetDetails(_library, profile)).ToList();
     }
@@ -140,10 +140,10 @@ public class UnifiedSearchResults : SharedObject<UnifiedSearchResults, MediaThre
             Playlist = x,
         }).ToList();
 
-        var playlistIndex = SearchIndex<RescorePlaylistDocument>.Create(enableCleanup: true, enablePhoneticExpansion: true);
+        var playlistIndex = SearchIndex<RescorePlaylistDocument>.Create(storeDocuments: true);
         await playlistIndex.IndexDocuments(documents);
 
-        var results = await playlistIndex.Search(new SearchRequest(String: query, Limit: 10));
+        var results = await playlistIndex.Search(new SearchRequest(query, Size: 10));
 
         return results.Hits.ToList();
     }
@@ -233,7 +233,7 @@ public class UnifiedSearchResults : SharedObject<UnifiedSearchResults, MediaThre
         DetermineTopResults(profile);
     }
 
-    private void DetermineTopResults(Profile profile)
+    private void DetermineTopResults(Api.Profile profile)
     {
         // Only one top result is reported, in fixed precedence: album, then track, performer,
         // composer, work. Only one of these is ever set by SetTopResult per search.
@@ -404,7 +404,7 @@ public class UnifiedSearchResults : SharedObject<UnifiedSearchResults, MediaThre
         };
     }
 
-    private static SearchResultEventItem ToSearchResultEventItem(PerformerLite performer, Profile profile, bool isPerformer)
+    private static SearchResultEventItem ToSearchResultEventItem(PerformerLite performer, Api.Profile profile, bool isPerformer)
     {
         // Only a library performer flagged as identified counts as identified. Streaming
         // performers count as unidentified here, unlike tracks and albums.
@@ -711,7 +711,7 @@ public class UnifiedSearchResults : SharedObject<UnifiedSearchResults, MediaThre
             {
                 // List.Sort is not stable, so versions of equal quality may come out in any order.
                 metadataAlbumLiteList.Sort(AlbumLiteQualityComparer.Instance);
-                versions.Add(new AlbumLiteVersions(metadataAlbumLiteList));
+                versions.Add(new Eldelin.Broker.AlbumLiteVersions(metadataAlbumLiteList));
             }
         }
         else
@@ -722,7 +722,7 @@ public class UnifiedSearchResults : SharedObject<UnifiedSearchResults, MediaThre
                 // preferred service (0), then everything else (1). For example, versions [other,
                 // library, preferred] become [library, preferred, other].
                 var ordered = metadataAlbumLiteList.OrderBy(albumVersion => GetStreamingAlbumPriority(albumVersion, preferredStreamingService));
-                versions.Add(new AlbumLiteVersions(ordered));
+                versions.Add(new Eldelin.Broker.AlbumLiteVersions(ordered));
             }
         }
 
@@ -770,7 +770,7 @@ public class UnifiedSearchResults : SharedObject<UnifiedSearchResults, MediaThre
             foreach (var metadataTrackList in dedupedByZalsabexId)
             {
                 metadataTrackList.Sort(TrackLiteQualityComparer.Instance);
-                versions.Add(new TrackLiteVersions(metadataTrackList));
+                versions.Add(new Eldelin.Broker.TrackLiteVersions(metadataTrackList));
             }
         }
         else
@@ -780,7 +780,7 @@ public class UnifiedSearchResults : SharedObject<UnifiedSearchResults, MediaThre
                 // Library tracks come first, then the preferred service, then the rest. Ties keep
                 // service order.
                 var ordered = metadataTrackLiteList.OrderBy(GetStreamingTrackPriority);
-                versions.Add(new TrackLiteVersions(ordered));
+                versions.Add(new Eldelin.Broker.TrackLiteVersions(ordered));
             }
         }
 

@@ -37,8 +37,8 @@ namespace Zalsabex.Broker.Music {
             {
                 using var stats = new PlaylistImproverPassStats(_improverType.ToString(), passStats);
 
-				Api.Playlist playlist = (Api.Playlist) _playlist;
-				List<Api.PlaylistItem> original_items = playlist.Items.ToList();
+				Playlist playlist = (Playlist) _playlist;
+				List<PlaylistItem> original_items = playlist.Items.ToList();
 				var type =  playlist.Type;
 				// Collection candidates are gathered only when the type name, lowercased, equals
 				// "eldelin". Every other playlist uses an empty collection list.
@@ -48,7 +48,7 @@ namespace Zalsabex.Broker.Music {
 				List<ImprovedItem> improved_items = new List<ImprovedItem>();
 				int improve_count = 0;
 
-				var metadata_t = GetMetadataCandidates((Api.Playlist) _playlist, original_items, Mode.MustBeBetter, stats, ctok);
+				var metadata_t = GetMetadataCandidates((Playlist) _playlist, original_items, Mode.MustBeBetter, stats, ctok);
 				// Both lookups start before either is awaited, so they run side by side.
 				var library_t = is_eldelin ? GetLibraryCandidates(original_items, Mode.MustBeBetter, stats, ctok) : Task.FromResult<IList<TrackCandidate>>(lib_candidates);
 
@@ -147,7 +147,7 @@ namespace Zalsabex.Broker.Music {
 					if (orig_item.IsValid && best_tracks.TryGetValue(orig_item.PlaylistItemId, out better_track))
 					{
 						// This playlist item has a candidate
-						var new_item = new Api.PlaylistItem(_library.Env, better_track);
+						var new_item = new PlaylistItem(_library.Env, better_track);
 						// Add the possibly improved item along with the original item
 						improved_items.Add(new ImprovedItem(orig_item.Index, orig_item, new_item));
 						// Every entry that has a candidate is counted, even if the candidate is

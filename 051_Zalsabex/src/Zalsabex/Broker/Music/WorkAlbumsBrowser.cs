@@ -209,7 +209,7 @@ public class WorkAlbumsBrowser : SharedObject<WorkAlbumsBrowser, MediaThread>, A
 
                 // Streaming ids that do not resolve to a library id are listed with no library
                 // album and are never matched.
-                var id = new Sooid(album.albumId).TryGet();
+                var id = TinySooid.TryGet(new Sooid(album.albumId));
                 if (id != null)
                 {
                     var candidate = _library.GetAlbumById(id.Value, true, true);

@@ -13,7 +13,7 @@ namespace Zalsabex.Broker.Music
 	/// </summary>
 	public class WorkBrowserFilterInfo : SharedObject<WorkBrowserFilterInfo, MediaThread>, Api.WorkBrowserFilterInfo
 	{
-		public WorkBrowserFilterInfo(Library library, WorkBrowserLibraryFilter? topfilter, bool isinlibrary, Profile profile, WorkFilterInfo? browse_filterinfo, IEnumerable<WorkBrowserItem> items, HashSet<LibraryWork> libraryunfiltered, LibraryPerformer? performer = null)
+		public WorkBrowserFilterInfo(Library library, WorkBrowserLibraryFilter? topfilter, bool isinlibrary, Api.Profile profile, WorkFilterInfo? browse_filterinfo, IEnumerable<WorkBrowserItem> items, HashSet<LibraryWork> libraryunfiltered, LibraryPerformer? performer = null)
 		{
 			Guid profileidguid = profile.ProfileId.GuidData;
 			var periods     = new Dictionary<string, int>();

@@ -20,7 +20,7 @@ namespace Zalsabex.Broker.Music
 	public sealed class WorkBrowserLibraryFilter : BrowserLibraryFilterBase<LibraryWork>
 	{
 
-		public WorkBrowserLibraryFilter(Library library, Profile profile, WorkBrowserSpec spec, LibraryPerformer performer = null) : base(library, profile)
+		public WorkBrowserLibraryFilter(Library library, Api.Profile profile, WorkBrowserSpec spec, LibraryPerformer performer = null) : base(library, profile)
 		{
 			_spec = spec;
 			_performer = performer;
