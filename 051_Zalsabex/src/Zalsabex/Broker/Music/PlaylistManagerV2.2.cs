@@ -15,6 +15,7 @@ using Zalsabex.Broker.Api;
 using System.Linq;
 using Zalsabex.Analytics;
 using Eldelin.Broker.Music;
+using PlaylistType = Zalsabex.Broker.Api.PlaylistType;
 
 namespace Zalsabex.Broker.Music
 {
@@ -351,7 +352,7 @@ namespace Zalsabex.Broker.Music
         var playlisttype = _GetPlaylistType(file.Tags, backend.Type);
         // Playlists of the iTunes type are placed in the iTunes folder, and every other
         // file-key-list playlist goes to the imported folder.
-        var folderid = (playlisttype == PlaylistType.iTunes) ? ITunesFolderId : ImportedFolderId;
+        var folderid = (playlisttype == PlaylistType.ITunes) ? ITunesFolderId : ImportedFolderId;
 
         try
         {
@@ -398,13 +399,13 @@ namespace Zalsabex.Broker.Music
           {
             if(mediafile.IsSuccess)
             {
-              var backend = f._state.Tidal.Backend;
-              f.CreateStorageBackendPlaylist(backend, mediafile.Data);
+              var backend = _state.Storage.GetStorageBackendById(_state.Tidal.StorageBackendId.Value);
+              _CreateStorageBackendPlaylist(backend, mediafile.Value);
             }
 
             // The callback always runs, even on failure, and it carries only the status, with no
             // playlist data.
-            cb_result(mediafile.As<Zalsabex.Broker.Api.Playlist>(null!));
+            cb_result(new Result<Zalsabex.Broker.Api.Playlist>(mediafile));
           });
         });
       }
@@ -416,11 +417,11 @@ namespace Zalsabex.Broker.Music
           {
             if (mediafile.IsSuccess)
             {
-              var backend = f._state.Qobuz.Backend;
-              f.CreateStorageBackendPlaylist(backend, mediafile.Data);
+              var backend = _state.Storage.GetStorageBackendById(_state.Qobuz.StorageBackendId.Value);
+              _CreateStorageBackendPlaylist(backend, mediafile.Value);
             }
 
-            cb_result(mediafile.As<Zalsabex.Broker.Api.Playlist>(null!));
+            cb_result(new Result<Zalsabex.Broker.Api.Playlist>(mediafile));
           });
         });
       }
@@ -432,11 +433,11 @@ namespace Zalsabex.Broker.Music
           {
             if (mediafile.IsSuccess)
             {
-              var backend = f._state.KKBox.Backend;
-              f.CreateStorageBackendPlaylist(backend, mediafile.Data);
+              var backend = _state.Storage.GetStorageBackendById(_state.KKBox.StorageBackendId.Value);
+              _CreateStorageBackendPlaylist(backend, mediafile.Value);
             }
 
-            cb_result(mediafile.As<Zalsabex.Broker.Api.Playlist>(null!));
+            cb_result(new Result<Zalsabex.Broker.Api.Playlist>(mediafile));
           });
         });
       }
@@ -449,8 +450,8 @@ namespace Zalsabex.Broker.Music
 
     public void RemoveItems(Zalsabex.Broker.Api.Playlist apiplaylist, IEnumerable<Zalsabex.Broker.Api.PlaylistItem> items)
     {
-      // Playlists of type Playlist return here without removing anything.
-      if (apiplaylist.Type == PlaylistType.Playlist)
+      // Library folder playlists return here without removing anything.
+      if (apiplaylist.Type == PlaylistType.LibraryFolder)
         return;
 
       Post(clientcx =>

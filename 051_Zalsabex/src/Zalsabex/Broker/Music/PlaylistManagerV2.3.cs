@@ -102,7 +102,7 @@ namespace Zalsabex.Broker.Music {
    _state.Metadata.GetTrackLitesInternal (toinsert, context, null, ServiceProxies.MetadataService2.TranslateMode.Search,
     res => {
      if (res.IsSuccess) {
-      tcs.SetResult (res.Value.Select (x => new PlaylistItem (x)).ToList ());
+      tcs.SetResult (res.Value.Select (x => new PlaylistItem (_library.Env, x)).ToList ());
      } else {
       tcs.SetResult (res.Status);
      }

@@ -332,7 +332,7 @@ namespace Zalsabex.Broker.Music
 		/// default sort key, type and profile. With overwrite set, the clashing playlist is deleted
 		/// at once, before the rename happens.
 		/// </summary>
-		private bool _HandleNameDuplicate(Profile profile, PlaylistType type, string name, bool overwrite_on_duplicate_name, System.Sooid? ignoreplaylist = null)
+		private bool _HandleNameDuplicate(Api.Profile profile, PlaylistType type, string name, bool overwrite_on_duplicate_name, System.Sooid? ignoreplaylist = null)
 		{
 			var sortkey = KeyNameHelper.DefaultSortKey(name);
 			var dupe = _playlists.Values.FirstOrDefault(x => { 
@@ -433,7 +433,7 @@ namespace Zalsabex.Broker.Music
 						return;
 					}
 
-					var folder = new PlaylistFolder(folderid, name, parent);
+					var folder = new PlaylistFolder(folderid, name, parent, Api.PlaylistFolderType.Custom);
 					_AddPlaylistFolder(folder);
 					// The caller gets its result before the folder is saved to the database.
 					clientcx.Post(() => cb_result.Invoke(new Result<Zalsabex.Broker.Api.PlaylistFolder>(folder)));

@@ -138,8 +138,8 @@ namespace Zalsabex.Broker.Music
             }
             var duplicate_source = Api.DuplicateSource.None;
             if (has_existing_playlist_duplicates && has_source_duplicates) duplicate_source = Api.DuplicateSource.Both;
-            else if (has_existing_playlist_duplicates) duplicate_source = Api.DuplicateSource.ExistingPlaylist;
-            else if (has_source_duplicates) duplicate_source = Api.DuplicateSource.Source;
+            else if (has_existing_playlist_duplicates) duplicate_source = Api.DuplicateSource.Playlist;
+            else if (has_source_duplicates) duplicate_source = Api.DuplicateSource.Selection;
             cb_result(new Api.PlaylistDuplicateCheckResult { TotalTrackCount = total_track_count, DuplicateTrackCount = duplicate_track_count, DuplicateSource = duplicate_source });
         }
 
@@ -331,6 +331,23 @@ namespace Zalsabex.Broker.Music
             });
         }
 
+        /// <summary>
+        /// Creates a user playlist of the given items on the calling (media) thread. A name that a
+        /// playlist of this profile already has gives Status.Duplicate unless
+        /// overwrite_on_duplicate_name replaces that playlist; the callback is optional.
+        /// </summary>
+        private void CreatePlaylist(Api.Profile profile, string name, string description, IEnumerable<PlaylistItem> items, ResultCallback<Api.Playlist> cb_result, bool overwrite_on_duplicate_name)
+        {
+            if (!_HandleNameDuplicate(profile, PlaylistType.Eldelin, name, overwrite_on_duplicate_name))
+            {
+                cb_result?.Invoke(new Result<Api.Playlist>(Status.Duplicate));
+                return;
+            }
+
+            var ret = CreatePlaylist((Profile)profile, PlaylistType.Eldelin, name, description, items);
+            cb_result?.Invoke(new Result<Api.Playlist>(ret));
+        }
+
         private void CreateTestSmartPlaylists(Library library)
         {
             var plays = library.ProfileDb.LoadPlays();
@@ -359,7 +376,7 @@ namespace Zalsabex.Broker.Music
                 }
             }
 
-            var profile = library.State.Accounts.GetProfile(new Sooid(Sooid.CollectionId.Profile, profile_id));
+            var profile = (Profile)library.State.Accounts.GetProfile(new Sooid(SooidType.Profile, profile_id));
 
             var p = new Api.GetGenreParameters()
             {

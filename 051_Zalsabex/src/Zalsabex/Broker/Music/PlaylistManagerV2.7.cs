@@ -29,6 +29,7 @@ using CalriRio;
 using Base;
 using Sqlite.Kv;
 using System;
+using PlaylistType = Zalsabex.Broker.Api.PlaylistType;
 
 namespace Zalsabex.Broker.Music;
 
@@ -49,7 +50,7 @@ public partial class PlaylistManagerV2
             var playlist_folder_type_or_null = FolderIdToPlaylistType(parameters.PlaylistFolderId);
             // Folders belonging to a streaming service need the playlist to be created at that
             // service first, so these requests are handed off and return early.
-            if (playlist_folder_type_or_null == PlaylistType.TidalServicePlaylist || playlist_folder_type_or_null == PlaylistType.QobuzServicePlaylist || playlist_folder_type_or_null == PlaylistType.KKBOXServicePlaylist)
+            if (playlist_folder_type_or_null == PlaylistType.Tidal || playlist_folder_type_or_null == PlaylistType.Qobuz || playlist_folder_type_or_null == PlaylistType.KKBox)
             {
                 CreateStreamingServicePlaylist(parameters, result =>
                 {
@@ -67,7 +68,7 @@ public partial class PlaylistManagerV2
             }
             // The local playlist is created with an empty item list. Its tracks are added by a
             // later update, while the album and track criteria are stored now.
-            var ret = CreatePlaylist(parameters.Profile, PlaylistType.TrackPlaylist, parameters.Name, parameters.Description, new List<PlaylistItem>() /* actual tracks will go in the update */, storagebackendid:null, filekey:null, creationtime:null, modtime:null, user_modtimeOrNull:null, syncdata: null, playlist_id: parameters.PlaylistId, playlist_folder_id: parameters.PlaylistFolderId, auto_create_playlist: false, album_criteria: parameters.AlbumCriteria, track_criteria: parameters.TrackCriteria);
+            var ret = CreatePlaylist((Profile)parameters.Profile, PlaylistType.Eldelin, parameters.Name, parameters.Description, new List<PlaylistItem>() /* actual tracks will go in the update */, storagebackendid:null, filekey:null, ctime:null, mtime:null, usermtime:null, syncinfo: null, playlistid: parameters.PlaylistId, playlistfolderid: parameters.PlaylistFolderId, isreadonly: false, albumcriteria: parameters.AlbumCriteria, trackcriteria: parameters.TrackCriteria);
             if (cb_result != null)
             {
                 clientcx.Post(() =>
@@ -76,6 +77,7 @@ public partial class PlaylistManagerV2
                 });
             }
         }
+        Post(work);
     }
 
     /// <summary>

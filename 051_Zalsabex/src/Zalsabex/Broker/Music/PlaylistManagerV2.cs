@@ -331,14 +331,14 @@ public partial class PlaylistManagerV2 : SharedObject<PlaylistManagerV2, MediaTh
 
 	/// <summary>
 	/// Visibility depends on whether each playlist's location is available, so every playlist is
-	/// rechecked. It is marked dirty without sending an update.
+	/// rechecked. It is marked dirty without requesting a save.
 	/// </summary>
 	private void ev_ismediaavailable_changed(State state)
 	{
 		foreach (Playlist value in _playlists.Values)
 		{
 			_UpdateClientLists(value);
-			value.Dirty(send_update: false);
+			value.Dirty(needssave: false);
 		}
 	}
 
@@ -357,12 +357,12 @@ public partial class PlaylistManagerV2 : SharedObject<PlaylistManagerV2, MediaTh
 		if (playlistfolderid.HasValue && _playlistfolders.TryGetValue(playlistfolderid.Value, out var value))
 		{
 			value.AddPlaylist(playlist);
-			value.SetTimestamp(null, isuserchange: true);
+			value.SetTimestamp(null, propagate: true);
 		}
 		else
 		{
 			_rootplaylistfolder.AddPlaylist(playlist);
-			_rootplaylistfolder.SetTimestamp(null, isuserchange: true);
+			_rootplaylistfolder.SetTimestamp(null, propagate: true);
 		}
 		// Only types that map to an analytics name are reported.
 		string text = LibraryUtils.PlaylistTypeToAnalytics(playlist.Type);
@@ -422,8 +422,8 @@ public partial class PlaylistManagerV2 : SharedObject<PlaylistManagerV2, MediaTh
 			{
 				// The handler is declared before it is assigned so the lambda can pass itself in
 				// and unsubscribe.
-				Action<LoadStatus>? onchanged = null;
-				onchanged = delegate(LoadStatus loadstatus)
+				Action<API::LoadStatus>? onchanged = null;
+				onchanged = delegate(API::LoadStatus loadstatus)
 				{
 					Load(loadstatus, temploadplaylist, playlist, onchanged);
 				};
@@ -446,7 +446,7 @@ public partial class PlaylistManagerV2 : SharedObject<PlaylistManagerV2, MediaTh
 		{
 			CreateTestSmartPlaylists(_library);
 		}
-		void Load(LoadStatus loadstatus, LoadPlaylist loadPlaylist, Playlist playlist, Action<LoadStatus>? onchanged)
+		void Load(API::LoadStatus loadstatus, LoadPlaylist loadPlaylist, Playlist playlist, Action<API::LoadStatus>? onchanged)
 		{
 			((API::PlaylistBase)playlist).ClientSort(loadPlaylist.LastPlayedTime.HasValue, loadPlaylist.HitCount > 0L);
 			foreach (ProfileHits profileHit in loadPlaylist.ProfileHits)
