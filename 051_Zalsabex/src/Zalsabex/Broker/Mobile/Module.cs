@@ -181,6 +181,47 @@ namespace Zalsabex.Broker.Mobile
             }
         }
 
+        private static readonly TimeSpan AnnouncePeriod = TimeSpan.FromMinutes(30);
+        private static readonly TimeSpan AnnounceCheckPeriod = TimeSpan.FromMinutes(5);
+        private static readonly TimeSpan KeypairCleanUpPeriod = TimeSpan.FromHours(1);
+
+        /// <summary>
+        /// Runs once on the mobile thread after the module is made: reads the saved port settings,
+        /// starts playback transcoding, the radio session sweep, the Tailscale poll, the keypair
+        /// clean-up and the announce timers, registers the push commands that ask for an announce,
+        /// and then announces and tests the port forward.
+        /// </summary>
+        public void Init()
+        {
+            _manual_port = _setting_manual_port.Exists ? _setting_manual_port.Int : null;
+            // Remote access is on unless it was turned off.
+            _is_remote_access_enabled = !_setting_is_remote_access_enabled.Exists || _setting_is_remote_access_enabled.Bool;
+
+            InitPlayback();
+            InitZalsabexRadio();
+
+            CallingThread.Current.AddPeriodicTimer(TimeSpan.FromSeconds(TailscalePollSeconds), () =>
+            {
+                _ = PollTailscaleOnce();
+                return false;
+            }, null);
+            CallingThread.Current.AddPeriodicTimer(KeypairCleanUpPeriod, () =>
+            {
+                CleanUpKeypairs();
+                return false;
+            }, null);
+            CallingThread.Current.AddPeriodicTimer(AnnouncePeriod, OnAnnounceTimer, null);
+            CallingThread.Current.AddPeriodicTimer(AnnounceCheckPeriod, OnWithdrawTimer, null);
+
+            PushCommands.Instance.Register("zalsabex", "mobile_announce", "Announce this core to the mobile service again.\n                In: { }", OnAnnounceRequested);
+            PushCommands.Instance.Register("zalsabex", "mobile_interest_changed", "The mobile service's interest in this core changed.\n                In: { }", OnInterestChanged);
+
+            _did_init = true;
+            RequestTailscaleStatusRefresh();
+            Announce(true);
+            _ = VerifyPortForwardInternal("init");
+        }
+
         public bool IsSupported { get => _state.Config.MobileSupported; }
 
         private async Task<string> GetIPInfo(HttpRequest req)
@@ -334,6 +375,70 @@ namespace Zalsabex.Broker.Mobile
 
                 Announce(false);
             });
+        }
+
+        /// <summary>
+        /// Tells the mobile service how to reach this core: its names, the mobile API's local and
+        /// public endpoints and the streaming services' credentials. An unforced announce is sent
+        /// only when the announcement differs from the last one sent.
+        /// </summary>
+        private async void Announce(bool force)
+        {
+            var endpoints = new List<string>();
+            var publicendpoints = new List<string>();
+            if (_state.Server.HttpsPort.HasValue)
+            {
+                if (_localipaddress != null)
+                    endpoints.Add(GetMobileApiUrl(_localipaddress.ToString()));
+                if (_externalipaddress != null)
+                    publicendpoints.Add(GetMobileApiUrl(_externalipaddress));
+                if (_externalipv6address != null)
+                    publicendpoints.Add(GetMobileApiUrl("[" + _externalipv6address.Trim(_bracket_trim_chars) + "]"));
+            }
+
+            var announcement = new Zalsabex.ServiceProxies.MelveTro.AnnounceRequest
+            {
+                core = new AnnounceZalsabexCore
+                {
+                    coreId = _state.Config.UniqueId.ToString(),
+                    name = _state.Settings.MachineName,
+                    platform = AppEnvironment.Platform,
+                    osVersion = AppEnvironment.OSVersion,
+                    displayVersion = Eldelin.Debug.Version.DisplayValue,
+                    product = AppEnvironment.AppName,
+                    deviceType = _state.Settings.DeviceType.ToString(),
+                    deviceClass = _state.Settings.DeviceClass.ToString(),
+                    isDev = AppEnvironment.IsDevEnvironment,
+                    localEndpoints = endpoints,
+                    publicEndpoints = publicendpoints,
+                    credentials = new JDictionary(_credentials),
+                }
+            };
+
+            var json = announcement.ToJson().ToOneLine();
+            if (!force && json == _last_announce_json)
+                return;
+            _last_announce_json = json;
+
+            Log.WriteDebug("announcing: " + AnnounceForLog(announcement));
+            var result = await _melvetro.Announce(announcement);
+            if (result.IsFailure)
+            {
+                Log.WriteWarning("announce failed: " + result);
+                // The next unforced announce sends it again.
+                if (_last_announce_json == json)
+                    _last_announce_json = null;
+            }
+        }
+
+        /// <summary>
+        /// The mobile service's interest in this core changed: it gets a fresh announcement and the
+        /// port forward is tested again.
+        /// </summary>
+        private void isInterestedChanged()
+        {
+            Announce(true);
+            _ = VerifyPortForwardInternal("interest changed");
         }
 
         internal enum BrokerLoadStatus { NotReady, BackupInProgress, Ready, DatabaseCorrupt };
