@@ -143,7 +143,7 @@ namespace Zalsabex.Broker.Mobile
             {
                 // A manually chosen port that is already in use cannot be mapped, so the run stops
                 // with empty diagnostics.
-                if (_remoteaccessstatus == RemoteAccessStatus.DuplicatePortError)
+                if (_remoteaccessstatus == RemoteAccessStatus.ManualPortInUse)
                 {
                     ConnectivityLog.WriteTrace("Port Verification started due to: " + reason + ", not testing port opening in router because the Zalsabex Core is set to use a manually selected port that is in use by another program on the same machine");
                     return new JDictionary();
@@ -179,7 +179,7 @@ namespace Zalsabex.Broker.Mobile
                 JDictionary multinat_diag = new();
 
                 Status verify_status = Status.UnexpectedError;
-                var new_status = RemoteAccessStatus.NotTested;
+                var new_status = RemoteAccessStatus.Ready;
 
                 // Tasks are collected here and handled as each one finishes. Some handlers add
                 // follow-up tasks, so the list can grow while it is being drained.
@@ -486,18 +486,18 @@ namespace Zalsabex.Broker.Mobile
 
                 ConnectivityLog.WriteTrace($"New Status: {verify_status}");
                 // Without any successful check, the status depends on whether the public IPv4
-                // address was found at all. If it was missing, the status is GatewayNotFound;
-                // otherwise it is ConnectFailure. new_status stays NotTested only when a check
+                // address was found at all. If it was missing, the status is NoInternet;
+                // otherwise it is AutomaticConfigFailed. new_status stays Ready only when a check
                 // succeeded.
                 if (verify_status != Status.Success)
                 {
                     if (new_externalip == null)
                     {
-                        new_status = RemoteAccessStatus.GatewayNotFound;
+                        new_status = RemoteAccessStatus.NoInternet;
                     }
                     else
                     {
-                        new_status = RemoteAccessStatus.ConnectFailure;
+                        new_status = RemoteAccessStatus.AutomaticConfigFailed;
                     }
                 }
 

@@ -117,7 +117,7 @@ namespace Zalsabex.Broker.Mobile
                 try
                 {
                     if (!File.Exists(TailscaleBinaryPath))
-                        return TailscaleStatus.NotInstalled;
+                        return TailscaleStatus.Unknown;
 
                     bool hasprofile = false;
                     try
@@ -150,7 +150,7 @@ namespace Zalsabex.Broker.Mobile
                     using (var process = Process.Start(psi))
                     {
                         if (process == null)
-                            return TailscaleStatus.NotInstalled;
+                            return TailscaleStatus.Unknown;
 
                         // Start both drains BEFORE waiting: a child
                         // that fills either pipe's buffer would
@@ -180,7 +180,7 @@ namespace Zalsabex.Broker.Mobile
                         }
                         if (timedOut)
                         {
-                            return TailscaleStatus.NotInstalled;
+                            return TailscaleStatus.Unknown;
                         }
 
                         string stdout = null;
@@ -210,7 +210,7 @@ namespace Zalsabex.Broker.Mobile
                 {
                     Base.Log.WriteDebug(
                         "tailscale status probe failed: " + ex.Message);
-                    return TailscaleStatus.NotInstalled;
+                    return TailscaleStatus.Unknown;
                 }
             });
         }

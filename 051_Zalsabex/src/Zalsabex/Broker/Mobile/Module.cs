@@ -42,7 +42,7 @@ namespace Zalsabex.Broker.Mobile
         private readonly EldelinSettings _setting_manual_port = new EldelinSettings("zalsabex_mobile_manual_port");
         private readonly EldelinSettings _setting_is_remote_access_enabled = new EldelinSettings("zalsabex_mobile_is_remote_access_enabled");
         private readonly EldelinSettings _last_remote_access_status = new EldelinSettings("zalsabex_mobile_last_remote_access_status");
-        private RemoteAccessStatus _remoteaccessstatus = RemoteAccessStatus.Unknown;
+        private RemoteAccessStatus _remoteaccessstatus = RemoteAccessStatus.NotReady;
         private IPAddress _localipaddress;
         private PhysicalAddress _physicaladdress;
         private string _externalipaddress;
@@ -169,7 +169,7 @@ namespace Zalsabex.Broker.Mobile
                 Log.WriteException("Mobile.Module::Constructor", ex);
             }
 
-            // A missing or unparseable saved status falls back to Unknown rather than failing
+            // A missing or unparseable saved status falls back to NotReady rather than failing
             // construction.
             if (_last_remote_access_status.Exists && Enum.TryParse(_last_remote_access_status.String, out RemoteAccessStatus value))
             {
@@ -177,7 +177,7 @@ namespace Zalsabex.Broker.Mobile
             }
             else
             {
-                _remoteaccessstatus = RemoteAccessStatus.Unknown;
+                _remoteaccessstatus = RemoteAccessStatus.NotReady;
             }
         }
 

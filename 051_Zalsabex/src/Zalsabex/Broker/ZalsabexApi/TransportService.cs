@@ -326,9 +326,9 @@ namespace Zalsabex.Broker.ZalsabexApi
             ret["state"] = zone.State.ToString().ToLowerInvariant();
             ret["is_next_allowed"] = zone.IsNextAllowed;
             ret["is_previous_allowed"] = zone.IsPreviousAllowed;
-            // Ad hoc zones report pause as allowed while loading or playing, even when the zone's
+            // Channel zones report pause as allowed while loading or playing, even when the zone's
             // own flag says no.
-            ret["is_pause_allowed"] = zone.IsPauseAllowed || (zone.Mode == ZoneMode.AdHoc && (zone.State == ZoneState.Loading || zone.State == ZoneState.Playing));
+            ret["is_pause_allowed"] = zone.IsPauseAllowed || (zone.Mode == ZoneMode.Channel && (zone.State == ZoneState.Loading || zone.State == ZoneState.Playing));
             ret["is_play_allowed"] = zone.IsPlayAllowed;
             ret["is_seek_allowed"] = zone.IsSeekAllowed;
             var settings = new JDictionary();
@@ -354,10 +354,10 @@ namespace Zalsabex.Broker.ZalsabexApi
             if (zoneStatus?.NowPlaying != null)
             {
                 JDictionary now_playing = null;
-                // Where the track length comes from depends on what is playing: the channel for ad
-                // hoc zones, the audio input when there is one, or else the current track in the
+                // Where the track length comes from depends on what is playing: the channel for channel
+                // zones, the audio input when there is one, or else the current track in the
                 // queue.
-                if (zone.Mode == ZoneMode.AdHoc)
+                if (zone.Mode == ZoneMode.Channel)
                 {
                     now_playing = new JDictionary();
                     ret["now_playing"] = now_playing;
@@ -404,11 +404,11 @@ namespace Zalsabex.Broker.ZalsabexApi
             ret["zone_id"] = Sooid.Encode(ep.Zone.ZoneId);
             ret["can_group_with_output_ids"] = new JList(ep.LinkCandidates.Select(x => Sooid.Encode(x.EndpointId)));
             ret["display_name"] = ep.Name ?? "Unnamed";
-            // A volume object appears only for types the client can drive directly; None, Offset
-            // and Network leave it out.
+            // A volume object appears only for types the client can drive directly; None, Fixed
+            // and TemporarilyUnavailable leave it out.
             if (ep.VolumeControlType != VolumeControlType.None
-                && ep.VolumeControlType != VolumeControlType.Offset
-                && ep.VolumeControlType != VolumeControlType.Network)
+                && ep.VolumeControlType != VolumeControlType.Fixed
+                && ep.VolumeControlType != VolumeControlType.TemporarilyUnavailable)
             {
                 var vol = new JDictionary();
                 vol["type"] = ep.VolumeControlType == VolumeControlType.DigitalAttenuationDb ? "db" : "number";

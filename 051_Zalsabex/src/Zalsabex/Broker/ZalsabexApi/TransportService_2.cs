@@ -396,7 +396,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 		/// </summary>
 		private void UpdateLyrics(Zone zone, IEnumerable<ApiRequestContext> subs, bool force = false)
 		{
-			TrackBase trackBase = ((zone.Mode != ZoneMode.Managed) ? null : zone.NowPlaying?.Tracks.FirstOrDefault((TransportTrack x) => x.IsCurrent)?.Track);
+			TrackBase trackBase = ((zone.Mode != ZoneMode.Track) ? null : zone.NowPlaying?.Tracks.FirstOrDefault((TransportTrack x) => x.IsCurrent)?.Track);
 			// The cache entry is written before the asynchronous lookup starts, so repeated passes
 			// during the lookup do not request the same track again.
 			if (!_lyrics_cache.TryGetValue(zone, out var value) || (value?.TrackId != trackBase?.TrackId) || force)
@@ -603,9 +603,9 @@ namespace Zalsabex.Broker.ZalsabexApi
 			JDictionary jDictionary = new JDictionary();
 			jDictionary["zone_id"] = Sooid.Encode(zone.ZoneId);
 			jDictionary["queue_time_remaining"] = GetQueueLengthSecondsRemaining(zone);
-			// seek_position is left out for zones with nothing playing, unless the mode is Stream,
-			// Network or Dlna.
-			if (zone.Mode == ZoneMode.Stream || zone.NowPlaying != null || zone.Mode == ZoneMode.Network || zone.Mode == ZoneMode.Dlna)
+			// seek_position is left out for zones with nothing playing, unless the mode is Channel
+			// or an audio input.
+			if (zone.Mode == ZoneMode.Channel || zone.NowPlaying != null || zone.Mode == ZoneMode.AudioInputTrack || zone.Mode == ZoneMode.AudioInputChannel)
 			{
 				jDictionary["seek_position"] = zone.SeekPosition;
 			}
@@ -629,7 +629,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 			jDictionary["is_next_allowed"] = zone.IsNextAllowed;
 			jDictionary["is_previous_allowed"] = zone.IsPreviousAllowed;
 			// Stream zones that are playing or loading always report pause as allowed.
-			jDictionary["is_pause_allowed"] = zone.IsPauseAllowed || (zone.Mode == ZoneMode.Stream && (zone.State == ZoneState.Playing || zone.State == ZoneState.Loading));
+			jDictionary["is_pause_allowed"] = zone.IsPauseAllowed || (zone.Mode == ZoneMode.Channel && (zone.State == ZoneState.Playing || zone.State == ZoneState.Loading));
 			jDictionary["is_play_allowed"] = zone.IsPlayAllowed;
 			jDictionary["is_seek_allowed"] = zone.IsSeekAllowed;
 			// For example, 10 items with the current index at 3 give 7. If there is no current
@@ -662,7 +662,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 			if (lastStatus != null && lastStatus.NowPlaying != null)
 			{
 				JDictionary jDictionary3 = null;
-				if (zone.Mode == ZoneMode.Stream)
+				if (zone.Mode == ZoneMode.Channel)
 				{
 					jDictionary3 = new JDictionary();
 					jDictionary["now_playing"] = jDictionary3;
@@ -741,7 +741,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 					}
 					if (lastStatus.NowPlaying.ArtistImages.Count > 0)
 					{
-						jDictionary3["artist_image_keys"] = new JList(lastStatus.NowPlaying.ArtistImages.Distinct().Select((Image x) => ApiUtils.ToApiImageKey(x)));
+						jDictionary3["artist_image_keys"] = new JList(lastStatus.NowPlaying.ArtistImages.Distinct().Select((Zalsabex.Broker.Api.Image x) => ApiUtils.ToApiImageKey(x)));
 					}
 				}
 			}
@@ -759,16 +759,16 @@ namespace Zalsabex.Broker.ZalsabexApi
 			jDictionary["zone_id"] = Sooid.Encode(ep.Zone.ZoneId);
 			jDictionary["can_group_with_output_ids"] = new JList(ep.LinkCandidates.Select((Endpoint x) => Sooid.Encode(x.EndpointId)));
 			jDictionary["display_name"] = ep.Name ?? "Unnamed";
-			// None, Discrete and IncOrDec outputs get no volume object at all.
-			if (ep.VolumeControlType != Zalsabex.Broker.Api.VolumeControlType.None && ep.VolumeControlType != Zalsabex.Broker.Api.VolumeControlType.Discrete && ep.VolumeControlType != Zalsabex.Broker.Api.VolumeControlType.IncOrDec)
+			// None, Fixed and TemporarilyUnavailable outputs get no volume object at all.
+			if (ep.VolumeControlType != Zalsabex.Broker.Api.VolumeControlType.None && ep.VolumeControlType != Zalsabex.Broker.Api.VolumeControlType.Fixed && ep.VolumeControlType != Zalsabex.Broker.Api.VolumeControlType.TemporarilyUnavailable)
 			{
 				JDictionary jDictionary2 = new JDictionary();
 				switch (ep.VolumeControlType)
 				{
-				case Zalsabex.Broker.Api.VolumeControlType.DecibelRange:
+				case Zalsabex.Broker.Api.VolumeControlType.DigitalAttenuationDb:
 					jDictionary2["type"] = "db";
 					break;
-				case Zalsabex.Broker.Api.VolumeControlType.IncrementalDb:
+				case Zalsabex.Broker.Api.VolumeControlType.Incremental:
 					jDictionary2["type"] = "incremental";
 					break;
 				default:
@@ -776,7 +776,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 					break;
 				}
 				// Incremental outputs expose only the type, with no range, value or mute state.
-				if (ep.VolumeControlType != Zalsabex.Broker.Api.VolumeControlType.IncrementalDb)
+				if (ep.VolumeControlType != Zalsabex.Broker.Api.VolumeControlType.Incremental)
 				{
 					jDictionary2["min"] = ep.MinVolumeDouble;
 					jDictionary2["max"] = ep.MaxVolumeDouble;
@@ -1494,7 +1494,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 					zone.SetLoop(Zalsabex.Broker.Api.LoopMode.LoopOne);
 					break;
 				case "disabled":
-					zone.SetLoop(Zalsabex.Broker.Api.LoopMode.NoLoop);
+					zone.SetLoop(Zalsabex.Broker.Api.LoopMode.Disabled);
 					break;
 				case "next":
 					zone.SetLoop(_NextLoop(zone.Loop));
@@ -1525,9 +1525,9 @@ namespace Zalsabex.Broker.ZalsabexApi
 		{
 			return loop switch
 			{
-				Zalsabex.Broker.Api.LoopMode.NoLoop => Zalsabex.Broker.Api.LoopMode.Loop, 
+				Zalsabex.Broker.Api.LoopMode.Disabled => Zalsabex.Broker.Api.LoopMode.Loop, 
 				Zalsabex.Broker.Api.LoopMode.Loop => Zalsabex.Broker.Api.LoopMode.LoopOne, 
-				Zalsabex.Broker.Api.LoopMode.LoopOne => Zalsabex.Broker.Api.LoopMode.NoLoop, 
+				Zalsabex.Broker.Api.LoopMode.LoopOne => Zalsabex.Broker.Api.LoopMode.Disabled, 
 				_ => throw new InvalidOperationException(), 
 			};
 		}

@@ -20,6 +20,8 @@ using static Zalsabex.Broker.Transport.Extensions;
 
 namespace Zalsabex.Broker.ZalsabexApi
 {
+    using PlayParameters = Zalsabex.Broker.Api.PlayParameters;
+
     public class TransportService_3 : ApiService
     {
         private Zalsabex.Broker.Api.Broker _broker;
@@ -777,10 +779,10 @@ namespace Zalsabex.Broker.ZalsabexApi
 
             // The seek position is sent only in modes where it means something. Otherwise the key
             // is left out, not set to null.
-            if ((zone.Mode == ZoneMode.ZalsabexRadio) ||
+            if ((zone.Mode == ZoneMode.Channel) ||
                 zone.NowPlaying != null ||
-                zone.Mode == ZoneMode.AirPlay ||
-                zone.Mode == ZoneMode.SqueezeBox)
+                zone.Mode == ZoneMode.AudioInputTrack ||
+                zone.Mode == ZoneMode.AudioInputChannel)
             {
                 jd["seek_position"] = zone.SeekPosition;
             }
@@ -844,7 +846,7 @@ namespace Zalsabex.Broker.ZalsabexApi
             // Radio may be paused while it is playing or loading, even when the zone does not
             // report pause as allowed.
             jd["is_pause_allowed"] = zone.IsPauseAllowed ||
-                                     (zone.Mode == ZoneMode.ZalsabexRadio && 
+                                     (zone.Mode == ZoneMode.Channel && 
                                       (zone.State == ZoneState.Playing || zone.State == ZoneState.Loading));
             jd["is_play_allowed"] = zone.IsPlayAllowed;
             jd["is_seek_allowed"] = zone.IsSeekAllowed;
@@ -859,8 +861,8 @@ namespace Zalsabex.Broker.ZalsabexApi
             jd["settings"] = settings;
             switch (zone.Loop)
             {
-                case LoopMode.LoopPlaylist: settings["loop"] = "loop"; break;
-                case LoopMode.LoopTrack: settings["loop"] = "loop_one"; break;
+                case LoopMode.Loop: settings["loop"] = "loop"; break;
+                case LoopMode.LoopOne: settings["loop"] = "loop_one"; break;
                 default: settings["loop"] = "disabled"; break;
             }
             settings["shuffle"] = zone.Shuffle;
@@ -872,7 +874,7 @@ namespace Zalsabex.Broker.ZalsabexApi
             if (last_status != null && last_status.NowPlaying != null)
             {
                 JDictionary now_playing = null;
-                if (zone.Mode == ZoneMode.ZalsabexRadio)
+                if (zone.Mode == ZoneMode.Channel)
                 {
                     now_playing = new JDictionary();
                     jd["now_playing"] = now_playing;
@@ -942,19 +944,19 @@ namespace Zalsabex.Broker.ZalsabexApi
             jd["can_group_with_output_ids"] = new JList(ep.LinkCandidates.Select(x => x.EndpointId.Encode()));
             jd["display_name"] = ep.Name ?? "Unnamed";
 
-            // Endpoints with no volume control, or with UDP or TT volume control, get no "volume"
+            // Endpoints with no volume control, or with fixed or temporarily unavailable volume, get no "volume"
             // key at all.
             if (ep.VolumeControlType != VolumeControlType.None &&
-                ep.VolumeControlType != VolumeControlType.UDP &&
-                ep.VolumeControlType != VolumeControlType.TT)
+                ep.VolumeControlType != VolumeControlType.Fixed &&
+                ep.VolumeControlType != VolumeControlType.TemporarilyUnavailable)
             {
                 var vol = new JDictionary();
                 switch (ep.VolumeControlType)
                 {
-                    case VolumeControlType.Curve:
+                    case VolumeControlType.DigitalAttenuationDb:
                         vol["type"] = "db";
                         break;
-                    case VolumeControlType.Increment:
+                    case VolumeControlType.Incremental:
                         vol["type"] = "incremental";
                         break;
                     default:
@@ -963,7 +965,7 @@ namespace Zalsabex.Broker.ZalsabexApi
                 }
 
                 // Incremental volume has no absolute range, so only its type is sent.
-                if (ep.VolumeControlType != VolumeControlType.Increment)
+                if (ep.VolumeControlType != VolumeControlType.Incremental)
                 {
                     vol["min"] = ep.MinVolumeDouble;
                     vol["max"] = ep.MaxVolumeDouble;
@@ -1574,13 +1576,13 @@ namespace Zalsabex.Broker.ZalsabexApi
                 switch (loop)
                 {
                     case "loop":
-                        zone.SetLoop(LoopMode.LoopPlaylist);
+                        zone.SetLoop(LoopMode.Loop);
                         break;
                     case "loop_one":
-                        zone.SetLoop(LoopMode.LoopTrack);
+                        zone.SetLoop(LoopMode.LoopOne);
                         break;
                     case "disabled":
-                        zone.SetLoop(LoopMode.NoLoop);
+                        zone.SetLoop(LoopMode.Disabled);
                         break;
                     // "next" moves through the loop modes in this order: off, playlist, track,
                     // off.
@@ -1606,9 +1608,9 @@ namespace Zalsabex.Broker.ZalsabexApi
         {
             switch (loop)
             {
-                case LoopMode.NoLoop: return LoopMode.LoopPlaylist;
-                case LoopMode.LoopPlaylist: return LoopMode.LoopTrack;
-                case LoopMode.LoopTrack: return LoopMode.NoLoop;
+                case LoopMode.Disabled: return LoopMode.Loop;
+                case LoopMode.Loop: return LoopMode.LoopOne;
+                case LoopMode.LoopOne: return LoopMode.Disabled;
                 default: throw new InvalidOperationException();
             }
         }
@@ -1894,7 +1896,7 @@ namespace Zalsabex.Broker.ZalsabexApi
             {
                 BrokerId = _broker.BrokerId,
                 IncludeHidden = true,
-                Priority = SwimPriority.Standard,
+                Priority = SwimPriority.Now,
                 LimitToLibrary = _GetSwimLimitToLibrary(method),
                 LimitToSeed = _GetSwimLimitToSeed(method),
                 PreplayTrackFromSeed = true,
@@ -1928,7 +1930,7 @@ namespace Zalsabex.Broker.ZalsabexApi
                 {
                 case PlaybackMethod.PlayNow: parameters.Priority = PlayPriority.Now; break;
                 case PlaybackMethod.AddNext: parameters.Priority = PlayPriority.Next; break;
-                case PlaybackMethod.AddToQueue: parameters.Priority = PlayPriority.Last; break;
+                case PlaybackMethod.AddToQueue: parameters.Priority = PlayPriority.Queue; break;
                 default: parameters.Priority = PlayPriority.Now; break;
                 }
             }
@@ -1966,7 +1968,7 @@ namespace Zalsabex.Broker.ZalsabexApi
                     return;
                 }
 
-                if (pfb.Action == PlayAction.Insert && pfb.ItemCount == 0)
+                if (pfb.Action == PlayAction.PlayedTracks && pfb.ItemCount == 0)
                 {
                     rcx.Complete("NoItemsToPlay");
                     return;

@@ -36,7 +36,7 @@ namespace Zalsabex.Broker.ZalsabexApi
         switch (state.GetString("volume_type"))
         {
           case "number":
-            _type = VolumeControlType.Number; break;
+            _type = VolumeControlType.Other; break;
 
           case "db":
             _type = VolumeControlType.DigitalAttenuationDb; break;
