@@ -515,6 +515,14 @@ namespace Zalsabex.Broker.Mobile {
 			Post(iui);
 		}
 
+		/// <summary>
+		/// The network, or the router's mapping, changed: the port forward is tested again, which
+		/// announces and raises Changed when the outcome differs.
+		/// </summary>
+		void iui() {
+			_ = VerifyPortForwardInternal("network interface changed");
+		}
+
 		// called regularly and also whenever the interface ip change event fires
 		void ev_external_ip_changed(string ip = "") {
 			Post(async () => {
@@ -542,6 +550,13 @@ namespace Zalsabex.Broker.Mobile {
 			Post(() => {
 				if (dev.IsValid) {
 					ConnectivityLog.WriteTrace("found natpmp device: {0}", dev);
+					// Verification maps the port through the devices kept here; a restarted
+					// gateway gets its mapping back, and a new external address is re-verified.
+					if (!_natpmp_device_by_ip.ContainsKey(dev.GatewayIP)) {
+						_natpmp_device_by_ip[dev.GatewayIP] = dev;
+						dev.GatewayRestarted += ev_natpmp_gatewayrestarted;
+						dev.ExternalIPChanged += ip => ev_external_ip_changed(ip);
+					}
 				}
 
 				// don't try to acquire ports without a deviceor if we've already tried

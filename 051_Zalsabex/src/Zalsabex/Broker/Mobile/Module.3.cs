@@ -774,14 +774,14 @@ namespace Zalsabex.Broker.Mobile
                 body["profileId"] = "acdd808c-1206-410b-9238-92809c3e9e0c";
             }
 
-            Sooid profileId = new Sooid((byte)Sooid.Types.Profile, Guid.Parse(body.GetString("profileId")));
+            Sooid profileId = new Sooid(SooidType.Profile, Guid.Parse(body.GetString("profileId")));
 
             return new Context(_state, profileId);
         }
 
         public void HandleApiRequest(HttpTransaction tx, string path)
         {
-            Post(() => API_device(tx, path));
+            Post(() => HandleRequest(tx, path));
         }
 
         async Task API_portverify(HttpTransaction tx, string from_guid)
@@ -810,7 +810,7 @@ namespace Zalsabex.Broker.Mobile
                 profiles.Add(new JDictionary {
                     { "profileId", i.ProfileId.GuidData.ToString() },
                     { "name", i.Name },
-                    { "imageUrl", i.ImageUrl }
+                    { "imageUrl", ((Zalsabex.Broker.Profile)i).ImageUrl }
                 });
             }
 

@@ -676,7 +676,7 @@ namespace Zalsabex.Broker.Mobile
 					pageType = "album";
 				} else if (soid.IsTrackId()) {
 					pageType = "track";
-				} else if (soid.IsArtistId()) {
+				} else if (soid.IsPerformerId()) {
 					pageType = "artist";
 				} else {
 					tx.Response.Respond(Zalsabex.Http.HttpStatusCode.BadRequest);

@@ -174,7 +174,7 @@ public partial class Module : SharedObject<Module, MobileThread>, Broker.Api.Mob
         var zoneId = body.GetString("zoneId");
         var type = body.GetString("type");
         // profileId is required; Guid.Parse throws on a missing or malformed value.
-        var profileId = new Sooid(Sooid.BaseType.Profile, Guid.Parse(body.GetString("profileId")));
+        var profileId = new Sooid(SooidType.Profile, Guid.Parse(body.GetString("profileId")));
         var objectId = body.GetString("objectId");
         // Absent optional flags count as false.
         var limitToLibrary = body.GetOptBool("limitToLibrary") ?? default;
@@ -290,11 +290,15 @@ public partial class Module : SharedObject<Module, MobileThread>, Broker.Api.Mob
         }
 
         // The response is written from the completion callback, not when this method returns.
-        _state.Music.CreateSwimSession(new Sooid(Sooid.BaseType.Zone, zoneId), profileId, spec, null, (Base.Result<ISwimSession> result) =>
+        _state.Music.CreateSwimSession(new Sooid(SooidType.Zone, zoneId), profileId, spec, null, (Base.Result<ISwimSession> result) =>
         {
+            // The session is registered under the wrapper's id, which the client names in its
+            // later commands.
+            var session = new MobileRadioSession(result.Value!);
+            _radioSessions[session.SessionId] = session;
             tx.Response.RespondJson(HttpStatusCode.OK, kp, new JDictionary
             {
-                ["sessionid"] = result.Value!.SessionId,
+                ["sessionid"] = session.SessionId,
                 ["description"] = description,
             });
         }, true);

@@ -187,9 +187,9 @@ namespace Zalsabex.Broker.Mobile
 
         /// <summary>
         /// Runs once on the mobile thread after the module is made: reads the saved port settings,
-        /// starts playback transcoding, the radio session sweep, the Tailscale poll, the keypair
-        /// clean-up and the announce timers, registers the push commands that ask for an announce,
-        /// and then announces and tests the port forward.
+        /// starts playback transcoding, the radio session sweep, the network watch, the Tailscale
+        /// poll, the keypair clean-up and the announce timers, registers the push commands that ask
+        /// for an announce, and then announces and tests the port forward.
         /// </summary>
         public void Init()
         {
@@ -199,6 +199,7 @@ namespace Zalsabex.Broker.Mobile
 
             InitPlayback();
             InitZalsabexRadio();
+            _state.NetworkReachability.ReachabilityChanged += ev_networkchanged;
 
             CallingThread.Current.AddPeriodicTimer(TimeSpan.FromSeconds(TailscalePollSeconds), () =>
             {

@@ -24,13 +24,12 @@ namespace Zalsabex.Broker.Mobile
   public partial class Module : SharedObject<Module, MobileThread>, Zalsabex.Broker.Api.Mobile
   {
     /// <summary>
-    /// This is the root HTTP request handler for the module.
+    /// This is the root HTTP request handler for the module. The path is the request's path below
+    /// the mobile API's root, without its query string, so query parameters never affect which
+    /// handler is chosen.
     /// </summary>
-    private async Task HandleRequest(HttpTransaction tx)
+    private async Task HandleRequest(HttpTransaction tx, string path)
     {
-      // Routing below matches on the path without its query string, so query parameters never
-      // affect which handler is chosen.
-      var path = tx.Request.Path;
       var scope = new RequestScope(this, tx, path);
 
       // This check comes before any logging or routing, so while the module is not connectible

@@ -18,6 +18,11 @@ namespace Zalsabex.Broker.NAT_PMP
 
         public string ExternalIP;
 
+        /// <summary>
+        /// A gateway is a NAT-PMP device once it has told its external address.
+        /// </summary>
+        public bool IsValid => ExternalIP != null;
+
         public Task<Base.Result<string>> GetExternalIP()
         {
             var ctx = new AddressCtx

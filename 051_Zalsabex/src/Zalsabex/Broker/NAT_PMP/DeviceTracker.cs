@@ -110,7 +110,11 @@ namespace Zalsabex.Broker.NAT_PMP
                 _devices.Add(ip, dev = new Device(this, ip));
             }
 
+            // A gateway that tells its external address for the first time is found.
+            bool wasvalid = dev.IsValid;
             dev.OnData(sock, b, bytes);
+            if (!wasvalid && dev.IsValid)
+                _device_found?.Invoke(dev);
         }
 
         #endregion

@@ -81,7 +81,7 @@ namespace Zalsabex.Broker.Transport
                 
                 // Status is set locally without waiting for the device, so Changed reports standby
                 // at once.
-                _status = Zalsabex.Broker.Api.SourceControlStatus.Standby; 
+                _status = SourceControlStatus.Standby; 
                 this.OnChanged();
             });
         }

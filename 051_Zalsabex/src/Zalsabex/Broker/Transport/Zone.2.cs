@@ -630,7 +630,7 @@ namespace Zalsabex.Broker.Transport
                     List<string> names = new List<string>();
                     List<string> composers = new List<string>();
                     List<string> performers = new List<string>();
-                    List<Image> artist_images = new List<Image>();
+                    List<Api.Image> artist_images = new List<Api.Image>();
                     byte[] extradata = _CurrentTrack.ToTransportTrackRecord().ExtraData;
                     // Track extra data is read as a comma-separated list of preferred languages
                     // for names. Without it the default names are used.
@@ -641,9 +641,9 @@ namespace Zalsabex.Broker.Transport
                         // stored, so one whose localized name differs can still be added again.
                         if (!names.Contains(performer.Name))
                         {
-                            names.Add(performer.LocalizedName.PickNullableLocalization(extradata_langs)?.Text ?? performer.Name);
+                            names.Add(LocalizationPicker.PickNullableLocalization(performer.LocalizedName, extradata_langs)?.Text ?? performer.Name);
                         }
-                        if (Extensions.HasPhotosFalseNegativesOk(performer) || Extensions.HasAvatarsFalseNegativesOk(performer))
+                        if (Broker.Extensions.HasPhotosFalseNegativesOk(performer) || Broker.Extensions.HasAvatarsFalseNegativesOk(performer))
                         {
                             artist_images.Add(performer.Photo);
                         }
@@ -651,7 +651,7 @@ namespace Zalsabex.Broker.Transport
                     
                     foreach (Credit credit in _CurrentTrack.Track.Credits.Where(x => x.Type == CreditType.Composer || x.Type == CreditType.Arranger || x.Type == CreditType.Conductor || x.Type == CreditType.Performer || x.Type == CreditType.Performer || x.Type == CreditType.Writer))
                     {
-                        string name = credit.Performer.LocalizedName.PickNullableLocalization(extradata_langs)?.Text ?? credit.Performer.Name;
+                        string name = LocalizationPicker.PickNullableLocalization(credit.Performer.LocalizedName, extradata_langs)?.Text ?? credit.Performer.Name;
                         if (!names.Contains(credit.Performer.Name))
                         {
                             names.Add(name);
@@ -660,7 +660,7 @@ namespace Zalsabex.Broker.Transport
                         {
                             performers.Add(name);
                         }
-                        if (Extensions.HasPhotosFalseNegativesOk(credit.Performer) || Extensions.HasAvatarsFalseNegativesOk(credit.Performer))
+                        if (Broker.Extensions.HasPhotosFalseNegativesOk(credit.Performer) || Broker.Extensions.HasAvatarsFalseNegativesOk(credit.Performer))
                         {
                             artist_images.Add(credit.Performer.Photo);
                         }
@@ -668,7 +668,7 @@ namespace Zalsabex.Broker.Transport
                     
                     foreach (Credit credit in _CurrentTrack.Track.Credits.Where(x => x.Type == CreditType.Composer))
                     {
-                        string name = credit.Performer.LocalizedName.PickNullableLocalization(extradata_langs)?.Text ?? credit.Performer.Name;
+                        string name = LocalizationPicker.PickNullableLocalization(credit.Performer.LocalizedName, extradata_langs)?.Text ?? credit.Performer.Name;
                         if (!composers.Contains(credit.Performer.Name))
                         {
                             composers.Add(name);
@@ -695,11 +695,11 @@ namespace Zalsabex.Broker.Transport
                     np.Title = _CurrentTrack.Track.Title;
                     np.Artist = string.Join(" / ", names);
                     np.Composer = string.Join(" / ", composers);
-                    np.Album = _CurrentTrack.Track.Album.LocalizedTitle.PickNullableLocalization(extradata_langs)?.Text ?? _CurrentTrack.Track.Album.Title;
-                    np.AlbumArtist = _CurrentTrack.Track.Album.LocalizedPerformedBy.PickNullableLocalization(extradata_langs)?.Text ?? _CurrentTrack.Track.Album.PerformedBy;
+                    np.Album = LocalizationPicker.PickNullableLocalization(_CurrentTrack.Track.Album.LocalizedTitle, extradata_langs)?.Text ?? _CurrentTrack.Track.Album.Title;
+                    np.AlbumArtist = LocalizationPicker.PickNullableLocalization(_CurrentTrack.Track.Album.LocalizedPerformedBy, extradata_langs)?.Text ?? _CurrentTrack.Track.Album.PerformedBy;
                     np.Image = _CurrentTrack.Track.Album.Image;
                     // Largest images first, by pixel area.
-                    np.ArtistImages = artist_images.OrderByDescending(x => x.Height * x.Width).ToList();
+                    np.ArtistImages = artist_images.OrderByDescending(x => ((Image)x).OriginalHeight * ((Image)x).OriginalWidth).ToList();
                     np.Length = _CurrentTrack.Track.LengthSeconds;
                     np.TrackId = _CurrentTrack.Track.TrackId;
                     string performersOrComposers = string.Join(" / ", performers);

@@ -281,7 +281,7 @@ namespace Zalsabex.Broker.Transport.LegacyAirPlay
 				length = status.NowPlaying.Length;
 			}
 
-			UpdateMetadata(title, artist, album, image, length, seek);
+			UpdateMetadata(title, artist, album, (Image)image, length, seek);
 		}
 
 		bool EnableLargeArtwork

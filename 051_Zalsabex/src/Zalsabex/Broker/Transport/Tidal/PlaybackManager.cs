@@ -146,7 +146,7 @@ namespace Zalsabex.Broker.Transport.Tidal
 
 		private void _ReportNoPlaybackInfo(Sooid zoneid, LoginStatus loginStatus)
 		{
-			var isSubscriptionError = (loginStatus == LoginStatus.kSubscriptionNotAvailable);
+			var isSubscriptionError = (loginStatus == LoginStatus.InvalidSubscription);
 			EventManager.Instance.Report(new Event { Type = "core.tidal.account_error" });
 			Eldelin.Debug.WriteWarning(isSubscriptionError ? "[tidal] subscription error" : "[tidal] account error");
 			_state.Alert(new Zalsabex.Broker.Api.Alert(AlertType.Error, "TIDAL", isSubscriptionError ? "tidal_subscription_error" : "tidal_account_error", null, zoneid, false));
