@@ -1,6 +1,7 @@
 using System;
 using System.Security.Policy;
 using Eldelin.Audio;
+using Zalsabex.Audio;
 using Zalsabex.Broker.Transport;
 
 namespace Eldelin.Broker.Transport

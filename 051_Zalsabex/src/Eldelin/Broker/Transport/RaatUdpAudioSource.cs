@@ -491,7 +491,7 @@ namespace Eldelin.Broker.Transport {
 
         static RaatDebug() {
             try {
-                var loss = EldelinCommandLine.Get("raatpacketloss");
+                var loss = Zalsabex.CommandLine.Get("raatpacketloss");
                 if (loss != null) {
                     var percent = int.Parse(loss);
                     // Out-of-range values throw, and the catch below treats them the same as

@@ -264,7 +264,7 @@ namespace Zalsabex.Broker.Mobile
 										},
 										{
 											"addedDate",
-											MobileApiHelperExtensions.NullDateToApi(((AlbumLite)album).ImportDate?.ToNullDate())
+											MobileApiHelperExtensions.NullDateToApi(((AlbumLite)album).ImportDate is DateTime importdate ? new NullDate(importdate) : null)
 										}
 									}, null, null, Priority.First);
 								}),

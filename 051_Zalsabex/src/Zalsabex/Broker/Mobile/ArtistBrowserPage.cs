@@ -8,6 +8,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
 using Zalsabex.JSONExtensions;
 using Eldelin.Broker.Mobile;
+using PerformerQueryInfo = Zalsabex.Broker.Api.PerformerQueryInfo;
 
 namespace Zalsabex.Broker.Mobile
 {

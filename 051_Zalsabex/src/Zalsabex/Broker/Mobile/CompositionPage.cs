@@ -19,7 +19,7 @@ namespace Zalsabex.Broker.Mobile
 			var localDict = LocalizationDict.Instance;
 
 			return new Page("page.composition", new Builder[] {
-				new Builder(async (IReadOnlyList<Link> _chain, PagingParams paging) => {
+				new Builder(async () => {
 
 					Log.WriteInfo($"GetWork {workid}");
 					// The cached mode is requested, so the page may show a stored copy of the
@@ -53,7 +53,7 @@ namespace Zalsabex.Broker.Mobile
 							work.Description == null ? new Empty("page.composition.description") : new Json("page.composition.description", id: null, data: work.Description.DescriptionToApi(), priority: Priority.First), // PageControl for compatibility with pre V2.0
 							work.Parts.Count > 0 ? new Json("page.composition.parts", work.Parts.WorkPartsToApi(), priority: Priority.First) : new Empty("page.composition.parts"),
 
-							new Builder(async (IReadOnlyList<Link> _chain2, PagingParams paging2) => {
+							new Builder(async () => {
 								// No sources chosen means no request is made and the whole
 								// description block collapses to one empty fragment.
 								if(settings == null || settings.LocalizationContentSources.Count == 0)
@@ -137,7 +137,7 @@ namespace Zalsabex.Broker.Mobile
 		public static PageItem BuildOneboxes(Context cx, Zalsabex.Broker.Api.WorkLite work, BrowseSettings settings)
 		{
 			var columns = new PageItem[] {
-				new Builder(async (_ch, _po) => {
+				new Builder(async () => {
 					var performers_result = await cx.Api.Library.GetOneBoxWorkTopConductors(work, cx.ProfileId);
 					// A successful but empty list is shown the same way as a failure: an empty box
 					// that still carries the result.
@@ -157,7 +157,7 @@ namespace Zalsabex.Broker.Mobile
 					}
 				}),
 				
-				new Builder(async (_ch, _po) => {
+				new Builder(async () => {
 					var works_result = await cx.Api.Library.GetOneBoxWorkTopPerformers(work, cx.ProfileId);
 					if (works_result.IsSuccess && works_result.Value.Count > 0)
 					{
@@ -176,7 +176,7 @@ namespace Zalsabex.Broker.Mobile
 					}
 				}),
 
-				new Builder(async (_ch, _po) => {
+				new Builder(async () => {
 					var performers_result = await cx.Api.Library.GetOneBoxWorkTopEnsembles(work, cx.ProfileId);
 					if (performers_result.IsSuccess && performers_result.Value.Count > 0)
 					{
@@ -194,7 +194,7 @@ namespace Zalsabex.Broker.Mobile
 					}
 				}),
 				
-				new Builder(async (_ch, _po) => {
+				new Builder(async () => {
 					var others_result = await cx.Api.Library.GetOneBoxWorkMoreForm(work, cx.ProfileId);
 					// Unlike the other boxes, an empty works list still yields a populated box
 					// here, since only success is checked.

@@ -140,7 +140,7 @@ namespace Zalsabex.Broker.Transport
 		/// </summary>
 		internal static bool ReplacesPlayback(Api.PlayPriority priority)
 		{
-			return priority != Api.PlayPriority.Queue && priority != Api.PlayPriority.Upnext;
+			return priority != Api.PlayPriority.Queue && priority != Api.PlayPriority.Next;
 		}
 
 		internal static void KeepClickAttributionAsFallback(Sooid zoneId, string clickPlaySource)
@@ -248,10 +248,10 @@ namespace Zalsabex.Broker.Transport
 			{
 				// A zone that cannot take this priority fails the play at once. Its pending click
 				// attribution is dropped first.
-				if (!this._IsValidPriorityZone(apizone, parameters.Priority))
+				if (!Module._IsValidPriorityZone(apizone, parameters.Priority))
 				{
 					DropClickPlaySource(apizone);
-					cb_result(new Api.PlayFeedback(PlayFeedbackCondition.NoPlayingZone, (TinySooid)null, false, 0));
+					cb_result(new Api.PlayFeedback { Action = Api.PlayAction.None });
 					return;
 				}
 				this._GetTrackPlaybackInfo(profileid, specs, delegate(Result<IList<TrackPlaybackInfo>> r)
@@ -267,19 +267,37 @@ namespace Zalsabex.Broker.Transport
 							}
 						}
 					}
-					// When no tracks resolve, the play is reported as NoPlayingZone and nothing is
+					// When no tracks resolve, the play is reported as no action and nothing is
 					// queued.
 					if (list.Count == 0)
 					{
-						if (cb_result != null) cb_result(new Api.PlayFeedback(PlayFeedbackCondition.NoPlayingZone, (TinySooid)null, false, 0));
+						if (cb_result != null) cb_result(new Api.PlayFeedback { Action = Api.PlayAction.None });
 						return;
 					}
-					this._state.PlayTracks(apizone, profileid, parameters.Priority, parameters.Shuffle, parameters.StartingTrackId, parameters.ResumePlayback, list, autoswimmode, clickPlaySource, delegate(PlayFeedbackCondition condition, Sooid firstTrackId)
+					// The zone queues the tracks by priority; the click that led here is credited in
+					// the analytics of the queued items.
+					Dictionary<string, string> analyticsprops = specs.Select(x => x.AnalyticsProps).FirstOrDefault(x => x != null);
+					if (!string.IsNullOrEmpty(parameters.ClickSource))
 					{
-						cb_result(new Api.PlayFeedback(condition, firstTrackId, false, 0));
-					});
+						analyticsprops = AnalyticsContextManager.WithClickAttribution(analyticsprops, parameters.ClickSource, parameters.ClickElement, clickPlaySource);
+					}
+					if (Module.ReplacesPlayback(parameters.Priority))
+					{
+						Module.KeepClickAttributionAsFallback(apizone.ZoneId, clickPlaySource);
+					}
+					((Zone)apizone)._PlayTracks(profileid, parameters, list, autoswimmode, analyticsprops);
+					if (cb_result != null) cb_result(new Api.PlayFeedback { Action = Api.PlayAction.PlayedTracks, ItemCount = list.Count });
 				});
 			});
+		}
+
+		/// <summary>
+		/// A zone can take a play when it is one of this module's zones and the priority is one the
+		/// zone queues by.
+		/// </summary>
+		private static bool _IsValidPriorityZone(Api.Zone apizone, Api.PlayPriority priority)
+		{
+			return apizone is Zone && Enum.IsDefined(priority);
 		}
 
 		/// <summary>
@@ -413,8 +431,8 @@ namespace Zalsabex.Broker.Transport
 					}
 					if (trackPlaybackSpec.PlaylistItemCriteria != null)
 					{
-						// Playlist items are tracks in their own right, and they also carry the
-						// playlist item id that identifies this entry in the playlist.
+						// Each playlist item gives its track, and it also carries the playlist item id
+						// that identifies this entry in the playlist.
 						this._state.Music.GetPlaylistItemFocusTracksForPlayback(profileid, trackPlaybackSpec.Playlist, trackPlaybackSpec.PlaylistItemCriteria, delegate(Result<IList<global::Zalsabex.Broker.Music.PlaylistItem>> r)
 						{
 							List<TrackMediaInfo> list = new List<TrackMediaInfo>();
@@ -422,7 +440,7 @@ namespace Zalsabex.Broker.Transport
 							{
 								list.Add(new TrackMediaInfo
 								{
-									Track = playlistItem,
+									Track = playlistItem.Track,
 									PlaylistItemId = playlistItem.PlaylistItemId
 								});
 							}

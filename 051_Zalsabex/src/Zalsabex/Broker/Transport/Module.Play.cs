@@ -52,8 +52,8 @@ namespace Zalsabex.Broker.Transport
                                                                                                         if (x.IsSuccess)
                                                                                                             _state.Music.Library.LibraryApi.ReportRecent(profileid,
                                                                                                                                                          ReportActions.Play,
-                                                                                                                                                         x.Value.Select(y => y.Track),
-                                                                                                                                                         x.Value.Select(y => y.Track.Artists), x.Value.Select(y => y.Album));
+                                                                                                                                                         x.Value.SelectMany(y => y.Tracks).Select(y => y.Track),
+                                                                                                                                                         x.Value.SelectMany(y => y.Tracks).Select(y => y.Track.Artists), x.Value.SelectMany(y => y.Tracks).Select(y => y.Track.Album));
                                                                                                     });
         }
         public void PlayTracks( Api.Zone zone,
