@@ -42,39 +42,80 @@ namespace Zalsabex.Broker.Transport
 				performance
 			}, includehidden, cb_result);
 		}
+		/// <summary>
+		/// Starts a swim on the zone: the music module turns the API parameters into a swim spec and
+		/// a session, and the zone plays the session. The play source is "api" when the extension API
+		/// marked the click. A seed-limited swim whose session is not a radio session is played as a
+		/// shuffled fixed queue of up to 5000 of its items instead.
+		/// </summary>
 		private void _PlaySwimSooid(Api.Zone apizone, Sooid profileid, Api.SwimParameters apiparameters, ResultCallback<Api.PlayFeedback> cb_result = null)
 		{
 			Post(delegate(ClientContext clientctx)
 			{
-				bool activeZone = this.IsActiveZone(apizone);
+				Zone zone = apizone as Zone;
+				if (zone == null)
+				{
+					if (cb_result != null) cb_result(new Api.PlayFeedback { Action = Api.PlayAction.None });
+					return;
+				}
 				bool limitToSeed = apiparameters.LimitToSeed;
-				// An active zone asked to swim the same seed, without a restart and with no top
-				// cuts, keeps its current playback. Only the feedback differs, depending on
-				// whether the queue is already swimming.
-				if (activeZone && (apiparameters == null || (!apiparameters.RestartPlaybackIfPlaying && apiparameters.TopCuts == 0 && limitToSeed)))
+				string clickPlaySource = AnalyticsContextManager.Instance?.TakeClickPlaySource(apizone.ZoneId);
+				string swimPlaySource = Module.GetSwimPlaySource(limitToSeed, clickPlaySource == "api");
+				this._state.Music.MakeSwimParameters(apiparameters, delegate(Result<global::Zalsabex.Broker.Music.SwimParameters> result)
 				{
-					base.LogVerbose("PlaySwim", "Ignoring play swim request because the seed has not changed.", limitToSeed);
-					if (cb_result != null)
+					if (!result.IsSuccess)
 					{
-						cb_result(new Api.PlayFeedback((this._state.MusicQueue.Mode == TakeMode.Swim) ? PlayFeedbackCondition.None : PlayFeedbackCondition.PriorPlaybackInterrupted, (TinySooid)null, false, 0));
+						if (cb_result != null) cb_result(new Result<Api.PlayFeedback>(result));
+						return;
 					}
-				}
-				else
-				{
-					SwimSeed swimSeed;
-					// A seed-limited swim ignores the top-cut and suppression options and forces
-					// the suppression-ignoring flag to true.
-					if (limitToSeed)
+					var swimparameters = result.Value;
+					swimparameters.IsUserInitiated = true;
+					zone.PreSwim();
+					int load_id = zone.Swim.SetLoading();
+					this._state.Music.CreateSwimSession(apizone.ZoneId, profileid, zone.Swim.PrepareSpec(swimparameters.Media), null, delegate(Result<ISwimSession> result2)
 					{
-						swimSeed = new SwimSeed(apiparameters.Seed, false, true, false, false, 0L, new StateId(), new bool?(apiparameters.AlwaysCreateSeedPlayState), apiparameters.Shuffle);
-					}
-					else
-					{
-						swimSeed = new SwimSeed(apiparameters.Seed, apiparameters.TopCuts > 0, apiparameters.IgnoreArtistSuppressions, apiparameters.IgnoreRecentArtistSuppressions, apiparameters.IgnoreNewReleaseContent, 0L, new StateId(), new bool?(apiparameters.AlwaysCreateSeedPlayState), apiparameters.Shuffle);
-					}
-					string swimPlaySource = Module.GetSwimPlaySource(limitToSeed, apiparameters.ClickSource != null);
-					this._state.PlaySwim(apizone, profileid, apiparameters.Priority, apiparameters.Channels, swimSeed, apiparameters.ClickSource, swimPlaySource, cb_result);
-				}
+						try
+						{
+							if (!result2.IsSuccess)
+							{
+								Eldelin.Debug.WriteWarning("Failed to create swim session: {0}", result2);
+								if (cb_result != null) cb_result(new Api.PlayFeedback { Action = Api.PlayAction.None });
+								zone._Stop(false);
+								return;
+							}
+							AnalyticsContextManager.Instance?.SetPlaySource(apizone.ZoneId, swimPlaySource);
+							ISwimSession session = result2.Value;
+							if (!limitToSeed || session is global::Zalsabex.Broker.Music.Radio.MLRadioSession)
+							{
+								zone.PlaySwim(profileid, swimparameters.Priority, swimparameters.Media, session);
+								if (cb_result != null) cb_result(new Api.PlayFeedback { Action = Api.PlayAction.SwimStarted });
+								return;
+							}
+							Dictionary<string, string> analyticsprops = new Dictionary<string, string>
+							{
+								{ "item_type", "shuffle" },
+								{ "play_source", swimPlaySource }
+							};
+							session.GetNextItems(5000, new long[0], delegate(Result<IList<SwimSessionItem>> itemResult)
+							{
+								if (itemResult.IsSuccess)
+								{
+									List<TrackPlaybackSpec> specs = itemResult.Value.SelectMany(x => x).Select(x => new TrackPlaybackSpec(x, null) { AnalyticsProps = analyticsprops }).ToList();
+									this._PlayTracks(apizone, profileid, new Api.PlayParameters { Priority = Api.PlayPriority.Now, Shuffle = true }, specs, null, cb_result);
+								}
+								else if (cb_result != null)
+								{
+									cb_result(new Api.PlayFeedback { Action = Api.PlayAction.None });
+								}
+								session.Dispose();
+							});
+						}
+						finally
+						{
+							zone.Swim.ClearLoading(load_id);
+						}
+					}, true);
+				});
 			});
 		}
 
@@ -167,22 +208,15 @@ namespace Zalsabex.Broker.Transport
 		{
 			Post(delegate(ClientContext clientctx)
 			{
-				// Album and performer seeds are played as direct album or artist playback rather
-				// than as a swim. They use their own parameter conversion and return before any
-				// click attribution is held.
-				if (PlaybackPriorities.IsAlbumPlaySeed(apiparameters.Seed.Type))
+				// While a measurement runs no swim starts; the pending click source is dropped so it
+				// is not credited to a later play.
+				if (this._measurement != null)
 				{
-					this._PlayAlbumPlaySeed(apizone, profileid, ConvertToHelper.ToTransportPlayParameters(apiparameters.Priority, apiparameters.ResumePlayback, apiparameters.ClickSource), apiparameters.Seed.PlaylistItemId, apiparameters.Seed.TrackId, false, cb_result);
+					DropClickPlaySource(apizone);
+					if (cb_result != null) cb_result(new Api.PlayFeedback { Action = Api.PlayAction.FailedInMeasurementMode });
 					return;
 				}
-				if (PlaybackPriorities.IsPerformerPlaySeed(apiparameters.Seed.Type))
-				{
-					this._PlayArtistPlaySeed(apizone, profileid, ConvertToHelper.ToTransportPlayParameters(apiparameters.Priority, apiparameters.ResumePlayback, apiparameters.ClickSource), apiparameters.Seed.PerformerId, apiparameters.Seed.TrackId, false, cb_result);
-					return;
-				}
-				// The click attribution is captured here, before the swim request is queued, so
-				// that it is held for this play.
-				Module.HoldClickAttribution(apizone.ZoneId, ConvertToHelper.ToTransportPlayParameters(apiparameters.Priority, apiparameters.ResumePlayback, apiparameters.ClickSource));
+				this.ReportPlay(apizone, profileid, apiparameters.LimitToSeed ? "shuffle" : "radio", null, null);
 				this._PlaySwimSooid(apizone, profileid, apiparameters, cb_result);
 			});
 		}
