@@ -49,6 +49,16 @@ namespace Zalsabex.Broker.Metadata
 
         internal State State { get { return _state; } }
 
+        internal Module(State state)
+        {
+            _state = state;
+            _firstinit = true;
+            // Capacity, entry lifetime and probe window are this rebuild's choice: no file names them.
+            _translatecache = new TranslateCache(100000, TimeSpan.FromHours(24), TimeSpan.FromMinutes(5));
+
+            _state.LoadStatus.RegisterMediaModule("metadata");
+        }
+
         internal MSP.Proxy Proxy
         {
             get { return _proxy; }
