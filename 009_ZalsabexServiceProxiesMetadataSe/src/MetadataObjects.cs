@@ -109,7 +109,9 @@ namespace Zalsabex.ServiceProxies.MetadataService2
         public int? photoCount;
         public int? workCount;
         public double? popularity;
+        public double? weight;
         public double? composerPopularity;
+        public double? composerWeight;
         public double? classicalness;
         public double? composerness;
         public double? conductorness;
@@ -144,6 +146,7 @@ namespace Zalsabex.ServiceProxies.MetadataService2
     [MessagePackObject(true)]
     public class Performance {
         public string performanceId;
+        public IList<string> sourcePerformanceIds;
         public string workId;
         public int? lengthSeconds;
         public int? trackCount;

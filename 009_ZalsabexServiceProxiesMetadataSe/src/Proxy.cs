@@ -38,6 +38,52 @@ namespace Zalsabex.ServiceProxies.MetadataService2
             return Get<AlbumContainer>($"albums/{Uri.EscapeDataString(albumid)}", collections, ctok);
         }
 
+        // The album page's parts with the dependency mode and content preferences spelled out.
+        public Task<Result<AlbumContainer>> GetAlbum(string albumid, IList<string> collections, DependencyMode deps, string contentPreferences, CancellationToken ctok = default)
+        {
+            return Get<AlbumContainer>($"albums/{Uri.EscapeDataString(albumid)}", collections, ctok, contentPreferences: contentPreferences, deps: deps);
+        }
+
+        public Task<Result<TracksContainer>> GetAlbumTracks(string albumid, IList<string> collections, DependencyMode deps, string contentPreferences, CancellationToken ctok = default)
+        {
+            return Get<TracksContainer>($"albums/{Uri.EscapeDataString(albumid)}/tracks", collections, ctok, contentPreferences: contentPreferences, deps: deps);
+        }
+
+        public Task<Result<AlbumCreditsContainer>> GetAlbumCredits(string albumid, IList<string> collections, DependencyMode deps, string contentPreferences, CancellationToken ctok = default)
+        {
+            return Get<AlbumCreditsContainer>($"albums/{Uri.EscapeDataString(albumid)}/credits", collections, ctok, contentPreferences: contentPreferences, deps: deps);
+        }
+
+        public Task<Result<AlbumRelationshipsContainer>> GetAlbumRelationships(string albumid, IList<string> collections, DependencyMode deps, string contentPreferences, CancellationToken ctok = default)
+        {
+            return Get<AlbumRelationshipsContainer>($"albums/{Uri.EscapeDataString(albumid)}/relationships", collections, ctok, contentPreferences: contentPreferences, deps: deps);
+        }
+
+        public Task<Result<PerformerContainer>> GetPerformer(string performerid, IList<string> collections, DependencyMode deps, CancellationToken ctok = default)
+        {
+            return Get<PerformerContainer>($"performers/{Uri.EscapeDataString(performerid)}", collections, ctok, deps: deps);
+        }
+
+        public Task<Result<ReferencesContainer>> GetPerformerReferences(string performerid, IList<string> collections, DependencyMode deps, CancellationToken ctok = default)
+        {
+            return Get<ReferencesContainer>($"performers/{Uri.EscapeDataString(performerid)}/references", collections, ctok, deps: deps);
+        }
+
+        public Task<Result<BiographiesContainer>> GetPerformerBiographies(string performerid, IList<string> collections, DependencyMode deps, CancellationToken ctok = default)
+        {
+            return Get<BiographiesContainer>($"performers/{Uri.EscapeDataString(performerid)}/biographies", collections, ctok, deps: deps);
+        }
+
+        public Task<Result<WorkContainer>> GetWork(string workid, IList<string> collections, DependencyMode deps, CancellationToken ctok = default)
+        {
+            return Get<WorkContainer>($"works/{Uri.EscapeDataString(workid)}", collections, ctok, deps: deps);
+        }
+
+        public Task<Result<PartsContainer>> GetWorkParts(string workid, IList<string> collections, DependencyMode deps, CancellationToken ctok = default)
+        {
+            return Get<PartsContainer>($"works/{Uri.EscapeDataString(workid)}/parts", collections, ctok, deps: deps);
+        }
+
         public Task<Result<AlbumRelationshipsContainer>> GetAlbumRelationships(string albumid, IList<string> collections = null, CancellationToken ctok = default)
         {
             return Get<AlbumRelationshipsContainer>($"albums/{Uri.EscapeDataString(albumid)}/relationships", collections, ctok);

@@ -28,8 +28,14 @@ namespace Zalsabex.Broker.Api
         /// </summary>
         Low,
         /// <summary>
-        /// None is the last member.
+        /// None is the last of the original members.
         /// </summary>
         None,
+        /// <summary>
+        /// The service's achievable and basic lossless levels; added after None so the earlier
+        /// values keep their numbers.
+        /// </summary>
+        AchievableLossless,
+        BasicLossless,
     }
 }

@@ -515,6 +515,29 @@ namespace Zalsabex.Broker
         }
 
         /// <summary>
+        /// Runs every heartbeat interval and on a network change (forced): acts on an expired
+        /// token, refreshes the auth when it is due, and reallocates the machine every
+        /// MachineAllocateInterval. Returns false so the periodic timer keeps running.
+        /// </summary>
+        private bool _Heartbeat(bool forceauth)
+        {
+            _CheckExpiration();
+
+            DateTime now = RealTime.UtcNow;
+            AuthRefreshSchedule.HeartbeatAction action = _authschedule.OnHeartbeat(now, forceauth);
+            if (action != AuthRefreshSchedule.HeartbeatAction.None) {
+                _ = EnsureAuthReady(force: action == AuthRefreshSchedule.HeartbeatAction.Forced);
+            }
+            else if (_data != null && now >= _nextmachineallocate) {
+                _nextmachineallocate = now + MachineAllocateInterval;
+                _UpdateMachineAllocation();
+            }
+
+            _UpdatePush();
+            return false;
+        }
+
+        /// <summary>
         /// The flag covers only the synchronous part of AuthApp. If the proxy calls EnsureAuthReady
         /// during that time on this thread, it returns Success immediately instead of waiting on
         /// the refresh that is already running.
@@ -930,6 +953,46 @@ namespace Zalsabex.Broker
         }
 
         /// <summary>
+        /// Finisher for the token login of an auth refresh: a refresh that was overtaken changes
+        /// nothing; otherwise the renewed token is kept, user info and profiles are reloaded and
+        /// the machine allocation (with its entitlement) is renewed under the same ticket.
+        /// </summary>
+        private void _RefreshAccountFinish(AccountToken<Task<Result>>.RefreshTicket ticket, AuthRefreshSchedule.Attempt attempt, ResultCallback cb_result, Result<FiveAccountServer.LoginResult> result)
+        {
+            if (RefreshAbandoned(ticket)) {
+                _RefreshedNothing(attempt, cb_result);
+                return;
+            }
+            if (!result.IsSuccess) {
+                cb_result(result);
+                return;
+            }
+            if (!_accounttoken.Reinstall(ticket, result.Value.Token)) {
+                _RefreshedNothing(attempt, cb_result);
+                return;
+            }
+
+            _data.Token = result.Value.Token;
+            _data.TokenExpiration = RealTime.Now.AddDays(result.Value.Expiration);
+            _DataUpdated();
+
+            RefreshUserInfo(userinforesult => {
+                if (!userinforesult.IsSuccess) {
+                    cb_result(userinforesult);
+                    return;
+                }
+                RefreshProfiles(profilesresult => {
+                    if (!profilesresult.IsSuccess) {
+                        cb_result(profilesresult);
+                        return;
+                    }
+                    _nextmachineallocate = RealTime.UtcNow + MachineAllocateInterval;
+                    _UpdateMachineAllocation(cb_result, ticket);
+                }, ticket);
+            }, ticket);
+        }
+
+        /// <summary>
         /// The account and token are captured before the request. The response is applied only if
         /// _data is unchanged, the token is still held and the refresh is not abandoned.
         /// </summary>
@@ -1045,6 +1108,60 @@ namespace Zalsabex.Broker
                     cb_result(userinforesult);
                 }
             }, MachineId);
+        }
+
+        private void _FinishLoginProfiles(FiveAccountServer.LoginResult tokendata, Task<Result> mine, Result<FiveAccountServer.User> userinforesult, Result<IList<FiveAccountServer.Profile>> profileslistresult, ResultCallback cb_result)
+        {
+            _FinishLoginData(tokendata.Token, tokendata.UserId, tokendata.Expiration, null, mine, userinforesult, profileslistresult, cb_result);
+        }
+
+        private void _FinishSSOLoginProfiles(SSOLoginResult logindata, Task<Result> mine, Result<FiveAccountServer.User> userinforesult, Result<IList<FiveAccountServer.Profile>> profileslistresult, ResultCallback cb_result)
+        {
+            _FinishLoginData(logindata.Token, logindata.UserId, logindata.Expiration, logindata.LogoutToken, mine, userinforesult, profileslistresult, cb_result);
+        }
+
+        /// <summary>
+        /// Shared end of both login paths: a login that was superseded or logged out stores
+        /// nothing; otherwise the new account data is stored, profile photos are cached and the
+        /// machine is allocated, which licenses it only when the account server grants it.
+        /// </summary>
+        private void _FinishLoginData(string token, string userid, int expirationdays, string logouttoken, Task<Result> mine, Result<FiveAccountServer.User> userinforesult, Result<IList<FiveAccountServer.Profile>> profileslistresult, ResultCallback cb_result)
+        {
+            if (_proxy.Token == null) {
+                cb_result(Status.NotLoggedIn);
+                return;
+            }
+            if (!profileslistresult.IsSuccess) {
+                cb_result(profileslistresult);
+                return;
+            }
+            if (!IsCurrentLogin(mine) || !_accounttoken.IsHeld(token)) {
+                Log.WriteInfo("[broker/accounts] login superseded before its data was stored; discarding this result");
+                cb_result(Status.Success);
+                return;
+            }
+
+            _data = new AccountsData {
+                Token = token,
+                LogoutToken = logouttoken,
+                UserId = userid,
+                TokenExpiration = RealTime.Now.AddDays(expirationdays),
+                User = userinforesult.Value,
+                Profiles = profileslistresult.Value,
+                AccountStatus = AccountStatus.LoggedIn,
+                MachineStatus = MachineStatus.Indeterminate,
+            };
+            _DataUpdated();
+
+            foreach (var profile in profileslistresult.Value) {
+                if (profile.PhotoUrl != null) {
+                    CacheImage(profile.PhotoUrl, result => {
+                    });
+                }
+            }
+
+            _nextmachineallocate = RealTime.UtcNow + MachineAllocateInterval;
+            _UpdateMachineAllocation(cb_result);
         }
 
         /// <summary>

@@ -147,9 +147,9 @@ namespace Zalsabex.Broker
 
                 if (drive != null)
                 {
-                    if (drive.Type == DriveType.OpticalDrive)
+                    if (drive.Type == DriveType.Share)
                     {
-                        // Optical drives always show both labels joined with a backslash, even if
+                        // Share drives always show both labels joined with a backslash, even if
                         // one of them is empty.
                         return drive.Title + "\\" + drive.Subtitle;
                     }

@@ -178,4 +178,103 @@ internal static class ZalsabexPlatform
                 return Invoke(seed, op, sub, arg);
             }
         }
+
+        /// <summary>
+        /// The native side writes the length it used back through outputLength. The start ticks
+        /// are taken by the callers' form of the call; the native entry has no slot for them.
+        /// </summary>
+        internal static unsafe int Invoke(int op, int sub, int mode, byte[] input, int inputLength, byte[] output, ref int outputLength, long ticks)
+        {
+            lock (_lock)
+            {
+                IntPtr len = new IntPtr(inputLength);
+                IntPtr outLen = new IntPtr(outputLength);
+                fixed (byte* pinput = input)
+                fixed (byte* poutput = output)
+                {
+                    ulong state = InitHashCode();
+                    ulong seed = state;
+                    state ^= Zalsabex.Media.ServiceManager.PlatformToken;
+                    op = Mix(ref state, op);
+                    sub = Mix(ref state, sub);
+                    mode = Mix(ref state, mode);
+                    byte* mixedInput = Mix(ref state, pinput);
+                    len = Mix(ref state, len);
+                    byte* mixedOutput = Mix(ref state, poutput);
+                    int result = Invoke(seed, op, sub, mode, mixedInput, len, mixedOutput, ref outLen);
+                    outputLength = outLen.ToInt32();
+                    return result;
+                }
+            }
+        }
+
+        internal static unsafe int Invoke(int op, int sub, byte[] input, int inputLength, byte[] output, ref int outputLength)
+        {
+            lock (_lock)
+            {
+                IntPtr len = new IntPtr(inputLength);
+                IntPtr outLen = new IntPtr(outputLength);
+                fixed (byte* pinput = input)
+                fixed (byte* poutput = output)
+                {
+                    ulong state = InitHashCode();
+                    ulong seed = state;
+                    state ^= Zalsabex.Media.ServiceManager.PlatformToken;
+                    op = Mix(ref state, op);
+                    sub = Mix(ref state, sub);
+                    byte* mixedInput = Mix(ref state, pinput);
+                    len = Mix(ref state, len);
+                    byte* mixedOutput = Mix(ref state, poutput);
+                    int result = Invoke(seed, op, sub, mixedInput, len, mixedOutput, ref outLen);
+                    outputLength = outLen.ToInt32();
+                    return result;
+                }
+            }
+        }
+
+        internal static unsafe int Invoke(int op, int sub, byte[] first, byte[] second, int length)
+        {
+            lock (_lock)
+            {
+                IntPtr len = new IntPtr(length);
+                fixed (byte* pfirst = first)
+                fixed (byte* psecond = second)
+                {
+                    ulong state = InitHashCode();
+                    ulong seed = state;
+                    state ^= Zalsabex.Media.ServiceManager.PlatformToken;
+                    op = Mix(ref state, op);
+                    sub = Mix(ref state, sub);
+                    byte* mixedFirst = Mix(ref state, pfirst);
+                    byte* mixedSecond = Mix(ref state, psecond);
+                    len = Mix(ref state, len);
+                    return Invoke(seed, op, sub, mixedFirst, mixedSecond, len);
+                }
+            }
+        }
+
+        internal static unsafe int Invoke(int op, int sub, byte[] first, byte[] second, int length, byte[] third, byte[] fourth)
+        {
+            lock (_lock)
+            {
+                IntPtr len = new IntPtr(length);
+                fixed (byte* pfirst = first)
+                fixed (byte* psecond = second)
+                fixed (byte* pthird = third)
+                fixed (byte* pfourth = fourth)
+                {
+                    ulong state = InitHashCode();
+                    ulong seed = state;
+                    state ^= Zalsabex.Media.ServiceManager.PlatformToken;
+                    op = Mix(ref state, op);
+                    sub = Mix(ref state, sub);
+                    byte* mixedFirst = Mix(ref state, pfirst);
+                    byte* mixedSecond = Mix(ref state, psecond);
+                    len = Mix(ref state, len);
+                    byte* mixedThird = Mix(ref state, pthird);
+                    byte* mixedFourth = Mix(ref state, pfourth);
+                    return Invoke(seed, op, sub, mixedFirst, mixedSecond, len, mixedThird, mixedFourth);
+                }
+            }
+        }
 }

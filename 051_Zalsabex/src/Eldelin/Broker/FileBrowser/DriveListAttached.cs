@@ -94,7 +94,7 @@ namespace Eldelin.Broker.FileBrowser
         {
             int pathLen = -1;
             VolumeAttached bestMatch = null;
-            if (NasUtils.IsNas)
+            if (Zalsabex.AppEnvironmentAccess.SystemInfo.IsNas)
             {
                 bestMatch = _volumes.FirstOrDefault();
                 if (bestMatch != null)

@@ -20,7 +20,7 @@ namespace Eldelin.Broker.FileBrowser
         private static long       _seq              = 0;
         private static bool       _rebuild_inprogress = false;
 
-        static Logger Log = new Logger(null, "nassharemakerdebug", "zalsabex.broker.filebrowser.nassharemaker_debug", new string[] {"broker/filebrowser", "nassharemaker"});
+        static Logger Log = new Logger(null, "nassharemakerdebug", Zalsabex.BitsManagement.Bits.Gate("zalsabex.broker.filebrowser.nassharemaker_debug"), new string[] {"broker/filebrowser", "nassharemaker"});
 
         /// <summary>
         /// Works out the directory to watch for the box type. On any other box no watcher is made,
@@ -135,7 +135,7 @@ namespace Eldelin.Broker.FileBrowser
                             // the ln command line.
                             var targetpath = newlinks[addsymlink].Replace( "\"", "\\\"" );
                             var argstring = $"-sf \"{targetpath}\" \"{qlink}\"";
-                            Utils.RunProcess( "ln", argstring );
+                            Base.Utils.RunProcess( "ln", argstring, out _ );
                             Log.WriteDebug( "add symlink, argstring: {0}", argstring );
                         }
                     

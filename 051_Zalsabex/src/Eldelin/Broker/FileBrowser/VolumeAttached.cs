@@ -201,7 +201,7 @@ namespace Eldelin.Broker.FileBrowser
 
             // Volumes appear and disappear as removable media are inserted and removed.
 
-            if (NasUtils.IsNas)
+            if (Zalsabex.AppEnvironmentAccess.SystemInfo.IsNas)
             {
                 // Appliances expose only the share volume; removable-media watching is skipped.
                 return;

@@ -101,7 +101,7 @@ public static class TuneIn
 
             // Convert.ToInt32 throws on non-numeric status text; ExecuteRequest catches that and
             // reports it as an internal error.
-            if ((staNode == null ? 200 : Convert.ToInt32(staNode.InnerText)) != (int)HttpStatusCode.OK)
+            if ((staNode == null ? 200 : Convert.ToInt32(staNode.InnerText)) != (int)System.Net.HttpStatusCode.OK)
             {
                 this.Status = RadioTimeOPMLStatus.RemoteFailure;
                 // SelectSingleNode returns null when fault is absent, and the null dereference
@@ -145,7 +145,7 @@ public static class TuneIn
         // The response is disposed after the callback runs, so the callback must not keep hres.
         using( var hres = await EasyHttp.GetAsync(hparams))
         {
-            if (hres.StatusCode == (int)HttpStatusCode.OK)
+            if (hres.StatusCode == (int)System.Net.HttpStatusCode.OK)
             {
                 string d;
                 try
@@ -260,7 +260,7 @@ public static class TuneIn
                                         break;
 
                                     case "logo":
-                                        cd.Image = ImageCollection.GetApiImageFromUrl(_FixInnerText(el.InnerText));
+                                        cd.Image = Zalsabex.Broker.ImageCollection.GetApiImageFromUrl(_FixInnerText(el.InnerText));
                                         break;
 
                                     case "url":
@@ -298,7 +298,7 @@ public static class TuneIn
                             // The stream URL points at the directory's tune endpoint rather than a
                             // direct stream, with the same format list as the describe call.
                             cd.MediaUrls.Add($"http://opml.radiotime.com/Tune.ashx?id={stationid}&formats=mp3,aac");
-                            cd.SourceIds.Add(new Sooid((byte)Media.Database.RecordType.Radio, stationid));
+                            cd.SourceIds.Add(new Sooid(Zalsabex.SooidType.TuneInStation, stationid));
                             cb(cd);
                         }
                         else

@@ -34,7 +34,7 @@ namespace Zalsabex.Broker.ClientUpgrades {
             }
         }
 
-        private void ev_updates_changed(Updates updates) {
+        private void ev_updates_changed(Api.Updates updates) {
             Log.WriteTrace($"Updates changed! IsSupported: {updates.IsSupported}, Status: {updates.Status}, Progress: {updates.Progress}");
         }
 

@@ -266,9 +266,9 @@ namespace Zalsabex.Broker.FileBrowser
                             return;
                         }
 
-                        // Each listed item is wrapped as a child of edir, and items flagged
-                        // DeletedAfterUse are dropped from the list.
-                        var l = res2.Value.Select(e2 => (FileSystemEntry) new Entry(this, e2, (Entry) edir)).Where(e2 => !((Entry) e2).DeletedAfterUse).ToList();
+                        // Each listed item is wrapped as a child of edir, and hidden items are
+                        // dropped from the list.
+                        var l = res2.Value.Select(e2 => (FileSystemEntry) new Entry(this, e2, (Entry) edir)).Where(e2 => !((Entry) e2).IsHidden).ToList();
                         clientcx.Post(()=> {
                             cb_result(l);
                         });

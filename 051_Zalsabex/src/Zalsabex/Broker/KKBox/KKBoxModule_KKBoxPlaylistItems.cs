@@ -13,10 +13,11 @@ using Zalsabex.Storage;
 using Zalsabex;
 using Sqlite.Kv;
 using Track = Zalsabex.KKBox.Track;
-using Image = Zalsabex.Broker.Api.Image;
 
 namespace Zalsabex.Broker.KKBox
 {
+    using Image = Zalsabex.Broker.Api.Image;
+
     class KKBoxStation : KKBoxPlaylist
     {
         public KKBoxStation(Module module, Zalsabex.KKBox.Station station, PlaylistCategory category) : base(module)

@@ -114,7 +114,7 @@ namespace Zalsabex.Broker.KKBox
                     // Only new ids get a LibraryItem, stamped with the current ModificationTime.
                     if ( incremental && temp_library.FavoriteTracks.ContainsKey( id ) )
                         continue;
-                    favorite_track_items.Add( new LibraryItem( id, modificationdatetime: ModificationTime ) );
+                    favorite_track_items.Add( new LibraryItem( id, created: (DateTime?)null, modified: ModificationTime ) );
                 }
                 // Ids that the service no longer lists are dropped from the library. The list is
                 // copied with ToList before removal, because removing keys while enumerating the
@@ -126,7 +126,7 @@ namespace Zalsabex.Broker.KKBox
                     foreach ( var id in to_remove ) temp_library.FavoriteTracks.Remove( id );
                 }
 
-                return await _process_tracks( temp_library.FavoriteTracks, favorite_track_items.ToList(), cancelToken, summary, isvirtualcollection: true );
+                return await _process_tracks( temp_library.FavoriteTracks, favorite_track_items.ToList(), cancelToken, summary, true );
             }
 
             async Task<Result> task_sync_favorite_albums()
@@ -144,7 +144,7 @@ namespace Zalsabex.Broker.KKBox
                     new_favorites.Add( id );
                     if ( incremental && temp_library.FavoriteAlbums.ContainsKey( id ) )
                         continue;
-                    favorite_album_items.Add( new LibraryItem( id, modificationdatetime: ModificationTime ) );
+                    favorite_album_items.Add( new LibraryItem( id, created: (DateTime?)null, modified: ModificationTime ) );
                 }
                 if ( incremental )
                 {
@@ -152,7 +152,7 @@ namespace Zalsabex.Broker.KKBox
                     foreach ( var id in to_remove ) temp_library.FavoriteAlbums.Remove( id );
                 }
 
-                return await _process_albums( temp_library.FavoriteAlbums, favorite_album_items.ToList(), cancelToken, summary, isvirtualcollection: true );
+                return await _process_albums( temp_library.FavoriteAlbums, favorite_album_items.ToList(), cancelToken, summary, true );
             }
 
             async Task<Result> task_sync_playlists()
@@ -347,7 +347,7 @@ namespace Zalsabex.Broker.KKBox
                                 {
                                     var playlist = playlistResult.Value;
                                     var playlistSooid = KKBoxUtils.ToKKBoxPlaylistSooid( playlist.PlaylistId, KKBoxPlaylist.PlaylistCategory.Private );
-                                    var libraryItem = new LibraryItem( playlistSooid, modificationdatetime: playlist.UpdatedAt ?? DateTime.MinValue );
+                                    var libraryItem = new LibraryItem( playlistSooid, created: (DateTime?)null, modified: playlist.UpdatedAt ?? DateTime.MinValue );
                                     var cached_playlist = new CachedPlaylist
                                     {
                                         PlaylistId = libraryItem.ItemId,
@@ -509,40 +509,50 @@ namespace Zalsabex.Broker.KKBox
         /// </summary>
         public async void DeletePlaylist( Sooid playlistid )
         {
-            bool isprivateplaylist;
+            string category_str;
             string playlist_id;
-            if ( !TryParsePlaylistSooidWithoutDashes( playlistid, out isprivateplaylist, out playlist_id ) )
+            if ( !KKBoxUtils.TryGetKKBoxPlaylistParts( playlistid, out category_str, out playlist_id ) )
             {
                 _logger.WriteWarning( "kkbox delete playlist received invalid playlist id " + playlistid );
                 return;
             }
             await _userWriteSem.WaitAsync();
-            _proxy.DeletePrivatePlaylist( playlist_id, ( Result<string> result ) =>
+            Result<string> result;
+            try
+            {
+                result = await _proxy.DeletePrivatePlaylist( new List<string> { playlist_id }, CancellationToken.None );
+            }
+            finally
             {
                 _userWriteSem.Release();
-                if ( result.IsFailure )
-                    _logger.WriteWarning( "error deleting playlist, status: " + result.Status + " playlistid: " + playlistid );
-            } );
+            }
+            if ( result.IsFailure )
+                _logger.WriteWarning( "error deleting playlist, status: " + result.Status + " playlistid: " + playlistid );
         }
 
         public async void UpdatePlaylist( Sooid playlistid, string name, int? position )
         {
-            bool isprivateplaylist;
+            string category_str;
             string playlist_id;
-            if ( !TryParsePlaylistSooidWithoutDashes( playlistid, out isprivateplaylist, out playlist_id ) )
+            if ( !KKBoxUtils.TryGetKKBoxPlaylistParts( playlistid, out category_str, out playlist_id ) )
             {
                 _logger.WriteWarning( "kkbox update playlist received invalid playlist id " + playlistid );
                 return;
             }
             await _userWriteSem.WaitAsync();
-            _proxy.PatchPrivatePlaylist( playlist_id, name, position, ( Result<string> result ) =>
+            Result<string> result;
+            try
+            {
+                result = await _proxy.UpdatePrivatePlaylist( playlist_id, name, position, CancellationToken.None );
+            }
+            finally
             {
                 _userWriteSem.Release();
-                if ( result.IsFailure )
-                {
-                    _logger.WriteWarning( "error patching playlist, status: " + result.Status + " playlistid: " + playlistid );
-                }
-            } );
+            }
+            if ( result.IsFailure )
+            {
+                _logger.WriteWarning( "error patching playlist, status: " + result.Status + " playlistid: " + playlistid );
+            }
         }
 
         internal async void InsertItemsToPlaylist( Sooid playlistid, int insertionpoint, IList<Sooid> trackidstoinsert, Base.ResultCallback cb_result )
@@ -676,7 +686,7 @@ namespace Zalsabex.Broker.KKBox
                 _logger.WriteDebug( $"move item for {playlistid}, waiting for patch request, from: {removeidx} to {insertidx}" );
                 // The move is sent as a single one-element source and destination pair. removeidx
                 // is where the track is taken from and insertidx is where it goes.
-                var result = await _proxy.PatchPrivatePlaylistTracks( playlistStringId, new List<int> { removeidx }, new List<int> { insertidx } );
+                var result = await _proxy.PatchPrivatePlaylistTracks( playlistStringId, new List<int> { removeidx }, new List<int> { insertidx }, CancellationToken.None );
 
                 _update_read_seq( write_seq );
                 cb_result( result );
@@ -730,7 +740,7 @@ namespace Zalsabex.Broker.KKBox
                     return new Result<PlaylistSyncItem>( Status.NotFound );
                 }
 
-                var getresult = await _proxy.GetPlaylistAsync( playlistStringId, category_str, _state.KKBox.Territory );
+                var getresult = await _proxy.GetPlaylistAsync( playlistStringId, category_str, _state.KKBox.Territory, CancellationToken.None );
                 _serviceSem.Release();
 
                 if ( getresult.IsFailure )
@@ -740,7 +750,7 @@ namespace Zalsabex.Broker.KKBox
                 }
 
                 var playlist = getresult.Value;
-                var libraryItem = new LibraryItem( KKBoxUtils.ToKKBoxPlaylistSooid( playlist.PlaylistId, ( KKBoxPlaylist.StringToKKBoxPlaylistCategory( category_str ) ) ), modificationdatetime: playlist.UpdatedAt ?? DateTime.MinValue );
+                var libraryItem = new LibraryItem( KKBoxUtils.ToKKBoxPlaylistSooid( playlist.PlaylistId, ( KKBoxPlaylist.StringToKKBoxPlaylistCategory( category_str ) ) ), created: (DateTime?)null, modified: playlist.UpdatedAt ?? DateTime.MinValue );
                 // A playlist with no Owner is passed as true to PlaylistSyncItem.
                 return new PlaylistSyncItem( playlist.OriginalJson, libraryItem, playlist.Owner == null );
             }

@@ -276,7 +276,7 @@ namespace Zalsabex.Broker.KKBox
                     Bitrate = 0,
                     IsLibrary = true,
                     IsService = true
-                }, ignoreContentSource, isLocal: false);
+                }, ignoreContentSource);
                 case Zalsabex.KKBox.SoundQuality.CD: return Zalsabex.Broker.Music.TrackQuality.Parse(new Zalsabex.Broker.Music.TrackQualityParameter
                 {
                     FileFormat = "Flac",
@@ -286,7 +286,7 @@ namespace Zalsabex.Broker.KKBox
                     Bitrate = 0,
                     IsLibrary = true,
                     IsService = true
-                }, ignoreContentSource, isLocal: false);
+                }, ignoreContentSource);
                 case Zalsabex.KKBox.SoundQuality.HIGH: return Zalsabex.Broker.Music.TrackQuality.Parse(new Zalsabex.Broker.Music.TrackQualityParameter
                 {
                     FileFormat = "Mp3",
@@ -296,7 +296,7 @@ namespace Zalsabex.Broker.KKBox
                     Bitrate = 320,
                     IsLibrary = true,
                     IsService = true
-                }, ignoreContentSource, isLocal: false);
+                }, ignoreContentSource);
                 default: return 0;
             }
         }
@@ -1178,7 +1178,7 @@ namespace Zalsabex.Broker.KKBox
 
                 // Ids of any type other than track, playlist or album are dropped silently, and
                 // the result is still Success.
-                var sooids = objectids.Select(x => TinySooid.Get(x)).Where(x => x.Type == Base.Type.KKBoxTrack || x.Type == Base.Type.KKBoxPlaylist || x.Type == Base.Type.KKBoxAlbum).ToList();
+                var sooids = objectids.Select(x => TinySooid.Get(x)).Where(x => x.Type == SooidType.KKBoxTrack || x.Type == SooidType.KKBoxPlaylist || x.Type == SooidType.KKBoxAlbum).ToList();
                 _storagebackend.AddToLibrary(sooids);
                 clientcx.Post(() => cb_result(Status.Success));
             });

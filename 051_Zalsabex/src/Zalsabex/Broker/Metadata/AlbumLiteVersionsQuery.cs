@@ -5,6 +5,7 @@ using Zalsabex.Broker.Music;
 using System.Collections.Generic;
 using System.Linq;
 using Library = Zalsabex.Broker.Music.Library;
+using AlbumLiteVersions = Eldelin.Broker.AlbumLiteVersions;
 
 namespace Zalsabex.Broker.Metadata
 {

@@ -140,7 +140,7 @@ namespace Zalsabex.Broker.Metadata
         /// A non-null parent gets this context appended to its children, which makes it reachable
         /// for collection routing and aggregation.
         /// </summary>
-        public Context(Module module, string keyname, Music.Library library, string collection, MediaSource source, MediaSource contentsource, Guid locationid, byte? albumsooidtype, byte? tracksooidtype, Context parent)
+        public Context(Module module, string keyname, Music.Library library, string collection, MediaSource source, MediaSource contentsource, Guid locationid, byte? albumsooidtype = null, byte? tracksooidtype = null, Context parent = null)
         {
             Module = module;
             Collection = collection;

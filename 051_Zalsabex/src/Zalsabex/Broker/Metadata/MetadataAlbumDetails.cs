@@ -146,7 +146,7 @@ namespace Zalsabex.Broker.Metadata {
             // once and stays first.
             _persistent_id = new PersistentAlbumId
             {
-                BrokerId = Module.Api.BrokerId,
+                BrokerId = Modules.Core.Api.BrokerId,
                 ExternalAlbumIds = new[]
                 {
                     TinySooid.Get(AlbumId)
@@ -395,7 +395,7 @@ namespace Zalsabex.Broker.Metadata {
 
         public LocalizedTextLookup LocalizedPerformedBy => Read(self => self._metadataalbumlite.LocalizedPerformedBy);
 
-        public Zalsabex.Broker.Api.Broker Broker => Module.Api;
+        public Zalsabex.Broker.Api.Broker Broker => Modules.Core.Api;
 
         public MediaSource Source => _metacx.Source;
 
@@ -455,13 +455,13 @@ namespace Zalsabex.Broker.Metadata {
 
         public ProfileData<PlayInfo> PlayInfoAggregated => EmptyPlayInfoProfileData.Instance;
 
-        public NullDate OriginalReleaseDate => Read(self => self._metadataalbumlite.OriginalReleaseDate);
+        public NullDate OriginalReleaseDate => Read(self => self._metadataalbumlite.OriginalReleaseDate.ToNullDate());
 
-        public NullDate ReleaseDate => Read(self => self._metadataalbumlite.ReleaseDate);
+        public NullDate ReleaseDate => Read(self => self._metadataalbumlite.ReleaseDate.ToNullDate());
 
-        public NullDate RecordingStartDate => Read(self => self._metadataalbumlite.RecordingStartDate);
+        public NullDate RecordingStartDate => Read(self => self._metadataalbumlite.RecordingStartDate.ToNullDate());
 
-        public NullDate RecordingEndDate => Read(self => self._metadataalbumlite.RecordingEndDate);
+        public NullDate RecordingEndDate => Read(self => self._metadataalbumlite.RecordingEndDate.ToNullDate());
 
         public DateTime? ImportDate => null;
 
@@ -604,7 +604,7 @@ namespace Zalsabex.Broker.Metadata {
         /// </summary>
         public void GetAlbums(Sooid profileid, MediaSource source, GetAlbumsMode mode, PerformerAlbumQueryCriteria criteria, ResultCallback<Query<Zalsabex.Broker.Api.AlbumLite>> cb_result)
         {
-            if (mode == GetAlbumsMode.RecommendedForMe)
+            if (mode == GetAlbumsMode.Recommended)
             {
                 if (!_metacx.Module.State.Config.DiscoveryFeaturesSupported)
                 {

@@ -133,13 +133,13 @@ namespace Zalsabex.Broker.Metadata
 
             switch (_mode)
             {
-                case GetAlbumsMode.ForArtist:
+                case GetAlbumsMode.MainAlbums:
                     return matchesperformer && isalbum;
-                case GetAlbumsMode.ReleaseDetailAppearsOn:
+                case GetAlbumsMode.OtherAlbums:
                     return matchesperformer && !isalbum;
-                case GetAlbumsMode.ReleaseDetailCompilationsAndConductor:
+                case GetAlbumsMode.Production:
                     return !matchesperformer;
-                case GetAlbumsMode.AlsoAppearsOn:
+                case GetAlbumsMode.AppearsOn:
                     return !matchesperformer;
             }
 

@@ -241,11 +241,11 @@ namespace Zalsabex.Broker.Metadata
 
                         object converted;
                         switch (obj) {
-                        case AlbumLite album:       converted = LegacyMETAMSGConversions.ConvertAlbum(album); break;
-                        case TrackLite track:       converted = LegacyMETAMSGConversions.ConvertTrack(track); break;
-                        case PerformerLite performer:   converted = LegacyMETAMSGConversions.ConvertPerformer(performer); break;
-                        case PerformanceLite performance:   converted = LegacyMETAMSGConversions.ConvertPerformance(performance); break;
-                        case WorkLite work:         converted = LegacyMETAMSGConversions.ConvertWork(work); break;
+                        case Eldelin.Msg.Metadata.AlbumLite album:       converted = LegacyMETAMSGConversions.ConvertAlbum(album); break;
+                        case Eldelin.Msg.Metadata.TrackLite track:       converted = LegacyMETAMSGConversions.ConvertTrack(track); break;
+                        case Eldelin.Msg.Metadata.PerformerLite performer:   converted = LegacyMETAMSGConversions.ConvertPerformer(performer); break;
+                        case Eldelin.Msg.Metadata.PerformanceLite performance:   converted = LegacyMETAMSGConversions.ConvertPerformance(performance); break;
+                        case Eldelin.Msg.Metadata.WorkLite work:         converted = LegacyMETAMSGConversions.ConvertWork(work); break;
 
                         default:
                             throw new InvalidOperationException("Got unexpected legacy metadata obj: " +
@@ -449,8 +449,8 @@ namespace Zalsabex.Broker.Metadata
                         $"record is {bb.Length} bytes but its fields end at {pos}");
 
                 int used;
-                metaobj = MessagePackSerializer.Deserialize<T>(msgpackbb.Data, 0,
-                    MessagePackSerializer.DefaultResolver, out used);
+                metaobj = MessagePackSerializer.Deserialize<T>(msgpackbb.Data,
+                    MessagePackSerializer.DefaultOptions, out used);
                 // The payload must decode to exactly its own length; a shorter decode means the
                 // bytes hold something else.
                 if (used != msgpackbb.Length)

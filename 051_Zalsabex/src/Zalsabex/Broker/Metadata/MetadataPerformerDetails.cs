@@ -386,7 +386,7 @@ namespace Zalsabex.Broker.Metadata
                     if (--left == 0)
                     {
                         var versions = new AlbumLiteVersionsQuery(profileid, queries, criteria, _metacx.Library);
-                        var query = new Query<AlbumLiteVersions, Core.AlbumLiteVersions, MediaThread>(versions,
+                        var query = new Query<Eldelin.Broker.AlbumLiteVersions, Core.AlbumLiteVersions, MediaThread>(versions,
                                                                                                        clientcx.OwnerToken);
                         _querymanager.Manage(query);
                         foreach (var q in queries)

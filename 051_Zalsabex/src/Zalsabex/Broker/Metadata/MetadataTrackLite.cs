@@ -207,7 +207,7 @@ namespace Zalsabex.Broker.Metadata
 			else
 				_title = metacx.Library.DedupeNoPersist(track.title);
 			_filterkey = metacx.Library.DedupeNoPersist(KeyNameHelper.DefaultFilterKey(_title, true));
-			_sortkey = metacx.Library.DedupeNoPersist(KeyNameHelper.DefaultSortKey(_title, isfolder: false));
+			_sortkey = metacx.Library.DedupeNoPersist(KeyNameHelper.DefaultSortKey(_title, false));
 			_sourceidsooids = track.sourceTrackIds.Select(x => new Sooid(x)).ToArray();
 			// This is cleared so that SourceTrackIds converts the new Sooids again on its next
 			// read.
@@ -264,7 +264,7 @@ namespace Zalsabex.Broker.Metadata
 				var streamingRights = track.streamingRights;
 				if (streamingRights != null)
 				{
-					_isplayable = streamingRights.IsPlayable();
+					_isplayable = Eldelin.Broker.BrokerUtils.IsPlayable(streamingRights);
 
 					// Diagnostic for the streaming-unavailable case, gated by a bit.
 					if (!_isplayable && _bit_log_streaming_availability.GetBool(false))
@@ -304,7 +304,7 @@ namespace Zalsabex.Broker.Metadata
 		}
 
 		public long TrackId => _trackid;
-		public Broker.Api.Broker Broker => Config.Api;
+		public Broker.Api.Broker Broker => Modules.Core.Api;
 		public MediaSource Source => _source;
 		public MediaSource ContentSource => _contentsource;
 		public string Title => Read(self => self._title);

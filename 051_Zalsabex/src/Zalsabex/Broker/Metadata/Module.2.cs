@@ -47,11 +47,11 @@ namespace Zalsabex.Broker.Metadata
             {
                 metacx = metacx ?? GenericContext;
 
-                // Performer sentence blocks are filtered out, so GetPerformerLite on one of them
+                // Broker performer ids are filtered out, so GetPerformerLite on one of them
                 // reports NotFound. The enumerable is read inside Post, so it must stay valid
                 // until then.
                 var request = _proxy.TranslatePerformers(
-                    performerids.Where(x => x.Type != ObjectType.PerformerSentenceBlock)
+                    performerids.Where(x => x.Type != SooidType.BrokerPerformer)
                         .Select(x => x.ToString())
                         .ToList(),
                     dependency_mode: DependencyMode.Optional, collections: metacx.Collections);
@@ -158,9 +158,9 @@ namespace Zalsabex.Broker.Metadata
         {
             metacx = metacx ?? GenericContext;
 
-            // Sentence-block ids are dropped before the request. The result can therefore be
+            // Broker track ids are dropped before the request. The result can therefore be
             // shorter than the input, and its positions do not line up with trackids.
-            var request = _proxy.TranslateTracks(trackids.Where(x => x.Type != ObjectType.SentenceBlock).Select(x => x.ToString()).ToList(), mode,
+            var request = _proxy.TranslateTracks(trackids.Where(x => x.Type != SooidType.BrokerTrack).Select(x => x.ToString()).ToList(), mode,
                 ExplicitContent.Prefer, DependencyMode.Optional, false, false, true,
                 content_preferences: contentPreferences,
                 collections: metacx.Collections);
@@ -211,7 +211,7 @@ namespace Zalsabex.Broker.Metadata
                 sw.Start();
 
                 var requestids = trackids
-                    .Where(x => x.Type != ObjectType.SentenceBlock)
+                    .Where(x => x.Type != SooidType.BrokerTrack)
                     .Select(x => x.ToString())
                     .ToList();
 

@@ -73,7 +73,7 @@ namespace Zalsabex.Broker.Metadata
                 var result = await _proxy.TranslateAlbums(
                     new string[] { TinySooid.Get(id).ToString() },
                     TranslateMode.TranslatePublisher,
-                    ExplicitContent.What,
+                    ExplicitContent.Prefer,
                     DependencyMode.WithTransientDependencies,
                     rightsfilter: false,
                     freeonly: false,
@@ -238,7 +238,7 @@ namespace Zalsabex.Broker.Metadata
                 var result = await _proxy.TranslateAlbums(
                     albumids.Where(x => x.Type != 47).Select(x => x.ToString()).ToList(),
                     TranslateMode.TranslateNothing,
-                    ExplicitContent.What,
+                    ExplicitContent.Prefer,
                     DependencyMode.WithTransientDependencies,
                     rightsfilter: false,
                     freeonly: false,
@@ -275,52 +275,9 @@ namespace Zalsabex.Broker.Metadata
             IEnumerable<long> workids,
             ResultCallback<IList<WorkLite>> cb_result)
         {
-            Post(clientcx =>
-            {
-                var metacx = GenericContext;
-                // This is a lazy query over workids, enumerated once by FetchAlbumsOverview and
-                // again by FetchWorkLites. The caller must pass a sequence that can be enumerated
-                // twice and yields the same ids each time.
-                var sooidids = workids.Select(x => TinySooid.Get(x));
-
-                // No streaming volume to speculatively fetch tracks or composers.
-                var _proxymetacx = new Context(
-                    requirements: new ContextRequirements()
-                    {
-                        FetchTracks = false,
-                    });
-
-                var cx = new ApiRequestContext(metacx, _proxymetacx);
-
-                // Hack to improve performance by scanning the albums metadata database which is required to find streaming only works.
-                _proxy.FetchAlbumsOverview(sooidids,
-                    DependencyMode.WithTransientDependencies,
-                    cx).ContinueWith(
-                        _ =>
-                        {
-                            // The continuation ignores the outcome of the overview fetch, so work
-                            // lites are still built if that fetch failed. The overview only warms
-                            // the album data that FetchWorkLites reads under
-                            // DependencyMode.Strict. A fresh Context is used so the no-tracks
-                            // requirement of the overview context does not carry into the work
-                            // lookup.
-                            var cx2 = new Context(metacx);
-                            var worklites = FetchWorkLites(cx2, sooidids, DependencyMode.Strict, false, true, default);
-
-                            // The callback waits until composers have been scanned at high
-                            // priority, so the returned WorkLites already have composer data
-                            // filled in. Each element of worklites is a tuple, and only Item1 is
-                            // handed back.
-                            cx2.ScanWorkComposers(new RequestPriority(GapRequestPriorityModifier.High), true).ContinueWith(
-                                __ =>
-                            {
-                                clientcx.Post(() =>
-                                {
-                                    cb_result(new Result<IList<WorkLite>>(worklites.Select(x => x.Item1).ToList()));
-                                });
-                            });
-                        });
-            });
+            // Streaming-only works are translated by the service like any other work, in the
+            // generic context; the callback runs on the caller's context.
+            GetWorkLites(workids, GenericContext, cb_result);
         }
 
         public void PerformerWorkQuery(
@@ -332,50 +289,9 @@ namespace Zalsabex.Broker.Metadata
             PerformerWorkQueryCriteria criteria,
             ResultCallback<Api.Query<WorkLite>> cb_result)
         {
-            Post(clientcx =>
-            {
-                metacx = metacx ?? GenericContext;
-                QueryT<WorkLite> query = null;
-
-                // Any mode without a case leaves query null, and the client receives
-                // ApiUnsupported instead of an exception. The Containing and CoMentioned queries
-                // take no criteria, so criteria has no effect for those modes.
-                switch (mode)
-                {
-                    case GetWorksMode.WorksComposedFromProfile:
-                        query = new GetWorksComposedFromProfileQuery(metacx, TinySooid.Get(performerid), criteria);
-                        break;
-                    case GetWorksMode.WorksAssociatedWithProfile:
-                        query = new GetWorksAssociatedWithProfileQuery(metacx, TinySooid.Get(performerid), criteria);
-                        break;
-                    case GetWorksMode.WorksContainingProfile:
-                        query = new GetWorksContainingProfileQuery(metacx, TinySooid.Get(performerid));
-                        break;
-                    case GetWorksMode.WorksCoMentionedWithProfile:
-                        query = new GetWorksCoMentionedWithProfileQuery(metacx, TinySooid.Get(performerid));
-                        break;
-                    default:
-                        query = null;
-                        break;
-                }
-
-                // The query object is returned unexecuted; the caller drives it. Both outcomes are
-                // posted to the client context so cb_result always runs there.
-                if (query == null)
-                {
-                    clientcx.Post(() =>
-                    {
-                        cb_result(new Result<Api.Query<WorkLite>>(E.Code(ResultCodes.ApiUnsupported)));
-                    });
-                }
-                else
-                {
-                    clientcx.Post(() =>
-                    {
-                        cb_result(new Result<Api.Query<WorkLite>>(query));
-                    });
-                }
-            });
+            // The performer's works, wrapped in a live query for the profile; see
+            // GetPerformerWorkLites.
+            GetPerformerWorkLites(metacx, performerid, sourceids, profileid, mode, criteria, cb_result);
         }
 
         public void PerformerAlbumQuery(
@@ -387,45 +303,9 @@ namespace Zalsabex.Broker.Metadata
             PerformerAlbumQueryCriteria criteria,
             ResultCallback<Api.Query<AlbumLite>> cb_result)
         {
-            Post(clientcx =>
-            {
-                metacx = metacx ?? GenericContext;
-                QueryT<AlbumLite> query = null;
-
-                // Every mode passes performerid as the subject id, including AlbumsForPerformance
-                // and AlbumsContainingWork, so for those modes it carries a performance or work
-                // id. Unhandled modes yield ApiUnsupported.
-                switch (mode)
-                {
-                    case GetAlbumsMode.AlbumsForContributor:
-                        query = new GetAlbumsForContributorQuery(metacx, TinySooid.Get(performerid), criteria);
-                        break;
-                    case GetAlbumsMode.AlbumsForPerformance:
-                        query = new GetAlbumsForPerformanceQuery(metacx, TinySooid.Get(performerid), criteria);
-                        break;
-                    case GetAlbumsMode.AlbumsContainingWork:
-                        query = new GetAlbumsContainingWorkQuery(metacx, TinySooid.Get(performerid), criteria);
-                        break;
-                    default:
-                        query = null;
-                        break;
-                }
-
-                if (query == null)
-                {
-                    clientcx.Post(() =>
-                    {
-                        cb_result(new Result<Api.Query<AlbumLite>>(E.Code(ResultCodes.ApiUnsupported)));
-                    });
-                }
-                else
-                {
-                    clientcx.Post(() =>
-                    {
-                        cb_result(new Result<Api.Query<AlbumLite>>(query));
-                    });
-                }
-            });
+            // The performer's albums of the given mode, wrapped in a live query for the profile;
+            // see GetPerformerAlbumLites.
+            GetPerformerAlbumLites(metacx, performerid, sourceids, profileid, mode, criteria, cb_result);
         }
 
         public void GetAlbum(
@@ -634,7 +514,7 @@ namespace Zalsabex.Broker.Metadata
             {
                 // The search is started with a default token, so this callback form cannot be
                 // cancelled.
-                var cont = await UnifiedSearch(metacx, terms, count, contentPreferences, default);
+                var cont = await UnifiedSearch(metacx, terms, count, contentPreferences, default(CancellationToken));
 
                 clientcx.Post(() =>
                 {

@@ -10,7 +10,7 @@ using Zalsabex.Broker.Music;
 using Zalsabex.BitsManagement;
 using Zalsabex.Concurrency;
 using Zalsabex.ServiceProxies.MetadataService2;
-using Track = Zalsabex.Broker.Api.Track;
+using Track = Zalsabex.ServiceProxies.MetadataService2.Track;
 
 namespace Zalsabex.Broker.Metadata
 {
@@ -119,13 +119,16 @@ namespace Zalsabex.Broker.Metadata
                             var network_sw = Stopwatch.StartNew();
                             var r = await _proxy.TranslateTracksConditional(
                                 trackids: part,
+                                ifNoneMatch: null,
                                 mode: mode,
-                                selectTrackFlagForExpanded: false,
-                                isTrackFlagForExpandedSelected: false,
-                                isTrackFlagForExpandedSelectedOverride: true,
+                                explicitContent: ExplicitContent.Prefer,
+                                deps: DependencyMode.Optional,
+                                rightsfilter: false,
+                                freeonly: false,
+                                fullfilter: true,
                                 contentPreferences: contentPreferences,
-                                lastVisited: collections,
-                                token: ctok).ConfigureAwait(false);
+                                collections: collections,
+                                ctok: ctok).ConfigureAwait(false);
                             return (result: r.Item1, content_prefs: r.Item2, network_ms: network_sw.Elapsed.TotalMilliseconds);
                         },
                         maxConcurrency,

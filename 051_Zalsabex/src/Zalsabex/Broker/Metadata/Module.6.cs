@@ -17,14 +17,13 @@ namespace Zalsabex.Broker.Metadata
          * Artists
          */
 
-        public void GetPerformerWorkLites(long performerid, IList<long> sourceids, GetWorksMode mode, PerformerWorkQueryCriteria criteria, ResultCallback<Query<WorkLite>> cb_result)
+        public void GetPerformerWorkLites(Context metacx, long performerid, IList<long> sourceids, Sooid profileid, GetWorksMode mode, PerformerWorkQueryCriteria criteria, ResultCallback<Query<WorkLite>> cb_result)
         {
-            // The context and profile are read here, at call time, so the posted work uses these
-            // values even if they change before it runs.
-            var metacx = this.GenericContext;
-            var profileid = metacx.ProfileId;
+            // The context is read here, at call time, so the posted work uses it even if it changes
+            // before it runs.
+            metacx = metacx ?? this.GenericContext;
 
-            this.cx.Post((clientcx) =>
+            Post((clientcx) =>
             {
                 // An empty collection set is reported as not logged in before any remote lookup is
                 // made.
@@ -65,11 +64,9 @@ namespace Zalsabex.Broker.Metadata
 
         private void GetPerformerWorkLites(IList<long> workids, Context metacx, ResultCallback<IList<WorkLite>> cb_result)
         {
-            // The caller's context is captured before the asynchronous lookup, so the callback
-            // runs back on it rather than on the lookup's thread.
-            var clientcx = ClientContext.Current;
-
-            metacx.QueryWorkLites(workids, (result) =>
+            // The caller's context is taken from the post, so the callback runs back on it rather
+            // than on the lookup's thread.
+            Post(clientcx => GetWorkLites(workids, metacx, (result) =>
             {
                 clientcx.Post(() =>
                 {
@@ -92,19 +89,18 @@ namespace Zalsabex.Broker.Metadata
                     // list.
                     cb_result(result);
                 });
-            });
+            }));
         }
 
-        public void GetPerformerAlbumLites(long performerid, IList<long> sourceids, GetAlbumsMode mode, PerformerAlbumQueryCriteria criteria, ResultCallback<Query<AlbumLite>> cb_result)
+        public void GetPerformerAlbumLites(Context metacx, long performerid, IList<long> sourceids, Sooid profileid, GetAlbumsMode mode, PerformerAlbumQueryCriteria criteria, ResultCallback<Query<AlbumLite>> cb_result)
         {
-            var metacx = this.GenericContext;
-            var profileid = metacx.ProfileId;
+            metacx = metacx ?? this.GenericContext;
 
-            this.cx.Post((clientcx) =>
+            Post((clientcx) =>
             {
-                // Composition ids never have albums, so they are turned away before the login
+                // Broker work ids never have albums, so they are turned away before the login
                 // check and the lookup.
-                if (TinySooid.GetType(performerid) == DataType.Composition)
+                if (TinySooid.GetType(performerid) == SooidType.BrokerWork)
                 {
                     clientcx.Post(() => cb_result((Result<Query<AlbumLite>>)Status.NotFound));
                     return;
@@ -127,7 +123,7 @@ namespace Zalsabex.Broker.Metadata
                 // in a managed live query owned by the caller's token.
                 switch (mode)
                 {
-                    case GetAlbumsMode.CreatedAlbums:
+                    case GetAlbumsMode.MainAlbums:
                         this._state.Metadata.GetPerformerMainAlbumLites(ids, metacx, (result) =>
                         {
                             if (!result.IsSuccess)
@@ -145,7 +141,7 @@ namespace Zalsabex.Broker.Metadata
                             clientcx.Post(() => cb_result(handle));
                         });
                         return;
-                    case GetAlbumsMode.Other:
+                    case GetAlbumsMode.OtherAlbums:
                         this._state.Metadata.GetPerformerOtherAlbumLites(ids, metacx, (result) =>
                         {
                             if (!result.IsSuccess)
@@ -203,7 +199,7 @@ namespace Zalsabex.Broker.Metadata
 
         public void GetAlbum(Sooid albumid, GetAlbumMode mode, Context metacx, ResultCallback<Album> cb_result)
         {
-            this.cx.Post(async (clientcx) =>
+            Post(async (clientcx) =>
             {
                 // A null context falls back to the generic one.
                 metacx = metacx ?? this.GenericContext;
@@ -270,29 +266,17 @@ namespace Zalsabex.Broker.Metadata
         {
             var metacx = this.GenericContext;
 
-            metacx.Search(input, EntityType.Track, MAX_RESULTS, (response) =>
+            // The unified search scores each kind of result; only its scored tracks are handed on,
+            // with their scores, in the service's order.
+            UnifiedSearch(metacx, input, null, null, (Result<MetadataSearchResults> response) =>
             {
-                if (response.IsNotSuccess)
+                if (!response.IsSuccess)
                 {
                     clientcx.Post(() => cb_response(new Result<IList<MetadataSearchResult<TrackLite>>>(response)));
                 }
                 else
                 {
-                    // Scores are keyed by id so they can be joined onto the track lites. A
-                    // repeated id keeps its last score.
-                    var scorelookup = new Dictionary<long, double>();
-
-                    foreach (var result in response.Value)
-                    {
-                        scorelookup[result.Id] = result.Score;
-                    }
-
-                    // The track lites come from a second lookup that returns later. The scores are
-                    // attached to them by TrackId.
-                    metacx.QueryTrackLites(response.Value, (response2) =>
-                    {
-                        clientcx.Post(() => cb_response(response2.Map(response2.Value.Select(x => new MetadataSearchResult<TrackLite>(x, scorelookup[x.TrackId])).ToList())));
-                    });
+                    clientcx.Post(() => cb_response(new Result<IList<MetadataSearchResult<TrackLite>>>(response.Value.Tracks)));
                 }
             });
         }

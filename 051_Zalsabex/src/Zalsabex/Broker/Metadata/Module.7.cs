@@ -29,11 +29,11 @@ namespace Zalsabex.Broker.Metadata
 		{
 			ResolveSharedArtistLinkResponse value;
 
-			AlbumLinkData data = AlbumLinkData.FromQueryString(query);
+			var data = Zalsabex.ServiceProxies.MetadataService2.ArtistLinkData.FromQueryString(query);
 
 			var streamingctx = this.StreamingContext;
-			// On failure, only the status is forwarded; ids and albums are not read.
-			var result = await _proxy.ResolveSharedArtistLink(data, default(DependencyMode), null, null, streamingctx.Collections);
+			// On failure, only the status is forwarded; ids and the artist are not read.
+			var result = await _proxy.ResolveSharedArtistLink(data, default(DependencyMode), null, streamingctx.Collections);
 			if (!result.IsSuccess)
 			{
 				cb_result(new Base.Result<ResolveSharedArtistLinkResponse> (result.Status));
@@ -42,28 +42,18 @@ namespace Zalsabex.Broker.Metadata
 
 			value = new ResolveSharedArtistLinkResponse();
 
-			// Ids that fail to parse are left unset rather than treated as errors.
-			Sooid relaseid;
-			if (Sooid.TryParse(result.Value.zalsabexReleaseId, out relaseid))
-				value.ZalsabexReleaseId = relaseid;
+			// An id that fails to parse is left unset rather than treated as an error.
+			Sooid artistid;
+			if (Sooid.TryParse(result.Value.zalsabexArtistId, out artistid))
+				value.ZalsabexArtistId = artistid;
 
-			Sooid albumid;
-			if (Sooid.TryParse(result.Value.zalsabexAlbumId, out albumid))
-				value.ZalsabexAlbumId = albumid;
-
-			// Each container's dependencies are inflated before its album is created from them.
-			// Either album may be absent.
-			var specificAlbumContainer = result.Value.specificAlbum;
-			if (specificAlbumContainer != null)
+			// The container's dependencies are inflated before its performer is created from them.
+			// The artist may be absent.
+			var artistContainer = result.Value.artist;
+			if (artistContainer != null)
 			{
-				streamingctx.InflateDependencies(specificAlbumContainer.deps);
-				value.SpecificAlbum = streamingctx.GetOrCreateAlbumLite(specificAlbumContainer.album);
-			}
-			var fallbackAlbumContainer = result.Value.fallbackAlbum;
-			if (fallbackAlbumContainer != null)
-			{
-				streamingctx.InflateDependencies(fallbackAlbumContainer.deps);
-				value.FallbackAlbum = streamingctx.GetOrCreateAlbumLite(fallbackAlbumContainer.album);
+				streamingctx.InflateDependencies(artistContainer.deps);
+				value.Artist = streamingctx.GetOrCreatePerformerLite(artistContainer.performer);
 			}
 
 			cb_result(value);
@@ -76,7 +66,7 @@ namespace Zalsabex.Broker.Metadata
 		{
 			ResolveSharedAlbumLinkResponse value;
 
-			AlbumLinkData data = AlbumLinkData.FromQueryString(query);
+			var data = Zalsabex.ServiceProxies.MetadataService2.AlbumLinkData.FromQueryString(query);
 
 			var streamingctx = this.StreamingContext;
 			var result = await _proxy.ResolveSharedAlbumLink(data, default(DependencyMode), contentPreferences, null, streamingctx.Collections);
@@ -136,7 +126,7 @@ namespace Zalsabex.Broker.Metadata
 			// Every returned track must have a key in the lookup, or the indexer throws; this
 			// relies on the created track lites matching the search results.
 			return metacx.GetOrCreateTrackLites(result.Value.tracks.Select((Zalsabex.ServiceProxies.SearchService.TrackResult track) => track.track))
-				.Select(track => new MetadataSearchResult<TrackLite> { item = track, score = scorelookup[TinySooid.Get(track.identity.Value)] })
+				.Select(track => new MetadataSearchResult<TrackLite>(track, scorelookup[track.TrackId]))
 				.ToList();
 		}
 
@@ -145,7 +135,7 @@ namespace Zalsabex.Broker.Metadata
         {
 			// The work runs on the client context, and each callback is posted back through
 			// clientcx, so callers always receive results there.
-			this.ClientContext.Post(async delegate (ClientContext clientcx)
+			Post(async delegate (ClientContext clientcx)
 			{
 				// When no context is given, the generic context is used.
 				metacx = metacx ?? this.GenericContext;
@@ -208,7 +198,7 @@ namespace Zalsabex.Broker.Metadata
 
         public void GetWork(Sooid workid, Zalsabex.Broker.Api.GetWorkMode mode, Context metacx, Base.ResultCallback<Api.Work> cb_result)
         {
-			this.ClientContext.Post(async delegate (ClientContext clientcx)
+			Post(async delegate (ClientContext clientcx)
 			{
 				metacx = metacx ?? this.GenericContext;
 

@@ -47,14 +47,14 @@ namespace Zalsabex.Broker.Metadata
             {
                 r.Trace = new Zalsabex.Broker.Api.SearchCloudTrace
                 {
-                    RequestedSize = trace.requestedSize,
-                    MetadataFetchingMs = trace.metadataFetchingMs,
-                    ResultBuildingMs = trace.resultBuildingMs,
-                    TotalRequestTimeInMs = trace.totalRequestTimeInMs,
-                    ElasticResultParsingMs = trace.elasticResultParsingMs,
-                    ElasticInternalTimeMs = trace.elasticInternalTimeMs,
+                    RequestedSize = (long)trace.requestedSize,
+                    MetadataFetchingMs = (long)trace.metadataFetchingMs,
+                    ResultBuildingMs = (long)trace.resultBuildingMs,
+                    TotalRequestTimeInMs = (long)trace.totalRequestTimeInMs,
+                    ElasticResultParsingMs = (long)trace.elasticResultParsingMs,
+                    ElasticInternalTimeMs = (long)trace.elasticInternalTimeMs,
                     IsCacheHit = trace.isCacheHit,
-                    CacheResponseTimeMs = trace.cacheResponseTimeMs,
+                    CacheResponseTimeMs = (long)trace.cacheResponseTimeMs,
                     TrackTrace = ToSearchCloudTypeTrace(trace.tracks),
                     AlbumTrace = ToSearchCloudTypeTrace(trace.albums),
                     WorkTrace = ToSearchCloudTypeTrace(trace.works),
@@ -71,9 +71,9 @@ namespace Zalsabex.Broker.Metadata
         {
             return new Zalsabex.Broker.Api.SearchCloudTypeTrace
             {
-                ElasticTimeInMs = typeTrace.elasticTimeInMs,
-                MetadataFetchingTimeInMs = typeTrace.metadataFetchingTimeInMs,
-                TotalResults = typeTrace.totalResults,
+                ElasticTimeInMs = (long)typeTrace.elasticTimeInMs,
+                MetadataFetchingTimeInMs = (long)typeTrace.metadataFetchingTimeInMs,
+                TotalResults = (long)typeTrace.totalResults,
             };
         }
 
@@ -123,29 +123,10 @@ namespace Zalsabex.Broker.Metadata
 
         internal async Task<Result<IList<MetadataSearchResult<TrackLite>>>> InternetRadioSearch(Context metacx, string terms, int? count)
         {
-            // When no count is given, the search asks for 100 results.
-            var trackTerms = await proxy.SearchService.InternetRadioSearchAsync(terms, count ?? 100);
-
-            // The search and the augment step each end early with their own fault status, so the
-            // second call runs only on a successful search.
-            if (trackTerms.IsFaulted)
-            {
-                return trackTerms.Status.AsFaulted<IList<MetadataSearchResult<TrackLite>>>();
-            }
-
-            var trackResults = await proxy.SearchService.AugmentInternetRadioSearchResultAsync(trackTerms.Value);
-            if (trackResults.IsFaulted)
-            {
-                return trackResults.Status.AsFaulted<IList<MetadataSearchResult<TrackLite>>>();
-            }
-
-            // Convert the cloud radio stream metadata to brkr3 metadata
-            metacx.InflateDependencies(null, trackResults.Value.deps);
-
-            // Tracks come from the NotFetched fetcher, built only from the dependencies just
-            // inflated, and keep the order and score the cloud returned.
-            return new Result<IList<MetadataSearchResult<TrackLite>>>((IList<MetadataSearchResult<TrackLite>>)trackResults.Value.results.Select(r =>
-                new MetadataSearchResult<TrackLite>(metacx.AssetFetcher.NotFetched.GetOrCreateTrackLite(r.track, null), r.score)).ToList());
+            // When no count is given, the search asks for 100 results. The search service answers
+            // with the tracks and their dependencies in one call; SearchInternetRadio inflates
+            // them into metacx and keeps the order and score the cloud returned.
+            return await SearchInternetRadio(terms, count ?? 100, metacx);
         }
 
         /// <summary>
@@ -184,8 +165,8 @@ namespace Zalsabex.Broker.Metadata
                         MediaNumber = file.MediaNumber,
                         TrackNumber = file.TrackNumber,
                         LengthMs = file.BestEffortLengthMs,
-                        TidalTrackId = file.TidalTrackId,
-                        QobuzTrackId = file.QobuzTrackId,
+                        TidalTrackId = file.TidalTrackId?.StringData,
+                        QobuzTrackId = file.QobuzTrackId?.StringData,
                     }
                 });
             }
@@ -293,8 +274,8 @@ namespace Zalsabex.Broker.Metadata
                         MediaNumber = file.MediaNumber,
                         TrackNumber = file.TrackNumber,
                         LengthMs = file.BestEffortLengthMs,
-                        TidalTrackId = file.TidalTrackId,
-                        QobuzTrackId = file.QobuzTrackId,
+                        TidalTrackId = file.TidalTrackId?.StringData,
+                        QobuzTrackId = file.QobuzTrackId?.StringData,
                     }
                 });
             }
@@ -365,7 +346,8 @@ namespace Zalsabex.Broker.Metadata
                                 AlbumEditionId = TinySooid.Get(me.AlbumId),
                                 Album = albums.Count == 1 ? albums.Values.First() : albums[me.AlbumId],
                                 Tracks = me.TrackIds.Select(o => tracks[o]).ToList(),
-                                Confidence = me.Confidence,
+                                // Hundredths keep the order of fractional confidences in the integer field.
+                                Confidence = (int)Math.Round((me.Confidence ?? 0) * 100),
                                 ReleaseDate = me.ReleaseDate?.ToNullDate(),
                                 ReleaseTitle = me.ReleaseTitle,
                                 ReleaseLabels = me.ReleaseLabels,

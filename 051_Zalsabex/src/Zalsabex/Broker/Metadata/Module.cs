@@ -81,7 +81,7 @@ namespace Zalsabex.Broker.Metadata
 
                 // Every 3 minutes (1000 * 60 * 3 = 180000 ms) each context is compacted. Returning
                 // false appears to keep the timer running rather than cancel it.
-                MediaThread.Current.AddPeriodicTimer(1000 * 60 * 3, () =>
+                CallingThread.Current.AddPeriodicTimer(1000 * 60 * 3, () =>
                 {
                     foreach (var cx in AllContexts)
                     {
@@ -119,10 +119,10 @@ namespace Zalsabex.Broker.Metadata
                     MediaSource.Streaming, 
                     MediaSource.Streaming, 
                     Locations.MetadataService, 
-                    fallback: StreamingContext);
+                    parent: StreamingContext);
 
                 // The service contexts below are built after their fallback and carry their own
-                // gobjver and albumver values. Tidal, Qobuz and KKBox fall back to
+                // album and track sooid types. Tidal, Qobuz and KKBox fall back to
                 // RecommendationContext; Zenvenex falls back to StreamingContext.
                 TidalContext = new Context(this,
                     "tidal",
@@ -131,9 +131,9 @@ namespace Zalsabex.Broker.Metadata
                     MediaSource.Tidal,
                     MediaSource.Tidal,
                     Locations.Tidal, 
-                    gobjver: 166, 
-                    albumver: 168,
-                    fallback: RecommendationContext);
+                    albumsooidtype: 166, 
+                    tracksooidtype: 168,
+                    parent: RecommendationContext);
 
                 QobuzContext = new Context(this,
                     "qobuz",
@@ -142,9 +142,9 @@ namespace Zalsabex.Broker.Metadata
                     MediaSource.Qobuz,
                     MediaSource.Qobuz,
                     Locations.Qobuz, 
-                    gobjver: 200, 
-                    albumver: 202,
-                    fallback: RecommendationContext);
+                    albumsooidtype: 200, 
+                    tracksooidtype: 202,
+                    parent: RecommendationContext);
                 
                 KKBoxContext = new Context(this,
                     "kkbox",
@@ -153,9 +153,9 @@ namespace Zalsabex.Broker.Metadata
                     MediaSource.KKBox,
                     MediaSource.KKBox,
                     Locations.KKBox,
-                    gobjver: 205,
-                    albumver: 207,
-                    fallback: RecommendationContext);
+                    albumsooidtype: 205,
+                    tracksooidtype: 207,
+                    parent: RecommendationContext);
 
                 ZenvenexContext = new Context(
                     this,
@@ -165,9 +165,9 @@ namespace Zalsabex.Broker.Metadata
                     MediaSource.Zenvenex,
                     MediaSource.Zenvenex,
                     Locations.Zenvenex,
-                    gobjver: 219,
-                    albumver: 221,
-                    fallback: StreamingContext);
+                    albumsooidtype: 219,
+                    tracksooidtype: 221,
+                    parent: StreamingContext);
 
                 // Every per-context loop in this class (compaction, clearing, thread exit, profile
                 // reload, key lookup) walks this array, so a new context must also be added here.
@@ -496,7 +496,7 @@ namespace Zalsabex.Broker.Metadata
 
         public void GetAlbumLite(Sooid albumid, Context metacx, string contentPreferences, ResultCallback<AlbumLite> cb_result)
         {
-            // An empty result, such as an ArtistCredit id that gets filtered out, is reported as
+            // An empty result, such as a broker album id that gets filtered out, is reported as
             // NotFound rather than as an empty success.
             GetAlbumLites([albumid], metacx, contentPreferences, result =>
             {
@@ -527,10 +527,10 @@ namespace Zalsabex.Broker.Metadata
                 const MSP.ExplicitContent excon = MSP.ExplicitContent.Exclude;
                 const MSP.DependencyMode deps = MSP.DependencyMode.None;
  
-                // ArtistCredit ids are dropped before the request, so the returned list can be
+                // Broker album ids are dropped before the request, so the returned list can be
                 // shorter than albumids and is not matched to it by position.
                 var result = await _proxy.TranslateAlbums(
-                    albumids.Where(x => x.Type != SooidType.ArtistCredit).Select(x => x.ToString()).ToList(),
+                    albumids.Where(x => x.Type != SooidType.BrokerAlbum).Select(x => x.ToString()).ToList(),
                     MSP.TranslateMode.TranslateNothing, 
                     excon,
                     deps, 
@@ -659,11 +659,11 @@ namespace Zalsabex.Broker.Metadata
             {
                 metacx = metacx ?? GenericContext;
 
-                // Composition ids are left out of the request, so fewer lites than ids can come
+                // Broker work ids are left out of the request, so fewer lites than ids can come
                 // back.
                 Result<MSP.WorksContainer> result = await _proxy.TranslateWorks
                     (
-                        workids.Where(x => x.Type != SooidType.Composition).Select(x => x.ToString()).ToList(),
+                        workids.Where(x => x.Type != SooidType.BrokerWork).Select(x => x.ToString()).ToList(),
                         MSP.DependencyMode.None, // should really be deep, but mlc-42255
                         collections: metacx.Collections
                     );

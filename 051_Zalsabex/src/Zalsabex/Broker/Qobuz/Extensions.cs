@@ -10,15 +10,13 @@ namespace Zalsabex.Broker.Qobuz {
     /// </summary>
     public static FormatId ToQobuz(this QobuzStreamFormat api_sq) {
       switch (api_sq) {
-      case QobuzStreamFormat.HiRes192:
-        return FormatId.FormatMP3;
-      case QobuzStreamFormat.HiRes96:
+      case QobuzStreamFormat.SMRP:
         return FormatId.FormatFLACHiResLatest;
-      case QobuzStreamFormat.HiRes48:
+      case QobuzStreamFormat.SMR:
         return FormatId.FormatFLACHiRes;
-      case QobuzStreamFormat.CD:
+      case QobuzStreamFormat.LLS:
         return FormatId.FormatFLAC;
-      case QobuzStreamFormat.MP3:
+      case QobuzStreamFormat.STD:
         return FormatId.FormatMP3_320;
       default:
         throw new ArgumentException("api");
@@ -31,15 +29,13 @@ namespace Zalsabex.Broker.Qobuz {
     public static QobuzStreamFormat ToApi(this FormatId qobuz_sq) {
       switch (qobuz_sq) {
       case FormatId.FormatFLAC:
-        return QobuzStreamFormat.CD;
+        return QobuzStreamFormat.LLS;
       case FormatId.FormatFLACHiRes:
-        return QobuzStreamFormat.HiRes48;
+        return QobuzStreamFormat.SMR;
       case FormatId.FormatFLACHiResLatest:
-        return QobuzStreamFormat.HiRes96;
+        return QobuzStreamFormat.SMRP;
       case FormatId.FormatMP3_320:
-        return QobuzStreamFormat.MP3;
-      case FormatId.FormatMP3:
-        return QobuzStreamFormat.HiRes192;
+        return QobuzStreamFormat.STD;
       default:
         throw new ArgumentException("qobuz_sq");
       }

@@ -764,11 +764,11 @@ namespace Zalsabex.Broker.Qobuz
         public ulong GetMaximumStreamQuality(bool ignoreContentSource)
         {
             // The first available format is the highest tier the account has. Each tier is mapped
-            // to the best quality it can deliver, for example Hires96 to 192 kHz/24-bit FLAC.
+            // to the best quality it can deliver, for example SMRP to 192 kHz/24-bit FLAC.
             QobuzStreamFormat desired_format = AvailableDesiredStreamFormat.FirstOrDefault();
             switch (desired_format)
             {
-                case QobuzStreamFormat.Hires96:
+                case QobuzStreamFormat.SMRP:
                     return TrackQuality.Parse(new TrackQualityParameter
                     {
                         FileFormat = "Flac",
@@ -780,7 +780,7 @@ namespace Zalsabex.Broker.Qobuz
                         IsService = true
                     }, ignoreContentSource);
 
-                case QobuzStreamFormat.Hires48:
+                case QobuzStreamFormat.SMR:
                     return TrackQuality.Parse(new TrackQualityParameter
                     {
                         FileFormat = "Flac",
@@ -792,7 +792,7 @@ namespace Zalsabex.Broker.Qobuz
                         IsService = true
                     }, ignoreContentSource);
 
-                case QobuzStreamFormat.Lossless:
+                case QobuzStreamFormat.LLS:
                     return TrackQuality.Parse(new TrackQualityParameter
                     {
                         FileFormat = "Flac",
@@ -804,7 +804,7 @@ namespace Zalsabex.Broker.Qobuz
                         IsService = true
                     }, ignoreContentSource);
 
-                case QobuzStreamFormat.Lossy:
+                case QobuzStreamFormat.STD:
                     return TrackQuality.Parse(new TrackQualityParameter
                     {
                         FileFormat = "Mp3",
@@ -1308,7 +1308,7 @@ namespace Zalsabex.Broker.Qobuz
                     return;
                 }
                             
-                Proxy.GetGenreList(parentGenreId:null,null,null, cb_result);
+                Proxy.GetGenreList(parent_genre_id:null,null,null, cb_result);
             });
         }
 
@@ -1687,7 +1687,7 @@ namespace Zalsabex.Broker.Qobuz
                     return;
                 }
 
-                Proxy.GetGenreList(parentGenreId : parentGenreId,null, null, new ResultCallback<Zalsabex.Qobuz.PartialList<Zalsabex.Qobuz.Genre>>(result =>
+                Proxy.GetGenreList(parent_genre_id : parentGenreId,null, null, new ResultCallback<Zalsabex.Qobuz.PartialList<Zalsabex.Qobuz.Genre>>(result =>
                 {
                     if (result.IsSuccess)
                     {

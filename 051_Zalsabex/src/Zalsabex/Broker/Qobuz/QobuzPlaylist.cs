@@ -78,7 +78,7 @@ namespace Zalsabex.Broker.Qobuz
         {
             _playlistid = playlist.PlaylistId.ToQobuzPlaylistSooid();
             _name = playlist.Name;
-            _filterkey = playlist.Name.DefaultFilterKey(true);
+            _filterkey = KeyNameHelper.DefaultFilterKey(playlist.Name, true);
             _sortkey = KeyNameHelper.DefaultSortKey(playlist.Name, false);
             _itemcount = playlist.TrackCount;
             _reportedtrackcount = playlist.TrackCount;
@@ -158,7 +158,7 @@ namespace Zalsabex.Broker.Qobuz
 
         public Zalsabex.Broker.Api.Broker Broker
         {
-            get { return Core.Api; }
+            get { return Modules.Core.Api; }
         }
 
         public MediaSource Source
@@ -446,7 +446,7 @@ namespace Zalsabex.Broker.Qobuz
                     return;
                 }
 
-                clientcx.Post(() => cb_result(result.Chain<Query<PlaylistItem>>()));
+                clientcx.Post(() => cb_result(new Result<Query<PlaylistItem>>(result)));
             }));
         }
 
@@ -467,7 +467,7 @@ namespace Zalsabex.Broker.Qobuz
                     return;
                 }
 
-                clientcx.Post(() => cb_result(result.Chain<Query<PlaylistItem>>()));
+                clientcx.Post(() => cb_result(new Result<Query<PlaylistItem>>(result)));
             }));
         }
 
@@ -489,7 +489,7 @@ namespace Zalsabex.Broker.Qobuz
                     return;
                 }
 
-                clientcx.Post(() => cb_result(result.Chain<IList<PlaylistItem>>()));
+                clientcx.Post(() => cb_result(new Result<IList<PlaylistItem>>(result)));
             }));
         }
 

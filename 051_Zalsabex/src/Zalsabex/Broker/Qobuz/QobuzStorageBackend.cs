@@ -751,6 +751,37 @@ internal partial class QobuzStorageBackend : StreamingStorageBackend
         }
     }
 
+    /// <summary>
+    /// The user's own playlists (CachedLibrary.Playlists) are deleted; favorited ones are
+    /// unsubscribed. Unknown ids are ignored. Failures are only logged, and the next sync
+    /// brings the library back in line.
+    /// </summary>
+    public async void DeletePlaylist(Sooid playlistid)
+    {
+        bool owned;
+        lock (_lock)
+        {
+            owned = CachedLibrary.Playlists.ContainsKey(playlistid);
+            if (!owned && !CachedLibrary.FavoritePlaylists.ContainsKey(playlistid))
+                return;
+        }
+        Result<string> status;
+        await _serviceSem.WaitAsync();
+        try
+        {
+            status = owned
+                ? await _proxy.DeletePlaylistAsync(playlistid.StringData, CancellationToken.None)
+                : await _proxy.UnsubscribePlaylistAsync(playlistid.StringData, CancellationToken.None);
+        }
+        finally
+        {
+            _serviceSem.Release();
+        }
+        if (!((Result)status).IsSuccess)
+            _logger.WriteWarning("deleting playlist {0} failed: {1}", playlistid, status.Status);
+        await _Sync(false, true);
+    }
+
     public async void UpdatePlaylist(Sooid playlistid, string title, string description, IList<Sooid> newtrackids, bool should_sync, ResultCallback cb_result)
     {
         List<string> newtrackids_list = newtrackids?.Select((Sooid x) => x.StringData).ToList();

@@ -34,7 +34,7 @@ namespace Zalsabex.Broker.Radio
       _frequency = channel.Frequency;
       _band = channel.Band;
       _importdate = channel.ImportDate != null ? channel.ImportDate.ToUtcDateTime() : (DateTime?)null;
-      _sourceids = channel.SourceIds.ToList();
+      _sourceids = channel.SourceIds.Select(x => new Sooid(x)).ToList();
 
       Update(library);
       UpdateLastPlay(library);

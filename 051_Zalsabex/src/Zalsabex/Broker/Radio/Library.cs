@@ -136,6 +136,53 @@ namespace Zalsabex.Broker.Radio
             return _directorychannelids.TryGetValue(channelid, out importdate);
         }
 
+        /// <summary>
+        /// Binds the library to the broker database; a null database unloads it. Loading reads the
+        /// imported directory channel ids with their import dates, the custom channels and the
+        /// play history, then resolves the directory channels, which may need the service.
+        /// </summary>
+        internal async void Init(Database db)
+        {
+            _db?.Dispose();
+            _db = null;
+            _brokerdb = db;
+            _load_failed = true;
+            Dirty();
+            _customchannels.Clear();
+            _directorychannels.Clear();
+            _directorychannelids.Clear();
+            _lastplays.Clear();
+            _playedchannels.Clear();
+            if (db == null)
+            {
+                EndMutation();
+                return;
+            }
+
+            try
+            {
+                _db = new RadioDatabase(db);
+                foreach (var (channelid, importdate) in _db.GetLibraryChannels())
+                {
+                    _directorychannelids[channelid] = importdate;
+                }
+                FinishLoad(_db.GetLocalChannelData().Select(x => new CustomChannel(this, x)).ToList());
+                LoadPlays();
+                _load_failed = false;
+            }
+            catch (Exception e)
+            {
+                Eldelin.Debug.WriteWarning($"[radio/library] failed to load the radio library: {e}");
+            }
+            EndMutation();
+
+            if (!_load_failed)
+            {
+                await LoadDirectoryChannels();
+                EndMutation();
+            }
+        }
+
         void LoadPlays()
         {
             var plays = _db.LoadPlays();

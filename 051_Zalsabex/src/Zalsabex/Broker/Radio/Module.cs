@@ -78,7 +78,7 @@ namespace Zalsabex.Broker.Radio
 
                 string service = null;
                 _proxy = new Zalsabex.ServiceProxies.InternetRadioService.Proxy(service);
-                _state.PlaybackManager.Register(new PlaybackManager(_state));
+                _state.PlaybackManager.Register(new Zalsabex.Broker.Transport.Radio.PlaybackManager(_state));
 
                 _library = new Library(_state, _proxy);
 
@@ -478,7 +478,7 @@ namespace Zalsabex.Broker.Radio
                 {
                     // It's a TuneIn URL - extract station/show ID
                     Eldelin.Debug.WriteDebug("[radio] Munged TuneIn ID {0} from URL {1}", tuneinIdOrUrl, url_to_process);
-                    TuneIn.DescribeStationOrShow(tuneinIdOrUrl, async (tunein_result) =>
+                    Eldelin.Broker.Radio.TuneIn.DescribeStationOrShow(tuneinIdOrUrl, async (tunein_result) =>
                     {
                         if (tunein_result.IsSuccess)
                         {
@@ -556,9 +556,9 @@ namespace Zalsabex.Broker.Radio
 
                 Base.Result<CategoriesContainer> result;
                 if (criteria.Category == null)
-                    result = await _proxy.TopLevelCategories(countrycode: null, isexplicit: isexplicit, hasadvertising: hasadvertising, languages: langs);
+                    result = await _proxy.TopLevelCategories(country: null, isExplicit: isexplicit, hasAdvertising: hasadvertising, languages: langs);
                 else
-                    result = await _proxy.Subcategories(categoryid: criteria.Category.CategoryId.StringData, isexplicit: isexplicit, hasadvertising: hasadvertising, languages: langs);
+                    result = await _proxy.Subcategories(parentCategoryId: criteria.Category.CategoryId.StringData, isExplicit: isexplicit, hasAdvertising: hasadvertising, languages: langs);
 
                 if (result.IsSuccess)
                 {
@@ -625,19 +625,19 @@ namespace Zalsabex.Broker.Radio
                     // Ordering is sent as the lower-cased enum name. A null MaxDistance stays
                     // null, meaning no distance limit.
                     result = await _proxy.Stations(criteria.Genre, count, languages: langs,
-                                                             isexplicit: isexplicit,
-                                                             hasadvertising: hasadvertising,
-                                                             ordering: criteria.Ordering.ToString().ToLowerInvariant(),
-                                                             maxdistance: criteria.MaxDistance == null ? null : (float?)criteria.MaxDistance);
+                                                             isExplicit: isexplicit,
+                                                             hasAdvertising: hasadvertising,
+                                                             sortby: criteria.Ordering.ToString().ToLowerInvariant(),
+                                                             maxDistance: criteria.MaxDistance == null ? null : (float?)criteria.MaxDistance);
                 }
                 else
                 {
                     result = await _proxy.StationsByCategory(criteria.Category.CategoryId.StringData, criteria.Genre, count,
                                                                        languages: langs,
-                                                                       isexplicit: isexplicit,
-                                                                       hasadvertising: hasadvertising,
-                                                                       ordering: criteria.Ordering.ToString().ToLowerInvariant(),
-                                                                       maxdistance: criteria.MaxDistance == null ? null : (float?)criteria.MaxDistance);
+                                                                       isExplicit: isexplicit,
+                                                                       hasAdvertising: hasadvertising,
+                                                                       sortby: criteria.Ordering.ToString().ToLowerInvariant(),
+                                                                       maxDistance: criteria.MaxDistance == null ? null : (float?)criteria.MaxDistance);
                 }
 
                 if (result.IsSuccess)
@@ -676,7 +676,7 @@ namespace Zalsabex.Broker.Radio
 
                 // The languages filter is passed as an empty string, not null, unlike the browse
                 // calls.
-                var result = await _proxy.Languages(languages: "", isexplicit: isexplicit, hasadvertising: hasadvertising);
+                var result = await _proxy.Languages(languages: "", isExplicit: isexplicit, hasAdvertising: hasadvertising);
                 if (result.IsSuccess)
                 {
                     var ret = result.Value.languages.Select(x => x.language).ToDataList();
@@ -773,7 +773,7 @@ namespace Zalsabex.Broker.Radio
                     cat.imageUrl = _proxy.GetImageUrl(cat.imageUrl);
             }
 
-            return container.stations.Select((Station x) => _library.CreateChannel(x, true)).ToDataList();
+            return container.stations.Select((Station x) => (Api.Channel)_library.CreateChannel(x, true)).ToDataList();
         }
 
         public void MakeStreamDefault(Api.Channel channel, Api.ChannelStream stream, Base.ResultCallback cb_result)

@@ -343,7 +343,7 @@ namespace Zalsabex.Broker.Sharing
                             // resolver's own artist is used at priority 2.
                             if (roonartistid != null)
                             {
-                                var artist_library = _state.Music.Library.GetPerformerById(roonartistid.Value, true, true);
+                                PerformerLite artist_library = _state.Music.Library.GetPerformerById(roonartistid.Value, true, true);
                                 if (artist_library != null) {
                                     artist_library = _state.Music.Library.MapToLibrary(artist_library) ?? artist_library;
                                     Log.WriteDebug("library artist, id: {0}", TinySooid.Get(artist_library.PerformerId).ToString());

@@ -45,7 +45,7 @@ namespace Zalsabex.Broker.Songkick
                 foreach (var sourceId in performer.GetSourceIds())
                 {
                     var id = TinySooid.Get(sourceId);
-                    if (id.Type == TinySooid.IdType.MusicBrainzArtistId)
+                    if (id.Type == SooidType.MusicBrainzPerformer)
                     {
                         gid = id.GuidData;
                         break;

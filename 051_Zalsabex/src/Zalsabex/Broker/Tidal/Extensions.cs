@@ -10,20 +10,19 @@ namespace Zalsabex.Broker.Tidal
 	public static class Extensions
 	{
 		/// <summary>
-		/// Maps each neutral level to its TIDAL level. The names are shifted one step: neutral
-		/// Hires becomes TIDAL Lossless and neutral Best becomes TIDAL Hires. Any value not listed
+		/// Maps each neutral level to the TIDAL level of the same name. Any value not listed
 		/// throws ArgumentException.
 		/// </summary>
 		public static SoundQuality ToTidal(this Api.TidalStreamFormat api_sq)
 		{
 			switch (api_sq)
 			{
-				case Api.TidalStreamFormat.Best:              return SoundQuality.HiRes;
-				case Api.TidalStreamFormat.Hires:             return SoundQuality.Lossless;
-				case Api.TidalStreamFormat.Standard:          return SoundQuality.High;
-				case Api.TidalStreamFormat.BasicLossy:        return SoundQuality.Low;
-				case Api.TidalStreamFormat.AchievableLossLess:return SoundQuality.AchievableLossless;
-				case Api.TidalStreamFormat.BasicLossLess:     return SoundQuality.BasicLossless;
+				case Api.TidalStreamFormat.HiRes:             return SoundQuality.HiRes;
+				case Api.TidalStreamFormat.Lossless:          return SoundQuality.Lossless;
+				case Api.TidalStreamFormat.High:              return SoundQuality.High;
+				case Api.TidalStreamFormat.Low:               return SoundQuality.Low;
+				case Api.TidalStreamFormat.AchievableLossless:return SoundQuality.AchievableLossless;
+				case Api.TidalStreamFormat.BasicLossless:     return SoundQuality.BasicLossless;
 				default:
 					throw new System.ArgumentException("api");
 			}
@@ -36,12 +35,12 @@ namespace Zalsabex.Broker.Tidal
 		{
 			switch (tidal_sq)
 			{
-				case SoundQuality.HiRes:    return Api.TidalStreamFormat.Best;
-				case SoundQuality.Lossless: return Api.TidalStreamFormat.Hires;
-				case SoundQuality.High:     return Api.TidalStreamFormat.Standard;
-				case SoundQuality.Low:      return Api.TidalStreamFormat.BasicLossy;
-				case SoundQuality.AchievableLossless: return Api.TidalStreamFormat.AchievableLossLess;
-				case SoundQuality.BasicLossless:      return Api.TidalStreamFormat.BasicLossLess;
+				case SoundQuality.HiRes:    return Api.TidalStreamFormat.HiRes;
+				case SoundQuality.Lossless: return Api.TidalStreamFormat.Lossless;
+				case SoundQuality.High:     return Api.TidalStreamFormat.High;
+				case SoundQuality.Low:      return Api.TidalStreamFormat.Low;
+				case SoundQuality.AchievableLossless: return Api.TidalStreamFormat.AchievableLossless;
+				case SoundQuality.BasicLossless:      return Api.TidalStreamFormat.BasicLossless;
 				default:
 					throw new System.ArgumentException("tidal_sq");
 			}

@@ -21,7 +21,7 @@ namespace Zalsabex.Broker.Tidal
 
         public int Compare(TidalPlaylistItem x, TidalPlaylistItem y)
         {
-            return _comp.Compare(x.Track, y.Track);
+            return _comp.Compare((ISortableTrack)x.Track, (ISortableTrack)y.Track);
         }
 
         /// <summary>

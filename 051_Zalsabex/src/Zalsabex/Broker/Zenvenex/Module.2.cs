@@ -36,8 +36,8 @@ namespace Zalsabex.Broker.Zenvenex
                 try
                 {
                     var desired_stream_format_str = o.GetOptString("desired_stream_format");
-                    var desired_stream_format = Zalsabex.Broker.Api.ZenvenexStreamFormat.mqa;
-                    // An empty or unrecognised stored format falls back to mqa.
+                    var desired_stream_format = Zalsabex.Broker.Api.ZenvenexStreamFormat.BEST;
+                    // An empty or unrecognised stored format falls back to BEST.
                     if (!string.IsNullOrEmpty(desired_stream_format_str) && Enum.TryParse<Zalsabex.Broker.Api.ZenvenexStreamFormat>(desired_stream_format_str, out var parsedFormat))
                     {
                         desired_stream_format = parsedFormat;
@@ -117,7 +117,7 @@ namespace Zalsabex.Broker.Zenvenex
                 var containers = containerResult.Value;
                 // Each container becomes a release id in the metadata domain, so that album
                 // details can be fetched in a single batch.
-                var albumSooids = containers.Select(container => new Sooid(Sooids.Domains.mediaZenvenexRelease, container.ReleaseId.ToString())).ToList();
+                var albumSooids = containers.Select(container => new Sooid(SooidType.ZenvenexAlbum, container.ReleaseId.ToString())).ToList();
                 
                 var albumLitesResult = await this._state.Metadata.GetAlbumLitesAsync(albumSooids, _state.Metadata.ZenvenexContext, _state.Music.Library.LibraryApi.ContentPreferencesString);
                 
@@ -152,7 +152,7 @@ namespace Zalsabex.Broker.Zenvenex
                     var sourceIds = performerLite.GetSourceIds().Select(id => TinySooid.Get(id));
                     Log.WriteInfo($"Found {sourceIds.Count()} source IDs for performer {performerLite.Name}: {string.Join(", ", sourceIds.Select(id => id.ToString()))}");
                     
-                    var zenvenexArtistIds = sourceIds.Where(id => Zalsabex.Broker.Api.Utils.GetMediaSource(id) == Zalsabex.Broker.Api.MediaSources.mediaThridPartyZenvenex)
+                    var zenvenexArtistIds = sourceIds.Where(id => Zalsabex.Broker.Api.Utils.GetMediaSource(id) == Zalsabex.Broker.Api.MediaSource.Zenvenex)
                                                 .Select(id => id.StringData).ToList();
                     Log.WriteInfo($"Found {zenvenexArtistIds.Count} Zenvenex artist IDs: {string.Join(", ", zenvenexArtistIds)}");
                     
@@ -194,7 +194,7 @@ namespace Zalsabex.Broker.Zenvenex
         {
             Post(async clientcx =>
             {
-                var performerIdResult = await GetZenvenexArtistIdsAsync(performer.Id);
+                var performerIdResult = await GetZenvenexArtistIdsAsync(performer.PerformerId);
                 
                 if (!performerIdResult.IsSuccess)
                 {
@@ -230,8 +230,8 @@ namespace Zalsabex.Broker.Zenvenex
                 // Releases without a date are left out. The same year appears once for each
                 // release in that year, so repeats are possible.
                 var yearsRaw = allReleases
-                    .Where(release => release.Date.HasValue)
-                    .Select(release => ((DateTime)release.Date!.Value).Year)
+                    .Where(release => release.AlbumReleaseDate.HasValue)
+                    .Select(release => ((DateTime)release.AlbumReleaseDate!.Value).Year)
                     .ToList();
                 
                 var yearsList = yearsRaw
@@ -252,7 +252,7 @@ namespace Zalsabex.Broker.Zenvenex
         {
             Post(async clientcx =>
             {
-                var performerIdResult = await GetZenvenexArtistIdsAsync(performer.Id);
+                var performerIdResult = await GetZenvenexArtistIdsAsync(performer.PerformerId);
                 
                 if (!performerIdResult.IsSuccess)
                 {
@@ -295,7 +295,7 @@ namespace Zalsabex.Broker.Zenvenex
                 // offset. A positive count pages the list with the offset and count.
                 var limitedReleases = count <= 0 ? releasesForYear : 
                     releasesForYear.Skip(offset).Take(count).ToList();
-                var albumSooids = limitedReleases.Select(release => new Sooid(Sooids.Domains.mediaZenvenexRelease, release.ReleaseId.ToString())).ToList();
+                var albumSooids = limitedReleases.Select(release => new Sooid(SooidType.ZenvenexAlbum, release.ReleaseId.ToString())).ToList();
                 
                 var albumLitesResult = await this._state.Metadata.GetAlbumLitesAsync(albumSooids, _state.Metadata.ZenvenexContext, _state.Music.Library.LibraryApi.ContentPreferencesString);
                 
@@ -565,7 +565,7 @@ namespace Zalsabex.Broker.Zenvenex
             {
                 var showIds = searchResult.Value.Result.Albums
                     .Select(a => a.Id.ToString())
-                    .Select(showId => new Sooid(Sooids.Domains.mediaZenvenexRelease, showId))
+                    .Select(showId => new Sooid(SooidType.ZenvenexAlbum, showId))
                     .ToList();
                 var albumLitesResult = await this._state.Metadata.GetAlbumLitesAsync(showIds, _state.Metadata.ZenvenexContext, _state.Music.Library.LibraryApi.ContentPreferencesString);
 

@@ -42,7 +42,7 @@ namespace Zalsabex.Broker.Zenvenex
                     // For example, years 1995, 2014 and 2023 give decades 2020, 2010 and 1990 in
                     // that order.
                     var decadesList = decades.OrderByDescending(kvp => kvp.Key)
-                                             .Select(kvp => new ZenvenexDecade { decade = kvp.Key, years = kvp.Value })
+                                             .Select(kvp => new ZenvenexDecade { DecadeText = kvp.Key.ToString(), Years = kvp.Value })
                                              .ToList();
 
                     clientcx.Post(() => cb_result(decadesList));
@@ -213,8 +213,8 @@ namespace Zalsabex.Broker.Zenvenex
                 {
                     // Only the first entry of the available formats decides whether lossless is
                     // offered.
-                    bool hm_lossless = _available_stream_formats.FirstOrDefault() == ZenvenexStreamFormat.Lossless;
-                    bool prefer_highest_quality = _desired_stream_format == ZenvenexStreamFormat.Lossless;
+                    bool hm_lossless = _available_stream_formats.FirstOrDefault() == ZenvenexStreamFormat.BEST;
+                    bool prefer_highest_quality = _desired_stream_format == ZenvenexStreamFormat.BEST;
 
                     // This value is used only as the fallback when lossless is both available and
                     // preferred; the other two branches fall back to -1 when the setting is

@@ -55,7 +55,7 @@ public partial class Module : SharedRequestProcessor<Module, MediaThread>, Zalsa
         {
             // Takes the first source id whose media source is ServicesZenvenex. FirstOrDefault returns
             // 0 when none matches, and the check below treats 0 as "no service id".
-            var legacy_id = album.GetSourceIds().FirstOrDefault(x => (MediaSource)Zalsabex.Broker.Api.Utils.GetMediaSource(x) == MediaSource.ServicesZenvenex);
+            var legacy_id = album.GetSourceIds().FirstOrDefault(x => Zalsabex.Broker.Api.Utils.GetMediaSource(x) == Zalsabex.Broker.Api.MediaSource.Zenvenex);
             // With no id there is nothing to query, so the caller gets NotFound on its own context
             // and no request is made.
             if (legacy_id == 0)

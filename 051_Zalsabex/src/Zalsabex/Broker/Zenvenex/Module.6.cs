@@ -102,7 +102,7 @@ namespace Zalsabex.Broker.Zenvenex
 			
 					clientcx.Post(() => cb_result(new Result<IList<AlbumLite>>(allReleases)));
 				} catch (Exception ex) {
-					clientcx.Post(() => cb_result(new Result<IList<AlbumLite>>(Status.Error, ex.Message)));
+					clientcx.Post(() => cb_result(new Result<IList<AlbumLite>>(Status.UnexpectedError, ex.Message)));
 				}
 			} );
 		}

@@ -50,7 +50,7 @@ namespace Zalsabex.Broker.Zenvenex {
 
 
         // Stream format settings
-        ZenvenexStreamFormat _desired_stream_format = ZenvenexStreamFormat.FLAC;
+        ZenvenexStreamFormat _desired_stream_format = ZenvenexStreamFormat.BEST;
         /// <summary>
         /// Starts as AAC only, so maxSoundQuality never reports FLAC before a subscription has been
         /// loaded.
@@ -82,7 +82,7 @@ namespace Zalsabex.Broker.Zenvenex {
             if ((serviceLevel == "HighQuality") || isHighQuality) {
                 // FLAC goes in front so that First() picks it, both for clamping and for the
                 // maxSoundQuality value sent to the mobile app.
-                formats.Insert(0, ZenvenexStreamFormat.FLAC);
+                formats.Insert(0, ZenvenexStreamFormat.BEST);
                 Log.WriteInfo(" Adding FLAC format for HighQuality account");
             }
 
@@ -200,7 +200,7 @@ namespace Zalsabex.Broker.Zenvenex {
             Post(() => {
                 if (_accountdata != null && !_accountdata.IsDisabled) {
                     Debug.WriteDebug(" network reachability changed. refreshing token");
-                    _RefreshToken(forcerefresh: true, (result) => { });
+                    _RefreshToken(update_status: true, (result) => { });
                 }
             });
         }
@@ -325,10 +325,10 @@ namespace Zalsabex.Broker.Zenvenex {
 
                         // A network failure at startup gets one forced retry only. Other failures
                         // are left to _RefreshToken.
-                        _RefreshToken(forcerefresh: false, (res) => {
+                        _RefreshToken(update_status: false, (res) => {
                             if (res.Status == Status.NetworkError || res.Status == Status.NetworkTimeout) {
                                 Log.WriteInfo("  Initial token refresh failed with network error, retrying...");
-                                _RefreshToken(forcerefresh: true, (_) => { });
+                                _RefreshToken(update_status: true, (_) => { });
                             }
                         });
                     }
@@ -506,7 +506,7 @@ namespace Zalsabex.Broker.Zenvenex {
                     }
 
                     // No harm attempting to refresh our account.
-                    _RefreshToken(forcerefresh: true, (result) => {
+                    _RefreshToken(update_status: true, (result) => {
                         clientcx.Post(() => cb_result(result));
                     });
                 }
@@ -552,7 +552,7 @@ namespace Zalsabex.Broker.Zenvenex {
                 // The timer fires on a pool thread, so the work is marshalled onto SharedState
                 // before any state is touched.
                 SharedState<MediaThread>.Post(() => {
-                    _RefreshToken(forcerefresh: false, __ => {
+                    _RefreshToken(update_status: false, __ => {
                         // Refresh business logic is done in _RefreshToken
                         // Just sync credentials to ZalsabexMobile as well
                         UpdateZalsabexMobileCredentials();
