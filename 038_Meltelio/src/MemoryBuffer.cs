@@ -81,6 +81,26 @@ namespace Meltelio
 			output.Write (new ReadOnlySpan<byte> (Data, Length));
 		}
 
+		/// <summary>
+		/// Copies count bytes from offset srcoffset of this buffer to offset destoffset of dest.
+		/// </summary>
+		public void CopyTo (byte[] dest, int srcoffset, int destoffset, int count)
+		{
+			if (srcoffset < 0 || count < 0 || srcoffset + count > Length)
+				throw new ArgumentOutOfRangeException (nameof (count));
+			new ReadOnlySpan<byte> (Data + srcoffset, count).CopyTo (new Span<byte> (dest, destoffset, count));
+		}
+
+		/// <summary>
+		/// Copies count bytes from offset srcoffset of src to offset destoffset of this buffer.
+		/// </summary>
+		public void CopyFrom (byte[] src, int srcoffset, int destoffset, int count)
+		{
+			if (destoffset < 0 || count < 0 || destoffset + count > Length)
+				throw new ArgumentOutOfRangeException (nameof (count));
+			new ReadOnlySpan<byte> (src, srcoffset, count).CopyTo (new Span<byte> (Data + destoffset, count));
+		}
+
 		private void Free ()
 		{
 			var p = Interlocked.Exchange (ref _data, IntPtr.Zero);

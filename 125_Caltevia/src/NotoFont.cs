@@ -37,6 +37,8 @@ namespace Caltevia
 			};
 
 			_Init(dir, name, size);
+			if (_l.Count > 0)
+				FtCache.SetPrimaryFontFile(name, _l[0]._nfface.File.Name);
 		}
 
 		/// <summary>

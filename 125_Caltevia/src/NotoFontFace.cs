@@ -10,6 +10,7 @@ namespace Caltevia
 
 		private NotoFont _font;
 		public NotoFont Font { get { return _font; } }
+		internal NotoFontFile File { get; }
 
 		/// <summary>
 		/// With no famstyle the face at index 0 is opened. Otherwise faces are opened at increasing
@@ -18,6 +19,7 @@ namespace Caltevia
 		internal unsafe NotoFontFace(NotoFont font, NotoFontFile file, string famstyle = null)
 		{
 			this._font = font;
+			this.File = file;
 
 			if (famstyle == null)
 			{

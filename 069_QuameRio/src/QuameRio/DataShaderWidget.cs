@@ -28,7 +28,7 @@ namespace QuameRio
         DeviceShaderProgram _dataShader = null;
         Dictionary<string, object> _uniformDict = null;
 
-        StringZendazoProperty _shaderProp = null;
+        StringZendazoProperty _shaderProp;
 
         #endregion
 

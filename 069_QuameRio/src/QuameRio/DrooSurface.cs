@@ -1,5 +1,7 @@
 using Droo;
 using System.Runtime.InteropServices;
+using Zendazo;
+using Path = Droo.Path;
 
 namespace QuameRio;
 

@@ -71,6 +71,15 @@ namespace QuameRio
 			return font != null;
 		}
 		public BrooContext ScriptContext { get; set; }
+
+		/// <summary>
+		/// The script host of the native web views; it tells widgets above them when a layer is
+		/// shown or hidden.
+		/// </summary>
+		public WebView.WebViewHost WebViewHost { get; } = new WebView.WebViewHost();
+
+		/// <summary>The "ui" script object, set when the loader creates it.</summary>
+		public UiScriptObject UI { get; set; }
 		public bool RenderTrace { get; set; }
 
 		/// <summary>Set when the render tree changed in a way that needs a new frame.</summary>

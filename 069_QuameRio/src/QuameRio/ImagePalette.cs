@@ -25,7 +25,7 @@ namespace QuameRio {
                     });
                     if (src == null) { done(null); return; }
                     // _Synthesise reads three bytes per pixel, so alpha is dropped first.
-                    if (src.Channels == 4) src.ConvertRGBAToRGB();
+                    if (src.Channels == 4) src.ConvertRGBAToRGB(false);
                     done(_Synthesise(src));
                 } catch (Exception ex) {
                     Log.WriteDebug("[palette] backdrop failed: {0}", ex.Message);
@@ -127,7 +127,7 @@ namespace QuameRio {
             field.Buffer.CopyFrom(fbuf, 0, 0, fbuf.Length);
             // The field is disposed right after being wrapped, so the spec must keep its own
             // pixels.
-            var spec = new Meltelio.BitmapImageSpec(field);
+            var spec = new BitmapImageSpec(field);
             field.Dispose();
             return spec;
         }

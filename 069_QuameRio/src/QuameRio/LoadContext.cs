@@ -43,25 +43,26 @@ namespace QuameRio
 		}
 
 		/// <summary>
-		/// "#rrggbb" or "#aarrggbb"; with names allowed, a name defined by a color entry here or in
-		/// a parent context (its value is parsed in turn). Anything else throws.
+		/// "#rrggbb" or "#aarrggbb", or a name defined by a color entry here or in a parent
+		/// context (its value is parsed in turn). Anything else throws when the color is
+		/// required, and gives Color.Empty when it is not.
 		/// </summary>
-		public Color ParseColor(string s, bool allownames)
+		public Color ParseColor(string s, bool required)
 		{
-			if (string.IsNullOrEmpty(s))
-				throw new FormatException("empty color");
-			if (s[0] == '#') {
-				var hex = s.Substring(1);
-				if ((hex.Length == 6 || hex.Length == 8) && uint.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var v))
-					return Color.FromArgb((int)(hex.Length == 6 ? 0xFF000000u | v : v));
+			if (!string.IsNullOrEmpty(s)) {
+				if (s[0] == '#') {
+					var hex = s.Substring(1);
+					if ((hex.Length == 6 || hex.Length == 8) && uint.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var v))
+						return Color.FromArgb((int)(hex.Length == 6 ? 0xFF000000u | v : v));
+				} else {
+					for (var lc = this; lc != null; lc = lc.Parent)
+						if (lc._colors.TryGetValue(s, out var value))
+							return lc.ParseColor(value, required);
+				}
+			}
+			if (required)
 				throw new FormatException("invalid color: " + s);
-			}
-			if (allownames) {
-				for (var lc = this; lc != null; lc = lc.Parent)
-					if (lc._colors.TryGetValue(s, out var value))
-						return lc.ParseColor(value, true);
-			}
-			throw new FormatException("unknown color: " + s);
+			return Color.Empty;
 		}
 
 		public void SetStr(string name, Str str)

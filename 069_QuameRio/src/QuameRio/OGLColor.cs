@@ -6,6 +6,16 @@ using ColorUtil = global::ColorUtils;
 public static class OGLColor {
 
 	/// <summary>
+	/// The components from 0-255 as fractions 0-1, the form Droo's colour calls take.
+	/// </summary>
+	extension(Color c) {
+		public double Rd => c.R/255.0;
+		public double Gd => c.G/255.0;
+		public double Bd => c.B/255.0;
+		public double Ad => c.A/255.0;
+	}
+
+	/// <summary>
 	/// Replaces the top byte of the packed value, so alpha must sit in bits 24-31; for example
 	/// SetA(0x80112233,0xFF) gives 0xFF112233.
 	/// </summary>

@@ -14,7 +14,7 @@ namespace QuameRio
         /// </summary>
         /// <param name="node">the RenNode to modify</param>
         /// <param name="color">vertex color</param>
-        public unsafe static void NewRectangle(RenNode node, Color color)
+        public unsafe static void NewRectangle(this RenNode node, Color color)
         {
             // Must come before GetVertexPointer, which the rectangle helpers write four entries
             // through.
@@ -41,7 +41,7 @@ namespace QuameRio
         /// <param name="z">z index (ordering)</param>
         /// <param name="w">width</param>
         /// <param name="h">height</param>
-        public unsafe static void SetRectangle(RenNode node, float x, float y, int z, float w, float h)
+        public unsafe static void SetRectangle(this RenNode node, float x, float y, int z, float w, float h)
         {
             Vertex* v = node.GetVertexPointer();
             // Corners go top left, top right, bottom right, bottom left; x = 10, w = 5 gives x2 =
@@ -74,7 +74,7 @@ namespace QuameRio
         /// sets the texture coordinates of vertices in a rectangle. vertices are oriented counter clockwise from top left
         /// positions are typically assigned by a multiplier n where 0 <= n <= 0xffff. Use 0x10000 to address the complete opposite side of the image.
         /// </summary>
-        public unsafe static void SetRectangleTexture(RenNode node, ushort u1, ushort v1, ushort u2, ushort v2)
+        public unsafe static void SetRectangleTexture(this RenNode node, ushort u1, ushort v1, ushort u2, ushort v2)
         {
             // Corners match SetRectangle: u1/v1 at top left, u2/v2 at bottom right.
             var v = node.GetVertexPointer();
@@ -203,7 +203,7 @@ namespace QuameRio
         /// publishes a device texture and its content flags to the node.
         /// A null texture leaves Texture 0, opaque and not premultiplied.
         /// </summary>
-        public static void SetTexture(RenNode node, DeviceTexture texture)
+        public static void SetTexture(this RenNode node, DeviceTexture texture)
         {
             if (texture != null) {
                 node.Texture = texture.Id;

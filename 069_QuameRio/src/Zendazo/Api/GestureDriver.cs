@@ -251,7 +251,7 @@ namespace Zendazo.Api
             // The scroll axis follows the direction: left and right seek a horizontal container,
             // up and down a vertical one.
             Widget? scrollTarget = ActionRouter.FindScrollContainer(
-                container, ScrollRouting.IsHorizontal(direction), allowFallback: true, horizontalOnly: false);
+                container, ScrollRouting.IsHorizontal(direction));
             if (scrollTarget == null)
             {
                 return new Setup(null, 0, 0, ActionRouter.NoScrollContainer(container, direction));
