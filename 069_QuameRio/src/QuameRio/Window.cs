@@ -19,6 +19,8 @@ namespace QuameRio
 		bool Visible { get; }
 		bool IsFullScreen { get; }
 		bool IsMinimized { get; }
+		/// <summary>The native window's handle (HWND on Windows).</summary>
+		IntPtr NativeHandle { get; }
 		string Title { set; }
 		bool ShowCursor { set; }
 		event Action SizeChanged;
@@ -27,6 +29,8 @@ namespace QuameRio
 		void FullScreen();
 		void Maximize();
 		void Restore();
+		/// <summary>Closes the window without letting its closing handler veto the close.</summary>
+		void ForceClose();
 		void ShowTextInput(System.Drawing.Color bg, System.Drawing.Color fg, bool multiline, int maxchars, PointF p, SizeF s, string str, int relativefontsize, bool userinitiated, bool hasnext, bool hasprevious, SubmitWindowInputHandler cb, WindowInputHandler realtimecb);
 		void HideTextInput();
 		void CommitTextInput();

@@ -13,8 +13,7 @@ namespace Zalsabex.Client
 		public byte[] Data;
 
 		/// <summary>
-		/// Formats with no broker equivalent leave OriginalFormat null. Note that jpg maps to jpeg
-		/// and tif to tiff.
+		/// Formats with no broker equivalent leave OriginalFormat null.
 		/// </summary>
 		public FakeBrokerImage(int w, int h, byte[]data, Meltelio.ImageFormat fmt)
 		{
@@ -23,11 +22,11 @@ namespace Zalsabex.Client
 			_h = h;
 			switch(fmt)
 			{
-				case Meltelio.ImageFormat.png:	_fmt = ImageFormat.png;		break;
-				case Meltelio.ImageFormat.gif:	_fmt = ImageFormat.gif;		break;
-				case Meltelio.ImageFormat.jpg:	_fmt = ImageFormat.jpeg;	break;
-				case Meltelio.ImageFormat.tif:	_fmt = ImageFormat.tiff;	break;
-				case Meltelio.ImageFormat.bmp:	_fmt = ImageFormat.bmp;		break;
+				case Meltelio.ImageFormat.Png:	_fmt = ImageFormat.Png;		break;
+				case Meltelio.ImageFormat.Gif:	_fmt = ImageFormat.Gif;		break;
+				case Meltelio.ImageFormat.Jpeg:	_fmt = ImageFormat.Jpeg;	break;
+				case Meltelio.ImageFormat.Tiff:	_fmt = ImageFormat.Tiff;	break;
+				case Meltelio.ImageFormat.Bmp:	_fmt = ImageFormat.Bmp;		break;
 				default:						_fmt = null;				break;
 			}
 		}

@@ -660,7 +660,7 @@ namespace Zalsabex.Client
 #region Track/Album cacheing
         public void method_get_extended_track_info(IList<TrackBase> tracks, Action<string, IList<ExtendedTrackInfo>> cb)
         {
-            Broker.Library.GetExtendedTrackInfo(tracks, ExtendedTrackInfoIntent.FullPlayableTracks, (result) => cb((string)result.Status, result.IsSuccess ? result.Value : null));
+            Broker.Library.GetExtendedTrackInfo(tracks, ExtendedTrackInfoIntent.Display, (result) => cb((string)result.Status, result.IsSuccess ? result.Value : null));
         }
 
         public AllAlbumFocusStats method_get_all_album_stats()
@@ -809,7 +809,7 @@ namespace Zalsabex.Client
             {
                 // A null language tag makes GetCultureInfo throw, and the catch falls back to the
                 // current culture.
-                string uiLanguage = Zendazo.CurrentLanguage?.Tag;
+                string uiLanguage = Broo.CurrentLanguage?.Tag;
                 LocalizationDict localDict = LocalizationDict.Instance;
 
                 // Get the culture for localized comparison

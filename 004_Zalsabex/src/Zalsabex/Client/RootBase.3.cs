@@ -238,15 +238,15 @@ public bool property_show_hover_tooltips {
                 var query = res.Value;
                 var decorate = new QueryDecorator<GenreLite>(query).AddNullProvider().AddHasError().ToTree(t => {
                     var ls = t as List<GenreLite>;
-                    if (ls != null) { ls.Sort(new BrooComparer().Comparer); }
+                    if (ls != null) { ls.Sort((x, y) => string.Compare(localDict.LookupLocalizedGenre(uiLanguage, x?.Name), localDict.LookupLocalizedGenre(uiLanguage, y?.Name), langCult, CompareOptions.IgnoreCase)); }
                     return ls ?? (IList<GenreLite>)new List<GenreLite>();
                 }, t => {
                     /* NOTE: the HasValue bit is for QueryDecorator::ToTree() filtering out nulls from the tree.
                      * Don't use HasValue to determine whether to filter nulls, those should be added to the tree properly.
                      */
-                    return t == null || t.Name == null || !Instance.LoadContext.Account.filterKeyMatch(filter, Instance.Localization.GetLocalizedGenreName(t));
+                    return t == null || t.Name == null || !constmethod_filter_match(filter, localDict.LookupLocalizedGenre(uiLanguage, t.Name));
                 }, t => {
-                    return Instance.Localization.GetLocalizedGenreName(t);
+                    return localDict.LookupLocalizedGenre(uiLanguage, t.Name);
                 }, t => !t.HasValue); // HasValue = false and ? Name==null / ! filter.Match for t==null are just lucky coincidences here, because we add genre name and t is null means "no genre", just like name=null. This does not hold for other applications of ToTree.
                 cb.Invoke(decorate.Count == 0 ? decorate : decorate[0].Children);
             });

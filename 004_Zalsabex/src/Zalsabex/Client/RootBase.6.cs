@@ -894,7 +894,7 @@ namespace Zalsabex.Client
 
                 cx.Post(() =>
                 {
-                    Utils.NativeCrash();
+                    global::Sqlite.Canary.NativeCrash.Crash();
                 });
             });
         }
@@ -921,7 +921,7 @@ namespace Zalsabex.Client
             int i = 0;
             while (i++ < n)
             {
-                Utils.NativeAllocAndLeak(1048576);
+                global::Base.Utils.NativeAllocAndLeak(1048576);
             }
         }
 

@@ -48,7 +48,7 @@ namespace Zalsabex.Client.Models
                     {
                         if (tracklites.IsSuccess)
                         {
-                            RootBase.Instance.Broker.Library.GetExtendedTrackInfo(tracklites.Value, ExtendedTrackInfoIntent.Interactive, extinfos =>
+                            RootBase.Instance.Broker.Library.GetExtendedTrackInfo(tracklites.Value, ExtendedTrackInfoIntent.Display, extinfos =>
                             {
                                 if (extinfos.IsSuccess)
                                     _AddTracks(extinfos.Value);
@@ -217,7 +217,7 @@ namespace Zalsabex.Client.Models
         public void AddTracks(int? media_number, IList<TrackBase> tracks,
             System.Action<string> cb_result)
         {
-            RootBase.Instance.Broker.Library.GetExtendedTrackInfo(tracks, ExtendedTrackInfoIntent.Interactive, extinforesult =>
+            RootBase.Instance.Broker.Library.GetExtendedTrackInfo(tracks, ExtendedTrackInfoIntent.Display, extinforesult =>
             {
                 if (extinforesult.IsSuccess)
                     _AddTracks(extinforesult.Value, media_number);

@@ -49,7 +49,7 @@ namespace Zalsabex.Client.Models
         public static void method_begin_set_preamp_gain_db(EqualizerItem item, double d, Action cb)
         {
             // convert to db stepped in 0.1 steps
-            d = Utils.Stepify(0.1, d);
+            d = global::Base.Utils.Roundify(0.1, d);
 
             // update ui
             PreampGainDbOverrideProperty.Set(item, d);
@@ -63,7 +63,7 @@ namespace Zalsabex.Client.Models
         public static void method_end_set_preamp_gain_db(EqualizerItem item, double d, Action cb)
         {
             // convert to db stepped in 0.1 steps
-            d = Utils.Stepify(0.1, d);
+            d = global::Base.Utils.Roundify(0.1, d);
 
             // update ui
             RootBase.Instance.NotifyChanged(item);
@@ -121,7 +121,7 @@ namespace Zalsabex.Client.Models
         public static void method_begin_set_gain_db(EqualizerBand band, double d, Action cb)
         {
             // convert to db stepped in 0.1 steps
-            d = Utils.Stepify(0.1, d);
+            d = global::Base.Utils.Roundify(0.1, d);
 
             // update ui
             GainDbOverrideProperty.Set(band, d);
@@ -135,7 +135,7 @@ namespace Zalsabex.Client.Models
         public static void method_end_set_gain_db(EqualizerBand band, double d, Action cb)
         {
             // convert to db stepped in 0.1 steps
-            d = Utils.Stepify(0.1, d);
+            d = global::Base.Utils.Roundify(0.1, d);
 
             // update ui
             RootBase.Instance.NotifyChanged(band);

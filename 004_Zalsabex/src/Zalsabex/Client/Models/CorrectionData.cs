@@ -401,7 +401,7 @@ namespace Zalsabex.Client.Models
                 RootBase.Instance.Broker.Library.GetExtendedTrackInfo
                 (
                     atlresult.Value.Select(t => t.TrackId),
-                    ExtendedTrackInfoIntent.Records,
+                    ExtendedTrackInfoIntent.Raw,
                     (Result<IList<ExtendedTrackInfo>> etiresult) =>
                     {
                         if (!etiresult.IsSuccess)
@@ -470,7 +470,7 @@ namespace Zalsabex.Client.Models
               RootBase.Instance.Broker.Library.GetExtendedTrackInfo
               (
                 atlresult.Value.Select(t => t.TrackId),
-                ExtendedTrackInfoIntent.Records,
+                ExtendedTrackInfoIntent.Raw,
                 (Result<IList<ExtendedTrackInfo>> etiresult) =>
                 {
                   if (!etiresult.IsSuccess)
@@ -563,7 +563,7 @@ namespace Zalsabex.Client.Models
           RootBase.Instance.Broker.Library.GetExtendedTrackInfo
           (
             ids,
-            ExtendedTrackInfoIntent.Records,
+            ExtendedTrackInfoIntent.Raw,
             (Result<IList<ExtendedTrackInfo>> result2) =>
             {
               if (!result2.IsSuccess)
@@ -631,7 +631,7 @@ namespace Zalsabex.Client.Models
               _root.Broker.Library.GetExtendedTrackInfo
               (
                 tracks,
-                ExtendedTrackInfoIntent.Records,
+                ExtendedTrackInfoIntent.Raw,
                 (Result<IList<ExtendedTrackInfo>> result) =>
                 {
                   if (!result.IsSuccess)

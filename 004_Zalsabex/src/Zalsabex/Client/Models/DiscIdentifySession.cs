@@ -255,7 +255,7 @@ namespace Zalsabex.Client.Models
                 }
 
                 broker.Library.GetExtendedTrackInfo(tracks,
-                    ExtendedTrackInfoIntent.SummaryWithFileTags,
+                    ExtendedTrackInfoIntent.Display,
                     eresults =>
                     {
                         if (RootBase.Instance.Broker != broker)

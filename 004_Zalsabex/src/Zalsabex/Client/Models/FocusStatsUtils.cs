@@ -67,7 +67,7 @@ namespace Zalsabex.Client.Models
         {
             var lang = RootBase.Instance.Languages.CurrentLanguage?.Tag;
             var localDict = LocalizationDict.Instance;
-            var stringCompare = Utils.GetLocalizedStringComparer(lang);
+            var stringCompare = global::Base.Utils.GetLocalizedStringComparer(lang);
             var itemLocalNameCompare = System.Collections.Generic.Comparer<HistogramItem<GenreLite>>.Create(
                 (a, b) =>
                 {

@@ -34,7 +34,7 @@ namespace Zalsabex.Client.Models
         public VirtualBrowser(RootBase root)
         {
             _root = root;
-            _uiLanguage = root.Zendazo.CurrentLanguage.Tag;
+            _uiLanguage = root.Broo.CurrentLanguage.Tag;
             _items = new ItemsCollection(this);
         }
 

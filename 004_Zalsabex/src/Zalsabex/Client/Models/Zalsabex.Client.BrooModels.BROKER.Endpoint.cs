@@ -80,7 +80,7 @@ namespace Zalsabex.Client.Models
 		/// </summary>
 		public static void method_set_volume(this global::Zalsabex.Broker.Api.Endpoint ep, global::System.Double d, global::System.Action cb)
 		{
-			d = global::Base.Utils.Stepify(ep.VolumeStepDouble, d);
+			d = global::Base.Utils.Roundify(ep.VolumeStepDouble, d);
 			VolumeOverrideProperty.Set(ep, null);
 			global::Zalsabex.Client.RootBase.Instance.NotifyChanged(ep);
 			set_volume_core(ep, d, cb);
@@ -92,7 +92,7 @@ namespace Zalsabex.Client.Models
 		/// </summary>
 		public static void method_begin_set_ganged_volume(this global::Zalsabex.Broker.Api.Endpoint ep, global::System.Double d, global::System.Action cb)
 		{
-			d = global::Base.Utils.Stepify(ep.VolumeStepDouble, d);
+			d = global::Base.Utils.Roundify(ep.VolumeStepDouble, d);
 			VolumeOverrideProperty.Set(ep, ep.Volume);
 			global::Zalsabex.Client.RootBase.Instance.NotifyChanged(ep);
 			set_volume_core(ep, d, cb);
@@ -109,7 +109,7 @@ namespace Zalsabex.Client.Models
 		/// </summary>
 		public static void method_begin_set_volume(this global::Zalsabex.Broker.Api.Endpoint ep, global::System.Double d, global::System.Action cb)
 		{
-			d = global::Base.Utils.Stepify(ep.VolumeStepDouble, d);
+			d = global::Base.Utils.Roundify(ep.VolumeStepDouble, d);
 			VolumeOverrideProperty.Set(ep, d);
 			global::Zalsabex.Client.RootBase.Instance.NotifyChanged(ep);
 			set_volume_core(ep, d, cb);
