@@ -4,7 +4,7 @@ using System.Globalization;
 namespace Zalsabex;
 
 /// <summary>
-/// A calendar date whose parts may be unknown (null). A 0 given for a part also means unknown.
+/// A calendar date whose parts may be unknown (0, or null where a part is passed as int?).
 /// Text form: "2001-03-07", "2001-03" or "2001"; binary form: the int yyyymmdd with 0 for unknown
 /// parts.
 /// </summary>
@@ -16,38 +16,41 @@ public class NullDate : IEquatable<NullDate>, IComparable<NullDate>
 
     public NullDate(int? year, int? month, int? day)
     {
-        Year = year;
-        Month = month;
-        Day = day;
+        _year = year == 0 ? null : year;
+        _month = month == 0 ? null : month;
+        _day = day == 0 ? null : day;
     }
 
     public NullDate(DateTime dt) : this(dt.Year, dt.Month, dt.Day) { }
 
-    public int? Year { get => _year; set => _year = value == 0 ? null : value; }
-    public int? Month { get => _month; set => _month = value == 0 ? null : value; }
-    public int? Day { get => _day; set => _day = value == 0 ? null : value; }
+    /// <summary>The year, 0 when unknown.</summary>
+    public int Year { get => _year ?? 0; set => _year = value == 0 ? null : value; }
+    /// <summary>The month (1-12), 0 when unknown.</summary>
+    public int Month { get => _month ?? 0; set => _month = value == 0 ? null : value; }
+    /// <summary>The day of the month, 0 when unknown.</summary>
+    public int Day { get => _day ?? 0; set => _day = value == 0 ? null : value; }
 
     public static NullDate Now => new NullDate(DateTime.Now);
 
-    public bool IsEmpty => Year == null && Month == null && Day == null;
+    public bool IsEmpty => _year == null && _month == null && _day == null;
 
-    public bool AnyEmpty => Year == null || Month == null || Day == null;
+    public bool AnyEmpty => _year == null || _month == null || _day == null;
 
     /// <summary>
     /// The known parts are in range, and when all three are known they name a real day.
     /// </summary>
-    public bool IsValid => NullDateParts.IsValid(Year, Month, Day);
+    public bool IsValid => NullDateParts.IsValid(_year, _month, _day);
 
-    public int ToBinary() => (Year ?? 0) * 10000 + (Month ?? 0) * 100 + (Day ?? 0);
+    public int ToBinary() => (_year ?? 0) * 10000 + (_month ?? 0) * 100 + (_day ?? 0);
 
     public static NullDate FromBinary(int v) => new NullDate(v / 10000, v / 100 % 100, v % 100);
 
-    public NullDateValue ToNullDateValue() => new NullDateValue(Year ?? 0, Month ?? 0, Day ?? 0);
+    public NullDateValue ToNullDateValue() => new NullDateValue(_year ?? 0, _month ?? 0, _day ?? 0);
 
     /// <summary>
     /// Unknown parts become 1; parts that name no real day throw ArgumentOutOfRangeException.
     /// </summary>
-    public DateTime ToDateTime() => new DateTime(Year ?? 1, Month ?? 1, Day ?? 1);
+    public DateTime ToDateTime() => new DateTime(_year ?? 1, _month ?? 1, _day ?? 1);
 
     public string ToYYYYMMDDString() => ToBinary().ToString("D8", CultureInfo.InvariantCulture);
 
@@ -56,18 +59,18 @@ public class NullDate : IEquatable<NullDate>, IComparable<NullDate>
     /// </summary>
     public string ToWordShortMonthString()
     {
-        var month = Month is int m and >= 1 and <= 12
+        var month = _month is int m and >= 1 and <= 12
             ? CultureInfo.CurrentCulture.DateTimeFormat.GetAbbreviatedMonthName(m)
             : null;
         if (month == null)
-            return Year?.ToString(CultureInfo.InvariantCulture) ?? "";
-        if (Day == null)
-            return Year == null ? month : month + " " + Year.Value.ToString(CultureInfo.InvariantCulture);
-        return month + " " + Day.Value.ToString(CultureInfo.InvariantCulture)
-               + (Year == null ? "" : ", " + Year.Value.ToString(CultureInfo.InvariantCulture));
+            return _year?.ToString(CultureInfo.InvariantCulture) ?? "";
+        if (_day == null)
+            return _year == null ? month : month + " " + _year.Value.ToString(CultureInfo.InvariantCulture);
+        return month + " " + _day.Value.ToString(CultureInfo.InvariantCulture)
+               + (_year == null ? "" : ", " + _year.Value.ToString(CultureInfo.InvariantCulture));
     }
 
-    public override string ToString() => NullDateParts.Format(Year, Month, Day);
+    public override string ToString() => NullDateParts.Format(_year, _month, _day);
 
     /// <summary>
     /// Reads what ToString writes: "yyyy", "yyyy-mm" or "yyyy-mm-dd". Throws FormatException on
@@ -79,7 +82,7 @@ public class NullDate : IEquatable<NullDate>, IComparable<NullDate>
         return new NullDate(p[0], p[1], p[2]);
     }
 
-    public bool Equals(NullDate other) => other is not null && Year == other.Year && Month == other.Month && Day == other.Day;
+    public bool Equals(NullDate other) => other is not null && _year == other._year && _month == other._month && _day == other._day;
 
     public override bool Equals(object obj) => Equals(obj as NullDate);
 

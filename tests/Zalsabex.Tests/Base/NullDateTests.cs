@@ -42,7 +42,7 @@ namespace Zalsabex.Tests.Foundation
             var year = new NullDate(2001, 0, 0);
             Assert.False(year.IsEmpty);
             Assert.True(year.AnyEmpty);
-            Assert.Null(year.Month);
+            Assert.Equal(0, year.Month);
             Assert.True(year.IsValid);
 
             Assert.False(new NullDate(2001, 2, 29).IsValid);

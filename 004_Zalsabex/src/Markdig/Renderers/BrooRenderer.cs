@@ -166,7 +166,7 @@ public class BrooRenderer : RendererBase
     //Convert all inlines for text
     public void WriteLeafInline(LeafBlock leafBlock)
     {
-        var inline = leafBlock.Inline;
+        Inline inline = leafBlock.Inline;
         while (inline != null)
         {
             Write(inline);

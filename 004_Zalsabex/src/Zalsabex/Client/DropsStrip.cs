@@ -47,8 +47,8 @@ namespace Zalsabex.Client
         {
             var broker = RootBase.Instance?.Broker;
             // A service counts only when logged in; a missing broker means neither.
-            bool qobuz = broker != null && broker.Qobuz?.LoginStatus == LoginStatus.LoggedIn;
-            bool tidal = broker != null && broker.Tidal?.LoginStatus == LoginStatus.LoggedIn;
+            bool qobuz = broker != null && broker.Qobuz?.LoginStatus == LoginStatus.LoginSucceeded;
+            bool tidal = broker != null && broker.Tidal?.LoginStatus == LoginStatus.LoginSucceeded;
             var preferred = library?.PreferredStreamingService;
             // Only Qobuz or Tidal map to a name; any other preference gives null.
             var streaming = preferred == MediaSource.Qobuz ? "qobuz" :

@@ -192,14 +192,14 @@ public static class brooexposure_BROKERQobuz
     /// </summary>
     public static bool property_get_is_logged_in(Qobuz qobuz)
     {
-        return qobuz.LoginStatus == LoginStatus.LoggedIn;
+        return qobuz.LoginStatus == LoginStatus.LoginSucceeded;
     }
 
     /// <summary>
     /// Any status outside Disabled, LoggedIn, SpeedTesting, InProgress and Unknown counts as an
     /// error, so a newly added status is reported as an error unless it is added to this list.
     /// </summary>
-    public static bool property_get_has_error(Qobuz o) => (o.LoginStatus != LoginStatus.Disabled && o.LoginStatus != LoginStatus.LoggedIn &&
+    public static bool property_get_has_error(Qobuz o) => (o.LoginStatus != LoginStatus.Disabled && o.LoginStatus != LoginStatus.LoginSucceeded &&
         o.LoginStatus != LoginStatus.SpeedTesting && o.LoginStatus != LoginStatus.InProgress && o.LoginStatus != LoginStatus.Unknown);
 
 

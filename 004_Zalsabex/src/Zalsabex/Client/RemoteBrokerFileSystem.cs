@@ -247,11 +247,11 @@ namespace Zalsabex.Client
 				return new Result<FileSystemEntryType>(ret);
 
 			// The "type" string is matched to the enum ignoring case; an unknown or missing type
-			// yields None rather than an error.
+			// yields Other rather than an error.
 			if(Enum.TryParse(ret.Value.GetString("type"), true, out FileSystemEntryType ret2))
 				return ret2;
 
-			return FileSystemEntryType.None;
+			return FileSystemEntryType.Other;
 		}
 
 		public async Task<Result<List<IFileSystemEntry>>> LsDir(IFileSystemDir dir_, CancellationToken canceltoken)

@@ -1021,24 +1021,33 @@ namespace Zalsabex.Client
                 {
                     Log.WriteDebug("Postprocessor: downloading cover {0}", location);
 
-                    Image im = null;
+                    byte[] bytes;
 
                     if (location is FileSystemEntry)
                     {
-                        im = await Fix.GetMemoryImage((FileSystemEntry)location);
+                        // A file-browser entry is read through the file system of the broker
+                        // that holds it.
+                        var fspath = GetFSPath(location);
+                        using (var fs = fspath.Item1.Use("RootBase.load_image"))
+                        using (var ms = new MemoryStream())
+                        {
+                            var got = await fs.GetFile(fspath.Item2, fspath.Item3, ms, CancellationToken.None);
+                            if (got.Status == Status.NotFound)
+                                throw new FileNotFoundException(got.ToString());
+                            if (!got.IsSuccess)
+                                throw new IOException(got.ToString());
+                            bytes = ms.ToArray();
+                        }
                     }
                     else
                     {
-                        im = new Image(Image.BytesFromFile((string)location, _engine));
+                        bytes = File.ReadAllBytes((string)location);
                     }
 
-                    // The image is decoded only to measure it, with a 1600x1600 bound; the
-                    // callback receives the original bytes, not this bitmap.
-                    Bitmap bmp = Bitmap.__FromData(im.Bytes, im.Bytes.Length, 1600, 1600);
-                    ImageScale.GetMetrics(bmp, 0, 0, out var x, out var y);
-
-                    im.Width = x;
-                    im.Height = y;
+                    // The image is only measured (from its header); the callback receives the
+                    // original bytes.
+                    var format = Meltelio.Utils.DetectFormat(bytes, out var x, out var y, out _);
+                    Image im = new FakeBrokerImage(x, y, bytes, format);
 
                     cx.Post(() => cb(im, null));
                 }

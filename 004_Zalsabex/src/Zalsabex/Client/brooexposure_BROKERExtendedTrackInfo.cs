@@ -29,7 +29,7 @@ public static class brooexposure_BROKERExtendedTrackInfo {
 	/// Null when the track has no multi-value tags, so the script can tell "no tags" apart from an
 	/// empty list.
 	/// </summary>
-	public static IList<Tuple<string,string>> property_get_file_tags(Zalsabex.Broker.Api.ExtendedTrackInfo eti) { return eti.FileTagsMulti != null ? Extensions.CleanFileTagsForDisplay(eti.FileTagsMulti) : null; }
+	public static IList<Tuple<string,string>> property_get_file_tags(Zalsabex.Broker.Api.ExtendedTrackInfo eti) { return eti.FileTagsMulti != null ? Zalsabex.Extensions.CleanFileTagsForDisplay(eti.FileTagsMulti) : null; }
 	/// <summary>
 	/// Only gives a path when the connected broker is the local machine, since a path on a remote
 	/// machine cannot be opened here. Prefers PathInfo.LocalPath, falling back to UserVisiblePath

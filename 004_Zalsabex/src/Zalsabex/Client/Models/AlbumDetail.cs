@@ -470,7 +470,7 @@ namespace Zalsabex.Client.Models
 
 						if (!TextFilterHelper.MatchKeyTextFilterFast(keyfilter, track.FilterKey)
 						&& !TextFilterHelper.MatchKeyTextFilter(keyfilter, track.Performance?.Work.Title)
-						&& !track.Credits.Any(cred => (cred.Type == CreditType.Composer || cred.Type == CreditType.Conductor || cred.Type == CreditType.Ensemble || cred.Type == CreditType.Primary) && TextFilterHelper.MatchKeyTextFilter(keyfilter, RootBase.Instance.Localization.GetPerformerFilterKey(cred.Performer))))
+						&& !track.Credits.Any(cred => (cred.Type == CreditType.Composer || cred.Type == CreditType.Conductor || cred.Type == CreditType.Ensemble || cred.Type == CreditType.MainPerformer) && TextFilterHelper.MatchKeyTextFilter(keyfilter, RootBase.Instance.Localization.GetPerformerFilterKey(cred.Performer))))
 							return false;
 					}
 				}
@@ -506,7 +506,7 @@ namespace Zalsabex.Client.Models
 					//
 					// A classical release
 					//
-					if (this.ComposersMode == CriteriaMode.Equals)
+					if (this.ComposersMode == CriteriaMode.And)
 					{
 						if (RequireComposers.Count > 0 && !RequireComposers.All(p => track.Credits.Any(cred => cred.Type == CreditType.Composer && cred.Performer == p)))
 							return false;
@@ -521,7 +521,7 @@ namespace Zalsabex.Client.Models
 							return false;
 					}
 
-					if (this.EnsemblesMode == CriteriaMode.Equals)
+					if (this.EnsemblesMode == CriteriaMode.And)
 					{
 						if (RequireEnsembles.Count > 0 && !RequireEnsembles.All(p => track.Credits.Any(cred => cred.Type == CreditType.Ensemble && cred.Performer == p)))
 							return false;
@@ -536,7 +536,7 @@ namespace Zalsabex.Client.Models
 							return false;
 					}
 
-					if (this.ConductorsMode == CriteriaMode.Equals)
+					if (this.ConductorsMode == CriteriaMode.And)
 					{
 						if (RequireConductors.Count > 0 && !RequireConductors.All(p => track.Credits.Any(cred => cred.Type == CreditType.Conductor && cred.Performer == p)))
 							return false;
@@ -551,22 +551,22 @@ namespace Zalsabex.Client.Models
 							return false;
 					}
 
-					if (this.PerformersMode == CriteriaMode.Equals)
+					if (this.PerformersMode == CriteriaMode.And)
 					{
-						if (RequirePerformers.Count > 0 && !RequirePerformers.All(p => track.Credits.Any(cred => (cred.Type == CreditType.Primary || cred.Type == CreditType.Secondary || cred.Type == CreditType.Conductor || cred.Type == CreditType.Ensemble) && cred.Performer == p)))
+						if (RequirePerformers.Count > 0 && !RequirePerformers.All(p => track.Credits.Any(cred => (cred.Type == CreditType.MainPerformer || cred.Type == CreditType.Performer || cred.Type == CreditType.Conductor || cred.Type == CreditType.Ensemble) && cred.Performer == p)))
 							return false;
-						if (ExcludePerformers.Count > 0 && ExcludePerformers.Any(p => track.Credits.Any(cred => (cred.Type == CreditType.Primary || cred.Type == CreditType.Secondary || cred.Type == CreditType.Conductor || cred.Type == CreditType.Ensemble) && cred.Performer == p)))
+						if (ExcludePerformers.Count > 0 && ExcludePerformers.Any(p => track.Credits.Any(cred => (cred.Type == CreditType.MainPerformer || cred.Type == CreditType.Performer || cred.Type == CreditType.Conductor || cred.Type == CreditType.Ensemble) && cred.Performer == p)))
 							return false;
 					}
 					else
 					{
-						if (RequirePerformers.Count > 0 && !RequirePerformers.Any(p => track.Credits.Any(cred => (cred.Type == CreditType.Primary || cred.Type == CreditType.Secondary || cred.Type == CreditType.Conductor || cred.Type == CreditType.Ensemble) && cred.Performer == p)))
+						if (RequirePerformers.Count > 0 && !RequirePerformers.Any(p => track.Credits.Any(cred => (cred.Type == CreditType.MainPerformer || cred.Type == CreditType.Performer || cred.Type == CreditType.Conductor || cred.Type == CreditType.Ensemble) && cred.Performer == p)))
 							return false;
-						if (ExcludePerformers.Count > 0 && ExcludePerformers.Any(p => track.Credits.Any(cred => (cred.Type == CreditType.Primary || cred.Type == CreditType.Secondary || cred.Type == CreditType.Conductor || cred.Type == CreditType.Ensemble) && cred.Performer == p)))
+						if (ExcludePerformers.Count > 0 && ExcludePerformers.Any(p => track.Credits.Any(cred => (cred.Type == CreditType.MainPerformer || cred.Type == CreditType.Performer || cred.Type == CreditType.Conductor || cred.Type == CreditType.Ensemble) && cred.Performer == p)))
 							return false;
 					}
 
-					if (this.ProducersMode == CriteriaMode.Equals)
+					if (this.ProducersMode == CriteriaMode.And)
 					{
 						if (RequireProducers.Count > 0 && !RequireProducers.All(p => track.Credits.Any(cred => cred.Type == CreditType.Producer && cred.Performer == p)))
 							return false;
@@ -583,7 +583,7 @@ namespace Zalsabex.Client.Models
 
 					// Both branches test works the same way. A required-works list rejects tracks
 					// with no performance, because the null work is not in it.
-					if (this.WorksMode == CriteriaMode.Equals)
+					if (this.WorksMode == CriteriaMode.And)
 					{
 						if (RequireWorks.Count > 0)
 						{
@@ -610,7 +610,7 @@ namespace Zalsabex.Client.Models
 						}
 					}
 
-					if (this.PeopleMode == CriteriaMode.Equals)
+					if (this.PeopleMode == CriteriaMode.And)
 					{
 						if (RequirePeople.Count > 0 && !RequirePeople.All(p => track.Credits.Any(cred => cred.Performer == p)))
 							return false;
@@ -627,7 +627,7 @@ namespace Zalsabex.Client.Models
 				}
 				else
 				{
-					if (this.ComposersMode == CriteriaMode.Equals)
+					if (this.ComposersMode == CriteriaMode.And)
 					{
 						if (RequireComposers.Count > 0 && !RequireComposers.All(p => track.Credits.Any(cred => cred.Type == CreditType.Composer && cred.Performer == p)))
 							return false;
@@ -642,22 +642,22 @@ namespace Zalsabex.Client.Models
 							return false;
 					}
 
-					if (this.PerformersMode == CriteriaMode.Equals)
+					if (this.PerformersMode == CriteriaMode.And)
 					{
-						if (RequirePerformers.Count > 0 && !RequirePerformers.All(p => track.Credits.Any(cred => (cred.Type == CreditType.Primary || cred.Type == CreditType.Secondary || cred.Type == CreditType.Conductor || cred.Type == CreditType.Ensemble) && cred.Performer == p)))
+						if (RequirePerformers.Count > 0 && !RequirePerformers.All(p => track.Credits.Any(cred => (cred.Type == CreditType.MainPerformer || cred.Type == CreditType.Performer || cred.Type == CreditType.Conductor || cred.Type == CreditType.Ensemble) && cred.Performer == p)))
 							return false;
-						if (ExcludePerformers.Count > 0 && ExcludePerformers.Any(p => track.Credits.Any(cred => (cred.Type == CreditType.Primary || cred.Type == CreditType.Secondary || cred.Type == CreditType.Conductor || cred.Type == CreditType.Ensemble) && cred.Performer == p)))
+						if (ExcludePerformers.Count > 0 && ExcludePerformers.Any(p => track.Credits.Any(cred => (cred.Type == CreditType.MainPerformer || cred.Type == CreditType.Performer || cred.Type == CreditType.Conductor || cred.Type == CreditType.Ensemble) && cred.Performer == p)))
 							return false;
 					}
 					else
 					{
-						if (RequirePerformers.Count > 0 && !RequirePerformers.Any(p => track.Credits.Any(cred => (cred.Type == CreditType.Primary || cred.Type == CreditType.Secondary || cred.Type == CreditType.Conductor || cred.Type == CreditType.Ensemble) && cred.Performer == p)))
+						if (RequirePerformers.Count > 0 && !RequirePerformers.Any(p => track.Credits.Any(cred => (cred.Type == CreditType.MainPerformer || cred.Type == CreditType.Performer || cred.Type == CreditType.Conductor || cred.Type == CreditType.Ensemble) && cred.Performer == p)))
 							return false;
-						if (ExcludePerformers.Count > 0 && ExcludePerformers.Any(p => track.Credits.Any(cred => (cred.Type == CreditType.Primary || cred.Type == CreditType.Secondary || cred.Type == CreditType.Conductor || cred.Type == CreditType.Ensemble) && cred.Performer == p)))
+						if (ExcludePerformers.Count > 0 && ExcludePerformers.Any(p => track.Credits.Any(cred => (cred.Type == CreditType.MainPerformer || cred.Type == CreditType.Performer || cred.Type == CreditType.Conductor || cred.Type == CreditType.Ensemble) && cred.Performer == p)))
 							return false;
 					}
 
-					if (this.ProducersMode == CriteriaMode.Equals)
+					if (this.ProducersMode == CriteriaMode.And)
 					{
 						if (RequireProducers.Count > 0 && !RequireProducers.All(p => track.Credits.Any(cred => cred.Type == CreditType.Producer && cred.Performer == p)))
 							return false;
@@ -672,7 +672,7 @@ namespace Zalsabex.Client.Models
 							return false;
 					}
 
-					if (this.PeopleMode == CriteriaMode.Equals)
+					if (this.PeopleMode == CriteriaMode.And)
 					{
 						if (RequirePeople.Count > 0 && !RequirePeople.All(p => track.Credits.Any(cred => cred.Performer == p)))
 							return false;
@@ -721,9 +721,9 @@ namespace Zalsabex.Client.Models
 				};
 
 				var peoplecrit = topfilter;
-				// Only Contains mode gets a relaxed copy. In Equals mode the facet keeps counting
+				// Only Or mode gets a relaxed copy. In And mode the facet keeps counting
 				// against the top filter, so its histogram reflects the current narrowed set.
-				if (topfilter.RequirePeople.Count + topfilter.ExcludePeople.Count > 0 && topfilter.PeopleMode == CriteriaMode.Contains)
+				if (topfilter.RequirePeople.Count + topfilter.ExcludePeople.Count > 0 && topfilter.PeopleMode == CriteriaMode.Or)
 				{
 					filters.Add(peoplecrit = topfilter.CloneWith(f =>
 					{
@@ -732,7 +732,7 @@ namespace Zalsabex.Client.Models
 					}));
 				}
 				var composercrit = topfilter;
-				if (topfilter.RequireComposers.Count + topfilter.ExcludeComposers.Count > 0 && topfilter.ComposersMode == CriteriaMode.Contains)
+				if (topfilter.RequireComposers.Count + topfilter.ExcludeComposers.Count > 0 && topfilter.ComposersMode == CriteriaMode.Or)
 				{
 					filters.Add(composercrit = topfilter.CloneWith(f =>
 					{
@@ -741,7 +741,7 @@ namespace Zalsabex.Client.Models
 					}));
 				}
 				var conductorcrit = topfilter;
-				if (topfilter.RequireConductors.Count + topfilter.ExcludeConductors.Count > 0 && topfilter.ConductorsMode == CriteriaMode.Contains)
+				if (topfilter.RequireConductors.Count + topfilter.ExcludeConductors.Count > 0 && topfilter.ConductorsMode == CriteriaMode.Or)
 				{
 					filters.Add(conductorcrit = topfilter.CloneWith(f =>
 					{
@@ -750,7 +750,7 @@ namespace Zalsabex.Client.Models
 					}));
 				}
 				var ensemblecrit = topfilter;
-				if (topfilter.RequireEnsembles.Count + topfilter.ExcludeEnsembles.Count > 0 && topfilter.EnsemblesMode == CriteriaMode.Contains)
+				if (topfilter.RequireEnsembles.Count + topfilter.ExcludeEnsembles.Count > 0 && topfilter.EnsemblesMode == CriteriaMode.Or)
 				{
 					filters.Add(ensemblecrit = topfilter.CloneWith(f =>
 					{
@@ -759,7 +759,7 @@ namespace Zalsabex.Client.Models
 					}));
 				}
 				var performercrit = topfilter;
-				if (topfilter.RequirePerformers.Count + topfilter.ExcludePerformers.Count > 0 && topfilter.PerformersMode == CriteriaMode.Contains)
+				if (topfilter.RequirePerformers.Count + topfilter.ExcludePerformers.Count > 0 && topfilter.PerformersMode == CriteriaMode.Or)
 				{
 					filters.Add(performercrit = topfilter.CloneWith(f =>
 					{
@@ -768,7 +768,7 @@ namespace Zalsabex.Client.Models
 					}));
 				}
 				var producercrit = topfilter;
-				if (topfilter.RequireProducers.Count + topfilter.ExcludeProducers.Count > 0 && topfilter.ProducersMode == CriteriaMode.Contains)
+				if (topfilter.RequireProducers.Count + topfilter.ExcludeProducers.Count > 0 && topfilter.ProducersMode == CriteriaMode.Or)
 				{
 					filters.Add(producercrit = topfilter.CloneWith(f =>
 					{
@@ -777,7 +777,7 @@ namespace Zalsabex.Client.Models
 					}));
 				}
 				var workcrit = topfilter;
-				if (topfilter.RequireWorks.Count + topfilter.ExcludeWorks.Count > 0 && topfilter.WorksMode == CriteriaMode.Contains)
+				if (topfilter.RequireWorks.Count + topfilter.ExcludeWorks.Count > 0 && topfilter.WorksMode == CriteriaMode.Or)
 				{
 					filters.Add(workcrit = topfilter.CloneWith(f =>
 					{
@@ -853,7 +853,7 @@ namespace Zalsabex.Client.Models
 
 						foreach (var cred in track.Credits)
 						{
-							if (cred.Type == CreditType.Primary || cred.Type == CreditType.Secondary)
+							if (cred.Type == CreditType.MainPerformer || cred.Type == CreditType.Performer)
 								performers.Add(cred.Performer);
 							else if (cred.Type == CreditType.Conductor)
 								(isclassical ? conductors : performers).Add(cred.Performer);

@@ -360,7 +360,7 @@ namespace Zalsabex.Client.Models
 
 			// In intersection mode the library side of the genre chart is allowed to fall back to
 			// the filtered set's own top-level genres.
-			bool intersectgenres = (_criteria != null && _criteria.GenresMode == CriteriaMode.Intersection);
+			bool intersectgenres = (_criteria != null && _criteria.GenresMode == CriteriaMode.And);
 			var wholegenres = _wholestats.ToplevelGenres ?? Enumerable.Empty<HistogramItem<GenreLite>>();
 			var localgenres = _stats.ToplevelGenres ?? Enumerable.Empty<HistogramItem<GenreLite>>();
 

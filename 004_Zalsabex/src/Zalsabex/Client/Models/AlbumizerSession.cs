@@ -576,7 +576,7 @@ namespace Zalsabex.Client.Models
 
             // Groups are visited in SmartComparer key order, which decides which group keeps the
             // original number and which one moves.
-            groups.Sort((x, y) => new Zendazo.Lib.SmartComparer().Compare(x.Key, y.Key));
+            groups.Sort((x, y) => Zendazo.Lib.SmartComparer.Compare(x.Key, y.Key));
 
             var tracks_by_number = new HashSet<int>();
 

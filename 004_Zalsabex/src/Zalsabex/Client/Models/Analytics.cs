@@ -568,7 +568,7 @@ namespace Zalsabex.Client.Models
             // Per-event v2 gate: only events tagged analytics_version 1 are
             // subject to the kill switch.
             bool legacy = evt.Properties.TryGetValue("analytics_version", out PropertyValue ver)
-                && ver.Type == PropertyValueType.Integer && ver.ToString() == "1";
+                && ver.Type == PropertyValueType.INTEGER && ver.ToString() == "1";
             if (legacy && !V2Enabled) return;
             // Every enrichment below depends on this flag, so untagged events are sent with
             // exactly the properties the caller supplied.

@@ -5,11 +5,11 @@ namespace Zalsabex.Client.Models
     public static class BROKERZoneExtensions
     {
         // The current track in the zone's now-playing list, or null when the
-        // zone is floated, has nothing playing, or no track is current.
+        // zone plays a channel, has nothing playing, or no track is current.
         public static TrackLite GetTrack(this Zone z)
         {
-            // A floated zone reports no track even when its now-playing list has one.
-            if (z.Mode == ZoneMode.Floated)
+            // A channel zone reports no track even when its now-playing list has one.
+            if (z.Mode == ZoneMode.Channel)
                 return null;
             if (z.NowPlaying == null)
                 return null;

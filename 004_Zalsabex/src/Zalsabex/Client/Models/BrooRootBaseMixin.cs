@@ -8,6 +8,7 @@ namespace Zalsabex.Client.Models
 		Progress,
 		Info,
 		Error,
+		None,
 	}
 
 	public enum DiscRulerMode

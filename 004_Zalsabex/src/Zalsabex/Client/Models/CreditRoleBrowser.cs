@@ -79,7 +79,7 @@ public class CreditRoleBrowser : Browser<CreditRoleLite, CreditRoleFocus>
 			_root.Broker.Library.CreditRoleQuery(profile.ProfileId, new CreditRoleQueryCriteria {
 				Ordering = new CreditRoleQueryOrdering
 				{
-					Ordering = CreditRoleOrdering.ByPopularity,
+					Ordering = CreditRoleOrdering.Precedence,
 					Performers = focus.Performers,
 				},
 				TextFilter	= focus.TextFilter,

@@ -176,7 +176,7 @@ namespace Zalsabex.Client.Models
 		{
 			// A stored link counts as the user's when the server reported a link edit or the link
 			// came from a user edit session.
-			get { return _link_had_edit || _link_source == DiscLinkSource.UserEditSession; }
+			get { return _link_had_edit || _link_source == DiscLinkSource.UserIdentified; }
 		}
 
 		internal static long LinkIdOf(AlbumLite album)

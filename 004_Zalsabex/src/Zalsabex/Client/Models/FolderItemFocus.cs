@@ -14,7 +14,7 @@ namespace Zalsabex.Client.Models
         string _sortva;
         bool _sort_va_by_album_title;
 
-        FolderItemOrdering _order = FolderItemOrdering.Folder;
+        FolderItemOrdering _order = FolderItemOrdering.Name;
         OrderingDirection _direction = OrderingDirection.Ascending;
         bool _lastnamesort;
         bool _composerlastnamesort;

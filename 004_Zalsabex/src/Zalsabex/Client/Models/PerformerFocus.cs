@@ -875,12 +875,12 @@ namespace Zalsabex.Client.Models
 		private bool _lastnamesort;
 		private bool _composerlastnamesort;
 		private AlbumDatePreference _datesort;
-		private CriteriaMode _period_mode = CriteriaMode.All;
-		private CriteriaMode _birth_place_mode = CriteriaMode.All;
-		private CriteriaMode _death_place_mode = CriteriaMode.All;
-		private CriteriaMode _country_mode = CriteriaMode.All;
+		private CriteriaMode _period_mode = CriteriaMode.And;
+		private CriteriaMode _birth_place_mode = CriteriaMode.And;
+		private CriteriaMode _death_place_mode = CriteriaMode.And;
+		private CriteriaMode _country_mode = CriteriaMode.And;
 		/// <summary>
-		/// Unlike the other modes, this one has no CriteriaMode.All default, so it starts at the
+		/// Unlike the other modes, this one has no CriteriaMode.And default, so it starts at the
 		/// enum's default value.
 		/// </summary>
 		private CriteriaMode _genre_mode;

@@ -94,7 +94,7 @@ namespace Zalsabex.Client.Models
 			// In Union genre mode, if the whole library has no top-level genres, the root genres
 			// (Parent == null) from the focus AllGenres are used instead. This keeps the genre
 			// intersection from coming out empty.
-			bool generegroup = _criteria != null && _criteria.GenresMode == CriteriaMode.Union;
+			bool generegroup = _criteria != null && _criteria.GenresMode == CriteriaMode.Or;
 
 			IEnumerable<HistogramItem<GenreLite>> wholer = _wholestats.ToplevelGenres ?? Enumerable.Empty<HistogramItem<GenreLite>>();
 

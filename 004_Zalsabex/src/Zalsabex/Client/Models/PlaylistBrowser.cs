@@ -231,11 +231,11 @@ public class PlaylistBrowser
 			_errorloading = PlaylistBrowserError.MissingLibrary.ToString();
 		else if (folder == null)
 			_errorloading = PlaylistBrowserError.FolderDeleted.ToString();
-		else if (folder.FolderType == PlaylistFolderType.Kkbox && _root.Broker.KKBox.LoginStatus != LoginStatus.LoggedIn)
+		else if (folder.FolderType == PlaylistFolderType.Kkbox && _root.Broker.KKBox.LoginStatus != LoginStatus.LoginSucceeded)
 			_errorloading = PlaylistBrowserError.KKBoxNotLoggedIn.ToString();
-		else if (folder.FolderType == PlaylistFolderType.Qobuz && _root.Broker.Qobuz.LoginStatus != LoginStatus.LoggedIn)
+		else if (folder.FolderType == PlaylistFolderType.Qobuz && _root.Broker.Qobuz.LoginStatus != LoginStatus.LoginSucceeded)
 			_errorloading = PlaylistBrowserError.QobuzNotLoggedIn.ToString();
-		else if (folder.FolderType == PlaylistFolderType.Tidal && _root.Broker.Tidal.LoginStatus != LoginStatus.LoggedIn)
+		else if (folder.FolderType == PlaylistFolderType.Tidal && _root.Broker.Tidal.LoginStatus != LoginStatus.LoginSucceeded)
 			_errorloading = PlaylistBrowserError.TidalNotLoggedIn.ToString();
 		else
 			_errorloading = null;

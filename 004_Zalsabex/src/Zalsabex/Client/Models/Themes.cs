@@ -132,7 +132,7 @@ namespace Zalsabex.Client.Models
         {
             foreach (var kv in _colors)
             {
-                lctx.AddColorDefinition(kv.Key, kv.Value);
+                lctx.AddColorDefinition(kv.Key, "#" + kv.Value.ToString("x8"));
             }
             QuameRio.WebView.WebViewTheme.Set(this.IsDark, _colors);
         }

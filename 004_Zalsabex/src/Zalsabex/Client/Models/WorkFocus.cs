@@ -17,9 +17,9 @@ namespace Zalsabex.Client.Models
         private Zalsabex.Broker.Api.OrderingDirection _direction = Zalsabex.Broker.Api.OrderingDirection.Ascending;
         private bool _favorites;
         private bool _classical;
-        private Zalsabex.Broker.Api.CriteriaMode _form_mode = Zalsabex.Broker.Api.CriteriaMode.Any;
-        private Zalsabex.Broker.Api.CriteriaMode _instrumentation_mode = Zalsabex.Broker.Api.CriteriaMode.Any;
-        private Zalsabex.Broker.Api.CriteriaMode _period_mode = Zalsabex.Broker.Api.CriteriaMode.Any;
+        private Zalsabex.Broker.Api.CriteriaMode _form_mode = Zalsabex.Broker.Api.CriteriaMode.Or;
+        private Zalsabex.Broker.Api.CriteriaMode _instrumentation_mode = Zalsabex.Broker.Api.CriteriaMode.Or;
+        private Zalsabex.Broker.Api.CriteriaMode _period_mode = Zalsabex.Broker.Api.CriteriaMode.Or;
         /// <summary>
         /// This field has no initializer, so it starts at the enum's default value, while the other
         /// three modes start at Any.

@@ -139,7 +139,7 @@ namespace Zalsabex.Client.Models
 		/// </summary>
 		public static void method_increment_volume(this global::Zalsabex.Broker.Api.Endpoint ep, global::System.Double inc, global::System.String limitmode)
 		{
-			if (ep.VolumeControlType == global::Zalsabex.Broker.Api.VolumeControlType.VariableDouble)
+			if (ep.VolumeControlType == global::Zalsabex.Broker.Api.VolumeControlType.DigitalAttenuationDb)
 			{
 				ep.IncrementVolumeDouble(inc, new global::Base.ResultCallback((_) => {
 				}));

@@ -229,7 +229,7 @@ namespace Zalsabex.Client.Models
 
             switch (zone.Mode)
             {
-                case ZoneMode.Queue:
+                case ZoneMode.Track:
                     var item = zone.NowPlaying;
                     var current = item != null ? item.Tracks.FirstOrDefault(x => x.IsCurrent) : null;
                     if (item != null && current != null)
@@ -312,7 +312,7 @@ namespace Zalsabex.Client.Models
 
         internal static AlbumLite NowPlayingAlbum(Zone z)
         {
-            if (z == null || z.Mode != ZoneMode.Queue)
+            if (z == null || z.Mode != ZoneMode.Track)
                 return null;
             return NowPlayingTrack(z)?.Album;
         }

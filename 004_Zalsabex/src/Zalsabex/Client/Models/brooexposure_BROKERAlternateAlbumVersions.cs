@@ -30,7 +30,7 @@ namespace Zalsabex.Client.Models
 				.Where(v => v.Album != null)
 				.OrderByDescending(v => v.Album.LibraryAlbumId != null)
 				.ThenBy(v => v.Album.IsDuplicate)
-				.ThenByDescending(v => v.Album.AlbumFormat?.Format == Zalsabex.Broker.Api.FileFormat.Mqa)
+				.ThenByDescending(v => v.Album.AlbumFormat?.MQASampleRate != null)
 				.ThenByDescending(v => _Bitrate(v.Album.AlbumFormat))
 				.ThenByDescending(v => v.Album.AlbumFormat?.MQASampleRate ?? 0)
 				.ThenByDescending(v => v.Album.ContainsExplicitContent);

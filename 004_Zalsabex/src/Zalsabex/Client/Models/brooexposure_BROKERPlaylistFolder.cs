@@ -111,11 +111,11 @@ public static class brooexposure_BROKERPlaylistFolder
 		switch (folder.FolderType)
 		{
 			case PlaylistFolderType.Tidal:
-				return RootBase.Instance.Broker.Tidal.LoginStatus == LoginStatus.LoggedIn;
+				return RootBase.Instance.Broker.Tidal.LoginStatus == LoginStatus.LoginSucceeded;
 			case PlaylistFolderType.Qobuz:
-				return RootBase.Instance.Broker.Qobuz.LoginStatus == LoginStatus.LoggedIn;
+				return RootBase.Instance.Broker.Qobuz.LoginStatus == LoginStatus.LoginSucceeded;
 			case PlaylistFolderType.Kkbox:
-				return RootBase.Instance.Broker.KKBox.LoginStatus == LoginStatus.LoggedIn;
+				return RootBase.Instance.Broker.KKBox.LoginStatus == LoginStatus.LoginSucceeded;
 			case PlaylistFolderType.Artist:
 			case PlaylistFolderType.HeavyRotation:
 				return folder.Playlists.Count > 0;

@@ -814,28 +814,28 @@ public static class brooexposure_BROKERZone
 	public static bool property_get_stopped(global::Zalsabex.Broker.Api.Zone z) => z.IsStopped();
 
 	// Pause is shown only when the zone is neither paused nor stopped, and never in Channel or
-	// TransferChannel mode; those modes use Stop instead.
-	public static bool property_get_pause_visibility(global::Zalsabex.Broker.Api.Zone z) => z.Mode != Zalsabex.Broker.Api.ZoneMode.Channel && z.Mode != Zalsabex.Broker.Api.ZoneMode.TransferChannel && !z.IsPaused() && !z.IsStopped();
+	// AudioInputChannel mode; those modes use Stop instead.
+	public static bool property_get_pause_visibility(global::Zalsabex.Broker.Api.Zone z) => z.Mode != Zalsabex.Broker.Api.ZoneMode.Channel && z.Mode != Zalsabex.Broker.Api.ZoneMode.AudioInputChannel && !z.IsPaused() && !z.IsStopped();
 	public static bool property_get_pause_sensitivity(global::Zalsabex.Broker.Api.Zone z) => z.IsPauseAllowed;
 	public static bool property_get_play_visibility(global::Zalsabex.Broker.Api.Zone z) => !(z.IsPlaying() || z.IsLoading());
 	// Play can be pressed only when the current mode has something to play: an audio input for
-	// Aux, a now-playing track for Track, or a channel for Channel. Every other mode returns
+	// AudioInputTrack, a now-playing track for Track, or a channel for Channel. Every other mode returns
 	// false.
 	public static bool property_get_play_sensitivity(global::Zalsabex.Broker.Api.Zone z)
 	{
-		if (z.Mode == Zalsabex.Broker.Api.ZoneMode.Aux && z.AudioInput != null) return true;
+		if (z.Mode == Zalsabex.Broker.Api.ZoneMode.AudioInputTrack && z.AudioInput != null) return true;
 		if (z.Mode == Zalsabex.Broker.Api.ZoneMode.Track && z.NowPlaying != null) return true;
 		if (z.Mode == Zalsabex.Broker.Api.ZoneMode.Channel && z.Channel != null) return true;
 		return false;
 	}
 	// Stop appears only for channel modes, and only while playing or loading.
-	public static bool property_get_stop_visibility(global::Zalsabex.Broker.Api.Zone z) => (z.Mode == Zalsabex.Broker.Api.ZoneMode.Channel || z.Mode == Zalsabex.Broker.Api.ZoneMode.TransferChannel) && (z.IsPlaying() || z.IsLoading());
+	public static bool property_get_stop_visibility(global::Zalsabex.Broker.Api.Zone z) => (z.Mode == Zalsabex.Broker.Api.ZoneMode.Channel || z.Mode == Zalsabex.Broker.Api.ZoneMode.AudioInputChannel) && (z.IsPlaying() || z.IsLoading());
 	public static bool property_get_stop_sensitivity(global::Zalsabex.Broker.Api.Zone z) => true;
 	public static bool property_get_skip_visibility(global::Zalsabex.Broker.Api.Zone z) => z.Mode == Zalsabex.Broker.Api.ZoneMode.Channel && z.IsSkipAllowed;
 	public static bool property_get_skip_sensitivity(global::Zalsabex.Broker.Api.Zone z) => true;
-	public static bool property_get_next_visibility(global::Zalsabex.Broker.Api.Zone z) => (z.Mode == Zalsabex.Broker.Api.ZoneMode.Track || z.Mode == Zalsabex.Broker.Api.ZoneMode.Aux || z.Mode == Zalsabex.Broker.Api.ZoneMode.TransferChannel);
+	public static bool property_get_next_visibility(global::Zalsabex.Broker.Api.Zone z) => (z.Mode == Zalsabex.Broker.Api.ZoneMode.Track || z.Mode == Zalsabex.Broker.Api.ZoneMode.AudioInputTrack || z.Mode == Zalsabex.Broker.Api.ZoneMode.AudioInputChannel);
 	public static bool property_get_next_sensitivity(global::Zalsabex.Broker.Api.Zone z) => z.IsNextAllowed;
-	public static bool property_get_previous_visibility(global::Zalsabex.Broker.Api.Zone z) => (z.Mode == Zalsabex.Broker.Api.ZoneMode.Track || z.Mode == Zalsabex.Broker.Api.ZoneMode.Aux || z.Mode == Zalsabex.Broker.Api.ZoneMode.TransferChannel);
+	public static bool property_get_previous_visibility(global::Zalsabex.Broker.Api.Zone z) => (z.Mode == Zalsabex.Broker.Api.ZoneMode.Track || z.Mode == Zalsabex.Broker.Api.ZoneMode.AudioInputTrack || z.Mode == Zalsabex.Broker.Api.ZoneMode.AudioInputChannel);
 	public static bool property_get_previous_sensitivity(global::Zalsabex.Broker.Api.Zone z) => z.IsPreviousAllowed;
 	public static bool property_get_seekbar_visibility(global::Zalsabex.Broker.Api.Zone z) => true;
 	// Seeking is blocked while loading, even when the zone allows it.

@@ -906,7 +906,7 @@ namespace Zalsabex.Broker.Music
                     && track.ReleaseDateTag.ToNullDate() is NullDate trackdate
                     && trackdate.Year > 0)
                 {
-                    filereleaseyears[track.MediaNumber] = trackdate.Year.Value;
+                    filereleaseyears[track.MediaNumber] = trackdate.Year;
                 }
 
                 if (discanchors != null && _discanchorids.Contains(track.TrackId))
