@@ -41,7 +41,7 @@ public class Eldelin_Broker_Api_KKBox_Adapter : ITypeAdapter {
 			RemotingUtils.WriteFlexInt(3, stream);
 			RemotingUtils.WriteInteger((int)api.DesiredStreamFormat, stream);
 		}
-		if (api.LoginStatus != default(Zalsabex.Broker.Api.KKBoxLoginStatus)) {
+		if (api.LoginStatus != default(Zalsabex.Broker.Api.LoginStatus)) {
 			RemotingUtils.WriteFlexInt(4, stream);
 			RemotingUtils.WriteInteger((int)api.LoginStatus, stream);
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Eldelin.Broker.Api;
+using Eldelin.Broker.Api.Remote;
 
 /// <summary>
 /// Remoting adapter for VirtualQueryElement&lt;AlbumLite&gt;. It forwards no events and exposes no

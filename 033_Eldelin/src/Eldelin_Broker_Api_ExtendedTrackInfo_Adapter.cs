@@ -41,7 +41,7 @@ public class Eldelin_Broker_Api_ExtendedTrackInfo_Adapter : ITypeAdapter
     _cx.PutObject(target.Track, stream, false);
     }
     // The enum is sent as an int. Its default value is never written.
-    if (target.ContentSource != default(ContentSource))
+    if (target.ContentSource != default(MediaSource))
     {
       RemotingUtils.WriteFlexInt(2, stream);
     RemotingUtils.WriteInteger((int) target.ContentSource, stream);
@@ -51,7 +51,7 @@ public class Eldelin_Broker_Api_ExtendedTrackInfo_Adapter : ITypeAdapter
       RemotingUtils.WriteFlexInt(3, stream);
     RemotingUtils.WriteString(target.ViewOnServiceUrl, stream);
     }
-    if (target.Format != default(MediaFormat))
+    if (target.Format != default(FileFormat))
     {
       RemotingUtils.WriteFlexInt(4, stream);
     RemotingUtils.WriteInteger((int) target.Format, stream);

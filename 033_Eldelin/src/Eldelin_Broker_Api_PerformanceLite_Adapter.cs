@@ -126,7 +126,7 @@ public class Eldelin_Broker_Api_PerformanceLite_Adapter : ITypeAdapter
 			RemotingUtils.WriteFlexInt(13, stream);
 			this._cx.PutObject (        (object)       t.Broker, stream);
 		}
-		if ((int)(DataSource) t.Source != 0)
+		if ((int)(MediaSource) t.Source != 0)
 		{
 			RemotingUtils.WriteFlexInt(14, stream);
 			RemotingUtils.WriteInteger ((int)     t.Source, stream);

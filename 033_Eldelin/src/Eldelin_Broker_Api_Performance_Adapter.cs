@@ -139,7 +139,7 @@ public class Eldelin_Broker_Api_Performance_Adapter : ITypeAdapter
 			RemotingUtils.WriteFlexInt(15, stream);
 			this._cx.PutObject (        (object)       t.Broker, stream);
 		}
-		if ((int)(DataSource) t.Source != 0)
+		if ((int)(MediaSource) t.Source != 0)
 		{
 			RemotingUtils.WriteFlexInt(16, stream);
 			RemotingUtils.WriteInteger ((int)     t.Source, stream);

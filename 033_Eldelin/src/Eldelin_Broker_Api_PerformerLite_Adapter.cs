@@ -345,7 +345,7 @@ public class Eldelin_Broker_Api_PerformerLite_Adapter : ITypeAdapter
 			this._cx.PutObject (        (object)       t.Broker, stream);
 		}
 		// Source follows the same rule as Type: the enum member with value 0 is never sent.
-		if ((int)(DataSource) t.Source != 0)
+		if ((int)(MediaSource) t.Source != 0)
 		{
 			RemotingUtils.WriteFlexInt(50, stream);
 			RemotingUtils.WriteInteger ((int)     t.Source, stream);

@@ -64,7 +64,7 @@ public class Eldelin_Broker_Api_Qobuz_Adapter : ITypeAdapter
     public void Serialize(object /* <Zalsabex.Broker.Api.Qobuz> */ obj, Stream stream)
     {
         var qobuz = (Zalsabex.Broker.Api.Qobuz) obj;
-        if(qobuz.LoginStatus!=default(QobuzLoginStatus))
+        if(qobuz.LoginStatus!=default(LoginStatus))
         {
             RemotingUtils.WriteFlexInt(1,stream);
             RemotingUtils.WriteInteger((int)qobuz.LoginStatus,stream);

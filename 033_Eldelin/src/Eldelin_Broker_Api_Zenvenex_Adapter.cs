@@ -37,9 +37,9 @@ public class Eldelin_Broker_Api_Zenvenex_Adapter : ITypeAdapter
 
         // Tag numbers 1 to 9 are the wire identity of each property. Renumbering or reusing a tag
         // breaks any peer that still uses the old numbers. A new property needs a new, unused tag.
-        if (o.LoginStatus != (Zalsabex.Broker.Api.ZenvenexLoginStatus) 0) {
+        if (o.LoginStatus != (Zalsabex.Broker.Api.LoginStatus) 0) {
             RemotingUtils.WriteFlexInt(1, stream);
-            // The enum travels as its integer value, so reordering or renumbering ZenvenexLoginStatus
+            // The enum travels as its integer value, so reordering or renumbering LoginStatus
             // members changes what peers decode. Value 0 is never written, because the reader
             // assumes it when tag 1 is absent.
             RemotingUtils.WriteInteger((int) o.LoginStatus, stream);

@@ -58,7 +58,7 @@ public class Eldelin_Broker_Api_JalvonoAudioDevice_Adapter : ITypeAdapter
             RemotingUtils.WriteFlexInt( 3, stream );
             RemotingUtils.WriteBoolean( value.IsEnabled, stream );
         }
-        if (value.CommonConfig != default(Zalsabex.Broker.Api.CommonAudioDeviceConfig))
+        if (value.CommonConfig != default(Zalsabex.Broker.Api.AudioDeviceCommonConfig))
         {
             RemotingUtils.WriteFlexInt( 4, stream );
             _cx.PutObject( value.CommonConfig, stream );
@@ -66,7 +66,7 @@ public class Eldelin_Broker_Api_JalvonoAudioDevice_Adapter : ITypeAdapter
         // Fields 5 to 11 are read through the AudioDevice view of the object. The cast makes the
         // base-type members the ones encoded even if JalvonoAudioDevice declares members with the
         // same names.
-        if ( ((Zalsabex.Broker.Api.AudioDevice)value).Product != default(Zalsabex.Broker.Api.AudioDeviceProduct))
+        if ( ((Zalsabex.Broker.Api.AudioDevice)value).Product != default(Zalsabex.Broker.Api.Product))
         {
             RemotingUtils.WriteFlexInt( 5, stream );
             _cx.PutObject( ((Zalsabex.Broker.Api.AudioDevice)value).Product, stream );
@@ -76,7 +76,7 @@ public class Eldelin_Broker_Api_JalvonoAudioDevice_Adapter : ITypeAdapter
             RemotingUtils.WriteFlexInt( 6, stream );
             RemotingUtils.WriteString( ((Zalsabex.Broker.Api.AudioDevice)value).ProductState, stream );
         }
-        if ( ((Zalsabex.Broker.Api.AudioDevice)value).BridgedProduct != default(Zalsabex.Broker.Api.AudioDeviceProduct))
+        if ( ((Zalsabex.Broker.Api.AudioDevice)value).BridgedProduct != default(Zalsabex.Broker.Api.Product))
         {
             RemotingUtils.WriteFlexInt( 7, stream );
             _cx.PutObject( ((Zalsabex.Broker.Api.AudioDevice)value).BridgedProduct, stream );
@@ -287,7 +287,7 @@ public class Eldelin_Broker_Api_OHDPreset_Adapter : ITypeAdapter
             RemotingUtils.WriteFlexInt( 7, stream );
             _cx.PutObject( value.Product, stream );
         }
-        if (value.Convolution != default(Zalsabex.Broker.Api.ConvolutionPreset))
+        if (value.Convolution != default(Zalsabex.Broker.Api.ConvolutionItem))
         {
             RemotingUtils.WriteFlexInt( 8, stream );
             _cx.PutObject( value.Convolution, stream );
@@ -380,12 +380,12 @@ public class Eldelin_Broker_Api_OHDProduct_Adapter : ITypeAdapter
             RemotingUtils.WriteFlexInt( 6, stream );
             RemotingUtils.WriteString( value.VendorId, stream );
         }
-        if (value.LineArtSvg != default(DalriVik.UrlRef))
+        if (value.LineArtSvg != default(Zalsabex.Broker.Api.Image))
         {
             RemotingUtils.WriteFlexInt( 7, stream );
             _cx.PutObject( value.LineArtSvg, stream );
         }
-        if (value.LineArtPng != default(DalriVik.UrlRef))
+        if (value.LineArtPng != default(Zalsabex.Broker.Api.Image))
         {
             RemotingUtils.WriteFlexInt( 8, stream );
             _cx.PutObject( value.LineArtPng, stream );
@@ -475,7 +475,7 @@ public class Eldelin_Broker_Api_OHDVendor_Adapter : ITypeAdapter
             RemotingUtils.WriteFlexInt( 4, stream );
             RemotingUtils.WriteString( value.Blurb, stream );
         }
-        if (value.Logo != default(DalriVik.UrlRef))
+        if (value.Logo != default(Zalsabex.Broker.Api.Image))
         {
             RemotingUtils.WriteFlexInt( 5, stream );
             _cx.PutObject( value.Logo, stream );

@@ -3,6 +3,7 @@ using System.IO;
 using Base;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Api;
+using Eldelin;
 
 /// <summary>
 /// Adapter for ParametricEqualizerPresets. It creates proxies, fills them from received bytes,
@@ -185,7 +186,7 @@ public class Eldelin_Broker_Api_SignalPath_Adapter : ITypeAdapter
         var obj2 = (Zalsabex.Broker.Api.SignalPath)obj;
         // An enum at its default value (numerically 0) is never sent, so the reader must map a
         // missing tag 1 to that same default.
-        if (obj2.Quality != default(Zalsabex.Broker.Api.EndToEndAudioQuality)) {
+        if (obj2.Quality != default(Zalsabex.Broker.Api.SignalPathQuality)) {
             RemotingUtils.WriteFlexInt(1, stream);
             // The enum goes on the wire as its int value. Changing the enum's underlying numbers
             // changes what peers decode.

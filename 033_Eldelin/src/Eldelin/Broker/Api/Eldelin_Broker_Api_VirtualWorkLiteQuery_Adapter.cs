@@ -19,7 +19,7 @@ namespace Eldelin.Broker.Api
 
 		public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 		{
-			global::Zalsabex.Broker.Api.Eldelin_Broker_Api_VirtualWorkLiteQuery_Proxy obj2 = (global::Zalsabex.Broker.Api.Eldelin_Broker_Api_VirtualWorkLiteQuery_Proxy)obj;
+			global::Eldelin_Broker_Api_VirtualWorkLiteQuery_Proxy obj2 = (global::Eldelin_Broker_Api_VirtualWorkLiteQuery_Proxy)obj;
 			obj2.Populate(props, initial, r, ref pos);
 		}
 

@@ -196,6 +196,11 @@ namespace Zalsabex.Broker.Remoting
 		public MissingMethodException(string s) : base(s) {}
 	}
 
+	public class MalformedStreamException : RemotingException
+	{
+		public MalformedStreamException(string s) : base(s) {}
+	}
+
 	internal class TypeMappingHelper
 	{
 		public void DefineType(byte[] r)
