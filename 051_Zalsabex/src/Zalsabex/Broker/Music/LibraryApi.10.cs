@@ -122,40 +122,9 @@ namespace Zalsabex.Broker.Music {
                 return;
             }
 
-            Post(clientcx => {
-                if (!EnsureLoaded(clientcx, cb_result)) return;
-
-                var alternates = new List<AlternateAlbumVersion>();
-                // Null entries are dropped. Ids that are not found add nothing, so the result does
-                // not line up with the input by position.
-                foreach (var ealbum in SkipNullBatchElements(ealbums)) {
-                    var album = _library.GetAlbumById(ealbum);
-                    if (album != null) {
-                        var equals = _library.GetTidalEditions(album.MetadataAlbumId);
-                        var subset = _library.GetTidalEditionsSubset(album.MetadataAlbumId);
-                        var mirrors = _library.GetTidalMirrorsOf(album);
-                        foreach (var equal in equals.AlbumIds) {
-                            // The album being queried is also in its own edition list, so it is
-                            // skipped to avoid listing it as its own alternate.
-                            if (equal.Id == album.AlbumId) continue;
-                            var linked = _library.CreateLocalAlbum(equal);
-                            // Editions found by metadata are flagged true. Mirrors found only
-                            // through GetTidalMirrorsOf are flagged false, and a mirror already
-                            // listed as an edition is not repeated.
-                            alternates.Add(new AlternateAlbumVersion((AlbumLite)new AlbumLiteImp(linked), true));
-                        }
-                        foreach (var equal in mirrors) {
-                            // Matches on AlbumId. An album that is both an edition and a mirror
-                            // appears once, with the edition flag.
-                            if (!equals.AlbumIds.Any(x => x.Id == equal.AlbumId)) {
-                                alternates.Add(new AlternateAlbumVersion((AlbumLite)new AlbumLiteImp(equal), false));
-                            }
-                        }
-                    }
-                }
-
-                clientcx.Post(() => cb_result(alternates));
-            });
+            // The other versions of each album: its duplicates and the albums sharing its
+            // parent, as FindAlternateAlbumVersions gathers them.
+            FindAlternateAlbumVersions(ealbums, cb_result);
         }
 
         private DateTime? _GetModifiedTime(long trackid) {
@@ -170,29 +139,9 @@ namespace Zalsabex.Broker.Music {
         }
 
         public void FileSearch(FileSearchParameters ps, int count, ResultCallback<IList<FileSearchResult>> cb_result) {
-            Post(clientcx => {
-                if (!EnsureLoaded(clientcx, cb_result)) return;
-                var search = Music.FileSearch.FromParameters(ps);
-                // FromParameters returns null for parameters it cannot turn into a search, and the
-                // caller gets InvalidArgument.
-                if (search == null) {
-                    clientcx.Post(() => cb_result(new Result<IList<FileSearchResult>>(Status.InvalidArgument, "got invalid file search")));
-                    return;
-                }
-                var results = new List<FileSearchResult>();
-                _library.Search.FindFile(search, x => {
-                    // A count of 0 means no limit. Matches beyond the limit are still reported by
-                    // FindFile but are dropped here, so the search itself is not cut short.
-                    if (count == 0 || results.Count < count) {
-                        // The result wraps whatever GetTrackById returns for the matched id; it is
-                        // not checked for null here.
-                        var track = _library.GetTrackById(x);
-                        var result = new FileSearchResultTrackImp(track);
-                        results.Add(result);
-                    }
-                });
-                clientcx.Post(() => cb_result(results));
-            });
+            // The tracks are scored by text, directory and import date, best first, at most count
+            // of them.
+            FindFiles(ps, count, cb_result);
         }
 
         private void _Reidentify(List<LibraryAlbum> albums) {

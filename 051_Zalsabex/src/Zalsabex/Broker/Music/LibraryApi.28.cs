@@ -78,11 +78,11 @@ namespace Zalsabex.Broker.Music
       });
     }
 
-    public void FindFiles(FileSearchParameters ps, ResultCallback<IList<FileSearchResult>> cb_result)
+    public void FindFiles(FileSearchParameters ps, int maximumresults, ResultCallback<IList<FileSearchResult>> cb_result)
     {
       // Clamps the result count. A positive request is capped at 1000, and zero or a negative
       // value gives 100. For example, 5000 gives 1000 and 0 gives 100.
-      int count = ps.MaximumResults > 0 ? Math.Min(ps.MaximumResults, 1000) : 100;
+      int count = maximumresults > 0 ? Math.Min(maximumresults, 1000) : 100;
 
       Post((clientcx) =>
       {
@@ -156,35 +156,27 @@ namespace Zalsabex.Broker.Music
 
           double score = tscore + rscore;
 
-          // Checked before building match hints, so tracks that cannot enter the top N skip that
+          // Checked before the result is built, so tracks that cannot enter the top N skip that
           // allocation.
           if (!topn.WouldAdd(score))
             continue;
 
-          // Only the kinds of match that scored are listed, strongest first.
-          FileSearchMatch[] matches =
-            new[] { new { score = tscore, match = new FileSearchMatch(FileSearchMatchInfo.Tags) },
-                            new { score = rscore, match = new FileSearchMatch(FileSearchMatchInfo.Relationship) } }.
-              Where(x => x.score > 0).
-              OrderByDescending(x => x.score).
-              Select(x => x.match).
-              ToArray();
-
-          // Generate match terms in hints mode only, for web clients:
-          var matchTerms = ps.MatchHintsMode == true ? qtext.GetCheapMatchTerms(line.ClumpingData, true) : null;
-
-          topn.Add(new FileSearchResult(new FileSearchResultContainer(line.KvInfo), score)
+          // The file is shown under the path it was imported from.
+          string path = _library.GetDisplayPath(lt);
+          topn.Add(score, new FileSearchResult
           {
-            MatchHints = matches,
-            // MatchTerms here for diagnostic purposes only.
-            MatchTerms = matchTerms,
+            Track = lt,
+            ModificationTime = _GetModifiedTime(lt.TrackId),
+            ImportDate = lt.ImportDate,
+            UserVisiblePath = path,
+            UserVisibleDirectory = path == null ? null : System.IO.Path.GetDirectoryName(path),
           });
         }
 
         List<FileSearchResult> ret = topn.ToList();
         clientcx.Post(() =>
         {
-          cb_result(ret);
+          cb_result(new Result<IList<FileSearchResult>>(ret));
         });
       });
     }

@@ -421,29 +421,39 @@ namespace Zalsabex.Broker.Music
                     else unknown.Add(treckid);
                 }
 
+                void finish()
+                {
+                    foreach (var treckid in trackids)
+                    {
+                        if (sidbyid.ContainsKey(treckid))
+                            result.Add(new Tuple<Sooid, long>(treckid, sidbyid[treckid]));
+                    }
+                    
+                    clientcx.Post(() => cb_result.Invoke(new Result<IList<Tuple<Sooid, long>>>(result)));
+                }
+
                 if (unknown.Count > 0 && _state.Metadata.StreamingContext.Collections.Count > 0)
                 {
-
-                    var allresults = _state.Metadata.GetTrackLites(unknown, _state.Metadata.StreamingContext, ContentPreferencesString);
-                    if (allresults.IsSuccess)
+                    // The metadata answer is brought back to this object's thread before the
+                    // album ids are read from it.
+                    _state.Metadata.GetTrackLites(unknown, _state.Metadata.StreamingContext, ContentPreferencesString, allresults => Post(() =>
                     {
-                        foreach (var track in allresults.Value)
+                        if (allresults.IsSuccess)
                         {
-                            var sid = TinySooid.Get(track.TrackId);
-                            var pid = album_cache.GetAlbumIdForTrackId(sid);
-                            if (pid == null && unknown.Contains(sid) == true)
-                                pid = track.AlbumId;
-                            sidbyid[sid] = pid.Value;
+                            foreach (var track in allresults.Value)
+                            {
+                                var sid = TinySooid.Get(track.TrackId);
+                                var pid = album_cache.GetAlbumIdForTrackId(sid);
+                                if (pid == null && unknown.Contains(sid) == true)
+                                    pid = track.AlbumId;
+                                sidbyid[sid] = pid.Value;
+                            }
                         }
-                    }
+                        finish();
+                    }));
+                    return;
                 }
-                foreach (var treckid in trackids)
-                {
-                    if (sidbyid.ContainsKey(treckid))
-                        result.Add(new Tuple<Sooid, long>(treckid, sidbyid[treckid]));
-                }
-                
-                clientcx.Post(() => cb_result.Invoke(new Result<IList<Tuple<Sooid, long>>>(result)));
+                finish();
             });
         }
 
