@@ -445,7 +445,7 @@ namespace Zalsabex.Broker.Music
                                 var sid = TinySooid.Get(track.TrackId);
                                 var pid = album_cache.GetAlbumIdForTrackId(sid);
                                 if (pid == null && unknown.Contains(sid) == true)
-                                    pid = track.AlbumId;
+                                    pid = track.Album?.AlbumId;
                                 sidbyid[sid] = pid.Value;
                             }
                         }
