@@ -467,7 +467,7 @@ namespace Zalsabex.Broker.Music {
                 case ListenLaterState.Played:
                     return ProfileListenState.Played;
 
-                case ListenLaterState.Cleared:
+                case ListenLaterState.None:
                     return ProfileListenState.Cleared;
             }
 
@@ -483,7 +483,7 @@ namespace Zalsabex.Broker.Music {
                     return ListenLaterState.Played;
 
                 case ProfileListenState.Cleared:
-                    return ListenLaterState.Cleared;
+                    return ListenLaterState.None;
             }
 
             throw new ArgumentException();

@@ -203,9 +203,9 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>
 	void ReportListenLaterStatus(Sooid profileid,string dtype,ListenLaterState state,long mediaid,long? contentid=null,long? libraryid=null,bool is_from_mobile=false) {
 		string      event_type;
 		switch (state)	{
-			case ListenLaterState.Added  : {event_type = "core.library.listen_later.added";   break;}
+			case ListenLaterState.Pending: {event_type = "core.library.listen_later.added";   break;}
 			case ListenLaterState.Played : {event_type = "core.library.listen_later.played";  break;}
-			case ListenLaterState.Removed: {event_type = "core.library.listen_later.removed"; break;}
+			case ListenLaterState.None   : {event_type = "core.library.listen_later.removed"; break;}
 			// Only these three states produce an event. Any other state throws, so callers must
 			// not report other states.
 			default: { throw new ArgumentException(); }

@@ -481,9 +481,9 @@ namespace Zalsabex.Broker.Music
 					if (listenlateritem.Track != null && !visAlbum(listenlateritem.Track.TrackId, listenlateritem)) continue;
 					if (listenlateritem.Performer != null && !visAlbum(listenlateritem.Performer.PerformerId, listenlateritem)) continue;
 
-					// Items in the Nothing state still use up their ids in visited, hiding older
+					// Items in the None state still use up their ids in visited, hiding older
 					// duplicates.
-					if (listenlateritem.State == ListenLaterState.Nothing) continue;
+					if (listenlateritem.State == ListenLaterState.None) continue;
 
 					if (!Accepts(listenlateritem))
 					{
