@@ -239,8 +239,8 @@ namespace Zalsabex.Broker.Music
                     httpClient.Uri = HttpUri.Parse(_library.State.Config.DiscoveryEndpoint + "/topperformers?profileid=" + profileid + "&zalsabex_systemid=" + _library.State.SystemId);
                     await httpClient.Run();
                     Result<DataList<PerformerLite>> result;
-                    // Any status other than 200 gives Failed. A body that cannot be parsed as the
-                    // expected XML gives BadData.
+                    // Any status other than 200 gives NetworkError. A body that cannot be parsed as the
+                    // expected XML gives InvalidRemoteData.
                     if (httpClient.StatusCode == 200)
                     {
                         try
@@ -258,17 +258,17 @@ namespace Zalsabex.Broker.Music
                                 if (!performer.HasImages || performer._cached_work_count <= 0 || GetSecondsPlayed(profileid, performer) <= 0)
                                     continue;
                                 PerformerLite perf = _library.Shed(performer);
-                                result = new Result<DataList<PerformerLite>>(new DataList<PerformerLite>(perf));
+                                result = new Result<DataList<PerformerLite>>(new[] { perf }.ToDataList());
                                 break;
                             }
                         }
                         catch (Exception)
                         {
-                            result = new Result<DataList<PerformerLite>>(Status.BadData);
+                            result = new Result<DataList<PerformerLite>>(Status.InvalidRemoteData);
                         }
                     }
                     else
-                        result = new Result<DataList<PerformerLite>>(Status.Failed);
+                        result = new Result<DataList<PerformerLite>>(Status.NetworkError);
                     clientcx.Post(() => cb_result(result));
                 }
                 else
@@ -373,25 +373,21 @@ namespace Zalsabex.Broker.Music
             {
                 //Preferences
                 int limit = 5;
-                int offset = 0;
-                bool? unheard = null;
-                bool? unplayed = null;
-                SortOrder? order = null;
 
                 bool config_discovery_features = _library.State.Config.DiscoveryFeaturesSupported;
                 if (config_discovery_features && _library.State.Metadata.RecommendationContext.Collections.Count > 0)
                 {
-                    var result = await _library.State.Metadata.Discover_PerformerList(_library.State.Metadata.RecommendationContext, profileid, limit, offset, unplayed, unheard, order, languagePreferences);
+                    var result = await _library.State.Metadata.Discover_RecommendedPerformers(_library.State.Metadata.RecommendationContext, profileid, languagePreferences, limit);
                     if (result.IsSuccess)
                     {
-                        clientcx.Post(() => cb_result(new Result<DataList<PerformerWithExtras>>(result.Value as DataList<PerformerWithExtras>)));
+                        clientcx.Post(() => cb_result(new Result<DataList<PerformerWithExtras>>(result.Value.ToDataList())));
                         return;
                     }
                     else if (result.Status != Status.NotFound) // Don't warn for not found
                     {
                         // Whatever the failure, the caller receives NotFound. The status is only
                         // kept in the log.
-                        Log.WriteInfo($"Discover_PerformerList : {result.Status} [query skipped for profile:{profileid}, unheard perf list empty:{'?'}]");
+                        Log.WriteInfo($"Discover_RecommendedPerformers : {result.Status} [query skipped for profile:{profileid}, unheard perf list empty:{'?'}]");
                     }
                 }
                 clientcx.Post(() => cb_result(Status.NotFound));
