@@ -148,14 +148,6 @@ public class ComparerBuilder<T, C>
         return this;
     }
 
-    /// <summary>Add a secondary sort key of the key type named by the caller.</summary>
-    public ComparerBuilder<T, C> ThenBy<TKey>(Expression<Func<C, TKey>> accessor, bool descending = false)
-        where TKey : IComparable<TKey>
-    {
-        _steps.Add(new ValueStepDef<TKey>(accessor, descending));
-        return this;
-    }
-
     /// <summary>
     /// Add sort steps delegated to a nested comparer through a navigation property.
     /// All steps from the nested comparer are prefixed with the navigation.

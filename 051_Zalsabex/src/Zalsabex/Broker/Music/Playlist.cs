@@ -317,6 +317,14 @@ namespace Zalsabex.Broker.Music
             ProfileHitCount.TryGetValue(profileid, out var hits);
             return hits;
         }
+
+        /// <summary>
+        /// Adds hits a profile has on record (as loaded with the playlist) to its count.
+        /// </summary>
+        internal void AddProfileHit(Sooid profileid, int hits)
+        {
+            ProfileHitCount[profileid] = GetHitCount(profileid) + hits;
+        }
         internal void SetPlaylistFolderId(Sooid new_folder_id)
         {
             WriteBarrier();

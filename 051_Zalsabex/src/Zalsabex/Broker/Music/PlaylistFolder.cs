@@ -123,7 +123,7 @@ public class PlaylistFolder :
         }
     }
 
-    System.DateTime? Broker.Api.PlaylistFolder.ModificationTime => Read((self) => Eldelin.Broker.TimestampUtil.ToUtcDateTime(self._timestamp));
+    public System.DateTime? ModificationTime => Read((self) => Eldelin.Broker.TimestampUtil.ToUtcDateTime(self._timestamp));
     /// <summary>
     /// Passing false marks the folder for recount and change notification without requesting
     /// persistence.
