@@ -198,7 +198,7 @@ namespace Zalsabex.Broker.Music
             snapshot = new Phase2TrackSnapshot(
                 track.StorageBackendId,
                 track.FileKey,
-                track.FileSize ?? 0,
+                ((Api.FolderItem)track).FileSize ?? 0,
                 (track.FileFormat?.ToString()) ?? "unknown",
                 track.ToString(),
                 Phase2CensusAlbum.Capture(track));

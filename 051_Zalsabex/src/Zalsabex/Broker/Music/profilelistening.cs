@@ -154,7 +154,7 @@ public class ProfileListening : SharedObject<ProfileListening, MediaThread>, A.P
 			}
 
 			var b                   = new A.GetGenreParameters();
-            var genrelibgenres      = _library.ComputeBrowserGenreList(b, genres.Select(x => _library.GetGenre(x.Key)), 
+            var genrelibgenres      = LibraryGenreUtils.ComputeBrowserGenreList(_library, b, genres.Select(x => _library.GetGenre(x.Key)), 
 				g => new LibraryBrowserGenre(_library, b, g));
 
 			var genrehis            = new List<A.HistogramItem<A.BrowserGenre>>();
