@@ -14,12 +14,9 @@ public partial class LibraryApi
     /// and keeps only those the profile may see. The answer always arrives through the callback,
     /// posted on the client context.
     /// </summary>
-    public void DiscoverAlbumsBecauseYouLikedAlbum(AlbumLite album, ResultCallback<OneBox_SimilarAlbums> cb_result)
+    public void DiscoverAlbumsBecauseYouLikedAlbum(AlbumLite album, Sooid profileid, ResultCallback<OneBox_SimilarAlbums> cb_result)
     {
-        // The profile is read before posting, so results are filtered for the profile that was
-        // active when the call was made, even if it changes while the request is in flight.
-        var profileid = _library.State.Config.ActiveProfile.ID;
-        PostClient(async clientcx =>
+        Post(async clientcx =>
         {
             // If discovery is off, the answer is NotFound with no local fallback.
             if (!_library.State.Config.DiscoveryFeaturesSupported)
@@ -58,10 +55,9 @@ public partial class LibraryApi
         });
     }
     
-    public void DiscoverAlbumsMoreFromDateRange(AlbumLite album, ResultCallback<OneBox_MoreFromDateRange> cb_result)
+    public void DiscoverAlbumsMoreFromDateRange(AlbumLite album, Sooid profileid, ResultCallback<OneBox_MoreFromDateRange> cb_result)
     {
-        var profileid = _library.State.Config.ActiveProfile.ID;
-        PostClient(async clientcx =>
+        Post(async clientcx =>
         {
             if (!_library.State.Config.DiscoveryFeaturesSupported)
             {
@@ -91,10 +87,9 @@ public partial class LibraryApi
         });
     }
     
-    public void DiscoverAlbumsMoreFromGenre(AlbumLite album, ResultCallback<DataList<OneBox_MoreFromGenre>> cb_result)
+    public void DiscoverAlbumsMoreFromGenre(AlbumLite album, Sooid profileid, ResultCallback<DataList<OneBox_MoreFromGenre>> cb_result)
     {
-        var profileid = _library.State.Config.ActiveProfile.ID;
-        PostClient(async clientcx =>
+        Post(async clientcx =>
         {
             if (!_library.State.Config.DiscoveryFeaturesSupported)
             {
@@ -112,7 +107,7 @@ public partial class LibraryApi
                     // filtered out stays in the list with an empty album list.
                     foreach (var ret in result.Value)
                         ret.Albums = _library.MapToLibrary(ret.Albums).Where(a => this.IsRecommendable(profileid, a)).ToDataList();
-                    clientcx.Post(() => cb_result(result.Value));
+                    clientcx.Post(() => cb_result(new Result<DataList<OneBox_MoreFromGenre>>(result.Value)));
                 }
                 else
                 {
@@ -130,10 +125,9 @@ public partial class LibraryApi
     /// Builds the artist timeline around the album. It uses the service when the recommendation
     /// context has collections, and the local library otherwise.
     /// </summary>
-    public void DiscoverAlbumsAlbumTimeline(AlbumLite album, ResultCallback<TimelineAlbums> cb_result)
+    public void DiscoverAlbumsAlbumTimeline(AlbumLite album, Sooid profileid, ResultCallback<TimelineAlbums> cb_result)
     {
-        var profileid = _library.State.Config.ActiveProfile.ID;
-        PostClient(async clientcx =>
+        Post(async clientcx =>
         {
             if (!_library.State.Config.DiscoveryFeaturesSupported)
             {
@@ -174,7 +168,7 @@ public partial class LibraryApi
                 // Albums with a null popularity sort as 0, so they come after any album with a
                 // positive score.
                 var a = _library.Albums.Where(x => x.MainPerformers.Count == 1 && !x.IsVariousArtists 
-                                                              && x.MainPerformers[0].PerformerId == album.MainPerformers[0].PerformerId
+                                                              && x.MainPerformers.First.PerformerId == album.MainPerformers[0].PerformerId
                                                               ).OrderByDescending(x => x.Popularity ?? 0).ToList();
                 // IsFallback tells the caller this list came from local data rather than from the
                 // service.
@@ -192,10 +186,9 @@ public partial class LibraryApi
     /// Finds albums related to a classical work: works and albums by form from the service, or
     /// local albums that contain the work.
     /// </summary>
-    public void DiscoverAlbumsFromWorkDiscography(WorkLite work, ResultCallback<OneBox_WorksByForm> cb_result)
+    public void DiscoverAlbumsFromWorkDiscography(WorkLite work, Sooid profileid, ResultCallback<OneBox_WorksByForm> cb_result)
     {
-        var profileid = _library.State.Config.ActiveProfile.ID;
-        PostClient(clientcx =>
+        Post(clientcx =>
         {
             if (!_library.State.Config.DiscoveryFeaturesSupported)
             {
