@@ -157,12 +157,12 @@ namespace Zalsabex.Broker.Mobile
                 var nameTask = ((Zalsabex.Broker.Api.Broker)cx.Api).Library.PerformerQuery(cx.Profile.ProfileId, nameCriteria);
 
                 var mostPlayedCriteria = criteria.Clone();
-                mostPlayedCriteria.Ordering.Ordering = PerformerOrdering.AggregateSecondsPlayed;
+                mostPlayedCriteria.Ordering.Ordering = PerformerOrdering.MostPlayed;
                 mostPlayedCriteria.Ordering.Direction = OrderingDirection.Descending;
                 var mostPlayedTask = ((Zalsabex.Broker.Api.Broker)cx.Api).Library.PerformerQuery(cx.Profile.ProfileId, mostPlayedCriteria);
 
                 var mostPlayedAscendingCriteria = criteria.Clone();
-                mostPlayedAscendingCriteria.Ordering.Ordering = PerformerOrdering.AggregateSecondsPlayed;
+                mostPlayedAscendingCriteria.Ordering.Ordering = PerformerOrdering.MostPlayed;
                 mostPlayedAscendingCriteria.Ordering.Direction = OrderingDirection.Ascending;
                 var mostPlayedAscendingTask = ((Zalsabex.Broker.Api.Broker)cx.Api).Library.PerformerQuery(cx.Profile.ProfileId, mostPlayedAscendingCriteria);
 
@@ -170,12 +170,12 @@ namespace Zalsabex.Broker.Mobile
                 // The count ordering depends on the page. Composers are counted by works and
                 // performers by main-performer albums. The sort-key callbacks below must use the
                 // same count, or primarySort and the index will disagree.
-                countCriteria.Ordering.Ordering = iscomposerbrowser ? PerformerOrdering.WorkCount : PerformerOrdering.MainPerformerAlbumCount;
+                countCriteria.Ordering.Ordering = iscomposerbrowser ? PerformerOrdering.InterestingWorkCount : PerformerOrdering.MainAlbumCount;
                 countCriteria.Ordering.Direction = OrderingDirection.Descending;
                 var countTask = ((Zalsabex.Broker.Api.Broker)cx.Api).Library.PerformerQuery(cx.Profile.ProfileId, countCriteria);
 
                 var countAscendingCriteria = criteria.Clone();
-                countAscendingCriteria.Ordering.Ordering = iscomposerbrowser ? PerformerOrdering.WorkCount : PerformerOrdering.MainPerformerAlbumCount;
+                countAscendingCriteria.Ordering.Ordering = iscomposerbrowser ? PerformerOrdering.InterestingWorkCount : PerformerOrdering.MainAlbumCount;
                 countAscendingCriteria.Ordering.Direction = OrderingDirection.Ascending;
                 var countAscendingTask = ((Zalsabex.Broker.Api.Broker)cx.Api).Library.PerformerQuery(cx.Profile.ProfileId, countAscendingCriteria);
 
@@ -321,22 +321,22 @@ namespace Zalsabex.Broker.Mobile
                 var nameTask = ((Zalsabex.Broker.Api.Broker)cx.Api).Library.PerformerQuery(cx.Profile.ProfileId, nameCriteria);
 
                 var mostPlayedCriteria = baseCriteria.Clone();
-                mostPlayedCriteria.Ordering.Ordering = PerformerOrdering.AggregateSecondsPlayed;
+                mostPlayedCriteria.Ordering.Ordering = PerformerOrdering.MostPlayed;
                 mostPlayedCriteria.Ordering.Direction = OrderingDirection.Descending;
                 var mostPlayedTask = ((Zalsabex.Broker.Api.Broker)cx.Api).Library.PerformerQuery(cx.Profile.ProfileId, mostPlayedCriteria);
 
                 var mostPlayedAscendingCriteria = baseCriteria.Clone();
-                mostPlayedAscendingCriteria.Ordering.Ordering = PerformerOrdering.AggregateSecondsPlayed;
+                mostPlayedAscendingCriteria.Ordering.Ordering = PerformerOrdering.MostPlayed;
                 mostPlayedAscendingCriteria.Ordering.Direction = OrderingDirection.Ascending;
                 var mostPlayedAscendingTask = ((Zalsabex.Broker.Api.Broker)cx.Api).Library.PerformerQuery(cx.Profile.ProfileId, mostPlayedAscendingCriteria);
 
                 var countCriteria = baseCriteria.Clone();
-                countCriteria.Ordering.Ordering = iscomposerbrowser ? PerformerOrdering.WorkCount : PerformerOrdering.MainPerformerAlbumCount;
+                countCriteria.Ordering.Ordering = iscomposerbrowser ? PerformerOrdering.InterestingWorkCount : PerformerOrdering.MainAlbumCount;
                 countCriteria.Ordering.Direction = OrderingDirection.Descending;
                 var countTask = ((Zalsabex.Broker.Api.Broker)cx.Api).Library.PerformerQuery(cx.Profile.ProfileId, countCriteria);
 
                 var countAscendingCriteria = baseCriteria.Clone();
-                countAscendingCriteria.Ordering.Ordering = iscomposerbrowser ? PerformerOrdering.WorkCount : PerformerOrdering.MainPerformerAlbumCount;
+                countAscendingCriteria.Ordering.Ordering = iscomposerbrowser ? PerformerOrdering.InterestingWorkCount : PerformerOrdering.MainAlbumCount;
                 countAscendingCriteria.Ordering.Direction = OrderingDirection.Ascending;
                 var countAscendingTask = ((Zalsabex.Broker.Api.Broker)cx.Api).Library.PerformerQuery(cx.Profile.ProfileId, countAscendingCriteria);
 

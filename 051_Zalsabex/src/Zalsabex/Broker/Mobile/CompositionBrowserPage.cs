@@ -166,17 +166,17 @@ namespace Zalsabex.Broker.Mobile
 
                     // Start all work queries asynchronously
                     var composerNameCriteria = base_criteria.Clone();
-                    composerNameCriteria.Ordering.Ordering = WorkOrdering.ComposerName;
+                    composerNameCriteria.Ordering.Ordering = WorkOrdering.Composer;
                     var composerNameTask = cx.Api.Library.WorkQuery(cx.Profile.ProfileId, composerNameCriteria);
 
                     var dateCriteria = base_criteria.Clone();
-                    dateCriteria.Ordering.Ordering = WorkOrdering.DateAscending;
+                    dateCriteria.Ordering.Ordering = WorkOrdering.CompositionDate;
                     var dateTask = cx.Api.Library.WorkQuery(cx.Profile.ProfileId, dateCriteria);
 
                     var titleCriteria = base_criteria.Clone();
-                    // The title fragment relies on the default ordering. Its client order comes
+                    // The title fragment relies on the default (title) ordering. Its client order comes
                     // from the sort in AddSortedFragmentTrackingFilter, not from the query.
-                    titleCriteria.Ordering.Ordering = WorkOrdering.Default;
+                    titleCriteria.Ordering.Ordering = WorkOrdering.Title;
                     var titleTask = cx.Api.Library.WorkQuery(cx.Profile.ProfileId, titleCriteria);
 
                     var workInfoCriteria = base_criteria.Clone();

@@ -314,15 +314,15 @@ namespace Zalsabex.Broker.Mobile
 			return ComparerFactory.CreateFolderItemComparer(cx.GetSortEnv(settings), ordering, direction);
 		}
 		private static IComparer<FolderItem> NameComparer(Context cx, BrowseSettings settings) { return GetFolderItemComparer(cx, settings, FolderItemOrdering.Name, OrderingDirection.Ascending); }
-		private static IComparer<FolderItem> LengthComparer(Context cx, BrowseSettings settings) { return GetFolderItemComparer(cx, settings, FolderItemOrdering.Length, OrderingDirection.Ascending); }
-		private static IComparer<FolderItem> AlbumArtistComparer(Context cx, BrowseSettings settings) { return GetFolderItemComparer(cx, settings, FolderItemOrdering.AlbumArtist, OrderingDirection.Ascending); }
+		private static IComparer<FolderItem> LengthComparer(Context cx, BrowseSettings settings) { return GetFolderItemComparer(cx, settings, FolderItemOrdering.TrackLength, OrderingDirection.Ascending); }
+		private static IComparer<FolderItem> AlbumArtistComparer(Context cx, BrowseSettings settings) { return GetFolderItemComparer(cx, settings, FolderItemOrdering.AlbumPerformedBy, OrderingDirection.Ascending); }
 		private static IComparer<FolderItem> AlbumTitleComparer(Context cx, BrowseSettings settings) { return GetFolderItemComparer(cx, settings, FolderItemOrdering.AlbumTitle, OrderingDirection.Ascending); }
 		private static IComparer<FolderItem> FormatComparer(Context cx, BrowseSettings settings) { return GetFolderItemComparer(cx, settings, FolderItemOrdering.Format, OrderingDirection.Ascending); }
-		private static IComparer<FolderItem> ReleaseDateComparer(Context cx, BrowseSettings settings) { return GetFolderItemComparer(cx, settings, FolderItemOrdering.ReleaseDate, OrderingDirection.Ascending); }
+		private static IComparer<FolderItem> ReleaseDateComparer(Context cx, BrowseSettings settings) { return GetFolderItemComparer(cx, settings, FolderItemOrdering.Date, OrderingDirection.Ascending); }
 		private static IComparer<FolderItem> DateAddedComparer(Context cx, BrowseSettings settings) { return GetFolderItemComparer(cx, settings, FolderItemOrdering.DateAdded, OrderingDirection.Ascending); }
 		private static IComparer<FolderItem> DateModifiedComparer(Context cx, BrowseSettings settings) { return GetFolderItemComparer(cx, settings, FolderItemOrdering.DateModified, OrderingDirection.Ascending); }
 		private static IComparer<FolderItem> SizeComparer(Context cx, BrowseSettings settings) { return GetFolderItemComparer(cx, settings, FolderItemOrdering.Size, OrderingDirection.Ascending); }
-		private static IComparer<FolderItem> MostPlayedComparer(Context cx, BrowseSettings settings) { return GetFolderItemComparer(cx, settings, FolderItemOrdering.MostPlayed, OrderingDirection.Ascending); }
+		private static IComparer<FolderItem> MostPlayedComparer(Context cx, BrowseSettings settings) { return GetFolderItemComparer(cx, settings, FolderItemOrdering.PlayCount, OrderingDirection.Ascending); }
 		private static IComparer<FolderItem> LastPlayedComparer(Context cx, BrowseSettings settings) { return GetFolderItemComparer(cx, settings, FolderItemOrdering.LastPlayed, OrderingDirection.Ascending); }
 		public static IComparer<FolderItem> GetFolderItemComparerBySortBy(Context cx, BrowseSettings settings, string sortBy)
 		{

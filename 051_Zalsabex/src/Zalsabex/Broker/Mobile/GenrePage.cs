@@ -240,7 +240,7 @@ namespace Zalsabex.Broker.Mobile
 					{
 						var browseCriteria = new RadioBrowseCriteria()
 						{
-							Ordering = RadioBrowseOrdering.Nearest,
+							Ordering = RadioBrowseOrdering.Location,
 							Genre = genrename,
 							MaxDistance = 100
 						};

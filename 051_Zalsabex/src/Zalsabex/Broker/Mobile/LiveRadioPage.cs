@@ -48,7 +48,7 @@ namespace Zalsabex.Broker.Mobile
                                 var c = await cx.Api.Radio.ChannelQuery(cx.ProfileId, new Zalsabex.Broker.Api.ChannelQueryCriteria() {
                                     RequireIsPlayed = true,
                                     Ordering = new Zalsabex.Broker.Api.ChannelQueryOrdering {
-                                        Ordering = Zalsabex.Broker.Api.ChannelOrdering.IsPlayedBinary,
+                                        Ordering = Zalsabex.Broker.Api.ChannelOrdering.LastPlayed,
                                         Direction = Zalsabex.Broker.Api.OrderingDirection.Descending
                                     }
                                 });
@@ -77,7 +77,7 @@ namespace Zalsabex.Broker.Mobile
                             // languages
                             var c = await cx.Api.Radio.BrowseLanguages(cx.ProfileId, new Zalsabex.Broker.Api.RadioBrowseCriteria() {
                                 RequireLanguages = requireLanguages ?? new List<string>(),
-                                Ordering = Zalsabex.Broker.Api.RadioBrowseOrdering.Relevance,
+                                Ordering = Zalsabex.Broker.Api.RadioBrowseOrdering.Popular,
                                 Category = category
                             });
 
@@ -98,7 +98,7 @@ namespace Zalsabex.Broker.Mobile
                             var c = await cx.Api.Radio.BrowseChannels(cx.ProfileId, new Zalsabex.Broker.Api.RadioBrowseCriteria() {
                                 RequireLanguages = requireLanguages ?? new List<string>(),
                                 MaxDistance = maxDistance,
-                                Ordering = Zalsabex.Broker.Api.RadioBrowseOrdering.Relevance,
+                                Ordering = Zalsabex.Broker.Api.RadioBrowseOrdering.Popular,
                                 Category = category
                             }, maxItems: 100);
 
@@ -118,7 +118,7 @@ namespace Zalsabex.Broker.Mobile
                             // categories
                             var c = await cx.Api.Radio.BrowseCategories(cx.ProfileId, new Zalsabex.Broker.Api.RadioBrowseCriteria() {
                                 RequireLanguages = requireLanguages ?? new List<string>(),
-                                Ordering = Zalsabex.Broker.Api.RadioBrowseOrdering.Relevance,
+                                Ordering = Zalsabex.Broker.Api.RadioBrowseOrdering.Popular,
                                 Category = category
                             });
 
@@ -138,7 +138,7 @@ namespace Zalsabex.Broker.Mobile
                             // stations
                             var c = await cx.Api.Radio.BrowseChannels(cx.ProfileId, new Zalsabex.Broker.Api.RadioBrowseCriteria() {
                                 RequireLanguages = requireLanguages ?? new List<string>(),
-                                Ordering = Zalsabex.Broker.Api.RadioBrowseOrdering.Relevance,
+                                Ordering = Zalsabex.Broker.Api.RadioBrowseOrdering.Popular,
                                 Category = category
                             }, maxItems: 100);
 

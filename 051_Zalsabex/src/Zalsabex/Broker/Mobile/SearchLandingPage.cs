@@ -68,7 +68,7 @@ namespace Zalsabex.Broker.Mobile
                             }),
                             new Builder(async () => {
                                 var query = new Zalsabex.Broker.Api.RadioBrowseCriteria();
-                                query.Ordering = Zalsabex.Broker.Api.RadioBrowseOrdering.Popularity;
+                                query.Ordering = Zalsabex.Broker.Api.RadioBrowseOrdering.Popular;
                                 // Asks for at most 50 channels, ordered by popularity.
                                 var result = await cx.Api.Radio.BrowseChannels(cx.ProfileId, query, 50);
                                 // An empty channel list is treated like a failure, so the section

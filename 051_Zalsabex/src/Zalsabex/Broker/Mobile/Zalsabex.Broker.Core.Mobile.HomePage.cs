@@ -267,7 +267,7 @@ namespace Zalsabex.Broker.Mobile
             {
                 // Stations are ordered by distance and limited to MaxDistance 100, with at most 50
                 // requested. The unit of MaxDistance is defined by the radio API.
-                var browseCriteria = new RadioBrowseCriteria { Ordering = RadioBrowseOrdering.Distance, MaxDistance = 100 };
+                var browseCriteria = new RadioBrowseCriteria { Ordering = RadioBrowseOrdering.Location, MaxDistance = 100 };
                 var result = await cx.Api.Radio.BrowseChannels(cx.ProfileId, browseCriteria, 50);
                 // A successful query that finds no nearby stations yields Empty, so the row is
                 // hidden rather than shown blank.
