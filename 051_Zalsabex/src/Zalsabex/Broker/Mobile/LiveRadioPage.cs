@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Linq;
+using Zalsabex.JSONExtensions;
 
 namespace Zalsabex.Broker.Mobile
 {
@@ -100,7 +101,7 @@ namespace Zalsabex.Broker.Mobile
                                 MaxDistance = maxDistance,
                                 Ordering = Zalsabex.Broker.Api.RadioBrowseOrdering.Popular,
                                 Category = category
-                            }, maxItems: 100);
+                            }, count: 100);
 
                             if (c.IsSuccess && c.Value.Count > 0) {
                                 return new Json(
@@ -140,7 +141,7 @@ namespace Zalsabex.Broker.Mobile
                                 RequireLanguages = requireLanguages ?? new List<string>(),
                                 Ordering = Zalsabex.Broker.Api.RadioBrowseOrdering.Popular,
                                 Category = category
-                            }, maxItems: 100);
+                            }, count: 100);
 
                             if (c.IsSuccess && c.Value.Count > 0) {
                                 return new Json(
