@@ -41,6 +41,17 @@ public sealed class WebViewBringUpProfile
     }
 }
 
+/// <summary>
+/// What a bring-up check finds: still within its limits, idle past the allowance of its last step,
+/// or past the cap on the whole bring-up.
+/// </summary>
+public enum BringUpVerdict
+{
+    Waiting,
+    Stalled,
+    Capped,
+}
+
 public static class WebViewBringUp
 {
     public const string Open = WebViewBringUpTrace.OpenStep;

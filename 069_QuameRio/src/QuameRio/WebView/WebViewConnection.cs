@@ -699,7 +699,7 @@ public abstract class WebViewConnection {
 		var stage = _deadlineStage;
 		long now = NowMs();
 		var verdict = _bringUp.Check(now, Profile);
-		if (verdict == BringUpVerdict.Continue) return;
+		if (verdict == BringUpVerdict.Waiting) return;
 		double elapsed = SecondsSince(StartedWaitingAt);
 		LogBringUp(_bringUp.Explain(verdict, now, Profile));
 		_bringUpFailed = true;
