@@ -49,6 +49,16 @@ namespace Zalsabex.Broker.Metadata
 
         internal State State { get { return _state; } }
 
+        internal Module(State state)
+        {
+            _state = state;
+            _firstinit = true;
+            // Capacity, entry lifetime and probe window are this rebuild's choice: no file names them.
+            _translatecache = new TranslateCache(100000, TimeSpan.FromHours(24), TimeSpan.FromMinutes(5));
+
+            _state.LoadStatus.RegisterMediaModule("metadata");
+        }
+
         internal MSP.Proxy Proxy
         {
             get { return _proxy; }
@@ -71,7 +81,7 @@ namespace Zalsabex.Broker.Metadata
 
                 // Every 3 minutes (1000 * 60 * 3 = 180000 ms) each context is compacted. Returning
                 // false appears to keep the timer running rather than cancel it.
-                MediaThread.Current.AddPeriodicTimer(1000 * 60 * 3, () =>
+                CallingThread.Current.AddPeriodicTimer(1000 * 60 * 3, () =>
                 {
                     foreach (var cx in AllContexts)
                     {
@@ -109,10 +119,10 @@ namespace Zalsabex.Broker.Metadata
                     MediaSource.Streaming, 
                     MediaSource.Streaming, 
                     Locations.MetadataService, 
-                    fallback: StreamingContext);
+                    parent: StreamingContext);
 
                 // The service contexts below are built after their fallback and carry their own
-                // gobjver and albumver values. Tidal, Qobuz and KKBox fall back to
+                // album and track sooid types. Tidal, Qobuz and KKBox fall back to
                 // RecommendationContext; Zenvenex falls back to StreamingContext.
                 TidalContext = new Context(this,
                     "tidal",
@@ -121,9 +131,9 @@ namespace Zalsabex.Broker.Metadata
                     MediaSource.Tidal,
                     MediaSource.Tidal,
                     Locations.Tidal, 
-                    gobjver: 166, 
-                    albumver: 168,
-                    fallback: RecommendationContext);
+                    albumsooidtype: 166, 
+                    tracksooidtype: 168,
+                    parent: RecommendationContext);
 
                 QobuzContext = new Context(this,
                     "qobuz",
@@ -132,9 +142,9 @@ namespace Zalsabex.Broker.Metadata
                     MediaSource.Qobuz,
                     MediaSource.Qobuz,
                     Locations.Qobuz, 
-                    gobjver: 200, 
-                    albumver: 202,
-                    fallback: RecommendationContext);
+                    albumsooidtype: 200, 
+                    tracksooidtype: 202,
+                    parent: RecommendationContext);
                 
                 KKBoxContext = new Context(this,
                     "kkbox",
@@ -143,9 +153,9 @@ namespace Zalsabex.Broker.Metadata
                     MediaSource.KKBox,
                     MediaSource.KKBox,
                     Locations.KKBox,
-                    gobjver: 205,
-                    albumver: 207,
-                    fallback: RecommendationContext);
+                    albumsooidtype: 205,
+                    tracksooidtype: 207,
+                    parent: RecommendationContext);
 
                 ZenvenexContext = new Context(
                     this,
@@ -155,9 +165,9 @@ namespace Zalsabex.Broker.Metadata
                     MediaSource.Zenvenex,
                     MediaSource.Zenvenex,
                     Locations.Zenvenex,
-                    gobjver: 219,
-                    albumver: 221,
-                    fallback: StreamingContext);
+                    albumsooidtype: 219,
+                    tracksooidtype: 221,
+                    parent: StreamingContext);
 
                 // Every per-context loop in this class (compaction, clearing, thread exit, profile
                 // reload, key lookup) walks this array, so a new context must also be added here.
@@ -486,7 +496,7 @@ namespace Zalsabex.Broker.Metadata
 
         public void GetAlbumLite(Sooid albumid, Context metacx, string contentPreferences, ResultCallback<AlbumLite> cb_result)
         {
-            // An empty result, such as an ArtistCredit id that gets filtered out, is reported as
+            // An empty result, such as a broker album id that gets filtered out, is reported as
             // NotFound rather than as an empty success.
             GetAlbumLites([albumid], metacx, contentPreferences, result =>
             {
@@ -517,10 +527,10 @@ namespace Zalsabex.Broker.Metadata
                 const MSP.ExplicitContent excon = MSP.ExplicitContent.Exclude;
                 const MSP.DependencyMode deps = MSP.DependencyMode.None;
  
-                // ArtistCredit ids are dropped before the request, so the returned list can be
+                // Broker album ids are dropped before the request, so the returned list can be
                 // shorter than albumids and is not matched to it by position.
                 var result = await _proxy.TranslateAlbums(
-                    albumids.Where(x => x.Type != SooidType.ArtistCredit).Select(x => x.ToString()).ToList(),
+                    albumids.Where(x => x.Type != SooidType.BrokerAlbum).Select(x => x.ToString()).ToList(),
                     MSP.TranslateMode.TranslateNothing, 
                     excon,
                     deps, 
@@ -649,11 +659,11 @@ namespace Zalsabex.Broker.Metadata
             {
                 metacx = metacx ?? GenericContext;
 
-                // Composition ids are left out of the request, so fewer lites than ids can come
+                // Broker work ids are left out of the request, so fewer lites than ids can come
                 // back.
                 Result<MSP.WorksContainer> result = await _proxy.TranslateWorks
                     (
-                        workids.Where(x => x.Type != SooidType.Composition).Select(x => x.ToString()).ToList(),
+                        workids.Where(x => x.Type != SooidType.BrokerWork).Select(x => x.ToString()).ToList(),
                         MSP.DependencyMode.None, // should really be deep, but mlc-42255
                         collections: metacx.Collections
                     );

@@ -12,6 +12,8 @@ using Zalsabex.Broker.Metadata;
 using A = Zalsabex.Broker.Api.AlbumLite;
 
 using AuxFileImageType = Eldelin.Broker.Music.AuxFileImageType;
+using AlbumRelationshipType = Eldelin.Msg.Metadata.AlbumRelationshipType;
+using SmartComparer = Zendazo.Lib.SmartComparer;
 using static Zalsabex.Broker.Transport.Extensions;
 
 namespace Zalsabex.Broker.Music
@@ -628,7 +630,7 @@ namespace Zalsabex.Broker.Music
 				};
 
 				switch (mode) {
-				case GetAlbumsMode.ByPerformer:
+				case GetAlbumsMode.MainAlbums:
 					albumquery.RequireMainPerformers = _albumlite.MainPerformers.Select(x => x).ToList();
 					// With no main performers the query is flagged instead of matching every
 					// album.
@@ -640,7 +642,7 @@ namespace Zalsabex.Broker.Music
 					albumquery.RequireTypes.Add(AlbumType.Show);
 					albumquery.RequireTypes.Add(AlbumType.Radio);
 					break;
-				case GetAlbumsMode.OtherAlbumsByPerformer:
+				case GetAlbumsMode.OtherAlbums:
 					albumquery.RequireMainPerformers = _albumlite.MainPerformers.Select(x => x).ToList();
 					if (albumquery.RequireMainPerformers.Count == 0) {
 						albumquery.RequiresMissingItems = true;
@@ -650,7 +652,7 @@ namespace Zalsabex.Broker.Music
 					albumquery.ExcludeTypes.Add(AlbumType.Show);
 					albumquery.ExcludeTypes.Add(AlbumType.Radio);
 					break;
-				case GetAlbumsMode.Features:
+				case GetAlbumsMode.AppearsOn:
 					albumquery.RequirePerformers = _albumlite.MainPerformers.Select(x => x).ToList();
 					albumquery.ExcludeMainPerformers = _albumlite.MainPerformers.Select(x => x).ToList();
 					break;

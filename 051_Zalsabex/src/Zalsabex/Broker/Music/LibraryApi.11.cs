@@ -368,40 +368,9 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Api.Loc
     }
     public void GetOneBoxTimelineAlbums(AlbumLite album, Sooid profileid, ResultCallback<TimelineAlbums> cb_result)
     {
-        Post(async clientcx =>
-        {
-            if (!_library.State.Config.DiscoveryFeaturesSupported)
-            {
-                clientcx.Post(()=> cb_result(new (Status.NotFound)));
-                return;
-            }
-            
-            var masterId = album.GetSourceIds().FirstOrDefault();
-            
-            if (masterId != 0)
-            {
-                var result = await _library.State.Metadata.Discover_AlbumTimeline(_library.State.Metadata.RecommendationContext, masterId, profileid, ContentType.Unset);
-                if (result.IsSuccess)
-                {
-
-                    // Albums are converted against the recommendation context so the ids match the
-                    // library; IsMain is passed through unchanged.
-                    var ret = new TimelineAlbums(result.Value.Albums.Select(x=>x.ToDbLite(_library.State.Metadata.RecommendationContext)).ToArray(), result.Value.IsMain);
-                    
-                    clientcx.Post(()=> cb_result(new (ret)));
-                }
-                else
-                {
-                    // Any failure from the timeline lookup is reported as NotFound, and the
-                    // service status is not passed on.
-                    clientcx.Post(()=> cb_result( new (Status.NotFound)));
-                }
-            }
-            else
-            {
-                clientcx.Post(()=> cb_result(new (Status.NotFound)));
-            }
-        });
+        // Mapped to the library and kept to what the profile may be offered; without
+        // recommendation collections the library's own albums of the performer stand in.
+        DiscoverAlbumsAlbumTimeline(album, profileid, cb_result);
     }
     
     #endregion TimelineAlbums
@@ -418,76 +387,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Api.Loc
     }
     public void GetOneBoxSimilarAlbums(AlbumLite album, Sooid profileid, ResultCallback<OneBox_SimilarAlbums> cb_result)
     {
-        Post(async clientcx =>
-        {
-            if (!_library.State.Config.DiscoveryFeaturesSupported)
-            {
-                clientcx.Post(()=> cb_result(Status.NotFound));
-                return;
-            }
-            
-            var masterId = album.GetSourceIds().FirstOrDefault();
-            // Similar albums and top works are only asked for when recommendation collections
-            // exist and the album or performer has a source id; otherwise the caller gets NotFound
-            // or an empty list.
-            if (_library.State.Metadata.RecommendationContext.Collections.Count > 0 && masterId != 0)
-            {
-                var result = await _library.State.Metadata.Discover_AlbumSimilarInDatabase(_library.State.Metadata.RecommendationContext, masterId, profileid, ContentType.Unset);
-                
-                if (result.IsSuccess)
-                {
-                    var appleToken = _library.GetAppleMusicToken(profileid);
-                    var ret = OneBox_SimilarAlbums.FromAlbumGroups(result.Value, () =>
-                        {
-                            OneBoxNoticeConfig config;
-                            // A non-empty Apple Music token leaves out the local-content notice;
-                            // without one, the notice that music services are disabled is shown.
-                            if (!appleToken.IsEmpty)
-                            {
-                                config = OneBoxNoticeConfig.Create().WithInfoAtExcluded(OneBoxNoticeConfig.NoticeMask.LocalContentPublic);
-                            }
-                            else
-                            {
-                                config = OneBoxNoticeConfig.Create().WithInfoAtIncluded(OneBoxNoticeConfig.NoticeMask.MusicServicesDisabled);
-                            }
-                            
-                            // This assigns an empty Remote source into the config when none is
-                            // set, so calling this callback changes shared config as well as
-                            // reading it.
-                            var remotelocalsource = _library.State.Config.SourcesFormat.Remote ??= new(DefaultValues.EMPTY_STRING);
-                            
-                            // Counts are fixed at one remote source; a remote auth error reports
-                            // zero errors and zero enabled sources, otherwise one of each.
-                            return new MusicServicesTestUncachedResult {
-                                all_length = 1,
-                                err_length = remotelocalsource.IsAuthError ? 0 : 1,
-                                local_length = 0,
-                                local_all_length = 0,
-                                local_err_length = 0,
-                                local_names = [],
-                                local_enabled_length = remotelocalsource.IsAuthError ? 0 : 1,
-                                names = [remotelocalsource.BrandName],
-                                enabled_length = remotelocalsource.IsAuthError ? 0 : 1,
-                                
-                                SuccessReason = remotelocalsource.AccessSource.SuccessReason,
-                                FailureReason = remotelocalsource.AccessSource.FailureReason,
-                                
-                                PreCheckLocalMatchesNames = PreCheckLocalMatchNames.Empty,
-                            };
-                        },
-                        () => OneBoxNoticeConfig.Create());
-                    clientcx.Post(()=> cb_result(ret));
-                }
-                else
-                {
-                    clientcx.Post(()=> cb_result(result));
-                }
-            }
-            else
-            {
-                clientcx.Post(()=> cb_result(Status.NotFound));
-            }
-        });
+        DiscoverAlbumsBecauseYouLikedAlbum(album, profileid, cb_result);
     }
     #endregion SimilarAlbums
     #region MoreFromDateRange
@@ -499,41 +399,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Api.Loc
     }
     public void GetOneBoxMoreFromDateRange(AlbumLite album, Sooid profileid, ResultCallback<OneBox_MoreFromDateRange> cb_result)
     {
-        Post(async clientcx =>
-        {
-            if (!_library.State.Config.DiscoveryFeaturesSupported)
-            {
-                clientcx.Post(()=> cb_result(new (Status.NotFound)));
-                return;
-            }
-            
-            var masterId = album.GetSourceIds().FirstOrDefault();
-            
-            if (masterId != 0)
-            {
-                var result = await _library.State.Metadata.Discover_AlbumLandmarks(_library.State.Metadata.RecommendationContext, masterId, profileid, ContentType.Unset);
-                
-                if (result.IsSuccess)
-                {
-                    // The flat album array and the mapped landmark groups both come from the same
-                    // result.Value.
-                    var ret = new OneBox_MoreFromDateRange(result.Value.SelectMany(x => x.Albums.Select(x=>x.ToDbLite(_library.State.Metadata.RecommendationContext)).ToArray()), _library.MapToLibrary(result.Value));
-                    
-                    clientcx.Post(()=> cb_result(new (ret)));
-                }
-                else
-                {
-                    // Any failure from the landmarks lookup is reported as NotFound, and the
-                    // service status is not passed on.
-                    clientcx.Post(()=> cb_result(new (Status.NotFound)));
-                }
-            }
-            else
-            {
-                clientcx.Post(()=> cb_result(new (Status.NotFound))); 
-            }
-            
-        });
+        DiscoverAlbumsMoreFromDateRange(album, profileid, cb_result);
     }
     #endregion MoreFromDateRange
     
@@ -599,52 +465,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Api.Loc
     }
     public void GetOneBoxMoreFromGenre(AlbumLite album, Sooid profileid, ResultCallback<DataList<OneBox_MoreFromGenre>> cb_result)
     {
-        Post(async clientcx =>
-        {
-            if (!_library.State.Config.DiscoveryFeaturesSupported)
-            {
-                clientcx.Post(()=> cb_result(Status.NotFound));
-                return;
-            }
-            
-            var masterId = album.GetSourceIds().FirstOrDefault();
-            
-            if (masterId != 0)
-            {
-                // The arguments 8 and (13, 16) go straight to Discover_AlbumByTags; the trailing
-                // notes tie them to repeat and mixed tags, with 16 being twice the album's genre
-                // tag count.
-                var result = await _library.State.Metadata.Discover_AlbumByTags(_library.State.Metadata.RecommendationContext, masterId, profileid, 8, (13, 16), view: false); // repeat and mixedtags
-                                                                                                                                                                            // 16 is 2x albums genre tags num
-                if (result.IsSuccess)
-                {
-                    var ret = result.Value.Select(g =>
-                        {
-                            var d = new OneBox_MoreFromGenre();
-                            d.TagId = g.TagId;
-                            d.Name = g.Name;
-                            d.Kind = g.Kind;
-                            // Album and art ids come back in metadata-collection terms and are
-                            // turned into library ids through the recommendation collection before
-                            // reaching the client.
-                            d.AlbumIds = g.AlbumIds.Select(id=> _library.State.Metadata.RecommendationContext.Collection.ToLibraryId(id)).ToArray();
-                            d.AlbumArtImageIds = g.AlbumArtImageIds.Select(id=> _library.State.Metadata.RecommendationContext.Collection.ToLibraryId(id)).ToArray();
-                            return d;
-                        }
-                    ).ToDataList();
-                    
-                    clientcx.Post(()=> cb_result(ret));
-                }
-                else
-                {
-                    clientcx.Post(()=> cb_result(result));
-                }
-            }
-            else
-            {
-                clientcx.Post(()=> cb_result(new (Status.NotFound)));
-            }
-        });
+        DiscoverAlbumsMoreFromGenre(album, profileid, cb_result);
     }
     
     #endregion MoreFromTags

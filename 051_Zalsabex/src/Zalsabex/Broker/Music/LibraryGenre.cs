@@ -11,6 +11,8 @@ using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music;
 
+using Image = Zalsabex.Broker.Api.Image;
+
 #pragma clang diagnostic push
 #pragma ide diagnostic ignored "OCUnusedGlobalDeclarationInspection"
 
@@ -97,7 +99,7 @@ public class LibraryGenre : LibraryObject<LibraryGenre>, GenreLite, ITextSearchN
                 }
             }
 
-            foreach (PerformerLite performer in topperformers)
+            foreach (LibraryPerformer performer in topperformers)
             {
                 if (performer.PhotoCount > 0)
                 {
