@@ -257,17 +257,17 @@ public static class brooexposure_NullDateTime
 {
     public static int property_get_year(NullDateTime o)
     {
-        return o.Year;
+        return o.Year ?? 0;
     }
 
     public static int property_get_month(NullDateTime o)
     {
-        return o.Month;
+        return o.Month ?? 0;
     }
 
     public static int property_get_day(NullDateTime o)
     {
-        return o.Day;
+        return o.Day ?? 0;
     }
 
     public static int property_get_hour(NullDateTime t)

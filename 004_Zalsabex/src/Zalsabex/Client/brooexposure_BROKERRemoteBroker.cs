@@ -36,9 +36,9 @@ namespace Zalsabex.Client
             if (!rb.IsInternetDiscovery)
                 return false;
 
-            if (rb.ConnectionStatus == ConnectionStatus.NotInitialized ||
-                rb.ConnectionStatus == ConnectionStatus.IncompatibleProtocolVersion ||
-                rb.ConnectionStatus == ConnectionStatus.FatalError
+            if (rb.ConnectionStatus == ConnectionStatus.NotConnected ||
+                rb.ConnectionStatus == ConnectionStatus.InvalidVersion ||
+                rb.ConnectionStatus == ConnectionStatus.ConnectionFailed
                 )
                 return true;
 

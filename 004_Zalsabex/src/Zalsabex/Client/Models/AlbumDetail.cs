@@ -54,7 +54,7 @@ namespace Zalsabex.Client.Models
 
 			if (_basic)
 			{
-				_root.Broker.Library.GetAlbum(album, GetAlbumMode.HasDetails,
+				_root.Broker.Library.GetAlbum(album, GetAlbumMode.Basic,
 					(Result<Album> res) => ev_result(res, cb)
 				);
 			}

@@ -144,10 +144,10 @@ namespace Zalsabex.Client.Models {
             // Both performer and credit units share _fakes, so a phantom proposed in one can be
             // found when saving either.
             _e_main_performers = new PerformersEditUnit(e.MainPerformers, _fakes);
-            _e_genres = new StringsEditUnit(e.Genres, withRecommendations: true);
-            _e_labels = new StringsEditUnit(e.Labels, withRecommendations: false);
+            _e_genres = new StringsEditUnit(e.Genres, true);
+            _e_labels = new StringsEditUnit(e.Labels, false);
             _e_type = new EnumEditUnit<AlbumType>(e.Type);
-            _e_main_image = new ImageEditUnit(albumImage: true, e.MainImage);
+            _e_main_image = new ImageEditUnit(true, e.MainImage);
             _e_credits = new CreditsEditUnit(e.Credits, _fakes);
             _e_performance_grouping = new PerformanceGroupingEditUnit(e.PerformanceGrouping);
             // With box sets disabled no disc units exist, so no disc edits or disc artwork are

@@ -1823,14 +1823,14 @@ namespace Zalsabex.Client.Models
                 // Only the listed orderings have a jump type. Any other AlbumOrdering value
                 // reaches the default case and throws, so a new ordering must be added here.
                 switch (_order) {
-                    case AlbumOrdering.Name:
+                    case AlbumOrdering.Title:
                         return "string";
-                    case AlbumOrdering.RecentlyAdded:
-                    case AlbumOrdering.RecentlyPlayedOrChanged:
+                    case AlbumOrdering.ImportDate:
+                    case AlbumOrdering.Date:
                         return "date";
-                    case AlbumOrdering.NumberOfPlays:
+                    case AlbumOrdering.MostPlayed:
                         return "numeric";
-                    case AlbumOrdering.Artist:
+                    case AlbumOrdering.MainPerformerName:
                         return "string";
                     // Random order has no meaningful position to jump to, hence "none".
                     case AlbumOrdering.Random:

@@ -23,8 +23,8 @@ namespace Zalsabex.Client.Models
             {
                 case FileFormat.Mp3:
                 case FileFormat.Aac:
-                case FileFormat.Vorbis:
-                case FileFormat.Other:
+                case FileFormat.Ogg:
+                case FileFormat.Unknown:
                     return false;
                 default:
                     return true;

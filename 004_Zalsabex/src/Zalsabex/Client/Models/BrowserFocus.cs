@@ -287,7 +287,7 @@ namespace Zalsabex.Client.Models
                 // Only date ordering has a jump type; any other ordering throws here.
                 switch (_order)
                 {
-                    case HistoryOrdering.Date: return "date";
+                    case HistoryOrdering.DatePlayed: return "date";
 
                     default: throw new Exception("unknown order: " + _order);
                 }

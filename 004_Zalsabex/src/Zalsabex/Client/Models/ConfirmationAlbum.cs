@@ -86,7 +86,7 @@ public class ConfirmationAlbum {
                         // guards against the same entry turning up twice.
                         if (!tracks_to_files.ContainsKey(track)) {
                             if (cfile.Tags.Title != null) {
-                                var current_fuzz = FuzzyStringCompare.CompareUnicode(track.Title, cfile.Tags.Title);
+                                var current_fuzz = Eldelin.FuzzyStringCompare.CompareUnicode(track.Title, cfile.Tags.Title);
                                 if (current_fuzz > best_fuzz) {
                                     best_fuzz = current_fuzz;
                                     fuzzy_track_match = track;
@@ -275,7 +275,7 @@ public class ConfirmationFile {
 
     public ConfirmationFile() {
         _exists = false;
-        _source = MediaSource.NotSpecified;
+        _source = MediaSource.None;
     }
 
     public ConfirmationFile(ExtendedTrackInfo extinfo) {

@@ -321,7 +321,7 @@ namespace Zalsabex.Client.Models {
 		}
 		public PerformerType Type {
 			get {
-				return PerformerType.Person;
+				return PerformerType.Individual;
 			}
 		}
 		public Image Avatar {

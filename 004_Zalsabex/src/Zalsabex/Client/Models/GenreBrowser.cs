@@ -140,7 +140,7 @@ public class GenreBrowser : Browser<GenreLite, GenreFocus>
 			var profile	= _root.Broker.Accounts.Account.GetCurrentProfile();
 			_root.Broker.Library.GenreQuery(profile.ProfileId, new GenreQueryCriteria {
 				UiLanguage		= RootBase.Instance.Languages.CurrentLanguage.Tag,
-				Ordering		= new GenreQueryOrdering { Ordering = GenreOrdering.ByAlphabetical },
+				Ordering		= new GenreQueryOrdering { Ordering = GenreOrdering.Name },
 				LimitToParent	= focus.LimitToParent,
 				MaximumLevel	= focus.MaximumLevel,
 				RequireInUse	= focus.RequireInUse,

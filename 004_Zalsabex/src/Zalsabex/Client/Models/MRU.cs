@@ -588,7 +588,7 @@ public abstract class Browser< DATATYPE, FOCUSREQUESTTYPE > : Browser< DATATYPE,
 		return new Element (this, data);
 	}
 
-	protected static IComparer<string> GetStringComparerForLanguage(string language, bool ignoreCase)
+	protected static IComparer<string> GetStringComparerForLanguage(string language, bool ignoreCase = false, bool allowNumericSorting = false)
 	{
 		CultureInfo cultInfo;
 		try {
@@ -599,7 +599,9 @@ public abstract class Browser< DATATYPE, FOCUSREQUESTTYPE > : Browser< DATATYPE,
 			Log.WriteException($"Exception when getting CultureInfo for language \"{language}\"", e);
 			cultInfo = CultureInfo.CurrentCulture;
 		}
-		return Comparer<string>.Create((a, b) => string.Compare(a, b, cultInfo, ignoreCase ? CompareOptions.IgnoreCase : CompareOptions.None));
+		// With numeric sorting, digit runs compare by value ("2" before "10").
+		var options = (ignoreCase ? CompareOptions.IgnoreCase : CompareOptions.None) | (allowNumericSorting ? CompareOptions.NumericOrdering : CompareOptions.None);
+		return Comparer<string>.Create((a, b) => string.Compare(a, b, cultInfo, options));
 	}
 
 	public class Element : ElementBase

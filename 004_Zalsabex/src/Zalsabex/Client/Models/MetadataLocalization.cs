@@ -220,7 +220,7 @@ namespace Zalsabex.Client.Models
             // A "*" wildcard is skipped so that a real tag reaches Apply when one is listed;
             // otherwise langtag is null.
             var langtag = ret?.Languages.FirstOrDefault(s => s != "*")?.ToString();
-            return ret != null ? ret.Text.Apply(GetBrooLanguageTag(langtag)) : null;
+            return ret != null ? Zendazo.Runtime.LanguageTag.Apply(ret.Text, GetBrooLanguageTag(langtag)) : null;
         }
 
         internal string _GetNativeText(LocalizedTextLookup ltl)
@@ -230,7 +230,7 @@ namespace Zalsabex.Client.Models
 
             var ret = LocalizationPicker.GetNativeLocalization(ltl);
             var langtag = ret?.Languages.FirstOrDefault(s => s != "*")?.ToString();
-            return ret != null ? ret.Text.Apply(GetBrooLanguageTag(langtag)) : null;
+            return ret != null ? Zendazo.Runtime.LanguageTag.Apply(ret.Text, GetBrooLanguageTag(langtag)) : null;
         }
 
         private bool LocalizedNamesEnabled

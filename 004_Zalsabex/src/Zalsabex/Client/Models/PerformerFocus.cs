@@ -850,13 +850,12 @@ namespace Zalsabex.Client.Models
 				{
 					case PerformerOrdering.Name:
 						return "string";
-					case PerformerOrdering.SortOrder:
-						return "numeric";
-					case PerformerOrdering.AlbumDate:
-						return "numeric";
-					case PerformerOrdering.TrackDate:
-						return "numeric";
-					case PerformerOrdering.Random:
+					case PerformerOrdering.MainAlbumCount:
+					case PerformerOrdering.InterestingWorkCount:
+					case PerformerOrdering.MostPlayed:
+					case PerformerOrdering.ComposerMostPlayed:
+					case PerformerOrdering.PerformerMostPopular:
+					case PerformerOrdering.ComposerMostPopular:
 						return "numeric";
 					default:
 						throw new Exception("unknown order: " + _order.ToString());

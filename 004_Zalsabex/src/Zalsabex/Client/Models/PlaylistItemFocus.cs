@@ -119,7 +119,7 @@ namespace Zalsabex.Client.Models
                     _plorder = PlaylistItemOrdering.PlaylistItemIndex;
                 else
                 {
-                    _plorder = PlaylistItemOrdering.ByTrack;
+                    _plorder = PlaylistItemOrdering.Track;
                     _trackorder = Enum.Parse<TrackOrdering>(value);
                 }
                 signal(nameof(property_order));

@@ -501,7 +501,7 @@ namespace Zalsabex.Client.Models
                 // Each jump takes a new sequence so only the latest reply reaches the callback,
                 // shared across all jump types.
                 var seq = ++_jumpseq;
-                _query.AlphaIndexOf(s, AlphaIndexOfMode.Date, result => {
+                _query.AlphaIndexOf(s, AlphaIndexOfMode.FirstGreaterThanOrEqual, result => {
                     if (seq != _jumpseq)
                     {
                         return;
@@ -615,7 +615,7 @@ namespace Zalsabex.Client.Models
             {
                 // Any other jump type is treated as a character jump and sends the text unchanged.
                 var seq = ++_jumpseq;
-                _query.AlphaIndexOf(s, AlphaIndexOfMode.Character, result => {
+                _query.AlphaIndexOf(s, AlphaIndexOfMode.FirstPrefixMatch, result => {
                         if (seq != _jumpseq)
                         {
                             return;

@@ -103,7 +103,7 @@ this.n();
 this.n();
 			}
 		}
-		private PerformanceOrdering _order = PerformanceOrdering.POPULARITY;
+		private PerformanceOrdering _order = PerformanceOrdering.MostPopular;
 		public string property_order
 		{
 			get
@@ -143,7 +143,7 @@ this.n();
 		{
 			get
 			{
-				if (this._order == PerformanceOrdering.DATE)
+				if (this._order == PerformanceOrdering.Date)
 				{return "date";}
 				throw new Exception("unknown order: " + this._order.ToString());
 			}

@@ -78,10 +78,10 @@ public static class brooexposure_SqueezeboxAudioDevice
 		if (enable) {
 			// ValueOrNull takes the Zone from the returned Endpoint, giving null when the result
 			// holds no value, for example when the enable fails.
-			device.Enable ( cb: (result) => cb_result (result.Status.ToString() , ((result ) . ValueOrNull< global::Zalsabex.Broker.Api.Endpoint ,global::Zalsabex.Broker.Api.Zone >((e) => e.Zone)) ) ) ;
+			device.Enable ( cb_result: (result) => cb_result (result.Status.ToString() , ((result ) . ValueOrNull< global::Zalsabex.Broker.Api.Endpoint ,global::Zalsabex.Broker.Api.Zone >((e) => e.Zone)) ) ) ;
 		} else {
 			 device.Disable ( 
-				cb: result => { 
+				cb_result: result => { 
 					// Both branches report the same thing, so success and failure differ only in
 					// the status string.
 					if (result.IsSuccess) { cb_result(result.Status.ToString(), null) ; } 
