@@ -11,6 +11,8 @@ using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music;
 
+using Image = Zalsabex.Broker.Api.Image;
+
 #pragma clang diagnostic push
 #pragma ide diagnostic ignored "OCUnusedGlobalDeclarationInspection"
 
