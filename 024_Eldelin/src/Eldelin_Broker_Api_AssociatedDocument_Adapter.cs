@@ -29,7 +29,7 @@ public class Eldelin_Broker_Api_AssociatedDocument_Adapter : ITypeAdapter {
     /// end of the record.
     /// </summary>
     public void Serialize(object obj, Stream stream) {
-        Zalsabex.Broker.Api.AssociatedDocument target = (Zalsabex.Broker.Api.AssociatedDocument)obj;
+        Eldelin.Broker.Api.AssociatedDocument target = (Eldelin.Broker.Api.AssociatedDocument)obj;
         if (target.AuxFile != null) {
             RemotingUtils.WriteFlexInt(1, stream);
             _cx.PutObject(target.AuxFile, stream, false);
@@ -47,7 +47,7 @@ public class Eldelin_Broker_Api_AssociatedDocument_Adapter : ITypeAdapter {
     /// No remote methods are defined for this type, so every method id ends in an exception.
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) {
-        Zalsabex.Broker.Api.AssociatedDocument target = (Zalsabex.Broker.Api.AssociatedDocument)obj;
+        Eldelin.Broker.Api.AssociatedDocument target = (Eldelin.Broker.Api.AssociatedDocument)obj;
         throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }

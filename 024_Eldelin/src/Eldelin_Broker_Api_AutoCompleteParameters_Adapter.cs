@@ -3,8 +3,8 @@ using System.IO;
 using Base;
 using Zalsabex.Broker.Remoting;
 
-// Zalsabex.Broker.Api.AutoCompleteParameters
-// Zalsabex.Broker.Api.AutoCompleteParameters
+// Eldelin.Broker.Api.AutoCompleteParameters
+// Eldelin.Broker.Api.AutoCompleteParameters
 
 public class Eldelin_Broker_Api_AutoCompleteParameters_Adapter : ITypeAdapter {
     private readonly IRemotingContext _cx;
@@ -14,11 +14,11 @@ public class Eldelin_Broker_Api_AutoCompleteParameters_Adapter : ITypeAdapter {
     }
 
     public object Create(long oid) {
-        return new Zalsabex.Broker.Api.AutoCompleteParameters();
+        return new Eldelin.Broker.Api.AutoCompleteParameters();
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-        Zalsabex.Broker.Api.AutoCompleteParameters v = (Zalsabex.Broker.Api.AutoCompleteParameters)obj;
+        Eldelin.Broker.Api.AutoCompleteParameters v = (Eldelin.Broker.Api.AutoCompleteParameters)obj;
         int key;
         // Each field arrives as a key then its value, and a key of 0 ends the object, so no field
         // may ever be written with key 0.
@@ -47,7 +47,7 @@ public class Eldelin_Broker_Api_AutoCompleteParameters_Adapter : ITypeAdapter {
     }
 
     public void Serialize(object obj, System.IO.Stream stream) {
-        Zalsabex.Broker.Api.AutoCompleteParameters x = (Zalsabex.Broker.Api.AutoCompleteParameters)obj;
+        Eldelin.Broker.Api.AutoCompleteParameters x = (Eldelin.Broker.Api.AutoCompleteParameters)obj;
         // Fields holding their default value are not written, so the reader keeps whatever Create
         // gave, e.g. MaxCount 0 or IncludeHidden false.
         if (x.ProfileId != default(Sooid)) {

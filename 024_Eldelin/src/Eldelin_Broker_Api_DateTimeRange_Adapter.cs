@@ -4,8 +4,8 @@ using System.IO;
 using Base;
 using Zalsabex.Broker.Remoting;
 
-// Zalsabex.Broker.Api.DateTimeRange
-// Zalsabex.Broker.Api.DateTimeRange
+// Eldelin.Broker.Api.DateTimeRange
+// Eldelin.Broker.Api.DateTimeRange
 
 public class Eldelin_Broker_Api_DateTimeRange_Adapter : ITypeAdapter {
     private readonly IRemotingContext _cx;
@@ -15,11 +15,11 @@ public class Eldelin_Broker_Api_DateTimeRange_Adapter : ITypeAdapter {
     }
 
     public object Create(long oid) {
-        return new Zalsabex.Broker.Api.DateTimeRange();
+        return new Eldelin.Broker.Api.DateTimeRange();
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-        Zalsabex.Broker.Api.DateTimeRange v = (Zalsabex.Broker.Api.DateTimeRange)obj;
+        Eldelin.Broker.Api.DateTimeRange v = (Eldelin.Broker.Api.DateTimeRange)obj;
         int key;
         // Reads key and value pairs until key 0; props[key] translates the sender's key into this
         // side's LocalId.
@@ -42,7 +42,7 @@ public class Eldelin_Broker_Api_DateTimeRange_Adapter : ITypeAdapter {
     }
 
     public void Serialize(object obj, System.IO.Stream stream) {
-        Zalsabex.Broker.Api.DateTimeRange x = (Zalsabex.Broker.Api.DateTimeRange)obj;
+        Eldelin.Broker.Api.DateTimeRange x = (Eldelin.Broker.Api.DateTimeRange)obj;
         // A Start or End equal to default(DateTime) is omitted and comes back as default.
         if (x.Start != default(DateTime)) {
             RemotingUtils.WriteFlexInt(1, stream);

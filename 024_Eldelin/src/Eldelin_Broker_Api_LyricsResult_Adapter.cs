@@ -15,7 +15,7 @@ public class Eldelin_Broker_Api_LyricsResult_Adapter : ITypeAdapter {
     }
 
     public object Create(long oid) {
-        return new Zalsabex.Broker.Api.LyricsResult();
+        return new Eldelin.Broker.Api.LyricsResult();
     }
 
     /// <summary>
@@ -23,7 +23,7 @@ public class Eldelin_Broker_Api_LyricsResult_Adapter : ITypeAdapter {
     /// newer peer are tolerated.
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-        Zalsabex.Broker.Api.LyricsResult target = (Zalsabex.Broker.Api.LyricsResult)obj;
+        Eldelin.Broker.Api.LyricsResult target = (Eldelin.Broker.Api.LyricsResult)obj;
         int id;
         while ((id = RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
             PropertyMapping mapping = props[id];
@@ -57,7 +57,7 @@ public class Eldelin_Broker_Api_LyricsResult_Adapter : ITypeAdapter {
     /// closes the record.
     /// </summary>
     public void Serialize(object obj, Stream stream) {
-        Zalsabex.Broker.Api.LyricsResult target = (Zalsabex.Broker.Api.LyricsResult)obj;
+        Eldelin.Broker.Api.LyricsResult target = (Eldelin.Broker.Api.LyricsResult)obj;
         if (target.Track != null) {
             RemotingUtils.WriteFlexInt(1, stream);
             _cx.PutObject(target.Track, stream, false);

@@ -142,7 +142,7 @@ public class Zalsabex_Broker_Api_AlbumLite_Adapter : ITypeAdapter {
         if (x.ProfileRating != null) {
             RemotingUtils.WriteFlexInt(21, stream);
             int ae = RemotingUtils.BeginLengthPrefix(stream);
-            ((ICustomValue<global::Zalsabex.Broker.Api.ProfileData<int?>>)CustomValues.Zalsabex_Broker_Api_ProfileData_nullint).WriteTo(x.ProfileRating, stream);
+            ((ICustomValue<global::Zalsabex.Broker.Api.ProfileData<int?>>)CustomValues.Eldelin_Broker_Api_ProfileData_nullint).WriteTo(x.ProfileRating, stream);
             RemotingUtils.EndLengthPrefix(stream, ae);
         }
         if (x.Image != null) {

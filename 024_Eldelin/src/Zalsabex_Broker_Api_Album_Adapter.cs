@@ -347,7 +347,7 @@ public class Zalsabex_Broker_Api_Album_Adapter : Zalsabex.Broker.Remoting.ITypeA
         {
             Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt( 53, stream );
             int bsstart = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix( stream );
-            ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.Broker.Api.ProfileData<int?>>)CustomValues.Zalsabex_Broker_Api_ProfileData_nullint).WriteTo( inst.ProfileRating, stream );
+            ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.Broker.Api.ProfileData<int?>>)CustomValues.Eldelin_Broker_Api_ProfileData_nullint).WriteTo( inst.ProfileRating, stream );
             Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix( stream, bsstart );
         }
         
