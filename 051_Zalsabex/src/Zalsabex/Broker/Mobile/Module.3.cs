@@ -117,7 +117,7 @@ namespace Zalsabex.Broker.Mobile
                 try
                 {
                     if (!File.Exists(TailscaleBinaryPath))
-                        return TailscaleStatus.NotInstalled;
+                        return TailscaleStatus.Unknown;
 
                     bool hasprofile = false;
                     try
@@ -150,7 +150,7 @@ namespace Zalsabex.Broker.Mobile
                     using (var process = Process.Start(psi))
                     {
                         if (process == null)
-                            return TailscaleStatus.NotInstalled;
+                            return TailscaleStatus.Unknown;
 
                         // Start both drains BEFORE waiting: a child
                         // that fills either pipe's buffer would
@@ -180,7 +180,7 @@ namespace Zalsabex.Broker.Mobile
                         }
                         if (timedOut)
                         {
-                            return TailscaleStatus.NotInstalled;
+                            return TailscaleStatus.Unknown;
                         }
 
                         string stdout = null;
@@ -210,7 +210,7 @@ namespace Zalsabex.Broker.Mobile
                 {
                     Base.Log.WriteDebug(
                         "tailscale status probe failed: " + ex.Message);
-                    return TailscaleStatus.NotInstalled;
+                    return TailscaleStatus.Unknown;
                 }
             });
         }
@@ -774,14 +774,14 @@ namespace Zalsabex.Broker.Mobile
                 body["profileId"] = "acdd808c-1206-410b-9238-92809c3e9e0c";
             }
 
-            Sooid profileId = new Sooid((byte)Sooid.Types.Profile, Guid.Parse(body.GetString("profileId")));
+            Sooid profileId = new Sooid(SooidType.Profile, Guid.Parse(body.GetString("profileId")));
 
             return new Context(_state, profileId);
         }
 
         public void HandleApiRequest(HttpTransaction tx, string path)
         {
-            Post(() => API_device(tx, path));
+            Post(() => HandleRequest(tx, path));
         }
 
         async Task API_portverify(HttpTransaction tx, string from_guid)
@@ -810,7 +810,7 @@ namespace Zalsabex.Broker.Mobile
                 profiles.Add(new JDictionary {
                     { "profileId", i.ProfileId.GuidData.ToString() },
                     { "name", i.Name },
-                    { "imageUrl", i.ImageUrl }
+                    { "imageUrl", ((Zalsabex.Broker.Profile)i).ImageUrl }
                 });
             }
 

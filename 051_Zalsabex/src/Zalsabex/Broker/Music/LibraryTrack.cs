@@ -959,7 +959,7 @@ namespace Zalsabex.Broker.Music
         public int ClumpingVersion => _clumpingversion;
 
         string FolderItem.PathName => Read(self => FolderUtils.GetFileName(self._clumpingpath));
-        long? FolderItem.FileSize => Read(self => self._filesize);
+        public long? FileSize => Read(self => self._filesize);
         int? FolderItem.TrackCount => 1;
         DateTime? FolderItem.ModificationTime => Read(self => self._mtime);
         DateTime? FolderItem.AddedTime => Read(self => self._ctime);
@@ -1138,6 +1138,21 @@ namespace Zalsabex.Broker.Music
         public bool GetIsListenLater(Guid profileid)
         {
             return _listenlaterdata.Any(x => x.ProfileId == profileid && x.IsPending);
+        }
+
+        /// <summary>
+        /// The profile's own mark on the track: favorite or banned first, then listen-later, else
+        /// Cleared.
+        /// </summary>
+        internal ProfileMediaState ProfileState(Sooid profileid)
+        {
+            if (GetIsFavorite(profileid.GuidData))
+                return ProfileMediaState.Favorite;
+            if (GetIsBanned(profileid.GuidData))
+                return ProfileMediaState.Banned;
+            if (GetIsListenLater(profileid.GuidData))
+                return ProfileMediaState.ListenLater;
+            return ProfileMediaState.Cleared;
         }
 
         internal int GetPlayCount(Guid profileid)

@@ -203,7 +203,7 @@ namespace Zalsabex.Broker.Music {
 		/// A service counts only when the configuration supports it and its session is logged in.
 		/// Zenvenex and Local are never included.
 		/// </summary>
-		public static HashSet<MediaSource> GetLoggedInMediaSources(Library library) {
+		public static HashSet<MediaSource> GetLoggedInMediaSources(this Library library) {
 			HashSet<MediaSource> loggedInSources = new HashSet<MediaSource>();
 
 			if (library.State.Config.TidalSupported && library.State.Tidal.IsLoggedIn)
@@ -567,7 +567,7 @@ namespace Zalsabex.Broker.Music {
 		/// Replaces each "[[link|text]]" with only its text. Afterwards it unescapes "\[" and "\]"
 		/// in the whole string, including places outside links. Null gives null.
 		/// </summary>
-		public static string StripLinks(string text) {
+		public static string StripLinks(this string text) {
 			var TextRE = "\\[\\[[^|]+\\|(?'text'[^\\[\\]]+|[\\w\\\\\\[\\\\\\]]+)\\]\\]";
 
 			string GetName(Match m) => $"{m.Groups["text"]}";
@@ -1314,6 +1314,14 @@ namespace Zalsabex.Broker.Music {
 			return Sooid.Empty;
 		}
 
+		/// <summary>
+		/// A track's quality key (TrackQuality.Parse), for library and metadata tracks alike: both
+		/// sort as ISortableTrack.
+		/// </summary>
+		public static ulong GetQuality(this TrackLite track, bool ignoreContentSource = false, bool verbose = false) {
+			return ((ISortableTrack)track).GetQuality(ignoreContentSource, verbose);
+		}
+
 		 public static bool IsLossless(this FileFormat? fileformat) {
 			 if (fileformat != null) {
 				switch (fileformat) {
@@ -1455,7 +1463,7 @@ namespace Zalsabex.Broker.Music {
 		/// In linkified mode, each link id is rewritten to its compact numeric form. The Map is
 		/// always left empty.
 		/// </summary>
-		public static LocalizedTextLookup ConvertLocalizedTextToApi(IList<Eldelin.Msg.Metadata.LocalizedText> localizedText, string type, bool linkifiedText = false) {
+		public static LocalizedTextLookup ConvertLocalizedTextToApi(this IList<Eldelin.Msg.Metadata.LocalizedText> localizedText, string type, bool linkifiedText = false) {
 			if (localizedText == null)
 				return null;
 
@@ -1474,7 +1482,7 @@ namespace Zalsabex.Broker.Music {
 			return rv;
 		}
 
-		public static LocalizedTextLookup ConvertLocalizedTextToApi(IList<Zalsabex.ServiceProxies.MetadataService2.LocalizedText> localizedText, string type, bool linkifiedText = false) {
+		public static LocalizedTextLookup ConvertLocalizedTextToApi(this IList<Zalsabex.ServiceProxies.MetadataService2.LocalizedText> localizedText, string type, bool linkifiedText = false) {
 			if (localizedText == null)
 				return null;
 
