@@ -174,7 +174,7 @@ namespace Zalsabex.Broker.Mobile
                     var dateTask = cx.Api.Library.WorkQuery(cx.Profile.ProfileId, dateCriteria);
 
                     var titleCriteria = base_criteria.Clone();
-                    // The title fragment relies on the default ordering. Its client order comes
+                    // The title fragment relies on the default (title) ordering. Its client order comes
                     // from the sort in AddSortedFragmentTrackingFilter, not from the query.
                     titleCriteria.Ordering.Ordering = WorkOrdering.Title;
                     var titleTask = cx.Api.Library.WorkQuery(cx.Profile.ProfileId, titleCriteria);
