@@ -602,7 +602,7 @@ namespace Zalsabex.Broker.Music
 			// context.
 			Post(async clientcx => {
 				var res = await _library.LibraryApi.GetWorkCounts(mode, only_complete_performances,
-					_tracks_sorted_dups.Select(x => (x as LibraryTrackDetails)?.LibraryTrack?.Performance?.Work).Where(x => x != null).Distinct().ToList());
+					_tracks_sorted_dups.Select(x => (x as LibraryTrackDetails)?.LibraryTrack?.Performance?.Work).Where(x => x != null).Distinct().ToList<WorkLite>());
 				var counts = res;
 				clientcx.Post(() => cb_result(new Result<DataList<WorkCounts>>(counts)));
 			});

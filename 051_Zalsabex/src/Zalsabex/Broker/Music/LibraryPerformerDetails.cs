@@ -713,7 +713,7 @@ namespace Zalsabex.Broker.Music
                                         if(result.IsSuccess)
                                         {
                                             Metadata.PassThroughAlbumLiteVersionsQuery localcrit = new Metadata.PassThroughAlbumLiteVersionsQuery(profileid, result.Value, criteria);
-                                            Query<Api.AlbumLiteVersions,Api.AlbumLiteVersions,MediaThread> querylocal = new Query<Api.AlbumLiteVersions,Api.AlbumLiteVersions,MediaThread>(localcrit, clientcx.OwnerToken);
+                                            Query<Eldelin.Broker.AlbumLiteVersions,Api.AlbumLiteVersions,MediaThread> querylocal = new Query<Eldelin.Broker.AlbumLiteVersions,Api.AlbumLiteVersions,MediaThread>(localcrit, clientcx.OwnerToken);
                                             _querymanager.Manage(querylocal);
                                             // The wrapper is rebuilt whenever the underlying
                                             // library query changes.
@@ -744,7 +744,7 @@ namespace Zalsabex.Broker.Music
                         {
                             // Construct a Metadata.AlbumLiteVersionsQuery from all results
                             Metadata.AlbumLiteVersionsQuery querycriteria = new Metadata.AlbumLiteVersionsQuery(profileid, queries, criteria, _library);
-                            Query<Api.AlbumLiteVersions,Api.AlbumLiteVersions,MediaThread> query = new Query<Api.AlbumLiteVersions,Api.AlbumLiteVersions,MediaThread>(querycriteria, clientcx.OwnerToken);
+                            Query<Eldelin.Broker.AlbumLiteVersions,Api.AlbumLiteVersions,MediaThread> query = new Query<Eldelin.Broker.AlbumLiteVersions,Api.AlbumLiteVersions,MediaThread>(querycriteria, clientcx.OwnerToken);
                             _querymanager.Manage(query);
                             foreach(Api.Query<Api.AlbumLite> qq in queries)
                                 qq.Changed += results => query.Rebuild();                

@@ -2,7 +2,6 @@ using Meltelio;
 using Eldelin;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Metadata;
 using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Transport;
 using Eldelin.Msg;
