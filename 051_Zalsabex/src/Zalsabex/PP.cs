@@ -11,7 +11,7 @@ namespace Zalsabex
         /// The object's public properties as indented JSON; objects met again inside themselves are
         /// left out.
         /// </summary>
-        public static string ToPrettyString(object o)
+        public static string ToPrettyString(this object o)
         {
             return JsonConvert.SerializeObject(o, Formatting.Indented, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore });
         }
