@@ -16,7 +16,7 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
         // The cast requires self to be this exact closed Browser type, and any other object throws
         // InvalidCastException. The focus value is passed to MakeDynamic as read, at the moment of
         // the call.
-        return binding.MakeDynamic(((Browser<CountryLite, CountryFocus, Browser<CountryLite, CountryFocus>.Element>)self).property_focus);
+        return binding.MakeDynamic(((Browser<CountryLite, CountryFocus, global::Zalsabex.Client.Models.Browser<CountryLite, CountryFocus>.Element>)self).property_focus);
     }
     /// <summary>
     /// The items getter reads property_items each time it is called, so the binding sees the
@@ -24,7 +24,7 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
     /// </summary>
     public static Value property_get_items(Binding binding, object self)
     {
-        return binding.MakeDynamic(((Browser<CountryLite, CountryFocus, Browser<CountryLite, CountryFocus>.Element>)self).property_items);
+        return binding.MakeDynamic(((Browser<CountryLite, CountryFocus, global::Zalsabex.Client.Models.Browser<CountryLite, CountryFocus>.Element>)self).property_items);
     }
 
     ////////
@@ -38,7 +38,7 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
         // both entries return the same MethodBase. The empty Type array selects only a
         // parameterless instance overload. If no such method exists, GetMethod returns null and
         // element 0 of the array is null.
-        result[0] = typeof(Browser<CountryLite, CountryFocus, Browser<CountryLite, CountryFocus>.Element>).GetMethod("constmethod_get_all_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
+        result[0] = typeof(Browser<CountryLite, CountryFocus, global::Zalsabex.Client.Models.Browser<CountryLite, CountryFocus>.Element>).GetMethod("constmethod_get_all_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
         return result;
     }
     public static System.Reflection.MethodBase[] constmethod_get_all_items()
@@ -46,7 +46,7 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
         // This returns the same MethodBase as method_get_all_items above, in a new array on each
         // call.
         System.Reflection.MethodBase[] result = new System.Reflection.MethodBase[1];
-        result[0] = typeof(Browser<CountryLite, CountryFocus, Browser<CountryLite, CountryFocus>.Element>).GetMethod("constmethod_get_all_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
+        result[0] = typeof(Browser<CountryLite, CountryFocus, global::Zalsabex.Client.Models.Browser<CountryLite, CountryFocus>.Element>).GetMethod("constmethod_get_all_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
         return result;
     }
     public static System.Reflection.MethodBase[] method_get_selected_items()
@@ -55,7 +55,7 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
         // Unlike the other entries, this lookup requires exactly one parameter of type
         // Action<IList<CountryLite>>. Changing the browser's item type, or the callback signature,
         // makes GetMethod return null here.
-        result[0] = typeof(Browser<CountryLite, CountryFocus, Browser<CountryLite, CountryFocus>.Element>).GetMethod("method_get_selected_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(System.Action<System.Collections.Generic.IList<CountryLite>>)}, null);
+        result[0] = typeof(Browser<CountryLite, CountryFocus, global::Zalsabex.Client.Models.Browser<CountryLite, CountryFocus>.Element>).GetMethod("method_get_selected_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(System.Action<System.Collections.Generic.IList<CountryLite>>)}, null);
         return result;
     }
     public static System.Reflection.MethodBase[] method_get_selected_elements()
@@ -63,13 +63,13 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
         System.Reflection.MethodBase[] result = new System.Reflection.MethodBase[1];
         // This resolves the constmethod_ member, not a method_ one, so it returns the same
         // MethodBase as constmethod_get_selected_elements below.
-        result[0] = typeof(Browser<CountryLite, CountryFocus, Browser<CountryLite, CountryFocus>.Element>).GetMethod("constmethod_get_selected_elements", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
+        result[0] = typeof(Browser<CountryLite, CountryFocus, global::Zalsabex.Client.Models.Browser<CountryLite, CountryFocus>.Element>).GetMethod("constmethod_get_selected_elements", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
         return result;
     }
     public static System.Reflection.MethodBase[] constmethod_get_selected_elements()
     {
         System.Reflection.MethodBase[] result = new System.Reflection.MethodBase[1];
-        result[0] = typeof(Browser<CountryLite, CountryFocus, Browser<CountryLite, CountryFocus>.Element>).GetMethod("constmethod_get_selected_elements", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
+        result[0] = typeof(Browser<CountryLite, CountryFocus, global::Zalsabex.Client.Models.Browser<CountryLite, CountryFocus>.Element>).GetMethod("constmethod_get_selected_elements", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
         return result;
     }
 
@@ -77,7 +77,7 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
     /// Event subscriber
     public static void subscribe(Binding binding, object self)
     {
-        ((Browser<CountryLite, CountryFocus, Browser<CountryLite, CountryFocus>.Element>)self).Changed += (System.DataSourceChangedDelegate)(object)System.Delegate.CreateDelegate(typeof(System.DataSourceChangedDelegate), binding, typeof(Binding).GetMethod("Handler1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(object)}, null));
+        ((Browser<CountryLite, CountryFocus, global::Zalsabex.Client.Models.Browser<CountryLite, CountryFocus>.Element>)self).Changed += (System.DataSourceChangedDelegate)(object)System.Delegate.CreateDelegate(typeof(System.DataSourceChangedDelegate), binding, typeof(Binding).GetMethod("Handler1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(object)}, null));
     }
     /// <summary>
     /// Removal works even though this builds a new delegate, because delegate equality compares the
@@ -87,7 +87,7 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
     /// </summary>
     public static void unsubscribe(Binding binding, object self)
     {
-        ((Browser<CountryLite, CountryFocus, Browser<CountryLite, CountryFocus>.Element>)self).Changed -= (System.DataSourceChangedDelegate)(object)System.Delegate.CreateDelegate(typeof(System.DataSourceChangedDelegate), binding, typeof(Binding).GetMethod("Handler1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(object)}, null));
+        ((Browser<CountryLite, CountryFocus, global::Zalsabex.Client.Models.Browser<CountryLite, CountryFocus>.Element>)self).Changed -= (System.DataSourceChangedDelegate)(object)System.Delegate.CreateDelegate(typeof(System.DataSourceChangedDelegate), binding, typeof(Binding).GetMethod("Handler1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(object)}, null));
     }
 }
 #endregion
@@ -102,13 +102,13 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
     {
         // Self must be the Channel browser type, or the cast throws. The focus is read fresh on
         // every call.
-        return binding.MakeDynamic(((Browser<Channel, ChannelFocus, Browser<Channel, ChannelFocus>.Element>)self).property_focus);
+        return binding.MakeDynamic(((Browser<Channel, ChannelFocus, global::Zalsabex.Client.Models.Browser<Channel, ChannelFocus>.Element>)self).property_focus);
     }
     public static Value property_get_items(Binding binding, object self)
     {
         // The cast fails for any object other than the Channel browser. Items are read on each
         // call.
-        return binding.MakeDynamic(((Browser<Channel, ChannelFocus, Browser<Channel, ChannelFocus>.Element>)self).property_items);
+        return binding.MakeDynamic(((Browser<Channel, ChannelFocus, global::Zalsabex.Client.Models.Browser<Channel, ChannelFocus>.Element>)self).property_items);
     }
 
     ////////
@@ -119,13 +119,13 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
         // This resolves constmethod_get_all_items with no parameters, the same method the const
         // entry below returns. If no match is found, element 0 is null rather than an exception
         // being thrown.
-        result[0] = typeof(Browser<Channel, ChannelFocus, Browser<Channel, ChannelFocus>.Element>).GetMethod("constmethod_get_all_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
+        result[0] = typeof(Browser<Channel, ChannelFocus, global::Zalsabex.Client.Models.Browser<Channel, ChannelFocus>.Element>).GetMethod("constmethod_get_all_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
         return result;
     }
     public static System.Reflection.MethodBase[] constmethod_get_all_items()
     {
         System.Reflection.MethodBase[] result = new System.Reflection.MethodBase[1];
-        result[0] = typeof(Browser<Channel, ChannelFocus, Browser<Channel, ChannelFocus>.Element>).GetMethod("constmethod_get_all_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
+        result[0] = typeof(Browser<Channel, ChannelFocus, global::Zalsabex.Client.Models.Browser<Channel, ChannelFocus>.Element>).GetMethod("constmethod_get_all_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
         return result;
     }
     public static System.Reflection.MethodBase[] method_get_selected_items()
@@ -133,7 +133,7 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
         System.Reflection.MethodBase[] result = new System.Reflection.MethodBase[1];
         // The parameter list must be exactly Action<IList<Channel>>, or the lookup yields null.
         // The callback's list type follows the browser's item type.
-        result[0] = typeof(Browser<Channel, ChannelFocus, Browser<Channel, ChannelFocus>.Element>).GetMethod("method_get_selected_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(System.Action<System.Collections.Generic.IList<Channel>>)}, null);
+        result[0] = typeof(Browser<Channel, ChannelFocus, global::Zalsabex.Client.Models.Browser<Channel, ChannelFocus>.Element>).GetMethod("method_get_selected_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(System.Action<System.Collections.Generic.IList<Channel>>)}, null);
         return result;
     }
     public static System.Reflection.MethodBase[] method_get_selected_elements()
@@ -141,13 +141,13 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
         System.Reflection.MethodBase[] result = new System.Reflection.MethodBase[1];
         // Both selected-elements entries point to the parameterless
         // constmethod_get_selected_elements.
-        result[0] = typeof(Browser<Channel, ChannelFocus, Browser<Channel, ChannelFocus>.Element>).GetMethod("constmethod_get_selected_elements", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
+        result[0] = typeof(Browser<Channel, ChannelFocus, global::Zalsabex.Client.Models.Browser<Channel, ChannelFocus>.Element>).GetMethod("constmethod_get_selected_elements", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
         return result;
     }
     public static System.Reflection.MethodBase[] constmethod_get_selected_elements()
     {
         System.Reflection.MethodBase[] result = new System.Reflection.MethodBase[1];
-        result[0] = typeof(Browser<Channel, ChannelFocus, Browser<Channel, ChannelFocus>.Element>).GetMethod("constmethod_get_selected_elements", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
+        result[0] = typeof(Browser<Channel, ChannelFocus, global::Zalsabex.Client.Models.Browser<Channel, ChannelFocus>.Element>).GetMethod("constmethod_get_selected_elements", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
         return result;
     }
 
@@ -155,7 +155,7 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
     /// Event subscriber
     public static void subscribe(Binding binding, object self)
     {
-        ((Browser<Channel, ChannelFocus, Browser<Channel, ChannelFocus>.Element>)self).Changed += (System.DataSourceChangedDelegate)(object)System.Delegate.CreateDelegate(typeof(System.DataSourceChangedDelegate), binding, typeof(Binding).GetMethod("Handler1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(object)}, null));
+        ((Browser<Channel, ChannelFocus, global::Zalsabex.Client.Models.Browser<Channel, ChannelFocus>.Element>)self).Changed += (System.DataSourceChangedDelegate)(object)System.Delegate.CreateDelegate(typeof(System.DataSourceChangedDelegate), binding, typeof(Binding).GetMethod("Handler1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(object)}, null));
     }
     /// <summary>
     /// The new delegate matches the one added in subscribe only when it has the same Binding target
@@ -164,7 +164,7 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
     /// </summary>
     public static void unsubscribe(Binding binding, object self)
     {
-        ((Browser<Channel, ChannelFocus, Browser<Channel, ChannelFocus>.Element>)self).Changed -= (System.DataSourceChangedDelegate)(object)System.Delegate.CreateDelegate(typeof(System.DataSourceChangedDelegate), binding, typeof(Binding).GetMethod("Handler1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(object)}, null));
+        ((Browser<Channel, ChannelFocus, global::Zalsabex.Client.Models.Browser<Channel, ChannelFocus>.Element>)self).Changed -= (System.DataSourceChangedDelegate)(object)System.Delegate.CreateDelegate(typeof(System.DataSourceChangedDelegate), binding, typeof(Binding).GetMethod("Handler1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(object)}, null));
     }
 }
 #endregion
@@ -193,12 +193,12 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
     public static Value property_get_focus(Binding binding, object self)
     {
         // The cast requires the Tag browser type. The focus is read when this is called.
-        return binding.MakeDynamic(((Browser<Tag, TagFocus, Browser<Tag, TagFocus>.Element>)self).property_focus);
+        return binding.MakeDynamic(((Browser<Tag, TagFocus, global::Zalsabex.Client.Models.Browser<Tag, TagFocus>.Element>)self).property_focus);
     }
     public static Value property_get_items(Binding binding, object self)
     {
         // Items are read from the Tag browser on each call. A wrong self type throws.
-        return binding.MakeDynamic(((Browser<Tag, TagFocus, Browser<Tag, TagFocus>.Element>)self).property_items);
+        return binding.MakeDynamic(((Browser<Tag, TagFocus, global::Zalsabex.Client.Models.Browser<Tag, TagFocus>.Element>)self).property_items);
     }
 
     ////////
@@ -208,13 +208,13 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
         System.Reflection.MethodBase[] result = new System.Reflection.MethodBase[1];
         // This resolves the parameterless constmethod_get_all_items, the same method as the const
         // entry. If the name or the parameterless signature changes, element 0 becomes null.
-        result[0] = typeof(Browser<Tag, TagFocus, Browser<Tag, TagFocus>.Element>).GetMethod("constmethod_get_all_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
+        result[0] = typeof(Browser<Tag, TagFocus, global::Zalsabex.Client.Models.Browser<Tag, TagFocus>.Element>).GetMethod("constmethod_get_all_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
         return result;
     }
     public static System.Reflection.MethodBase[] constmethod_get_all_items()
     {
         System.Reflection.MethodBase[] result = new System.Reflection.MethodBase[1];
-        result[0] = typeof(Browser<Tag, TagFocus, Browser<Tag, TagFocus>.Element>).GetMethod("constmethod_get_all_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
+        result[0] = typeof(Browser<Tag, TagFocus, global::Zalsabex.Client.Models.Browser<Tag, TagFocus>.Element>).GetMethod("constmethod_get_all_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
         return result;
     }
     public static System.Reflection.MethodBase[] method_get_selected_items()
@@ -222,7 +222,7 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
         System.Reflection.MethodBase[] result = new System.Reflection.MethodBase[1];
         // The lookup matches only a single Action<IList<Tag>> parameter. The Tag here has to stay
         // in step with the first type argument of the browser.
-        result[0] = typeof(Browser<Tag, TagFocus, Browser<Tag, TagFocus>.Element>).GetMethod("method_get_selected_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(System.Action<System.Collections.Generic.IList<Tag>>)}, null);
+        result[0] = typeof(Browser<Tag, TagFocus, global::Zalsabex.Client.Models.Browser<Tag, TagFocus>.Element>).GetMethod("method_get_selected_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(System.Action<System.Collections.Generic.IList<Tag>>)}, null);
         return result;
     }
     public static System.Reflection.MethodBase[] method_get_selected_elements()
@@ -230,13 +230,13 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
         System.Reflection.MethodBase[] result = new System.Reflection.MethodBase[1];
         // This entry and constmethod_get_selected_elements both resolve the same parameterless
         // member.
-        result[0] = typeof(Browser<Tag, TagFocus, Browser<Tag, TagFocus>.Element>).GetMethod("constmethod_get_selected_elements", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
+        result[0] = typeof(Browser<Tag, TagFocus, global::Zalsabex.Client.Models.Browser<Tag, TagFocus>.Element>).GetMethod("constmethod_get_selected_elements", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
         return result;
     }
     public static System.Reflection.MethodBase[] constmethod_get_selected_elements()
     {
         System.Reflection.MethodBase[] result = new System.Reflection.MethodBase[1];
-        result[0] = typeof(Browser<Tag, TagFocus, Browser<Tag, TagFocus>.Element>).GetMethod("constmethod_get_selected_elements", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
+        result[0] = typeof(Browser<Tag, TagFocus, global::Zalsabex.Client.Models.Browser<Tag, TagFocus>.Element>).GetMethod("constmethod_get_selected_elements", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
         return result;
     }
 
@@ -244,7 +244,7 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
     /// Event subscriber
     public static void subscribe(Binding binding, object self)
     {
-        ((Browser<Tag, TagFocus, Browser<Tag, TagFocus>.Element>)self).Changed += (System.DataSourceChangedDelegate)(object)System.Delegate.CreateDelegate(typeof(System.DataSourceChangedDelegate), binding, typeof(Binding).GetMethod("Handler1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(object)}, null));
+        ((Browser<Tag, TagFocus, global::Zalsabex.Client.Models.Browser<Tag, TagFocus>.Element>)self).Changed += (System.DataSourceChangedDelegate)(object)System.Delegate.CreateDelegate(typeof(System.DataSourceChangedDelegate), binding, typeof(Binding).GetMethod("Handler1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(object)}, null));
     }
     /// <summary>
     /// Removal depends on delegate equality of target and method, not on delegate identity. This
@@ -253,7 +253,7 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
     /// </summary>
     public static void unsubscribe(Binding binding, object self)
     {
-        ((Browser<Tag, TagFocus, Browser<Tag, TagFocus>.Element>)self).Changed -= (System.DataSourceChangedDelegate)(object)System.Delegate.CreateDelegate(typeof(System.DataSourceChangedDelegate), binding, typeof(Binding).GetMethod("Handler1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(object)}, null));
+        ((Browser<Tag, TagFocus, global::Zalsabex.Client.Models.Browser<Tag, TagFocus>.Element>)self).Changed -= (System.DataSourceChangedDelegate)(object)System.Delegate.CreateDelegate(typeof(System.DataSourceChangedDelegate), binding, typeof(Binding).GetMethod("Handler1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(object)}, null));
     }
 }
 #endregion
@@ -267,12 +267,12 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
     public static Value property_get_focus(Binding binding, object self)
     {
         // The cast requires the GenreLite browser type. The focus is read on each call.
-        return binding.MakeDynamic(((Browser<GenreLite, GenreFocus, Browser<GenreLite, GenreFocus>.Element>)self).property_focus);
+        return binding.MakeDynamic(((Browser<GenreLite, GenreFocus, global::Zalsabex.Client.Models.Browser<GenreLite, GenreFocus>.Element>)self).property_focus);
     }
     public static Value property_get_items(Binding binding, object self)
     {
         // Items come from the GenreLite browser at call time. Any other self type throws.
-        return binding.MakeDynamic(((Browser<GenreLite, GenreFocus, Browser<GenreLite, GenreFocus>.Element>)self).property_items);
+        return binding.MakeDynamic(((Browser<GenreLite, GenreFocus, global::Zalsabex.Client.Models.Browser<GenreLite, GenreFocus>.Element>)self).property_items);
     }
 
     ////////
@@ -282,13 +282,13 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
         System.Reflection.MethodBase[] result = new System.Reflection.MethodBase[1];
         // This resolves constmethod_get_all_items with an empty parameter list, identical to the
         // const entry below. A missing or renamed method leaves element 0 null.
-        result[0] = typeof(Browser<GenreLite, GenreFocus, Browser<GenreLite, GenreFocus>.Element>).GetMethod("constmethod_get_all_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
+        result[0] = typeof(Browser<GenreLite, GenreFocus, global::Zalsabex.Client.Models.Browser<GenreLite, GenreFocus>.Element>).GetMethod("constmethod_get_all_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
         return result;
     }
     public static System.Reflection.MethodBase[] constmethod_get_all_items()
     {
         System.Reflection.MethodBase[] result = new System.Reflection.MethodBase[1];
-        result[0] = typeof(Browser<GenreLite, GenreFocus, Browser<GenreLite, GenreFocus>.Element>).GetMethod("constmethod_get_all_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
+        result[0] = typeof(Browser<GenreLite, GenreFocus, global::Zalsabex.Client.Models.Browser<GenreLite, GenreFocus>.Element>).GetMethod("constmethod_get_all_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
         return result;
     }
     public static System.Reflection.MethodBase[] method_get_selected_items()
@@ -296,7 +296,7 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
         System.Reflection.MethodBase[] result = new System.Reflection.MethodBase[1];
         // The required parameter is Action<IList<GenreLite>>. Any other signature makes GetMethod
         // return null.
-        result[0] = typeof(Browser<GenreLite, GenreFocus, Browser<GenreLite, GenreFocus>.Element>).GetMethod("method_get_selected_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(System.Action<System.Collections.Generic.IList<GenreLite>>)}, null);
+        result[0] = typeof(Browser<GenreLite, GenreFocus, global::Zalsabex.Client.Models.Browser<GenreLite, GenreFocus>.Element>).GetMethod("method_get_selected_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(System.Action<System.Collections.Generic.IList<GenreLite>>)}, null);
         return result;
     }
     public static System.Reflection.MethodBase[] method_get_selected_elements()
@@ -304,13 +304,13 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
         System.Reflection.MethodBase[] result = new System.Reflection.MethodBase[1];
         // This is the same target as constmethod_get_selected_elements: a parameterless method
         // found by its const name.
-        result[0] = typeof(Browser<GenreLite, GenreFocus, Browser<GenreLite, GenreFocus>.Element>).GetMethod("constmethod_get_selected_elements", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
+        result[0] = typeof(Browser<GenreLite, GenreFocus, global::Zalsabex.Client.Models.Browser<GenreLite, GenreFocus>.Element>).GetMethod("constmethod_get_selected_elements", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
         return result;
     }
     public static System.Reflection.MethodBase[] constmethod_get_selected_elements()
     {
         System.Reflection.MethodBase[] result = new System.Reflection.MethodBase[1];
-        result[0] = typeof(Browser<GenreLite, GenreFocus, Browser<GenreLite, GenreFocus>.Element>).GetMethod("constmethod_get_selected_elements", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
+        result[0] = typeof(Browser<GenreLite, GenreFocus, global::Zalsabex.Client.Models.Browser<GenreLite, GenreFocus>.Element>).GetMethod("constmethod_get_selected_elements", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
         return result;
     }
 
@@ -318,7 +318,7 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
     /// Event subscriber
     public static void subscribe(Binding binding, object self)
     {
-        ((Browser<GenreLite, GenreFocus, Browser<GenreLite, GenreFocus>.Element>)self).Changed += (System.DataSourceChangedDelegate)(object)System.Delegate.CreateDelegate(typeof(System.DataSourceChangedDelegate), binding, typeof(Binding).GetMethod("Handler1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(object)}, null));
+        ((Browser<GenreLite, GenreFocus, global::Zalsabex.Client.Models.Browser<GenreLite, GenreFocus>.Element>)self).Changed += (System.DataSourceChangedDelegate)(object)System.Delegate.CreateDelegate(typeof(System.DataSourceChangedDelegate), binding, typeof(Binding).GetMethod("Handler1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(object)}, null));
     }
     /// <summary>
     /// Detaching depends on passing the same binding that subscribe used, since a freshly created
@@ -327,7 +327,7 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
     /// </summary>
     public static void unsubscribe(Binding binding, object self)
     {
-        ((Browser<GenreLite, GenreFocus, Browser<GenreLite, GenreFocus>.Element>)self).Changed -= (System.DataSourceChangedDelegate)(object)System.Delegate.CreateDelegate(typeof(System.DataSourceChangedDelegate), binding, typeof(Binding).GetMethod("Handler1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(object)}, null));
+        ((Browser<GenreLite, GenreFocus, global::Zalsabex.Client.Models.Browser<GenreLite, GenreFocus>.Element>)self).Changed -= (System.DataSourceChangedDelegate)(object)System.Delegate.CreateDelegate(typeof(System.DataSourceChangedDelegate), binding, typeof(Binding).GetMethod("Handler1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(object)}, null));
     }
 }
 #endregion
@@ -341,13 +341,13 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
     public static Value property_get_focus(Binding binding, object self)
     {
         // The cast requires the HistoryPlay browser type. The focus is read on each call.
-        return binding.MakeDynamic(((Browser<HistoryPlay, HistoryFocus, Browser<HistoryPlay, HistoryFocus>.Element>)self).property_focus);
+        return binding.MakeDynamic(((Browser<HistoryPlay, HistoryFocus, global::Zalsabex.Client.Models.Browser<HistoryPlay, HistoryFocus>.Element>)self).property_focus);
     }
     public static Value property_get_items(Binding binding, object self)
     {
         // Items are read on each call. The cast rejects any self that is not the HistoryPlay
         // browser.
-        return binding.MakeDynamic(((Browser<HistoryPlay, HistoryFocus, Browser<HistoryPlay, HistoryFocus>.Element>)self).property_items);
+        return binding.MakeDynamic(((Browser<HistoryPlay, HistoryFocus, global::Zalsabex.Client.Models.Browser<HistoryPlay, HistoryFocus>.Element>)self).property_items);
     }
 
     ////////
@@ -357,13 +357,13 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
         System.Reflection.MethodBase[] result = new System.Reflection.MethodBase[1];
         // This points at constmethod_get_all_items with no parameters, as the const entry does.
         // Element 0 is null if nothing matches.
-        result[0] = typeof(Browser<HistoryPlay, HistoryFocus, Browser<HistoryPlay, HistoryFocus>.Element>).GetMethod("constmethod_get_all_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
+        result[0] = typeof(Browser<HistoryPlay, HistoryFocus, global::Zalsabex.Client.Models.Browser<HistoryPlay, HistoryFocus>.Element>).GetMethod("constmethod_get_all_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
         return result;
     }
     public static System.Reflection.MethodBase[] constmethod_get_all_items()
     {
         System.Reflection.MethodBase[] result = new System.Reflection.MethodBase[1];
-        result[0] = typeof(Browser<HistoryPlay, HistoryFocus, Browser<HistoryPlay, HistoryFocus>.Element>).GetMethod("constmethod_get_all_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
+        result[0] = typeof(Browser<HistoryPlay, HistoryFocus, global::Zalsabex.Client.Models.Browser<HistoryPlay, HistoryFocus>.Element>).GetMethod("constmethod_get_all_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
         return result;
     }
     public static System.Reflection.MethodBase[] method_get_selected_items()
@@ -371,7 +371,7 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
         System.Reflection.MethodBase[] result = new System.Reflection.MethodBase[1];
         // The lookup requires one Action<IList<HistoryPlay>> parameter. It yields null if the
         // browser's callback type differs.
-        result[0] = typeof(Browser<HistoryPlay, HistoryFocus, Browser<HistoryPlay, HistoryFocus>.Element>).GetMethod("method_get_selected_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(System.Action<System.Collections.Generic.IList<HistoryPlay>>)}, null);
+        result[0] = typeof(Browser<HistoryPlay, HistoryFocus, global::Zalsabex.Client.Models.Browser<HistoryPlay, HistoryFocus>.Element>).GetMethod("method_get_selected_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(System.Action<System.Collections.Generic.IList<HistoryPlay>>)}, null);
         return result;
     }
     public static System.Reflection.MethodBase[] method_get_selected_elements()
@@ -379,13 +379,13 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
         System.Reflection.MethodBase[] result = new System.Reflection.MethodBase[1];
         // This resolves the parameterless constmethod_get_selected_elements, shared with the entry
         // below.
-        result[0] = typeof(Browser<HistoryPlay, HistoryFocus, Browser<HistoryPlay, HistoryFocus>.Element>).GetMethod("constmethod_get_selected_elements", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
+        result[0] = typeof(Browser<HistoryPlay, HistoryFocus, global::Zalsabex.Client.Models.Browser<HistoryPlay, HistoryFocus>.Element>).GetMethod("constmethod_get_selected_elements", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
         return result;
     }
     public static System.Reflection.MethodBase[] constmethod_get_selected_elements()
     {
         System.Reflection.MethodBase[] result = new System.Reflection.MethodBase[1];
-        result[0] = typeof(Browser<HistoryPlay, HistoryFocus, Browser<HistoryPlay, HistoryFocus>.Element>).GetMethod("constmethod_get_selected_elements", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
+        result[0] = typeof(Browser<HistoryPlay, HistoryFocus, global::Zalsabex.Client.Models.Browser<HistoryPlay, HistoryFocus>.Element>).GetMethod("constmethod_get_selected_elements", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{}, null);
         return result;
     }
 
@@ -393,7 +393,7 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
     /// Event subscriber
     public static void subscribe(Binding binding, object self)
     {
-        ((Browser<HistoryPlay, HistoryFocus, Browser<HistoryPlay, HistoryFocus>.Element>)self).Changed += (System.DataSourceChangedDelegate)(object)System.Delegate.CreateDelegate(typeof(System.DataSourceChangedDelegate), binding, typeof(Binding).GetMethod("Handler1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(object)}, null));
+        ((Browser<HistoryPlay, HistoryFocus, global::Zalsabex.Client.Models.Browser<HistoryPlay, HistoryFocus>.Element>)self).Changed += (System.DataSourceChangedDelegate)(object)System.Delegate.CreateDelegate(typeof(System.DataSourceChangedDelegate), binding, typeof(Binding).GetMethod("Handler1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(object)}, null));
     }
     /// <summary>
     /// Unsubscribing with a freshly created delegate works only while the binding and Handler1
@@ -402,7 +402,7 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
     /// </summary>
     public static void unsubscribe(Binding binding, object self)
     {
-        ((Browser<HistoryPlay, HistoryFocus, Browser<HistoryPlay, HistoryFocus>.Element>)self).Changed -= (System.DataSourceChangedDelegate)(object)System.Delegate.CreateDelegate(typeof(System.DataSourceChangedDelegate), binding, typeof(Binding).GetMethod("Handler1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(object)}, null));
+        ((Browser<HistoryPlay, HistoryFocus, global::Zalsabex.Client.Models.Browser<HistoryPlay, HistoryFocus>.Element>)self).Changed -= (System.DataSourceChangedDelegate)(object)System.Delegate.CreateDelegate(typeof(System.DataSourceChangedDelegate), binding, typeof(Binding).GetMethod("Handler1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(object)}, null));
     }
 }
 #endregion

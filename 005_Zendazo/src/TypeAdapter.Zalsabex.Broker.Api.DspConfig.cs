@@ -97,19 +97,19 @@ public static class TypeAdapter_Zalsabex_Broker_Api_DspConfig {
             // save_to_active_preset carry no callback parameter. The other methods end in a
             // callback.
             return new MethodBase[] {
-                            typeof(global::Zalsabex.Client.Models.brooexposure_DspConfig).GetMethod("method_apply", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, Type.DefaultBinder, new Type[] { typeof(global::Zalsabex.Broker.Api.DspConfig) }, new ParameterModifier[] {}),
+                            typeof(global::Eldelin.Client.Models.brooexposure_DspConfig).GetMethod("method_apply", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, Type.DefaultBinder, new Type[] { typeof(global::Zalsabex.Broker.Api.DspConfig) }, new ParameterModifier[] {}),
             };
         }
         public static System.Reflection.MethodBase[] method_reset_to_default()
         {
             return new MethodBase[] {
-                            typeof(global::Zalsabex.Client.Models.brooexposure_DspConfig).GetMethod("method_reset_to_default", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, Type.DefaultBinder, new Type[] { typeof(global::Zalsabex.Broker.Api.DspConfig) }, new ParameterModifier[] {}),
+                            typeof(global::Eldelin.Client.Models.brooexposure_DspConfig).GetMethod("method_reset_to_default", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, Type.DefaultBinder, new Type[] { typeof(global::Zalsabex.Broker.Api.DspConfig) }, new ParameterModifier[] {}),
             };
         }
         public static System.Reflection.MethodBase[] method_set_enabled()
         {
             return new MethodBase[] {
-                            typeof(global::Zalsabex.Client.Models.brooexposure_DspConfig).GetMethod("method_set_enabled", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, Type.DefaultBinder, new Type[] { typeof(global::Zalsabex.Broker.Api.DspConfig), typeof(System.Boolean), typeof(global::System.Action<System.String>) }, new ParameterModifier[] {}),
+                            typeof(global::Eldelin.Client.Models.brooexposure_DspConfig).GetMethod("method_set_enabled", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, Type.DefaultBinder, new Type[] { typeof(global::Zalsabex.Broker.Api.DspConfig), typeof(System.Boolean), typeof(global::System.Action<System.String>) }, new ParameterModifier[] {}),
             };
         }
         /// <summary>
@@ -119,7 +119,7 @@ public static class TypeAdapter_Zalsabex_Broker_Api_DspConfig {
         public static System.Reflection.MethodBase[] method_add_item()
         {
             return new MethodBase[] {
-                            typeof(global::Zalsabex.Client.Models.brooexposure_DspConfig).GetMethod("method_add_item", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, Type.DefaultBinder, new Type[] { typeof(global::Zalsabex.Broker.Api.DspConfig), typeof(System.String), typeof(global::System.Action<global::Zalsabex.Broker.Api.DspConfigItem>) }, new ParameterModifier[] {}),
+                            typeof(global::Eldelin.Client.Models.brooexposure_DspConfig).GetMethod("method_add_item", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, Type.DefaultBinder, new Type[] { typeof(global::Zalsabex.Broker.Api.DspConfig), typeof(System.String), typeof(global::System.Action<global::Zalsabex.Broker.Api.DspConfigItem>) }, new ParameterModifier[] {}),
             };
         }
         /// <summary>
@@ -129,31 +129,31 @@ public static class TypeAdapter_Zalsabex_Broker_Api_DspConfig {
         public static System.Reflection.MethodBase[] method_remove_items()
         {
             return new MethodBase[] {
-                            typeof(global::Zalsabex.Client.Models.brooexposure_DspConfig).GetMethod("method_remove_items", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, Type.DefaultBinder, new Type[] { typeof(global::Zalsabex.Broker.Api.DspConfig), typeof(System.Collections.Generic.IList<global::Zalsabex.Broker.Api.DspConfigItem>), typeof(global::System.Action<System.String>) }, new ParameterModifier[] {}),
+                            typeof(global::Eldelin.Client.Models.brooexposure_DspConfig).GetMethod("method_remove_items", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, Type.DefaultBinder, new Type[] { typeof(global::Zalsabex.Broker.Api.DspConfig), typeof(System.Collections.Generic.IList<global::Zalsabex.Broker.Api.DspConfigItem>), typeof(global::System.Action<System.String>) }, new ParameterModifier[] {}),
             };
         }
         public static System.Reflection.MethodBase[] method_reorder_items()
         {
             return new MethodBase[] {
-                            typeof(global::Zalsabex.Client.Models.brooexposure_DspConfig).GetMethod("method_reorder_items", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, Type.DefaultBinder, new Type[] { typeof(global::Zalsabex.Broker.Api.DspConfig), typeof(System.Collections.Generic.IList<global::Zalsabex.Broker.Api.DspConfigItem>), typeof(global::System.Action<System.String>) }, new ParameterModifier[] {}),
+                            typeof(global::Eldelin.Client.Models.brooexposure_DspConfig).GetMethod("method_reorder_items", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, Type.DefaultBinder, new Type[] { typeof(global::Zalsabex.Broker.Api.DspConfig), typeof(System.Collections.Generic.IList<global::Zalsabex.Broker.Api.DspConfigItem>), typeof(global::System.Action<System.String>) }, new ParameterModifier[] {}),
             };
         }
         public static System.Reflection.MethodBase[] method_set_auto_apply()
         {
             return new MethodBase[] {
-                            typeof(global::Zalsabex.Client.Models.brooexposure_DspConfig).GetMethod("method_set_auto_apply", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, Type.DefaultBinder, new Type[] { typeof(global::Zalsabex.Broker.Api.DspConfig), typeof(System.Boolean), typeof(global::System.Action<System.String>) }, new ParameterModifier[] {}),
+                            typeof(global::Eldelin.Client.Models.brooexposure_DspConfig).GetMethod("method_set_auto_apply", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, Type.DefaultBinder, new Type[] { typeof(global::Zalsabex.Broker.Api.DspConfig), typeof(System.Boolean), typeof(global::System.Action<System.String>) }, new ParameterModifier[] {}),
             };
         }
         public static System.Reflection.MethodBase[] method_restore_filters()
         {
             return new MethodBase[] {
-                            typeof(global::Zalsabex.Client.Models.brooexposure_DspConfig).GetMethod("method_restore_filters", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, Type.DefaultBinder, new Type[] { typeof(global::Zalsabex.Broker.Api.DspConfig), typeof(global::System.Action<System.String>) }, new ParameterModifier[] {}),
+                            typeof(global::Eldelin.Client.Models.brooexposure_DspConfig).GetMethod("method_restore_filters", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, Type.DefaultBinder, new Type[] { typeof(global::Zalsabex.Broker.Api.DspConfig), typeof(global::System.Action<System.String>) }, new ParameterModifier[] {}),
             };
         }
         public static System.Reflection.MethodBase[] method_bypass_filters()
         {
             return new MethodBase[] {
-                            typeof(global::Zalsabex.Client.Models.brooexposure_DspConfig).GetMethod("method_bypass_filters", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, Type.DefaultBinder, new Type[] { typeof(global::Zalsabex.Broker.Api.DspConfig), typeof(global::System.Action<System.String>) }, new ParameterModifier[] {}),
+                            typeof(global::Eldelin.Client.Models.brooexposure_DspConfig).GetMethod("method_bypass_filters", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, Type.DefaultBinder, new Type[] { typeof(global::Zalsabex.Broker.Api.DspConfig), typeof(global::System.Action<System.String>) }, new ParameterModifier[] {}),
             };
         }
         /// <summary>
@@ -162,19 +162,19 @@ public static class TypeAdapter_Zalsabex_Broker_Api_DspConfig {
         public static System.Reflection.MethodBase[] method_load_preset()
         {
             return new MethodBase[] {
-                            typeof(global::Zalsabex.Client.Models.brooexposure_DspConfig).GetMethod("method_load_preset", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, Type.DefaultBinder, new Type[] { typeof(global::Zalsabex.Broker.Api.DspConfig), typeof(global::Zalsabex.Broker.Api.DspPreset) }, new ParameterModifier[] {}),
+                            typeof(global::Eldelin.Client.Models.brooexposure_DspConfig).GetMethod("method_load_preset", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, Type.DefaultBinder, new Type[] { typeof(global::Zalsabex.Broker.Api.DspConfig), typeof(global::Zalsabex.Broker.Api.DspPreset) }, new ParameterModifier[] {}),
             };
         }
         public static System.Reflection.MethodBase[] method_revert_to_active_preset()
         {
             return new MethodBase[] {
-                            typeof(global::Zalsabex.Client.Models.brooexposure_DspConfig).GetMethod("method_revert_to_active_preset", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, Type.DefaultBinder, new Type[] { typeof(global::Zalsabex.Broker.Api.DspConfig) }, new ParameterModifier[] {}),
+                            typeof(global::Eldelin.Client.Models.brooexposure_DspConfig).GetMethod("method_revert_to_active_preset", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, Type.DefaultBinder, new Type[] { typeof(global::Zalsabex.Broker.Api.DspConfig) }, new ParameterModifier[] {}),
             };
         }
         public static System.Reflection.MethodBase[] method_save_to_active_preset()
         {
             return new MethodBase[] {
-                            typeof(global::Zalsabex.Client.Models.brooexposure_DspConfig).GetMethod("method_save_to_active_preset", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, Type.DefaultBinder, new Type[] { typeof(global::Zalsabex.Broker.Api.DspConfig) }, new ParameterModifier[] {}),
+                            typeof(global::Eldelin.Client.Models.brooexposure_DspConfig).GetMethod("method_save_to_active_preset", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, Type.DefaultBinder, new Type[] { typeof(global::Zalsabex.Broker.Api.DspConfig) }, new ParameterModifier[] {}),
             };
         }
         /// <summary>

@@ -15,7 +15,7 @@ public static class TypeAdapter_Zalsabex_Client_Models_Languages
     /// </summary>
     public static void property_set_current_language( Binding arg0, object arg1, Value arg2 )
     {
-        ( ( global::Zalsabex.Client.Models.Languages) arg1 ).CurrentLanguage = (global::System.Collections.Generic.Language)arg0.CoerceValue( arg2, typeof(global::System.Collections.Generic.Language) );
+        ( ( global::Zalsabex.Client.Models.Languages) arg1 ).CurrentLanguage = (global::Zalsabex.Language)arg0.CoerceValue( arg2, typeof(global::Zalsabex.Language) );
     }
     /// <summary>
     /// Subscribe and unsubscribe must build equal delegates so that removal matches the handler

@@ -189,34 +189,34 @@ public static class TypeAdapter_Zalsabex_Client_Models_PlaylistItemBrowser {
 public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Broker_Api_PlaylistItem_c_Zalsabex_Client_Models_PlaylistItemFocus_c_Zalsabex_Client_Models_Browser_bt_2_p_Elementl_Zalsabex_Broker_Api_PlaylistItem_c_Zalsabex_Client_Models_PlaylistItemFocus_l_l {
   public static MethodBase[] method_get_all_items() {
     MethodBase[] methods = new MethodBase[1];
-    methods[0] = typeof(Browser<PlaylistItem, PlaylistItemFocus, Browser<PlaylistItem, PlaylistItemFocus>.Element>).GetMethod("constmethod_get_all_items", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { }, null);
+    methods[0] = typeof(Browser<PlaylistItem, PlaylistItemFocus, global::Zalsabex.Client.Models.Browser<PlaylistItem, PlaylistItemFocus>.Element>).GetMethod("constmethod_get_all_items", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { }, null);
     return methods;
   }
   public static MethodBase[] constmethod_get_all_items() {
     MethodBase[] methods = new MethodBase[1];
-    methods[0] = typeof(Browser<PlaylistItem, PlaylistItemFocus, Browser<PlaylistItem, PlaylistItemFocus>.Element>).GetMethod("constmethod_get_all_items", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { }, null);
+    methods[0] = typeof(Browser<PlaylistItem, PlaylistItemFocus, global::Zalsabex.Client.Models.Browser<PlaylistItem, PlaylistItemFocus>.Element>).GetMethod("constmethod_get_all_items", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { }, null);
     return methods;
   }
   public static MethodBase[] method_get_selected_items() {
     MethodBase[] methods = new MethodBase[1];
-    methods[0] = typeof(Browser<PlaylistItem, PlaylistItemFocus, Browser<PlaylistItem, PlaylistItemFocus>.Element>).GetMethod("method_get_selected_items", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { typeof(System.Action<System.Collections.Generic.IList<PlaylistItem>>) }, null);
+    methods[0] = typeof(Browser<PlaylistItem, PlaylistItemFocus, global::Zalsabex.Client.Models.Browser<PlaylistItem, PlaylistItemFocus>.Element>).GetMethod("method_get_selected_items", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { typeof(System.Action<System.Collections.Generic.IList<PlaylistItem>>) }, null);
     return methods;
   }
   public static MethodBase[] method_get_selected_elements() {
     MethodBase[] methods = new MethodBase[1];
-    methods[0] = typeof(Browser<PlaylistItem, PlaylistItemFocus, Browser<PlaylistItem, PlaylistItemFocus>.Element>).GetMethod("constmethod_get_selected_elements", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { }, null);
+    methods[0] = typeof(Browser<PlaylistItem, PlaylistItemFocus, global::Zalsabex.Client.Models.Browser<PlaylistItem, PlaylistItemFocus>.Element>).GetMethod("constmethod_get_selected_elements", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { }, null);
     return methods;
   }
   public static MethodBase[] constmethod_get_selected_elements() {
     MethodBase[] methods = new MethodBase[1];
-    methods[0] = typeof(Browser<PlaylistItem, PlaylistItemFocus, Browser<PlaylistItem, PlaylistItemFocus>.Element>).GetMethod("constmethod_get_selected_elements", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { }, null);
+    methods[0] = typeof(Browser<PlaylistItem, PlaylistItemFocus, global::Zalsabex.Client.Models.Browser<PlaylistItem, PlaylistItemFocus>.Element>).GetMethod("constmethod_get_selected_elements", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { }, null);
     return methods;
   }
   public static Value property_get_focus(Binding binding, object obj) {
-    return binding.MakeDynamic(((Browser<PlaylistItem, PlaylistItemFocus, Browser<PlaylistItem, PlaylistItemFocus>.Element>)obj).property_focus);
+    return binding.MakeDynamic(((Browser<PlaylistItem, PlaylistItemFocus, global::Zalsabex.Client.Models.Browser<PlaylistItem, PlaylistItemFocus>.Element>)obj).property_focus);
   }
   public static Value property_get_items(Binding binding, object obj) {
-    return binding.MakeDynamic(((Browser<PlaylistItem, PlaylistItemFocus, Browser<PlaylistItem, PlaylistItemFocus>.Element>)obj).property_items);
+    return binding.MakeDynamic(((Browser<PlaylistItem, PlaylistItemFocus, global::Zalsabex.Client.Models.Browser<PlaylistItem, PlaylistItemFocus>.Element>)obj).property_items);
   }
   /// <summary>
   /// Handler1(object) must be bindable to DataSourceChangedDelegate. If the two signatures are
@@ -224,14 +224,14 @@ public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_3l_Zalsabex_Br
   /// the event fires.
   /// </summary>
   public static void subscribe(Binding binding, object obj) {
-    ((Browser<PlaylistItem, PlaylistItemFocus, Browser<PlaylistItem, PlaylistItemFocus>.Element>)obj).Changed += (System.DataSourceChangedDelegate)Delegate.CreateDelegate(typeof(System.DataSourceChangedDelegate), binding, typeof(Binding).GetMethod("Handler1", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { typeof(object) }, null));
+    ((Browser<PlaylistItem, PlaylistItemFocus, global::Zalsabex.Client.Models.Browser<PlaylistItem, PlaylistItemFocus>.Element>)obj).Changed += (System.DataSourceChangedDelegate)Delegate.CreateDelegate(typeof(System.DataSourceChangedDelegate), binding, typeof(Binding).GetMethod("Handler1", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { typeof(object) }, null));
   }
   /// <summary>
   /// The same delegate equality by target and method lets -= detach the handler that subscribe
   /// attached.
   /// </summary>
   public static void unsubscribe(Binding binding, object obj) {
-    ((Browser<PlaylistItem, PlaylistItemFocus, Browser<PlaylistItem, PlaylistItemFocus>.Element>)obj).Changed -= (System.DataSourceChangedDelegate)Delegate.CreateDelegate(typeof(System.DataSourceChangedDelegate), binding, typeof(Binding).GetMethod("Handler1", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { typeof(object) }, null));
+    ((Browser<PlaylistItem, PlaylistItemFocus, global::Zalsabex.Client.Models.Browser<PlaylistItem, PlaylistItemFocus>.Element>)obj).Changed -= (System.DataSourceChangedDelegate)Delegate.CreateDelegate(typeof(System.DataSourceChangedDelegate), binding, typeof(Binding).GetMethod("Handler1", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { typeof(object) }, null));
   }
 }
 /// <summary>

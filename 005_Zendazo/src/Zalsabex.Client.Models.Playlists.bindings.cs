@@ -9,19 +9,19 @@ public static class TypeAdapter_Zalsabex_Client_Models_Playlists {
     /// a Playlists property, so any change to their values belongs there.
     /// </summary>
     public static Zendazo.Runtime.Value property_get_supports_playlist_cover_images(Zendazo.Runtime.Binding arg0, object arg1) {
-        return arg0.MakeDynamic((object)Zalsabex.Client.Models.brooexposure_Playlists.property_get_supports_playlist_cover_images((Zalsabex.Client.Models.Playlists)arg1));
+        return arg0.MakeDynamic((object)global::brooexposure_Playlists.property_get_supports_playlist_cover_images((Zalsabex.Client.Models.Playlists)arg1));
     }
     public static Zendazo.Runtime.Value property_get_supports_playlist_insertion_parameters(Zendazo.Runtime.Binding arg0, object arg1) {
-        return arg0.MakeDynamic((object)Zalsabex.Client.Models.brooexposure_Playlists.property_get_supports_playlist_insertion_parameters((Zalsabex.Client.Models.Playlists)arg1));
+        return arg0.MakeDynamic((object)global::brooexposure_Playlists.property_get_supports_playlist_insertion_parameters((Zalsabex.Client.Models.Playlists)arg1));
     }
     public static Zendazo.Runtime.Value property_get_supports_smart_playlists(Zendazo.Runtime.Binding arg0, object arg1) {
-        return arg0.MakeDynamic((object)Zalsabex.Client.Models.brooexposure_Playlists.property_get_supports_smart_playlists((Zalsabex.Client.Models.Playlists)arg1));
+        return arg0.MakeDynamic((object)global::brooexposure_Playlists.property_get_supports_smart_playlists((Zalsabex.Client.Models.Playlists)arg1));
     }
     public static Zendazo.Runtime.Value property_get_supports_playlist_improver(Zendazo.Runtime.Binding arg0, object arg1) {
-        return arg0.MakeDynamic((object)Zalsabex.Client.Models.brooexposure_Playlists.property_get_supports_playlist_improver((Zalsabex.Client.Models.Playlists)arg1));
+        return arg0.MakeDynamic((object)global::brooexposure_Playlists.property_get_supports_playlist_improver((Zalsabex.Client.Models.Playlists)arg1));
     }
     public static Zendazo.Runtime.Value property_get_supports_playlist_parameters(Zendazo.Runtime.Binding arg0, object arg1) {
-        return arg0.MakeDynamic((object)Zalsabex.Client.Models.brooexposure_Playlists.property_get_supports_playlist_parameters((Zalsabex.Client.Models.Playlists)arg1));
+        return arg0.MakeDynamic((object)global::brooexposure_Playlists.property_get_supports_playlist_parameters((Zalsabex.Client.Models.Playlists)arg1));
     }
     public static Zendazo.Runtime.Value property_get_tidal_sync(Zendazo.Runtime.Binding arg0, object arg1) {
         return arg0.MakeDynamic((object)((Zalsabex.Client.Models.Playlists)arg1).TidalSync);
@@ -60,12 +60,12 @@ public static class TypeAdapter_Zalsabex_Client_Models_Playlists {
         System.Reflection.MethodBase[] @as = new System.Reflection.MethodBase[1];
         // The Action<object> callback is the last parameter, so the result reaches the caller
         // through it rather than through a return value.
-        @as[0] = (System.Reflection.MethodBase)typeof(Zalsabex.Client.Models.brooexposure_Playlists).GetMethod("method_check_duplicate_playlists", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static, null, new System.Type[] { typeof(Zalsabex.Client.Models.Playlists), typeof(Zalsabex.Broker.Api.Playlist), typeof(System.Collections.Generic.IList<Zalsabex.Broker.Api.Playlist>), typeof(System.Action<object>) }, null);
+        @as[0] = (System.Reflection.MethodBase)typeof(global::brooexposure_Playlists).GetMethod("method_check_duplicate_playlists", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static, null, new System.Type[] { typeof(Zalsabex.Client.Models.Playlists), typeof(Zalsabex.Broker.Api.Playlist), typeof(System.Collections.Generic.IList<Zalsabex.Broker.Api.Playlist>), typeof(System.Action<object>) }, null);
         return @as;
     }
     public static System.Reflection.MethodBase[] method_check_duplicate_performances() {
         System.Reflection.MethodBase[] @as = new System.Reflection.MethodBase[1];
-        @as[0] = (System.Reflection.MethodBase)typeof(Zalsabex.Client.Models.brooexposure_Playlists).GetMethod("method_check_duplicate_performances", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static, null, new System.Type[] { typeof(Zalsabex.Client.Models.Playlists), typeof(Zalsabex.Broker.Api.Playlist), typeof(System.Collections.Generic.IList<Zalsabex.Broker.Api.PerformanceBase>), typeof(System.Action<object>) }, null);
+        @as[0] = (System.Reflection.MethodBase)typeof(global::brooexposure_Playlists).GetMethod("method_check_duplicate_performances", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static, null, new System.Type[] { typeof(Zalsabex.Client.Models.Playlists), typeof(Zalsabex.Broker.Api.Playlist), typeof(System.Collections.Generic.IList<Zalsabex.Broker.Api.PerformanceBase>), typeof(System.Action<object>) }, null);
         return @as;
     }
     /// <summary>
@@ -74,18 +74,18 @@ public static class TypeAdapter_Zalsabex_Client_Models_Playlists {
     /// </summary>
     public static System.Reflection.MethodBase[] method_check_duplicate_composers() {
         System.Reflection.MethodBase[] @as = new System.Reflection.MethodBase[1];
-        @as[0] = (System.Reflection.MethodBase)typeof(Zalsabex.Client.Models.brooexposure_Playlists).GetMethod("method_check_duplicate_composers", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static, null, new System.Type[] { typeof(Zalsabex.Client.Models.Playlists), typeof(Zalsabex.Broker.Api.Playlist), typeof(System.Collections.Generic.IList<Zalsabex.Broker.Api.PerformerBase>), typeof(System.Action<object>) }, null);
+        @as[0] = (System.Reflection.MethodBase)typeof(global::brooexposure_Playlists).GetMethod("method_check_duplicate_composers", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static, null, new System.Type[] { typeof(Zalsabex.Client.Models.Playlists), typeof(Zalsabex.Broker.Api.Playlist), typeof(System.Collections.Generic.IList<Zalsabex.Broker.Api.PerformerBase>), typeof(System.Action<object>) }, null);
         return @as;
     }
     public static System.Reflection.MethodBase[] method_check_duplicate_performers() {
         System.Reflection.MethodBase[] @as = new System.Reflection.MethodBase[1];
-        @as[0] = (System.Reflection.MethodBase)typeof(Zalsabex.Client.Models.brooexposure_Playlists).GetMethod("method_check_duplicate_performers", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static, null, new System.Type[] { typeof(Zalsabex.Client.Models.Playlists), typeof(Zalsabex.Broker.Api.Playlist), typeof(System.Collections.Generic.IList<Zalsabex.Broker.Api.PerformerBase>), typeof(System.Action<object>) }, null);
+        @as[0] = (System.Reflection.MethodBase)typeof(global::brooexposure_Playlists).GetMethod("method_check_duplicate_performers", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static, null, new System.Type[] { typeof(Zalsabex.Client.Models.Playlists), typeof(Zalsabex.Broker.Api.Playlist), typeof(System.Collections.Generic.IList<Zalsabex.Broker.Api.PerformerBase>), typeof(System.Action<object>) }, null);
         return @as;
     }
     public static System.Reflection.MethodBase[] method_check_duplicate_media() {
         System.Reflection.MethodBase[] @as = new System.Reflection.MethodBase[1];
         // Media are passed as a list of long values rather than API objects.
-        @as[0] = (System.Reflection.MethodBase)typeof(Zalsabex.Client.Models.brooexposure_Playlists).GetMethod("method_check_duplicate_media", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static, null, new System.Type[] { typeof(Zalsabex.Client.Models.Playlists), typeof(Zalsabex.Broker.Api.Playlist), typeof(System.Collections.Generic.IList<long>), typeof(System.Action<object>) }, null);
+        @as[0] = (System.Reflection.MethodBase)typeof(global::brooexposure_Playlists).GetMethod("method_check_duplicate_media", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static, null, new System.Type[] { typeof(Zalsabex.Client.Models.Playlists), typeof(Zalsabex.Broker.Api.Playlist), typeof(System.Collections.Generic.IList<long>), typeof(System.Action<object>) }, null);
         return @as;
     }
     /// <summary>
@@ -93,29 +93,29 @@ public static class TypeAdapter_Zalsabex_Client_Models_Playlists {
     /// </summary>
     public static System.Reflection.MethodBase[] method_release_playlist_improver() {
         System.Reflection.MethodBase[] @as = new System.Reflection.MethodBase[1];
-        @as[0] = (System.Reflection.MethodBase)typeof(Zalsabex.Client.Models.brooexposure_Playlists).GetMethod("method_release_playlist_improver", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static, null, new System.Type[] { typeof(Zalsabex.Client.Models.Playlists), typeof(Zalsabex.Broker.Api.Playlist) }, null);
+        @as[0] = (System.Reflection.MethodBase)typeof(global::brooexposure_Playlists).GetMethod("method_release_playlist_improver", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static, null, new System.Type[] { typeof(Zalsabex.Client.Models.Playlists), typeof(Zalsabex.Broker.Api.Playlist) }, null);
         return @as;
     }
     public static System.Reflection.MethodBase[] method_generate_playlist_improver() {
         System.Reflection.MethodBase[] @as = new System.Reflection.MethodBase[1];
-        @as[0] = (System.Reflection.MethodBase)typeof(Zalsabex.Client.Models.brooexposure_Playlists).GetMethod("method_generate_playlist_improver", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static, null, new System.Type[] { typeof(Zalsabex.Client.Models.Playlists), typeof(Zalsabex.Broker.Api.Playlist) }, null);
+        @as[0] = (System.Reflection.MethodBase)typeof(global::brooexposure_Playlists).GetMethod("method_generate_playlist_improver", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static, null, new System.Type[] { typeof(Zalsabex.Client.Models.Playlists), typeof(Zalsabex.Broker.Api.Playlist) }, null);
         return @as;
     }
     public static System.Reflection.MethodBase[] method_update_smart_playlist() {
         System.Reflection.MethodBase[] @as = new System.Reflection.MethodBase[1];
         // The album criteria come before the track criteria, as declared. Swapping them in the
         // array would no longer match the declaration.
-        @as[0] = (System.Reflection.MethodBase)typeof(Zalsabex.Client.Models.brooexposure_Playlists).GetMethod("method_update_smart_playlist", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static, null, new System.Type[] { typeof(Zalsabex.Client.Models.Playlists), typeof(Zalsabex.Broker.Api.Playlist), typeof(Zalsabex.Broker.Api.AlbumQueryCriteria), typeof(Zalsabex.Broker.Api.TrackQueryCriteria), typeof(System.Action<string>) }, null);
+        @as[0] = (System.Reflection.MethodBase)typeof(global::brooexposure_Playlists).GetMethod("method_update_smart_playlist", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static, null, new System.Type[] { typeof(Zalsabex.Client.Models.Playlists), typeof(Zalsabex.Broker.Api.Playlist), typeof(Zalsabex.Broker.Api.AlbumQueryCriteria), typeof(Zalsabex.Broker.Api.TrackQueryCriteria), typeof(System.Action<string>) }, null);
         return @as;
     }
     public static System.Reflection.MethodBase[] method_remove_playlist_cover() {
         System.Reflection.MethodBase[] @as = new System.Reflection.MethodBase[1];
-        @as[0] = (System.Reflection.MethodBase)typeof(Zalsabex.Client.Models.brooexposure_Playlists).GetMethod("method_remove_playlist_cover", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static, null, new System.Type[] { typeof(Zalsabex.Client.Models.Playlists), typeof(Zalsabex.Broker.Api.Playlist), typeof(System.Action<string>) }, null);
+        @as[0] = (System.Reflection.MethodBase)typeof(global::brooexposure_Playlists).GetMethod("method_remove_playlist_cover", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static, null, new System.Type[] { typeof(Zalsabex.Client.Models.Playlists), typeof(Zalsabex.Broker.Api.Playlist), typeof(System.Action<string>) }, null);
         return @as;
     }
     public static System.Reflection.MethodBase[] method_set_playlist_cover() {
         System.Reflection.MethodBase[] @as = new System.Reflection.MethodBase[1];
-        @as[0] = (System.Reflection.MethodBase)typeof(Zalsabex.Client.Models.brooexposure_Playlists).GetMethod("method_set_playlist_cover", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static, null, new System.Type[] { typeof(Zalsabex.Client.Models.Playlists), typeof(Zalsabex.Broker.Api.Playlist), typeof(Zalsabex.Broker.Api.Image), typeof(System.Action<string>) }, null);
+        @as[0] = (System.Reflection.MethodBase)typeof(global::brooexposure_Playlists).GetMethod("method_set_playlist_cover", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static, null, new System.Type[] { typeof(Zalsabex.Client.Models.Playlists), typeof(Zalsabex.Broker.Api.Playlist), typeof(Zalsabex.Broker.Api.Image), typeof(System.Action<string>) }, null);
         return @as;
     }
     /// <summary>

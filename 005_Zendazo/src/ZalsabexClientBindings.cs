@@ -11,14 +11,14 @@ public static class TypeAdapter_Zalsabex_Broker_Api_KKBox {
   public static Zendazo.Runtime.Value property_get_has_error(Binding binding, Object o) {
     // This value comes from the exposure helper taking the KKBox, not from a property on it.
     // Changing the helper changes what scripts see.
-    return binding.MakeDynamic(Zalsabex.Client.brooexposure_BROKERKKBox.property_get_has_error((Zalsabex.Broker.Api.KKBox)o));
+    return binding.MakeDynamic(Zalsabex.Client.BROKERKKBox.property_get_has_error((Zalsabex.Broker.Api.KKBox)o));
   }
   /// <summary>
   /// Like has_error, this goes through the exposure helper rather than reading a KKBox member
   /// directly.
   /// </summary>
   public static Zendazo.Runtime.Value property_get_is_logged_in(Binding binding, Object o) {
-    return binding.MakeDynamic(Zalsabex.Client.brooexposure_BROKERKKBox.property_get_is_logged_in((Zalsabex.Broker.Api.KKBox)o));
+    return binding.MakeDynamic(Zalsabex.Client.BROKERKKBox.property_get_is_logged_in((Zalsabex.Broker.Api.KKBox)o));
   }
   public static Zendazo.Runtime.Value property_get_username(Binding binding, Object o) {
     return binding.MakeDynamic(((Zalsabex.Broker.Api.KKBox)o).Username);
@@ -44,28 +44,28 @@ public static class TypeAdapter_Zalsabex_Broker_Api_KKBox {
     // GetMethod matches these four parameter types exactly, in this order. If the exposure
     // method's signature drifts, the lookup yields null and the array still holds one element,
     // which is that null. The script runtime receives the null rather than seeing this call fail.
-    return new System.Reflection.MethodBase[] { typeof(Zalsabex.Client.brooexposure_BROKERKKBox).GetMethod("method_get_radio_categories", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new Type[] { typeof(Zalsabex.Broker.Api.KKBox), typeof(int), typeof(int), typeof(Action<string, Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>) }, null) };
+    return new System.Reflection.MethodBase[] { typeof(global::Zalsabex.Client.BROKERKKBox).GetMethod("method_get_radio_categories", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new Type[] { typeof(Zalsabex.Broker.Api.KKBox), typeof(int), typeof(int), typeof(Action<string, Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>) }, null) };
   }
   public static System.Reflection.MethodBase[] method_get_recommended_seeds() {
-    return new System.Reflection.MethodBase[] { typeof(Zalsabex.Client.brooexposure_BROKERKKBox).GetMethod("method_get_recommended_seeds", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new Type[] { typeof(Zalsabex.Broker.Api.KKBox), typeof(int), typeof(int), typeof(Action<string, Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>) }, null) };
+    return new System.Reflection.MethodBase[] { typeof(global::Zalsabex.Client.BROKERKKBox).GetMethod("method_get_recommended_seeds", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new Type[] { typeof(Zalsabex.Broker.Api.KKBox), typeof(int), typeof(int), typeof(Action<string, Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>) }, null) };
   }
   public static System.Reflection.MethodBase[] method_get_mood_playlists() {
-    return new System.Reflection.MethodBase[] { typeof(Zalsabex.Client.brooexposure_BROKERKKBox).GetMethod("method_get_mood_playlists", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new Type[] { typeof(Zalsabex.Broker.Api.KKBox), typeof(int), typeof(int), typeof(Action<string, Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>) }, null) };
+    return new System.Reflection.MethodBase[] { typeof(global::Zalsabex.Client.BROKERKKBox).GetMethod("method_get_mood_playlists", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new Type[] { typeof(Zalsabex.Broker.Api.KKBox), typeof(int), typeof(int), typeof(Action<string, Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>) }, null) };
   }
   public static System.Reflection.MethodBase[] method_get_genre_playlists() {
-    return new System.Reflection.MethodBase[] { typeof(Zalsabex.Client.brooexposure_BROKERKKBox).GetMethod("method_get_genre_playlists", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new Type[] { typeof(Zalsabex.Broker.Api.KKBox), typeof(int), typeof(int), typeof(Action<string, Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>) }, null) };
+    return new System.Reflection.MethodBase[] { typeof(global::Zalsabex.Client.BROKERKKBox).GetMethod("method_get_genre_playlists", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new Type[] { typeof(Zalsabex.Broker.Api.KKBox), typeof(int), typeof(int), typeof(Action<string, Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>) }, null) };
   }
   public static System.Reflection.MethodBase[] method_get_featured_playlists() {
-    return new System.Reflection.MethodBase[] { typeof(Zalsabex.Client.brooexposure_BROKERKKBox).GetMethod("method_get_featured_playlists", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new Type[] { typeof(Zalsabex.Broker.Api.KKBox), typeof(int), typeof(int), typeof(Action<string, Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>) }, null) };
+    return new System.Reflection.MethodBase[] { typeof(global::Zalsabex.Client.BROKERKKBox).GetMethod("method_get_featured_playlists", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new Type[] { typeof(Zalsabex.Broker.Api.KKBox), typeof(int), typeof(int), typeof(Action<string, Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>) }, null) };
   }
   public static System.Reflection.MethodBase[] method_get_session_playlists() {
-    return new System.Reflection.MethodBase[] { typeof(Zalsabex.Client.brooexposure_BROKERKKBox).GetMethod("method_get_session_playlists", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new Type[] { typeof(Zalsabex.Broker.Api.KKBox), typeof(int), typeof(int), typeof(Action<string, Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>) }, null) };
+    return new System.Reflection.MethodBase[] { typeof(global::Zalsabex.Client.BROKERKKBox).GetMethod("method_get_session_playlists", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new Type[] { typeof(Zalsabex.Broker.Api.KKBox), typeof(int), typeof(int), typeof(Action<string, Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>) }, null) };
   }
   public static System.Reflection.MethodBase[] method_get_new_hits_playlists() {
-    return new System.Reflection.MethodBase[] { typeof(Zalsabex.Client.brooexposure_BROKERKKBox).GetMethod("method_get_new_hits_playlists", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new Type[] { typeof(Zalsabex.Broker.Api.KKBox), typeof(int), typeof(int), typeof(Action<string, Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>) }, null) };
+    return new System.Reflection.MethodBase[] { typeof(global::Zalsabex.Client.BROKERKKBox).GetMethod("method_get_new_hits_playlists", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new Type[] { typeof(Zalsabex.Broker.Api.KKBox), typeof(int), typeof(int), typeof(Action<string, Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>) }, null) };
   }
   public static System.Reflection.MethodBase[] method_get_favorite_playlists() {
-    return new System.Reflection.MethodBase[] { typeof(Zalsabex.Client.brooexposure_BROKERKKBox).GetMethod("method_get_favorite_playlists", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new Type[] { typeof(Zalsabex.Broker.Api.KKBox), typeof(int), typeof(int), typeof(Action<string, Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>) }, null) };
+    return new System.Reflection.MethodBase[] { typeof(global::Zalsabex.Client.BROKERKKBox).GetMethod("method_get_favorite_playlists", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new Type[] { typeof(Zalsabex.Broker.Api.KKBox), typeof(int), typeof(int), typeof(Action<string, Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>) }, null) };
   }
   /// <summary>
   /// This uses the same lookup shape as the playlist queries, but the callback's PartialList
@@ -73,33 +73,33 @@ public static class TypeAdapter_Zalsabex_Broker_Api_KKBox {
   /// return null.
   /// </summary>
   public static System.Reflection.MethodBase[] method_get_favorite_albums() {
-    return new System.Reflection.MethodBase[] { typeof(Zalsabex.Client.brooexposure_BROKERKKBox).GetMethod("method_get_favorite_albums", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new Type[] { typeof(Zalsabex.Broker.Api.KKBox), typeof(int), typeof(int), typeof(Action<string, Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>) }, null) };
+    return new System.Reflection.MethodBase[] { typeof(global::Zalsabex.Client.BROKERKKBox).GetMethod("method_get_favorite_albums", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new Type[] { typeof(Zalsabex.Broker.Api.KKBox), typeof(int), typeof(int), typeof(Action<string, Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>) }, null) };
   }
   /// <summary>
   /// The callback's element type is TrackLite here, so this lookup must list that type and not
   /// Playlist.
   /// </summary>
   public static System.Reflection.MethodBase[] method_get_favorite_tracks() {
-    return new System.Reflection.MethodBase[] { typeof(Zalsabex.Client.brooexposure_BROKERKKBox).GetMethod("method_get_favorite_tracks", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new Type[] { typeof(Zalsabex.Broker.Api.KKBox), typeof(int), typeof(int), typeof(Action<string, Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.TrackLite>>) }, null) };
+    return new System.Reflection.MethodBase[] { typeof(global::Zalsabex.Client.BROKERKKBox).GetMethod("method_get_favorite_tracks", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new Type[] { typeof(Zalsabex.Broker.Api.KKBox), typeof(int), typeof(int), typeof(Action<string, Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.TrackLite>>) }, null) };
   }
   /// <summary>
   /// The completion callback is Action&lt;string&gt; with no payload. The lookup includes the bool
   /// argument between the instance and the callback.
   /// </summary>
   public static System.Reflection.MethodBase[] method_set_disabled() {
-    return new System.Reflection.MethodBase[] { typeof(Zalsabex.Client.brooexposure_BROKERKKBox).GetMethod("method_set_disabled", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new Type[] { typeof(Zalsabex.Broker.Api.KKBox), typeof(bool), typeof(Action<string>) }, null) };
+    return new System.Reflection.MethodBase[] { typeof(global::Zalsabex.Client.BROKERKKBox).GetMethod("method_set_disabled", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new Type[] { typeof(Zalsabex.Broker.Api.KKBox), typeof(bool), typeof(Action<string>) }, null) };
   }
   public static System.Reflection.MethodBase[] method_set_desired_stream_format() {
-    return new System.Reflection.MethodBase[] { typeof(Zalsabex.Client.brooexposure_BROKERKKBox).GetMethod("method_set_desired_stream_format", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new Type[] { typeof(Zalsabex.Broker.Api.KKBox), typeof(Zalsabex.Broker.Api.KKBoxStreamFormat), typeof(Action<string>) }, null) };
+    return new System.Reflection.MethodBase[] { typeof(global::Zalsabex.Client.BROKERKKBox).GetMethod("method_set_desired_stream_format", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new Type[] { typeof(Zalsabex.Broker.Api.KKBox), typeof(Zalsabex.Broker.Api.KKBoxStreamFormat), typeof(Action<string>) }, null) };
   }
   public static System.Reflection.MethodBase[] method_retry_oauth() {
-    return new System.Reflection.MethodBase[] { typeof(Zalsabex.Client.brooexposure_BROKERKKBox).GetMethod("method_retry_oauth", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new Type[] { typeof(Zalsabex.Broker.Api.KKBox), typeof(Action<string>) }, null) };
+    return new System.Reflection.MethodBase[] { typeof(global::Zalsabex.Client.BROKERKKBox).GetMethod("method_retry_oauth", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new Type[] { typeof(Zalsabex.Broker.Api.KKBox), typeof(Action<string>) }, null) };
   }
   public static System.Reflection.MethodBase[] method_start_oauth() {
     // This is the only KKBox helper with two callbacks: Action<string, string> and then
     // Action<string>. The lookup is positional, so swapping their order in the helper breaks the
     // match.
-    return new System.Reflection.MethodBase[] { typeof(Zalsabex.Client.brooexposure_BROKERKKBox).GetMethod("method_start_oauth", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new Type[] { typeof(Zalsabex.Broker.Api.KKBox), typeof(string), typeof(Action<string, string>), typeof(Action<string>) }, null) };
+    return new System.Reflection.MethodBase[] { typeof(global::Zalsabex.Client.BROKERKKBox).GetMethod("method_start_oauth", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public, null, new Type[] { typeof(Zalsabex.Broker.Api.KKBox), typeof(string), typeof(Action<string, string>), typeof(Action<string>) }, null) };
   }
   
   /// <summary>
