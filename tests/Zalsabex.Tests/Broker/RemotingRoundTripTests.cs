@@ -137,5 +137,135 @@ namespace Zalsabex.Tests.Broker
                 tcp.Dispose();
             }
         }
+            // A Folder on the server, as the library hands one out: a reference object, so the client
+        // gets a generated proxy filled from the Folder adapter's fields.
+        sealed class ServerFolder : Folder
+        {
+            public Folder Parent { get; set; }
+            public ProfileData<bool> IsFavorite { get; set; }
+            public ProfileData<bool> IsBanned { get; set; }
+            public Image Image { get; set; }
+            public event Action<Folder> Changed { add { } remove { } }
+            public Zalsabex.Broker.Api.Broker Broker { get; set; }
+            public MediaSource Source { get; set; }
+            public string PathName { get; set; }
+            public long? FileSize { get; set; }
+            public int? TrackCount { get; set; }
+            public DateTime? ModificationTime { get; set; }
+            public DateTime? AddedTime { get; set; }
+            public ContentLocation ContentLocation { get; set; }
+        }
+
+        static void _RegisterFolder(IRemotingContext cx)
+        {
+            cx.RegisterType(new TypeDescriptor(2, RemotingStrategy.Reference, TypePersistence.Persistent,
+                "Zalsabex.Broker.Api.Folder", typeof(Folder),
+                MemberDescriptor.EmptyArray, MemberDescriptor.EmptyArray,
+                new[]
+                {
+                    new PropertyDescriptor(1, "Parent", PropertyType.Object),
+                    new PropertyDescriptor(2, "IsFavorite", PropertyType.LengthPrefixed),
+                    new PropertyDescriptor(3, "IsBanned", PropertyType.LengthPrefixed),
+                    new PropertyDescriptor(4, "Image", PropertyType.Object),
+                    new PropertyDescriptor(5, "Broker", PropertyType.Object),
+                    new PropertyDescriptor(6, "Source", PropertyType.Enum),
+                    new PropertyDescriptor(7, "PathName", PropertyType.String),
+                    new PropertyDescriptor(8, "FileSize", PropertyType.NullableLong),
+                    new PropertyDescriptor(9, "TrackCount", PropertyType.NullableInt),
+                    new PropertyDescriptor(10, "ModificationTime", PropertyType.NullableDateTime),
+                    new PropertyDescriptor(11, "AddedTime", PropertyType.NullableDateTime),
+                    new PropertyDescriptor(12, "ContentLocation", PropertyType.Object),
+                },
+                new Eldelin_Broker_Api_Folder_Adapter(cx)));
+        }
+
+        [Fact]
+        public void ReferenceObject_WrittenByTheServer_ReadsBackAsItsProxyOnTheClient()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var tcp = new TcpClient();
+            tcp.Connect((IPEndPoint)listener.LocalEndpoint);
+            var serversocket = listener.AcceptSocket();
+            listener.Stop();
+
+            var context = new RemotingClientContext<Zalsabex.Broker.RemotingThread>();
+            context.Entry += Eldelin.Concurrency.SharedState<Zalsabex.Broker.RemotingThread>.BeginMutation;
+            context.Exit += Eldelin.Concurrency.SharedState<Zalsabex.Broker.RemotingThread>.EndMutation;
+            context.Start();
+
+            var server = new Server(serversocket);
+            var client = new RemotingClientV2(context, new Sessions(), tcp.Client, null);
+            try
+            {
+                _RegisterFolder(server);
+                _RegisterFolder(client);
+                server.Start();
+                client.Start();
+
+                var sent = new ServerFolder
+                {
+                    Source = MediaSource.Library,
+                    PathName = "/music/Quartets",
+                    TrackCount = 12,
+                    ModificationTime = new DateTime(2024, 3, 1, 12, 30, 0, DateTimeKind.Utc),
+                };
+
+                byte[] wire = null;
+                server.Send(() =>
+                {
+                    using (var s = new MemoryStream())
+                    {
+                        ((IRemotingContext)server).PutObject(sent, s, false);
+                        wire = s.ToArray();
+                    }
+                    server.Flush();
+                });
+
+                // The folder's fields come ahead of the flush; until then the client doesn't know its id.
+                Folder back = null;
+                string path = null, sourcename = null;
+                int? tracks = null;
+                long? size = 1;
+                DateTime? modified = null;
+                for (int i = 0; i < 100 && back == null; i++)
+                {
+                    context.Send(() =>
+                    {
+                        try
+                        {
+                            int pos = 0;
+                            back = (Folder)((IRemotingContext)client).GetObject(wire, ref pos);
+                        }
+                        catch (RemotingException)
+                        {
+                            return;
+                        }
+                        path = back.PathName;
+                        sourcename = back.Source.ToString();
+                        tracks = back.TrackCount;
+                        size = back.FileSize;
+                        modified = back.ModificationTime;
+                    });
+                    if (back == null)
+                        Thread.Sleep(50);
+                }
+
+                Assert.NotNull(back);
+                Assert.IsType<Eldelin_Broker_Api_Folder_Proxy>(back);
+                Assert.Equal(sent.PathName, path);
+                Assert.Equal(nameof(MediaSource.Library), sourcename);
+                Assert.Equal(sent.TrackCount, tracks);
+                Assert.Null(size);
+                Assert.Equal(sent.ModificationTime, modified);
+            }
+            finally
+            {
+                client.Dispose();
+                server.Dispose();
+                context.Dispose();
+                tcp.Dispose();
+            }
+        }
     }
 }
