@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
 using Base;
 using Zendazo;
 using Zendazo.Runtime;
@@ -87,11 +90,97 @@ namespace QuameRio
 
 		public bool TooltipsEnabledGlobally { get; set; } = true;
 
+		/// <summary>Key name of the language the UI was loaded in; the program sets it at start.</summary>
+		public static Func<string> GetDefaultLanguage;
+
+		/// <summary>Stores a language's key name as the one the next start loads.</summary>
+		public static Action<string> SaveDefaultLanguage;
+
+		List<Zalsabex.Language> _languages;
+		Zalsabex.Language _currentlanguage;
+
+		/// <summary>
+		/// The UI languages on offer: one per UI project in the resource paths ("ui.broox" is
+		/// "american", "ui_german.broox" is "german"), and always the one the UI was loaded in.
+		/// </summary>
+		public IList<Zalsabex.Language> Languages
+		{
+			get { return _languages ??= FindLanguages(); }
+		}
+
+		/// <summary>The UI's language; text is shaped for its tag.</summary>
+		public Zalsabex.Language CurrentLanguage
+		{
+			get
+			{
+				if (_currentlanguage == null) {
+					var key = GetDefaultLanguage?.Invoke() ?? "american";
+					_currentlanguage = Languages.FirstOrDefault(l => l.KeyName == key);
+					FontEngine.DefaultLanguageTag = _currentlanguage?.Tag;
+				}
+				return _currentlanguage;
+			}
+			set
+			{
+				_currentlanguage = value;
+				FontEngine.DefaultLanguageTag = value?.Tag;
+			}
+		}
+
+		List<Zalsabex.Language> FindLanguages()
+		{
+			var keys = new List<string>();
+			foreach (var dir in Zalsabex.AppEnvironment.ResourceSearchPaths ?? new string[0]) {
+				if (!Directory.Exists(dir))
+					continue;
+				foreach (var f in Directory.GetFiles(dir, "ui*.broox*")) {
+					var name = Path.GetFileName(f);
+					name = name.Substring(0, name.IndexOf(".broox", StringComparison.Ordinal));
+					var key = name == "ui" ? "american" : name.StartsWith("ui_", StringComparison.Ordinal) ? name.Substring(3) : null;
+					if (key != null && !keys.Contains(key))
+						keys.Add(key);
+				}
+			}
+			var current = GetDefaultLanguage?.Invoke() ?? "american";
+			if (!keys.Contains(current))
+				keys.Add(current);
+			return keys.Select(MakeLanguage).ToList();
+		}
+
+		/// <summary>A language from its key name, an English language name ("american" is US English).</summary>
+		static Zalsabex.Language MakeLanguage(string key)
+		{
+			var culture = key == "american" || key == "english" ? CultureInfo.GetCultureInfo(key == "american" ? "en-US" : "en-GB")
+				: CultureInfo.GetCultures(CultureTypes.NeutralCultures).FirstOrDefault(c => string.Equals(c.EnglishName, key, StringComparison.OrdinalIgnoreCase));
+			return new Zalsabex.Language {
+				KeyName = key,
+				Tag = culture != null ? culture.TwoLetterISOLanguageName : key,
+				DisplayName = culture != null ? culture.EnglishName : key,
+				DisplayNativeName = culture != null ? culture.NativeName : key,
+			};
+		}
+
+		/// <summary>The user's font size choice ("default", "large", "verylarge"), applied to text.</summary>
+		public string FontScaleUserPreference
+		{
+			get { return FontEngine.FontScaleUserPreference; }
+			set { FontEngine.FontScaleUserPreference = value; }
+		}
+
 		/// <summary>Whether a shift key is held, as the window's input last reported.</summary>
 		public bool IsShiftPressed { get; set; }
 
 		/// <summary>The pointer's position in engine units, null while it is outside the window.</summary>
-		public PointF? CurrentMousePosition { get; set; }
+		public PointF? CurrentMousePosition
+		{
+			get { return _currentmouseposition; }
+			set { _currentmouseposition = value; _lastinputms = Environment.TickCount64; }
+		}
+		PointF? _currentmouseposition;
+		long _lastinputms = Environment.TickCount64;
+
+		/// <summary>Milliseconds since the window's input last reported the pointer.</summary>
+		public long IdleTimeMilliseconds { get { return Environment.TickCount64 - _lastinputms; } }
 
 		/// <summary>Raised after the window's scale factor changed; text and lists lay out again.</summary>
 		public event Action ScaleFactorChanged;
