@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Music;
@@ -27,6 +28,11 @@ namespace Eldelin.Broker.Music
                 i++;
             }
             return v;
+        }
+
+        public int Compare(ReadOnlySpan<char> x, ReadOnlySpan<char> y)
+        {
+            return Compare(x.ToString(), y.ToString());
         }
 
         public int Compare(string x, string y)

@@ -16,7 +16,7 @@ public class PerformerWorksBrowser : SharedObject<PerformerWorksBrowser, MediaTh
 
 
 
-    private readonly Profile _profile;
+    private readonly Api.Profile _profile;
     private readonly Library _library;
     private readonly GroupedBrowser _streamingbrowser;
     private readonly WorkFilterInfo _streamingfilterinfo;
@@ -36,7 +36,7 @@ public class PerformerWorksBrowser : SharedObject<PerformerWorksBrowser, MediaTh
 
 
 
-    public PerformerWorksBrowser(Profile profile, Library library, WorkBrowserSpec spec, LibraryPerformer libraryperformer, GroupedBrowser streamingbrowser, WorkFilterInfo streamingfilterinfo)
+    public PerformerWorksBrowser(Api.Profile profile, Library library, WorkBrowserSpec spec, LibraryPerformer libraryperformer, GroupedBrowser streamingbrowser, WorkFilterInfo streamingfilterinfo)
     {
         _profile = profile;
         _library = library;

@@ -21,7 +21,7 @@ public class WorkAlbumsBrowser : SharedObject<WorkAlbumsBrowser, MediaThread>, A
     private static readonly HashSet<LibraryAlbum> EmptyLibraryAlbumSet = new HashSet<LibraryAlbum>();
     private static Event<Action<Api.WorkAlbumsBrowser>> ChangedEvent = new Event<Action<Api.WorkAlbumsBrowser>>();
     private readonly SharedList<Api.AlbumBrowserItem> _items = [];
-    private readonly Profile _profile;
+    private readonly Api.Profile _profile;
     private readonly Library _library;
     private readonly GroupedBrowser _streamingbrowser;
     private readonly AlbumFilterInfo _streamingfilterinfo;
@@ -43,7 +43,7 @@ public class WorkAlbumsBrowser : SharedObject<WorkAlbumsBrowser, MediaThread>, A
     private bool _isdisposed = false;
     private AlbumBrowserFilterInfo _filterinfo;
 
-    public WorkAlbumsBrowser(Profile profile, Library library, AlbumBrowserSpec spec, LibraryWork librarywork, GroupedBrowser? streamingbrowser, AlbumFilterInfo? streamingfilterinfo, SortEnv sortEnv)
+    public WorkAlbumsBrowser(Api.Profile profile, Library library, AlbumBrowserSpec spec, LibraryWork librarywork, GroupedBrowser? streamingbrowser, AlbumFilterInfo? streamingfilterinfo, SortEnv sortEnv)
     {
         _profile = profile;
         _library = library;

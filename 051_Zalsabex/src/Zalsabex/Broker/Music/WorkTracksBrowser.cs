@@ -14,7 +14,7 @@ namespace Zalsabex.Broker.Music
 {
     public class WorkTracksBrowser : SharedObject<WorkTracksBrowser, MediaThread>, Zalsabex.Broker.Api.WorkTracksBrowser, IQuery
     {
-        readonly Profile _profile;
+        readonly Api.Profile _profile;
 
         static readonly HashSet<LibraryTrack> EmptyLibraryTrackSet = new HashSet<LibraryTrack>();
 
@@ -36,7 +36,7 @@ namespace Zalsabex.Broker.Music
         TrackBrowserFilterInfo _filterinfo;
         private readonly SortEnv _sortEnv;        
 
-        public WorkTracksBrowser(Profile profile, Library library, TrackBrowserSpec spec, LibraryWork librarywork, ServiceProxies.BrowseService.GroupedBrowser streamingbrowser, ProxyTrackFilterInfo streamingfilterinfo, bool has_complete_performances, SortEnv sortEnv)
+        public WorkTracksBrowser(Api.Profile profile, Library library, TrackBrowserSpec spec, LibraryWork librarywork, ServiceProxies.BrowseService.GroupedBrowser streamingbrowser, ProxyTrackFilterInfo streamingfilterinfo, bool has_complete_performances, SortEnv sortEnv)
         {
             _profile = profile;
             _library = library;
