@@ -823,6 +823,7 @@ namespace Zalsabex.ServiceProxies.MetadataService2
 
     [MessagePackObject(true)]
     public class ShowData {
+        public string show_id;
         public string performanceDate;
         public ShowVenue venue;
         public ShowNote[] notes;

@@ -631,6 +631,15 @@ namespace Zalsabex.Zenvenex
             });
         }
 
+        public async Task<Result<PartialList<Release>>> GetFeaturedReleases(int offset, int limit)
+        {
+            QueryParams parameters = Params("offset", offset, "limit", limit);
+            return await GET<PartialList<Release>>("releases/featured", parameters, (o) =>
+            {
+                return PartialList<Release>.Parse(o, Release.Parse);
+            });
+        }
+
         public async Task<Result<PartialList<Release>>> GetReleasesByVenues(IEnumerable<int> venueIds, int offset = 0, int limit = 100)
         {
             QueryParams parameters = Params("venueIds", string.Join(",", venueIds), "offset", offset, "limit", limit);

@@ -79,8 +79,8 @@ namespace Zalsabex.Broker.Metadata
                     freeonly: false,
                     fullfilter: true,
                     contentPreferences,
-                    clientContext: null,
-                    servers: metacx.Collections);
+                    languages: null,
+                    collections: metacx.Collections);
 
                 // As with performers, an empty album list goes to the non-value branch, and only
                 // the first translated album id is returned. TranslatePublisher is requested here,
@@ -244,8 +244,8 @@ namespace Zalsabex.Broker.Metadata
                     freeonly: false,
                     fullfilter: true,
                     contentPreferences,
-                    clientContext: null,
-                    servers: metacx.Collections);
+                    languages: null,
+                    collections: metacx.Collections);
 
                 if (result.IsSuccess)
                 {

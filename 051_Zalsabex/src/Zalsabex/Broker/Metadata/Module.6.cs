@@ -35,7 +35,7 @@ namespace Zalsabex.Broker.Metadata
 
                 // The performer id joins its source ids, zeros are dropped and duplicates are
                 // removed, so sourceids {5, 0, 5} with performerid 7 give [5, 7].
-                List<Sooid> ids = sourceids.Concat(new long[] { performerid }).Where(x => x != 0).Distinct().Select(x => (Sooid)x).ToList();
+                List<Sooid> ids = sourceids.Concat(new long[] { performerid }).Where(x => x != 0).Distinct().Select(x => TinySooid.Get(x)).ToList();
                 // This is only empty when every supplied id, the performer's included, was zero.
                 if (ids.Count == 0)
                 {
@@ -112,7 +112,7 @@ namespace Zalsabex.Broker.Metadata
                     return;
                 }
 
-                List<Sooid> ids = sourceids.Concat(new long[] { performerid }).Where(x => x != 0).Distinct().Select(x => (Sooid)x).ToList();
+                List<Sooid> ids = sourceids.Concat(new long[] { performerid }).Where(x => x != 0).Distinct().Select(x => TinySooid.Get(x)).ToList();
                 if (ids.Count == 0)
                 {
                     clientcx.Post(() => cb_result((Result<Query<AlbumLite>>)Status.NotFound));

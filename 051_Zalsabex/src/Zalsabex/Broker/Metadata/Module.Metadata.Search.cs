@@ -352,34 +352,28 @@ namespace Zalsabex.Broker.Metadata
                                 ReleaseTitle = me.ReleaseTitle,
                                 ReleaseLabels = me.ReleaseLabels,
                             };
-                            // A format left null, or one not listed in the switch, leaves the
-                            // result's ReleaseMediaFormat at its default.
+                            // A format left null, or one not listed in the switch (cassette, other),
+                            // leaves the result's ReleaseMediaFormat at its default.
                             if (me.ReleaseMediaFormat.HasValue)
                             {
                                 switch (me.ReleaseMediaFormat)
                                 {
-                                    case ReleaseMediaFormat.Cd:
-                                        medition.ReleaseMediaFormat = Zalsabex.Broker.Api.ReleaseMediaFormat.Cd;
+                                    case Eldelin.Msg.Metadata.ReleaseMediaFormat.CD:
+                                        medition.ReleaseMediaFormat = Zalsabex.Broker.Api.ReleaseMediaFormat.CD;
                                         break;
-                                    case ReleaseMediaFormat.DigitalMedia:
-                                        medition.ReleaseMediaFormat = Zalsabex.Broker.Api.ReleaseMediaFormat.DigitalMedia;
+                                    case Eldelin.Msg.Metadata.ReleaseMediaFormat.DigitalDownload:
+                                        medition.ReleaseMediaFormat = Zalsabex.Broker.Api.ReleaseMediaFormat.DigitalDownload;
                                         break;
-                                    case ReleaseMediaFormat.Dtsd:
-                                        medition.ReleaseMediaFormat = Zalsabex.Broker.Api.ReleaseMediaFormat.Dtsd;
+                                    case Eldelin.Msg.Metadata.ReleaseMediaFormat.DVD:
+                                        medition.ReleaseMediaFormat = Zalsabex.Broker.Api.ReleaseMediaFormat.DVD;
                                         break;
-                                    case ReleaseMediaFormat.Dvda:
-                                        medition.ReleaseMediaFormat = Zalsabex.Broker.Api.ReleaseMediaFormat.Dvda;
+                                    case Eldelin.Msg.Metadata.ReleaseMediaFormat.SACD:
+                                        medition.ReleaseMediaFormat = Zalsabex.Broker.Api.ReleaseMediaFormat.SACD;
                                         break;
-                                    case ReleaseMediaFormat.HdTv:
-                                        medition.ReleaseMediaFormat = Zalsabex.Broker.Api.ReleaseMediaFormat.HdTv;
+                                    case Eldelin.Msg.Metadata.ReleaseMediaFormat.BluRay:
+                                        medition.ReleaseMediaFormat = Zalsabex.Broker.Api.ReleaseMediaFormat.BluRay;
                                         break;
-                                    case ReleaseMediaFormat.Hiresa:
-                                        medition.ReleaseMediaFormat = Zalsabex.Broker.Api.ReleaseMediaFormat.Hiresa;
-                                        break;
-                                    case ReleaseMediaFormat.Sacd:
-                                        medition.ReleaseMediaFormat = Zalsabex.Broker.Api.ReleaseMediaFormat.Sacd;
-                                        break;
-                                    case ReleaseMediaFormat.Vinyl:
+                                    case Eldelin.Msg.Metadata.ReleaseMediaFormat.Vinyl:
                                         medition.ReleaseMediaFormat = Zalsabex.Broker.Api.ReleaseMediaFormat.Vinyl;
                                         break;
                                 }

@@ -576,14 +576,14 @@ namespace Zalsabex.Broker.Radio
 
                     clientcx.Post(() =>
                     {
-                        cb_result(cats);
+                        cb_result(new Base.Result<DataList<RadioCategory>>(cats));
                     });
                 }
                 else
                 {
                     clientcx.Post(() =>
                     {
-                        cb_result(result);
+                        cb_result(new Base.Result<DataList<RadioCategory>>(result));
                     });
                 }
             });
@@ -645,14 +645,14 @@ namespace Zalsabex.Broker.Radio
                     var ret = RealizeStations(result.Value);
                     clientcx.Post(() =>
                     {
-                        cb_result(ret);
+                        cb_result(new Base.Result<DataList<Api.Channel>>(ret));
                     });
                 }
                 else
                 {
                     clientcx.Post(() =>
                     {
-                        cb_result(result);
+                        cb_result(new Base.Result<DataList<Api.Channel>>(result));
                     });
                 }
             });
@@ -682,14 +682,14 @@ namespace Zalsabex.Broker.Radio
                     var ret = result.Value.languages.Select(x => x.language).ToDataList();
                     clientcx.Post(() =>
                     {
-                        cb_result(ret);
+                        cb_result(new Base.Result<DataList<string>>(ret));
                     });
                 }
                 else
                 {
                     clientcx.Post(() =>
                     {
-                        cb_result(result);
+                        cb_result(new Base.Result<DataList<string>>(result));
                     });
                 }
             });
@@ -709,7 +709,7 @@ namespace Zalsabex.Broker.Radio
                     clientcx.Post(() => cb_result(ret));
                 }
                 else
-                    clientcx.Post(() => cb_result(result));
+                    clientcx.Post(() => cb_result(new Base.Result<RadioCategory>(result)));
             });
         }
 
@@ -752,7 +752,7 @@ namespace Zalsabex.Broker.Radio
                         return;
                     }
 
-                    clientcx.Post(() => cb_result(result));
+                    clientcx.Post(() => cb_result(new Base.Result<Api.Channel>(result)));
                     return;
                 }
                 clientcx.Post(() => cb_result(Base.Status.NotFound));

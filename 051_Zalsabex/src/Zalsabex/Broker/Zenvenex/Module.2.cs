@@ -194,7 +194,7 @@ namespace Zalsabex.Broker.Zenvenex
         {
             Post(async clientcx =>
             {
-                var performerIdResult = await GetZenvenexArtistIdsAsync(performer.PerformerId);
+                var performerIdResult = await GetZenvenexArtistIdsAsync(TinySooid.Get(performer.PerformerId));
                 
                 if (!performerIdResult.IsSuccess)
                 {
@@ -252,7 +252,7 @@ namespace Zalsabex.Broker.Zenvenex
         {
             Post(async clientcx =>
             {
-                var performerIdResult = await GetZenvenexArtistIdsAsync(performer.PerformerId);
+                var performerIdResult = await GetZenvenexArtistIdsAsync(TinySooid.Get(performer.PerformerId));
                 
                 if (!performerIdResult.IsSuccess)
                 {
@@ -279,8 +279,8 @@ namespace Zalsabex.Broker.Zenvenex
                 
                 // Filter releases by year
                 var releasesForYear = allReleases
-                    .Where(release => release.Date?.Year.ToString() == year)
-                    .OrderByDescending(r => r.Date)
+                    .Where(release => release.AlbumReleaseDate?.Year.ToString() == year)
+                    .OrderByDescending(r => r.AlbumReleaseDate)
                     .ToList();
                 
                 if (releasesForYear.Count == 0)
@@ -330,7 +330,7 @@ namespace Zalsabex.Broker.Zenvenex
         {
             Post(async clientcx =>
             {
-                var performanceYearsResult = await _zenvenex_proxy.GetPerformanceYears();
+                var performanceYearsResult = await _zenvenex_proxy.GetAllPerformanceYears();
                 
                 if (!performanceYearsResult.IsSuccess)
                 {
@@ -338,7 +338,7 @@ namespace Zalsabex.Broker.Zenvenex
                     return;
                 }
                 
-                var years = performanceYearsResult.Value.Years;
+                var years = performanceYearsResult.Value;
                 var decadesByTitle = new Dictionary<int, List<int>>();
 
                 foreach (var year in years)
@@ -391,7 +391,7 @@ namespace Zalsabex.Broker.Zenvenex
         {
             Post(async clientcx =>
             {
-                var artistsYearDataResult = await _zenvenex_proxy.GetArtistsYearData();
+                var artistsYearDataResult = await _zenvenex_proxy.GetArtistsByYear(year.ToString());
                 if (!artistsYearDataResult.IsSuccess)
                 {
                     clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist>>(artistsYearDataResult.Status, artistsYearDataResult.ErrorText)));
@@ -399,7 +399,6 @@ namespace Zalsabex.Broker.Zenvenex
                 }
                 
                 var yearData = artistsYearDataResult.Value;
-                var containerIds = yearData.Years.GetByYear(year);
                 clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist>>(new Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist>(){})));
             });
         }

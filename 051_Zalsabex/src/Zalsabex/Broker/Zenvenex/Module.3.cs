@@ -14,6 +14,15 @@ namespace Zalsabex.Broker.Zenvenex
   {
 
     /// <summary>
+    /// The error a Zenvenex lookup reports at once, before any request: NotLoggedIn while no
+    /// account is signed in, otherwise none (null).
+    /// </summary>
+    Result<T> _resultFromError<T>(ResultCallback<T> cb_result)
+    {
+      return IsLoggedIn ? null : new Result<T>(Status.NotLoggedIn);
+    }
+
+    /// <summary>
     /// Returns popular releases (shows) for a specific artist.
     /// </summary>
     public async void GetPopularReleasesByArtist(
@@ -29,17 +38,20 @@ namespace Zalsabex.Broker.Zenvenex
         return;
       }
 
+      // The callback is posted back to the caller's thread, taken before the first await.
+      var clientcx = CallingThread.Current;
+
       // Get the Zenvenex artist ID for this performer
       var artistIdsResult = await GetZenvenexArtistIdsAsync(TinySooid.Get(performer.PerformerId));
       if (!artistIdsResult.IsSuccess) {
-        performerClientContext(performer).Post(() => cb_result(new Result<PartialList<AlbumLite>>(artistIdsResult.Status, artistIdsResult.ErrorText)));
+        clientcx.Post(() => cb_result(new Result<PartialList<AlbumLite>>(artistIdsResult.Status, artistIdsResult.ErrorText)));
         return;
       }
 
       // A successful lookup can still yield a null or empty ID list; both are reported as NotFound
       // rather than treated as success.
       if (artistIdsResult.Value == null || artistIdsResult.Value.Count == 0) {
-        performerClientContext(performer).Post(() => cb_result(new Result<PartialList<AlbumLite>>(Status.NotFound, "No Zenvenex artist IDs found for this performer")));
+        clientcx.Post(() => cb_result(new Result<PartialList<AlbumLite>>(Status.NotFound, "No Zenvenex artist IDs found for this performer")));
         return;
       }
 
@@ -53,7 +65,7 @@ namespace Zalsabex.Broker.Zenvenex
 
       // Results are posted back on the performer's client context, so the callback runs there
       // rather than on the thread that resumed after the awaits.
-      performerClientContext(performer).Post(() => cb_result(releasesResult));
+      clientcx.Post(() => cb_result(releasesResult));
     }
 
     public async void GetReleasesByArtistByDecade(
@@ -65,21 +77,24 @@ namespace Zalsabex.Broker.Zenvenex
         return;
       }
 
+      // The callback is posted back to the caller's thread, taken before the first await.
+      var clientcx = CallingThread.Current;
+
       // Get the artist IDs from performer context
       var artistIdsResult = await GetZenvenexArtistIdsAsync(TinySooid.Get(performer.PerformerId));
       if (!artistIdsResult.IsSuccess) {
-        performerClientContext(performer).Post(() => cb_result(new Result<IList<string>>(artistIdsResult.Status, artistIdsResult.ErrorText)));
+        clientcx.Post(() => cb_result(new Result<IList<string>>(artistIdsResult.Status, artistIdsResult.ErrorText)));
         return;
       }
 
       if (artistIdsResult.Value == null || artistIdsResult.Value.Count == 0) {
-        performerClientContext(performer).Post(() => cb_result(new Result<IList<string>>(Status.NotFound, "No Zenvenex artist IDs found for this performer")));
+        clientcx.Post(() => cb_result(new Result<IList<string>>(Status.NotFound, "No Zenvenex artist IDs found for this performer")));
         return;
       }
 
       // Get the performance years for the artists
       var result = await _zenvenex_proxy.GetArtistPerformanceYears(artistIdsResult.Value);
-      performerClientContext(performer).Post(() => cb_result(result));
+      clientcx.Post(() => cb_result(result));
     }
 
     public async void GetReleasesByArtistByDecade(
@@ -94,22 +109,25 @@ namespace Zalsabex.Broker.Zenvenex
         return;
       }
 
+      // The callback is posted back to the caller's thread, taken before the first await.
+      var clientcx = CallingThread.Current;
+
       // Get the artist IDs from performer context
       var artistIdsResult = await GetZenvenexArtistIdsAsync(TinySooid.Get(performer.PerformerId));
       if (!artistIdsResult.IsSuccess) {
-        performerClientContext(performer).Post(() => cb_result(new Result<PartialList<AlbumLite>>(artistIdsResult.Status, artistIdsResult.ErrorText)));
+        clientcx.Post(() => cb_result(new Result<PartialList<AlbumLite>>(artistIdsResult.Status, artistIdsResult.ErrorText)));
         return;
       }
 
       if (artistIdsResult.Value == null || artistIdsResult.Value.Count == 0) {
-        performerClientContext(performer).Post(() => cb_result(new Result<PartialList<AlbumLite>>(Status.NotFound, "No Zenvenex artist IDs found for this performer")));
+        clientcx.Post(() => cb_result(new Result<PartialList<AlbumLite>>(Status.NotFound, "No Zenvenex artist IDs found for this performer")));
         return;
       }
 
       // Get shows for the specified year
       var result = await _zenvenex_proxy.GetArtistShowsByYear(artistIdsResult.Value, year, offset, count);
       if (!result.IsSuccess) {
-        performerClientContext(performer).Post(() => cb_result(new Result<PartialList<AlbumLite>>(result.Status, result.ErrorText)));
+        clientcx.Post(() => cb_result(new Result<PartialList<AlbumLite>>(result.Status, result.ErrorText)));
         return;
       }
 
@@ -120,7 +138,7 @@ namespace Zalsabex.Broker.Zenvenex
 
       // Convert show IDs to AlbumLite objects
       var albumLitesResult = await _state.Metadata.GetAlbumLitesAsync(showIds, _state.Metadata.ZenvenexContext, _state.Music.Library.LibraryApi.ContentPreferencesString);
-      performerClientContext(performer).Post(() => {
+      clientcx.Post(() => {
         if (!albumLitesResult.IsSuccess) {
           // Only the status is carried over; the metadata error text is dropped.
           cb_result(new Result<PartialList<AlbumLite>>(albumLitesResult.Status));

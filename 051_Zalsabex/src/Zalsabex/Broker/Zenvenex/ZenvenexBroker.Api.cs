@@ -434,80 +434,9 @@ namespace Zalsabex.Broker.Zenvenex
         /// </summary>
         public void GetPlaybackUrl(long trackid, Base.ResultCallback<string> cb_result)
         {
-            Post(clientcx =>
-            {
-                if (!IsLoggedIn) { clientcx.Post(() => cb_result(Base.Status.NotLoggedIn)); return; }
-
-                var track_soo = TinySooid.Get(trackid);
-                if (track_soo.Type != ZalsabexZenvenexApiMetadataType.Zenvenex_Track)
-                {
-                    Log.WriteWarning("GetPlaybackUrl: non-Zenvenex MediaId type {0} for track {1} — not a Zenvenex track", track_soo.Type, trackid);
-                    clientcx.Post(() => cb_result(Base.Status.InvalidArgument));
-                    return;
-                }
-
-                long songid = track_soo.LongData;
-
-                // Look up track metadata fresh from the metadata service (no cache)
-                _state.Metadata.GetTrackLite(trackid, _state.Metadata.ZenvenexContext,
-                    _state.Music.Library.LibraryApi.ContentPreferencesString, trackResult =>
-                {
-                    string songname;
-                    // NotFound is let through on purpose: a track missing from metadata can still
-                    // be played, and its name then comes from the id's string data.
-                    if (!trackResult.IsSuccess && trackResult.Status != Base.Status.NotFound)
-                    {
-                        Log.WriteWarning("GetPlaybackUrl: track metadata lookup failed for trackid {0}: {1}", trackid, trackResult.Status);
-                        clientcx.Post(() => cb_result(trackResult.Status));
-                        return;
-                    }
-
-                    // The name is cleaned before use because it becomes part of the built URL's
-                    // file name.
-                    songname = trackResult.IsSuccess ? trackResult.Value?.Title : null;
-                    if (string.IsNullOrEmpty(songname))
-                        songname = TinySooid.Get(trackid).StringData;
-                    songname = StreamingUrlBuilder.SanitizeFilename(songname);
-
-                    // Ask the metadata service for the actual releaseid containing this track
-                    _zenvenex_proxy.FindTrackRelease(songid, findResult =>
-                    {
-                        if (!findResult.IsSuccess)
-                        {
-                            Log.WriteWarning("GetPlaybackUrl: FindTrackRelease failed for songid {0}: {1}", songid, findResult.Status);
-                            clientcx.Post(() => cb_result(findResult.Status));
-                            return;
-                        }
-
-                        long releaseid   = findResult.Value.ReleaseId;
-                        int  tracknumber = findResult.Value.TrackNumber;
-
-                        // Fetch release product formats via HTLS to determine correct PersonalizedUrl format
-                        _zenvenex_proxy.GetReleaseProductFormatsHtls(releaseid, hResult =>
-                        {
-                            // A failed format lookup is passed on as null. The builder then
-                            // decides the format, and any exception it throws is reported as
-                            // UnexpectedError.
-                            var htlsFormats = hResult.IsSuccess ? hResult.Value : null;
-                            string baseUrl;
-                            try
-                            {
-                                var format = StreamingUrlBuilder.HighestStreamFormat(htlsFormats);
-                                baseUrl = StreamingUrlBuilder.Build(releaseid, tracknumber, songname, format);
-                            }
-                            catch (Exception ex)
-                            {
-                                Log.WriteWarning("GetPlaybackUrl: HTLS format build failed for trackid {0}: {1}", trackid, ex.Message);
-                                clientcx.Post(() => cb_result(Base.Status.UnexpectedError));
-                                return;
-                            }
-
-                            Log.WriteInfo("GetPlaybackUrl: built URL for trackid {0} (songid {1}, release {2}, track {3}): {4}", trackid, songid, releaseid, tracknumber, baseUrl);
-                            clientcx.Post(() => cb_result(new Base.Result<string>(baseUrl)));
-                        });
-                    });
-                });
-            });
+            // The stream link comes from the service for the signed-in subscription, with the
+            // platform id the desired stream format picks; see GetStreamUrl.
+            GetStreamUrl(trackid, cb_result);
         }
 
         /// <summary>
@@ -696,7 +625,7 @@ namespace Zalsabex.Broker.Zenvenex
             {
                 if (!IsLoggedIn) { clientcx.Post(() => cb_result(Base.Status.NotLoggedIn)); return; }
 
-                _HandleZenvenexReleaseRequest(() => _zenvenex_proxy.GetRecommendedReleases(offset, count), "recommended releases").ContinueWith(t =>
+                _HandleZenvenexReleaseRequest(() => _zenvenex_proxy.GetRecommendedReleasesForUser(offset, count), "recommended releases").ContinueWith(t =>
                 { clientcx.Post(() => cb_result(t.Result)); });
             });
         }
@@ -734,7 +663,7 @@ namespace Zalsabex.Broker.Zenvenex
                     return;
                 }
 
-                _HandleZenvenexReleaseRequest(() => _zenvenex_proxy.GetSimilarReleases(releaseId, offset, count), "similar releases").ContinueWith(t =>
+                _HandleZenvenexReleaseRequest(() => _zenvenex_proxy.GetSimilarReleases((int)releaseId, offset, count), "similar releases").ContinueWith(t =>
                 { clientcx.Post(() => cb_result(t.Result)); });
             });
         }
@@ -745,9 +674,18 @@ namespace Zalsabex.Broker.Zenvenex
             {
                 if (!IsLoggedIn) { clientcx.Post(() => cb_result(Base.Status.NotLoggedIn)); return; }
 
-                _HandleZenvenexArtistRequest(() => _zenvenex_proxy.GetRecommendedArtists(offset, count), "recommended artists").ContinueWith(t =>
+                _HandleZenvenexArtistRequest(() => _zenvenex_proxy.GetRecommendedArtistsForUser(offset, count), "recommended artists").ContinueWith(t =>
                 { clientcx.Post(() => cb_result(t.Result)); });
             });
+        }
+
+        /// <summary>
+        /// The performer's Zenvenex artist id: the first of its source ids that has the Zenvenex
+        /// performer type, or null when it has none.
+        /// </summary>
+        static Sooid? _ZenvenexArtistSourceId(Zalsabex.Broker.Api.PerformerLite performer)
+        {
+            return performer?.GetSourceIds().Select(x => TinySooid.Get(x)).Where(x => x.Type == SooidType.ZenvenexPerformer).Cast<Sooid?>().FirstOrDefault();
         }
 
         public void GetArtistRecentReleases(Zalsabex.Broker.Api.PerformerLite performer, int offset, int count, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result)
@@ -758,19 +696,19 @@ namespace Zalsabex.Broker.Zenvenex
 
                 try
                 {
-                    var artistContext = performer as IPerformerLite;
-                    if (artistContext?.ArtistContext?.SourceId == null)
+                    Sooid? zenvenexSourceId = _ZenvenexArtistSourceId(performer);
+                    if (zenvenexSourceId == null)
                     {
                         clientcx.Post(() => cb_result(Base.Status.InvalidArgument));
                         return;
                     }
 
-                    var zenvenexContext = artistContext.ArtistContext;
+                    var zenvenexId = zenvenexSourceId.Value;
                     // The artist id must be a Zenvenex_Artist source id whose string data parses
                     // as a long. Anything else is a bad argument.
-                    if (zenvenexContext.SourceId.Type != ZalsabexZenvenexApiMetadataType.Zenvenex_Artist || !long.TryParse(zenvenexContext.SourceId.StringData, out var artistId))
+                    if (zenvenexId.Type != SooidType.ZenvenexPerformer || !long.TryParse(zenvenexId.StringData, out var artistId))
                     {
-                        Log.WriteWarning("Invalid artist context for GetArtistRecentReleases: expected Zenvenex_Artist type, got {0}", zenvenexContext.SourceId.Type);
+                        Log.WriteWarning("Invalid artist context for GetArtistRecentReleases: expected Zenvenex_Artist type, got {0}", zenvenexId.Type);
                         clientcx.Post(() => cb_result(Base.Status.InvalidArgument));
                         return;
                     }
@@ -779,7 +717,7 @@ namespace Zalsabex.Broker.Zenvenex
 
 
 
-                    _HandleZenvenexReleaseRequest(() => _zenvenex_proxy.GetArtistRecentReleases(artistId, offset, count), "artist recent releases").ContinueWith(t =>
+                    _HandleZenvenexReleaseRequest(() => _zenvenex_proxy.GetArtistRecentReleases(new[] { artistId.ToString() }, offset, count), "artist recent releases").ContinueWith(t =>
                     { clientcx.Post(() => cb_result(t.Result)); });
                 }
                 catch (Exception ex)
@@ -800,17 +738,17 @@ namespace Zalsabex.Broker.Zenvenex
                     return;
                 }
 
-                var artistContext = performer as IPerformerLite;
-                if (artistContext?.ArtistContext?.SourceId == null)
+                Sooid? zenvenexSourceId = _ZenvenexArtistSourceId(performer);
+                if (zenvenexSourceId == null)
                 {
                     clientcx.Post(() => cb_result(Base.Status.InvalidArgument));
                     return;
                 }
 
-                var zenvenexContext = artistContext.ArtistContext;
-                if (zenvenexContext.SourceId.Type != ZalsabexZenvenexApiMetadataType.Zenvenex_Artist || !long.TryParse(zenvenexContext.SourceId.StringData, out var artistId))
+                var zenvenexId = zenvenexSourceId.Value;
+                if (zenvenexId.Type != SooidType.ZenvenexPerformer || !long.TryParse(zenvenexId.StringData, out var artistId))
                 {
-                    Log.WriteWarning("Invalid artist context for GetAllArtistReleases: expected Zenvenex_Artist type, got {0}", zenvenexContext.SourceId.Type);
+                    Log.WriteWarning("Invalid artist context for GetAllArtistReleases: expected Zenvenex_Artist type, got {0}", zenvenexId.Type);
                     clientcx.Post(() => cb_result(Base.Status.InvalidArgument));
                     return;
                 }
@@ -826,7 +764,7 @@ namespace Zalsabex.Broker.Zenvenex
                 // the pages already gathered.
                 async Task FetchAllPages(int offset, List<AlbumLite> accumulated)
                 {
-                    var result = await _zenvenex_proxy.GetArtistReleases(artistId, offset, batchSize);
+                    var result = await _zenvenex_proxy.GetArtistReleases(new[] { artistId.ToString() }, offset, batchSize);
                     if (!result.IsSuccess)
                     {
                         clientcx.Post(() => cb_result(result.Status));
@@ -879,17 +817,17 @@ namespace Zalsabex.Broker.Zenvenex
 
                 try
                 {
-                    var artistContext = performer as IPerformerLite;
-                    if (artistContext?.ArtistContext?.SourceId == null)
+                    Sooid? zenvenexSourceId = _ZenvenexArtistSourceId(performer);
+                    if (zenvenexSourceId == null)
                     {
                         clientcx.Post(() => cb_result(Base.Status.InvalidArgument));
                         return;
                     }
 
-                    var zenvenexContext = artistContext.ArtistContext;
-                    if (zenvenexContext.SourceId.Type != ZalsabexZenvenexApiMetadataType.Zenvenex_Artist || !long.TryParse(zenvenexContext.SourceId.StringData, out var artistId))
+                    var zenvenexId = zenvenexSourceId.Value;
+                    if (zenvenexId.Type != SooidType.ZenvenexPerformer || !long.TryParse(zenvenexId.StringData, out var artistId))
                     {
-                        Log.WriteWarning("Invalid artist context for GetArtistPopularReleases: expected Zenvenex_Artist type, got {0}", zenvenexContext.SourceId.Type);
+                        Log.WriteWarning("Invalid artist context for GetArtistPopularReleases: expected Zenvenex_Artist type, got {0}", zenvenexId.Type);
                         clientcx.Post(() => cb_result(Base.Status.InvalidArgument));
                         return;
                     }
@@ -898,7 +836,7 @@ namespace Zalsabex.Broker.Zenvenex
 
 
 
-                    _HandleZenvenexReleaseRequest(() => _zenvenex_proxy.GetArtistPopularReleases(artistId, offset, count), "artist popular releases").ContinueWith(t =>
+                    _HandleZenvenexReleaseRequest(() => _zenvenex_proxy.GetPopularArtistReleases((int)artistId, offset, count), "artist popular releases").ContinueWith(t =>
                     { clientcx.Post(() => cb_result(t.Result)); });
                 }
                 catch (Exception ex)
@@ -917,24 +855,24 @@ namespace Zalsabex.Broker.Zenvenex
 
                 try
                 {
-                    var artistContext = performer as IPerformerLite;
-                    if (artistContext?.ArtistContext?.SourceId == null)
+                    Sooid? zenvenexSourceId = _ZenvenexArtistSourceId(performer);
+                    if (zenvenexSourceId == null)
                     {
                         clientcx.Post(() => cb_result(Base.Status.InvalidArgument));
                         return;
                     }
 
-                    var zenvenexContext = artistContext.ArtistContext;
-                    if (zenvenexContext.SourceId.Type != ZalsabexZenvenexApiMetadataType.Zenvenex_Artist || !long.TryParse(zenvenexContext.SourceId.StringData, out var artistId))
+                    var zenvenexId = zenvenexSourceId.Value;
+                    if (zenvenexId.Type != SooidType.ZenvenexPerformer || !long.TryParse(zenvenexId.StringData, out var artistId))
                     {
-                        Log.WriteWarning("Invalid artist context for GetArtistReleases: expected Zenvenex_Artist type, got {0}", zenvenexContext.SourceId.Type);
+                        Log.WriteWarning("Invalid artist context for GetArtistReleases: expected Zenvenex_Artist type, got {0}", zenvenexId.Type);
                         clientcx.Post(() => cb_result(Base.Status.InvalidArgument));
                         return;
                     }
 
                     Log.WriteInfo("GetArtistReleases: artistId={0}, offset={1}, count={2}", artistId, offset, count);
 
-                    _HandleZenvenexReleaseRequest(() => _zenvenex_proxy.GetArtistReleases(artistId, offset, count), "artist releases").ContinueWith(t =>
+                    _HandleZenvenexReleaseRequest(() => _zenvenex_proxy.GetArtistReleases(new[] { artistId.ToString() }, offset, count), "artist releases").ContinueWith(t =>
                     {
                         clientcx.Post(() => cb_result(t.Result));
                     });
