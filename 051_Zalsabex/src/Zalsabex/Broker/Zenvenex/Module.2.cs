@@ -214,7 +214,7 @@ namespace Zalsabex.Broker.Zenvenex
                 // instead of ending the request.
                 foreach (var artistId in artistIds)
                 {
-                    var releasesResult = await _zenvenex_proxy.GetArtistReleases(artistId);
+                    var releasesResult = await _zenvenex_proxy.GetArtistReleases(new[] { artistId });
                     if (releasesResult.IsSuccess && releasesResult.Value != null && releasesResult.Value.Items != null)
                     {
                         allReleases.AddRange(releasesResult.Value.Items);
@@ -270,7 +270,7 @@ namespace Zalsabex.Broker.Zenvenex
                 var allReleases = new List<Zalsabex.Zenvenex.Release>();
                 foreach (var artistId in artistIds)
                 {
-                    var releasesResult = await _zenvenex_proxy.GetArtistReleases(artistId);
+                    var releasesResult = await _zenvenex_proxy.GetArtistReleases(new[] { artistId });
                     if (releasesResult.IsSuccess && releasesResult.Value != null && releasesResult.Value.Items != null)
                     {
                         allReleases.AddRange(releasesResult.Value.Items);
