@@ -1131,6 +1131,10 @@ namespace Zalsabex.Broker
                 cb_result(Status.NotLoggedIn);
                 return;
             }
+            if (!userinforesult.IsSuccess) {
+                cb_result(userinforesult);
+                return;
+            }
             if (!profileslistresult.IsSuccess) {
                 cb_result(profileslistresult);
                 return;
