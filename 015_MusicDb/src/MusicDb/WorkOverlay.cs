@@ -34,6 +34,8 @@ namespace MusicDb
     IList<CatalogNumber> _RemoveCatalogNumbers = new List<CatalogNumber>();
     Nullable<bool> _ClearBaseInstrumentation;
     Instrumentation _Instrumentation;
+    Nullable<bool> _ClearBaseDescription;
+    Eldelin.Msg.Metadata.Description _Description;
     Nullable<System.Sooid> _WorkMapping;
     IList<string> _Tags = new List<string>();
     /// <summary>
@@ -62,6 +64,7 @@ namespace MusicDb
           (this._CompositionStartDate != null) && this._CompositionStartDate.HasUnknownFields ||
           (this._CompositionEndDate != null) && this._CompositionEndDate.HasUnknownFields ||
           (this._Instrumentation != null) && this._Instrumentation.HasUnknownFields ||
+          (this._Description != null) && this._Description.HasUnknownFields ||
           this._AddCatalogNumbers.Any(x => x.HasUnknownFields) ||
           this._RemoveCatalogNumbers.Any(x => x.HasUnknownFields) ||
       false;
@@ -323,6 +326,30 @@ namespace MusicDb
       }
     }
 
+    public Nullable<bool> ClearBaseDescription
+    {
+      get
+      {
+        return this._ClearBaseDescription;
+      }
+      set
+      {
+        this._ClearBaseDescription = value;
+      }
+    }
+
+    public Eldelin.Msg.Metadata.Description Description
+    {
+      get
+      {
+        return this._Description;
+      }
+      set
+      {
+        this._Description = value;
+      }
+    }
+
     public Nullable<System.Sooid> WorkMapping
     {
       get
@@ -438,6 +465,11 @@ namespace MusicDb
           this.ClearBaseCatalogNumbers = (bool)value;
           return;
         }
+        else if (name == "ClearBaseDescription")
+        {
+          this.ClearBaseDescription = (bool)value;
+          return;
+        }
         else if (name == "ClearBaseInstrumentation")
         {
           this.ClearBaseInstrumentation = (bool)value;
@@ -491,6 +523,13 @@ namespace MusicDb
           return;
         }
         break;
+      case 'D':
+        if (name == "Description")
+        {
+          this.Description = (Eldelin.Msg.Metadata.Description)value;
+          return;
+        }
+        break;
       }
       if (this._dynamicmessage == null)
       {
@@ -533,6 +572,9 @@ namespace MusicDb
       tgt.ClearBaseInstrumentation = this.ClearBaseInstrumentation;
       if (this._Instrumentation != null)
         tgt.Instrumentation = (Instrumentation)this.Instrumentation.Clone();
+      tgt.ClearBaseDescription = this.ClearBaseDescription;
+      if (this._Description != null)
+        tgt.Description = (Eldelin.Msg.Metadata.Description)this.Description.Clone();
       tgt.WorkMapping = this.WorkMapping;
       foreach (var item in this._Tags)
         tgt.Tags.Add(item);
@@ -592,6 +634,10 @@ namespace MusicDb
         writer.WriteField("ClearBaseInstrumentation", this._ClearBaseInstrumentation.Value);
       if (this._Instrumentation != null)
         writer.WriteObject("Instrumentation", this._Instrumentation);
+      if (this._ClearBaseDescription.HasValue)
+        writer.WriteField("ClearBaseDescription", this._ClearBaseDescription.Value);
+      if (this._Description != null)
+        writer.WriteObject("Description", this._Description);
       if (this._WorkMapping.HasValue)
         writer.WriteField("WorkMapping", this._WorkMapping.Value);
       writer.BeginArray("Tags");
@@ -631,6 +677,11 @@ namespace MusicDb
         this._Instrumentation = new Instrumentation();
         return this._Instrumentation;
       }
+      if (name == "Description")
+      {
+        this._Description = new Eldelin.Msg.Metadata.Description();
+        return this._Description;
+      }
       if (this._dynamicmessage == null)
       {
         this._dynamicmessage = new DynamicMessage();
@@ -652,6 +703,8 @@ namespace MusicDb
         item.Validate(prefix + "/RemoveCatalogNumbers");
       if (this._Instrumentation != null)
         this._Instrumentation.Validate(prefix + "/Instrumentation");
+      if (this._Description != null)
+        this._Description.Validate(prefix + "/Description");
     }
 
     /// <summary>
@@ -679,6 +732,8 @@ namespace MusicDb
       this._RemoveCatalogNumbers.Clear();
       this._ClearBaseInstrumentation = default(Nullable<bool>);
       this._Instrumentation = null;
+      this._ClearBaseDescription = default(Nullable<bool>);
+      this._Description = null;
       this._WorkMapping = default(Nullable<System.Sooid>);
       this._Tags.Clear();
     }

@@ -122,6 +122,9 @@ namespace Zalsabex.Broker.Music
 
     public LibraryFolder Parent => _parent;
 
+    // the folders from the top of the location down to this one, this one last.
+    public IList<LibraryFolder> Path => GetAncestors(true).Reverse().ToList();
+
     // the folders above this one, nearest first; with include_self the folder itself leads.
     public IEnumerable<LibraryFolder> GetAncestors(bool include_self)
     {

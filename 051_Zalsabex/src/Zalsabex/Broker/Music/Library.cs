@@ -636,6 +636,10 @@ namespace Zalsabex.Broker.Music
         internal Zalsabex.Metadata.Proxy LegacyMetadataProxy { get { return _legacymdproxy; } }
         private Zalsabex.Metadata.Proxy _legacymdproxy;
 
+        // The content languages a client last asked mixes in (LibraryApi.GetMixes); null until one
+        // does, and the discover service then applies no language preference.
+        internal IList<string> _ContentLanguagePreferences;
+
         internal LibraryTasteSummary TasteSummary { get { return _tastesummary; } }
         private LibraryTasteSummary _tastesummary;
 

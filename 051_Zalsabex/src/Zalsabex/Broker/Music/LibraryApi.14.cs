@@ -480,6 +480,13 @@ namespace Zalsabex.Broker.Music
             }
         }
 
+        // Has the discover service make the profile's mixes for that local time ahead of the
+        // client's request; the answer is not used here.
+        void BackgroundGetMixes(Sooid profileid, DateTime localtime, IList<string> languagePreferences)
+        {
+            _ = new Zalsabex.ServiceProxies.DiscoverService.Proxy().PrefetchProfileMixes(profileid.GuidData.ToString(), localtime, _library.State.Metadata.RecommendationContext.Collections, languagePreferences);
+        }
+
         public void GetMixes(Sooid profileid, string localtime,
                              ResultCallback<DataList<Api.Mix>> cb_result)
         {
@@ -508,6 +515,8 @@ namespace Zalsabex.Broker.Music
                              ResultCallback<DataList<Api.Mix>> cb_result,
                              IList<string> languagePreferences)
         {
+            if (languagePreferences != null)
+                _library._ContentLanguagePreferences = languagePreferences;
             Post(clientcx =>
                  {
                     bool desperate = false;

@@ -65,7 +65,7 @@ namespace Zalsabex.Broker.Music
                 // real id and not to the edit-local one.
                 Sooid realid = _GetRealSooidForEdit(id.Value);
 
-                if (realid.Type == MetadataType.DraftTrack) return; // don't fetch drafts (belt and suspenders)
+                if (realid.Type == SooidType.BrokerTrack) return; // don't fetch drafts (belt and suspenders)
                 if (_library.Database.TryGetValue(realid, out MetadataTrack track, true)) return;
 
                 tofetch.Add(realid);
@@ -75,7 +75,7 @@ namespace Zalsabex.Broker.Music
                 if (id == null) return;
                 Sooid realid = _GetRealSooidForEdit(id.Value);
 
-                if (realid.Type == MetadataType.DraftWork) return; // don't fetch drafts (belt and suspenders)
+                if (realid.Type == SooidType.BrokerWork) return; // don't fetch drafts (belt and suspenders)
                 if (_library.Database.TryGetValue(realid, out Work work, true)) return;
 
                 tofetch.Add(realid);
@@ -85,7 +85,7 @@ namespace Zalsabex.Broker.Music
                 if (id == null) return;
                 Sooid realid = _GetRealSooidForEdit(id.Value);
 
-                if (realid.Type == MetadataType.DraftPerformance) return; // don't fetch drafts (belt and suspenders)
+                if (realid.Type == SooidType.BrokerPerformance) return; // don't fetch drafts (belt and suspenders)
                 if (_library.Database.TryGetValue(realid, out Performance performance, true)) return;
 
                 tofetch.Add(realid);
@@ -95,7 +95,7 @@ namespace Zalsabex.Broker.Music
                 if (id == null) return;
                 Sooid realid = _GetRealSooidForEdit(id.Value);
 
-                if (realid.Type == MetadataType.DraftPerformer) return; // don't fetch drafts (belt and suspenders)
+                if (realid.Type == SooidType.BrokerPerformer) return; // don't fetch drafts (belt and suspenders)
                 if (_library.Database.TryGetValue(realid, out Performer performer, true)) return;
 
                 tofetch.Add(realid);
@@ -105,7 +105,7 @@ namespace Zalsabex.Broker.Music
                 if (id == null) return;
                 Sooid realid = _GetRealSooidForEdit(id.Value);
 
-                if (realid.Type == MetadataType.DraftAlbum) return; // don't fetch drafts (belt and suspenders)
+                if (realid.Type == SooidType.BrokerAlbum) return; // don't fetch drafts (belt and suspenders)
                 if (_library.Database.TryGetValue(realid, out Album album, true)) return;
 
                 tofetch.Add(realid);
@@ -180,7 +180,7 @@ namespace Zalsabex.Broker.Music
                                             // back once.
                                             HashSet<Sooid> missing = new HashSet<Sooid>(tofetch);
                                             foreach (IMessage msg in getresult.Value.Objects) {
-                                                Sooid id = msg.GetMetadataObjectId();
+                                                Sooid id = LibraryUtils.GetMetadataObjectId(msg);
                                                 missing.Remove(id);
                                                 validmsgs.Add(msg);
                                             }

@@ -63,11 +63,11 @@ namespace Zalsabex.Broker.Music
         foreach (LibraryAlbum a in matched_albums)
           all_albums.Add(a);
 
-        // Sorted by highest similarity score, then by DuplicateId, so albums with equal scores
-        // keep a stable order.
+        // Sorted best quality first, as the album details order their alternate versions, then by
+        // AlbumId, so albums of equal quality keep a stable order.
         List<AlternateAlbumVersion> ret = all_albums.
-          OrderByDescending(x => x.SimilarityRank.HighestScore()).
-          ThenBy(x => x.DuplicateId).
+          OrderByDescending(x => x, AlbumLiteQualityComparer.Instance).
+          ThenBy(x => x.AlbumId).
           Select(x => LibraryUtils.MakeAlternateAlbumVersion(_library, x)).
           ToList();
 

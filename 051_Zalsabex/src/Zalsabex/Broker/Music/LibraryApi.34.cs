@@ -384,7 +384,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>,
             return;
         }
 
-        var promise = new DiscoverService.Proxy(null).Mix(mixid.GuidData.ToString(), _library.State.Metadata.RecommendationContext.Collections, languagePreferences);
+        var promise = new DiscoverService.Proxy(null).Mix(mixid.GuidData.ToString(), _library.State.Metadata.RecommendationContext.Collections, ContentPreferencesString, languagePreferences);
         var service = await promise;
 
         if (service.IsSuccess)

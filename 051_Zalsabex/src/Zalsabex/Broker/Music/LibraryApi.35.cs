@@ -209,7 +209,7 @@ namespace Zalsabex.Broker.Music
 					}
 					jplaybacktrackid = airplaytrackid.ToString();
 				}
-				else if (track.ContentSource == MediaSource.Tracks || track.ContentSource == MediaSource.Albums || track.ContentSource == MediaSource.Compositions)
+				else if (track.ContentSource == MediaSource.MetadataService)
 				{
 					LibraryTrack lt = track as LibraryTrack;
 					var airplaytrackid = TinySooid.Get((lt == null ? track.TrackId : (long)lt.ServiceTrackId));

@@ -366,9 +366,9 @@ namespace Zalsabex.Broker.Music
                         }));
                     });
 	            }
-	            async Task<Result<AutocompleteSearchResults>> ComputeOld()
+	            async Task<LibrarySearchResults> ComputeOld()
 	            {
-		            return await _library.AutocompleteResults(p.ProfileId, p.Terms, p.MaxCount, p.IncludeHidden,
+		            return await _library.Index.SearchIndex.SearchLibrary2(p.Terms, p.MaxCount,
 			            clientTrace, CancellationToken.None);
 	            }
 

@@ -78,6 +78,16 @@ namespace Zalsabex.Broker.Music
         }
 
         /// <summary>
+        /// The Basic mode: the details keep to the library's own names and relationships, computed
+        /// at construction, and start no streaming lookups. A details object another caller already
+        /// activated in full stays full.
+        /// </summary>
+        public void ActivateNames()
+        {
+            Debug.WriteInfo("[library/performerdetails] Created performer names for {0}", _libraryperformer);
+        }
+
+        /// <summary>
         /// Runs only when the set of logged-in services differs from the last run, so calling it
         /// from every EndMutation is cheap. The first run always goes through, because
         /// _last_services_loggedin starts as null.

@@ -576,6 +576,22 @@ namespace Zalsabex.Broker.Music {
 		}
 
 		/// <summary>
+		/// The performer names of a PerformedBy credit, which joins them with " / ": links stripped,
+		/// each name trimmed, empty ones dropped. Null gives none.
+		/// </summary>
+		public static IEnumerable<string> SplitAndTrimPerformedBy(string performedby) {
+			return (StripLinks(performedby) ?? "").Split(" / ").Select(x => x.Trim()).Where(x => x.Length > 0);
+		}
+
+		/// <summary>
+		/// True when no value of <paramref name="values"/> equals one of <paramref name="excluded"/>
+		/// under the comparison.
+		/// </summary>
+		public static bool ContainsNone(string[] values, string[] excluded, StringComparison comparison) {
+			return !values.Any(v => excluded.Any(x => string.Equals(v, x, comparison)));
+		}
+
+		/// <summary>
 		/// Rewrites "[[id|name]]" links through the callback. A null result drops the link and
 		/// keeps only the name. The text outside links and the names are XML-cleaned. Returns the
 		/// original instance when nothing changed.
