@@ -238,6 +238,11 @@ namespace Zalsabex.Broker.Api
 		/// </summary>
 		public DataList<WorkLite> Works { get; set; }
 
+		/// <summary>
+		/// The albums that hold the work, when the list comes from the library alone
+		/// </summary>
+		public DataList<AlbumLite> RecommendedAlbums { get; set; }
+
 	}
 
 	/// <summary>

@@ -233,42 +233,27 @@ namespace Zalsabex.Broker.Music
                 bool config_discovery_features = _library.State.Config.DiscoveryFeaturesSupported;
                 if (config_discovery_features && _library.State.Metadata.RecommendationContext.Collections.Count > 0)
                 {
-                    HttpClient httpClient = new HttpClient();
-                    httpClient.Method = "GET";
-                    // The profile id and system id are appended as they are, with no escaping.
-                    httpClient.Uri = HttpUri.Parse(_library.State.Config.DiscoveryEndpoint + "/topperformers?profileid=" + profileid + "&zalsabex_systemid=" + _library.State.SystemId);
-                    await httpClient.Run();
+                    // The profile's performers come from the discover service, mapped onto the
+                    // library.
+                    var found = await _library.State.Metadata.Discover_RecommendedPerformers(_library.State.Metadata.RecommendationContext, profileid, null);
                     Result<DataList<PerformerLite>> result;
-                    // Any status other than 200 gives NetworkError. A body that cannot be parsed as the
-                    // expected XML gives InvalidRemoteData.
-                    if (httpClient.StatusCode == 200)
+                    if (found.IsSuccess)
                     {
-                        try
+                        result = new Result<DataList<PerformerLite>>(EmptyDataList<PerformerLite>.Instance);
+                        foreach (PerformerWithExtras child in _library.MapToLibrary(found.Value))
                         {
-                            result = new Result<DataList<PerformerLite>>(EmptyDataList<PerformerLite>.Instance);
-                            foreach (Xml.XmlNode child in new Xml.Reader(httpClient.Content.ToString(), null)["x_result"].Children)
-                            {
-                                if (child.Content != "x_record")
-                                    continue;
-                                LibraryPerformer performer = LibraryPerformer.LoadFromXml(child, null, false);
-                                // Only the first record with images, a positive cached work count
-                                // and positive seconds played for this profile is returned. The
-                                // list therefore holds at most one performer, and it stays empty
-                                // when no record qualifies.
-                                if (!performer.HasImages || performer._cached_work_count <= 0 || GetSecondsPlayed(profileid, performer) <= 0)
-                                    continue;
-                                PerformerLite perf = _library.Shed(performer);
-                                result = new Result<DataList<PerformerLite>>(new[] { perf }.ToDataList());
-                                break;
-                            }
-                        }
-                        catch (Exception)
-                        {
-                            result = new Result<DataList<PerformerLite>>(Status.InvalidRemoteData);
+                            // Only the first library performer with images, works and positive
+                            // seconds played for this profile is returned. The list therefore
+                            // holds at most one performer, and it stays empty when none
+                            // qualifies.
+                            if (child.Performer is not LibraryPerformer performer || !performer.HasImagesFalseNegativesOk() || performer.WorkCount <= 0 || performer.GetSecondsPlayed(profileid.GuidData) <= 0)
+                                continue;
+                            result = new Result<DataList<PerformerLite>>(new PerformerLite[] { performer }.ToDataList());
+                            break;
                         }
                     }
                     else
-                        result = new Result<DataList<PerformerLite>>(Status.NetworkError);
+                        result = new Result<DataList<PerformerLite>>(found);
                     clientcx.Post(() => cb_result(result));
                 }
                 else

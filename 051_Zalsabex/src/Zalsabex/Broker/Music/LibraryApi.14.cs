@@ -535,27 +535,31 @@ namespace Zalsabex.Broker.Music
                                   : desperate ? Eldelin.Utils.Random.Next(1, 4) * 15 * 60 * 1000
                                   : retry * 15 * 1000;
 
+                        // The answer is handled back on this thread, which also holds the retry
+                        // timers.
+                        var thread = CallingThread.Current;
                         doget = () =>
-                            _library.State.Ds2.Discover.Mixes(ContentPreferencesString, profileid, localtime, languagePreferences)
-                                    .Post(clientcx, r =>
+                            new Zalsabex.ServiceProxies.DiscoverService.Proxy().ProfileMixes(profileid.GuidData.ToString(), localtime, _library.State.Metadata.RecommendationContext.Collections, languagePreferences)
+                                    .ContinueWith(t => thread.Post(() =>
                                     {
-                                    
-                                        int? res = null;
-                                        if (r.Response.Result == Zalsabex.ServiceProxies.DiscoverService.ErrorType.Success)
+                                        var r = t.Result;
+                                        System.Threading.Timer res = null;
+                                        if (r.IsSuccess)
                                         {
                                             // On success the mixes are returned and no retry is
                                             // scheduled.
-                                            clientcx.Post(() => cb_result(new Result<DataList<Api.Mix>>(CreateMix(r.Response.mixes))));
+                                            var mixes = r.Value.mixes.Select(x => (Api.Mix)new Mix(_library, x)).ToDataList();
+                                            clientcx.Post(() => cb_result(new Result<DataList<Api.Mix>>(mixes)));
                                             return;
                                         }
                                         else
-                                        if (r.Response.Result == Zalsabex.ServiceProxies.DiscoverService.ErrorType.NotSupported)
+                                        if (r.Status == Status.NotSupported)
                                         {
                                             clientcx.Post(() => cb_result(Status.NotSupported));
                                             return;
                                         }
                                         else
-                                        if (r.Response.Result == Zalsabex.ServiceProxies.DiscoverService.ErrorType.UnknownId)
+                                        if (r.Status == Status.NotFound)
                                         {
                                             // An unknown id is reported as NotSupported, unlike
                                             // GetMix which reports NotFound.
@@ -563,44 +567,30 @@ namespace Zalsabex.Broker.Music
                                             return;
                                         }
                                         else
-                                        if (r.Status == Status.NoAvailableProxy)
+                                        if (r.Status == Status.ServiceUnavailable)
                                         {
                                             Log.WriteDebug("[mixes] GetMixes failed, retry in {0}ms (no proxy)", delay);
-                                            res = clientcx.AddOneShotTimer(TimeSpan.FromMilliseconds(delay),
+                                            res = thread.AddOneShotTimer(TimeSpan.FromMilliseconds(delay),
                                                                            doget);
                                         }
-                                        else
-                                        if (r.Response.Result == Zalsabex.ServiceProxies.DiscoverService.ErrorType.Temporary)
+                                        else if (r.Status == Status.NetworkError || r.Status == Status.NetworkTimeout)
                                         {
-                                            Log.WriteDebug($"[mixes] GetBackgroundMixes returned '{r.Response.Result.ToString()}', retry in {delay}ms (temporary error)", delay);
-                                            res = clientcx.AddOneShotTimer(TimeSpan.FromMilliseconds(delay),
-                                                                           doget);
-                                        }
-                                        else if (r.Status == Status.TransientError)
-                                        {
-                                            Log.WriteDebug($"[mixes] GetMixes failed, retry in {delay}ms (Status=TransientError)", delay);
-                                            res = clientcx.AddOneShotTimer(TimeSpan.FromMilliseconds(delay),
-                                                                           doget);
-                                        }
-                                        else
-                                        if (r.Response.Result == Zalsabex.ServiceProxies.DiscoverService.ErrorType.Unknown)
-                                        {
-                                            Log.WriteDebug($"[mixes] GetBackgroundMixes returned '{r.Response.Result.ToString()}', retry in {delay}ms", delay);
-                                            res = clientcx.AddOneShotTimer(TimeSpan.FromMilliseconds(delay),
+                                            Log.WriteDebug($"[mixes] GetMixes failed, retry in {delay}ms (Status={r.Status})", delay);
+                                            res = thread.AddOneShotTimer(TimeSpan.FromMilliseconds(delay),
                                                                            doget);
                                         }
                                         else
                                         {
-                                            Log.WriteDebug("[mixes] GetMixes failed, retry in {0}ms", delay);
-                                            res = clientcx.AddOneShotTimer(TimeSpan.FromMilliseconds(delay),
+                                            Log.WriteDebug($"[mixes] GetMixes returned '{r.Status}', retry in {delay}ms", delay);
+                                            res = thread.AddOneShotTimer(TimeSpan.FromMilliseconds(delay),
                                                                            doget);
                                         }
 
                                         // Every retry branch sets res, so the caller is told
-                                        // TransientError each time a retry is scheduled, and may
-                                        // be called back again later with the final result.
-                                        if (res != null) clientcx.Post(() => cb_result(Status.TransientError));
-                                    });
+                                        // Pending each time a retry is scheduled, and is called
+                                        // back again later with the final result.
+                                        if (res != null) clientcx.Post(() => cb_result(Status.Pending));
+                                    }));
 
                         Log.WriteInfo($"Fetching mixes, delay={delay}, retry={retry}");
 
@@ -616,47 +606,43 @@ namespace Zalsabex.Broker.Music
             Post(clientcx =>
                  {
                     
-                    // A null preference list is passed as null, not as an empty array.
-                    Zalsabex.ServiceProxies.DiscoverService.MixAddress addr = new Zalsabex.ServiceProxies.DiscoverService.MixAddress()
-                    {
-                        DynamicMix = mixid.ToString(),
-                        MixLanguages = (languagePreferences != null ? languagePreferences.ToArray() : null),
-                    };
-                     _library.State.Ds2.Discover.MixTracks(
+                     // A null preference list is passed as null, not as an empty list.
+                     new Zalsabex.ServiceProxies.DiscoverService.Proxy().Mix(
+                         mixid.ToString(),
+                         _library.State.Metadata.RecommendationContext.Collections,
                          ContentPreferencesString,
-                         addr)
-                         .Post(clientcx, r => {
+                         languagePreferences)
+                         .ContinueWith(t => {
+                             var r = t.Result;
 
-                             if (r.Response.Result == Zalsabex.ServiceProxies.DiscoverService.ErrorType.Success)
+                             if (r.IsSuccess && r.Value.mix != null)
                              {
-                                 // Only the first mix of the response is returned, or null if
-                                 // there is none.
-                                 clientcx.Post(() => cb_result(CreateMix(r.Response.mixes).FirstOrDefault()));
+                                 clientcx.Post(() => cb_result(new Result<Api.Mix>(new Mix(_library, r.Value.mix))));
+                             }
+                             else if (r.IsSuccess)
+                             {
+                                 // An empty result is a success with a null mix, not an error.
+                                 clientcx.Post(() => cb_result(new Result<Api.Mix>((Zalsabex.Broker.Api.Mix)null)));
                              }
                              else
-                             if (r.Response.Result == Zalsabex.ServiceProxies.DiscoverService.ErrorType.NotSupported)
+                             if (r.Status == Status.NotSupported)
                              {
                                  clientcx.Post(() => cb_result(Status.NotSupported));
                              }
                              else
-                             if (r.Response.Result == Zalsabex.ServiceProxies.DiscoverService.ErrorType.UnknownId)
+                             if (r.Status == Status.NotFound)
                              {
                                  clientcx.Post(() => cb_result(Status.NotFound));
                              }
                              else
-                             if (r.Response.Result == Zalsabex.ServiceProxies.DiscoverService.ErrorType.Temporary)
+                             if (r.Status == Status.NetworkError || r.Status == Status.NetworkTimeout || r.Status == Status.ServiceUnavailable)
                              {
-                                 clientcx.Post(() => cb_result(Status.TransientError));
-                             }
-                             else if (r.Response.Result == Zalsabex.ServiceProxies.DiscoverService.ErrorType.EmptyResult)
-                             {
-                                 // An empty result is a success with a null mix, not an error.
-                                 clientcx.Post(() => cb_result((Zalsabex.Broker.Api.Mix)null));
+                                 clientcx.Post(() => cb_result(r.Status));
                              }
                              else
-                             if (r.Response.Result == Zalsabex.ServiceProxies.DiscoverService.ErrorType.Unknown)
+                             if (r.Status == Status.UnexpectedError)
                              {
-                                 clientcx.Post(() => cb_result(Status.Unknown));
+                                 clientcx.Post(() => cb_result(Status.UnexpectedError));
                              }
                              else 
                              {   // some error (not transient)
@@ -693,15 +679,24 @@ namespace Zalsabex.Broker.Music
                          return;
                      }
 
-                     _library.State.Ds2.Discover.PlaylistList(
+                     new Zalsabex.ServiceProxies.DiscoverService.Proxy().ZalsabexEditorialPlaylists(
+                         profileid.GuidData.ToString(),
                          _library.State.Metadata.RecommendationContext.Collections,
                          ContentPreferencesString)
-                             .Post(clientcx,
-                                   r => clientcx.Post(() => cb_result(r.Status == Status.Success
-                                                                    ? _zalsabexEditorialPlaylists.Values
-                                                                          .ToDataList()
-                                                                          .ToResult()
-                                                                    : r.Status)));
+                             .ContinueWith(t => Post(() =>
+                                   {
+                                       var r = t.Result;
+                                       // The answered playlists are kept by id, so a mutation's end
+                                       // reaches them.
+                                       if (r.Status == Status.Success)
+                                           foreach (var playlist in r.Value.playlists)
+                                               _zalsabexEditorialPlaylists[new Sooid(playlist.playlistId)] = new ZalsabexEditorialPlaylist(_library, playlist);
+                                       clientcx.Post(() => cb_result(r.Status == Status.Success
+                                                                    ? new Result<DataList<Api.Playlist>>(_zalsabexEditorialPlaylists.Values
+                                                                          .Select(x => (Api.Playlist)x)
+                                                                          .ToDataList())
+                                                                    : new Result<DataList<Api.Playlist>>(r.Status)));
+                                   }));
                  });
         }
 

@@ -210,12 +210,29 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Zalsabe
         {
             // The cast is guarded by the ContentSource check that precedes it, so only library
             // tracks are cast.
-            if (track.ContentSource == MediaSource.Library && NeedsTranscode((LibraryTrack)track, quality))
+            if (transcodeManager != null && track.ContentSource == MediaSource.Library && NeedsTranscode((LibraryTrack)track, quality))
             {
-                var libtrack = (Zalsabex.Broker.Music.Track)track;
-                // The transcode result is handed back to the client context before the callback is
-                // run.
-                _Transcode(transcodeManager, libtrack, quality, (result) => clientcx.Post(() => HandleResult(result)));
+                var libtrack = (LibraryTrack)track;
+                // The transcode runs in the mobile transcode manager, as for the now playing
+                // extra data; its result is handed back to the client context before the callback
+                // is run.
+                var file_backend = _state.Storage.GetStorageBackendById(libtrack.StorageBackendId);
+                var localfilepath = file_backend.GetLocalPathSync(TinySooid.Get(libtrack.FileKey));
+                var sourceitem = new JDictionary
+                {
+                    { "type", "source" },
+                    { "format", libtrack.FileFormat?.ToString() ?? "Unknown" },
+                    { "content_source", libtrack.ContentSource.ToString() },
+                    { "quality", libtrack.IsLossless ? "lossless" : "low" },
+                    { "bitrate", libtrack.LossyBitRate },
+                    { "sample_rate", libtrack.SampleRate },
+                    { "bits_per_sample", libtrack.BitsPerSample },
+                    { "channels", libtrack.Channels },
+                    { "mqa_original_sample_rate", libtrack.MQASampleRate },
+                    { "is_dts", libtrack.IsDts == true },
+                };
+                transcodeManager.GetOrCreateTranscode(libtrack.TrackId, quality, localfilepath, sourceitem)
+                    .ContinueWith(t => clientcx.Post(() => HandleResult(t)));
             }
             else
             {
@@ -225,22 +242,18 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Zalsabe
                 });
             }
 
-            void HandleResult(Result<(TranscodeInfo, SoundIncubator)> result)
+            void HandleResult(Task<TranscodeOperation> result)
             {
-                if (result.IsSuccess)
+                if (result.IsCompletedSuccessfully && result.Result.HlsPlaylist != null)
                 {
                     JDictionary dict = new JDictionary();
-                    dict["fifo"] = result.Value.Item1.FifoFileName;
-                    dict["fifo_count"] = result.Value.Item1.NumberFifos;
+                    dict["hlsPlaylist"] = result.Result.HlsPlaylist;
+                    dict["sourceSignalPath"] = result.Result.SignalPath;
                     cb_result(dict);
-                }
-                else if (result.Status == Status.Success)
-                {
-                    cb_result((JDictionary)null);
                 }
                 else
                 {
-                    cb_result(FormatStatus(result.Status));
+                    cb_result(Status.UnexpectedError);
                 }
             }
         });

@@ -240,10 +240,10 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 		{
 			// First() throws if the album has no main performers. The async void method then ends
 			// without calling cb_result.
+			// The performer's latest releases, as the discover service lists them.
 			var result =
-				await _library.GetPerformerDetailsById(album.MainPerformers.First().PerformerId, new PerformerInfoLevel().SetMediaId()
-					.Set(MediaFilter.Discover, p: x => x.Mediums())
-					.SetDiscoverContext(_library.RecommendationContext));
+				await _library.State.Metadata.Discover_PerformerNewReleases(_library.State.Metadata.RecommendationContext, profileid,
+					album.MainPerformers.First().PerformerId, ContentPreferencesString);
 
 			if(result.IsSuccess)
 			{
@@ -251,9 +251,9 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 				// performer are kept, so collaborations with several main performers drop out. A
 				// match on the album's source ids returns the caller's album; anything else is
 				// mapped to the library.
-				var t = new TimelineAlbums(null, result.Value.Discover_LatestWorks.Where(
+				var t = new TimelineAlbums { Albums = result.Value.Select(x => x.Album).Where(
 					x => x.MainPerformers.Count == 1 && x.MainPerformers.First() == album.MainPerformers.First())
-					.Select(x => album.GetSourceIds().Contains(x.AlbumId) ? album : _library.MapToLibrary(x)).ToDataList());
+					.Select(x => album.GetSourceIds().Contains(x.AlbumId) ? album : _library.MapToLibrary(x)).ToDataList() };
 
 				clientcx.Post(() => cb_result(t));
 			}

@@ -21,11 +21,9 @@ namespace Zalsabex.Broker.Music
         /// happened, then pairs each genre with owned artists who have images. Reports NotFound
         /// unless at least six genres qualify.
         /// </summary>
-        public void GenreOneBox(ResultCallback<DataList<OneBox_GenreForYou>> cb_result, int? offset = null, int? limit = null)
+        public void GenreOneBox(ClientContext clientcx, Sooid profileid, ResultCallback<DataList<OneBox_GenreForYou>> cb_result, int? offset = null, int? limit = null)
         {
-            ClientContext clientcx = api_callback_context;
-            SooId profileid = state.GetProfileId(clientcx);
-            _gate.Do(async () => 
+            Post(async () => 
             {
                 LibraryProfileHistory history = _library.GetHistory(profileid.GuidData);
                 DateTime? mintime = null;
@@ -40,7 +38,7 @@ namespace Zalsabex.Broker.Music
                 // With no track plays, or all plays at the same instant, the time span is zero and
                 // the decay below would divide by zero, so there is nothing to rank.
                 if (mintime == null || mintime == maxtime) {
-                    clientcx.Post(() => cb_result(Status.NotFound));
+                    clientcx.Post(() => cb_result(Base.Status.NotFound));
                     return;
                 }
                 Dictionary<string, double> scores = new Dictionary<string, double>();
@@ -139,8 +137,8 @@ namespace Zalsabex.Broker.Music
                 // Seeding the shuffle with the day number keeps the selection stable within a day
                 // and changes it from day to day.
                 DataList<OneBox_GenreForYou> datalistret = genre_for_you.Take(30).Shuffle(today).Take(20).ToDataList();
-                if (genre_for_you.Count >= 6) clientcx.Post(() => cb_result(datalistret));
-                else clientcx.Post(() => cb_result(Status.NotFound));
+                if (genre_for_you.Count >= 6) clientcx.Post(() => cb_result(new Result<DataList<OneBox_GenreForYou>>(datalistret)));
+                else clientcx.Post(() => cb_result(Base.Status.NotFound));
             });
         }
     }

@@ -18,13 +18,12 @@ namespace Zalsabex.Broker.Music
         /// an empty list when there are no recommendation collections.
         /// </summary>
         public async void Artist_RecommendedPerformer(
-                  ResultCallback<DataList<PerformerWithExtras>> cb_result
+                  ClientContext clientcx
+                , Sooid profileid
+                , ResultCallback<DataList<PerformerWithExtras>> cb_result
                 , IList<string>? languagePreferences = null
         )
         {
-            var clientcx = api_callback_context;
-            var profileid = state.GetProfileId(clientcx);
-
             if (_library.State.Config.DiscoveryFeaturesSupported is false)
             {
                 clientcx.Post (() => cb_result (Status.NotFound));
@@ -37,7 +36,7 @@ namespace Zalsabex.Broker.Music
                     // Recommendations are filtered per profile before being mapped onto library
                     // objects.
                     var ret = _library.MapToLibrary(result.Value.Where(x => IsRecommendable(profileid, x.Performer))).ToDataList();
-                    clientcx.Post(() => cb_result (ret));
+                    clientcx.Post(() => cb_result (new Result<DataList<PerformerWithExtras>>(ret)));
                 }
                 else
                 {
@@ -51,12 +50,12 @@ namespace Zalsabex.Broker.Music
         }
 
         public async void Artist_TopSongs(
-                  ResultCallback<PerformerTopTracks> cb_result
+                  ClientContext clientcx
+                , Sooid profileid
+                , ResultCallback<PerformerTopTracks> cb_result
                 , PerformerLite performer
         )
         {
-            var clientcx = api_callback_context;
-            var profileid = state.GetProfileId(clientcx);
             if (_library.State.Config.DiscoveryFeaturesSupported is false)
             {
                 clientcx.Post (() => cb_result (Status.NotFound));

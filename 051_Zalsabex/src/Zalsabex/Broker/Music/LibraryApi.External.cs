@@ -183,7 +183,7 @@ public partial class LibraryApi
     }
     
     /// <summary>
-    /// Finds albums related to a classical work: works and albums by form from the service, or
+    /// Finds albums related to a classical work: the works of its form from the service, or
     /// local albums that contain the work.
     /// </summary>
     public void DiscoverAlbumsFromWorkDiscography(WorkLite work, Sooid profileid, ResultCallback<OneBox_WorksByForm> cb_result)
@@ -199,18 +199,14 @@ public partial class LibraryApi
             var work_source_id = work.GetSourceIds().FirstOrDefault();
             if (_library.State.Metadata.RecommendationContext.Collections.Count > 0 && work_source_id != 0)
             {
-                var result = _library.State.Metadata.Discover_WorkWorksByForm(_library.State.Metadata.RecommendationContext,
-                    work_source_id, profileid, ContentPreferencesString).Result;
+                var result = _library.State.Metadata.Discover_WorkMoreForm(_library.State.Metadata.RecommendationContext,
+                    work_source_id, profileid).Result;
                 
                 if (result.IsSuccess)
                 {
-                    foreach (var ret in result.Value)
-                    {
-                        // Works and albums are mapped and filtered separately, with the same
-                        // profile rule applied to both lists.
-                        ret.RecommendedWorks = _library.MapToLibrary(ret.RecommendedWorks).Where(w => this.IsRecommendable(profileid, w)).ToDataList();
-                        ret.RecommendedAlbums = _library.MapToLibrary(ret.RecommendedAlbums).Where(w => this.IsRecommendable(profileid, w)).ToDataList();
-                    }
+                    // The works of the same form are mapped onto the library, as GetOneBoxWorkMoreForm
+                    // does.
+                    result.Value.Works = _library.MapToLibrary(result.Value.Works);
                 
                     clientcx.Post(() => cb_result(result.Value));
                 }
@@ -228,12 +224,12 @@ public partial class LibraryApi
                 {
                     // An album qualifies if any of its tracks belongs to the work. The albums are
                     // ordered by popularity, with a null popularity counted as 0.
-                    var ret = _library.Albums.Where(a => a.Tracks.Any(t => t.WorkId == work_source_id))
+                    var ret = _library.Albums.Where(a => a.Tracks.Any(t => t.Performance?.Work == work_full))
                                       .OrderByDescending(x => x.Popularity ?? 0).Select<LibraryAlbum, AlbumLite>(x => x).ToDataList();
                     
-                    // The heading is "Composer: SortTitle". For example, a work with composer
-                    // "Bach" and sort title "Mass in B minor" gives "Bach: Mass in B minor".
-                    clientcx.Post(() => cb_result(new OneBox_WorksByForm { RecommendedAlbums = ret, WorkForm = $"{work_full.WorkComposer}: {work_full.SortTitle}" }));
+                    // The heading is "Composers: Title". For example, a work with composer
+                    // "Bach" and title "Mass in B minor" gives "Bach: Mass in B minor".
+                    clientcx.Post(() => cb_result(new OneBox_WorksByForm { RecommendedAlbums = ret, Form = $"{string.Join(", ", work_full.Composers.Select(x => x.Name))}: {work_full.Title}" }));
                 }
                 else
                 {

@@ -372,7 +372,7 @@ namespace Zalsabex.Broker.Music
 			            clientTrace, CancellationToken.None);
 	            }
 
-                Log.WriteInfo(" [autocomplete-running] " + _state.Footprint.CodeEnum);
+                Log.WriteInfo(" [autocomplete-running] " + _state.Config.DeviceType);
                 var trace = SearchTrace.Start();
                 trace.Start("Autocomplete3TotalClient");
                 // Both searches run at once, but only ComputeAndPostImmediateResults reports to

@@ -584,6 +584,20 @@ namespace Zalsabex.Broker.Music {
 		}
 
 		/// <summary>
+		/// The items in an order drawn from the seed (Fisher-Yates): the same seed gives the same
+		/// order.
+		/// </summary>
+		public static IEnumerable<T> Shuffle<T>(this IEnumerable<T> items, int seed) {
+			var rng = new Random(seed);
+			var list = items.ToList();
+			for (int i = list.Count - 1; i > 0; i--) {
+				int j = rng.Next(i + 1);
+				(list[i], list[j]) = (list[j], list[i]);
+			}
+			return list;
+		}
+
+		/// <summary>
 		/// True when no value of <paramref name="values"/> equals one of <paramref name="excluded"/>
 		/// under the comparison.
 		/// </summary>
