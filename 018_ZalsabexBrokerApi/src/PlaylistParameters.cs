@@ -55,5 +55,23 @@ namespace Zalsabex.Broker.Api
         /// </summary>
         public bool ClearCoverImage { get; set; }
 
+        /// <summary>
+        /// With MediaFileKey: the storage location and the playlist file on it to import the
+        /// playlist from.
+        /// </summary>
+        public Guid? StorageBackendId { get; set; }
+
+        public Sooid? MediaFileKey { get; set; }
+
+        /// <summary>
+        /// For a manual playlist: the stream to connect it to (null ends its stream), the
+        /// transfer id, and the kind of transfer, which a token needs.
+        /// </summary>
+        public Sooid? StreamToken { get; set; }
+
+        public Guid? StreamTransferId { get; set; }
+
+        public PlaylistType? StreamingTransferType { get; set; }
+
     }
 }

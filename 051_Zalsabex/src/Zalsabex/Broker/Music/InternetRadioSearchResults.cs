@@ -40,7 +40,7 @@ namespace Zalsabex.Broker.Music
 
             // Output order follows the rescorer's hit order, not the order in which the sets were
             // built.
-            return trackSetsRescored.Hits.Select (x => new TrackLiteVersions (x.Document.Tracks)).ToList();
+            return trackSetsRescored.Hits.Select (x => (TrackLiteVersions)new Eldelin.Broker.TrackLiteVersions (x.Document.Tracks)).ToList();
         }
 
         /// <summary>

@@ -726,14 +726,14 @@ namespace Zalsabex.Broker.Music
                 _performers.Remove(id);
         }
 
-        public LibraryPerformer GetPerformerById(Api.PerformerBase performerbase, bool quiet = false, bool require_has_references = false)
+        public LibraryPerformer GetPerformerById(Api.PerformerBase performerbase, bool quiet = false, bool require_has_references = false, bool exactMatch = false)
         {
             // Performers of another broker, or a null base, give null. Otherwise the performer's
             // own id is tried first, then each of the lite's source ids, quietly.
             if (!IsThisBroker(performerbase?.Broker))
                 return null;
 
-            var performer = GetPerformerById(performerbase.PerformerId, quiet, require_has_references);
+            var performer = GetPerformerById(performerbase.PerformerId, quiet, require_has_references, exactMatch: exactMatch);
             if (performer != null)
                 return performer;
 
@@ -741,7 +741,7 @@ namespace Zalsabex.Broker.Music
             {
                 foreach (var performerid in performerLite.GetSourceIds())
                 {
-                    performer = GetPerformerById(performerid, true, require_has_references);
+                    performer = GetPerformerById(performerid, true, require_has_references, exactMatch: exactMatch);
                     if (performer != null)
                         break;
                 }
@@ -750,7 +750,11 @@ namespace Zalsabex.Broker.Music
             return performer;
         }
 
-        public LibraryPerformer GetPerformerById(long performerid, bool quiet = false, bool require_has_references = false)
+        /// <summary>
+        /// exactMatch follows no inexact mapping; shallow looks only at the performers held in
+        /// memory and builds none from the database.
+        /// </summary>
+        public LibraryPerformer GetPerformerById(long performerid, bool quiet = false, bool require_has_references = false, bool exactMatch = false, bool shallow = false)
 		{
 			// The visited set is a shared field, cleared on each call. It stops mapping chains
 			// that loop back on themselves. For example, A→B and B→A resolves to A after one hop
@@ -780,7 +784,7 @@ namespace Zalsabex.Broker.Music
 								break;
 
 							case PerformerMappingType.ImplicitInexact:
-								if (targetinexact == null)
+								if (targetinexact == null && !exactMatch)
 									targetinexact = mapping.TargetPerformerId;
 								break;
 
@@ -805,7 +809,7 @@ namespace Zalsabex.Broker.Music
 					break;
 			}
 
-			var ret = _GetPerformerByIdUnmapped(searching, quiet: quiet);
+			var ret = _GetPerformerByIdUnmapped(searching, quiet: quiet, shallow: shallow);
 			// With require_has_references set, a performer that is found but unreferenced counts
 			// as not found.
 			if(require_has_references && ret != null && !ret.HasReferences)
@@ -840,14 +844,14 @@ namespace Zalsabex.Broker.Music
 			}
 		}
 
-		internal LibraryPerformer _GetPerformerByIdUnmapped(long performerid, bool quiet = false)
+		internal LibraryPerformer _GetPerformerByIdUnmapped(long performerid, bool quiet = false, bool shallow = false)
 		{
 			LibraryPerformer libperformer;
 			if (_performers.TryGetValue(performerid, out libperformer))
 				return libperformer;
 
 			PerformerLiteData data;
-			if (_db.TryGetValue(performerid, out data, true))
+			if (!shallow && _db.TryGetValue(performerid, out data, true))
 			{
 				// we iterate all sources to prefer existing duplicates
 				foreach (long id in data.SourcePerformerIds)

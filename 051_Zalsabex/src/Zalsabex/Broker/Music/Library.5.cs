@@ -354,8 +354,9 @@ namespace Zalsabex.Broker.Music
             return GetAlbumById(album.AlbumId, quiet, require_has_references);
         }
 
-        // get an album from your library based on its id
-        public LibraryAlbum GetAlbumById(long albumid, bool quiet = false, bool require_has_references = false)
+        // get an album from your library based on its id; shallow looks only at the albums held
+        // in memory and builds none from the database
+        public LibraryAlbum GetAlbumById(long albumid, bool quiet = false, bool require_has_references = false, bool shallow = false)
         {
             LibraryAlbum album;
 
@@ -374,7 +375,7 @@ namespace Zalsabex.Broker.Music
             // A database hit builds a fresh album that is not inserted into _albums. Repeated
             // calls can therefore return different instances, and a caller that requires
             // references never gets one.
-            if (!require_has_references && _db.TryGetValue(albumid, out data))
+            if (!shallow && !require_has_references && _db.TryGetValue(albumid, out data))
                 return new LibraryAlbum(_env, data);
 
             if (!quiet)

@@ -53,6 +53,14 @@ namespace Zalsabex.Broker.Music
 	    public byte[] AlbumCriteria { get; set; }
 	    public byte[] TrackCriteria { get; set; }
 	    public long? CoverImageId { get; set; }
+	    /// <summary>
+	    /// Play data carried with the playlist. The stored record holds none (hit counts are stored
+	    /// apart and come through PlaylistDb.LoadHitCounts), so a loaded record has no hits and no
+	    /// last play.
+	    /// </summary>
+	    public IList<PlaylistHitCount> ProfileHits { get; } = new List<PlaylistHitCount>();
+	    public long HitCount => ProfileHits.Sum(x => (long)x.HitCount);
+	    public DateTime? LastPlayedTime { get; set; }
 
 	    private LoadPlaylist(): base()
 	    {

@@ -1285,6 +1285,42 @@ namespace Zalsabex.Broker.Music
         public bool IsPlayable => Read(self => self._isplayable);
 
         internal bool IsStreaming => _type == PlaylistType.Qobuz || _type == PlaylistType.Tidal || _type == PlaylistType.KKBox;
+
+        /// <summary>
+        /// The parameters a playlist is updated with when the caller gives none: no stream token,
+        /// so an update without parameters ends a manual playlist's stream.
+        /// </summary>
+        internal static class DefaultParameters
+        {
+            internal static PlaylistParameters ForType(PlaylistType type) => new PlaylistParameters();
+        }
+
+        /// <summary>
+        /// The stream a manual playlist is connected to (set by its sync queue's OnConnect, cleared
+        /// by OnDisconnect), and the transfer id and kind its last update gave.
+        /// </summary>
+        internal Sooid? StreamToken => _streamtoken;
+
+        internal void SetStreamToken(Sooid? token)
+        {
+            WriteBarrier();
+            _streamtoken = token;
+            OnChanged();
+        }
+
+        internal void SetStreamTransferId(LibraryMutationEnv env, Guid? transferid)
+        {
+            WriteBarrier();
+            _streamtransferid = transferid;
+            OnChanged();
+        }
+
+        internal void SetStreamTransferType(LibraryMutationEnv env, PlaylistType transfertype)
+        {
+            WriteBarrier();
+            _streamtransfertype = transfertype;
+            OnChanged();
+        }
         /// <summary>
         /// Format: one version byte followed by two optional byte arrays, first album and then
         /// track, encoded as Base64. ApplyFocusBlob must read the fields in the same order and
@@ -2081,6 +2117,9 @@ namespace Zalsabex.Broker.Music
         private long? _coverimage_warnedid;
 
         private PlaylistSyncQueue _syncqueue;
+        private Sooid? _streamtoken;
+        private Guid? _streamtransferid;
+        private PlaylistType _streamtransfertype;
 
         private HashSet<PlaylistItem> _dups_cache;
 
@@ -2088,5 +2127,18 @@ namespace Zalsabex.Broker.Music
 
         // Current active query for items in this playlist
         Query<PlaylistItem, Api.PlaylistItem, MediaThread> _itemquery;
+    }
+
+    /// <summary>
+    /// A loaded playlist that has play data (a last play or hits) is marked dirty, so the end of
+    /// the mutation puts it back into the client lists and sorts them again.
+    /// </summary>
+    internal static class PlaylistBaseClientSort
+    {
+        internal static void ClientSort(this Api.PlaylistBase playlist, bool hasplayed, bool hashits)
+        {
+            if ((hasplayed || hashits) && playlist is Playlist localplaylist)
+                localplaylist.Dirty(needssave: false);
+        }
     }
 }

@@ -378,10 +378,9 @@ namespace Zalsabex.Broker.Music
         if (parameters.StorageBackendId != null && parameters.MediaFileKey != null)
         {
           // importing from storage backend
-          var playlist_backend = Storage!.Find(parameters.StorageBackendId!.Value, parameters.MediaFileKey!.Value);
-          var playlist_file = playlist_backend!.FindByKey(parameters.MediaFileKey!.Value);
-
-          CreateOrUpdateStorageBackendPlaylist(playlist_backend, playlist_file);
+          var playlist_backend = _state.Storage.GetStorageBackendById(parameters.StorageBackendId!.Value);
+          playlist_backend!.GetMediaFiles(new[] { parameters.MediaFileKey!.Value }, playlist_files =>
+            Post(() => CreateOrUpdateStorageBackendPlaylist(playlist_backend, playlist_files[0])));
         }
         else
           throw new Exception("PlaylistManager.CreatePlaylistFromParameters failed - bad parameters");

@@ -17,6 +17,7 @@ using MessagePack;
 using Zalsabex;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Eldelin.Broker.Music;
+using ManualPlaylistParameters = Zalsabex.Broker.Api.PlaylistParameters;
 
 
 namespace Zalsabex.Broker.Music
@@ -106,9 +107,8 @@ namespace Zalsabex.Broker.Music
 				{
 					case PlaylistType.Eldelin:
 					{
-						// Casting to ManualPlaylistParameters assumes that callers pass manual
-						// parameters for a manual playlist, and that the default for a Manual type
-						// is of that class.
+						// A manual playlist's parameters are the playlist parameters with their
+						// stream fields.
 						var stream_token = ((ManualPlaylistParameters)localparameters).StreamToken;
 						// A stream token without a transfer type is refused before any state
 						// changes.

@@ -317,15 +317,18 @@ namespace Zalsabex.Broker.Music
         {
             Post((clientcx) =>
             {
-                Zone z = _state.ZoneManager.GetZone(zone.Id);
+                Zone z = _state.Transport.GetZone(zone.ZoneId);
                 // If the zone is not found, nothing is created and cb_result is never called.
                 if (z is not null)
                 {
-                    // The zone's current playlist generation is copied, so the source list is not
-                    // read while the zone changes it.
-                    _GetPlaylistItems(z.Playlists[z.PlaylistsGeneration].Items.TakeCopy(), (resolved_items) =>
+                    // The zone's queue items are copied on the transport thread, so the source list
+                    // is not read while the zone changes it.
+                    z.Queue.GetItems(queueitems =>
                     {
-                        CreatePlaylist(profile, name, description, resolved_items.ToList(), cb_result, overwrite_on_duplicate_name);
+                        _GetPlaylistItems(queueitems.Value.SelectMany(x => x.Tracks).Select(x => x.Track).Where(x => x != null).ToList<TrackBase>(), (resolved_items) =>
+                        {
+                            CreatePlaylist(profile, name, description, resolved_items.ToList(), cb_result, overwrite_on_duplicate_name);
+                        });
                     });
                 }
             });

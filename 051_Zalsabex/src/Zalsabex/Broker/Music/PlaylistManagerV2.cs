@@ -449,9 +449,9 @@ public partial class PlaylistManagerV2 : SharedObject<PlaylistManagerV2, MediaTh
 		void Load(API::LoadStatus loadstatus, LoadPlaylist loadPlaylist, Playlist playlist, Action<API::LoadStatus>? onchanged)
 		{
 			((API::PlaylistBase)playlist).ClientSort(loadPlaylist.LastPlayedTime.HasValue, loadPlaylist.HitCount > 0L);
-			foreach (ProfileHits profileHit in loadPlaylist.ProfileHits)
+			foreach (PlaylistHitCount profileHit in loadPlaylist.ProfileHits)
 			{
-				playlist.AddProfileHit(profileHit.ProfileId, profileHit.Hits);
+				playlist.AddProfileHit(profileHit.ProfileId, profileHit.HitCount);
 			}
 			if (loadstatus.IsLibraryLoading && onchanged != null)
 			{
@@ -717,19 +717,15 @@ public partial class PlaylistManagerV2 : SharedObject<PlaylistManagerV2, MediaTh
 		return type switch
 		{
 			StorageBackendType.ITunes => (PlaylistType)1, 
-			StorageBackendType.TidalPlaylist => (PlaylistType)10, 
-			StorageBackendType.QobuzPlaylist => (PlaylistType)12, 
-			StorageBackendType.KKBoxPlaylist => (PlaylistType)14, 
-			StorageBackendType.IOS => (PlaylistType)8, 
+			StorageBackendType.Tidal => (PlaylistType)10, 
+			StorageBackendType.Qobuz => (PlaylistType)12, 
+			StorageBackendType.KKBox => (PlaylistType)14, 
+			StorageBackendType.IPod => (PlaylistType)8, 
 			StorageBackendType.Local => (PlaylistType)11, 
-			StorageBackendType.Ubuntu => (PlaylistType)11, 
-			StorageBackendType.MacOSX => (PlaylistType)11, 
-			StorageBackendType.NAS => (PlaylistType)11, 
-			StorageBackendType.Windows => (PlaylistType)11, 
-			StorageBackendType.SMB => (PlaylistType)11, 
-			StorageBackendType.XboxOS => (PlaylistType)11, 
-			StorageBackendType.Pi => (PlaylistType)11, 
-			StorageBackendType.Android => (PlaylistType)11, 
+			// The file-system kinds: drives and folders of the local machine, NAS and SMB shares.
+			StorageBackendType.PermanentDrive or StorageBackendType.RemovableDrive or StorageBackendType.OpticalDisk or StorageBackendType.Folder or StorageBackendType.OrganizedDirectory or StorageBackendType.DefaultMusicFolder or StorageBackendType.Local2 => (PlaylistType)11, 
+			StorageBackendType.Nas => (PlaylistType)11, 
+			StorageBackendType.CIFSShare or StorageBackendType.OrganizedCIFSShare => (PlaylistType)11, 
 			_ => throw new InvalidOperationException(type.ToString() ?? ""), 
 		};
 	}

@@ -758,18 +758,18 @@ namespace Zalsabex.Broker.Music
         /// </summary>
         public static bool IsMajorPerformerRelationship(PerformerRelationshipData rel)
         {
-            return  rel.RelationshipType == PerformerRelationshipType.Member
-                || rel.RelationshipType == PerformerRelationshipType.Conductor
+            return  rel.RelationshipType == PerformerRelationshipType.MemberOf
+                || rel.RelationshipType == PerformerRelationshipType.Conducted
                 || rel.RelationshipType == PerformerRelationshipType.Soloist
                 || rel.RelationshipType == PerformerRelationshipType.Artist
                 || rel.RelationshipType == PerformerRelationshipType.Soundscape
                 // or default so we don't have to keep this updated
-                || rel.RelationshipType == PerformerRelationshipType.Unknown;
+                || rel.RelationshipType == PerformerRelationshipType.Messaging_Unknown;
         }
 
         public static bool IsMinorPerformerRelationship(PerformerRelationshipData rel)
         {
-            return rel.RelationshipType == PerformerRelationshipType.IsPersona
+            return rel.RelationshipType == PerformerRelationshipType.AlsoPerformedAs
                 || rel.RelationshipType == PerformerRelationshipType.IsCharacter;
         }
 

@@ -682,7 +682,7 @@ public class UnifiedSearchResults : SharedObject<UnifiedSearchResults, MediaThre
             {
                 var albumId = new Sooid(apiResult.AlbumId);
                 var album = metadataContext.GetAlbumLite(albumId);
-                var libraryAlbum = _library.GetAlbumById(album, exactMatch: true);
+                var libraryAlbum = _library.GetAlbumById(album);
                 // When the library holds an exact match for the streaming album, the library copy
                 // is used instead.
                 allAlbumResults.Add(libraryAlbum ?? album);
@@ -745,7 +745,7 @@ public class UnifiedSearchResults : SharedObject<UnifiedSearchResults, MediaThre
             {
                 var trackId = new Sooid(apiResult.TrackId);
                 var track = metadataContext.GetTrackLite(trackId);
-                var libraryTrack = _library.GetTrackById(track, exactMatch: true);
+                var libraryTrack = _library.GetTrackById(track);
                 allTrackResults.Add(libraryTrack ?? track);
             }
         }
@@ -799,7 +799,7 @@ public class UnifiedSearchResults : SharedObject<UnifiedSearchResults, MediaThre
         {
             var sId = new Sooid(workId);
             var workLite = metadataContext.GetWorkLite(sId);
-            var libraryWork = _library.GetWorkById(workLite, exactMatch: true);
+            var libraryWork = _library.GetWorkById(workLite);
             return libraryWork ?? workLite;
         }
     }

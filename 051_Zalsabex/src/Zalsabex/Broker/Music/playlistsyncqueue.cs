@@ -19,18 +19,20 @@ namespace Zalsabex.Broker.Music
             _state = state;
             _playlist = playlist;
             // The callback may run after the constructor returns. _Spin does nothing until
-            // _current_service_state is set here.
-            _state.Storage.GetStorageBackendById((Guid)_playlist.StorageBackendId).GetMediaFiles(new[] { (Sooid)_playlist.FileKeySooid }, (files =>
-            {
-                Log.WriteDebug($"constructor, got media file for playlist {_playlist}, files count: {files.Count}");
-                var file = files.FirstOrDefault();
-                if (file is not null)
+            // _current_service_state is set here. A manual playlist connected to a stream has no
+            // storage location, so there is no service state to fetch for it.
+            if (_playlist.StorageBackendId is Guid storagebackendid)
+                _state.Storage.GetStorageBackendById(storagebackendid).GetMediaFiles(new[] { (Sooid)_playlist.FileKeySooid }, (files =>
                 {
-                    // The tag holds one encoded track id per line. Empty lines are dropped.
-                    _current_service_state = file.Tags.First("playlisttracks").Split(_playlisttracksseparators, StringSplitOptions.RemoveEmptyEntries).Select(x => Sooid.Decode(x)).ToList();
-                    _Spin();
-                }
-            }));
+                    Log.WriteDebug($"constructor, got media file for playlist {_playlist}, files count: {files.Count}");
+                    var file = files.FirstOrDefault();
+                    if (file is not null)
+                    {
+                        // The tag holds one encoded track id per line. Empty lines are dropped.
+                        _current_service_state = file.Tags.First("playlisttracks").Split(_playlisttracksseparators, StringSplitOptions.RemoveEmptyEntries).Select(x => Sooid.Decode(x)).ToList();
+                        _Spin();
+                    }
+                }));
             // A null expected state means there is no saved state to check against the service.
             _expected_service_state = null;
 
@@ -88,7 +90,7 @@ namespace Zalsabex.Broker.Music
         void ev_loadstatus_changed(Zalsabex.Broker.Api.LoadStatus status)
         {
             Log.WriteDebug("ev_loadstatus_changed, " + status.IsStartup + " " + status.IsTransportLoading + " " + status.IsLibraryLoading + " " + status.IsLibraryLoadFailed + " " + status.IsLibraryLoadIncompatible + " " + status.IsLibraryUpgradingDatabase + " " + status.IsLibraryCleaningDatabase + " " + status.IsDatabaseCorrupt + " " + status.IsDatabaseStorageUnavailable);
-            var storagebackend = _state.Storage.GetStorageBackendById((Guid)_playlist.StorageBackendId);
+            var storagebackend = _playlist.StorageBackendId is Guid storagebackendid ? _state.Storage.GetStorageBackendById(storagebackendid) : null;
             var brokerready = storagebackend is not null && !status.IsStartup && !status.IsTransportLoading && !status.IsLibraryLoading && !status.IsLibraryLoadFailed && !status.IsLibraryLoadIncompatible && !status.IsLibraryUpgradingDatabase && !status.IsLibraryCleaningDatabase && !status.IsDatabaseCorrupt && !status.IsDatabaseStorageUnavailable;
             // React only to transitions. Repeated notifications with the same readiness do
             // nothing.
@@ -143,6 +145,24 @@ namespace Zalsabex.Broker.Music
             // This also runs when readiness turns false. _Spin then exits early because
             // _last_brokerready is false.
             _Spin();
+        }
+
+        /// <summary>
+        /// Connects the playlist to the stream the token names and runs what is queued.
+        /// </summary>
+        public void OnConnect(State state, Sooid streamtoken)
+        {
+            _playlist.SetStreamToken(streamtoken);
+            _Spin();
+        }
+
+        /// <summary>
+        /// Ends the playlist's stream: the token goes and the queue with its pending work is dropped.
+        /// </summary>
+        public void OnDisconnect(State state)
+        {
+            _playlist.SetStreamToken(null);
+            _playlist.RemoveSyncQueue();
         }
 
         public void Clear()

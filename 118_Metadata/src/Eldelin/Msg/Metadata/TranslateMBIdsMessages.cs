@@ -165,7 +165,13 @@ namespace Eldelin.Msg.Metadata
     GrandchildOf,
     GrandparentOf,
     MarriedTo,
-    Messaging_Unknown
+    Messaging_Unknown,
+    // Kinds the radio weighs (RadioUtils) that no message carries yet; placed after
+    // Messaging_Unknown so the numbers the messages carry keep their meaning.
+    Soloist,
+    Artist,
+    Soundscape,
+    IsCharacter
   }
 
   public enum PerformerType
