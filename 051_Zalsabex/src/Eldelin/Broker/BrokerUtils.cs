@@ -396,5 +396,53 @@ namespace Eldelin.Broker
 
 			return results;
 		}
+
+		/// <summary>
+		/// A shuffled order of the indexes 0..count-1 that spreads out items sharing an artist key,
+		/// and within an artist those sharing an album key: each group of k items is placed at
+		/// evenly spaced points (offset + j) / k with its own random offset, and all points are then
+		/// sorted.
+		/// </summary>
+		public static int[] SpreadShuffleOrder(int count
+		                                     , Func<int, long> artistkey
+		                                     , Func<int, long> albumkey
+		                                     , Random rng)
+		{
+			var all = Enumerable.Range(0, count).ToList();
+			return _Spread(all, artistkey, rng, artist => _Spread(artist, albumkey, rng, null)).ToArray();
+		}
+
+		static List<int> _Spread(List<int> items
+		                       , Func<int, long> key
+		                       , Random rng
+		                       , Func<List<int>, List<int>> ordergroup)
+		{
+			var placed = new List<(double pos, double tie, int item)>(items.Count);
+			foreach (var group in items.GroupBy(key))
+			{
+				var members = group.ToList();
+				if (ordergroup != null)
+				{
+					members = ordergroup(members);
+				}
+				else
+				{
+					for (var i = members.Count - 1; i > 0; i--)
+					{
+						var j = rng.Next(i + 1);
+						(members[i], members[j]) = (members[j], members[i]);
+					}
+				}
+
+				var offset = rng.NextDouble();
+				for (var j = 0; j < members.Count; j++)
+				{
+					placed.Add(((offset + j) / members.Count, rng.NextDouble(), members[j]));
+				}
+			}
+
+			placed.Sort((a, b) => a.pos != b.pos ? a.pos.CompareTo(b.pos) : a.tie.CompareTo(b.tie));
+			return placed.Select(x => x.item).ToList();
+		}
 	}
 }

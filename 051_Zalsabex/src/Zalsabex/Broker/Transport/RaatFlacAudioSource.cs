@@ -180,7 +180,7 @@ namespace Zalsabex.Broker.Transport {
                     var pos = _startStreamsample + _totalEmitted;
                     _totalEmitted += _encodedSamples;
                     _inner.SendFramesRaw(ep, stream_id, pos, buffersize, format, gain, peak,
-                                         encoded, encoded.Length, _encodedSamples, (int)Streaming.RaatCodec.Flac);
+                                         encoded, encoded.Length, _encodedSamples, RaatTcpAudioSource.COMMAND_CODEC_DATA);
                 }
             }
         }

@@ -179,7 +179,7 @@ namespace Zalsabex.Broker.Transport
 						}, null, null);
 						return;
 					}
-					catch (ChannelHttpRequestException e4)
+					catch (HLSFetchException e4)
 					{
 						Debug.WriteWarning("[zoneplayer] Shoutcast HTTP Failure While Opening Sound: " + LogRedaction.UrlForLog(url) + ": " + e4.Message);
 						cx.Post(delegate ()
@@ -515,7 +515,7 @@ namespace Zalsabex.Broker.Transport
 			{
 				return;
 			}
-			int[] array = BrokerUtils.SpreadShuffleOrder(members.Count, (int i) => artistkeys[members[i]], (int i) => albumkeys[members[i]], rng);
+			int[] array = Eldelin.Broker.BrokerUtils.SpreadShuffleOrder(members.Count, (int i) => artistkeys[members[i]], (int i) => albumkeys[members[i]], rng);
 			foreach (int index in array)
 			{
 				dst.Add(members[index]);
