@@ -25,6 +25,7 @@ namespace Zalsabex.Broker.Api
 		KKBox = 1 << 11,
 		Zenvenex = 1 << 12,
 		BROWSER = 1 << 13,
+		InternetRadioZalsabex = 1 << 14,
 	}
 	#endregion
 }

@@ -22,9 +22,9 @@ namespace Zalsabex.Broker.Mobile
 				new Builder(async () => {
 
 					Log.WriteInfo($"GetWork {workid}");
-					// The cached mode is requested, so the page may show a stored copy of the
-					// work.
-					var work_result = await cx.Api.Library.GetWork(new Zalsabex.Broker.Api.WorkLink(Zalsabex.Broker.Modules.Core.Api, workid), Zalsabex.Broker.Api.GetWorkMode.Cached);
+					// The basic mode is requested, so the page shows the stored copy of the work
+					// without starting streaming lookups.
+					var work_result = await cx.Api.Library.GetWork(new Zalsabex.Broker.Api.WorkLink(Zalsabex.Broker.Modules.Core.Api, workid), Zalsabex.Broker.Api.GetWorkMode.Basic);
 					Log.WriteInfo("    result " + work_result.Status);
 					if (work_result.IsSuccess)
 					{

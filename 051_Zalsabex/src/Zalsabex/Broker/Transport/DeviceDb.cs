@@ -737,12 +737,12 @@ namespace Zalsabex.Broker.Transport
                         ZipEntry sigzipentry = current_zip.GetEntry (fn + ".sig");
                         byte[] signature;
                         using (Stream sigstream = current_zip.GetInputStream (sigzipentry))
-                            signature = Convert.FromBase64String (UTF8Encoding.UTF8.GetString (sigstream.ReadToEnd ()));
+                            signature = Convert.FromBase64String (UTF8Encoding.UTF8.GetString (ByteBuffer.FromStream (sigstream)));
                         // The signature covers the exact raw bytes of the entry, checked with
                         // SHA-256. Only after it verifies is the text decoded and handed to the
                         // JSON parser or the script engine.
                         if (rsa.VerifyData (mem.Buffer.ToArray (), CryptoConfig.MapNameToOID ("SHA256"), signature))
-                            return mem.Buffer.ToString (System.Text.Encoding.UTF8);
+                            return System.Text.Encoding.UTF8.GetString (mem.Buffer);
                         throw new InvalidOperationException ("signature check failed on manifest. Ignoring");
                     }
                 }

@@ -1252,13 +1252,13 @@ namespace Zalsabex.Broker.Transport
             // stereo single-rate.
             if (MQACoreDecoderSupported && !ignoremqa)
             {
-                var is_original_single = format.Subtype == Zalsabex.Audio.StreamSubtype.MQASingleRate;
-                var is_original_multi = format.Subtype == Zalsabex.Audio.StreamSubtype.MQAMultiRate;
+                var is_original_single = format.Subtype == Zalsabex.Audio.StreamSubtype.MQA;
+                var is_original_multi = format.Subtype == Zalsabex.Audio.StreamSubtype.MQA_Core;
 
-                var core_decode_rate = Zalsabex.Broker.Modules.Core.AudioFileStreamWrapper.CoreDecodeOutputRate(format.SampleRate);
+                var core_decode_rate = AudioFileStreamWrapper.CoreDecodeOutputRate(format.SampleRate);
 
                 // NOTE: MQA only supports stereo, so mono/multi-channel MQA files will not core decode.
-                bool can_core_decode = Zalsabex.Broker.Modules.Core.AudioFileStreamWrapper.IsAcceptedInputRate(format.SampleRate) &&
+                bool can_core_decode = AudioFileStreamWrapper.IsAcceptedInputRate(format.SampleRate) &&
                     devices.All(dev =>
                         dev.SupportedFormats.Any(x => x.SampleRate == core_decode_rate && x.BitsPerSample >= 24)
                     ) &&
@@ -1287,7 +1287,7 @@ namespace Zalsabex.Broker.Transport
                 var do_renderer = (is_original_single || is_original_multi) && renderer_is_needed;
                 var do_renderer_mqb = is_original_single && renderer_is_needed;
                 var do_renderer_embed = (is_original_single && do_renderer_mqb && volume_leveling_or_xfade) ||
-                    (format.Subtype == Zalsabex.Audio.StreamSubtype.MQAMultiRate && renderer_is_needed);
+                    (format.Subtype == Zalsabex.Audio.StreamSubtype.MQA_Core && renderer_is_needed);
 
                 if (do_core_decode)
                 {
@@ -1304,8 +1304,8 @@ namespace Zalsabex.Broker.Transport
                     format = plan.InitialSRCFormat;
                 }
 
-                if ((format.Subtype == Zalsabex.Audio.StreamSubtype.MQAMultiRate) ||
-                    ((format.Subtype == Zalsabex.Audio.StreamSubtype.MQASingleRate) && do_core_decode))
+                if ((format.Subtype == Zalsabex.Audio.StreamSubtype.MQA_Core) ||
+                    ((format.Subtype == Zalsabex.Audio.StreamSubtype.MQA) && do_core_decode))
                 {
                     plan.MQAEmbedMQB = do_renderer_embed;
                 }

@@ -100,51 +100,41 @@ namespace Zalsabex.Broker.Transport
         public void PlayChannel(Zalsabex.Broker.Api.Zone apizone, System.Sooid profileid, Zalsabex.Broker.Api.Channel channel, Zalsabex.Broker.Api.ChannelStream stream, ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result = null)
         {
             Post (clientcx => {
-                Utils.FindMatchingZone (this._state, apizone, zone => {
-                    // With no matching zone, the caller gets PlayAction.None and nothing is
-                    // started or reported.
-                    if (zone == null) {
-                        if (cb_result != null) {
-                            clientcx.Post (() => {
-                                cb_result (new PlayFeedback { Action = PlayAction.None });
-                            });
-                        }
-                        return;
+                var zone = GetZone (apizone.ZoneId);
+                // With no matching zone, the caller gets PlayAction.None and nothing is
+                // started or reported.
+                if (zone == null) {
+                    if (cb_result != null) {
+                        clientcx.Post (() => {
+                            cb_result (new PlayFeedback { Action = PlayAction.None });
+                        });
                     }
-                    // A null stream means the channel's own AudioStream. The three-argument
-                    // overload and PlaySooid rely on this default.
-                    if (stream == null) {
-                        stream = channel.AudioStream;
-                    }
+                    return;
+                }
+                // A null stream means the channel's default stream: the channel media plays the
+                // stream its id names first, and the channel id names the default. The
+                // three-argument overload and PlaySooid rely on this default.
+                var mediaid = TinySooid.Get (stream?.StreamId ?? channel.ChannelId);
 
-                    // Channel types not listed here are reported with the placeholder value "XXX".
-                    var analyticsprops = new Dictionary <string, string>
-                                          { { "item_type", "channel" },
-                                            { "channel_type", channel.Type == ChannelType.Track ? "track"    :
-                                                              channel.Type == ChannelType.Album ? "album"    :
-                                                              channel.Type == ChannelType.Genre ? "genre"    :
-                                                              channel.Type == ChannelType.Serial? "serial"   :
-                                                                "XXX" }};
-
-                    if (ZoneTool.StartMusicStreaming (_state, zone, profileid, channel, stream, PlayMode.Play, 0, analyticsprops)) {
-                        // The report always uses a fresh Now-priority PlayParameters, because
-                        // this overload takes no parameters from the caller.
-                        ReportPlay (zone, profileid, "channel", new Api.PlayParameters { Priority = PlayPriority.Now }, 1, null,
-                                    null, null, null, channel);
-
-                        TraceEvents.RadiancePlayChannel (channel);
+                _state.PlaybackManager.CreateChannel (profileid, mediaid, result => {
+                    if (result.IsSuccess) {
+                        // The play and its report always use a fresh Now-priority PlayParameters,
+                        // because this overload takes no parameters from the caller.
+                        var parameters = new Api.PlayParameters { Priority = PlayPriority.Now };
+                        zone.PlayChannel (profileid, parameters, result.Value);
+                        ReportPlay (zone, profileid, "channel", parameters, 1);
 
                         if (cb_result != null) {
                             clientcx.Post (() => {
-                                cb_result (new PlayFeedback { Action = PlayAction.TransportControlMusic });
+                                cb_result (new PlayFeedback { Action = PlayAction.PlayedChannel });
                             });
                         }
                     }
                     else {
-                        Debug.WriteWarning ("PlayChannel: fails to start music streaming for channel " + stream.ChannelId);
+                        Debug.WriteWarning ("PlayChannel: fails to start music streaming for channel " + channel.ChannelId + ": " + result);
                         // After a failed start the zone's playback is stopped. The caller then
                         // gets ChannelCannotPlay with ItemCount 0.
-                        ZoneTool.StopPlayback (_state, zone);
+                        zone._Stop ();
                         if (cb_result != null) {
                             clientcx.Post (() => {
                                 cb_result (new PlayFeedback { Action = PlayAction.ChannelCannotPlay, ItemCount = 0 });

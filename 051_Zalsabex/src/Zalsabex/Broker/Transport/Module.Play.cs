@@ -41,19 +41,17 @@ namespace Zalsabex.Broker.Transport
             // the list, so duplicates also force the lookup path below.
             List<TrackLite> tracks = trackbases.Select(x => x as TrackLite).Where(x => x != null).Distinct().ToList();
             // The counts match only when every item is a distinct TrackLite. Otherwise the full
-            // set is resolved through playback info, so the recent report gets artists and albums
-            // for every track.
+            // set is resolved through playback info, so every track is reported as its own recent
+            // entry.
             if (tracks.Count == trackbases.Count())
-                _state.Music.Library.LibraryApi.ReportRecent(profileid, ReportActions.Play, tracks);
+                tracks.ForEach(track => _state.Music.Library.LibraryApi.ReportRecent(profileid, ReportActions.Play, track: track));
             else
                 _GetTrackPlaybackInfo(profileid, trackbases.Select(x => new TrackPlaybackSpec(x)), x => {
                                                                                                         // If the lookup fails, nothing is reported as
                                                                                                         // recent, and playback is unaffected.
                                                                                                         if (x.IsSuccess)
-                                                                                                            _state.Music.Library.LibraryApi.ReportRecent(profileid,
-                                                                                                                                                         ReportActions.Play,
-                                                                                                                                                         x.Value.SelectMany(y => y.Tracks).Select(y => y.Track),
-                                                                                                                                                         x.Value.SelectMany(y => y.Tracks).Select(y => y.Track.Artists), x.Value.SelectMany(y => y.Tracks).Select(y => y.Track.Album));
+                                                                                                            foreach (var y in x.Value.SelectMany(z => z.Tracks))
+                                                                                                                _state.Music.Library.LibraryApi.ReportRecent(profileid, ReportActions.Play, track: y.Track);
                                                                                                     });
         }
         public void PlayTracks( Api.Zone zone,

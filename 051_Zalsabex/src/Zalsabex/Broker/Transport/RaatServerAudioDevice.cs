@@ -1628,6 +1628,24 @@ namespace Zalsabex.Broker.Transport
 
             public override bool SupportsDsdStrategy { get { return Read(self => self._supports_dsd_strategy); } }
             /// <summary>
+            /// Native and DCS follow what the device supports; PCM conversion and DoP are always
+            /// offered.
+            /// </summary>
+            Api.DataList<Api.DsdStrategy> __supported_dsd_strategies
+            {
+                get
+                {
+                    var x = new List<Api.DsdStrategy>();
+                    if (_supports_dsd_native)
+                        x.Add(Api.DsdStrategy.Native);
+                    if (_supports_dsd_encapsulation)
+                        x.Add(Api.DsdStrategy.EncapsulateDcs);
+                    x.Add(Api.DsdStrategy.ConvertToPcm);
+                    x.Add(Api.DsdStrategy.EncapsulateDop);
+                    return x.ToDataList();
+                }
+            }
+            /// <summary>
             /// With no DSD support, an empty list is returned rather than the full strategy list.
             /// </summary>
             public override Api.DataList<Api.DsdStrategy> SupportedDsdStrategies { get { return Read(self => self._supports_dsd_strategy ? self.__supported_dsd_strategies : Array.Empty<Api.DsdStrategy>().ToDataList()); } }

@@ -96,9 +96,9 @@ namespace Zalsabex.Broker.Transport
 
             var playabin = new AudioPlaybackInfo(0, Locations.Internet, url);
 
-            // DSP stays enabled and leveling is off, so the measured signal passes through the
-            // endpoint's normal processing without level changes.
-            var pp = playabin.GetPlayParameters(disable_dsp: false, leveling: VolumeLeveling.Off);
+            // Leveling is off, so the measured signal passes through the endpoint's normal
+            // processing without level changes.
+            var pp = playabin.GetPlayParameters(leveling: VolumeLeveling.Off);
 
             _zoneplayer.Play(PlayMode.Play, pp, PlayableMeasurementSignal.Instance, null, url, delegate (Zalsabex.Audio.PlayFeedback feedback)
             {

@@ -556,20 +556,21 @@ namespace Zalsabex.Broker.Transport
                     long generation = ++_waveform_load_generation;
                     Action<int> load_waveform = null;
                     load_waveform = attempt => {
-                        _state.Music.GetWaveform(waveform_track, (wf_result, trackid_changed) => {
+                        _state.Music.GetWaveformForTrack(waveform_track, wf_result => {
                             if (_waveform_load_generation != generation || _waveform_trackid != waveform_track.TrackId)
                             {
                                 return;
                             }
                             if (wf_result.IsSuccess)
                             {
-                                _waveform = wf_result.Value.Visualization.Bins;
+                                byte[] display = WaveformFormat.Display(wf_result.Value);
+                                _waveform = display == null ? null : display.Select(x => (int)x).ToDataList();
                             }
-                            else if (!trackid_changed && attempt < waveform_retry_delays.Length)
+                            else if (attempt < waveform_retry_delays.Length)
                             {
-                                // Retries up to three times after 500, 1000 and 2000 ms. A failure
-                                // caused by a track change is not retried.
-                                _state.Timer(waveform_retry_delays[attempt], () => load_waveform(attempt + 1));
+                                // Retries up to three times after 500, 1000 and 2000 ms. A track
+                                // change in the meantime drops the result above.
+                                CallingThread.Current.AddOneShotTimer(waveform_retry_delays[attempt], () => load_waveform(attempt + 1));
                             }
                             else
                             {

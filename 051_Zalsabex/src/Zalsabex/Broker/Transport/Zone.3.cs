@@ -439,6 +439,30 @@ namespace Zalsabex.Broker.Transport
 			(capturedSeek is int s && s > 0) || (capturedLastObservedSeek is int l && l > 0);
 
 		/// <summary>
+		/// Accounts the track being left with its captured positions: playback.completed goes out
+		/// when it ended naturally or really progressed.
+		/// </summary>
+		void _CommitSecondTrackScorrUpgrade(TransportItem item, TransportTrack track, int? capturedSeek, int? capturedLastObservedSeek, bool completionSignal, bool natural, bool next, bool killtrack)
+		{
+			if (item == null || (!natural && !HasRealPosition(capturedSeek, capturedLastObservedSeek)))
+				return;
+			_EmitPlaybackCompleted(item, track, natural, next, killtrack, capturedSeek, capturedLastObservedSeek, completionSignal);
+		}
+
+		/// <summary>
+		/// The value of key in "key=value" words of an error text, or null.
+		/// </summary>
+		static string GetProp(string text, string key)
+		{
+			if (text == null)
+				return null;
+			foreach (var word in text.Split((char[])null, StringSplitOptions.RemoveEmptyEntries))
+				if (word.StartsWith(key + "=", StringComparison.Ordinal))
+					return word.Substring(key.Length + 1);
+			return null;
+		}
+
+		/// <summary>
 		/// Moves the queue to the next playable track, recording history and emitting completion
 		/// for the track being left. When the queue runs out it may continue with radio or start
 		/// auto-radio. In audio input mode it only forwards Next.
@@ -526,9 +550,9 @@ namespace Zalsabex.Broker.Transport
 									{
 										_swim.ClearLoading(load_id);
 										var event_props = new Dictionary<string, string>();
-										var reason = GetProp(result_swim.Error.Message, "reason");
+										var reason = GetProp(result_swim.ErrorText, "reason");
 										if (reason != null) event_props["reason"] = reason;
-										_state.Alert(new Api.Alert(AlertType.Error, "Radio", "autoswim_error", isAutoRadio: true, zone_id: ZoneId, eventProps: event_props));
+										_state.Alert(new Api.Alert(AlertType.Error, "Radio", "autoswim_error", event_props, ZoneId));
 										return;
 									}
 									Dirty();
@@ -744,9 +768,9 @@ namespace Zalsabex.Broker.Transport
 						{
 							_swim.ClearLoading(load_id);
 							var event_props = new Dictionary<string, string>();
-							var reason = GetProp(result_swim.Error.Message, "reason");
+							var reason = GetProp(result_swim.ErrorText, "reason");
 							if (reason != null) event_props["reason"] = reason;
-							_state.Alert(new Api.Alert(AlertType.Error, "Radio", "autoswim_error", isAutoRadio: true, zone_id: ZoneId, eventProps: event_props));
+							_state.Alert(new Api.Alert(AlertType.Error, "Radio", "autoswim_error", event_props, ZoneId));
 							return;
 						}
 						Dirty();

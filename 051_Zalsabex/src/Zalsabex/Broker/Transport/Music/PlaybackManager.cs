@@ -124,7 +124,7 @@ namespace Zalsabex.Broker.Transport.Music
                         // locationid copy.
                         backend.GetLocalPath(filekey, (string path) =>
                         {
-                            string url = String.Format("/file/{0}/{1}{2}", track.StorageBackendId.ToString(), Sooid.Encode(filekey), BrokerUtils.FakeFileExtension(fileformat));
+                            string url = String.Format("/file/{0}/{1}{2}", track.StorageBackendId.ToString(), Sooid.Encode(filekey), BrokerUtils.FakeFileExtension(fileformat is FileFormat f && Enum.TryParse(f.ToString(), out Zalsabex.Broker.Api.FileFormat api_format) ? api_format : null));
 
                             cb_result(new AudioPlaybackInfo(contenttrackid, locationid, path, metadatasooid, contentsooid, librarysooid)
                             {
