@@ -6,6 +6,11 @@ namespace Zendazo
 	public enum WebViewIntegrationCardinality
 	{
 		Multiple,
-		Singleton
+		Singleton,
+		// The names the integrations and the registry use for the same two choices.
+		OneOrMore = Multiple,
+		SharedConnection = Multiple,
+		Single = Singleton,
+		One = Singleton
 	}
 }

@@ -328,5 +328,184 @@ namespace QuameRio
 			}
 			return changed;
 		}
+
+		/// <summary>The live web view surfaces of singleton integrations, one per registry entry.</summary>
+		public WebView.SingletonWebViewIntegrationStore WebViewSingletons { get; } = new WebView.SingletonWebViewIntegrationStore();
+
+		/// <summary>The top-level windows, bottom first.</summary>
+		public List<WindowWidget> GetWindows()
+		{
+			return new List<WindowWidget>(_toplevels);
+		}
+
+		/// <summary>Runs the engine's pass (timers, dirty objects and widgets, window layout) until
+		/// nothing more changes, so positions read right after it are settled. Used between the
+		/// steps of a synthesized gesture, inside the main loop's drain.</summary>
+		public void PumpLayoutInsideDrain()
+		{
+			for (int i = 0; i < 8 && Update(); i++) {
+			}
+		}
+
+		/// <summary>Marks that the render tree needs a new frame, so the window draws on its next tick.</summary>
+		public void ForceRender()
+		{
+			ForceUpdate = true;
+		}
+
+		// ---- synthesized pointer input: the same widget calls real pointer input makes ----
+
+		readonly List<Widget> _hovered = new List<Widget>();
+		List<Widget> _pressed;
+		bool _dragcancelrequested;
+
+		/// <summary>True while a press (a synthesized drag's) holds the pointer.</summary>
+		public bool IsPointerHeld { get { return _pressed != null; } }
+
+		HitList HitAt(float x, float y)
+		{
+			return RenderHelper.HitTest(RootRenNode, x, y, HitFlags.None);
+		}
+
+		/// <summary>Moves the pointer to (x, y): the widgets under it are entered, those it left
+		/// are left. False while a press holds the pointer.</summary>
+		public bool SynthesizeHover(float x, float y)
+		{
+			if (IsPointerHeld)
+				return false;
+			CurrentMousePosition = new PointF(x, y);
+			var now = new List<Widget>();
+			foreach (var hit in HitAt(x, y))
+				now.Add(hit.Widget);
+			SetHovered(now);
+			return true;
+		}
+
+		/// <summary>Takes the pointer off every widget. False while a press holds the pointer.</summary>
+		public bool SynthesizeUnhover()
+		{
+			if (IsPointerHeld)
+				return false;
+			CurrentMousePosition = null;
+			SetHovered(new List<Widget>());
+			return true;
+		}
+
+		void SetHovered(List<Widget> now)
+		{
+			foreach (var w in _hovered.ToArray())
+				if (!now.Contains(w)) {
+					w.Hovered = false;
+					w.MouseLeave();
+				}
+			foreach (var w in now)
+				if (!_hovered.Contains(w)) {
+					w.Hovered = true;
+					w.MouseEnter();
+				}
+			_hovered.Clear();
+			_hovered.AddRange(now);
+		}
+
+		/// <summary>Presses at (x, y): the widgets under the point, topmost first, get the touch
+		/// start until one blocks it. False when the pointer is held or nothing is under the point.</summary>
+		public bool SynthesizeDragPress(bool shifted, float x, float y)
+		{
+			if (IsPointerHeld)
+				return false;
+			_dragcancelrequested = false;
+			CurrentMousePosition = new PointF(x, y);
+			var hits = HitAt(x, y);
+			if (hits.Count == 0)
+				return false;
+			var ev = new TouchStartEvent { Shifted = shifted, X = x, Y = y, Hits = hits };
+			var pressed = new List<Widget>();
+			_pressed = pressed;
+			foreach (var hit in hits) {
+				var w = hit.Widget;
+				// A widget that takes the press over (a long press) cancels the ones below it.
+				var below = pressed.ToArray();
+				w.TouchStart(ev, () => { foreach (var c in below) c.TouchCancel(); });
+				pressed.Add(w);
+				if (ev.Block)
+					break;
+			}
+			return true;
+		}
+
+		/// <summary>Moves the held press to (x, y). False when no press is held or a cancel was asked for.</summary>
+		public bool SynthesizeDragMove(bool shifted, float x, float y)
+		{
+			if (!IsPointerHeld)
+				return false;
+			if (_dragcancelrequested) {
+				CancelSynthesizedDrag();
+				return false;
+			}
+			CurrentMousePosition = new PointF(x, y);
+			var ev = new TouchMoveEvent { Shifted = shifted, X = x, Y = y, Hits = HitAt(x, y) };
+			var pressed = _pressed.ToArray();
+			for (int i = 0; i < pressed.Length; i++) {
+				var below = pressed.Take(i).ToArray();
+				pressed[i].TouchMove(ev, () => { foreach (var c in below) c.TouchCancel(); });
+				if (ev.Block)
+					break;
+			}
+			return true;
+		}
+
+		/// <summary>Releases the held press at (x, y). False when no press is held or a cancel was asked for.</summary>
+		public bool SynthesizeDragRelease(bool shifted, float x, float y)
+		{
+			if (!IsPointerHeld)
+				return false;
+			if (_dragcancelrequested) {
+				CancelSynthesizedDrag();
+				return false;
+			}
+			CurrentMousePosition = new PointF(x, y);
+			var ev = new TouchDoneEvent { Shifted = shifted, X = x, Y = y, Hits = HitAt(x, y) };
+			var pressed = _pressed;
+			_pressed = null;
+			foreach (var w in pressed) {
+				w.TouchDone(ev);
+				if (ev.Block)
+					break;
+			}
+			return true;
+		}
+
+		/// <summary>A whole drag in one go: press, <paramref name="steps"/> moves along the line, release.</summary>
+		public bool SynthesizeDrag(bool shifted, float fromx, float fromy, float tox, float toy, int steps)
+		{
+			if (!SynthesizeDragPress(shifted, fromx, fromy)) {
+				CancelSynthesizedDrag();
+				return false;
+			}
+			steps = Math.Max(1, steps);
+			for (int i = 1; i <= steps; i++) {
+				float t = (float)i / steps;
+				if (!SynthesizeDragMove(shifted, fromx + (tox - fromx) * t, fromy + (toy - fromy) * t))
+					return false;
+			}
+			return SynthesizeDragRelease(shifted, tox, toy);
+		}
+
+		/// <summary>Cancels the held press: the pressed widgets are told, nothing is released.</summary>
+		public void CancelSynthesizedDrag()
+		{
+			_dragcancelrequested = false;
+			var pressed = _pressed;
+			_pressed = null;
+			if (pressed != null)
+				foreach (var w in pressed)
+					w.TouchCancel();
+		}
+
+		/// <summary>Asks for the held press to be cancelled at its next step.</summary>
+		public void RequestSynthesizedDragCancel()
+		{
+			_dragcancelrequested = true;
+		}
 	}
 }

@@ -34,20 +34,20 @@ public class NativeWebViewWidget : Widget
 
     private RectangleF SurfaceBounds => new RectangleF(_lx, _ly, _lw, _lh);
 
-    private StringZendazoProperty? _urlProp;
-    private ReferenceObjectZendazoProperty<object>? _dataProp;
-    private StringZendazoProperty? _policyProp;
+    private StringZendazoProperty _urlProp;
+    private ReferenceObjectZendazoProperty<object> _dataProp;
+    private StringZendazoProperty _policyProp;
 
     [ZendazoProperty("url", Required = true, Type = typeof(string))]
-    public object Url { set => _urlProp!.Set(this, value); }
+    public object Url { set => _urlProp.Set(this, value); }
 
     [ZendazoProperty("data", Type = typeof(object))]
-    public object Data { set => _dataProp!.Set(this, value); }
+    public object Data { set => _dataProp.Set(this, value); }
 
-    private object? _launchContext  { get { _dataProp!.ClearCache(); return _dataProp.Value; } }
+    private object? _launchContext  { get { _dataProp.ClearCache(); return _dataProp.Value; } }
 
     [ZendazoProperty("policy", Type = typeof(string))]
-    public object Policy { set => _policyProp!.Set(this, value); }
+    public object Policy { set => _policyProp.Set(this, value); }
 
     // A surface is EPHEMERAL by default: closed each time its host becomes
     // not-really-visible, so it is rebuilt — and re-checked against the
@@ -62,7 +62,7 @@ public class NativeWebViewWidget : Widget
         get
         {
             // An unset property reads as null and so as ephemeral.
-            string? v = _policyProp!.IsSet ? _policyProp.Value : null;
+            string? v = _policyProp.IsSet ? _policyProp.Value : null;
             if (string.IsNullOrEmpty(v)) return WebViewPolicy.Ephemeral;
             if (string.Equals(v, "persistent", StringComparison.OrdinalIgnoreCase)) return WebViewPolicy.Persistent;
             if (string.Equals(v, "ephemeral",  StringComparison.OrdinalIgnoreCase)) return WebViewPolicy.Ephemeral;
@@ -269,7 +269,7 @@ public class NativeWebViewWidget : Widget
             // A pending URL means one arrived while hidden, so the page must load instead of
             // resuming what was last shown.
             bool isFirst = _pendingUrl is not null;
-            _currentUrl = _pendingUrl ?? _urlProp!.Value ?? "about:blank";
+            _currentUrl = _pendingUrl ?? _urlProp.Value ?? "about:blank";
             _pendingUrl = null;
             if (_instance is not null)
             {
@@ -351,7 +351,7 @@ public class NativeWebViewWidget : Widget
             _NotifyChanged();
             RequestLayout();
         }
-        if (_urlProp!.IfDirtyDoClean())
+        if (_urlProp.IfDirtyDoClean())
         {
             var url = _urlProp.Value;
             if (url is not null)
@@ -557,9 +557,9 @@ public class NativeWebViewWidget : Widget
         }
         ClearSnapshot();
         ReleaseSurfaceInstance("disposed");
-        _urlProp!.Dispose();
-        _policyProp!.Dispose();
-        _dataProp!.Dispose();
+        _urlProp.Dispose();
+        _policyProp.Dispose();
+        _dataProp.Dispose();
     }
 
     public void method_hide_webview()
@@ -657,7 +657,7 @@ public class NativeWebViewWidget : Widget
         }
         UpdateOverlaySuspend(_occlusion.Reevaluate(
             _engine.GetAllToplevelWidgets(),
-            layer => LayerOcclusion.IsHigherDialog(layer, ownLayer, visibleOnly: false)));
+            layer => LayerOcclusion.IsHigherDialog(layer, ownLayer, true)));
     }
 
     private void DisarmOverlayTracking()

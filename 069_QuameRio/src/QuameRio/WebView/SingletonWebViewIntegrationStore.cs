@@ -22,7 +22,7 @@ public sealed class SingletonWebViewIntegrationStore : IDisposable
         if (create == null) throw new ArgumentNullException(nameof(create));
         // Shared-connection and other cardinalities are rejected so they can never be cached here
         // as singletons.
-        if (entry.Cardinality != WebViewIntegrationCardinality.Singleton)
+        if (entry.Cardinality != Zendazo.WebViewIntegrationCardinality.Singleton)
             throw new InvalidOperationException("Only singleton WebView integrations may enter the singleton lifetime store");
 
         if (_instances.TryGetValue(entry, out var existing))

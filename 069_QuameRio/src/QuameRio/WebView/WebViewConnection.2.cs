@@ -1,6 +1,6 @@
 using System;
 using Base;
-using Microsoft.Web.WebView2.Core;
+using Zendazo;
 using Newtonsoft.Json;
 
 namespace QuameRio.WebView

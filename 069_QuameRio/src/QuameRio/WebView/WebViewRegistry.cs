@@ -210,3 +210,6 @@ public sealed class WebViewAssetResponse
             ContentType = "text/plain"
         };
 }
+
+/// <summary>Answers one asset request; called once.</summary>
+public delegate void WebViewAssetCompletion(WebViewAssetResponse result);

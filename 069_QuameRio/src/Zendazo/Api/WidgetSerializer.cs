@@ -218,7 +218,7 @@ namespace Zendazo.Api
                 // A binding value whose GetString is null leaves the key absent and does not fall
                 // back to the backing field; the fallback runs only when TryGetMember fails or
                 // returns a null Value.
-                if (ctxBinding.TryGetMember(zendazoValue, name, true, ref val) && val != null)
+                if (ctxBinding.TryGetMember(zendazoValue, name, true, out val) && val != null)
                 {
                     var s = val.GetString();
                     if (s != null) props[name] = s;
@@ -246,11 +246,11 @@ namespace Zendazo.Api
                 // Transition-state reads (transitionstate, transition-id, ...)
                 // route through ZendazoPropertyReader so the transition's state
                 // is exposed to automation callers.
-                if (ZendazoPropertyReader.IsTransitionProperty(zendazoName))
+                if (BrooPropertyReader.IsTransitionProperty(zendazoName))
                 {
                     // A transition property never falls through to the field reads below, even
                     // when the transition read fails.
-                    if (ZendazoPropertyReader.TryReadTransitionValue(widget, zendazoName, out var transitionValue))
+                    if (BrooPropertyReader.TryReadTransitionValue(widget, zendazoName, out var transitionValue))
                     {
                         var jt = ToJToken(transitionValue);
                         if (jt != null) props[zendazoName] = jt;
@@ -438,12 +438,12 @@ namespace Zendazo.Api
             // set; the bits are independent, so the same widget can be e.g.
             // both selected and hovered.
             var stateObj = new JObject();
-            if (state.ContainsPlus(QuameRio.WidgetState.selected)) stateObj["selected"] = true;
-            if (state.ContainsPlus(QuameRio.WidgetState.selected2)) stateObj["selected2"] = true;
-            if (state.ContainsPlus(QuameRio.WidgetState.check)) stateObj["checked"] = true;
-            if (state.ContainsPlus(QuameRio.WidgetState.hover)) stateObj["hover"] = true;
-            if (state.ContainsPlus(QuameRio.WidgetState.down)) stateObj["pressed"] = true;
-            if (state.ContainsPlus(QuameRio.WidgetState.insensitive)) stateObj["insensitive"] = true;
+            if (state.ContainsPlus(QuameRio.WidgetState.Selected)) stateObj["selected"] = true;
+            if (state.ContainsPlus(QuameRio.WidgetState.Selected2)) stateObj["selected2"] = true;
+            if (state.ContainsPlus(QuameRio.WidgetState.Checked)) stateObj["checked"] = true;
+            if (state.ContainsPlus(QuameRio.WidgetState.Hover)) stateObj["hover"] = true;
+            if (state.ContainsPlus(QuameRio.WidgetState.Pressed)) stateObj["pressed"] = true;
+            if (state.ContainsPlus(QuameRio.WidgetState.Insensitive)) stateObj["insensitive"] = true;
             widgetObj["state"] = stateObj;
 
             // Widget properties (simulates XML property access)
@@ -582,7 +582,7 @@ namespace Zendazo.Api
                     ["elementName"] = widget.RawName != "" ? widget.RawName : null,
                     ["typeName"] = widget.GetType().Name,
                     ["label"] = propertyText ?? widget.RawName ?? widget.GetType().Name,
-                    ["enabled"] = !widget.State.ContainsPlus(QuameRio.WidgetState.insensitive)
+                    ["enabled"] = !widget.State.ContainsPlus(QuameRio.WidgetState.Insensitive)
                 });
             }
 
@@ -595,7 +595,7 @@ namespace Zendazo.Api
                     ["elementName"] = widget.RawName != "" ? widget.RawName : null,
                     ["typeName"] = widget.GetType().Name,
                     ["label"] = propertyText ?? widget.RawName ?? widget.GetType().Name,
-                    ["enabled"] = !widget.State.ContainsPlus(QuameRio.WidgetState.insensitive)
+                    ["enabled"] = !widget.State.ContainsPlus(QuameRio.WidgetState.Insensitive)
                 });
             }
 
@@ -628,7 +628,7 @@ namespace Zendazo.Api
                     ["elementName"] = widget.RawName != "" ? widget.RawName : null,
                     ["typeName"] = widget.GetType().Name,
                     ["label"] = text ?? widget.RawName ?? widget.GetType().Name,
-                    ["enabled"] = widget.Sensitive && !widget.State.ContainsPlus(QuameRio.WidgetState.insensitive)
+                    ["enabled"] = widget.Sensitive && !widget.State.ContainsPlus(QuameRio.WidgetState.Insensitive)
                 });
             }
 
@@ -642,7 +642,7 @@ namespace Zendazo.Api
                     ["elementName"] = widget.RawName != "" ? widget.RawName : null,
                     ["typeName"] = widget.GetType().Name,
                     ["label"] = text ?? widget.RawName ?? widget.GetType().Name,
-                    ["enabled"] = widget.Sensitive && !widget.State.ContainsPlus(QuameRio.WidgetState.insensitive)
+                    ["enabled"] = widget.Sensitive && !widget.State.ContainsPlus(QuameRio.WidgetState.Insensitive)
                 });
             }
 
@@ -689,7 +689,7 @@ namespace Zendazo.Api
         /// Tuple fields are (widgetInstanceId, automationId, absX, absY,
         /// width, height, surface).
         /// </summary>
-        public List<(string, string, float, float, float, float, QuameRio.WebView.IWebViewSurface)> CollectWebViewSurfaces()
+        public List<(string instanceId, string automationId, float x, float y, float width, float height, QuameRio.WebView.IWebViewSurface surface)> CollectWebViewSurfaces()
         {
             var result = new List<(string, string, float, float, float, float, QuameRio.WebView.IWebViewSurface)>();
             foreach (var window in _engine.GetWindows().Where(w => w.ReallyVisible))

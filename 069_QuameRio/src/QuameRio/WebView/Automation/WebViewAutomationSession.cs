@@ -57,7 +57,7 @@ public sealed class WebViewAutomationSession
     public WebViewAutomationSession(IWebViewAutomationSurface surface)
     {
         _surface = surface;
-        _surface.EnableAutomation(HostScripts.Agent, OnAgentMessage, ForgetFrame);
+        _surface.EnableAutomation(WebViewAutomationAgent.Js, OnAgentMessage, ForgetFrame);
     }
 
     public void Dispose()

@@ -281,8 +281,7 @@ namespace QuameRio.WebView.BitsEditor
             int skipped = preset.Entries.Count(e => BitsEditorGate.IsProtectedPath(e.Path));
             // Copies the record so the shipped, cached preset keeps all its entries; only the copy
             // has its protected paths taken out.
-            var onThisCore = preset with { };
-            onThisCore.Entries = preset.Entries.Where(e => !BitsEditorGate.IsProtectedPath(e.Path)).ToArray();
+            var onThisCore = preset with { Entries = preset.Entries.Where(e => !BitsEditorGate.IsProtectedPath(e.Path)).ToArray() };
             var notice = new BitsEditNotice(_Notice);
             var answered = _Answered(notice, source, appliance);
             // Paths are given as this target's manifest declares them, so the applier works only

@@ -128,29 +128,29 @@ public static class BitsEditorTree
             ClampMax = row.ClampMax,
             ClampSentinel = row.ClampSentinel,
             Step = row.Step,
-        };
-        // Null and empty values both become Empty, so two bits without values still compare equal.
-        bit.Values = row.Values is null || row.Values.Count == 0
+            // Null and empty values both become Empty, so two bits without values still compare equal.
+            Values = row.Values is null || row.Values.Count == 0
             ? EquatableArray<string>.Empty
-            : new EquatableArray<string>(row.Values);
-        bit.RestartRequired = row.RestartRequired;
-        // A cell counts as declared whenever it is present, even if its value JSON is null.
-        bit.RemoteDeclared = row.Remote is not null;
-        bit.RemoteValueJson = row.Remote?.ValueJson;
-        bit.RemoteProvenance = _Provenance(row.Remote);
-        bit.RemoteOverridden = row.Remote?.Overridden ?? false;
-        bit.RemoteLayers = _Layers(row.Remote);
-        bit.RemoteRestartPending = row.Remote?.RestartPending ?? false;
-        bit.ApplianceDeclared = row.Appliance is not null;
-        bit.ApplianceValueJson = row.Appliance?.ValueJson;
-        bit.ApplianceProvenance = _Provenance(row.Appliance);
-        bit.ApplianceOverridden = row.Appliance?.Overridden ?? false;
-        bit.ApplianceLayers = _Layers(row.Appliance);
-        bit.ApplianceRestartPending = row.Appliance?.RestartPending ?? false;
-        bit.Divergent = row.Divergent;
-        bit.Overridden = row.Overridden;
-        bit.RestartPending = row.RestartPending;
-        bit.CommandLinePinned = row.CommandLinePinned;
+            : new EquatableArray<string>(row.Values),
+            RestartRequired = row.RestartRequired,
+            // A cell counts as declared whenever it is present, even if its value JSON is null.
+            RemoteDeclared = row.Remote is not null,
+            RemoteValueJson = row.Remote?.ValueJson,
+            RemoteProvenance = _Provenance(row.Remote),
+            RemoteOverridden = row.Remote?.Overridden ?? false,
+            RemoteLayers = _Layers(row.Remote),
+            RemoteRestartPending = row.Remote?.RestartPending ?? false,
+            ApplianceDeclared = row.Appliance is not null,
+            ApplianceValueJson = row.Appliance?.ValueJson,
+            ApplianceProvenance = _Provenance(row.Appliance),
+            ApplianceOverridden = row.Appliance?.Overridden ?? false,
+            ApplianceLayers = _Layers(row.Appliance),
+            ApplianceRestartPending = row.Appliance?.RestartPending ?? false,
+            Divergent = row.Divergent,
+            Overridden = row.Overridden,
+            RestartPending = row.RestartPending,
+            CommandLinePinned = row.CommandLinePinned,
+        };
         return bit;
     }
 

@@ -4,6 +4,7 @@
 
 using Zalsabex.Logging;
 using Zalsabex;
+using Zendazo;
 
 namespace QuameRio.WebView.BitsEditor
 {

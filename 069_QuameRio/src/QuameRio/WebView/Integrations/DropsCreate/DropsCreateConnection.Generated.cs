@@ -18,7 +18,7 @@ public sealed record DropsGapTrack
     /// <summary>
     /// Upsert and the string indexer on the tracks cursor look items up by this field.
     /// </summary>
-    [Zendazo.Attributes.Key]
+    [Key]
     public string zalsabexTrackId { get; init; }
     public string title { get; init; }
     public string albumTitle { get; init; }
@@ -50,7 +50,7 @@ public sealed record DropsCreateState
     /// </summary>
     public bool? IsDark { get; init; }
     public bool IsCompact { get; init; }
-    [Zendazo.Attributes.Derived]
+    [Derived]
     public bool HasTracks => Tracks.Count > 0;
 }
 public sealed record DropsCreateIntentReport
@@ -336,7 +336,7 @@ export interface ZalsabexPage {
         {
             // The transaction starts from the committed root, and each cursor Set replaces that
             // root with a changed copy. Only the final root is returned for commit.
-            var __txn = new global::Zendazo.StateTxn<global::QuameRio.WebView.Integrations.DropsCreate.DropsCreateState>(root);
+            var __txn = new global::QuameRio.WebView.StateTxn<global::QuameRio.WebView.Integrations.DropsCreate.DropsCreateState>(root);
             edit(new global::QuameRio.WebView.Integrations.DropsCreate.DropsCreateStateCursor(__txn));
             return __txn.Root;
         });
@@ -392,8 +392,8 @@ public sealed class InMemoryCreateIntentStore : global::QuameRio.WebView.Integra
 /// </summary>
 public readonly ref struct DropsCreateStateCursor
 {
-    private readonly global::Zendazo.StateTxn<global::QuameRio.WebView.Integrations.DropsCreate.DropsCreateState> __t;
-    internal DropsCreateStateCursor(global::Zendazo.StateTxn<global::QuameRio.WebView.Integrations.DropsCreate.DropsCreateState> t)
+    private readonly global::QuameRio.WebView.StateTxn<global::QuameRio.WebView.Integrations.DropsCreate.DropsCreateState> __t;
+    internal DropsCreateStateCursor(global::QuameRio.WebView.StateTxn<global::QuameRio.WebView.Integrations.DropsCreate.DropsCreateState> t)
     { __t = t; }
     public global::QuameRio.WebView.Integrations.DropsCreate.DropsCreateState_HeadlineCursor Headline => new(__t);
     public global::QuameRio.WebView.Integrations.DropsCreate.DropsCreateState_ArtistNameCursor ArtistName => new(__t);
@@ -404,22 +404,22 @@ public readonly ref struct DropsCreateStateCursor
 }
 public readonly ref struct DropsCreateState_HeadlineCursor
 {
-    private readonly global::Zendazo.StateTxn<global::QuameRio.WebView.Integrations.DropsCreate.DropsCreateState> __t;
-    internal DropsCreateState_HeadlineCursor(global::Zendazo.StateTxn<global::QuameRio.WebView.Integrations.DropsCreate.DropsCreateState> t)
+    private readonly global::QuameRio.WebView.StateTxn<global::QuameRio.WebView.Integrations.DropsCreate.DropsCreateState> __t;
+    internal DropsCreateState_HeadlineCursor(global::QuameRio.WebView.StateTxn<global::QuameRio.WebView.Integrations.DropsCreate.DropsCreateState> t)
     { __t = t; }
     public void Set(string value) => __t.Root = __t.Root with { Headline = value };
 }
 public readonly ref struct DropsCreateState_ArtistNameCursor
 {
-    private readonly global::Zendazo.StateTxn<global::QuameRio.WebView.Integrations.DropsCreate.DropsCreateState> __t;
-    internal DropsCreateState_ArtistNameCursor(global::Zendazo.StateTxn<global::QuameRio.WebView.Integrations.DropsCreate.DropsCreateState> t)
+    private readonly global::QuameRio.WebView.StateTxn<global::QuameRio.WebView.Integrations.DropsCreate.DropsCreateState> __t;
+    internal DropsCreateState_ArtistNameCursor(global::QuameRio.WebView.StateTxn<global::QuameRio.WebView.Integrations.DropsCreate.DropsCreateState> t)
     { __t = t; }
     public void Set(string value) => __t.Root = __t.Root with { ArtistName = value };
 }
 public readonly ref struct DropsCreateState_TracksCursor
 {
-    private readonly global::Zendazo.StateTxn<global::QuameRio.WebView.Integrations.DropsCreate.DropsCreateState> __t;
-    internal DropsCreateState_TracksCursor(global::Zendazo.StateTxn<global::QuameRio.WebView.Integrations.DropsCreate.DropsCreateState> t)
+    private readonly global::QuameRio.WebView.StateTxn<global::QuameRio.WebView.Integrations.DropsCreate.DropsCreateState> __t;
+    internal DropsCreateState_TracksCursor(global::QuameRio.WebView.StateTxn<global::QuameRio.WebView.Integrations.DropsCreate.DropsCreateState> t)
     { __t = t; }
     /// <summary>
     /// op receives the current list and its result replaces it whole. SetArtist ignores the old

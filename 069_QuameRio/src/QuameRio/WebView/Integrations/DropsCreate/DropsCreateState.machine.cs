@@ -1,4 +1,3 @@
-using Zendazo.Runtime.StateMachine;
 
 namespace QuameRio.WebView.Integrations.DropsCreate;
 

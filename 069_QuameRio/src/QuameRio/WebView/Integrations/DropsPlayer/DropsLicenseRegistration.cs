@@ -18,10 +18,10 @@ internal static class DropsLicenseRegistration
         // have been recorded while the page was hidden. ready is called last, after register, so
         // state can reach the render handler from the first delivery.
         WebViewRegistry.RegisterInline(
-            url: "app://dropslicense",
-            factory: () => new DropsLicenseConnection(),
+            sentinelUrl: "app://dropslicense",
+            create: () => new DropsLicenseConnection(),
             shimJs: DropsLicenseConnection.ShimJs,
-            html: "\n"
+            pageHtml: "\n"
                 + "<style>\n"
                 + "  :root { color-scheme: dark; }\n"
                 + "  body { margin:0; padding:16px; background:#141414; color:#e8e8e8;\n"
