@@ -14,7 +14,11 @@ namespace QuameRio
 			// A shallow clone is owned by this spec and disposed by the finalizer, so the caller
 			// may dispose its own bitmap.
 			this.Bitmap = bmp.ShallowClone ();
+			HasAlpha = bmp.Channels == 4;
 		}
+
+		/// <summary>Whether the pixels carry alpha that shows; the loaded image is drawn opaque when not.</summary>
+		public bool HasAlpha { get; set; }
 		~BitmapImageSpec ()
 		{
 			Bitmap.Dispose ();
@@ -42,6 +46,8 @@ namespace QuameRio
 			var buffer = Bitmap.Buffer.Retain ();
 			ImageSpecUtil.FinishLoad (this, helper, Bitmap.Width, Bitmap.Height, new IntPtr((void*)buffer.Data), data_size, result => {
 				buffer.Release ();
+				if (result.Image != null)
+					result.Image._hasalpha = HasAlpha;
 				cb_result (result);
 			}, data_type);
 		}
