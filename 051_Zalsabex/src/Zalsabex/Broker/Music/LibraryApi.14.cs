@@ -515,10 +515,10 @@ namespace Zalsabex.Broker.Music
                              ResultCallback<DataList<Api.Mix>> cb_result,
                              IList<string> languagePreferences)
         {
-            if (languagePreferences != null)
-                _library._ContentLanguagePreferences = languagePreferences;
             Post(clientcx =>
                  {
+                    if (languagePreferences != null)
+                        _library._ContentLanguagePreferences = languagePreferences;
                     bool desperate = false;
                     int retry = 0;
                     void _DoGetMixes(
