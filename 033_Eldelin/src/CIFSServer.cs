@@ -381,7 +381,7 @@ public class Eldelin_Broker_Api_Drive_Adapter
                                                          int
                                                              size_prefix_pos;
                                                          size_prefix_pos =
-                                                             Eldelin.Broker
+                                                             Zalsabex.Broker
                                                                  .Remoting
                                                                  .RemotingUtils
                                                                  .BeginLengthPrefix(stream
@@ -389,7 +389,7 @@ public class Eldelin_Broker_Api_Drive_Adapter
                                                          // The element count comes before the elements, so an
                                                          // empty list is sent as a count of 0 and no
                                                          // elements.
-                                                         Eldelin.Broker
+                                                         Zalsabex.Broker
                                                              .Remoting
                                                              .RemotingUtils
                                                              .WriteInteger(
@@ -414,7 +414,7 @@ public class Eldelin_Broker_Api_Drive_Adapter
                                                                          false
                                                                          );
                                                              }
-                                                         Eldelin.Broker
+                                                         Zalsabex.Broker
                                                              .Remoting
                                                              .RemotingUtils
                                                              .EndLengthPrefix(stream,
@@ -692,7 +692,7 @@ public class Eldelin_Broker_Api_CIFSServer_Adapter
                                                     Base.
                                                     Result<
                                                         byte[]>(
-                                                        Eldelin.Broker
+                                                        Zalsabex.Broker
                                                             .Remoting
                                                             .RemotingUtils
                                                             .EmptyBytes
@@ -791,7 +791,7 @@ public class Eldelin_Broker_Api_CIFSServer_Adapter
                                             new
                                                 Base.Result
                                                 <byte[]>(
-                                                Eldelin.Broker
+                                                Zalsabex.Broker
                                                     .Remoting
                                                     .RemotingUtils
                                                     .EmptyBytes));
