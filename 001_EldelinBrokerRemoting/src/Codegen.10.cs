@@ -635,12 +635,6 @@ namespace Eldelin.Broker.Remoting
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public FSharpFunc<string, string> clo2;
 
-            [DebuggerNonUserCode]
-            internal ForwardingFunc14(FSharpFunc<string, string> clo2)
-            {
-                this.clo2 = clo2;
-            }
-
             public override string Invoke(string arg)
             {
                 return this.clo2.Invoke(arg);

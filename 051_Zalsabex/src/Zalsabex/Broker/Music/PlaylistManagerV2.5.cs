@@ -325,7 +325,7 @@ namespace Zalsabex.Broker.Music
                     // is not read while the zone changes it.
                     z.Queue.GetItems(queueitems =>
                     {
-                        _GetPlaylistItems(queueitems.Value.SelectMany(x => x.Tracks).Select(x => x.Track).Where(x => x != null).ToList<TrackBase>(), (resolved_items) =>
+                        _GetPlaylistItems(queueitems.Value.SelectMany(x => x.Tracks).Select(x => x.Track).ToList<TrackBase>(), (resolved_items) =>
                         {
                             CreatePlaylist(profile, name, description, resolved_items.ToList(), cb_result, overwrite_on_duplicate_name);
                         });
