@@ -366,13 +366,13 @@ namespace Zalsabex.Broker.Music
                         }));
                     });
 	            }
-	            async Task<Result<AutocompleteSearchResults>> ComputeOld()
+	            async Task<LibrarySearchResults> ComputeOld()
 	            {
-		            return await _library.AutocompleteResults(p.ProfileId, p.Terms, p.MaxCount, p.IncludeHidden,
+		            return await _library.Index.SearchIndex.SearchLibrary2(p.Terms, p.MaxCount,
 			            clientTrace, CancellationToken.None);
 	            }
 
-                Log.WriteInfo(" [autocomplete-running] " + _state.Footprint.CodeEnum);
+                Log.WriteInfo(" [autocomplete-running] " + _state.Config.DeviceType);
                 var trace = SearchTrace.Start();
                 trace.Start("Autocomplete3TotalClient");
                 // Both searches run at once, but only ComputeAndPostImmediateResults reports to
