@@ -306,4 +306,67 @@ namespace Zalsabex.Client.Models
         }
     }
 
+    /// <summary>
+    /// Which intro a deck's cards earn, read from their album titles and release years.
+    /// </summary>
+    public static class DropsIntroCopy
+    {
+        /// <summary>All cards from one album: OneAlbum (First is its first card). More than half
+        /// from one album: MostlyOneAlbum (First is that album's first card). Otherwise, cards from
+        /// at least two release years: AlbumSpan from the earliest (First) to the latest (Last).
+        /// Anything else: Fallback.</summary>
+        public static DropsIntroChoice Pick(string[] titles, int?[] years)
+        {
+            if (titles.Length == 0)
+            {
+                return new DropsIntroChoice(DropsIntroTemplate.Fallback);
+            }
+            int best = -1, bestCount = 0;
+            for (int i = 0; i < titles.Length; i++)
+            {
+                if (string.IsNullOrEmpty(titles[i]))
+                {
+                    continue;
+                }
+                int count = 0, first = -1;
+                for (int j = 0; j < titles.Length; j++)
+                {
+                    if (titles[j] == titles[i])
+                    {
+                        count++;
+                        if (first < 0) first = j;
+                    }
+                }
+                if (count > bestCount)
+                {
+                    best = first;
+                    bestCount = count;
+                }
+            }
+            if (best >= 0 && bestCount == titles.Length)
+            {
+                return new DropsIntroChoice(DropsIntroTemplate.OneAlbum, best);
+            }
+            if (best >= 0 && bestCount * 2 > titles.Length)
+            {
+                return new DropsIntroChoice(DropsIntroTemplate.MostlyOneAlbum, best);
+            }
+            int earliest = -1, latest = -1;
+            for (int i = 0; i < years.Length && i < titles.Length; i++)
+            {
+                if (years[i] == null || string.IsNullOrEmpty(titles[i]))
+                {
+                    continue;
+                }
+                if (earliest < 0 || years[i] < years[earliest]) earliest = i;
+                if (latest < 0 || years[i] > years[latest]) latest = i;
+            }
+            if (earliest >= 0 && years[earliest] != years[latest])
+            {
+                return new DropsIntroChoice(DropsIntroTemplate.AlbumSpan, earliest, latest);
+            }
+            return new DropsIntroChoice(DropsIntroTemplate.Fallback);
+        }
+    }
+
 }

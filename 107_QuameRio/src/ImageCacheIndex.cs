@@ -11,6 +11,16 @@ namespace QuameRio
 {
     public sealed class ImageCacheIndex : IDisposable
     {
+        /// <summary>
+        /// The app's image cache, set by Initialize at startup; null until then.
+        /// </summary>
+        public static ImageCacheIndex Instance { get; private set; }
+
+        public static void Initialize(string path, int size_mb)
+        {
+            Instance = new ImageCacheIndex(path, size_mb);
+        }
+
         readonly string _dir;
         readonly string _tmp;
         readonly string _dbpath;

@@ -243,7 +243,7 @@ namespace Eldelin {
 			}
 
 			var cache_task = Task.Run(() => {
-				QuameRio.ImageCache.Initialize(PathUtils.Combine(new string[] { Base.Utils.GetLocalApplicationDataDirectory(), "Cache", "brooimages" }), 512);
+				QuameRio.ImageCacheIndex.Initialize(PathUtils.Combine(new string[] { Base.Utils.GetLocalApplicationDataDirectory(), "Cache", "brooimages" }), 512);
 				QuameRio.BlurredImageCache.Initialize(Path.Combine(Base.Utils.GetLocalApplicationDataDirectory(), "Cache", "brooimages_blur"), 256);
 			});
 

@@ -357,7 +357,7 @@ namespace Zalsabex
             }
 
             var cache_future_task = Task.Run(delegate {
-                ImageCache.Initialize(
+                ImageCacheIndex.Initialize(
                     Path.Combine(AppEnvironment.GetLocalApplicationDataDirectory(), "Cache", "brooimages"),
                     512);
                 BlurredImageCache.Initialize(

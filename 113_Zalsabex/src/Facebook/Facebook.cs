@@ -1,6 +1,7 @@
 // Stand-in for the Facebook sign-in and Graph service (a host this rebuild does not reach): it
 // holds the credentials it is given and answers every request NotAvailable, so the profile page's
 // Facebook link runs and reports that the service can't be reached.
+using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Base;
@@ -46,6 +47,12 @@ namespace Zalsabex.Facebook
         public Task<Result<string>> LookupUserProfilePhoto(string userid, CancellationToken cancel)
         {
             return Task.FromResult(new Result<string>(Status.NotAvailable));
+        }
+
+        /// <summary>Posts a photo with an optional message; the answer holds the new post's "id".</summary>
+        public Task<Result<JDictionary>> PostPhoto(Stream photo, string message, CancellationToken cancel)
+        {
+            return Task.FromResult(new Result<JDictionary>(Status.NotAvailable));
         }
     }
 }

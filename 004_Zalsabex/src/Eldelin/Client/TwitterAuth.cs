@@ -7,6 +7,8 @@ using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin;
 using Zalsabex.Twitter;
+using Zalsabex;
+using Zalsabex.Client;
 
 namespace Eldelin.Client {
     /// <summary>

@@ -2,6 +2,8 @@ using System;
 using Zendazo;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
+using Zalsabex;
+using Zalsabex.Client;
 
 namespace Eldelin.Client
 {

@@ -83,21 +83,20 @@ namespace Zalsabex.Client
 
         public static bool property_get_is_logged_in(KKBox kkbox)
         {
-            return kkbox.LoginStatus == LoginStatus.Ok;
+            return kkbox.LoginStatus == LoginStatus.LoginSucceeded;
         }
 
         /// <summary>
-        /// True for any status outside the five listed normal states, so any other LoginStatus
+        /// True for any status outside the four listed normal states, so any other LoginStatus
         /// value, including one added to the enum, counts as an error.
         /// </summary>
         public static bool property_get_has_error(KKBox kkbox)
         {
             return
-                kkbox.LoginStatus != LoginStatus.None &&
-                kkbox.LoginStatus != LoginStatus.Ok &&
-                kkbox.LoginStatus != LoginStatus.WaitingForOauth &&
-                kkbox.LoginStatus != LoginStatus.WaitingForLoginCompletion &&
-                kkbox.LoginStatus != LoginStatus.NotLoggedIn;
+                kkbox.LoginStatus != LoginStatus.Disabled &&
+                kkbox.LoginStatus != LoginStatus.LoginSucceeded &&
+                kkbox.LoginStatus != LoginStatus.AttemptingLogin &&
+                kkbox.LoginStatus != LoginStatus.NoAccountConfigured;
         }
     }
 }

@@ -155,7 +155,7 @@ namespace Zalsabex.Client
 						// starts; if playback comes back silent at once it is closed again.
 						SetOpen(true);
 						_playback.Open(index);
-						if (_playback.State.Phase == DropsPlaybackPhase.Silent) SetOpen(false);
+						if (_playback.State.Phase == DropsPlaybackPhase.Idle) SetOpen(false);
 				}
 
 				/// <summary>Listen-later for the card at the index; an index out of range
@@ -227,7 +227,7 @@ namespace Zalsabex.Client
 						switch (DropsDeckRules.Tap(_playback.State.Phase, _playback.State.HeldForSilence))
 						{
 								case DropsTap.Pause: _playback.Pause(); break;
-								case DropsTap.Play: method_resume(); break;
+								case DropsTap.Resume: method_resume(); break;
 						}
 				}
 
@@ -263,7 +263,7 @@ namespace Zalsabex.Client
 						_player.Dispose();
 						// Faces are hidden after the cards are released, so nothing keeps showing
 						// a drop that is gone.
-						for (int i = 0; i < _cards.Count; i++) _cards[i].SetFace(DropsCardFace.Hidden);
+						for (int i = 0; i < _cards.Count; i++) _cards[i].SetFace(DropsCardFace.Plain);
 						SetOpen(false);
 				}
 
@@ -308,7 +308,7 @@ namespace Zalsabex.Client
 								_cards[i].SetFace(DropsDeckRules.Face(s.Phase, i == s.Index, s.HeldForSilence));
 						// A drop that turns silent closes the player; SetOpen raises Changed then,
 						// so the return avoids raising it twice.
-						if (_open && s.Phase == DropsPlaybackPhase.Silent) { SetOpen(false); return; }
+						if (_open && s.Phase == DropsPlaybackPhase.Idle) { SetOpen(false); return; }
 						if (Changed != null) Changed(this);
 				}
 		}

@@ -223,14 +223,14 @@ namespace Zalsabex.Client
             DropsListenLaterTarget target = ListenLaterTarget();
             // With no target or no Listen Later support, no profile is fetched, and the null
             // profile makes the tap stop.
-            Profile profile = target != DropsListenLaterTarget.Nothing && library.SupportsListenLater
+            Profile profile = target != DropsListenLaterTarget.None && library.SupportsListenLater
                 ? RootBase.Instance.Broker.Accounts.Account.GetCurrentProfile()
                 : null;
             // The guard can refuse a tap, for example while another is in flight. The caller then
             // gets a no-op outcome.
-            if (_listenLater.Tap(profile != null) != DropsListenLaterTap.Proceed)
+            if (_listenLater.Tap(profile != null) != DropsListenLaterTap.Write)
             {
-                Tell(DropsCardLinks.ListenLaterOutcome(DropsListenLaterTarget.Nothing, false, false), done);
+                Tell(DropsCardLinks.ListenLaterOutcome(DropsListenLaterTarget.None, false, false), done);
                 return;
             }
 

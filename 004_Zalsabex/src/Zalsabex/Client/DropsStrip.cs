@@ -100,7 +100,7 @@ namespace Zalsabex.Client
             {
                 try
                 {
-                    return ImageCache.Instance?.GetInline(key);
+                    return ImageCacheIndex.Instance?.GetInline(key);
                 }
                 catch (Exception e)
                 {
@@ -113,7 +113,7 @@ namespace Zalsabex.Client
             {
                 try
                 {
-                    ImageCache.Instance?.PutInline(key, bytes);
+                    ImageCacheIndex.Instance?.PutInline(key, bytes);
                 }
                 catch (Exception e)
                 {
@@ -125,7 +125,7 @@ namespace Zalsabex.Client
             {
                 try
                 {
-                    ImageCache.Instance?.TouchInline(key);
+                    ImageCacheIndex.Instance?.TouchInline(key);
                 }
                 catch (Exception e)
                 {

@@ -187,7 +187,7 @@ public static class brooexposure_BROKERQobuz
     }
 
     /// <summary>
-    /// Only LoggedIn counts as logged in; InProgress and SpeedTesting read as false here and also
+    /// Only LoginSucceeded counts as logged in; AttemptingLogin reads as false here and also
     /// as no error below.
     /// </summary>
     public static bool property_get_is_logged_in(Qobuz qobuz)
@@ -196,11 +196,11 @@ public static class brooexposure_BROKERQobuz
     }
 
     /// <summary>
-    /// Any status outside Disabled, LoggedIn, SpeedTesting, InProgress and Unknown counts as an
+    /// Any status outside Disabled, LoginSucceeded, AttemptingLogin and NoAccountConfigured counts as an
     /// error, so a newly added status is reported as an error unless it is added to this list.
     /// </summary>
     public static bool property_get_has_error(Qobuz o) => (o.LoginStatus != LoginStatus.Disabled && o.LoginStatus != LoginStatus.LoginSucceeded &&
-        o.LoginStatus != LoginStatus.SpeedTesting && o.LoginStatus != LoginStatus.InProgress && o.LoginStatus != LoginStatus.Unknown);
+        o.LoginStatus != LoginStatus.AttemptingLogin && o.LoginStatus != LoginStatus.NoAccountConfigured);
 
 
 }

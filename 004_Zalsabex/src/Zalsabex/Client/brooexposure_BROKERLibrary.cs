@@ -1436,7 +1436,7 @@ namespace Zalsabex.Client {
 				Type = "ui.search.instant",
 				Properties = new Dictionary<string, Analytics.PropertyValue>
 				{
-					{ "instant_search", new Analytics.PropertyValue(Analytics.PropertyValueType.JSON, _currentInstantSearchEvent.ToJDictionary().ToString()) },
+					{ "instant_search", new Analytics.PropertyValue(Analytics.PropertyValueType.STRING, _currentInstantSearchEvent.ToJDictionary().ToString()) },
 				},
 			};
 			Analytics.EventManager.Instance.Report(instantSearchEvent);
@@ -1696,7 +1696,7 @@ namespace Zalsabex.Client {
 				Type = "ui.search.page",
 				Properties = new Dictionary<string, Analytics.PropertyValue>
 				{
-					{ "search_page", new Analytics.PropertyValue(Analytics.PropertyValueType.JSON, jsonEvent) },
+					{ "search_page", new Analytics.PropertyValue(Analytics.PropertyValueType.STRING, jsonEvent) },
 				},
 			};
 

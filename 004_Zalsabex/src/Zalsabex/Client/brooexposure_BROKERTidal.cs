@@ -230,15 +230,15 @@ namespace Zalsabex.Client {
 
 		public static bool property_get_is_logged_in(Tidal tidal)
 		{
-			// Only HAVE_SESSION counts as logged in; ACTIVE and the other states return false.
-			return tidal.LoginStatus == LoginStatus.HAVE_SESSION;
+			// Only LoginSucceeded counts as logged in; AttemptingLogin and the other states return false.
+			return tidal.LoginStatus == LoginStatus.LoginSucceeded;
 		}
 
 		public static bool property_get_has_error(Tidal o)
 		{
 			// True for any status outside the six listed, so a new LoginStatus value counts as an
 			// error until it is added here.
-			return o.LoginStatus != LoginStatus.ACTIVE && o.LoginStatus != LoginStatus.HAVE_SESSION && o.LoginStatus != LoginStatus.NO_SESSION && o.LoginStatus != LoginStatus.FAILED_TO_AUTH && o.LoginStatus != LoginStatus.USE_INTERACTIVE_AUTH && o.LoginStatus != LoginStatus.SERVICE_DISABLED;
+			return o.LoginStatus != LoginStatus.AttemptingLogin && o.LoginStatus != LoginStatus.LoginSucceeded && o.LoginStatus != LoginStatus.NoAccountConfigured && o.LoginStatus != LoginStatus.LoginFailed && o.LoginStatus != LoginStatus.AttemptExpired && o.LoginStatus != LoginStatus.Disabled;
 		}
 		
 		public static bool property_get_is_trial(Tidal o)

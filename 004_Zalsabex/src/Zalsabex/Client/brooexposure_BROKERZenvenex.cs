@@ -119,7 +119,7 @@ namespace Zalsabex.Client
 		}
 
 		/// <summary>
-		/// True only for LoginStatus.OK; every other status, including None, reads as not logged
+		/// True only for LoginStatus.LoginSucceeded; every other status, including Disabled, reads as not logged
 		/// in.
 		/// </summary>
 		public static
@@ -127,12 +127,12 @@ namespace Zalsabex.Client
 		property_get_is_logged_in(
 			Zalsabex.Broker.Api.Zenvenex  zenvenex)
 		{
-			return zenvenex.LoginStatus == LoginStatus.OK;
+			return zenvenex.LoginStatus == LoginStatus.LoginSucceeded;
 		}
 
 		/// <summary>
-		/// Reports an error only for statuses outside this list. OK, None and the three listed
-		/// failure states count as no error, so any status added later to LoginStatus will read as
+		/// Reports an error only for statuses outside this list. LoginSucceeded, Disabled, NoAccountConfigured and
+		/// LoginFailed count as no error, so any status added later to LoginStatus will read as
 		/// an error unless it is listed here.
 		/// </summary>
 		public static
@@ -141,11 +141,10 @@ namespace Zalsabex.Client
 			Zalsabex.Broker.Api.Zenvenex  zenvenex)
 		{
 			switch (zenvenex.LoginStatus) {
-			case LoginStatus.OK:
-			case LoginStatus.InvalidConfiguration:
-			case LoginStatus.NetworkError:
-			case LoginStatus.AuthenticationFailed:
-			case LoginStatus.None:
+			case LoginStatus.LoginSucceeded:
+			case LoginStatus.NoAccountConfigured:
+			case LoginStatus.LoginFailed:
+			case LoginStatus.Disabled:
 				return false;
 			default:
 				return true;

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
+using Zalsabex;
+using Zalsabex.Client;
 
 namespace Eldelin.Client.Models
 {
@@ -26,7 +28,7 @@ namespace Eldelin.Client.Models
         /// Moves the handler from the old broker to the new one so only the current list raises
         /// Changed.
         /// </summary>
-        void ev_broker_changed(Eldelin.Broker.Api.Broker oldbroker, Eldelin.Broker.Api.Broker newbroker)
+        void ev_broker_changed(Zalsabex.Broker.Api.Broker oldbroker, Zalsabex.Broker.Api.Broker newbroker)
         {
             if (oldbroker != null)
                 oldbroker.Radio.Channels.Changed -= ev_changed;

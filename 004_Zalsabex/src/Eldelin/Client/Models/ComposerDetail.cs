@@ -1,6 +1,9 @@
 using Base;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
+using Zalsabex;
+using Zalsabex.Client;
+using Zalsabex.Client.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,15 +29,15 @@ namespace Eldelin.Client.Models
         /// Each source appears here at most once; entries are added on a load error and never
         /// cleared by this class, so errors survive refreshes.
         /// </summary>
-        List<Eldelin.Broker.Api.MediaSource> _work_errors = new List<Eldelin.Broker.Api.MediaSource>();
+        List<Zalsabex.Broker.Api.MediaSource> _work_errors = new List<Zalsabex.Broker.Api.MediaSource>();
         List<WorksSection> _sections = new List<WorksSection>();
         bool _loadingworks;
         public class WorksSection {
             public PerformerWorkBrowser Browser { get; set; }
-            public global::System.Collections.Generic.List<Broker.Api.WorkLite> Works { get; set; }
-            public global::System.Collections.Generic.List<Broker.Api.WorkLite> property_works { get { return Works; } }
-            public global::Eldelin.Broker.Api.MediaSource Source;
-            public global::Eldelin.Broker.Api.MediaSource property_source { get { return Source; } }
+            public global::System.Collections.Generic.List<Zalsabex.Broker.Api.WorkLite> Works { get; set; }
+            public global::System.Collections.Generic.List<Zalsabex.Broker.Api.WorkLite> property_works { get { return Works; } }
+            public global::Zalsabex.Broker.Api.MediaSource Source;
+            public global::Zalsabex.Broker.Api.MediaSource property_source { get { return Source; } }
             public bool Loading;
         }
 
@@ -42,7 +45,7 @@ namespace Eldelin.Client.Models
         /// These focus settings are copied into each new section browser only when sections are
         /// rebuilt; changing them later needs method_refresh_works.
         /// </summary>
-        public WorkOrdering property_order { get; set; } = WorkOrdering.Name;
+        public WorkOrdering property_order { get; set; } = WorkOrdering.Title;
 
         public ComposerDetail(RootBase root, System.Boolean basic = false)
         {
@@ -156,7 +159,7 @@ namespace Eldelin.Client.Models
         public bool property_is_loaded { get { return _isloaded; } }
 
         public bool property_loading_works { get { return _loadingworks; } }
-        public System.Collections.Generic.List<Broker.Api.MediaSource> property_work_errors { get { return _work_errors; } }
+        public System.Collections.Generic.List<Zalsabex.Broker.Api.MediaSource> property_work_errors { get { return _work_errors; } }
 
         public System.Collections.Generic.List<WorksSection> property_sections { get { return _sections; } }
 
@@ -174,7 +177,7 @@ namespace Eldelin.Client.Models
 
             void AddSection(MediaSource source)
             {
-                var browser = new PerformerWorkBrowser(_root, _composer, source, GetWorksMode.Composer);
+                var browser = new PerformerWorkBrowser(_root, _composer, source, GetWorksMode.Works);
 
                 browser.Focus.property_text_filter = property_text_filter;
 
@@ -182,7 +185,7 @@ namespace Eldelin.Client.Models
                 browser.Focus.property_direction = property_direction.ToString();
                 // The numbering system is passed only when ordering by it, so other orderings
                 // aren't filtered by a stale value.
-                if (browser.Focus.property_order == WorkOrdering.NumberingSystem.ToString())
+                if (browser.Focus.property_order == WorkOrdering.CatalogNumber.ToString())
                     browser.Focus.property_numbering_system = property_numbering_system;
 
                 _sections.Add(new WorksSection
@@ -192,12 +195,12 @@ namespace Eldelin.Client.Models
                 });
             }
 
-            // Library is added before BCM, so sections keep that order.
+            // Library is added before MetadataService, so sections keep that order.
             if (_composer.AvailableSources.Contains(MediaSource.Library))
                 AddSection(MediaSource.Library);
 
-            if (_composer.AvailableSources.Contains(MediaSource.BCM))
-                AddSection(MediaSource.BCM);
+            if (_composer.AvailableSources.Contains(MediaSource.MetadataService))
+                AddSection(MediaSource.MetadataService);
 
             foreach (var s in _sections)
             {
@@ -220,7 +223,7 @@ namespace Eldelin.Client.Models
 
             section.Loading = false;
 
-            if (section.Browser.Error != null && !_work_errors.Contains(section.Source))
+            if (section.Browser.Error != (string)null && !_work_errors.Contains(section.Source))
             {
                 _work_errors.Add(section.Source);
                 _root.NotifyChanged(this);
@@ -254,7 +257,7 @@ namespace Eldelin.Client.Models
             ComputeSections();
         }
 
-        public Eldelin.Broker.Api.OrderingDirection property_direction { get; set; }
+        public Zalsabex.Broker.Api.OrderingDirection property_direction { get; set; }
 
         public string property_numbering_system { get; set; }
         public string property_text_filter { get; set; }

@@ -1,4 +1,5 @@
 using Base;
+using Zalsabex.Client.Models;
 
 namespace Eldelin.Client.Models
 {

@@ -1,13 +1,16 @@
 using Base;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
+using Zalsabex;
+using Zalsabex.Client;
+using Zalsabex.Client.Models;
 
 namespace Eldelin.Client.Models
 {
     /// <summary>
     /// Browses a work's performances from one source for the current account profile.
     /// </summary>
-    public class WorkPerformanceBrowser : Browser<Performance, WorkPerformanceFocus>
+    public class WorkPerformanceBrowser : Zalsabex.Client.Models.Browser<Performance, WorkPerformanceFocus>
     {
         public Work Work { get { return _work; } }
 
@@ -45,7 +48,7 @@ namespace Eldelin.Client.Models
                         _work.GetPerformances(
                             _root.Broker.Accounts.Account.GetCurrentProfile().ProfileId,
                             _source,
-                            Eldelin.Broker.Api.GetPerformancesMode.Default,
+                            GetPerformancesMode.Performances,
                             ToQueryCriteria(),
                             cb);
                     }

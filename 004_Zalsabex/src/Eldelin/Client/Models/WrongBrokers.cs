@@ -4,6 +4,8 @@ using System.Net;
 using Base;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
+using Zalsabex;
+using Zalsabex.Client;
 
 namespace Eldelin.Client.Models
 {

@@ -67,9 +67,9 @@ namespace Zalsabex.Client.Models
 
             if (_performer != null)
             {
-                // Performers from the library query the library; any other source queries user
-                // albums.
-                _performer.GetAlbums(_root.Broker.Accounts.Account.GetCurrentProfile().ProfileId, _performer.Source == MediaSource.Library ? MediaSource.Library : MediaSource.LibraryUserAlbums, _mode, new PerformerAlbumQueryCriteria()
+                // Performers from the library query the library; any other source queries the
+                // browser's own source.
+                _performer.GetAlbums(_root.Broker.Accounts.Account.GetCurrentProfile().ProfileId, _performer.Source == MediaSource.Library ? MediaSource.Library : _source, _mode, new PerformerAlbumQueryCriteria()
                 {
                     Ordering = new AlbumQueryOrdering { Ordering = _ordering, Direction = _direction, AlbumDatePreference = _datepref },
                     IncludeHidden = RootBase.Instance.ShowHidden,
@@ -80,7 +80,7 @@ namespace Zalsabex.Client.Models
             else if (_album != null)
             {
                 // Same source rule as for performers, decided by the album's own source.
-                _album.GetAlbums(_root.Broker.Accounts.Account.GetCurrentProfile().ProfileId, _album.Source == MediaSource.Library ? MediaSource.Library : MediaSource.LibraryUserAlbums, _mode, new PerformerAlbumQueryCriteria()
+                _album.GetAlbums(_root.Broker.Accounts.Account.GetCurrentProfile().ProfileId, _album.Source == MediaSource.Library ? MediaSource.Library : _source, _mode, new PerformerAlbumQueryCriteria()
                 {
                     Ordering = new AlbumQueryOrdering { Ordering = _ordering, Direction = _direction, AlbumDatePreference = _datepref },
                     IncludeHidden = RootBase.Instance.ShowHidden,

@@ -69,11 +69,11 @@ namespace Zalsabex.Client.Models
 			{
 				switch (credit.Type)
 				{
+					case CreditType.MainPerformer: c0.PerformanceRoles.Add(credit.Role); break;
 					case CreditType.Performer: c0.PerformanceRoles.Add(credit.Role); break;
-					case CreditType.Possible: c0.PerformanceRoles.Add(credit.Role); break;
-					case CreditType.Performance: c0.PerformanceRoles.Add(credit.Role); break;
+					case CreditType.Conductor: c0.PerformanceRoles.Add(credit.Role); break;
 					case CreditType.Composer: c0.ComposerRoles.Add(credit.Role); break;
-					case CreditType.Attributed: c0.PerformanceRoles.Add(credit.Role); break;
+					case CreditType.Ensemble: c0.PerformanceRoles.Add(credit.Role); break;
 					case CreditType.Production: c0.ProductionRoles.Add(credit.Role); break;
 				}
 			}
@@ -140,7 +140,7 @@ namespace Zalsabex.Client.Models
 			{
 				return AlbumType.Classical;
 			}
-			else if (_album.IsCompilation || _album.Type == Zalsabex.Broker.Api.AlbumType.Guide || _album.IsVariousArtists)
+			else if (_album.IsCompilation || _album.Type == Zalsabex.Broker.Api.AlbumType.Compilation || _album.IsVariousArtists)
 			{
 				return AlbumType.Compilation;
 			}
@@ -234,7 +234,7 @@ namespace Zalsabex.Client.Models
 							// The sort below orders only the main performers added so far.
 							// Everyone accumulated after it keeps insertion order behind them, so
 							// main performers always lead the section.
-							Accumulate(CreditedOn, new Credit { Performer = p, Type = CreditType.Performer, Role="Primary Artist" });
+							Accumulate(CreditedOn, new Credit { Performer = p, Type = CreditType.MainPerformer, Role="Primary Artist" });
 						}
 					}
 					// first: all main performers
@@ -244,7 +244,7 @@ namespace Zalsabex.Client.Models
 						}
 					);
 					// second: all non-primary featured artists
-					foreach (var (credit, track) in GetCredits(CreditType.Performer))
+					foreach (var (credit, track) in GetCredits(CreditType.MainPerformer))
 					{
 						if (credit.Role.Contains("Featured"))
 						{
@@ -252,11 +252,11 @@ namespace Zalsabex.Client.Models
 						}
 					}
 					// third: all performer credits
-					foreach (var (credit, track) in GetCredits(CreditType.Performer))
+					foreach (var (credit, track) in GetCredits(CreditType.MainPerformer))
 					{
 						Accumulate(CreditedOn, credit, track);
 					}
-					foreach (var (credit, track) in GetCredits(CreditType.Possible))
+					foreach (var (credit, track) in GetCredits(CreditType.Performer))
 					{
 						if (NormalizedPerformerPopularity(credit.Performer) >= NotabilityThreshold)
 						{
@@ -279,11 +279,11 @@ namespace Zalsabex.Client.Models
 					{
 						if (!p.IsNameOnly && !p.IsVariousArtists && !groups.Contains(p))
 						{
-							Accumulate(CreditedOn, new Credit { Performer = p, Type = CreditType.Performer, Role="Primary Artist" });
+							Accumulate(CreditedOn, new Credit { Performer = p, Type = CreditType.MainPerformer, Role="Primary Artist" });
 						}
 					}
 
-					foreach (var (credit, track) in GetCredits(CreditType.Performer, CreditType.Possible))
+					foreach (var (credit, track) in GetCredits(CreditType.MainPerformer, CreditType.Performer))
 					{
 						if (!groups.Contains(credit.Performer))
 						{
@@ -303,7 +303,7 @@ namespace Zalsabex.Client.Models
 							return ImageFirstCmpHelper(x, y);
 						}
 					);
-					foreach (var (credit, track) in GetCredits(CreditType.Possible, CreditType.Performer))
+					foreach (var (credit, track) in GetCredits(CreditType.Performer, CreditType.MainPerformer))
 					{
 						if (!groups.Contains(credit.Performer))
 						{
@@ -333,11 +333,11 @@ namespace Zalsabex.Client.Models
 					{
 						if (!p.IsNameOnly && !p.IsVariousArtists)
 						{
-							Accumulate(CreditedOn, new Credit { Performer = p, Type = CreditType.Performer, Role="Primary Artist" });
+							Accumulate(CreditedOn, new Credit { Performer = p, Type = CreditType.MainPerformer, Role="Primary Artist" });
 						}
 					}
 					// first: notable performers
-					foreach (var (credit, track) in GetCredits(CreditType.Performer))
+					foreach (var (credit, track) in GetCredits(CreditType.MainPerformer))
 					{
 						if (NormalizedPerformerPopularity(credit.Performer) >= NotabilityThreshold)
 						{
@@ -351,7 +351,7 @@ namespace Zalsabex.Client.Models
 							return ImageFirstCmpHelper(x, y);
 						}
 					);
-					foreach (var (credit, track) in GetCredits(CreditType.Possible))
+					foreach (var (credit, track) in GetCredits(CreditType.Performer))
 					{
 						if (NormalizedPerformerPopularity(credit.Performer) >= NotabilityThreshold)
 						{
@@ -377,19 +377,19 @@ namespace Zalsabex.Client.Models
 						// rebuild.
 						creditedon_composers.Add(credit.Performer);
 					}
-					foreach (var (credit, track) in GetCredits(CreditType.Performance))
+					foreach (var (credit, track) in GetCredits(CreditType.Conductor))
 					{
 						Accumulate(CreditedOn, credit, track);
 					}
-					foreach (var (credit, track) in GetCredits(CreditType.Attributed))
+					foreach (var (credit, track) in GetCredits(CreditType.Ensemble))
+					{
+						Accumulate(CreditedOn, credit, track);
+					}
+					foreach (var (credit, track) in GetCredits(CreditType.MainPerformer))
 					{
 						Accumulate(CreditedOn, credit, track);
 					}
 					foreach (var (credit, track) in GetCredits(CreditType.Performer))
-					{
-						Accumulate(CreditedOn, credit, track);
-					}
-					foreach (var (credit, track) in GetCredits(CreditType.Possible))
 					{
 						if (NormalizedPerformerPopularity(credit.Performer) >= HighNotabilityThreshold)
 						{
@@ -408,7 +408,7 @@ namespace Zalsabex.Client.Models
 				case AlbumType.Compilation:
 				{
 					WriteDebug("[client/albumcredits] computing credited-on for Compilation");
-					foreach (var (credit, track) in GetCredits(CreditType.Performer))
+					foreach (var (credit, track) in GetCredits(CreditType.MainPerformer))
 					{
 						// On a compilation, only track-level performers are credited. Album-level
 						// performer credits are left out.
@@ -449,10 +449,10 @@ namespace Zalsabex.Client.Models
 				{
 					if (!p.IsNameOnly && !p.IsVariousArtists && groups.Contains(p))
 					{
-						Accumulate(AlsoPerformsOn, new Credit { Performer = p, Type = CreditType.Performer, Role="Primary Artist" });
+						Accumulate(AlsoPerformsOn, new Credit { Performer = p, Type = CreditType.MainPerformer, Role="Primary Artist" });
 					}
 				}
-				foreach (var (credit, track) in GetCredits(CreditType.Performer ))
+				foreach (var (credit, track) in GetCredits(CreditType.MainPerformer ))
 				{
 					if (groups.Contains(credit.Performer))
 					{

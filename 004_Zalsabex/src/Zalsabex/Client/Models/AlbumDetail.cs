@@ -288,7 +288,7 @@ namespace Zalsabex.Client.Models
 					_cached_work_ids = workids;
 					// The callback may arrive after later recomputes. It writes to whatever
 					// _tracklisting holds at that time.
-					_album.GetWorkCounts(GetWorkCountsMode.Context, only_complete_performances, (Result<DataList<WorkCounts>> result)=>
+					_album.GetWorkCounts(GetWorkCountsMode.All, only_complete_performances, (Result<DataList<WorkCounts>> result)=>
 					{
 						if( result.IsSuccess == false )
 							return;

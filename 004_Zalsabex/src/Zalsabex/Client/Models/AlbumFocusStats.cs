@@ -380,17 +380,17 @@ namespace Zalsabex.Client.Models
 			_peak_album_type_count = 1;
 
 			{
-				// The None type is kept aside and appended last, whatever its count.
-				var nulltypel = _stats.Types.Where(x => x.Value == AlbumType.None).FirstOrDefault();
-				var nulltypew = _wholestats.Types.Where(x => x.Value == AlbumType.None).FirstOrDefault();
+				// The Main type is kept aside and appended last, whatever its count.
+				var nulltypel = _stats.Types.Where(x => x.Value == AlbumType.Main).FirstOrDefault();
+				var nulltypew = _wholestats.Types.Where(x => x.Value == AlbumType.Main).FirstOrDefault();
 				// Starts with a fixed set of types. Those not seen in the filtered set are added
 				// with a focus count of zero, but the filter below then removes them again.
-				var types = new HashSet<AlbumType> { AlbumType.Single, AlbumType.EP, AlbumType.Remix, AlbumType.Live, AlbumType.Other };
-				var newval = new HistogramItem { Value = nulltypel != null ? nulltypel.Value : AlbumType.None, FocusCount = nulltypel != null ? nulltypel.Count : 0, LibraryCount = nulltypew != null ? nulltypew.Count : 0 };
+				var types = new HashSet<AlbumType> { AlbumType.Single, AlbumType.ExtendedPlay, AlbumType.Live, AlbumType.Other };
+				var newval = new HistogramItem { Value = nulltypel != null ? nulltypel.Value : AlbumType.Main, FocusCount = nulltypel != null ? nulltypel.Count : 0, LibraryCount = nulltypew != null ? nulltypew.Count : 0 };
 
 				foreach (var focusitem in _stats.Types.OrderBy(x => x.Count))
 				{
-					if (focusitem.Value == AlbumType.None)
+					if (focusitem.Value == AlbumType.Main)
 						continue;
 
 					types.Remove(focusitem.Value);

@@ -114,7 +114,7 @@ namespace Zalsabex.Client.Models
                     a.Remove((c.Role,c.Performer.Name));
                 }
 
-                if (c.Type == CreditType.MusicalInstrument && albumIsClassical)
+                if (c.Type == CreditType.Ensemble && albumIsClassical)
                 {
                     b.Add(c.Performer.Name);
                     a.Remove((c.Role, c.Performer.Name));

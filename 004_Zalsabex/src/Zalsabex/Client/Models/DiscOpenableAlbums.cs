@@ -58,7 +58,7 @@ public class DiscOpenableAlbums
 		}
 		// A null or empty list still marks the set ready, just empty.
 		property_ready=true;
-		RC.Instance.NotifyChanged(this);
+		RootBase.Instance.NotifyChanged(this);
 	}
 
 // private

@@ -88,7 +88,7 @@ namespace Zalsabex.Client.Models
     {
       if (held == _state) return;
       _state = held;
-      if (held.Phase == DropsPlaybackPhase.WaitingForAudio || held.Phase == DropsPlaybackPhase.Loading) _player.Pause();
+      if (held.Phase == DropsPlaybackPhase.Suspended || held.Phase == DropsPlaybackPhase.Loading) _player.Pause();
       Changed?.Invoke();
     }
 
@@ -99,7 +99,7 @@ namespace Zalsabex.Client.Models
       if (next == _state) return;
       var wasState = _state;
       _state = next;
-      if (effect.Kind == DropsPlaybackEffectKind.ResumePlayer) _player.Resume();
+      if (effect.Kind == DropsPlaybackEffectKind.ResumeOutput) _player.Resume();
       TakeOutput(wasState);
       Changed?.Invoke();
     }
@@ -140,8 +140,8 @@ namespace Zalsabex.Client.Models
       Log.WriteInfo("[Drops][player] the system output is {0}: {1} -> {2}", status, wasState.Phase, next.Phase);
       // A pause and a resume can both be checked in one pass; which one applies depends on the
       // phase and effect the machine returns.
-      if (next.Phase == DropsPlaybackPhase.WaitingForAudio || next.Phase == DropsPlaybackPhase.Loading) _player.Pause();
-      if (effect.Kind == DropsPlaybackEffectKind.ResumePlayer) _player.Resume();
+      if (next.Phase == DropsPlaybackPhase.Suspended || next.Phase == DropsPlaybackPhase.Loading) _player.Pause();
+      if (effect.Kind == DropsPlaybackEffectKind.ResumeOutput) _player.Resume();
       TakeOutput(wasState);
       return true;
     }
@@ -281,7 +281,7 @@ namespace Zalsabex.Client.Models
       var next = _state.Loaded(generation);
       if (next == _state) return;
       _state = next;
-      if (next.Phase == DropsPlaybackPhase.WaitingForAudio || next.Phase == DropsPlaybackPhase.Loading)
+      if (next.Phase == DropsPlaybackPhase.Suspended || next.Phase == DropsPlaybackPhase.Loading)
       {
         _player.Pause();
         // Nothing was heard yet: the time gathered so far is dropped.
@@ -338,22 +338,22 @@ namespace Zalsabex.Client.Models
     {
       switch (effect.Kind)
       {
-        case DropsPlaybackEffectKind.StartPlayback:
+        case DropsPlaybackEffectKind.ReportStarted:
           // _started holds the play so its end report can pair with it; Play logs a drop that has
           // no variant but still starts it.
           _started = Play(_drops[effect.Index]);
           foreach (var s in _sinks) s.PlaybackStarted(_started);
           break;
-        case DropsPlaybackEffectKind.ReportFinished:
+        case DropsPlaybackEffectKind.ReportEnded:
           // `why` says why the play ended; the played milliseconds and the clip length travel too.
           foreach (var s in _sinks) s.PlaybackEnded(_started, effect.PlayedMs, _player.ClipLengthMs, why);
           // One end per started play.
           _started = null;
           break;
-        case DropsPlaybackEffectKind.LoadClip:
+        case DropsPlaybackEffectKind.Load:
           Load(effect.Generation);
           break;
-        case DropsPlaybackEffectKind.StopPlayer:
+        case DropsPlaybackEffectKind.StopOutput:
           _player.Stop();
           break;
       }

@@ -271,7 +271,7 @@ namespace Zalsabex.Client.Models {
 		}
 		public MediaSource Source {
 			get {
-				return MediaSource.Edit;
+				return MediaSource.None;
 			}
 		}
 		public string Name {

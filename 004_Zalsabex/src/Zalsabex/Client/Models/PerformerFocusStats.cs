@@ -147,21 +147,21 @@ namespace Zalsabex.Client.Models
 			// Peaks are reset to 1 before each rebuild and never fall below 1 in these sections.
 			_peak_performer_type_count = 1;
 			int idx = 0;
-			var focus_performer = _stats.Types.Where(x => x.Value == PerformerType.Performer).FirstOrDefault();
-			var ws_performer = _wholestats.Types.Where(x => x.Value == PerformerType.Performer).FirstOrDefault();
+			var focus_performer = _stats.Types.Where(x => x.Value == PerformerType.Individual).FirstOrDefault();
+			var ws_performer = _wholestats.Types.Where(x => x.Value == PerformerType.Individual).FirstOrDefault();
 
-			// Group and Composer are always considered, even when the whole library lists neither.
+			// Group and Unknown are always considered, even when the whole library lists neither.
 			// Any type still in this set after the loop gets an entry with FocusCount 0.
 			HashSet<PerformerType> missing = new HashSet<PerformerType>();
 			missing.Add(PerformerType.Group);
-			missing.Add(PerformerType.Composer);
+			missing.Add(PerformerType.Unknown);
 
-			// The Performer entry is built on its own and appended after sorting, so it always
+			// The Individual entry is built on its own and appended after sorting, so it always
 			// comes last and survives the FocusCount > 0 filter.
-			HistogramItem performers = new HistogramItem() { Value = focus_performer == null ? PerformerType.Performer : focus_performer.Value, FocusCount = focus_performer == null ? 0 : focus_performer.Count, LibraryCount = ws_performer == null ? 0 : ws_performer.Count };
+			HistogramItem performers = new HistogramItem() { Value = focus_performer == null ? PerformerType.Individual : focus_performer.Value, FocusCount = focus_performer == null ? 0 : focus_performer.Count, LibraryCount = ws_performer == null ? 0 : ws_performer.Count };
 
 			foreach (var item in _wholestats.Types.OrderBy(x => x.Count))
-				if (item.Value != PerformerType.Performer)
+				if (item.Value != PerformerType.Individual)
 				{
 					missing.Remove(item.Value);
 

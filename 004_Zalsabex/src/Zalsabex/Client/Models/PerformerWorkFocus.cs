@@ -118,9 +118,9 @@ this.n();
 			}
 			set
 			{
-				// Choosing a numbering system also switches the order to NUMBERING_SYSTEM, so
+				// Choosing a numbering system also switches the order to CatalogNumber, so
 				// setting this after property_order overrides that order.
-				this._order = WorkOrdering.NUMBERING_SYSTEM;
+				this._order = WorkOrdering.CatalogNumber;
 this._numberingsystem = value;
 this.n();
 			}
@@ -152,21 +152,14 @@ this.n();
 				// getter throw.
 				switch (this._order)
 {
-case WorkOrdering.RELEASE_DATE:
+case WorkOrdering.CompositionDate:
 {return "date";}
-case WorkOrdering.BASIC:
+case WorkOrdering.Title:
 {return "string";}
-case WorkOrdering.COMPOSER_NAME:
+case WorkOrdering.Composer:
 {return "string";}
-case WorkOrdering.COMPOSERS:
+case WorkOrdering.CatalogNumber:
 {return "string";}
-case WorkOrdering.RECENTLY_CHANGED:
-{return "string";}
-case WorkOrdering.NUMBERING_SYSTEM:
-{return "string";}
-// Catalog numbers jump by number, while every other order except release date jumps by text.
-case WorkOrdering.CATALOG_NUMBER:
-{return "number";}
 default:
 {throw new Exception("unknown order: " + this._order.ToString());}
 }

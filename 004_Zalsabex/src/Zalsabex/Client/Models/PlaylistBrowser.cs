@@ -231,7 +231,7 @@ public class PlaylistBrowser
 			_errorloading = PlaylistBrowserError.MissingLibrary.ToString();
 		else if (folder == null)
 			_errorloading = PlaylistBrowserError.FolderDeleted.ToString();
-		else if (folder.FolderType == PlaylistFolderType.Kkbox && _root.Broker.KKBox.LoginStatus != LoginStatus.LoginSucceeded)
+		else if (folder.FolderType == PlaylistFolderType.KKBox && _root.Broker.KKBox.LoginStatus != LoginStatus.LoginSucceeded)
 			_errorloading = PlaylistBrowserError.KKBoxNotLoggedIn.ToString();
 		else if (folder.FolderType == PlaylistFolderType.Qobuz && _root.Broker.Qobuz.LoginStatus != LoginStatus.LoginSucceeded)
 			_errorloading = PlaylistBrowserError.QobuzNotLoggedIn.ToString();

@@ -12,7 +12,7 @@ namespace Zalsabex.Client.Models
 	public class PlaylistItemFocus : BrowserFocus
 	{
         private PlaylistItemOrdering _plorder;
-        private TrackOrdering _trackorder = TrackOrdering.BestMatch;
+        private TrackOrdering _trackorder = TrackOrdering.TrackNumber;
         private bool _lastnamesort;
         private bool _composerlastnamesort;
         private bool _requireduplicates;
@@ -27,8 +27,8 @@ namespace Zalsabex.Client.Models
         {
             _direction = c.Ordering.Direction;
             _plorder = c.Ordering.Ordering;
-            // A missing track ordering falls back to BestMatch, which is also the field's default.
-            _trackorder = c.Ordering.TrackOrdering ?? TrackOrdering.BestMatch;
+            // A missing track ordering falls back to TrackNumber, which is also the field's default.
+            _trackorder = c.Ordering.TrackOrdering ?? TrackOrdering.TrackNumber;
             _lastnamesort = c.Ordering.OrderByLastFirstName;
             _composerlastnamesort = c.Ordering.OrderComposersByLastFirstName;
             _datesort = c.Ordering.AlbumDatePreference;

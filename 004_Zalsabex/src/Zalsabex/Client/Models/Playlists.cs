@@ -287,7 +287,7 @@ namespace Zalsabex.Client.Models
             if (result.IsSuccess)
             {
                 UpdateSyncItem(type, sync_id,
-                               result.Value?.UntranslatedTrackCount > 0 ? SyncStatus.PreciseMatchingInProgress : SyncStatus.Success,
+                               result.Value?.UntranslatedTrackCount > 0 ? SyncStatus.InProgress : SyncStatus.Success,
                                result.Value?.TotalTrackCount, 
                                result.Value?.UntranslatedTrackCount);
             }
@@ -323,8 +323,8 @@ namespace Zalsabex.Client.Models
         }
 
         /// <summary>
-        /// Returns null for an unknown folder id. Root, user and ignored folders all count as
-        /// local. A folder type not listed here throws.
+        /// Returns null for an unknown folder id. Profile, custom and imported folders all
+        /// count as local (Eldelin) playlists. A folder type not listed here throws.
         /// </summary>
         public PlaylistType? GetPlaylistTypeByFolderId(Sooid folder_id)
         {
@@ -339,14 +339,10 @@ namespace Zalsabex.Client.Models
                     return PlaylistType.Qobuz;
                 case PlaylistFolderType.KKBox:
                     return PlaylistType.KKBox;
-                case PlaylistFolderType.TidalBackup:
-                    return PlaylistType.TidalBackup;
-                case PlaylistFolderType.QobuzBackup:
-                    return PlaylistType.QobuzBackup;
-                case PlaylistFolderType.RootFolder:
-                case PlaylistFolderType.UserFolder:
-                case PlaylistFolderType.Ignored:
-                    return PlaylistType.Local;
+                case PlaylistFolderType.Profile:
+                case PlaylistFolderType.Custom:
+                case PlaylistFolderType.Imported:
+                    return PlaylistType.Eldelin;
                 default:
                     throw new Exception("Unknown playlist folder type");
             }

@@ -1237,21 +1237,20 @@ namespace Zalsabex.Client.Models
                 // here throws, so a new TrackOrdering value needs its own case.
                 switch (_order)
                 {
-                    case TrackOrdering.Artist: return "string";
-                    case TrackOrdering.LastAdded: return "date";
-                    case TrackOrdering.AlbumArtist: return "numeric";
-                    case TrackOrdering.FirstTrackLocation: return "numeric";
+                    case TrackOrdering.ComposersAndMainPerformers: return "string";
+                    case TrackOrdering.ImportDate: return "date";
+                    case TrackOrdering.AlbumPerformedBy: return "numeric";
+                    case TrackOrdering.TrackNumber: return "numeric";
                     case TrackOrdering.TrackTitle: return "string";
-                    case TrackOrdering.TrackReleaseDate: return "string";
-                    case TrackOrdering.Length: return "timelength";
-                    case TrackOrdering.Filename: return "date";
+                    case TrackOrdering.Date: return "string";
+                    case TrackOrdering.TrackLength: return "timelength";
                     case TrackOrdering.AlbumTitle: return "string";
-                    case TrackOrdering.AlbumReleaseDate: return "numeric";
-                    case TrackOrdering.RandomSeeded: return "string";
-                    case TrackOrdering.Composer: return "string";
-                    case TrackOrdering.MainArtist: return "string";
-                    case TrackOrdering.ChannelLayout: return "numeric";
-                    case TrackOrdering.FileLocation: return "none";
+                    case TrackOrdering.Year: return "numeric";
+                    case TrackOrdering.Random: return "string";
+                    case TrackOrdering.TrackComposer: return "string";
+                    case TrackOrdering.TrackMainPerformer: return "string";
+                    case TrackOrdering.Format: return "numeric";
+                    case TrackOrdering.Path: return "none";
                     default: throw new Exception("unknown order: " + _order.ToString());
                 }
             }

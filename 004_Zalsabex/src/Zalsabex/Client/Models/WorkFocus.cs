@@ -273,11 +273,11 @@ namespace Zalsabex.Client.Models
         public Zalsabex.Broker.Api.AlbumDatePreference property_date_order_mode { get { return _datesort; } set { _datesort = value; n(); } }
         public string property_order                  { get { return _order.ToString(); } set { _order= (Zalsabex.Broker.Api.WorkOrdering)Enum.Parse(typeof(Zalsabex.Broker.Api.WorkOrdering), value); n(); } }
         /// <summary>
-        /// Setting a numbering system also switches the ordering to NumberingSystemCode. Setting
+        /// Setting a numbering system also switches the ordering to CatalogNumber. Setting
         /// property_order afterwards can move the ordering away again while _numberingsystem is
         /// kept.
         /// </summary>
-        public string property_numbering_system                 { get { return _numberingsystem; } set { _order =  Zalsabex.Broker.Api.WorkOrdering.NumberingSystemCode; _numberingsystem = value; n(); } }
+        public string property_numbering_system                 { get { return _numberingsystem; } set { _order =  Zalsabex.Broker.Api.WorkOrdering.CatalogNumber; _numberingsystem = value; n(); } }
         /// <summary>
         /// These filter properties read and write the single filter unit of each type. The setters
         /// do not check for null or empty text; ToQueryCriteria drops empty text through IsEmpty.
@@ -295,7 +295,7 @@ namespace Zalsabex.Client.Models
         
         /// <summary>
         /// Tells the jump control which kind of key to expect for the current ordering: "date",
-        /// "string" or "number". WorkYear maps to "date", but CompositionYear maps to "string". Any
+        /// "string" or "number". CompositionDate maps to "date", but Period maps to "string". Any
         /// ordering not listed here throws, so a new WorkOrdering value needs a case added.
         /// </summary>
         string IJumpTo.JumpType
@@ -304,12 +304,12 @@ namespace Zalsabex.Client.Models
             {
                 switch (_order)
                 {
-                    case Zalsabex.Broker.Api.WorkOrdering.WorkYear:            return "date";
-                    case Zalsabex.Broker.Api.WorkOrdering.WorkTitle:           return "string";
-                    case Zalsabex.Broker.Api.WorkOrdering.Genre:               return "string";
-                    case Zalsabex.Broker.Api.WorkOrdering.PrimaryComposer:     return "string";
-                    case Zalsabex.Broker.Api.WorkOrdering.CompositionYear:     return "string";
-                    case Zalsabex.Broker.Api.WorkOrdering.NumberingSystemCode: return "string";
+                    case Zalsabex.Broker.Api.WorkOrdering.CompositionDate:     return "date";
+                    case Zalsabex.Broker.Api.WorkOrdering.Title:               return "string";
+                    case Zalsabex.Broker.Api.WorkOrdering.Form:                return "string";
+                    case Zalsabex.Broker.Api.WorkOrdering.Composer:            return "string";
+                    case Zalsabex.Broker.Api.WorkOrdering.Period:              return "string";
+                    case Zalsabex.Broker.Api.WorkOrdering.CatalogNumber:       return "string";
                     case Zalsabex.Broker.Api.WorkOrdering.PerformanceCount:    return "number";
                     default: throw new Exception("unknown order: "+_order);
                 }

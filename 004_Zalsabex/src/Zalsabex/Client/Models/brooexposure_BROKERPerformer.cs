@@ -74,7 +74,7 @@ namespace Zalsabex.Client.Models
         // null rather than a mismatched id.
         public static Sooid? property_get_zalsabex_performer_id(Performer performer)
 		{
-			if (performer.ExternalPerformerId == null || performer.ExternalPerformerId.Value.Type != Sooid.Types.Type.PERFORMER)
+			if (performer.ExternalPerformerId == null || performer.ExternalPerformerId.Value.Type != SooidType.ZalsabexPerformer)
 			{
 				return null;
 			}

@@ -11,7 +11,6 @@ namespace Zalsabex.Client.Models;
 [Zendazo.ExposeProperty("is_deleted", nameof(PlaylistFolder.IsDeleted))]
 [Zendazo.ExposeProperty("folder_type", nameof(PlaylistFolder.FolderType))]
 [Zendazo.ExposeProperty("name", nameof(PlaylistFolder.Name))]
-[Zendazo.ExposeProperty("is_read_only", nameof(PlaylistFolder.IsReadOnly))]
 [Zendazo.ExposeProperty("parent", nameof(PlaylistFolder.Parent))]
 [Zendazo.ExposeProperty("children", nameof(PlaylistFolder.Children))]
 [Zendazo.ExposeProperty("playlists", nameof(PlaylistFolder.Playlists))]
@@ -84,26 +83,26 @@ public static class brooexposure_BROKERPlaylistFolder
 
 	public static bool property_get_is_zalsabex_folder(PlaylistFolder folder)
 	{
-		return folder.FolderType == PlaylistFolderType.Default ||
-					 folder.FolderType == PlaylistFolderType.UserMade ||
-					 folder.FolderType == PlaylistFolderType.Watched;
+		return folder.FolderType == PlaylistFolderType.Profile ||
+					 folder.FolderType == PlaylistFolderType.Custom ||
+					 folder.FolderType == PlaylistFolderType.Imported;
 	}
 	
 	public static bool property_get_is_restricted_folder(PlaylistFolder folder)
 	{
-		return folder.FolderType == PlaylistFolderType.Artist ||
-					 folder.FolderType == PlaylistFolderType.HeavyRotation;
+		return folder.FolderType == PlaylistFolderType.ZalsabexArtistView ||
+					 folder.FolderType == PlaylistFolderType.Mixes;
 	}
 	
 	public static bool property_get_is_service_folder(PlaylistFolder folder)
 	{
 		return folder.FolderType == PlaylistFolderType.Tidal ||
 					 folder.FolderType == PlaylistFolderType.Qobuz ||
-					 folder.FolderType == PlaylistFolderType.Kkbox;
+					 folder.FolderType == PlaylistFolderType.KKBox;
 	}
 
 	/// <summary>
-	/// Service folders show only while logged in to that service; Artist and HeavyRotation only
+	/// Service folders show only while logged in to that service; ZalsabexArtistView and Mixes only
 	/// when they hold playlists; all other types always show.
 	/// </summary>
 	public static bool property_get_should_display_folder(PlaylistFolder folder)
@@ -114,10 +113,10 @@ public static class brooexposure_BROKERPlaylistFolder
 				return RootBase.Instance.Broker.Tidal.LoginStatus == LoginStatus.LoginSucceeded;
 			case PlaylistFolderType.Qobuz:
 				return RootBase.Instance.Broker.Qobuz.LoginStatus == LoginStatus.LoginSucceeded;
-			case PlaylistFolderType.Kkbox:
+			case PlaylistFolderType.KKBox:
 				return RootBase.Instance.Broker.KKBox.LoginStatus == LoginStatus.LoginSucceeded;
-			case PlaylistFolderType.Artist:
-			case PlaylistFolderType.HeavyRotation:
+			case PlaylistFolderType.ZalsabexArtistView:
+			case PlaylistFolderType.Mixes:
 				return folder.Playlists.Count > 0;
 		}
 		return true;

@@ -54,8 +54,8 @@ namespace Zalsabex.Client.Models
         public static bool property_get_is_show(TrackLite track)
         {
             // A track counts as a show either when its album is a performance album or when the
-            // album carries a show performance date, even if its type is not Performance.
-            return track.Album.Type == AlbumType.Performance || track.Album.ShowPerformanceDate != null;
+            // album carries a show performance date, even if its type is not Show.
+            return track.Album.Type == AlbumType.Show || track.Album.ShowPerformanceDate != null;
         }
 
         // Returns one date when start and end match or only one is set, null when both are
@@ -97,8 +97,8 @@ namespace Zalsabex.Client.Models
 
         public static ListDataSource<PerformerLite> property_get_main_performers(TrackLite tl)
         {
-            // Keeps only Artist credits, in credit order, with duplicates kept.
-            return new ListDataSource<PerformerLite>(tl.Credits.Where(x => x.Type == CreditType.Artist).Select(x => x.Performer));
+            // Keeps only MainPerformer credits, in credit order, with duplicates kept.
+            return new ListDataSource<PerformerLite>(tl.Credits.Where(x => x.Type == CreditType.MainPerformer).Select(x => x.Performer));
         }
 
         public static Zalsabex.NullDate property_get_import_date(TrackLite track)
@@ -232,13 +232,13 @@ namespace Zalsabex.Client.Models
 
         public static IList<PerformerLite> property_get_track_performers_summary(TrackLite t)
         {
-            // Classical albums also show Performer credits, not only Artist credits.
+            // Classical albums also show Performer credits, not only MainPerformer credits.
             var is_classical = t.Album.Genres.Any(x => x == "Classical");
-            var base_performers = t.Album.MainPerformers.Concat(t.Credits.Where(x => x.Type == CreditType.Artist || (is_classical && x.Type == CreditType.Performer)).Select(x => x.Performer));
-            // Artists of the parent work are added only when the work counts as interesting.
+            var base_performers = t.Album.MainPerformers.Concat(t.Credits.Where(x => x.Type == CreditType.MainPerformer || (is_classical && x.Type == CreditType.Performer)).Select(x => x.Performer));
+            // Ensembles are added only when the work counts as interesting.
             if (t.Performance != null && t.Performance.Work.IsWorkInteresting)
             {
-                base_performers = base_performers.Concat(t.Credits.Where(x => x.Type == CreditType.ArtistOfParentWork).Select(x => x.Performer));
+                base_performers = base_performers.Concat(t.Credits.Where(x => x.Type == CreditType.Ensemble).Select(x => x.Performer));
             }
             // Various Artists entries are dropped if any real performer remains; when only Various
             // Artists entries exist they are kept so the list is not empty.
@@ -252,7 +252,7 @@ namespace Zalsabex.Client.Models
         {
             if (t.Performance != null && t.Performance.Work.IsWorkInteresting)
             {
-                return t.Credits.Where(x => x.Type == CreditType.ArtistOfParentWork).Select(x => x.Performer).Where(x => !x.IsVariousArtists).Distinct().ToList();
+                return t.Credits.Where(x => x.Type == CreditType.Ensemble).Select(x => x.Performer).Where(x => !x.IsVariousArtists).Distinct().ToList();
             }
             return new List<PerformerLite>();
         }
@@ -265,9 +265,9 @@ namespace Zalsabex.Client.Models
             // checks Classical alone.
             var is_classical = t.Album.Genres.Any(x => x == "Classical" || x == "Vocal" || x == "Jazz");
             var is_work_interesting = t.Performance != null && DetailsUtil.IsWorkInteresting(t.Performance.Work);
-            // Simple shows composers for classical-like genres, More also for interesting works,
+            // Moderate shows composers for classical-like genres, More also for interesting works,
             // All always; any other setting falls back to the genre check.
-            if (RootBase.Instance.ComposerVerbosity == ComposerVerbosity.Simple) show_composers = is_classical;
+            if (RootBase.Instance.ComposerVerbosity == ComposerVerbosity.Moderate) show_composers = is_classical;
             else if (RootBase.Instance.ComposerVerbosity == ComposerVerbosity.More) show_composers = is_classical || is_work_interesting;
             else if (RootBase.Instance.ComposerVerbosity == ComposerVerbosity.All) show_composers = true;
             else show_composers = is_classical;
@@ -314,11 +314,11 @@ namespace Zalsabex.Client.Models
         {
             var result = new List<PerformerLite>();
 
-            // Keeps the first occurrence of each Artist credit in credit order; Various Artists is
+            // Keeps the first occurrence of each MainPerformer credit in credit order; Various Artists is
             // not filtered out.
             foreach (var credit in t.Credits)
             {
-                if (credit.Type == CreditType.Artist && !result.Contains(credit.Performer))
+                if (credit.Type == CreditType.MainPerformer && !result.Contains(credit.Performer))
                 {
                     result.Add(credit.Performer);
                 }

@@ -3,6 +3,7 @@ using QuameRio;
 namespace Zalsabex.Client.Models;
 
 using System;
+using Base;
 using static ServiceManager;
 using Zalsabex.Broker.Api;
 
