@@ -12,17 +12,17 @@ public static class TypeAdapter_QuameRio_VListRowItemCtx
 {
     public static Value property_get_data(Binding _proxy, object _this)
     {
-        return _proxy.MakeDynamic(((QuameRio.VListRowItemCtx)(_this)).property_data);
+        return _proxy.MakeDynamic(((QuameRio.VListRowItemCtx)(_this)).data);
     }
       
     public static Value property_get_index(Binding _proxy, object _this)
     {
-        return _proxy.MakeDynamic(((QuameRio.VListRowItemCtx)(_this)).property_index);
+        return _proxy.MakeDynamic(((QuameRio.VListRowItemCtx)(_this)).index);
     }
       
     public static Value property_get_parent(Binding _proxy, object _this)
     {
-        return _proxy.MakeDynamic(((QuameRio.VListRowItemCtx)(_this)).property_parent);
+        return _proxy.MakeDynamic(((QuameRio.VListRowItemCtx)(_this)).parent);
     }
       
     /// <summary>

@@ -134,6 +134,27 @@ namespace Zendazo.Runtime
         public Value property_last { get { return _imp.Count > 0 ? _imp[_imp.Count - 1] : Value.UndefinedValue; } }
         public Value property_top { get { return property_last; } }
 
+        /// <summary>
+        /// The list looked up by value: subscripting it with an item gives that item's position,
+        /// -1 when the list does not hold it.
+        /// </summary>
+        public ByValue property_by_value { get { return new ByValue(this); } }
+
+        public class ByValue : ScriptObject
+        {
+            readonly ZendazoList _list;
+
+            public ByValue(ZendazoList list)
+            {
+                _list = list;
+            }
+
+            public int subscript_get(Value value)
+            {
+                return _list._imp.IndexOf(value);
+            }
+        }
+
         public Value subscript_get(int index)
         {
             return _imp[index];

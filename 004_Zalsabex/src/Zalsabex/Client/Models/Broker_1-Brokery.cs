@@ -81,7 +81,7 @@ namespace Zalsabex.Client.Models
 			return channel.HasAdvertising == false;
 		}
 
-		public static Zalsabex.NullDate property_get_import_date( AlbumLite album )
+		public static Zalsabex.NullDate property_get_import_date( Channel album )
 		{
 			return album.ImportDate.HasValue ? album.ImportDate.Value.ToLocalTime().ToNullDate() : null;
 		}
