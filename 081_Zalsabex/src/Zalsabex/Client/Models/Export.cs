@@ -9,12 +9,14 @@ using Base.IO;
 using QuameRio;
 using LongPath = Base.IO.LongPath;
 using Extensions = Base.Extensions;
-using Directory = Base.IO.Directory;
+using Directory = System.IO.Directory;
 
 using Zalsabex.Broker.Api;
 using Zalsabex.Media;
 using Zalsabex.FileSystem;
-using Zalsabex.Storage.Core;
+using Zalsabex.Storage;
+using Status = Base.Status;
+using FileFormat = Zalsabex.Broker.Api.FileFormat;
 
 namespace Zalsabex.Client.Models
 {
@@ -257,7 +259,7 @@ namespace Zalsabex.Client.Models
       _Spin().Forget();
     }
 
-    private void ev_broker_changed(Broker oldbroker, Broker newbroker)
+    private void ev_broker_changed(Zalsabex.Broker.Api.Broker oldbroker, Zalsabex.Broker.Api.Broker newbroker)
     {
       // A new broker may own groups that were left waiting, so every list is told about it and
       // processing restarts. When the broker goes away, only the active groups need to react.

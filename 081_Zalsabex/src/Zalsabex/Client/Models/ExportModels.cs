@@ -12,6 +12,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.FileSystem;
 using Zalsabex.Media;
 using System.Threading;
+using ImageFormat = Zalsabex.Broker.Api.ImageFormat;
 
 namespace Zalsabex.Client.Models
 {
@@ -273,14 +274,14 @@ namespace Zalsabex.Client.Models
                 expTags.OriginalReleaseDate = NullDateValue.FromBinary((ulong)trackInfo.Album.OriginalReleaseDate.ToBinary());
             }
 
-            // Filter the set of Performer credits to just those of type ConsultFor|ProducedBy|Performs, and extract the Performer.Name
+            // Filter the set of Performer credits to just those of type MainPerformer|Performer|Ensemble, and extract the Performer.Name
             // joining with a comma+space seperator.  But prefer the PerformedBy album info if the result is empty.
             string albumPerformer = trackInfo.Album.PerformedBy;
-            // Only ProducedBy, Performs and ConsultFor credits become the track artist. With none
+            // Only MainPerformer, Performer and Ensemble credits become the track artist. With none
             // of these, the album performer is used.
             string trackPerformers = string.Join(", ", (from credit in trackInfo.Credits
                                              where
-                                             (credit.Type == CreditType.ProducedBy || credit.Type == CreditType.Performs || credit.Type == CreditType.ConsultFor)
+                                             (credit.Type == CreditType.MainPerformer || credit.Type == CreditType.Performer || credit.Type == CreditType.Ensemble)
                                              select credit.Performer.Name));
             if (string.IsNullOrWhiteSpace(trackPerformers))
             {
@@ -445,7 +446,7 @@ namespace Zalsabex.Client.Models
 
                                         using (var rstream = new ByteBufferStream())
                                         {
-                                            using (var unused = image.Save(rstream, ImageFormat.JPEG))
+                                            using (var unused = image.Save(rstream, ImageFormat.Jpeg))
                                             {
                                                 cancelToken.ThrowIfCancellationRequested();
                                                 // The decoded original buffer is released before
@@ -483,7 +484,7 @@ namespace Zalsabex.Client.Models
                 {
                     updatestatus = await Task.Run(() =>
                     {
-                        return ServiceManager.TagExtractionService.UpdateTags(tmpPath, fileTags, imagebuf, false, null);
+                        return Zalsabex.Media.ServiceManager.TagExtractionService.UpdateTags(tmpPath, fileTags, imagebuf, false, null);
                     }, cancelToken);
                 }
                 if (updatestatus != Media.Status.Success)

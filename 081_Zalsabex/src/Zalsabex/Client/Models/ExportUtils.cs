@@ -14,6 +14,7 @@ using System.Threading.Tasks;
 using Zalsabex.Storage;
 using System.IO;
 using System;
+using Status = Base.Status;
 
 #nullable enable
 
@@ -78,7 +79,7 @@ namespace Zalsabex.Client.Models
             string performedBy = track.Album.PerformedBy; // perfomed by is the album artist
             // Credit names are joined in credit order; with no performer-type credits the album
             // artist is used.
-            string artist = String.Join(", ", from c in track.Credits where (c.Type == CreditType.Performer || c.Type == CreditType.Supporting || c.Type == CreditType.Featuring) select c.Performer.Name);
+            string artist = String.Join(", ", from c in track.Credits where (c.Type == CreditType.MainPerformer || c.Type == CreditType.Performer || c.Type == CreditType.Ensemble) select c.Performer.Name);
             if (string.IsNullOrWhiteSpace(artist))
             {
                 artist = performedBy;

@@ -537,7 +537,7 @@ namespace Zalsabex.Client.Models
                     if ((coverfile = _GetMediaFileForEmbeddedImage(Sooid.Empty, importfile.Path, importfile.MediaFile.TargetPath, tags)) != null)
                     {
                         ByteBuffer data;
-                        if (ServiceManager.TagExtractionService.GetCover(importfile.Path, out data) == Zalsabex.Media.Status.Success)
+                        if (Zalsabex.Media.ServiceManager.TagExtractionService.GetCover(importfile.Path, out data) == Zalsabex.Media.Status.Success)
                         {
                             try
                             {
@@ -826,7 +826,7 @@ namespace Zalsabex.Client.Models
             // failed imports. Images and other files never return null here.
             if (StorageUtils.IsAudioFile(path))
             {
-                Zalsabex.Media.Status result = ServiceManager.TagExtractionService.GetTags(path, ref tags);
+                Zalsabex.Media.Status result = Zalsabex.Media.ServiceManager.TagExtractionService.GetTags(path, ref tags);
                 if (result != Zalsabex.Media.Status.Success)
                 {
                     StorageUtils.Logger.WriteDebug("Failed to extract tags from '" + path + "': " + result);

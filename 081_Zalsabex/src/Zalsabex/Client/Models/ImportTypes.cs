@@ -9,6 +9,7 @@ using System;
 using Zalsabex.AppEnvironment;
 using Zalsabex.HttpClient;
 using Zalsabex;
+using Status = Base.Status;
 
 #nullable enable
 namespace Zalsabex.Client.Models
