@@ -11,17 +11,17 @@ public static class TypeAdapter_QuameRio_VBricksCellItemCtx
 {
     public static Value property_get_data(Binding _proxy, object _this)
     {
-        return _proxy.MakeDynamic(((QuameRio.VBricksCellItemCtx)(_this)).property_data);
+        return _proxy.MakeDynamic(((QuameRio.VBricksCellItemCtx)(_this)).data);
     }
       
     public static Value property_get_index(Binding _proxy, object _this)
     {
-        return _proxy.MakeDynamic(((QuameRio.VBricksCellItemCtx)(_this)).property_index);
+        return _proxy.MakeDynamic(((QuameRio.VBricksCellItemCtx)(_this)).index);
     }
       
     public static Value property_get_parent(Binding _proxy, object _this)
     {
-        return _proxy.MakeDynamic(((QuameRio.VBricksCellItemCtx)(_this)).property_parent);
+        return _proxy.MakeDynamic(((QuameRio.VBricksCellItemCtx)(_this)).parent);
     }
       
     /// <summary>
@@ -31,7 +31,7 @@ public static class TypeAdapter_QuameRio_VBricksCellItemCtx
     public static MethodBase[] method_selection_clicked()
     {
         MethodBase[] methods = new MethodBase[1];
-        methods[0] = typeof (QuameRio.VBricksCellItemCtx).GetMethod("method_selection_clicked", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] {typeof (QuameRio.Selection), typeof (System.String)}, null);
+        methods[0] = typeof (QuameRio.VBricksCellItemCtx).GetMethod("selection_clicked", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] {typeof (QuameRio.Selection), typeof (System.String)}, null);
         return methods;
     }
 }

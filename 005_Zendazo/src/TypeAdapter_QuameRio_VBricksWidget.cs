@@ -9,6 +9,6 @@ public static class TypeAdapter_QuameRio_VBricksWidget
 {
     public static Value property_get_data(Binding _proxy, object _this)
     {
-        return _proxy.MakeDynamic(((QuameRio.VBricksWidget)(_this)).property_data);
+        return _proxy.MakeDynamic(((QuameRio.VBricksWidget)(_this)).data);
     }
 }

@@ -9,6 +9,6 @@ public static class TypeAdapter_QuameRio_VGridWidget
 {
     public static Value property_get_data(Binding _proxy, object _this)
     {
-        return _proxy.MakeDynamic(((QuameRio.VGridWidget)(_this)).property_data);
+        return _proxy.MakeDynamic(((QuameRio.VGridWidget)(_this)).data);
     }
 }

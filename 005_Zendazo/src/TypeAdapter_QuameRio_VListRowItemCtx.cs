@@ -12,17 +12,17 @@ public static class TypeAdapter_QuameRio_VListRowItemCtx
 {
     public static Value property_get_data(Binding _proxy, object _this)
     {
-        return _proxy.MakeDynamic(((QuameRio.VListRowItemCtx)(_this)).property_data);
+        return _proxy.MakeDynamic(((QuameRio.VListRowItemCtx)(_this)).data);
     }
       
     public static Value property_get_index(Binding _proxy, object _this)
     {
-        return _proxy.MakeDynamic(((QuameRio.VListRowItemCtx)(_this)).property_index);
+        return _proxy.MakeDynamic(((QuameRio.VListRowItemCtx)(_this)).index);
     }
       
     public static Value property_get_parent(Binding _proxy, object _this)
     {
-        return _proxy.MakeDynamic(((QuameRio.VListRowItemCtx)(_this)).property_parent);
+        return _proxy.MakeDynamic(((QuameRio.VListRowItemCtx)(_this)).parent);
     }
       
     /// <summary>
@@ -32,7 +32,7 @@ public static class TypeAdapter_QuameRio_VListRowItemCtx
     public static MethodBase[] method_selection_clicked()
     {
         MethodBase[] methods = new MethodBase[1];
-        methods[0] = typeof (QuameRio.VListRowItemCtx).GetMethod("method_selection_clicked", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] {typeof (QuameRio.Selection), typeof (System.String)}, null);
+        methods[0] = typeof (QuameRio.VListRowItemCtx).GetMethod("selection_clicked", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] {typeof (QuameRio.Selection), typeof (System.String)}, null);
         return methods;
     }
 }

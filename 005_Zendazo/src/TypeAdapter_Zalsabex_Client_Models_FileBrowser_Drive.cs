@@ -55,7 +55,7 @@ public static class TypeAdapter_Zalsabex_Client_Models_FileBrowser_Drive
         object self
     )
     {
-        return binding.MakeDynamic((global::System.String)((global::Zalsabex.Client.Models.FileBrowser.Drive)self).CurrentDirectory);
+        return binding.MakeDynamic((global::Zalsabex.Broker.Api.FileSystemEntry)((global::Zalsabex.Client.Models.FileBrowser.Drive)self).CurrentDirectory);
     }
     public static global::Zendazo.Runtime.Value property_get_at_restricted_access(
         global::Zendazo.Runtime.Binding binding,

@@ -4,12 +4,12 @@
 /// </summary>
 public static class TypeAdapter_Zalsabex_Client_Models_PerformerTypesFocusUnit {
   /// <summary>
-  /// The index is coerced to a nullable PerformerType rather than a plain one, so the indexer's
+  /// The index is coerced to a nullable PerformerType rather than a plain one, so subscript_get's
   /// parameter type allows a null key. The target type here has to match that parameter exactly, or
-  /// the indexer call will not compile.
+  /// the subscript_get call will not compile.
   /// </summary>
   public static Zendazo.Runtime.Value subscript_get(Zendazo.Runtime.Binding host, object self, Zendazo.Runtime.Value index)
-    => host.MakeDynamic(((Zalsabex.Client.Models.PerformerTypesFocusUnit)self)[(System.Nullable<Zalsabex.Broker.Api.PerformerType>)host.CoerceValue(index, typeof(System.Nullable<Zalsabex.Broker.Api.PerformerType>))]);
+    => host.MakeDynamic(((Zalsabex.Client.Models.PerformerTypesFocusUnit)self).subscript_get((System.Nullable<Zalsabex.Broker.Api.PerformerType>)host.CoerceValue(index, typeof(System.Nullable<Zalsabex.Broker.Api.PerformerType>))));
 }
 
 /// <summary>
@@ -18,10 +18,10 @@ public static class TypeAdapter_Zalsabex_Client_Models_PerformerTypesFocusUnit {
 /// </summary>
 public static class TypeAdapter_Zalsabex_Client_Models_SetFocusUnit_bt_1l_Zalsabex_Broker_Api_PerformerType_l {
   public static Zendazo.Runtime.Value property_get_list(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.SetFocusUnit<Zalsabex.Broker.Api.PerformerType>)self).list);
+    => host.MakeDynamic(((Zalsabex.Client.Models.SetFocusUnit<Zalsabex.Broker.Api.PerformerType>)self).property_list);
   
   public static Zendazo.Runtime.Value property_get_count(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.SetFocusUnit<Zalsabex.Broker.Api.PerformerType>)self).count);
+    => host.MakeDynamic(((Zalsabex.Client.Models.SetFocusUnit<Zalsabex.Broker.Api.PerformerType>)self).property_count);
   
   /// <summary>
   /// The lookup is by name and by the exact parameter list, a single PerformerType. GetMethod
@@ -182,90 +182,90 @@ public static class TypeAdapter_Zalsabex_Client_Models_VirtualZenvenexAlbumBrows
 /// </summary>
 public static class TypeAdapter_Zalsabex_Client_Models_VirtualFolderItemBrowser {
   public static Zendazo.Runtime.Value property_get_folder_count(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).folder_count);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).property_folder_count);
   
   public static Zendazo.Runtime.Value property_get_file_count(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).file_count);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).property_file_count);
   
   public static Zendazo.Runtime.Value property_get_selected_track_count_recursive(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).selected_track_count_recursive);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).property_selected_track_count_recursive);
   
   public static Zendazo.Runtime.Value property_get_selection_contains_skipped_files(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).selection_contains_skipped_files);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).property_selection_contains_skipped_files);
   
   public static Zendazo.Runtime.Value property_get_selection_contains_aux_files(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).selection_contains_aux_files);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).property_selection_contains_aux_files);
   
   public static Zendazo.Runtime.Value property_get_selection_contains_folders(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).selection_contains_folders);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).property_selection_contains_folders);
   
   public static Zendazo.Runtime.Value property_get_selection_contains_tracks(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).selection_contains_tracks);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).property_selection_contains_tracks);
   
   public static Zendazo.Runtime.Value property_get_selection_tags(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).selection_tags);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).property_selection_tags);
   
   public static Zendazo.Runtime.Value property_get_selection_is_identified_count(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).selection_is_identified_count);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).property_selection_is_identified_count);
   
   public static Zendazo.Runtime.Value property_get_selection_is_playable_count(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).selection_is_playable_count);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).property_selection_is_playable_count);
   
   public static Zendazo.Runtime.Value property_get_selection_not_is_hidden_count(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).selection_not_is_hidden_count);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).property_selection_not_is_hidden_count);
   
   public static Zendazo.Runtime.Value property_get_selection_is_hidden_count(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).selection_is_hidden_count);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).property_selection_is_hidden_count);
   
   public static Zendazo.Runtime.Value property_get_selection_is_banned_count(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).selection_is_banned_count);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).property_selection_is_banned_count);
   
   public static Zendazo.Runtime.Value property_get_selection_is_favorite_count(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).selection_is_favorite_count);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).property_selection_is_favorite_count);
   
   public static Zendazo.Runtime.Value property_get_selection_exportable_count(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).selection_exportable_count);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).property_selection_exportable_count);
   
   public static Zendazo.Runtime.Value property_get_selection_editable_count(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).selection_editable_count);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).property_selection_editable_count);
   
   public static Zendazo.Runtime.Value property_get_selection_supports_add_to_library(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).selection_supports_add_to_library);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).property_selection_supports_add_to_library);
   
   public static Zendazo.Runtime.Value property_get_selection_supports_export(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).selection_supports_export);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).property_selection_supports_export);
   
   public static Zendazo.Runtime.Value property_get_selection_contains_local_items(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).selection_contains_local_items);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).property_selection_contains_local_items);
   
   public static Zendazo.Runtime.Value property_get_selection_contains_library_items(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).selection_contains_library_items);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).property_selection_contains_library_items);
   
   public static Zendazo.Runtime.Value property_get_location_id(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).location_id);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).property_location_id);
   
   public static Zendazo.Runtime.Value property_get_relative_path(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).relative_path);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).property_relative_path);
   
   public static Zendazo.Runtime.Value property_get_folder(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).folder);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).property_folder);
   
   /// <summary>
   /// The value is coerced to string and cast. A null result passes the cast unchanged, so
   /// location_id can be set to null from script.
   /// </summary>
   public static void property_set_location_id(Zendazo.Runtime.Binding host, object self, Zendazo.Runtime.Value value)
-    => ((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).location_id = (string)host.CoerceValue(value, typeof(string));
+    => ((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).property_location_id = (string)host.CoerceValue(value, typeof(string));
   
   public static void property_set_relative_path(Zendazo.Runtime.Binding host, object self, Zendazo.Runtime.Value value)
-    => ((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).relative_path = (string)host.CoerceValue(value, typeof(string));
+    => ((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).property_relative_path = (string)host.CoerceValue(value, typeof(string));
   
   /// <summary>
   /// The coerced value is cast to Folder. An object of any other type throws InvalidCastException,
   /// while null passes through to the property.
   /// </summary>
   public static void property_set_folder(Zendazo.Runtime.Binding host, object self, Zendazo.Runtime.Value value)
-    => ((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).folder = (Zalsabex.Broker.Api.Folder)host.CoerceValue(value, typeof(Zalsabex.Broker.Api.Folder));
+    => ((Zalsabex.Client.Models.VirtualFolderItemBrowser)self).property_folder = (Zalsabex.Broker.Api.Folder)host.CoerceValue(value, typeof(Zalsabex.Broker.Api.Folder));
   
   /// <summary>
   /// The target takes a callback receiving IList&lt;TrackBase&gt;, so results are handed back
@@ -290,7 +290,7 @@ public static class TypeAdapter_Zalsabex_Client_Models_VirtualFolderItemBrowser 
 /// </summary>
 public static class TypeAdapter_Zalsabex_Client_Models_VirtualBrowser_bt_4l_Zalsabex_Broker_Api_FolderItem_c_Zalsabex_Broker_Api_FolderItem_c_Zalsabex_Client_Models_FolderItemFocus_c_Zalsabex_Broker_Api_VirtualFolderItemQuery_l {
   public static Zendazo.Runtime.Value property_get_focus(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualBrowser<Zalsabex.Broker.Api.FolderItem, Zalsabex.Broker.Api.FolderItem, Zalsabex.Client.Models.FolderItemFocus, Zalsabex.Broker.Api.VirtualFolderItemQuery>)self).focus);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualBrowser<Zalsabex.Broker.Api.FolderItem, Zalsabex.Broker.Api.FolderItem, Zalsabex.Client.Models.FolderItemFocus, Zalsabex.Broker.Api.VirtualFolderItemQuery>)self).property_focus);
   
   /// <summary>
   /// Resolves the unregister method by its Action&lt;VirtualBrowserBase&gt; parameter.
@@ -328,46 +328,46 @@ public static class TypeAdapter_Zalsabex_Client_Models_VirtualBrowser_bt_4l_Zals
 /// </summary>
 public static class TypeAdapter_Zalsabex_Client_Models_VirtualHistoryBrowser {
   public static Zendazo.Runtime.Value property_get_selection_tags(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualHistoryBrowser)self).selection_tags);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualHistoryBrowser)self).property_selection_tags);
   
   public static Zendazo.Runtime.Value property_get_selection_is_all_kkbox(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualHistoryBrowser)self).selection_is_all_kkbox);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualHistoryBrowser)self).property_selection_is_all_kkbox);
   
   public static Zendazo.Runtime.Value property_get_selection_is_all_qobuz(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualHistoryBrowser)self).selection_is_all_qobuz);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualHistoryBrowser)self).property_selection_is_all_qobuz);
   
   public static Zendazo.Runtime.Value property_get_selection_is_all_tidal(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualHistoryBrowser)self).selection_is_all_tidal);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualHistoryBrowser)self).property_selection_is_all_tidal);
   
   public static Zendazo.Runtime.Value property_get_selection_not_is_hidden_count(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualHistoryBrowser)self).selection_not_is_hidden_count);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualHistoryBrowser)self).property_selection_not_is_hidden_count);
   
   public static Zendazo.Runtime.Value property_get_selection_is_hidden_count(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualHistoryBrowser)self).selection_is_hidden_count);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualHistoryBrowser)self).property_selection_is_hidden_count);
   
   public static Zendazo.Runtime.Value property_get_selection_is_banned_count(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualHistoryBrowser)self).selection_is_banned_count);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualHistoryBrowser)self).property_selection_is_banned_count);
   
   public static Zendazo.Runtime.Value property_get_selection_is_favorite_count(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualHistoryBrowser)self).selection_is_favorite_count);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualHistoryBrowser)self).property_selection_is_favorite_count);
   
   public static Zendazo.Runtime.Value property_get_selection_exportable_count(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualHistoryBrowser)self).selection_exportable_count);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualHistoryBrowser)self).property_selection_exportable_count);
   
   public static Zendazo.Runtime.Value property_get_selection_editable_count(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualHistoryBrowser)self).selection_editable_count);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualHistoryBrowser)self).property_selection_editable_count);
   
   public static Zendazo.Runtime.Value property_get_selection_supports_add_to_library(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualHistoryBrowser)self).selection_supports_add_to_library);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualHistoryBrowser)self).property_selection_supports_add_to_library);
   
   public static Zendazo.Runtime.Value property_get_selection_supports_export(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualHistoryBrowser)self).selection_supports_export);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualHistoryBrowser)self).property_selection_supports_export);
   
   public static Zendazo.Runtime.Value property_get_selection_contains_local_items(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualHistoryBrowser)self).selection_contains_local_items);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualHistoryBrowser)self).property_selection_contains_local_items);
   
   public static Zendazo.Runtime.Value property_get_selection_contains_library_items(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualHistoryBrowser)self).selection_contains_library_items);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualHistoryBrowser)self).property_selection_contains_library_items);
   
 }
 
@@ -377,7 +377,7 @@ public static class TypeAdapter_Zalsabex_Client_Models_VirtualHistoryBrowser {
 /// </summary>
 public static class TypeAdapter_Zalsabex_Client_Models_VirtualBrowser_bt_4l_Zalsabex_Broker_Api_HistoryPlay_c_Zalsabex_Broker_Api_HistoryPlayBase_c_Zalsabex_Client_Models_HistoryFocus_c_Zalsabex_Broker_Api_VirtualHistoryPlayQuery_l {
   public static Zendazo.Runtime.Value property_get_focus(Zendazo.Runtime.Binding host, object self)
-    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualBrowser<Zalsabex.Broker.Api.HistoryPlay, Zalsabex.Broker.Api.HistoryPlayBase, Zalsabex.Client.Models.HistoryFocus, Zalsabex.Broker.Api.VirtualHistoryPlayQuery>)self).focus);
+    => host.MakeDynamic(((Zalsabex.Client.Models.VirtualBrowser<Zalsabex.Broker.Api.HistoryPlay, Zalsabex.Broker.Api.HistoryPlayBase, Zalsabex.Client.Models.HistoryFocus, Zalsabex.Broker.Api.VirtualHistoryPlayQuery>)self).property_focus);
   
   public static System.Reflection.MethodBase[] method_unregister_on_refresh() => new System.Reflection.MethodBase[] { typeof(Zalsabex.Client.Models.VirtualBrowser<Zalsabex.Broker.Api.HistoryPlay, Zalsabex.Broker.Api.HistoryPlayBase, Zalsabex.Client.Models.HistoryFocus, Zalsabex.Broker.Api.VirtualHistoryPlayQuery>).GetMethod("method_unregister_on_refresh", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[] { typeof(System.Action<Zalsabex.Client.Models.VirtualBrowserBase>) }, null) };
 
