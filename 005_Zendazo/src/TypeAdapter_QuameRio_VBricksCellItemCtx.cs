@@ -31,7 +31,7 @@ public static class TypeAdapter_QuameRio_VBricksCellItemCtx
     public static MethodBase[] method_selection_clicked()
     {
         MethodBase[] methods = new MethodBase[1];
-        methods[0] = typeof (QuameRio.VBricksCellItemCtx).GetMethod("method_selection_clicked", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] {typeof (QuameRio.Selection), typeof (System.String)}, null);
+        methods[0] = typeof (QuameRio.VBricksCellItemCtx).GetMethod("selection_clicked", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] {typeof (QuameRio.Selection), typeof (System.String)}, null);
         return methods;
     }
 }

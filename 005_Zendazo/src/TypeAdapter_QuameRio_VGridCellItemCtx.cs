@@ -32,7 +32,7 @@ public static class TypeAdapter_QuameRio_VGridCellItemCtx
     public static MethodBase[] method_selection_clicked()
     {
         MethodBase[] methods = new MethodBase[1];
-        methods[0] = typeof (QuameRio.VGridCellItemCtx).GetMethod("method_selection_clicked", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] {typeof (QuameRio.Selection), typeof (System.String)}, null);
+        methods[0] = typeof (QuameRio.VGridCellItemCtx).GetMethod("selection_clicked", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] {typeof (QuameRio.Selection), typeof (System.String)}, null);
         return methods;
     }
 }

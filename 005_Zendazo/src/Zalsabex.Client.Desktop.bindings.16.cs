@@ -4,9 +4,9 @@
 /// </summary>
 public static class TypeAdapter_Zalsabex_Client_Models_PerformerTypesFocusUnit {
   /// <summary>
-  /// The index is coerced to a nullable PerformerType rather than a plain one, so the indexer's
+  /// The index is coerced to a nullable PerformerType rather than a plain one, so subscript_get's
   /// parameter type allows a null key. The target type here has to match that parameter exactly, or
-  /// the indexer call will not compile.
+  /// the subscript_get call will not compile.
   /// </summary>
   public static Zendazo.Runtime.Value subscript_get(Zendazo.Runtime.Binding host, object self, Zendazo.Runtime.Value index)
     => host.MakeDynamic(((Zalsabex.Client.Models.PerformerTypesFocusUnit)self).subscript_get((System.Nullable<Zalsabex.Broker.Api.PerformerType>)host.CoerceValue(index, typeof(System.Nullable<Zalsabex.Broker.Api.PerformerType>))));

@@ -1,4 +1,5 @@
 using Zendazo;
+using System;
 using Zalsabex.Broker.Api;
 
 namespace Zalsabex.Client
