@@ -4,13 +4,13 @@ namespace Eldelin {
 
     /// <summary>
     /// Loose matching of album titles, track titles and disc numbers; every similarity score here
-    /// comes from FuzzyStringCompare.Compare, and 100 is treated as an exact match.
+    /// comes from FuzzyStringCompare.CompareUnicode, and 100 is treated as an exact match.
     /// </summary>
     public sealed class MatchUtils {
         public static int FuzzyAlbumTitleMatch(string title1, string title2) {
             string t1 = FuzzyStringCompare.Normalize(title1).Trim();
             string t2 = FuzzyStringCompare.Normalize(title2).Trim();
-            int fuzzy_sim = FuzzyStringCompare.Compare(t1, t2);
+            int fuzzy_sim = FuzzyStringCompare.CompareUnicode(t1, t2);
             // Both scores are always computed and the higher one wins, so "Title (Deluxe)" can
             // still match "Title".
             int cleaned_sim = _CompareWithoutParentheticals(title1, title2);
@@ -25,7 +25,7 @@ namespace Eldelin {
         public static int FuzzyTrackTitleMatch(string title1, string title2) {
             string norm_title1 = _NormalizeTrackTitle(title1);
             string norm_title2 = _NormalizeTrackTitle(title2);
-            int similarity = FuzzyStringCompare.Compare(norm_title1, norm_title2);
+            int similarity = FuzzyStringCompare.CompareUnicode(norm_title1, norm_title2);
 
             // A perfect score cannot be improved, so the bracket-stripping comparison is skipped.
             if (similarity == 100) {
@@ -58,7 +58,7 @@ namespace Eldelin {
             string t1 = FuzzyStringCompare.Normalize(paren_less_title1).Trim();
             string t2 = FuzzyStringCompare.Normalize(paren_less_title2).Trim();
 
-            return FuzzyStringCompare.Compare(t1, t2);
+            return FuzzyStringCompare.CompareUnicode(t1, t2);
 
         }
 
@@ -280,9 +280,8 @@ namespace Eldelin {
 
             var len = input.Length;
             end = -1;
-            // The loop bound stops the backward scan before it reaches the opening bracket; for
-            // "ab(c)" it checks only index 4.
-            for (int i = len - 1; i > len - start - 1; --i) {
+            // The loop bound stops the backward scan before it reaches the opening bracket.
+            for (int i = len - 1; i > start; --i) {
                 char c = input[i];
                 if (c == end_char) {
                     end = i;

@@ -30,6 +30,20 @@ namespace Eldelin
             return prev[b.Length];
         }
 
+        /// <summary>
+        /// Upper-cases s and drops its accents, so "Café" and "CAFE" read alike.
+        /// </summary>
+        public static string Normalize(string s)
+        {
+            var sb = new System.Text.StringBuilder();
+            foreach (char c in (s ?? "").Normalize(System.Text.NormalizationForm.FormD))
+            {
+                if (System.Globalization.CharUnicodeInfo.GetUnicodeCategory(c) != System.Globalization.UnicodeCategory.NonSpacingMark)
+                    sb.Append(char.ToUpperInvariant(c));
+            }
+            return sb.ToString().Normalize(System.Text.NormalizationForm.FormC);
+        }
+
         public static int CompareUnicode(string a, string b)
         {
             a = (a ?? "").Normalize();

@@ -1028,6 +1028,24 @@ public static class Utils
     }
 
     /// <summary>
+    /// Rewrites each space-separated Roman numeral word as its number: "PT. II" gives "PT. 2".
+    /// Words listed in keep are left as they are.
+    /// </summary>
+    public static string ReplaceRomanWithOrdinalNumerals(string s, ICollection<string>? keep)
+    {
+        string[] words = s.Split(' ');
+        for (int i = 0; i < words.Length; i++)
+        {
+            if (keep != null && keep.Contains(words[i]))
+                continue;
+            int? n = Base.Utils.RomanToNumber(words[i]);
+            if (n.HasValue)
+                words[i] = n.Value.ToString();
+        }
+        return string.Join(" ", words);
+    }
+
+    /// <summary>
     /// Entry i holds the items whose bit positions are set in i. Three items give 8 subsets, with
     /// rc[0] empty and rc[7] holding all three.
     /// </summary>
