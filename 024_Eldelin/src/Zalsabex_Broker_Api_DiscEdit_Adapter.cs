@@ -7,6 +7,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Broker;
 using Zalsabex;
+using Image = Zalsabex.Broker.Api.Image;
 
 
 public class Zalsabex_Broker_Api_DiscEdit_Adapter:ITypeAdapter

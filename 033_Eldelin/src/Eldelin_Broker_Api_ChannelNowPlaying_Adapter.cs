@@ -7,6 +7,7 @@ using Zalsabex.Broker.Remoting;
 using Zalsabex;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
+using Image = Zalsabex.Broker.Api.Image;
 
 /// <summary>
 /// Adapter for ChannelNowPlaying: builds instances, fills them from a property stream and writes

@@ -8,6 +8,7 @@ using Zalsabex.Broker.Remoting;
 using Zalsabex;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
+using PlayParameters = Zalsabex.Broker.Api.PlayParameters;
 
 /// <summary>
 /// Adapter for PlayParameters, including a length-prefixed list of language preferences.

@@ -5,6 +5,7 @@ using System;
 using System.IO;
 using Base;
 using Eldelin.Concurrency;
+using Message = Zalsabex.Broker.Api.Message;
 
 #pragma warning disable 436,260
 #region Message proxy

@@ -11,6 +11,7 @@ using Zalsabex.Broker.Remoting;
 using Zalsabex;
 
 using Callable = Zalsabex.Broker.RemotingThread;
+using Image = Zalsabex.Broker.Api.Image;
 
 /// <summary>
 /// Client-side view of a remote work object identified by its context and object id. Fields are

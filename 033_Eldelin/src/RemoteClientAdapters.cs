@@ -8,6 +8,7 @@ using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Eldelin.Msg.Metadata;
 using Zalsabex.Broker.Remoting;
+using Profile = Zalsabex.Broker.Api.Profile;
 	
 public class Eldelin_Broker_Api_AlbumBrowserFilterInfo_Adapter : ITypeAdapter {
     private readonly IRemotingContext _cx;    

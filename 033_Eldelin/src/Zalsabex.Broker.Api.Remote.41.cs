@@ -6,6 +6,7 @@ using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 using Zalsabex.Broker.Remoting;
 using LoadStatus = Zalsabex.Broker.Api.LoadStatus;
+using ClientData = Zalsabex.Broker.Api.ClientData;
 
 
 public class Eldelin_Broker_Api_ClientData_Proxy : SharedObject<Eldelin_Broker_Api_ClientData_Proxy, RemotingThread>,
