@@ -12,8 +12,6 @@ namespace Zalsabex.Twitter
         /// <summary>The request token of a sign-in in progress.</summary>
         public class OAuth
         {
-            public string Token { get; set; }
-            public string TokenSecret { get; set; }
         }
 
         /// <summary>The credentials the profile keeps once sign-in succeeded.</summary>
