@@ -39,5 +39,25 @@ namespace QuameRio
 		void HidePasswordInput();
 		void CommitPasswordInput();
 		void ChangePasswordInput(PointF? p, SizeF? s);
+
+		// What the desktop shell (081's RootDesktop) asks of its window; OpenGlWindow is the Windows one.
+		System.Drawing.Icon Icon { set; }
+		bool IsMaximized { get; }
+		/// <summary>The primary screen's size in engine units.</summary>
+		SizeF PrimaryScreenSize { get; }
+		bool ShowOnScreenKeyboard { get; set; }
+		bool TouchscreenKeyboardIsShowing { get; set; }
+		event ThreadStart LocationChanged;
+		event ThreadStart Closed;
+		void Close();
+		void Minimize();
+		void MinimizeToTray();
+		/// <summary>Shows the window off screen without activating it (the hidden-window mode).</summary>
+		void ShowHidden();
+		void SetChromeDark(bool dark);
+		void SetIsOkToCloseHandler(WindowClosingHandler handler);
+		void SetDragDropHandlers(DragDropIsOkHandler isokhandler, DragDropEnterExitHandler enterexithandler, DragDropDroppedHandler droppedhandler);
+		/// <summary>Whether the upper-left corner of the rectangle lies on one of the screens.</summary>
+		bool IsRectangleOnDesktop(PointF upperleft, SizeF size);
 	}
 }

@@ -8,6 +8,15 @@ namespace QuameRio
 
 	/// <summary>Told the text of a native text input when editing ends, and how it ended.</summary>
 	public delegate void SubmitWindowInputHandler(string text, InputSubmitType type);
+
+	/// <summary>Asked whether the paths or URLs dragged over the window may be dropped.</summary>
+	public delegate bool DragDropIsOkHandler(string[] paths_or_urls);
+
+	/// <summary>Told when a drag enters (true) or leaves (false) the window.</summary>
+	public delegate void DragDropEnterExitHandler(bool entered);
+
+	/// <summary>Handed the paths or URLs dropped on the window; true when they were taken.</summary>
+	public delegate bool DragDropDroppedHandler(string[] paths_or_urls);
 }
 
 namespace QuameRio
