@@ -1,0 +1,30 @@
+using System.Linq;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Music;
+using Xunit;
+
+namespace Zalsabex.Tests.Search
+{
+    public class LibraryNameSearchTests
+    {
+        /// <summary>
+        /// Searching the library's named entries: the query's article is dropped like the names',
+        /// so "the beatles" is an exact hit on "The Beatles" and ranks above a name that only holds
+        /// the word; a name holding the word only inside another ("Beatlemania") is no hit, and
+        /// every word of the query must be found in one name.
+        /// </summary>
+        [Fact]
+        public void ExactNameRanksAboveWordMatch_AllWordsRequired()
+        {
+            var env = new LibraryMutationEnv(null);
+            var labels = new[] { "Beatles Revival Band", "The Beatles", "Beatlemania", "Rolling Stones" }
+                .Select(name => new LibraryLabel(env, name)).ToList();
+
+            var ranked = TextSearch<LibraryLabel, object>.Search(labels, null, "the beatles")
+                .OrderByDescending(r => r.Score).Select(r => r.Node.Name);
+
+            Assert.Equal(new[] { "The Beatles", "Beatles Revival Band" }, ranked);
+            Assert.Empty(TextSearch<LibraryLabel, object>.Search(labels, null, "beatles stones"));
+        }
+    }
+}
