@@ -15,6 +15,7 @@ using Zalsabex.Client;
 using Zalsabex.Media;
 using Zalsabex.Storage;
 using Eldelin;
+using MediaFile = Zalsabex.Storage.MediaFile;
 
 namespace Zalsabex.Client.Models
 {

@@ -6,8 +6,8 @@ using Eldelin;
 using Zalsabex.Storage;
 using Base;
 using System;
-using Zalsabex.AppEnvironment;
-using Zalsabex.HttpClient;
+using static Zalsabex.AppEnvironment;
+using Zalsabex.Http;
 using Zalsabex;
 using Status = Base.Status;
 
