@@ -1,6 +1,5 @@
 // Stand-in for the Windows API Code Pack's taskbar classes: the Windows shell taskbar is a host
-// this machine lacks, so IsPlatformSupported is false and a jump list only keeps its tasks.
-using System.Collections.Generic;
+// this machine lacks, so IsPlatformSupported is false and a jump list publishes nothing.
 
 namespace Microsoft.WindowsAPICodePack.Taskbar
 {
@@ -23,24 +22,18 @@ namespace Microsoft.WindowsAPICodePack.Taskbar
     {
         public JumpListLink(string pathValue, string titleValue)
         {
-            Path = pathValue;
-            Title = titleValue;
         }
 
-        public string Path { get; set; }
-        public string Title { get; set; }
         public string Arguments { get; set; }
     }
 
     public class JumpList
     {
-        private readonly List<JumpListTask> _userTasks = new List<JumpListTask>();
-
         public static JumpList CreateJumpList() => new JumpList();
 
-        public void AddUserTasks(params JumpListTask[] tasks) => _userTasks.AddRange(tasks);
-
         // No shell to publish the list to.
+        public void AddUserTasks(params JumpListTask[] tasks) { }
+
         public void Refresh() { }
     }
 }
