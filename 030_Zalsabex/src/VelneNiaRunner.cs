@@ -11,6 +11,8 @@ namespace Zalsabex
     /// </summary>
     public static class VelneNiaRunner
 {
+	static Process _started;
+
 	public static void Start() {
 		var runner = PlatformToolsAccess.VelneNiaRunner;
 		if (!runner.TryGetServerPaths(out string prodpath, out string appliance)) {
@@ -28,7 +30,18 @@ namespace Zalsabex
 			Log.WriteWarning("[velnenia] appliance executable {0} not found, not starting a server", path);
 			return;
 		}
-		Process.Start(new ProcessStartInfo(path) { UseShellExecute = false });
+		_started = Process.Start(new ProcessStartInfo(path) { UseShellExecute = false });
+	}
+
+	/// <summary>
+	/// Ends the server this app started directly (a development run); a server the platform
+	/// started is left running.
+	/// </summary>
+	public static void Kill() {
+		var p = _started;
+		_started = null;
+		if (p != null && !p.HasExited)
+			p.Kill();
 	}
 
 	/// <summary>

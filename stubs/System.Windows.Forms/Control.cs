@@ -1,5 +1,7 @@
 // Stand-in for Windows Forms (not shipped by .NET on Linux): a control has no window here; it
 // belongs to the thread that created it, and Invoke/BeginInvoke run work on that thread's loop.
+using System.Collections;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading;
 
@@ -36,6 +38,40 @@ namespace System.Windows.Forms
         public string Text { get; set; }
 
         public bool Visible { get; set; }
+
+        public System.Drawing.Size Size { get; set; }
+
+        public System.Drawing.Rectangle Bounds { get; set; }
+
+        public Control Parent { get; internal set; }
+
+        public ControlCollection Controls => _controls ??= new ControlCollection(this);
+
+        private ControlCollection _controls;
+
+        /// <summary>
+        /// Moves the control to the front of its parent's children (index 0).
+        /// </summary>
+        public void BringToFront()
+        {
+            Parent?.Controls.SetChildIndex(this, 0);
+        }
+
+        protected void SetStyle(ControlStyles flag, bool value)
+        {
+        }
+
+        public void Invalidate()
+        {
+        }
+
+        protected virtual void OnPaintBackground(PaintEventArgs e)
+        {
+        }
+
+        protected virtual void OnPaint(PaintEventArgs e)
+        {
+        }
 
         protected virtual void CreateHandle()
         {
@@ -99,9 +135,74 @@ namespace System.Windows.Forms
         }
     }
 
+    /// <summary>
+    /// A control's children, front (index 0) to back.
+    /// </summary>
+    public class ControlCollection : IEnumerable
+    {
+        private readonly Control _owner;
+        private readonly List<Control> _items = new();
+
+        internal ControlCollection(Control owner)
+        {
+            _owner = owner;
+        }
+
+        public int Count => _items.Count;
+
+        public void Add(Control value)
+        {
+            value.Parent?.Controls.Remove(value);
+            _items.Add(value);
+            value.Parent = _owner;
+        }
+
+        public void Remove(Control value)
+        {
+            if (_items.Remove(value))
+            {
+                value.Parent = null;
+            }
+        }
+
+        public int GetChildIndex(Control child) => _items.IndexOf(child);
+
+        public void SetChildIndex(Control child, int newIndex)
+        {
+            _items.Remove(child);
+            _items.Insert(Math.Min(newIndex, _items.Count), child);
+        }
+
+        public IEnumerator GetEnumerator() => _items.GetEnumerator();
+    }
+
+    public enum FormBorderStyle
+    {
+        None = 0,
+        Sizable = 4,
+    }
+
+    public enum FormStartPosition
+    {
+        Manual = 0,
+        CenterScreen = 1,
+    }
+
     public class Form : Control
     {
         public event EventHandler Closed;
+
+        public bool ShowInTaskbar { get; set; } = true;
+
+        public FormBorderStyle FormBorderStyle { get; set; } = FormBorderStyle.Sizable;
+
+        public bool MaximizeBox { get; set; } = true;
+
+        public bool MinimizeBox { get; set; } = true;
+
+        public bool ControlBox { get; set; } = true;
+
+        public FormStartPosition StartPosition { get; set; }
 
         public void Show()
         {

@@ -6,6 +6,11 @@ namespace System.Drawing
 {
     public sealed class Icon : IDisposable
     {
+        public Icon(string fileName)
+            : this(fileName, Size.Empty)
+        {
+        }
+
         public Icon(string fileName, Size size)
         {
             Data = File.ReadAllBytes(fileName);

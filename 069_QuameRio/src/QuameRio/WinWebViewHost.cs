@@ -35,7 +35,7 @@ class WinWebViewHost
     public WinWebViewHost(System.Windows.Forms.Form form) { _form = form; }
 
     // Returns whether the named view was REUSED (skipped its navigation).
-    public bool Show(Rectangle bounds, string url,
+    public bool Show(System.Drawing.Rectangle bounds, string url,
                      WebViewMessageHandler onMessage,
                      System.Func<string, ExternalNavigationPolicy> decideNavigation,
                      string name, WebViewPolicy policy)
@@ -271,7 +271,7 @@ class WinWebViewHost
     }
 
     // Pin the WebView to the caller's exact rect.
-    public void Change(Rectangle bounds)
+    public void Change(System.Drawing.Rectangle bounds)
     {
         if (_cur == null) return;
         _cur.Bounds = bounds;

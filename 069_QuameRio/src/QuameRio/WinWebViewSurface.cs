@@ -26,7 +26,7 @@ namespace QuameRio
 	sealed class WinWebViewSurface : IWebViewSurface, IWebViewAutomationSurface
 	{
 		private readonly Form _form;
-		private readonly Func<RectangleF, Rectangle> _scale;
+		private readonly Func<RectangleF, System.Drawing.Rectangle> _scale;
 		private readonly WebViewSurfaceOptions _options;
 		private readonly DocumentStartScriptQueue _pendingScripts = new DocumentStartScriptQueue();
 
@@ -60,7 +60,7 @@ namespace QuameRio
 		/// install that returns after this moved adopts nothing and removes whatever it added.</summary>
 		private int _automationGeneration;
 
-		public WinWebViewSurface(Form form, Func<RectangleF, Rectangle> scale, WebViewSurfaceOptions options)
+		public WinWebViewSurface(Form form, Func<RectangleF, System.Drawing.Rectangle> scale, WebViewSurfaceOptions options)
 		{
 			_form = form ?? throw new ArgumentNullException(nameof(form));
 			_scale = scale ?? throw new ArgumentNullException(nameof(scale));
@@ -650,7 +650,7 @@ namespace QuameRio
 			var mine = _instance?.WebView as WinWebViewControl;
 			if (!_attached || mine == null)
 				return;
-			mine.BrooZ = _z;
+			mine.ZendazoZ = _z;
 			WinWebViewControl below = null;
 			WinWebViewControl above = null;
 			// WinForms child index 0 is frontmost. Ties count as below, so a capsule with an equal
@@ -659,12 +659,12 @@ namespace QuameRio
 			{
 				if (!(c is WinWebViewControl other) || other == mine)
 					continue;
-				if (other.BrooZ <= _z)
+				if (other.ZendazoZ <= _z)
 				{
-					if (below == null || other.BrooZ > below.BrooZ)
+					if (below == null || other.ZendazoZ > below.ZendazoZ)
 						below = other;
 				}
-				else if (above == null || other.BrooZ < above.BrooZ)
+				else if (above == null || other.ZendazoZ < above.ZendazoZ)
 					above = other;
 			}
 			// Index of above plus one places this control just behind the nearest higher capsule;

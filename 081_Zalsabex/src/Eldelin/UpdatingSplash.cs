@@ -31,7 +31,7 @@ namespace Eldelin
         {
             SetStyle(ControlStyles.DoubleBuffer, true);
             SetStyle(ControlStyles.AllPaintingInWmPaint, true);
-            var path = Base.Utils.PathForResource("splash.png", false);
+            var path = Zalsabex.AppEnvironment.PathForResource("splash.png", false);
             if (path != null)
                 _image = Image.FromFile(path);
             // Construction fails outright when the image is missing, since the form size comes

@@ -192,7 +192,7 @@ namespace Zalsabex.Client
                 string b = Zalsabex.AppEnvironment.ApplicationStartupExePath + " -minimize";
                 try
                 {
-                    return (string)Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run").GetValue("Eldelin") == b;
+                    return (string)Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run").GetValue("Eldelin") == b;
                 }
                 catch
                 {
@@ -206,7 +206,7 @@ namespace Zalsabex.Client
                 {
                     try
                     {
-                        Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true).SetValue("Eldelin", text);
+                        Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true).SetValue("Eldelin", text);
                         return;
                     }
                     catch
@@ -216,7 +216,7 @@ namespace Zalsabex.Client
                 }
                 try
                 {
-                    Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true).DeleteValue("Eldelin", false);
+                    Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true).DeleteValue("Eldelin", false);
                 }
                 catch
                 {
@@ -1022,6 +1022,10 @@ namespace Zalsabex.Client
         public RootDesktop.AddDirectoryCallback property_new_directory_callback { private get;  set; }
 
         public RootDesktop.AddFilesCallback property_new_files_callback { private get;  set; }
+
+        public void ShowTrayMenu()
+        {
+        }
 
         public void HideTrayMenu()
         {

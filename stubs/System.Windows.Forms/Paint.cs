@@ -1,0 +1,18 @@
+// Stand-in for Windows Forms (not shipped by .NET on Linux): painting. There is no screen here,
+// so nothing asks a control to paint and Invalidate has nothing to redraw.
+using System.Drawing;
+
+namespace System.Windows.Forms
+{
+    [Flags]
+    public enum ControlStyles
+    {
+        AllPaintingInWmPaint = 0x2000,
+        DoubleBuffer = 0x10000,
+    }
+
+    public class PaintEventArgs : EventArgs
+    {
+        public Graphics Graphics { get; } = new Graphics();
+    }
+}
