@@ -39,9 +39,13 @@ namespace System.Windows.Forms
 
         public bool Visible { get; set; }
 
-        public System.Drawing.Size Size { get; set; }
-
         public System.Drawing.Rectangle Bounds { get; set; }
+
+        public System.Drawing.Size Size
+        {
+            get => Bounds.Size;
+            set => Bounds = new System.Drawing.Rectangle(Bounds.Location, value);
+        }
 
         public Control Parent { get; internal set; }
 
