@@ -10,14 +10,17 @@ namespace Zalsabex.Tests.Client
     public class HarfbuzzShapingTests
     {
         /// <summary>
-        /// A two-glyph BDF bitmap font: 'A' advances 6 pixels, 'B' 8 pixels.
+        /// A BDF bitmap font of the given glyphs (name, code, advance); by default two: 'A' advances
+        /// 6 pixels, 'B' 8 pixels.
         /// </summary>
-        internal static string TestBdf()
+        internal static string TestBdf(params (string, int, int)[] glyphs)
         {
+            if (glyphs.Length == 0)
+                glyphs = new[] { ("A", 65, 6), ("B", 66, 8) };
             var sb = new StringBuilder();
             sb.Append("STARTFONT 2.1\nFONT -test-test-medium-r-normal--8-80-72-72-p-70-iso10646-1\nSIZE 8 72 72\n");
-            sb.Append("FONTBOUNDINGBOX 8 8 0 -2\nSTARTPROPERTIES 3\nPIXEL_SIZE 8\nFONT_ASCENT 6\nFONT_DESCENT 2\nENDPROPERTIES\nCHARS 2\n");
-            foreach (var (name, code, width) in new[] { ("A", 65, 6), ("B", 66, 8) })
+            sb.Append($"FONTBOUNDINGBOX 8 8 0 -2\nSTARTPROPERTIES 3\nPIXEL_SIZE 8\nFONT_ASCENT 6\nFONT_DESCENT 2\nENDPROPERTIES\nCHARS {glyphs.Length}\n");
+            foreach (var (name, code, width) in glyphs)
             {
                 sb.Append($"STARTCHAR {name}\nENCODING {code}\nSWIDTH {width * 125} 0\nDWIDTH {width} 0\nBBX {width} 8 0 -2\nBITMAP\n");
                 for (int row = 0; row < 8; row++)
