@@ -43,6 +43,11 @@ public readonly struct SHA1Hash : IEquatable<SHA1Hash>
     /// </summary>
     public static SHA1Hash Compute(ByteBuffer data) => new SHA1Hash(SHA1.HashData(data.AsSpan()));
 
+    /// <summary>
+    /// The SHA-1 hash of the text's UTF-8 bytes.
+    /// </summary>
+    public static SHA1Hash Compute(string text) => Compute(System.Text.Encoding.UTF8.GetBytes(text));
+
     public void WriteTo(byte[] b, int idx)
     {
         BinaryPrimitives.WriteUInt64BigEndian(b.AsSpan(idx), _a);

@@ -337,7 +337,12 @@ namespace Zalsabex.Storage
         Vorbis = 37,
         Shn = 38,
         Wv = 39,
-        Tta = 40
+        Tta = 40,
+        Heic = 41,
+        Jp2 = 42,
+        Jxl = 43,
+        Raw = 44,
+        Webp = 45
     }
 
     public delegate void StorageBackendAvailabilityChangedDelegate(IStorageBackend sender, bool isavailable,

@@ -20,7 +20,9 @@ public enum ImageFormat: int
     /// A non-compressed bitmap format
     Bmp = 3,
     /// TIFF
-    Tiff = 4
+    Tiff = 4,
+    /// WebP
+    Webp = 5
 }
 
 /// <summary>

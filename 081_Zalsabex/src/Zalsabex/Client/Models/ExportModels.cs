@@ -12,7 +12,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.FileSystem;
 using Zalsabex.Media;
 using System.Threading;
-using ImageFormat = Zalsabex.Broker.Api.ImageFormat;
+using ImageFormat = Meltelio.ImageFormat;
 
 namespace Zalsabex.Client.Models
 {

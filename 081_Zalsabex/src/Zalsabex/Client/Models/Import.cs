@@ -528,7 +528,7 @@ namespace Zalsabex.Client.Models
 
             var classification = ImportFileClassifier.Classify(mf.Type);
 
-            if (classification == ImportFileHandling.AudioTrack)
+            if (classification == ImportFileHandling.AudioWithEmbeddedCover)
             {
                 var tags = new Tags(mf.Tags);
 
@@ -544,7 +544,7 @@ namespace Zalsabex.Client.Models
                             {
                                 using (var ms = new MemoryStream(data.Data, 0, data.Length))
                                 {
-                                    var coverid = transfer(ms, coverfile.Type.GetExtensionForImageFileType());
+                                    var coverid = transfer(ms, StorageUtils.GetExtensionForImageFileType(coverfile.Type));
                                     if (coverid == Sooid.Empty)
                                     {
                                         throw new InvalidOperationException();
@@ -827,7 +827,7 @@ namespace Zalsabex.Client.Models
             // failed imports. Images and other files never return null here.
             if (StorageUtils.IsAudioFile(path))
             {
-                Zalsabex.Media.Status result = Zalsabex.Media.ServiceManager.TagExtractionService.GetTags(path, ref tags);
+                Zalsabex.Media.Status result = Zalsabex.Media.ServiceManager.TagExtractionService.GetTags(path, out tags);
                 if (result != Zalsabex.Media.Status.Success)
                 {
                     StorageUtils.Logger.WriteDebug("Failed to extract tags from '" + path + "': " + result);
@@ -845,7 +845,7 @@ namespace Zalsabex.Client.Models
             }
             else
             {
-                var type = path.GetFileType();
+                var type = StorageUtils.GetFileType(path);
             }
             long length;
             long lastModifiedTicks;
@@ -853,7 +853,7 @@ namespace Zalsabex.Client.Models
 
             MediaFile result2 = new MediaFile(filekey, targetpath, targetpath, targetpath, length,
                     lastModifiedTicks, FileSignature.Get(path), new LongPathFileInfo(path).Length,
-                    path.GetFileType().MediaTypeForImport(), tags);
+                    ImportFileClassifier.MediaTypeForImport(StorageUtils.GetFileType(path)), tags);
             return result2;
         }
 
@@ -863,24 +863,24 @@ namespace Zalsabex.Client.Models
             MediaFileType type;
             switch(tracktags.CoverFormat)
             {
-                case Zalsabex.Media.ImageFormat.JPEG:
-                    type = MediaFileType.ImageJpg;
+                case Zalsabex.Media.ImageFormat.Jpeg:
+                    type = MediaFileType.Image_Jpeg;
                     break;
 
-                case Zalsabex.Media.ImageFormat.PNG:
-                    type = MediaFileType.ImagePng;
+                case Zalsabex.Media.ImageFormat.Png:
+                    type = MediaFileType.Image_Png;
                     break;
 
-                case Zalsabex.Media.ImageFormat.GIF:
-                    type = MediaFileType.ImageGif;
+                case Zalsabex.Media.ImageFormat.Gif:
+                    type = MediaFileType.Image_Gif;
                     break;
 
-                case Zalsabex.Media.ImageFormat.WEBP:
-                    type = MediaFileType.ImageWebp;
+                case Zalsabex.Media.ImageFormat.Webp:
+                    type = MediaFileType.Webp;
                     break;
 
-                case Zalsabex.Media.ImageFormat.BMP:
-                    type = MediaFileType.ImageBmp;
+                case Zalsabex.Media.ImageFormat.Bmp:
+                    type = MediaFileType.Image_Bmp;
                     break;
 
                 default:
@@ -899,7 +899,7 @@ namespace Zalsabex.Client.Models
             LongPathFileInfo.GetStatTicks(path, out length, out lastModifiedTicks);
 
             // Target path is the path for the image, which is different from the parent file
-            targetpath = Path.ChangeExtension(targetpath, type.GetExtensionForImageFileType());
+            targetpath = Path.ChangeExtension(targetpath, StorageUtils.GetExtensionForImageFileType(type));
 
             var image = new MediaFile(imagekey, targetpath, targetpath, targetpath, length, lastModifiedTicks,
                                           tracktags.CoverSignature, tracktags.CoverSize.GetValueOrDefault(),

@@ -57,10 +57,10 @@ namespace Zalsabex.Client.Models
             case MediaFileType.Jxl:
             case MediaFileType.Raw:
             case MediaFileType.Webp:
-            case MediaFileType.Bmp:
-            case MediaFileType.Gif:
-            case MediaFileType.Tiff:
-                return MediaFileType.Jpeg;
+            case MediaFileType.Image_Bmp:
+            case MediaFileType.Image_Gif:
+            case MediaFileType.Image_Tiff:
+                return MediaFileType.Image_Jpeg;
             }
             return filetype;
         }
@@ -107,7 +107,7 @@ namespace Zalsabex.Client.Models
         public static ImportRetryDecision Decide(int failurecount, int groupsize, int countedthisattempt)
         {
             bool               retry = ShouldRetry(failurecount);
-            ImportRetryOutcome outcome  = retry ? ImportRetryOutcome.Retry : ImportRetryOutcome.Skip;
+            ImportRetryOutcome outcome  = retry ? ImportRetryOutcome.Retry : ImportRetryOutcome.Abandon;
             int                rollback   = countedthisattempt;
             // Completing the whole group lets IsSettled become true even though its files never
             // imported.
