@@ -88,7 +88,7 @@ namespace Zalsabex.Tests.Client
             Assert.False(Directory.Exists(Path.Combine(root, "Ann", "Old")));
             Assert.True(contents.LookupTrack(id, Zalsabex.Broker.Api.FileFormat.Flac, out var h, out var p));
             Assert.Equal((hash, "Ann/New/01 Song.flac"), (h, p));
-            var lines = File.ReadAllLines(Path.Combine(root, ".roonjournal"));
+            var lines = File.ReadAllLines(Directory.GetFiles(root, ".*journal").Single());
             Assert.Equal(new[] { "1", "Ann/Old/01 Song.flac", "Ann/New/01 Song.flac" }, lines.Select(l => l.Split('|').Last()));
             Assert.Equal(Sooid.Encode(id) + "|1|" + Convert.ToBase64String(hash.ToByteArray()), lines[2].Substring(0, lines[2].LastIndexOf('|')));
             Directory.Delete(root, true);
