@@ -357,7 +357,7 @@ namespace Eldelin.Broker.Remoting {
         // the next string to the quoted %s, and the result of get_proptype to the unquoted %s.
         // Reordering them changes the emitted descriptor or fails to type-check. For example, 3,
         // "Volume" and "int" would give new PropertyDescriptor(3, "Volume", int).
-        return FSharpFunc<int, string>.InvokeFast<string, string>(new Codegen.jf(format), prop.tt, prop.tv, Codegen.get_proptype(this.env, prop.tr));
+        return FSharpFunc<int, string>.InvokeFast<string, string>(new Codegen.jf(format), prop.Id, prop.FullName, Codegen.get_proptype(this.env, prop.Type));
       }
     }
 
@@ -409,7 +409,7 @@ namespace Eldelin.Broker.Remoting {
           (new PrintfFormat<FSharpFunc<int, FSharpFunc<string, string>>, Unit, string, string, Tuple<int, string>>("new MemberDescriptor(%d, \"%s\")"));
         // The int fills %d and the string the quoted %s. The emitted line has only an id and a
         // quoted name, with no type part, unlike the property form.
-        return FSharpFunc<int, string>.InvokeFast<string>(new Codegen.ji(format), meth.um, meth.uo);
+        return FSharpFunc<int, string>.InvokeFast<string>(new Codegen.ji(format), meth.Id, meth.FullName);
       }
 
       /// <summary>
@@ -428,7 +428,7 @@ namespace Eldelin.Broker.Remoting {
       public override bool Invoke(Reflection.Method m) {
         // Returns the flag as is; this class is a predicate over methods and adds no logic of its
         // own.
-        return m.uq;
+        return m.IsAsync;
       }
 
       /// <summary>
@@ -481,7 +481,7 @@ namespace Eldelin.Broker.Remoting {
           (new PrintfFormat<FSharpFunc<int, FSharpFunc<string, string>>, Unit, string, string, Tuple<int, string>>("new MemberDescriptor(%d, \"%s\")"));
         // Same argument order as the method case: the int first, then the string that ends up
         // quoted.
-        return FSharpFunc<int, string>.InvokeFast<string>(new Codegen.jm(format), ev.uf, ev.uh);
+        return FSharpFunc<int, string>.InvokeFast<string>(new Codegen.jm(format), ev.Id, ev.FullName);
       }
 
       /// <summary>
@@ -491,13 +491,13 @@ namespace Eldelin.Broker.Remoting {
     }
 
     [Serializable]
-    internal sealed partial class jo : FSharpFunc<Reflection.Property, string> {
+    internal sealed partial class PropertyAccessFormatter : FSharpFunc<Reflection.Property, string> {
       /// <summary>
       /// Takes no state, so any formatting it does cannot depend on an environment the way jg's
       /// does.
       /// </summary>
       [DebuggerNonUserCode]
-      internal jo() {
+      internal PropertyAccessFormatter() {
       }
     }
   }

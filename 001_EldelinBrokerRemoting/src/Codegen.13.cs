@@ -6,8 +6,8 @@ using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Reflection;
-using Eldelin.Broker.Reflection;
-using Reflection = Eldelin.Broker.Reflection;
+using static Eldelin.Broker.Remoting.Reflection;
+using Reflection = Eldelin.Broker.Remoting.Reflection;
 using System.IO;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
@@ -26,7 +26,7 @@ namespace Eldelin.Broker.Remoting
       /// </summary>
       public override string Invoke(Property prop)
       {
-        return PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<string, string>, FSharpUnit, string, string, string>("o.%s")).Invoke(prop.tu);
+        return PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<string, string>, FSharpUnit, string, string, string>("o.%s")).Invoke(prop.Name);
       }
 
       /// <summary>
@@ -50,7 +50,7 @@ namespace Eldelin.Broker.Remoting
       /// This is the exact complement of FlaggedEvent. Filtering one list with both splits it with
       /// no overlap and no loss.
       /// </summary>
-      public override bool Invoke(Event x) => !x.uj;
+      public override bool Invoke(Event x) => !x.FireOnPopulate;
 
       internal static readonly Codegen.NotFlaggedEvent Instance = new Codegen.NotFlaggedEvent();
     }
@@ -66,7 +66,7 @@ namespace Eldelin.Broker.Remoting
       /// <summary>
       /// Keeps only events whose uj is set. It pairs with NotFlaggedEvent.
       /// </summary>
-      public override bool Invoke(Event x) => x.uj;
+      public override bool Invoke(Event x) => x.FireOnPopulate;
 
       internal static readonly Codegen.FlaggedEvent Instance = new Codegen.FlaggedEvent();
     }
@@ -85,7 +85,7 @@ namespace Eldelin.Broker.Remoting
       /// </summary>
       public override string Invoke(Property prop)
       {
-        return PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<string, string>, FSharpUnit, string, string, string>("o.%s")).Invoke(prop.tu);
+        return PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<string, string>, FSharpUnit, string, string, string>("o.%s")).Invoke(prop.Name);
       }
 
       internal static readonly Codegen.PropertyAccessFormatter2 Instance = new Codegen.PropertyAccessFormatter2();
@@ -269,7 +269,7 @@ namespace Eldelin.Broker.Remoting
       /// Keeps arguments whose ub is clear. These are the ones ArgumentExpression renders as arg_
       /// locals instead of callback lambdas.
       /// </summary>
-      public override bool Invoke(Argument a) => !a.ub;
+      public override bool Invoke(Argument a) => !a.IsResult;
 
       internal static readonly Codegen.NonCallbackArgument Instance = new Codegen.NonCallbackArgument();
     }
@@ -321,7 +321,7 @@ namespace Eldelin.Broker.Remoting
       {
         // Callback arguments (ub set) become inline lambda text. Every other argument becomes a
         // reference to a local named from ua. NonCallbackArgument selects exactly the second kind.
-        if (arg.ub)
+        if (arg.IsResult)
         {
           StringBuilder b = new StringBuilder();
           FSharpOption<Type> resultType = arg.ResultType;
@@ -369,7 +369,7 @@ namespace Eldelin.Broker.Remoting
         }
         // A plain argument yields its local name, for example ua "count" gives "arg_count". The
         // generated code must declare locals under that same prefix.
-        return PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<string, string>, FSharpUnit, string, string, string>("arg_%s")).Invoke(arg.ua);
+        return PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<string, string>, FSharpUnit, string, string, string>("arg_%s")).Invoke(arg.Name);
       }
     }
 

@@ -14,10 +14,10 @@ namespace Eldelin.Broker.Remoting
         internal sealed class ko : FSharpFunc<string, FSharpFunc<string, Unit>>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> clo4;
+            public FSharpFunc<string, FSharpFunc<string, Unit>> clo4;
 
             [DebuggerNonUserCode]
-            internal ko(FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> clo4)
+            internal ko(FSharpFunc<string, FSharpFunc<string, Unit>> clo4)
             {
                 this.clo4 = clo4;
             }
@@ -40,17 +40,17 @@ namespace Eldelin.Broker.Remoting
         internal sealed class kp : FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>>> clo3;
+            public FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> clo3;
 
             [DebuggerNonUserCode]
-            internal kp(FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>>> clo3)
+            internal kp(FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> clo3)
             {
                 this.clo3 = clo3;
             }
 
             public override FSharpFunc<string, FSharpFunc<string, Unit>> Invoke(string arg30)
             {
-                FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> res1 =
+                FSharpFunc<string, FSharpFunc<string, Unit>> res1 =
                     this.clo3.Invoke(arg30);
                 // Each wrapper in this chain strips one string argument and hands the rest to the
                 // next wrapper: kq takes the first, kp the second, ko the third, kn the last.
@@ -65,17 +65,17 @@ namespace Eldelin.Broker.Remoting
         internal sealed class kq : FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>>>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>>>> clo2;
+            public FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>>> clo2;
 
             [DebuggerNonUserCode]
-            internal kq(FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>>>> clo2)
+            internal kq(FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>>> clo2)
             {
                 this.clo2 = clo2;
             }
 
             public override FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> Invoke(string arg20)
             {
-                FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>>> res1 =
+                FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> res1 =
                     this.clo2.Invoke(arg20);
                 // The outermost wrapper of a four-string chain; the captured function is applied
                 // one argument at a time rather than all at once, so side effects in clo2 run as
@@ -92,10 +92,10 @@ namespace Eldelin.Broker.Remoting
         internal sealed class kr : FSharpFunc<string, Unit>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<string, FSharpFunc<string, Unit>> clo3;
+            public FSharpFunc<string, Unit> clo3;
 
             [DebuggerNonUserCode]
-            internal kr(FSharpFunc<string, FSharpFunc<string, Unit>> clo3)
+            internal kr(FSharpFunc<string, Unit> clo3)
             {
                 this.clo3 = clo3;
             }
@@ -113,17 +113,17 @@ namespace Eldelin.Broker.Remoting
         internal sealed class ks : FSharpFunc<string, FSharpFunc<string, Unit>>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> clo2;
+            public FSharpFunc<string, FSharpFunc<string, Unit>> clo2;
 
             [DebuggerNonUserCode]
-            internal ks(FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> clo2)
+            internal ks(FSharpFunc<string, FSharpFunc<string, Unit>> clo2)
             {
                 this.clo2 = clo2;
             }
 
             public override FSharpFunc<string, Unit> Invoke(string arg20)
             {
-                FSharpFunc<string, FSharpFunc<string, Unit>> res1 = this.clo2.Invoke(arg20);
+                FSharpFunc<string, Unit> res1 = this.clo2.Invoke(arg20);
                 // The captured function is invoked before kr is built, so any work it does on
                 // arg20 happens here, not when the last string is supplied.
                 return new Codegen.kr(res1);
@@ -183,10 +183,10 @@ namespace Eldelin.Broker.Remoting
         internal sealed class kv : FSharpFunc<string, Unit>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<string, FSharpFunc<string, Unit>> clo3;
+            public FSharpFunc<string, Unit> clo3;
 
             [DebuggerNonUserCode]
-            internal kv(FSharpFunc<string, FSharpFunc<string, Unit>> clo3)
+            internal kv(FSharpFunc<string, Unit> clo3)
             {
                 this.clo3 = clo3;
             }
@@ -204,17 +204,17 @@ namespace Eldelin.Broker.Remoting
         internal sealed class kw : FSharpFunc<string, FSharpFunc<string, Unit>>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> clo2;
+            public FSharpFunc<string, FSharpFunc<string, Unit>> clo2;
 
             [DebuggerNonUserCode]
-            internal kw(FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> clo2)
+            internal kw(FSharpFunc<string, FSharpFunc<string, Unit>> clo2)
             {
                 this.clo2 = clo2;
             }
 
             public override FSharpFunc<string, Unit> Invoke(string arg20)
             {
-                FSharpFunc<string, FSharpFunc<string, Unit>> res1 =
+                FSharpFunc<string, Unit> res1 =
                     this.clo2.Invoke(arg20);
                 return new Codegen.kv(res1);
             }
@@ -227,10 +227,10 @@ namespace Eldelin.Broker.Remoting
         internal sealed class kx : FSharpFunc<string, Unit>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<string, FSharpFunc<string, Unit>> clo3;
+            public FSharpFunc<string, Unit> clo3;
 
             [DebuggerNonUserCode]
-            internal kx(FSharpFunc<string, FSharpFunc<string, Unit>> clo3)
+            internal kx(FSharpFunc<string, Unit> clo3)
             {
                 this.clo3 = clo3;
             }
@@ -248,17 +248,17 @@ namespace Eldelin.Broker.Remoting
         internal sealed class ky : FSharpFunc<string, FSharpFunc<string, Unit>>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> clo2;
+            public FSharpFunc<string, FSharpFunc<string, Unit>> clo2;
 
             [DebuggerNonUserCode]
-            internal ky(FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> clo2)
+            internal ky(FSharpFunc<string, FSharpFunc<string, Unit>> clo2)
             {
                 this.clo2 = clo2;
             }
 
             public override FSharpFunc<string, Unit> Invoke(string arg20)
             {
-                FSharpFunc<string, FSharpFunc<string, Unit>> res1 = this.clo2.Invoke(arg20);
+                FSharpFunc<string, Unit> res1 = this.clo2.Invoke(arg20);
                 return new Codegen.kx(res1);
             }
         }
@@ -270,10 +270,10 @@ namespace Eldelin.Broker.Remoting
         internal sealed class kz : FSharpFunc<string, Unit>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<string, FSharpFunc<string, Unit>> clo4;
+            public FSharpFunc<string, Unit> clo4;
 
             [DebuggerNonUserCode]
-            internal kz(FSharpFunc<string, FSharpFunc<string, Unit>> clo4)
+            internal kz(FSharpFunc<string, Unit> clo4)
             {
                 this.clo4 = clo4;
             }
@@ -291,17 +291,17 @@ namespace Eldelin.Broker.Remoting
         internal sealed class la : FSharpFunc<string, FSharpFunc<string, Unit>>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> clo3;
+            public FSharpFunc<string, FSharpFunc<string, Unit>> clo3;
 
             [DebuggerNonUserCode]
-            internal la(FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> clo3)
+            internal la(FSharpFunc<string, FSharpFunc<string, Unit>> clo3)
             {
                 this.clo3 = clo3;
             }
 
             public override FSharpFunc<string, Unit> Invoke(string arg30)
             {
-                FSharpFunc<string, FSharpFunc<string, Unit>> res1 = this.clo3.Invoke(arg30);
+                FSharpFunc<string, Unit> res1 = this.clo3.Invoke(arg30);
                 return new Codegen.kz(res1);
             }
         }
@@ -313,17 +313,17 @@ namespace Eldelin.Broker.Remoting
         internal sealed class lb : FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>>> clo2;
+            public FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> clo2;
 
             [DebuggerNonUserCode]
-            internal lb(FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>>> clo2)
+            internal lb(FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> clo2)
             {
                 this.clo2 = clo2;
             }
 
             public override FSharpFunc<string, FSharpFunc<string, Unit>> Invoke(string arg20)
             {
-                FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> res1 =
+                FSharpFunc<string, FSharpFunc<string, Unit>> res1 =
                     this.clo2.Invoke(arg20);
                 return new Codegen.la(res1);
             }
@@ -336,10 +336,10 @@ namespace Eldelin.Broker.Remoting
         internal sealed class lc : FSharpFunc<string, Unit>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<string, FSharpFunc<string, Unit>> clo4;
+            public FSharpFunc<string, Unit> clo4;
 
             [DebuggerNonUserCode]
-            internal lc(FSharpFunc<string, FSharpFunc<string, Unit>> clo4)
+            internal lc(FSharpFunc<string, Unit> clo4)
             {
                 this.clo4 = clo4;
             }
@@ -357,17 +357,17 @@ namespace Eldelin.Broker.Remoting
         internal sealed class ld : FSharpFunc<string, FSharpFunc<string, Unit>>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> clo3;
+            public FSharpFunc<string, FSharpFunc<string, Unit>> clo3;
 
             [DebuggerNonUserCode]
-            internal ld(FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> clo3)
+            internal ld(FSharpFunc<string, FSharpFunc<string, Unit>> clo3)
             {
                 this.clo3 = clo3;
             }
 
             public override FSharpFunc<string, Unit> Invoke(string arg30)
             {
-                FSharpFunc<string, FSharpFunc<string, Unit>> res1 =
+                FSharpFunc<string, Unit> res1 =
                     this.clo3.Invoke(arg30);
                 return new Codegen.lc(res1);
             }
@@ -380,17 +380,17 @@ namespace Eldelin.Broker.Remoting
         internal sealed class le : FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>>> clo2;
+            public FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> clo2;
 
             [DebuggerNonUserCode]
-            internal le(FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>>> clo2)
+            internal le(FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> clo2)
             {
                 this.clo2 = clo2;
             }
 
             public override FSharpFunc<string, FSharpFunc<string, Unit>> Invoke(string arg20)
             {
-                FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> res1 =
+                FSharpFunc<string, FSharpFunc<string, Unit>> res1 =
                     this.clo2.Invoke(arg20);
                 return new Codegen.ld(res1);
             }
@@ -432,7 +432,7 @@ namespace Eldelin.Broker.Remoting
             public override bool Invoke(Reflection.Argument x)
             {
                 // Negated so that this filter and lh partition the same list.
-                return !x.NeedsCallback;
+                return !x.IsResult;
             }
 
             internal static readonly lg sf = new lg();
@@ -451,7 +451,7 @@ namespace Eldelin.Broker.Remoting
 
             public override bool Invoke(Reflection.Argument x)
             {
-                return x.NeedsCallback;
+                return x.IsResult;
             }
 
             internal static readonly lh sg = new lh();
@@ -464,10 +464,10 @@ namespace Eldelin.Broker.Remoting
         internal sealed class li : FSharpFunc<string, Unit>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<string, FSharpFunc<string, Unit>> clo4;
+            public FSharpFunc<string, Unit> clo4;
 
             [DebuggerNonUserCode]
-            internal li(FSharpFunc<string, FSharpFunc<string, Unit>> clo4)
+            internal li(FSharpFunc<string, Unit> clo4)
             {
                 this.clo4 = clo4;
             }
@@ -485,17 +485,17 @@ namespace Eldelin.Broker.Remoting
         internal sealed class lj : FSharpFunc<string, FSharpFunc<string, Unit>>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> clo3;
+            public FSharpFunc<string, FSharpFunc<string, Unit>> clo3;
 
             [DebuggerNonUserCode]
-            internal lj(FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> clo3)
+            internal lj(FSharpFunc<string, FSharpFunc<string, Unit>> clo3)
             {
                 this.clo3 = clo3;
             }
 
             public override FSharpFunc<string, Unit> Invoke(string arg30)
             {
-                FSharpFunc<string, FSharpFunc<string, Unit>> res1 =
+                FSharpFunc<string, Unit> res1 =
                     this.clo3.Invoke(arg30);
                 return new Codegen.li(res1);
             }
@@ -508,17 +508,17 @@ namespace Eldelin.Broker.Remoting
         internal sealed class lk : FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>>> clo2;
+            public FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> clo2;
 
             [DebuggerNonUserCode]
-            internal lk(FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>>> clo2)
+            internal lk(FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> clo2)
             {
                 this.clo2 = clo2;
             }
 
             public override FSharpFunc<string, FSharpFunc<string, Unit>> Invoke(string arg20)
             {
-                FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> res1 =
+                FSharpFunc<string, FSharpFunc<string, Unit>> res1 =
                     this.clo2.Invoke(arg20);
                 return new Codegen.lj(res1);
             }
@@ -537,7 +537,7 @@ namespace Eldelin.Broker.Remoting
 
             public override bool Invoke(Reflection.Argument x)
             {
-                return x.NeedsCallback;
+                return x.IsResult;
             }
 
             internal static readonly ll sh = new ll();
@@ -550,10 +550,10 @@ namespace Eldelin.Broker.Remoting
         internal sealed class lm : FSharpFunc<string, Unit>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<string, FSharpFunc<string, Unit>> clo4;
+            public FSharpFunc<string, Unit> clo4;
 
             [DebuggerNonUserCode]
-            internal lm(FSharpFunc<string, FSharpFunc<string, Unit>> clo4)
+            internal lm(FSharpFunc<string, Unit> clo4)
             {
                 this.clo4 = clo4;
             }
@@ -571,17 +571,17 @@ namespace Eldelin.Broker.Remoting
         internal sealed class ln : FSharpFunc<string, FSharpFunc<string, Unit>>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> clo3;
+            public FSharpFunc<string, FSharpFunc<string, Unit>> clo3;
 
             [DebuggerNonUserCode]
-            internal ln(FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> clo3)
+            internal ln(FSharpFunc<string, FSharpFunc<string, Unit>> clo3)
             {
                 this.clo3 = clo3;
             }
 
             public override FSharpFunc<string, Unit> Invoke(string arg30)
             {
-                FSharpFunc<string, FSharpFunc<string, Unit>> res1 =
+                FSharpFunc<string, Unit> res1 =
                     this.clo3.Invoke(arg30);
                 return new Codegen.lm(res1);
             }
@@ -594,17 +594,17 @@ namespace Eldelin.Broker.Remoting
         internal sealed class lo : FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>>> clo2;
+            public FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> clo2;
 
             [DebuggerNonUserCode]
-            internal lo(FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>>> clo2)
+            internal lo(FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> clo2)
             {
                 this.clo2 = clo2;
             }
 
             public override FSharpFunc<string, FSharpFunc<string, Unit>> Invoke(string arg20)
             {
-                FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> res1 =
+                FSharpFunc<string, FSharpFunc<string, Unit>> res1 =
                     this.clo2.Invoke(arg20);
                 return new Codegen.ln(res1);
             }
@@ -617,10 +617,10 @@ namespace Eldelin.Broker.Remoting
         internal sealed class lp : FSharpFunc<string, Unit>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<string, FSharpFunc<string, Unit>> clo4;
+            public FSharpFunc<string, Unit> clo4;
 
             [DebuggerNonUserCode]
-            internal lp(FSharpFunc<string, FSharpFunc<string, Unit>> clo4)
+            internal lp(FSharpFunc<string, Unit> clo4)
             {
                 this.clo4 = clo4;
             }
@@ -638,10 +638,10 @@ namespace Eldelin.Broker.Remoting
             /// Holds the three-string function that lq applies one argument at a time.
             /// </summary>
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> clo3;
+            public FSharpFunc<string, FSharpFunc<string, Unit>> clo3;
 
             [DebuggerNonUserCode]
-            internal lq(FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, Unit>>> clo3)
+            internal lq(FSharpFunc<string, FSharpFunc<string, Unit>> clo3)
             {
                 this.clo3 = clo3;
             }

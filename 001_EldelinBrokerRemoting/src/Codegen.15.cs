@@ -427,7 +427,7 @@ namespace Eldelin.Broker.Remoting {
       public override Unit Invoke(Property prop) {
         // Only the property's tr type is passed on. The property's owner was already added, so
         // this is the step that walks outward from a reference type to the types it reaches.
-        add_type(env, genericreftyps, genericvaltyps, gentypes, new_reftyps, new_valtyps, prop.tr);
+        add_type(env, genericreftyps, genericvaltyps, gentypes, new_reftyps, new_valtyps, prop.Type);
         // Null is the Unit result.
         return null;
       }
@@ -453,7 +453,7 @@ namespace Eldelin.Broker.Remoting {
         // The properties come from the already built RefType (uw), not from reflection again.
         // Types reached here go through the same add_type and shared gentypes as the top-level
         // types.
-        FSharpList<Property> props = reftyp.uw;
+        FSharpList<Property> props = reftyp.Properties;
         // Iterates lazily over props in order. Any new types found are appended to new_reftyps or
         // new_valtyps, which the caller can sweep again until no new entries appear.
         SeqModule.Iterate(new ot(env, genericreftyps, genericvaltyps, gentypes, new_reftyps, new_valtyps), props);

@@ -40,7 +40,7 @@ namespace Eldelin.Broker.Remoting {
         /// result.
         /// </summary>
         public override Unit Invoke(Reflection.Argument arg) {
-          rp(env, genericreftyps, genericvaltyps, gentypes, new_reftyps, new_valtyps, arg.tz);
+          add_type(env, genericreftyps, genericvaltyps, gentypes, new_reftyps, new_valtyps, arg.Type);
           return null;
         }
   }
@@ -67,7 +67,7 @@ namespace Eldelin.Broker.Remoting {
             /// An event with no arguments iterates nothing and leaves the shared state untouched.
             /// </summary>
             public override Unit Invoke(Reflection.Event ev) {
-                var args = ev.uc;
+                var args = ev.Args;
                 Microsoft.FSharp.Collections.SeqModule.Iterate<Reflection.Argument>((FSharpFunc<Reflection.Argument, Microsoft.FSharp.Core.Unit>)new EventArgumentVisitor(env, genericreftyps, genericvaltyps, gentypes, new_reftyps, new_valtyps), (IEnumerable<Reflection.Argument>)args);
                 return null;
             }
@@ -92,7 +92,7 @@ namespace Eldelin.Broker.Remoting {
                 this.new_valtyps = new_valtyps;
             }
             public override Unit Invoke(Reflection.RefType reftyp) {
-                var events = reftyp.uy;
+                var events = reftyp.Events;
                 SeqModule.Iterate<Reflection.Event>((FSharpFunc<Reflection.Event, Microsoft.FSharp.Core.Unit>)new EventVisitor(env, genericreftyps, genericvaltyps, gentypes, new_reftyps, new_valtyps), (IEnumerable<Reflection.Event>)events);
                 return null;
             }
@@ -117,12 +117,12 @@ namespace Eldelin.Broker.Remoting {
                 this.new_valtyps = new_valtyps;
             }
             public override Unit Invoke(Reflection.Argument arg) {
-                rp(env, genericreftyps, genericvaltyps, gentypes, new_reftyps, new_valtyps, arg.tz);
+                add_type(env, genericreftyps, genericvaltyps, gentypes, new_reftyps, new_valtyps, arg.Type);
                 return null;
             }
         }
         /// <summary>
-        /// Visits one method by passing meth.uk to rp and then each entry of meth.ul.
+        /// Visits one method by passing meth.ReturnType to rp and then each entry of meth.Args.
         /// </summary>
         internal sealed class MethodVisitor : FSharpFunc<Reflection.Method, Microsoft.FSharp.Core.Unit> {
             public Reflection.Env env;
@@ -140,12 +140,12 @@ namespace Eldelin.Broker.Remoting {
                 this.new_valtyps = new_valtyps;
             }
             /// <summary>
-            /// meth.uk goes through rp before the arguments, so anything rp records for it is added
+            /// meth.ReturnType goes through rp before the arguments, so anything rp records for it is added
             /// first.
             /// </summary>
             public override Unit Invoke(Reflection.Method meth) {
-                rp(env, genericreftyps, genericvaltyps, gentypes, new_reftyps, new_valtyps, meth.uk);
-                var args = meth.ul;
+                add_type(env, genericreftyps, genericvaltyps, gentypes, new_reftyps, new_valtyps, meth.ReturnType);
+                var args = meth.Args;
                 SeqModule.Iterate<Reflection.Argument>((FSharpFunc<Reflection.Argument, Microsoft.FSharp.Core.Unit>)new MethodArgumentVisitor(env, genericreftyps, genericvaltyps, gentypes, new_reftyps, new_valtyps), (IEnumerable<Reflection.Argument>)args);
                 return null;
             }
@@ -169,7 +169,7 @@ namespace Eldelin.Broker.Remoting {
                 this.new_valtyps = new_valtyps;
             }
             public override Unit Invoke(Reflection.RefType reftyp) {
-                var methods = reftyp.ux;
+                var methods = reftyp.Methods;
                 SeqModule.Iterate<Reflection.Method>((FSharpFunc<Reflection.Method, Microsoft.FSharp.Core.Unit>)new MethodVisitor(env, genericreftyps, genericvaltyps, gentypes, new_reftyps, new_valtyps), (IEnumerable<Reflection.Method>)methods);
                 return null;
             }
@@ -194,7 +194,7 @@ namespace Eldelin.Broker.Remoting {
                 this.new_valtyps = new_valtyps;
             }
             public override Unit Invoke(Reflection.Property prop) {
-                rp(env, genericreftyps, genericvaltyps, gentypes, new_reftyps, new_valtyps, prop.tr);
+                add_type(env, genericreftyps, genericvaltyps, gentypes, new_reftyps, new_valtyps, prop.Type);
                 return null;
             }
         }
@@ -218,7 +218,7 @@ namespace Eldelin.Broker.Remoting {
                 this.new_valtyps = new_valtyps;
             }
             public override Unit Invoke(Reflection.ValType valtyp) {
-                var props = valtyp.ut;
+                var props = valtyp.Properties;
                 SeqModule.Iterate<Reflection.Property>((FSharpFunc<Reflection.Property, Microsoft.FSharp.Core.Unit>)new PropertyVisitor(env, genericreftyps, genericvaltyps, gentypes, new_reftyps, new_valtyps), (IEnumerable<Reflection.Property>)props);
                 return null;
             }
@@ -226,7 +226,7 @@ namespace Eldelin.Broker.Remoting {
 
     /// <summary>
     /// Maps the first type argument of a matching interface to the type that implements it. For a
-    /// class C implementing ICustomValue&lt;Foo&gt;, env.tn[Foo] becomes C.
+    /// class C implementing ICustomValue&lt;Foo&gt;, env.custom_types[Foo] becomes C.
     /// </summary>
     internal sealed class CustomValueRegistrar : FSharpFunc<Type, Microsoft.FSharp.Core.Unit> {
       public Reflection.Env env;
@@ -239,7 +239,7 @@ namespace Eldelin.Broker.Remoting {
         // This is an indexer write, not Add, so a later implementer of the same argument silently
         // replaces the earlier mapping. A type that implements the interface for two arguments
         // gets two entries.
-        env.tn[t.GetGenericArguments()[0]] = typ;
+        env.custom_types[t.GetGenericArguments()[0]] = typ;
         return null;
       }
     }
@@ -415,7 +415,7 @@ namespace Eldelin.Broker.Remoting {
         this.outfileinfo = outfileinfo;
       }
       public override bool Invoke(string infile) {
-        return rr(outfileinfo, infile);
+        return isUpToDate(outfileinfo, infile);
       }
     }
   }

@@ -22,37 +22,37 @@ public static partial class Codegen {
     {
         // Branches are tried top to bottom and the first match wins, so moving a check changes the
         // wire format chosen for any type that satisfies more than one test.
-        if (CodegenUtils.vl(typ) != null) {
+        if (CodegenUtils.verifyInt(typ) != null) {
             return PrintfModule.PrintFormatToStringThen(new Format2("RemotingUtils.WriteInteger(%s, %s);")).Invoke(valexpr).Invoke(streamexpr);
         }
-        if (CodegenUtils.vp(typ) != null) {
+        if (CodegenUtils.verifyLong(typ) != null) {
             return PrintfModule.PrintFormatToStringThen(new Format2("RemotingUtils.WriteLong(%s, %s);")).Invoke(valexpr).Invoke(streamexpr);
         }
-        if (CodegenUtils.vt(typ) != null) {
+        if (CodegenUtils.verifyBool(typ) != null) {
             return PrintfModule.PrintFormatToStringThen(new Format2("RemotingUtils.WriteBoolean(%s, %s);")).Invoke(valexpr).Invoke(streamexpr);
         }
-        if (CodegenUtils.vr(typ) != null) {
+        if (CodegenUtils.verifyGuid(typ) != null) {
             return PrintfModule.PrintFormatToStringThen(new Format2("RemotingUtils.WriteGuid(%s, %s);")).Invoke(valexpr).Invoke(streamexpr);
         }
-        if (CodegenUtils.vq(typ) != null) {
+        if (CodegenUtils.verifySooid(typ) != null) {
             return PrintfModule.PrintFormatToStringThen(new Format2("RemotingUtils.WriteSooid(%s, %s);")).Invoke(valexpr).Invoke(streamexpr);
         }
-        if (CodegenUtils.vm(typ) != null) {
+        if (CodegenUtils.verifyDouble(typ) != null) {
             return PrintfModule.PrintFormatToStringThen(new Format2("RemotingUtils.WriteDouble(%s, %s);")).Invoke(valexpr).Invoke(streamexpr);
         }
-        if (CodegenUtils.vn(typ) != null) {
+        if (CodegenUtils.verifyFloat(typ) != null) {
             return PrintfModule.PrintFormatToStringThen(new Format2("RemotingUtils.WriteFloat(%s, %s);")).Invoke(valexpr).Invoke(streamexpr);
         }
-        if (CodegenUtils.vo(typ) != null) {
+        if (CodegenUtils.verifyChar(typ) != null) {
             return PrintfModule.PrintFormatToStringThen(new Format2("RemotingUtils.WriteChar(%s, %s);")).Invoke(valexpr).Invoke(streamexpr);
         }
-        if (CodegenUtils.vu(typ) != null) {
+        if (CodegenUtils.verifyString(typ) != null) {
             return PrintfModule.PrintFormatToStringThen(new Format2("RemotingUtils.WriteString(%s, %s);")).Invoke(valexpr).Invoke(streamexpr);
         }
-        if (CodegenUtils.vv(typ) != null) {
+        if (CodegenUtils.verifyByteArray(typ) != null) {
             return PrintfModule.PrintFormatToStringThen(new Format2("RemotingUtils.WriteByteArray(%s, %s);")).Invoke(valexpr).Invoke(streamexpr);
         }
-        if (CodegenUtils.vk(typ) != null) {
+        if (CodegenUtils.verifyDateTime(typ) != null) {
             return PrintfModule.PrintFormatToStringThen(new Format2("RemotingUtils.WriteDateTime(%s, %s);")).Invoke(valexpr).Invoke(streamexpr);
         }
         // Enums are written as their int value, so the reader must cast back to the same enum
@@ -64,51 +64,51 @@ public static partial class Codegen {
         // Optional forms of the scalar types get dedicated writers here, before the generic
         // optional branch further down. Moving these checks after it would switch them to the
         // flag-plus-prefix layout.
-        FSharpOption<Type> optionalInteger = CodegenUtils.vg(typ);
-        if (optionalInteger != null && CodegenUtils.vl(optionalInteger.Value) != null) {
+        FSharpOption<Type> optionalInteger = CodegenUtils.verifyNullable(typ);
+        if (optionalInteger != null && CodegenUtils.verifyInt(optionalInteger.Value) != null) {
             return PrintfModule.PrintFormatToStringThen(new Format2("RemotingUtils.WriteOptionalInteger(%s, %s);")).Invoke(valexpr).Invoke(streamexpr);
         }
-        FSharpOption<Type> optionalLong = CodegenUtils.vg(typ);
-        if (optionalLong != null && CodegenUtils.vp(optionalLong.Value) != null) {
+        FSharpOption<Type> optionalLong = CodegenUtils.verifyNullable(typ);
+        if (optionalLong != null && CodegenUtils.verifyLong(optionalLong.Value) != null) {
             return PrintfModule.PrintFormatToStringThen(new Format2("RemotingUtils.WriteOptionalLong(%s, %s);")).Invoke(valexpr).Invoke(streamexpr);
         }
-        FSharpOption<Type> optionalBoolean = CodegenUtils.vg(typ);
-        if (optionalBoolean != null && CodegenUtils.vt(optionalBoolean.Value) != null) {
+        FSharpOption<Type> optionalBoolean = CodegenUtils.verifyNullable(typ);
+        if (optionalBoolean != null && CodegenUtils.verifyBool(optionalBoolean.Value) != null) {
             return PrintfModule.PrintFormatToStringThen(new Format2("RemotingUtils.WriteOptionalBoolean(%s, %s);")).Invoke(valexpr).Invoke(streamexpr);
         }
-        FSharpOption<Type> optionalGuid = CodegenUtils.vg(typ);
-        if (optionalGuid != null && CodegenUtils.vr(optionalGuid.Value) != null) {
+        FSharpOption<Type> optionalGuid = CodegenUtils.verifyNullable(typ);
+        if (optionalGuid != null && CodegenUtils.verifyGuid(optionalGuid.Value) != null) {
             return PrintfModule.PrintFormatToStringThen(new Format2("RemotingUtils.WriteOptionalGuid(%s, %s);")).Invoke(valexpr).Invoke(streamexpr);
         }
-        FSharpOption<Type> optionalSooid = CodegenUtils.vg(typ);
-        if (optionalSooid != null && CodegenUtils.vq(optionalSooid.Value) != null) {
+        FSharpOption<Type> optionalSooid = CodegenUtils.verifyNullable(typ);
+        if (optionalSooid != null && CodegenUtils.verifySooid(optionalSooid.Value) != null) {
             return PrintfModule.PrintFormatToStringThen(new Format2("RemotingUtils.WriteOptionalSooid(%s, %s);")).Invoke(valexpr).Invoke(streamexpr);
         }
-        FSharpOption<Type> optionalDouble = CodegenUtils.vg(typ);
-        if (optionalDouble != null && CodegenUtils.vm(optionalDouble.Value) != null) {
+        FSharpOption<Type> optionalDouble = CodegenUtils.verifyNullable(typ);
+        if (optionalDouble != null && CodegenUtils.verifyDouble(optionalDouble.Value) != null) {
             return PrintfModule.PrintFormatToStringThen(new Format2("RemotingUtils.WriteOptionalDouble(%s, %s);")).Invoke(valexpr).Invoke(streamexpr);
         }
-        FSharpOption<Type> optionalFloat = CodegenUtils.vg(typ);
-        if (optionalFloat != null && CodegenUtils.vn(optionalFloat.Value) != null) {
+        FSharpOption<Type> optionalFloat = CodegenUtils.verifyNullable(typ);
+        if (optionalFloat != null && CodegenUtils.verifyFloat(optionalFloat.Value) != null) {
             return PrintfModule.PrintFormatToStringThen(new Format2("RemotingUtils.WriteOptionalFloat(%s, %s);")).Invoke(valexpr).Invoke(streamexpr);
         }
-        FSharpOption<Type> optionalChar = CodegenUtils.vg(typ);
-        if (optionalChar != null && CodegenUtils.vo(optionalChar.Value) != null) {
+        FSharpOption<Type> optionalChar = CodegenUtils.verifyNullable(typ);
+        if (optionalChar != null && CodegenUtils.verifyChar(optionalChar.Value) != null) {
             return PrintfModule.PrintFormatToStringThen(new Format2("RemotingUtils.WriteOptionalChar(%s, %s);")).Invoke(valexpr).Invoke(streamexpr);
         }
-        FSharpOption<Type> optionalDateTime = CodegenUtils.vg(typ);
-        if (optionalDateTime != null && CodegenUtils.vk(optionalDateTime.Value) != null) {
+        FSharpOption<Type> optionalDateTime = CodegenUtils.verifyNullable(typ);
+        if (optionalDateTime != null && CodegenUtils.verifyDateTime(optionalDateTime.Value) != null) {
             return PrintfModule.PrintFormatToStringThen(new Format2("RemotingUtils.WriteOptionalDateTime(%s, %s);")).Invoke(valexpr).Invoke(streamexpr);
         }
         // An optional enum is converted to int? so that it reuses the optional-integer writer.
-        FSharpOption<Type> optionalEnum = CodegenUtils.vg(typ);
+        FSharpOption<Type> optionalEnum = CodegenUtils.verifyNullable(typ);
         if (optionalEnum != null && optionalEnum.Value.IsEnum) {
             // The value expression is pasted into the output twice, so it is evaluated twice at
             // run time. It must be free of side effects and cheap to repeat.
             return PrintfModule.PrintFormatToStringThen(new Format3("RemotingUtils.WriteOptionalInteger(%s.HasValue ? (int?)%s.Value : (int?)null, %s);")).Invoke(valexpr).Invoke(valexpr).Invoke(streamexpr);
         }
 
-        // Messages are matched before the custom value table, so a message type listed in env.tn
+        // Messages are matched before the custom value table, so a message type listed in env.custom_types
         // still uses WriteMessage.
         if (typeof(global::Messaging.IMessage).IsAssignableFrom(typ)) {
             return PrintfModule.PrintFormatToStringThen(new Format2("RemotingUtils.WriteMessage(%s, %s);")).Invoke(valexpr).Invoke(streamexpr);
@@ -116,7 +116,7 @@ public static partial class Codegen {
 
         // Every composite branch below wraps its body in BeginLengthPrefix/EndLengthPrefix. The
         // token from Begin must be passed to the matching End in the same block.
-        if (env.tn.ContainsKey(typ)) {
+        if (env.custom_types.ContainsKey(typ)) {
             StringBuilder sb = new StringBuilder();
             // A fresh name is needed because nested calls emit their own blocks. Each block is
             // also wrapped in braces so its locals do not collide with those of enclosing or
@@ -125,7 +125,7 @@ public static partial class Codegen {
             CodegenUtils.bprintfn(sb, new BuilderFormat0("{"));
             CodegenUtils.bprintfn(sb, new BuilderFormat2("    var %s = RemotingUtils.BeginLengthPrefix(%s);")).Invoke(lengthVar).Invoke(streamexpr);
             string valueTypeName = CodegenUtils.format_cstype(typ);
-            Type customType = env.tn[typ];
+            Type customType = env.custom_types[typ];
             // The field name under CustomValues is derived from the custom type's C# name: ".",
             // "<", ">" and ", " become "_", "__", "__" and "__". For example, "Ns.Map<int,
             // string>" becomes "Ns_Map__int__string__". Two types that map to the same name would
@@ -140,7 +140,7 @@ public static partial class Codegen {
             return sb.ToString();
         }
 
-        FSharpOption<Tuple<Type, Type>> keyValueTypes = CodegenUtils.vx(typ);
+        FSharpOption<Tuple<Type, Type>> keyValueTypes = CodegenUtils.verifyKeyValueType(typ);
         if (keyValueTypes != null) {
             Type keyType = keyValueTypes.Value.Item1;
             Type valueType = keyValueTypes.Value.Item2;
@@ -157,7 +157,7 @@ public static partial class Codegen {
             return sb.ToString();
         }
 
-        FSharpOption<Tuple<Type, Type>> tupleTypes = CodegenUtils.vy(typ);
+        FSharpOption<Tuple<Type, Type>> tupleTypes = CodegenUtils.verifyTupleType(typ);
         if (tupleTypes != null) {
             Type firstType = tupleTypes.Value.Item1;
             Type secondType = tupleTypes.Value.Item2;
@@ -176,7 +176,7 @@ public static partial class Codegen {
         // This is the generic optional layout for any inner type not handled above: a presence
         // boolean, then the value only when it is present, all inside a length prefix. On an empty
         // value the block holds just the false flag.
-        FSharpOption<Type> nullableType = CodegenUtils.vg(typ);
+        FSharpOption<Type> nullableType = CodegenUtils.verifyNullable(typ);
         if (nullableType != null) {
             Type innerType = nullableType.Value;
             StringBuilder sb = new StringBuilder();

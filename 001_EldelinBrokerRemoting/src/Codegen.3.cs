@@ -26,7 +26,7 @@ namespace Eldelin.Broker.Remoting
                 return $"{assignto} = RemotingUtils.ReadBoolean({bufexpr}, ref {posexpr});";
             if (typ == typeof(Guid))
                 return $"{assignto} = RemotingUtils.ReadGuid({bufexpr}, ref {posexpr});";
-            if (typ == typeof(SooContainer.SooId))
+            if (typ == typeof(Sooid))
                 return $"{assignto} = RemotingUtils.ReadSooid({bufexpr}, ref {posexpr});";
             if (typ == typeof(double))
                 return $"{assignto} = RemotingUtils.ReadDouble({bufexpr}, ref {posexpr});";
@@ -52,7 +52,7 @@ namespace Eldelin.Broker.Remoting
                 return $"{assignto} = RemotingUtils.ReadOptionalBoolean({bufexpr}, ref {posexpr});";
             if (typ == typeof(Guid?))
                 return $"{assignto} = RemotingUtils.ReadOptionalGuid({bufexpr}, ref {posexpr});";
-            if (typ == typeof(SooContainer.SooId?))
+            if (typ == typeof(Sooid?))
                 return $"{assignto} = RemotingUtils.ReadOptionalSooid({bufexpr}, ref {posexpr});";
             if (typ == typeof(double?))
                 return $"{assignto} = RemotingUtils.ReadOptionalDouble({bufexpr}, ref {posexpr});";
@@ -64,12 +64,12 @@ namespace Eldelin.Broker.Remoting
                 return $"{assignto} = RemotingUtils.ReadOptionalDateTime({bufexpr}, ref {posexpr});";
             if (typeof(global::Messaging.IMessage).IsAssignableFrom(typ))
                 return $"{assignto} = ({CodegenUtils.format_cstype(typ)})RemotingUtils.ReadMessage({bufexpr}, ref {posexpr});";
-            // Checked before the Nullable<> and collection branches, so a type listed in env.tn is
+            // Checked before the Nullable<> and collection branches, so a type listed in env.custom_types is
             // always read through its custom value reader even when it is also generic.
-            if (env.tn.ContainsKey(typ))
+            if (env.custom_types.ContainsKey(typ))
             {
                 var sb = new StringBuilder();
-                var ctyp = env.tn[typ];
+                var ctyp = env.custom_types[typ];
                 // The custom reader is handed the position after the length prefix, so the prefix
                 // is consumed here and its value discarded.
                 sb.bprintfn("RemotingUtils.ReadInteger({0}, ref {1});     // skip length prefix", bufexpr, posexpr);

@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
-using Reflection;
+using static Eldelin.Broker.Remoting.Reflection;
 
 namespace Eldelin.Broker.Remoting {
 
@@ -20,12 +20,12 @@ public static partial class Codegen
     foreach (var item in props)
     {
       var propexpr = getpropexpr.Invoke(item);
-      CodegenUtils.bprintfn<FSharpFunc<string, FSharpFunc<string, Unit>>>(__buffer, new PrintfFormat<FSharpFunc<string, FSharpFunc<string, Unit>>, StringBuilder, Unit, Unit, Tuple<string, string>>("if (%s != %s) {")).Invoke(propexpr).Invoke(CodegenUtils.default_val(item.tr));
+      CodegenUtils.bprintfn<FSharpFunc<string, FSharpFunc<string, Unit>>>(__buffer, new PrintfFormat<FSharpFunc<string, FSharpFunc<string, Unit>>, StringBuilder, Unit, Unit, Tuple<string, string>>("if (%s != %s) {")).Invoke(propexpr).Invoke(CodegenUtils.default_val(item.Type));
       // The id goes before the value so the reader can pick the field. Because 0 is the
       // terminator, no property may have id 0.
-      CodegenUtils.bprintfn<FSharpFunc<int, Unit>>(__buffer, new PrintfFormat<FSharpFunc<int, Unit>, StringBuilder, Unit, Unit, int>("    RemotingUtils.WriteFlexInt(%d, stream);")).Invoke(item.tt);
+      CodegenUtils.bprintfn<FSharpFunc<int, Unit>>(__buffer, new PrintfFormat<FSharpFunc<int, Unit>, StringBuilder, Unit, Unit, int>("    RemotingUtils.WriteFlexInt(%d, stream);")).Invoke(item.Id);
       // The value code is indented one level so it sits inside the emitted if block.
-      CodegenUtils.bprintfn<FSharpFunc<string, Unit>>(__buffer, new PrintfFormat<FSharpFunc<string, Unit>, StringBuilder, Unit, Unit, string>("    %s")).Invoke(CodegenUtils.indent(1, serialize_val(env, item.tr, item.ts, propexpr, "stream")));
+      CodegenUtils.bprintfn<FSharpFunc<string, Unit>>(__buffer, new PrintfFormat<FSharpFunc<string, Unit>, StringBuilder, Unit, Unit, string>("    %s")).Invoke(CodegenUtils.indent(1, serialize_val(env, item.Type, item.Inline, propexpr, "stream")));
       CodegenUtils.bprintfn<Unit>(__buffer, new PrintfFormat<Unit, StringBuilder, Unit, Unit, Unit>("}"));
     }
 
@@ -46,7 +46,7 @@ public static partial class Codegen
     foreach (var item in props)
     {
       string s = getpropexpr.Invoke(item);
-      CodegenUtils.bprintfn<FSharpFunc<string, FSharpFunc<string, Unit>>>(__buffer, new PrintfFormat<FSharpFunc<string, FSharpFunc<string, Unit>>, StringBuilder, Unit, Unit, Tuple<string, string>>("%s = %s;")).Invoke(s).Invoke(CodegenUtils.default_val(item.tr));
+      CodegenUtils.bprintfn<FSharpFunc<string, FSharpFunc<string, Unit>>>(__buffer, new PrintfFormat<FSharpFunc<string, FSharpFunc<string, Unit>>, StringBuilder, Unit, Unit, Tuple<string, string>>("%s = %s;")).Invoke(s).Invoke(CodegenUtils.default_val(item.Type));
     }
 
     return __buffer.ToString();
@@ -70,8 +70,8 @@ public static partial class Codegen
       Property property = xs.HeadOrDefault;
       string text = getpropexpr.Invoke(property);
       // The case labels use the same tt values that serialize_props writes as ids.
-      CodegenUtils.bprintfn<FSharpFunc<int, Unit>>(__buffer, new PrintfFormat<FSharpFunc<int, Unit>, StringBuilder, Unit, Unit, int>("        case %d:")).Invoke(property.tt);
-      CodegenUtils.bprintfn<FSharpFunc<string, Unit>>(__buffer, new PrintfFormat<FSharpFunc<string, Unit>, StringBuilder, Unit, Unit, string>("            %s")).Invoke(CodegenUtils.indent(3, deserialize_val(env, property.tr, text, bufexpr, posexpr)));
+      CodegenUtils.bprintfn<FSharpFunc<int, Unit>>(__buffer, new PrintfFormat<FSharpFunc<int, Unit>, StringBuilder, Unit, Unit, int>("        case %d:")).Invoke(property.Id);
+      CodegenUtils.bprintfn<FSharpFunc<string, Unit>>(__buffer, new PrintfFormat<FSharpFunc<string, Unit>, StringBuilder, Unit, Unit, string>("            %s")).Invoke(CodegenUtils.indent(3, deserialize_val(env, property.Type, text, bufexpr, posexpr)));
       CodegenUtils.bprintfn<Unit>(__buffer, new PrintfFormat<Unit, StringBuilder, Unit, Unit, Unit>("            break;"));
       xs = xs.TailOrNull;
     }
@@ -122,8 +122,8 @@ public static partial class Codegen
   internal static string rn(Property prop)
   {
     FSharpFunc<string, FSharpFunc<string, string>> format = PrintfModule.PrintFormatToStringThen<FSharpFunc<string, FSharpFunc<string, string>>>(new PrintfFormat<FSharpFunc<string, FSharpFunc<string, string>>, Unit, string, string, Tuple<string, string>>("_backing__%s_%s"));
-    var csname = CodegenUtils.format_cstype(prop.ty);
-    return FSharpFunc<string, string>.InvokeFast<string>(format, csname.Replace(".", "_").Replace("<", "__").Replace(">", "__").Replace(", ", "__"), prop.tu.ToLowerInvariant());
+    var csname = CodegenUtils.format_cstype(prop.InterfaceType);
+    return FSharpFunc<string, string>.InvokeFast<string>(format, csname.Replace(".", "_").Replace("<", "__").Replace(">", "__").Replace(", ", "__"), prop.Name.ToLowerInvariant());
   }
 
   /// <summary>
@@ -133,8 +133,8 @@ public static partial class Codegen
   internal static string ro(Event ev)
   {
     FSharpFunc<string, FSharpFunc<string, string>> format = PrintfModule.PrintFormatToStringThen<FSharpFunc<string, FSharpFunc<string, string>>>(new PrintfFormat<FSharpFunc<string, FSharpFunc<string, string>>, Unit, string, string, Tuple<string, string>>("%s_%sEvent"));
-    var csname = CodegenUtils.format_cstype(ev.ui);
-    return FSharpFunc<string, string>.InvokeFast<string>(format, csname.Replace(".", "_").Replace("<", "__").Replace(">", "__").Replace(", ", "__"), ev.ug);
+    var csname = CodegenUtils.format_cstype(ev.InterfaceType);
+    return FSharpFunc<string, string>.InvokeFast<string>(format, csname.Replace(".", "_").Replace("<", "__").Replace(">", "__").Replace(", ", "__"), ev.Name);
   }
 }
 }

@@ -19,8 +19,8 @@ namespace Eldelin.Broker.Remoting {
             System.Type           type;
             int                   id;
 
-            type = reftyp.uu;
-            id   = reftyp.uv;
+            type = reftyp.Type;
+            id   = reftyp.TypeId;
 
             // Builds an identifier-safe stem for the generated class names. If format_cstype
             // yields "A.DataList<B.C>", type_str is "A_DataList__B_C__". A "Dictionary<K, V>"
@@ -192,7 +192,7 @@ namespace Eldelin.Broker.Remoting {
             string cs;
               { var sb0 = new StringBuilder();
                 // The four %s holes are, in order: the proxy class name, the proxy again as
-                // SharedObject's first type argument, env.tm, and the list type as an implemented
+                // SharedObject's first type argument, env.context_type, and the list type as an implemented
                 // interface. The curried Invoke calls below must follow the same order.
                 Microsoft.FSharp.Core.FSharpFunc<string, Microsoft.FSharp.Core.FSharpFunc<string, Microsoft.FSharp.Core.FSharpFunc<string, Microsoft.FSharp.Core.FSharpFunc<string, Microsoft.FSharp.Core.Unit>>>
                 > bprintfn = CodegenUtils.bprintfn<
@@ -204,7 +204,7 @@ namespace Eldelin.Broker.Remoting {
                       Microsoft.FSharp.Core.FSharpFunc<string, Microsoft.FSharp.Core.FSharpFunc<string, Microsoft.FSharp.Core.FSharpFunc<string, Microsoft.FSharp.Core.Unit>>>
                         >, System.Text.StringBuilder, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit, System.Tuple<string, string, string, string>>
                           ("public class %s : SharedObject<%s,%s>, IReferenceTypeProxy, %s {"));
-                bprintfn.Invoke(proxy).Invoke(proxy).Invoke(env.tm).Invoke(typ);
+                bprintfn.Invoke(proxy).Invoke(proxy).Invoke(env.context_type).Invoke(typ);
 
                 CodegenUtils.bprintfn<Microsoft.FSharp.Core.Unit>(sb0, new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.Unit, System.Text.StringBuilder, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>("    readonly IRemotingContext _cx;"));
                 CodegenUtils.bprintfn<Microsoft.FSharp.Core.Unit>(sb0, new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.Unit, System.Text.StringBuilder, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>("    readonly long _oid;"));

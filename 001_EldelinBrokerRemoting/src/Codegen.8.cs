@@ -7,7 +7,8 @@ using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Reflection;
 using System.Linq;
-using Reflection;
+using Zalsabex.Broker.Remoting;
+using static Eldelin.Broker.Remoting.Reflection;
 
 namespace Eldelin.Broker.Remoting {
     public static partial class Codegen {
@@ -27,17 +28,17 @@ namespace Eldelin.Broker.Remoting {
             var refs = FSharpList<Type>.Cons(typeof(IChanged<int>).GetGenericTypeDefinition(), SeqModule.ToList<Type>(SeqModule.Filter<Type>(FSharpFunc<Type, bool>.FromConverter(t => t.GetCustomAttributes(typeof(ByRefAttribute), true).Any(a => a is ByRefAttribute)), alltypes)));
             var frag = new System.Text.StringBuilder();
             // partition interfaces and regular types
-            var reg_ = ListModule.Partition<Type>(FSharpFunc<Type, bool>.FromConverter(CodegenUtils.is_ifacetype), refs);
+            var reg_ = ListModule.Partition<Type>(ok.sl, refs);
             var regs = reg_.Item2;
             var ifaces = reg_.Item1;
             // Item1 holds the types that pass is_systypetype, and only Item2 goes on to become
             // ValTypes.
-            var val_ = ListModule.Partition<Type>(FSharpFunc<Type, bool>.FromConverter(CodegenUtils.is_systypetype), vals);
+            var val_ = ListModule.Partition<Type>(ol.sm, vals);
             var sys = val_.Item2;
             var uvals = val_.Item1;
             // Convert Sys.Type to ValType
-            var usys = ListModule.Map<Type, ValType>(new SysTypeToValType(env), sys);
-            var ifaces2 = ListModule.Map<Type, RefType>(new TypeToRefType(env), regs);
+            var usys = ListModule.Map<Type, ValType>(new om(env), sys);
+            var ifaces2 = ListModule.Map<Type, RefType>(new oo(env), regs);
             var state_inst_ok = new HashSet<Type>();
             // The name reads inverted: the loop keeps running while the passes still add entries
             // to state_inst_ok.
@@ -50,12 +51,12 @@ namespace Eldelin.Broker.Remoting {
                 var state_inst_newuvals = new FSharpRef<FSharpList<ValType>>(FSharpList<ValType>.Empty);
                 // Passes 1 to 3 run in this order on every round and share the same state objects,
                 // so later passes see what earlier ones recorded.
-                SeqModule.Iterate<RefType>(new RefTypeInstantiationPass1(env, ifaces, uvals, state_inst_ok, state_inst_new, state_inst_newuvals), ifaces2);
-                SeqModule.Iterate<RefType>(new RefTypeInstantiationPass2(env, ifaces, uvals, state_inst_ok, state_inst_new, state_inst_newuvals), ifaces2);
-                SeqModule.Iterate<RefType>(new RefTypeInstantiationPass3(env, ifaces, uvals, state_inst_ok, state_inst_new, state_inst_newuvals), ifaces2);
+                SeqModule.Iterate<RefType>(new ou(env, ifaces, uvals, state_inst_ok, state_inst_new, state_inst_newuvals), ifaces2);
+                SeqModule.Iterate<RefType>(new RefTypeMethodsVisitor(env, ifaces, uvals, state_inst_ok, state_inst_new, state_inst_newuvals), ifaces2);
+                SeqModule.Iterate<RefType>(new RefTypeEventsVisitor(env, ifaces, uvals, state_inst_ok, state_inst_new, state_inst_newuvals), ifaces2);
                 // The passes iterate the lists as they stood at the start of the round; newly
                 // found types are only visited on the next round.
-                SeqModule.Iterate<ValType>(new ValTypeInstantiationPass(env, ifaces, uvals, state_inst_ok, state_inst_new, state_inst_newuvals), usys);
+                SeqModule.Iterate<ValType>(new ValTypePropertiesVisitor(env, ifaces, uvals, state_inst_ok, state_inst_new, state_inst_newuvals), usys);
                 // update our list of instantiated types
                 ifaces2 = Operators.op_Append<RefType>(ifaces2, state_inst_new.contents);
                 usys = Operators.op_Append<ValType>(usys, state_inst_newuvals.contents);
@@ -64,7 +65,7 @@ namespace Eldelin.Broker.Remoting {
                 stable = !(elen == state_inst_ok.Count);
             }
             // This runs after instantiation is finished so it sees the final env state.
-            SeqModule.Iterate<Type>(new VisitType(env), alltypes);
+            SeqModule.Iterate<Type>(new CustomValueInterfaceScanner(env), alltypes);
             var errors2 = true;
             var voffset = FSharpList<string>.Empty;
             var vstart = FSharpList<string>.Empty;
@@ -88,20 +89,20 @@ namespace Eldelin.Broker.Remoting {
                 }
             }
             foreach (var valtype in usys) {
-                collect(gen_valtyp(env, valtype), valtype.typ);
+                collect(gen_valtyp(env, valtype), valtype.Type);
             }
             foreach (var reftype in ifaces2) {
                 GenTypeResult result;
-                if (reftype.kind.IsDataList) {
+                if (reftype.Kind.IsDataList) {
                     result = gen_datalist_reftyp(env, reftype);
-                } else if (reftype.kind.IsDataDictionary) {
+                } else if (reftype.Kind.IsDataDictionary) {
                     result = gen_datadictionary_reftyp(env, reftype);
-                } else if (reftype.kind.IsQuery) {
+                } else if (reftype.Kind.IsQuery) {
                     result = gen_query_reftyp(env, reftype);
                 } else {
                     result = gen_reftyp(env, reftype);
                 }
-                collect(result, reftype.typ);
+                collect(result, reftype.Type);
             }
             // PrintfFormat needs a type-specific wrapper; text is for fixed lines and text1 for
             // lines with a single %s.
@@ -133,7 +134,7 @@ namespace Eldelin.Broker.Remoting {
             CodegenUtils.bprintfn<Unit>(frag, text(""));
             // The version is computed from the fully instantiated type lists and custom types.
             // Adding or removing a type therefore changes it.
-            var protocolversion = Versioning.compute_version(ifaces2, usys, ListModule.Map<KeyValuePair<Type, Type>, Tuple<Type, int>>(TypeMappingToVersionEntry.Instance, SeqModule.ToList<KeyValuePair<Type, Type>>(env.custom_types)), 2);
+            var protocolversion = Versioning.compute_version(ifaces2, usys, ListModule.Map<KeyValuePair<Type, Type>, Tuple<Type, int>>(TypeVersionSelector.Instance, SeqModule.ToList<KeyValuePair<Type, Type>>(env.custom_types)), 2);
             PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<string, Unit>>(Console.Error, new PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("remoting protocol version: %s")).Invoke(protocolversion);
             string nm;
             // Offset fragments must come before start fragments, and both come before

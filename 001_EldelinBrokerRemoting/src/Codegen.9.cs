@@ -58,7 +58,7 @@ namespace Eldelin.Broker.Remoting
                 else if (hasValue && string.Equals(head, "--dllpath")) {
                     var s = rest.HeadOrDefault;
                     AppDomain.CurrentDomain.AssemblyResolve +=
-                        new ResolveEventHandler(new DllPathResolver(s).Invoke);
+                        new ResolveEventHandler(new AssemblyResolver(s).Invoke);
                     args = rest.TailOrNull;
                 }
                 else if (hasValue && string.Equals(head, "--arch")) {
@@ -121,7 +121,7 @@ namespace Eldelin.Broker.Remoting
                 threadName = threadname.contents.Value;
             }
             var infiles_2 = infiles.contents;
-            if (ListModule.Exists<string>(new IsOutputFile(outFileName), infiles_2))
+            if (ListModule.Exists<string>(new OutfileMatcher(outFileName), infiles_2))
             {
                 var errorMessage = new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.Unit, System.IO.TextWriter, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>("Output file is also an input file. Nonsense! ");
 
@@ -130,7 +130,7 @@ namespace Eldelin.Broker.Remoting
             }
             var thism = new Reflection.Env(threadName, new Dictionary<Type, Type>(), 0, 0, 0);
             var outfileinfo = new FileInfo(outFileName);
-            Microsoft.FSharp.Core.FSharpFunc<string, bool> fInfExist = new InputUpToDate(outfileinfo);
+            Microsoft.FSharp.Core.FSharpFunc<string, bool> fInfExist = new InputFileCheck(outfileinfo);
 
             var codegendllpath = Assembly.GetEntryAssembly().Location;
             if (outfileinfo.Exists && isUpToDate(outfileinfo, codegendllpath) && ListModule.ForAll<string>(fInfExist, infiles_2))

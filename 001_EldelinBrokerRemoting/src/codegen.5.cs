@@ -48,14 +48,14 @@ public static partial class Codegen
         // Only events that pass is_server_event get Bind/Unbind wiring, ev_ forwarders, a
         // descriptor entry and a NotifyEvent case. The full list is still used for the proxy's
         // static Event fields and for populate-fired events.
-        var server_side_events = ListModule.Filter(is_server_event, events);
+        var server_side_events = ListModule.Filter(NotFlaggedEvent.Instance, events);
 
         string cs;
         StringBuilder csb = new StringBuilder();
         // The adapter serializes through adapter_prop_accessor, which reads members of the real
         // object. The proxy deserializes through proxy_prop_accessor instead. The two must agree
         // on property order and encoding.
-        FSharpFunc<Property, string> gen = adapter_prop_accessor;
+        FSharpFunc<Property, string> gen = PropertyAccessFormatter.Instance;
         CodegenUtils.bprintfn(csb, new LineS("public class %s : ITypeAdapter {")).Invoke(typadptnm);
         CodegenUtils.bprintfn(csb, new Line("    readonly IRemotingContext _cx;"));
         CodegenUtils.bprintfn(csb, new Line(""));
@@ -140,7 +140,7 @@ public static partial class Codegen
             // Only arguments that pass is_call_input_arg are read from the request buffer, in
             // declaration order. This must match the order the proxy serializes them, which is
             // every argument that is not IsResult.
-            FSharpList<Argument> atail = ListModule.Filter(is_call_input_arg, wh.Args);
+            FSharpList<Argument> atail = ListModule.Filter(NonCallbackArgument.Instance, wh.Args);
             foreach (Argument arg in atail) {
                 var fmt = CodegenUtils.bprintfn(csb, new LineSS("                %s %s;"));
                 FSharpFunc<string, string>.InvokeFast(fmt, CodegenUtils.format_cstype(arg.Type), PrintfModule.PrintFormatToStringThen(new Text("arg_%s")).Invoke(arg.Name));
@@ -151,7 +151,7 @@ public static partial class Codegen
             // CallArgument maps all arguments, including the ones not deserialized above. It must
             // therefore produce an expression for those, most likely one tied to cb_result, rather
             // than an arg_ local.
-            FSharpFunc<Argument, string> to_arg = new CallArgument(env);
+            FSharpFunc<Argument, string> to_arg = new ArgumentExpression(env);
             FSharpList<string> argnms = ListModule.Map(to_arg, wh.Args);
             string argsnm = string.Join(", ", argnms.ToArray());
             var callfmt = CodegenUtils.bprintfn(csb, new LineSS("                o.%s(%s);"));
@@ -186,18 +186,18 @@ public static partial class Codegen
         CodegenUtils.bprintfn(tdb, new Line(")"));
         var ty_desc = tdb.ToString();
 
-        FSharpFunc<Property, string> func = proxy_prop_accessor;
+        FSharpFunc<Property, string> func = PropertyNameMapper.Instance;
         StringBuilder sbp = new StringBuilder();
-        // The proxy inherits SharedObject parameterized on itself and env.system_object, and it
+        // The proxy inherits SharedObject parameterized on itself and env.context_type, and it
         // also implements the remoted interface type.
         var header = CodegenUtils.bprintfn(sbp, new LineSSSS("public class %s : SharedObject<%s,%s>, IReferenceTypeProxy, %s {"));
-        FSharpFunc<string, string>.InvokeFast(header, proxynm, proxynm, env.system_object, ty_nm);
+        FSharpFunc<string, string>.InvokeFast(header, proxynm, proxynm, env.context_type, ty_nm);
         CodegenUtils.bprintfn(sbp, new Line("    readonly IRemotingContext _cx;"));
         CodegenUtils.bprintfn(sbp, new Line("    readonly long _oid;"));
         CodegenUtils.bprintfn(sbp, new Line(""));
         foreach (Property prop in props) {
             var fmt = CodegenUtils.bprintfn(sbp, new LineSS("    %s %s;"));
-            FSharpFunc<string, string>.InvokeFast(fmt, CodegenUtils.format_cstype(prop.Type), make_prop_member_name(prop));
+            FSharpFunc<string, string>.InvokeFast(fmt, CodegenUtils.format_cstype(prop.Type), rn(prop));
         }
         CodegenUtils.bprintfn(sbp, new Line(""));
         CodegenUtils.bprintfn(sbp, new LineS("    internal %s(IRemotingContext cx, long oid) {")).Invoke(proxynm);
@@ -230,8 +230,8 @@ public static partial class Codegen
         CodegenUtils.bprintfn(sbp, new Line("        }"));
         CodegenUtils.bprintfn(sbp, new LineS("        %s")).Invoke(CodegenUtils.indent(2, deserialize_props(env, props, func, "r", "pos")));
         CodegenUtils.bprintfn(sbp, new Line("        if (!initial) {"));
-        foreach (Event we in ListModule.Filter(is_fired_on_populate, events)) {
-            string esender = evt_name_to_sender(we);
+        foreach (Event we in ListModule.Filter(FlaggedEvent.Instance, events)) {
+            string esender = ro(we);
             CodegenUtils.bprintfn(sbp, new LineS("            FireEvent(%s, h => h(this));")).Invoke(esender);
         }
         CodegenUtils.bprintfn(sbp, new Line("        }"));
@@ -241,11 +241,11 @@ public static partial class Codegen
         CodegenUtils.bprintfn(sbp, new Line("        switch (eid) {"));
         foreach (Event we in server_side_events) {
             CodegenUtils.bprintfn(sbp, new LineD("            case %d: {")).Invoke(we.Id);
-            FSharpFunc<Argument, string> to_arg = event_arg_value;
+            FSharpFunc<Argument, string> to_arg = ku.sd;
             // This uses the same Tail as the adapter's ev_ method, so the sender argument is never
             // read from the buffer and is replaced by this.
             FSharpList<Argument> atail = ListModule.Tail(we.Args);
-            string esender = evt_name_to_sender(we);
+            string esender = ro(we);
             foreach (Argument arg in atail) {
                 var fmt = CodegenUtils.bprintfn(sbp, new LineSS("                %s %s;"));
                 FSharpFunc<string, string>.InvokeFast(fmt, CodegenUtils.format_cstype(arg.Type), PrintfModule.PrintFormatToStringThen(new Text("arg_%s")).Invoke(arg.Name));
@@ -269,7 +269,7 @@ public static partial class Codegen
         CodegenUtils.bprintfn(sbp, new Line("    }"));
         foreach (Event e in events) {
             string edty = CodegenUtils.format_cstype(e.DelegateType);
-            string evnm = evt_name_to_sender(e);
+            string evnm = ro(e);
             // The Event fields are static, so there is one per event per proxy type and it is
             // shared by all instances. AddHandler and RemoveHandler receive this field, and the
             // shown code does not reveal how they tell instances apart.
@@ -285,11 +285,11 @@ public static partial class Codegen
             // Only async methods are forwarded. A method with a return value gets a stub that
             // always throws at call time.
             if (wh.IsAsync) {
-                FSharpList<string> paramnms = ListModule.Map(arg_to_param, wh.Args);
+                FSharpList<string> paramnms = ListModule.Map(lf.se, wh.Args);
                 string param_list = string.Join(", ", paramnms.ToArray());
                 // At most the first IsResult argument is treated as the callback. If none is
                 // found, the call is fire-and-forget with no result handler.
-                FSharpOption<Argument> result_arg_p = ListModule.TryFind(is_result_arg, wh.Args);
+                FSharpOption<Argument> result_arg_p = ListModule.TryFind(lh.sg, wh.Args);
                 var fmt = CodegenUtils.bprintfn(sbp, new LineSSS("    void %s.%s(%s) {"));
                 FSharpFunc<string, string>.InvokeFast(fmt, CodegenUtils.format_cstype(wh.InterfaceType), wh.Name, param_list);
                 // The whole call is wrapped in Post. The callback captures clientcx, so results
@@ -341,7 +341,7 @@ public static partial class Codegen
                 CodegenUtils.bprintfn(sbp, new Line("    }"));
             }
             else {
-                FSharpList<string> paramnms = ListModule.Map(arg_to_typed_param, wh.Args);
+                FSharpList<string> paramnms = ListModule.Map(lf.se, wh.Args);
                 string param_list = string.Join(", ", paramnms.ToArray());
                 var fmt = CodegenUtils.bprintfn(sbp, new LineSSSS("    %s %s.%s(%s) {"));
                 FSharpFunc<string, string>.InvokeFast(fmt, CodegenUtils.format_cstype(wh.ReturnType), CodegenUtils.format_cstype(wh.InterfaceType), wh.Name, param_list);
@@ -354,7 +354,7 @@ public static partial class Codegen
             if (prop.CanRead) {
                 // Reads go through Read on the cached field, so a getter never makes a remote
                 // call.
-                get = PrintfModule.PrintFormatToStringThen(new Text("get { return Read(self => self.%s); } ")).Invoke(make_prop_member_name(prop));
+                get = PrintfModule.PrintFormatToStringThen(new Text("get { return Read(self => self.%s); } ")).Invoke(rn(prop));
             }
             else {
                 get = "";

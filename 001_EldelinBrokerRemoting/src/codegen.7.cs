@@ -20,8 +20,8 @@ namespace Eldelin.Broker.Remoting {
     public static GenTypeResult gen_query_reftyp(Reflection.Env env, Reflection.RefType reftyp) {
       // A RefType pairs the reflected type (Item1) with the numeric type id (Item2) that the
       // descriptor emits first.
-      Type reftyp2 = reftyp.Item1;
-      int reftypid = reftyp.Item2;
+      Type reftyp2 = reftyp.Type;
+      int reftypid = reftyp.TypeId;
       // Dots, angle brackets and ", " become underscores so the type name is a valid identifier,
       // e.g. "A.Query<B.C>" gives "A_Query__B_C__".
       string instanceClassName = ((((CodegenUtils.format_cstype(reftyp2)).Replace(".", "_")).Replace("<", "__")).Replace(">", "__")).Replace(", ", "__");
@@ -61,8 +61,8 @@ namespace Eldelin.Broker.Remoting {
       // bprintfn with two %s placeholders returns a curried function; nothing is written until
       // both strings are supplied.
       FSharpFunc<string, FSharpFunc<string, Unit>> copyCode = CodegenUtils.bprintfn(sb, new Str2Line("    new Eldelin.Broker.Api.RemoteQueryAdapter<%s,%s>(cx)"));
-      // The wrapper passes argType and env.tm as the adapter's two type arguments.
-      FSharpFunc<string, string>.InvokeFast<Unit>(new Codegen.of(copyCode), argType, env.tm);
+      // The wrapper passes argType and env.context_type as the adapter's two type arguments.
+      FSharpFunc<string, string>.InvokeFast<Unit>(new Codegen.of(copyCode), argType, env.context_type);
       CodegenUtils.bprintfn(sb, new Line(")"));
       // Only the descriptor text is set in the result; the other two fields stay null.
       return GenTypeResult.NewGenType(null, sb.ToString(), null);
@@ -72,7 +72,7 @@ namespace Eldelin.Broker.Remoting {
     /// Adds a generic type to new_reftyps or new_valtyps when its definition is in the matching
     /// list, then recurses into its type arguments; non-generic types are ignored.
     /// </summary>
-    internal static void rp(Reflection.Env env, FSharpList<Type> genericreftyps, FSharpList<Type> genericvaltyps, HashSet<Type> gentypes, FSharpRef<FSharpList<Reflection.RefType>> new_reftyps, FSharpRef<FSharpList<Reflection.ValType>> new_valtyps, Type typ) {
+    internal static void add_type(Reflection.Env env, FSharpList<Type> genericreftyps, FSharpList<Type> genericvaltyps, HashSet<Type> gentypes, FSharpRef<FSharpList<Reflection.RefType>> new_reftyps, FSharpRef<FSharpList<Reflection.ValType>> new_valtyps, Type typ) {
       FSharpFunc<Type, Unit> procType = new Codegen.op(env, genericreftyps, genericvaltyps, gentypes, new_reftyps, new_valtyps);
       if (typ.IsGenericType) {
         Type gensym = typ.GetGenericTypeDefinition();

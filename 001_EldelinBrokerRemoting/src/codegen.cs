@@ -20,9 +20,9 @@ namespace Eldelin.Broker.Remoting {
         case var t when CodegenUtils.verifyNullable(t) is { Value: { IsEnum: true } }: return "PropertyType.NullableEnum";
         // messages
         case var t when typeof(IMessage).IsAssignableFrom(t): return "PropertyType.Message";
-        // Types listed in env.messageArrayFields are written as length-prefixed data, not as
+        // Types listed in env.custom_types are written as length-prefixed data, not as
         // single messages.
-        case var t when env.messageArrayFields.ContainsKey(t): return "PropertyType.LengthPrefixed";
+        case var t when env.custom_types.ContainsKey(t): return "PropertyType.LengthPrefixed";
         // tuples
         case var t when CodegenUtils.verifyTupleType(t) != null: return "PropertyType.LengthPrefixed";
         // tuples in FSharpChoice

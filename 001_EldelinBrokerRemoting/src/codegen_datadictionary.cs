@@ -20,8 +20,8 @@ namespace Eldelin.Broker.Remoting {
         /// remote end changes.
         /// </summary>
         public static GenTypeResult gen_datadictionary_reftyp(Reflection.Env env, Reflection.RefType reftyp) {
-            var t = reftyp.tp;
-            var typeid = reftyp.typeid;
+            var t = reftyp.Type;
+            var typeid = reftyp.TypeId;
 
             // Turns the formatted type name into an identifier fragment for the generated class
             // names. For example, "A.B<int, string>" becomes "A_B__int__string__". Two different
