@@ -2,27 +2,27 @@ using System;
 using System.Reflection;
 
 /// <summary>
-/// Script adapter for the queue's list of TransportItemElement. Each member casts obj to the closed
+/// Script adapter for the queue's list of QueueDisplayRow. Each member casts obj to the closed
 /// generic ListDataSource type, so any other object throws InvalidCastException.
 /// </summary>
-public static class TypeAdapter_QuameRio_ListDataSource_bt_1l_Zalsabex_Client_Models_QueueItemBrowser_p_TransportItemElement_l
+public static class TypeAdapter_QuameRio_ListDataSource_bt_1l_Zalsabex_Client_Models_QueueDisplayRow_l
 {
     public static Zendazo.Runtime.Value property_get_count(Zendazo.Runtime.Binding binding, object obj)
     {
-        return binding.MakeDynamic(((QuameRio.ListDataSource<Zalsabex.Client.Models.QueueItemBrowser.TransportItemElement>)obj).property_count);
+        return binding.MakeDynamic(((QuameRio.ListDataSource<Zalsabex.Client.Models.QueueDisplayRow>)obj).property_count);
     }
     /// <summary>
     /// Resolves to the same target as constmethod_index_of, so scripts calling either name reach
-    /// the single overload of constmethod_index_of that takes a TransportItemElement. If that
+    /// the single overload of constmethod_index_of that takes a QueueDisplayRow. If that
     /// overload is missing, the array holds one null entry rather than throwing.
     /// </summary>
     public static MethodBase[] method_index_of()
     {
-        return new MethodBase[] { typeof(QuameRio.ListDataSource<Zalsabex.Client.Models.QueueItemBrowser.TransportItemElement>).GetMethod("constmethod_index_of", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, null, new Type[] { typeof(Zalsabex.Client.Models.QueueItemBrowser.TransportItemElement) }, null) };
+        return new MethodBase[] { typeof(QuameRio.ListDataSource<Zalsabex.Client.Models.QueueDisplayRow>).GetMethod("constmethod_index_of", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, null, new Type[] { typeof(Zalsabex.Client.Models.QueueDisplayRow) }, null) };
     }
     public static MethodBase[] constmethod_index_of()
     {
-        return new MethodBase[] { typeof(QuameRio.ListDataSource<Zalsabex.Client.Models.QueueItemBrowser.TransportItemElement>).GetMethod("constmethod_index_of", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, null, new Type[] { typeof(Zalsabex.Client.Models.QueueItemBrowser.TransportItemElement) }, null) };
+        return new MethodBase[] { typeof(QuameRio.ListDataSource<Zalsabex.Client.Models.QueueDisplayRow>).GetMethod("constmethod_index_of", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, null, new Type[] { typeof(Zalsabex.Client.Models.QueueDisplayRow) }, null) };
     }
     public static Zendazo.Runtime.Value subscript_get(Zendazo.Runtime.Binding binding, object obj, Zendazo.Runtime.Value index)
     {
@@ -30,7 +30,7 @@ public static class TypeAdapter_QuameRio_ListDataSource_bt_1l_Zalsabex_Client_Mo
         // InvalidCastException for a long, double or other boxed type, even when the value would
         // fit. The index goes to subscript_get unchecked, so range handling is up to
         // ListDataSource.
-        return binding.MakeDynamic(((QuameRio.ListDataSource<Zalsabex.Client.Models.QueueItemBrowser.TransportItemElement>)obj).subscript_get((int)(object)binding.CoerceValue(index, typeof(int))));
+        return binding.MakeDynamic(((QuameRio.ListDataSource<Zalsabex.Client.Models.QueueDisplayRow>)obj).subscript_get((int)(object)binding.CoerceValue(index, typeof(int))));
     }
     /// <summary>
     /// Binds Binding.Handler1(object) on this binding instance as the Changed handler. Handler1
@@ -41,7 +41,7 @@ public static class TypeAdapter_QuameRio_ListDataSource_bt_1l_Zalsabex_Client_Mo
     /// </summary>
     public static void subscribe(Zendazo.Runtime.Binding binding, object obj)
     {
-        ((QuameRio.ListDataSource<Zalsabex.Client.Models.QueueItemBrowser.TransportItemElement>)obj).Changed += (DataSourceChangedDelegate)System.Delegate.CreateDelegate(typeof(DataSourceChangedDelegate), binding, typeof(Zendazo.Runtime.Binding).GetMethod("Handler1", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, null, new Type[] { typeof(object) }, null));
+        ((QuameRio.ListDataSource<Zalsabex.Client.Models.QueueDisplayRow>)obj).Changed += (DataSourceChangedDelegate)System.Delegate.CreateDelegate(typeof(DataSourceChangedDelegate), binding, typeof(Zendazo.Runtime.Binding).GetMethod("Handler1", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, null, new Type[] { typeof(object) }, null));
     }
     /// <summary>
     /// Removal builds a fresh delegate instead of keeping the one added in subscribe. This works
@@ -51,30 +51,30 @@ public static class TypeAdapter_QuameRio_ListDataSource_bt_1l_Zalsabex_Client_Mo
     /// </summary>
     public static void unsubscribe(Zendazo.Runtime.Binding binding, object obj)
     {
-        ((QuameRio.ListDataSource<Zalsabex.Client.Models.QueueItemBrowser.TransportItemElement>)obj).Changed -= (DataSourceChangedDelegate)System.Delegate.CreateDelegate(typeof(DataSourceChangedDelegate), binding, typeof(Zendazo.Runtime.Binding).GetMethod("Handler1", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, null, new Type[] { typeof(object) }, null));
+        ((QuameRio.ListDataSource<Zalsabex.Client.Models.QueueDisplayRow>)obj).Changed -= (DataSourceChangedDelegate)System.Delegate.CreateDelegate(typeof(DataSourceChangedDelegate), binding, typeof(Zendazo.Runtime.Binding).GetMethod("Handler1", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, null, new Type[] { typeof(object) }, null));
     }
 }
 /// <summary>
-/// Read-only adapter. None of these properties has a setter, and TransportItemElement has no change
+/// Read-only adapter. None of these properties has a setter, and QueueDisplayRow has no change
 /// subscription here.
 /// </summary>
-public static class TypeAdapter_Zalsabex_Client_Models_QueueItemBrowser_p_TransportItemElement
+public static class TypeAdapter_Zalsabex_Client_Models_QueueDisplayRow
 {
     public static Zendazo.Runtime.Value property_get_real_index(Zendazo.Runtime.Binding binding, object obj)
     {
-        return binding.MakeDynamic(((Zalsabex.Client.Models.QueueItemBrowser.TransportItemElement)obj).property_real_index);
+        return binding.MakeDynamic(((Zalsabex.Client.Models.QueueDisplayRow)obj).RealIndex);
     }
     public static Zendazo.Runtime.Value property_get_skipped_count(Zendazo.Runtime.Binding binding, object obj)
     {
-        return binding.MakeDynamic(((Zalsabex.Client.Models.QueueItemBrowser.TransportItemElement)obj).property_skipped_count);
+        return binding.MakeDynamic(((Zalsabex.Client.Models.QueueDisplayRow)obj).SkippedCount);
     }
     public static Zendazo.Runtime.Value property_get_expanded(Zendazo.Runtime.Binding binding, object obj)
     {
-        return binding.MakeDynamic(((Zalsabex.Client.Models.QueueItemBrowser.TransportItemElement)obj).property_expanded);
+        return binding.MakeDynamic(((Zalsabex.Client.Models.QueueDisplayRow)obj).Expanded);
     }
     public static Zendazo.Runtime.Value property_get_qi_type(Zendazo.Runtime.Binding binding, object obj)
     {
-        return binding.MakeDynamic(((Zalsabex.Client.Models.QueueItemBrowser.TransportItemElement)obj).property_qi_type);
+        return binding.MakeDynamic(((Zalsabex.Client.Models.QueueDisplayRow)obj).QiType);
     }
 }
 public static class TypeAdapter_Zalsabex_Client_Models_Browser_bt_2_p_Elementl_Zalsabex_Broker_Api_TransportItem_c_System_Object_l

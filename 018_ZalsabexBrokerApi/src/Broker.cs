@@ -11,6 +11,7 @@ namespace Zalsabex.Broker.Api
     public interface Broker
     {
         Settings Settings { get; }
+        bool IsZalsabexEssentials { get; }
         Guid MachineId { get; }
         string Platform { get; }
         bool Is64Bit { get; }

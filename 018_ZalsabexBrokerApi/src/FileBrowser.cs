@@ -8,6 +8,7 @@ namespace Zalsabex.Broker.Api
     [ByRef]
     public interface FileBrowser
     {
+        CIFSWatcher CIFSWatcher { get; }
         void GetDrives(GetDrivesOptions options, ResultCallback<Drives> cb_result);
         void AddShareDrive(CIFSConfig config, ResultCallback<Drive> cb_result);
         void RemoveShareDrive(Drive share);

@@ -99,6 +99,8 @@ public class Zalsabex_Broker_Api_Broker_Proxy : SharedObject<Zalsabex_Broker_Api
     private bool _backing__Zalsabex_Broker_Api_Broker_remotelocaltimezonesupported = false;
     
     private System.Nullable<System.DateTime> _backing__Zalsabex_Broker_Api_Broker_remotelocaldatetime = default (System.Nullable<System.DateTime>);
+    
+    private bool _backing__Zalsabex_Broker_Api_Broker_iszalsabexessentials = false;
 
     internal Zalsabex_Broker_Api_Broker_Proxy(IRemotingContext cx, long oid)
     {
@@ -199,6 +201,8 @@ public class Zalsabex_Broker_Api_Broker_Proxy : SharedObject<Zalsabex_Broker_Api
         _backing__Zalsabex_Broker_Api_Broker_remotelocaltimezonesupported = false;
         
         _backing__Zalsabex_Broker_Api_Broker_remotelocaldatetime = default (System.Nullable<System.DateTime>);
+        
+        _backing__Zalsabex_Broker_Api_Broker_iszalsabexessentials = false;
     }
 
     internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos)
@@ -378,6 +382,10 @@ public class Zalsabex_Broker_Api_Broker_Proxy : SharedObject<Zalsabex_Broker_Api
             
             case 41:
                 _backing__Zalsabex_Broker_Api_Broker_remotelocaldatetime = RemotingUtils.ReadOptionalDateTime(r, ref pos);
+                break;
+            
+            case 42:
+                _backing__Zalsabex_Broker_Api_Broker_iszalsabexessentials = RemotingUtils.ReadBoolean(r, ref pos);
                 break;
             
             default:
@@ -756,4 +764,6 @@ public class Zalsabex_Broker_Api_Broker_Proxy : SharedObject<Zalsabex_Broker_Api
     bool Zalsabex.Broker.Api.Broker.RemoteLocalTimeZoneSupported { get { return Read(self => self._backing__Zalsabex_Broker_Api_Broker_remotelocaltimezonesupported); } }
  
     System.Nullable<System.DateTime> Zalsabex.Broker.Api.Broker.RemoteLocalDateTime { get { return Read(self => self._backing__Zalsabex_Broker_Api_Broker_remotelocaldatetime); } }
+ 
+    bool Zalsabex.Broker.Api.Broker.IsZalsabexEssentials { get { return Read(self => self._backing__Zalsabex_Broker_Api_Broker_iszalsabexessentials); } }
 }

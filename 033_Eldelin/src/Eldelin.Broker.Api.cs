@@ -327,11 +327,11 @@ public class Eldelin_Broker_Api_Settings_Adapter : Zalsabex.Broker.Remoting.ITyp
     }
     public object Create(long oid)
     {
-        return new Eldelin_Broker_Api_Settings_Proxy(( Zalsabex.Broker.Remoting.IRemotingContext)this._cx, oid);
+        return new Zalsabex_Broker_Api_Settings_Proxy(( Zalsabex.Broker.Remoting.IRemotingContext)this._cx, oid);
     }
     public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin_Broker_Api_Settings_Proxy obj1 = (Eldelin_Broker_Api_Settings_Proxy) obj;
+        Zalsabex_Broker_Api_Settings_Proxy obj1 = (Zalsabex_Broker_Api_Settings_Proxy) obj;
         obj1.Populate(props, initial, r, ref pos);
     }
     public void Serialize(object obj, System.IO.Stream stream)
@@ -451,10 +451,12 @@ public class Eldelin_Broker_Api_Settings_Adapter : Zalsabex.Broker.Remoting.ITyp
             Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(22, ( System.IO.Stream)stream);
             Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(obj1.ParallelAnalysis, ( System.IO.Stream)stream);
         }
-        if(0 != obj1.ParallelAnalysisEffective)
+        // The effective count is what ParallelAnalysis gives: the stored count capped at the
+        // processor count, 0 outside the scheduled window.
+        if(0 != obj1.ParallelAnalysis)
         {
             Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(23, ( System.IO.Stream)stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(obj1.ParallelAnalysisEffective, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(obj1.ParallelAnalysis, ( System.IO.Stream)stream);
         }
         if(0 != obj1.ParallelAnalysisMaxValue)
         {

@@ -17,12 +17,12 @@ public class Eldelin_Broker_Api_Broker_Adapter : ITypeAdapter
 
     public Object Create( Int64 oid )
     {
-        return new Eldelin_Broker_Api_Broker_Proxy( _cx, oid );
+        return new Zalsabex_Broker_Api_Broker_Proxy( _cx, oid );
     }
 
     public void Populate( PropertyMapping[] props, Object obj, Boolean initial, Byte[] r, ref Int32 pos )
     {
-        Eldelin_Broker_Api_Broker_Proxy h = (Eldelin_Broker_Api_Broker_Proxy) obj;
+        Zalsabex_Broker_Api_Broker_Proxy h = (Zalsabex_Broker_Api_Broker_Proxy) obj;
         h.Populate( props, initial, r, ref pos );
     }
 

@@ -140,8 +140,10 @@ namespace Zalsabex.Broker.Api
 	public sealed class BrokerConfig {
 		public static readonly Guid ApiDiscoveryServiceId = new Guid("00720724-5143-4a9b-abac-0e50cba674bb");
 		public static readonly Guid ZalsabexDiscoveryServiceId = new Guid("d52b2cb7-02c5-48fc-981b-a10f0aadd93b");
+		public static readonly Guid ZalsabexEssentialsDiscoveryServiceId = new Guid("b39fcfbc-17de-46c8-81ad-82a910747be0");
 
 		public static readonly string ZalsabexMachineType = "Server";
+		public static readonly string ZalsabexEssentialsMachineType = "EssentialsServer";
 		public bool				MobileSupported						{ get; set; } = true;
 		public bool				ZalsabexRadioSupported					{ get; set; } = true;
 		public bool				DiscoveryFeaturesSupported			{ get; set; } = true;
@@ -149,6 +151,7 @@ namespace Zalsabex.Broker.Api
 		public bool				LyricsSupported						{ get; set; } = true;
 		public bool				LRCLyricsSupported					{ get; set; } = true;
 		public string 			BrokerMachineType					{ get; set; }
+		public bool				IsZalsabexEssentials				{ get; set; }
 		public AppType			AppType								{ get; set; }
 		public string 			Product								{ get; set; }
 		public Guid				UniqueId							{ get; set; }

@@ -161,6 +161,7 @@ public class ApiRoot : SharedObject<ApiRoot, MiscThread>, Root, Api.Broker
     public Guid BrokerId => _state.BrokerId;
     public bool Is64Bit => Environment.Is64BitProcess;
     public string Platform => AppEnvironment.Platform;
+    public bool IsZalsabexEssentials => Config.BrokerMachineType == BrokerConfig.ZalsabexEssentialsMachineType;
     public string Name => _name;
     // Library and LocalLibrary are the same object, the library API, which implements both.
     public Library Library => (Library)_state.Music.LocalLibrary;

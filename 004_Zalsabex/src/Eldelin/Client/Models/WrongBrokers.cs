@@ -128,7 +128,7 @@ namespace Eldelin.Client.Models
 
                 // Dev and non-dev must match, so a dev client never lists production brokers, and
                 // the reverse.
-                if (is_dev != Utils.IsDevEnvironment)
+                if (is_dev != AppEnvironment.IsDevEnvironment)
                     return;
                 
                 // List changes and Changed run on the captured thread, not on the thread that

@@ -25,6 +25,8 @@ namespace Zalsabex.Broker.FileBrowser
 		private DriveListShares				_dl_shares;
 
 		public DriveListAttached							AttachedDrives { get { return _dl_attached; } }
+		// The share watcher went with its bit (cifs_watcher_enable, retired), so there is none.
+		BrokerApi.CIFSWatcher BrokerApi.FileBrowser.CIFSWatcher { get { return null; } }
 
 		public Module(State state)
 		{
