@@ -1,11 +1,9 @@
 using Zalsabex;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Broadcasting;
 using Zalsabex;
 using Zalsabex.Broker;
 using MusicDb;
 using Zalsabex.Broker.Remoting;
-using Zalsabex.Broker.Type;
 using System;
 
 public partial class Zalsabex_Broker_Api_Library_Adapter : ITypeAdapter

@@ -2,6 +2,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 public partial class Zalsabex_Broker_Api_Library_Proxy : Zalsabex.Concurrency.SharedObject<Zalsabex_Broker_Api_Library_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.Library
 {
@@ -382,7 +383,7 @@ public partial class Zalsabex_Broker_Api_Library_Proxy : Zalsabex.Concurrency.Sh
                             {
                                 // An error reply is wrapped in the typed result and forwarded.
                                 // result.Value is never read on this path.
-                                if (result.Error != null)
+                                if (result.IsFailure)
                                 {
                                     clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ListenLaterItem>>(new Base.Result(result))));
                                 }
@@ -394,14 +395,14 @@ public partial class Zalsabex_Broker_Api_Library_Proxy : Zalsabex.Concurrency.Sh
                                     // raw bytes.
                                     try
                                     {
-                                        result_=_cx.GetObject<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ListenLaterItem>>(new MemoryStream(result.Value), false);
+                                        result_=new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ListenLaterItem>>(_cx.GetObject<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ListenLaterItem>>(new MemoryStream(result.Value), false));
                                     }
                                     catch(System.Exception e)
                                     {
                                         // Any decoding failure, whatever its type, becomes
-                                        // BrokerInternalError. The exception itself is not passed
+                                        // UnexpectedError. The exception itself is not passed
                                         // on.
-                                        result_=new Base.Result(Base.Errors.BrokerInternalError);
+                                        result_=new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ListenLaterItem>>(Base.Status.UnexpectedError);
                                     }
                                     clientcx.Post(() => cb_result((Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ListenLaterItem>>)result_));
                                 }
@@ -427,7 +428,7 @@ public partial class Zalsabex_Broker_Api_Library_Proxy : Zalsabex.Concurrency.Sh
                             {
                                 // An error reply skips decoding and is forwarded as a typed
                                 // Result<int>.
-                                if (result.Error != null)
+                                if (result.IsFailure)
                                 {
                                     clientcx.Post(() => cb_result(new Base.Result<int>(new Base.Result(result))));
                                 }
@@ -438,12 +439,12 @@ public partial class Zalsabex_Broker_Api_Library_Proxy : Zalsabex.Concurrency.Sh
                                     {
                                         // A single integer is read from the reply, and nothing
                                         // checks for bytes left after it. If the read throws, the
-                                        // catch below reports BrokerInternalError.
-                                        result_=Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(new MemoryStream(result.Value));
+                                        // catch below reports UnexpectedError.
+                                        result_=new Base.Result<int>(Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(new MemoryStream(result.Value)));
                                     }
                                     catch(System.Exception e)
                                     {
-                                        result_=new Base.Result(Base.Errors.BrokerInternalError);
+                                        result_=new Base.Result<int>(Base.Status.UnexpectedError);
                                     }
                                     clientcx.Post(() => cb_result((Base.Result<int>)result_));
                                 }
@@ -467,7 +468,7 @@ public partial class Zalsabex_Broker_Api_Library_Proxy : Zalsabex.Concurrency.Sh
                         {
                             if(cb_result!=null)
                             {
-                                if (result.Error != null)
+                                if (result.IsFailure)
                                 {
                                     clientcx.Post(() => cb_result(new Base.Result<double>(new Base.Result(result))));
                                 }
@@ -478,12 +479,12 @@ public partial class Zalsabex_Broker_Api_Library_Proxy : Zalsabex.Concurrency.Sh
                                     {
                                         // A single double is read from the reply. As with the
                                         // integer preference, a failed read is reported as
-                                        // BrokerInternalError.
-                                        result_=Zalsabex.Broker.Remoting.RemotingUtils.ReadDouble(new MemoryStream(result.Value));
+                                        // UnexpectedError.
+                                        result_=new Base.Result<double>(Zalsabex.Broker.Remoting.RemotingUtils.ReadDouble(new MemoryStream(result.Value)));
                                     }
                                     catch(System.Exception e)
                                     {
-                                        result_=new Base.Result(Base.Errors.BrokerInternalError);
+                                        result_=new Base.Result<double>(Base.Status.UnexpectedError);
                                     }
                                     clientcx.Post(() => cb_result((Base.Result<double>)result_));
                                 }
@@ -553,7 +554,7 @@ public partial class Zalsabex_Broker_Api_Library_Proxy : Zalsabex.Concurrency.Sh
                             {
                                 // An error reply skips decoding. The caller sees the same error,
                                 // wrapped as a typed result.
-                                if (result.Error != null)
+                                if (result.IsFailure)
                                 {
                                     clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.PersistentAlbumId>(new Base.Result(result))));
                                 }
@@ -562,11 +563,11 @@ public partial class Zalsabex_Broker_Api_Library_Proxy : Zalsabex.Concurrency.Sh
                                     object result_ = null;
                                     try
                                     {
-                                        result_=_cx.GetObject<Zalsabex.Broker.Api.PersistentAlbumId>(new MemoryStream(result.Value), false);
+                                        result_=new Base.Result<Zalsabex.Broker.Api.PersistentAlbumId>(_cx.GetObject<Zalsabex.Broker.Api.PersistentAlbumId>(new MemoryStream(result.Value), false));
                                     }
                                     catch(System.Exception e)
                                     {
-                                        result_=new Base.Result(Base.Errors.BrokerInternalError);
+                                        result_=new Base.Result<Zalsabex.Broker.Api.PersistentAlbumId>(Base.Status.UnexpectedError);
                                     }
                                     clientcx.Post(() => cb_result((Base.Result<Zalsabex.Broker.Api.PersistentAlbumId>)result_));
                                 }
@@ -596,7 +597,7 @@ public partial class Zalsabex_Broker_Api_Library_Proxy : Zalsabex.Concurrency.Sh
                         {
                             if(cb_result!=null)
                             {
-                                if (result.Error != null)
+                                if (result.IsFailure)
                                 {
                                     clientcx.Post(() => cb_result(new Base.Result<IList<Zalsabex.Broker.Api.PersistentAlbumId>>(new Base.Result(result))));
                                 }
@@ -607,11 +608,11 @@ public partial class Zalsabex_Broker_Api_Library_Proxy : Zalsabex.Concurrency.Sh
                                     {
                                         // The reply is decoded as one list. Nothing here checks
                                         // that its length or order matches the albums sent.
-                                        result_=_cx.GetObject<IList<Zalsabex.Broker.Api.PersistentAlbumId>>(new MemoryStream(result.Value), false);
+                                        result_=new Base.Result<IList<Zalsabex.Broker.Api.PersistentAlbumId>>(_cx.GetObject<IList<Zalsabex.Broker.Api.PersistentAlbumId>>(new MemoryStream(result.Value), false));
                                     }
                                     catch(System.Exception e)
                                     {
-                                        result_=new Base.Result(Base.Errors.BrokerInternalError);
+                                        result_=new Base.Result<IList<Zalsabex.Broker.Api.PersistentAlbumId>>(Base.Status.UnexpectedError);
                                     }
                                     clientcx.Post(() => cb_result((Base.Result<IList<Zalsabex.Broker.Api.PersistentAlbumId>>)result_));
                                 }
@@ -635,7 +636,7 @@ public partial class Zalsabex_Broker_Api_Library_Proxy : Zalsabex.Concurrency.Sh
                         {
                             if(cb_result!=null)
                             {
-                                if (result.Error != null)
+                                if (result.IsFailure)
                                 {
                                     clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.PersistentTrackId>(new Base.Result(result))));
                                 }
@@ -644,11 +645,11 @@ public partial class Zalsabex_Broker_Api_Library_Proxy : Zalsabex.Concurrency.Sh
                                     object result_ = null;
                                     try
                                     {
-                                        result_=_cx.GetObject<Zalsabex.Broker.Api.PersistentTrackId>(new MemoryStream(result.Value), false);
+                                        result_=new Base.Result<Zalsabex.Broker.Api.PersistentTrackId>(_cx.GetObject<Zalsabex.Broker.Api.PersistentTrackId>(new MemoryStream(result.Value), false));
                                     }
                                     catch(System.Exception e)
                                     {
-                                        result_=new Base.Result(Base.Errors.BrokerInternalError);
+                                        result_=new Base.Result<Zalsabex.Broker.Api.PersistentTrackId>(Base.Status.UnexpectedError);
                                     }
                                     clientcx.Post(() => cb_result((Base.Result<Zalsabex.Broker.Api.PersistentTrackId>)result_));
                                 }
@@ -676,7 +677,7 @@ public partial class Zalsabex_Broker_Api_Library_Proxy : Zalsabex.Concurrency.Sh
                         {
                             if(cb_result!=null)
                             {
-                                if (result.Error != null)
+                                if (result.IsFailure)
                                 {
                                     clientcx.Post(() => cb_result(new Base.Result<IList<Zalsabex.Broker.Api.PersistentTrackId>>(new Base.Result(result))));
                                 }
@@ -687,11 +688,11 @@ public partial class Zalsabex_Broker_Api_Library_Proxy : Zalsabex.Concurrency.Sh
                                     {
                                         // The reply list is decoded as a whole. Its length is not
                                         // compared with the number of tracks sent.
-                                        result_=_cx.GetObject<IList<Zalsabex.Broker.Api.PersistentTrackId>>(new MemoryStream(result.Value), false);
+                                        result_=new Base.Result<IList<Zalsabex.Broker.Api.PersistentTrackId>>(_cx.GetObject<IList<Zalsabex.Broker.Api.PersistentTrackId>>(new MemoryStream(result.Value), false));
                                     }
                                     catch(System.Exception e)
                                     {
-                                        result_=new Base.Result(Base.Errors.BrokerInternalError);
+                                        result_=new Base.Result<IList<Zalsabex.Broker.Api.PersistentTrackId>>(Base.Status.UnexpectedError);
                                     }
                                     clientcx.Post(() => cb_result((Base.Result<IList<Zalsabex.Broker.Api.PersistentTrackId>>)result_));
                                 }
@@ -715,7 +716,7 @@ public partial class Zalsabex_Broker_Api_Library_Proxy : Zalsabex.Concurrency.Sh
                         {
                             if(cb_result!=null)
                             {
-                                if (result.Error != null)
+                                if (result.IsFailure)
                                 {
                                     clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.PersistentPerformerId>(new Base.Result(result))));
                                 }
@@ -724,11 +725,11 @@ public partial class Zalsabex_Broker_Api_Library_Proxy : Zalsabex.Concurrency.Sh
                                     object result_ = null;
                                     try
                                     {
-                                        result_=_cx.GetObject<Zalsabex.Broker.Api.PersistentPerformerId>(new MemoryStream(result.Value), false);
+                                        result_=new Base.Result<Zalsabex.Broker.Api.PersistentPerformerId>(_cx.GetObject<Zalsabex.Broker.Api.PersistentPerformerId>(new MemoryStream(result.Value), false));
                                     }
                                     catch(System.Exception e)
                                     {
-                                        result_=new Base.Result(Base.Errors.BrokerInternalError);
+                                        result_=new Base.Result<Zalsabex.Broker.Api.PersistentPerformerId>(Base.Status.UnexpectedError);
                                     }
                                     clientcx.Post(() => cb_result((Base.Result<Zalsabex.Broker.Api.PersistentPerformerId>)result_));
                                 }
@@ -756,7 +757,7 @@ public partial class Zalsabex_Broker_Api_Library_Proxy : Zalsabex.Concurrency.Sh
                         {
                             if(cb_result!=null)
                             {
-                                if (result.Error != null)
+                                if (result.IsFailure)
                                 {
                                     clientcx.Post(() => cb_result(new Base.Result<IList<Zalsabex.Broker.Api.PersistentPerformerId>>(new Base.Result(result))));
                                 }
@@ -767,11 +768,11 @@ public partial class Zalsabex_Broker_Api_Library_Proxy : Zalsabex.Concurrency.Sh
                                     {
                                         // The reply list is taken as decoded. No check ties it to
                                         // the performers sent.
-                                        result_=_cx.GetObject<IList<Zalsabex.Broker.Api.PersistentPerformerId>>(new MemoryStream(result.Value), false);
+                                        result_=new Base.Result<IList<Zalsabex.Broker.Api.PersistentPerformerId>>(_cx.GetObject<IList<Zalsabex.Broker.Api.PersistentPerformerId>>(new MemoryStream(result.Value), false));
                                     }
                                     catch(System.Exception e)
                                     {
-                                        result_=new Base.Result(Base.Errors.BrokerInternalError);
+                                        result_=new Base.Result<IList<Zalsabex.Broker.Api.PersistentPerformerId>>(Base.Status.UnexpectedError);
                                     }
                                     clientcx.Post(() => cb_result((Base.Result<IList<Zalsabex.Broker.Api.PersistentPerformerId>>)result_));
                                 }
@@ -795,7 +796,7 @@ public partial class Zalsabex_Broker_Api_Library_Proxy : Zalsabex.Concurrency.Sh
                         {
                             if(cb_result!=null)
                             {
-                                if (result.Error != null)
+                                if (result.IsFailure)
                                 {
                                     clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.PersistentWorkId>(new Base.Result(result))));
                                 }
@@ -804,11 +805,11 @@ public partial class Zalsabex_Broker_Api_Library_Proxy : Zalsabex.Concurrency.Sh
                                     object result_ = null;
                                     try
                                     {
-                                        result_=_cx.GetObject<Zalsabex.Broker.Api.PersistentWorkId>(new MemoryStream(result.Value), false);
+                                        result_=new Base.Result<Zalsabex.Broker.Api.PersistentWorkId>(_cx.GetObject<Zalsabex.Broker.Api.PersistentWorkId>(new MemoryStream(result.Value), false));
                                     }
                                     catch(System.Exception e)
                                     {
-                                        result_=new Base.Result(Base.Errors.BrokerInternalError);
+                                        result_=new Base.Result<Zalsabex.Broker.Api.PersistentWorkId>(Base.Status.UnexpectedError);
                                     }
                                     clientcx.Post(() => cb_result((Base.Result<Zalsabex.Broker.Api.PersistentWorkId>)result_));
                                 }
@@ -836,7 +837,7 @@ public partial class Zalsabex_Broker_Api_Library_Proxy : Zalsabex.Concurrency.Sh
                         {
                             if(cb_result!=null)
                             {
-                                if (result.Error != null)
+                                if (result.IsFailure)
                                 {
                                     clientcx.Post(() => cb_result(new Base.Result<IList<Zalsabex.Broker.Api.PersistentWorkId>>(new Base.Result(result))));
                                 }
@@ -847,11 +848,11 @@ public partial class Zalsabex_Broker_Api_Library_Proxy : Zalsabex.Concurrency.Sh
                                     {
                                         // The reply list is taken as decoded. No check ties it to
                                         // the works sent.
-                                        result_=_cx.GetObject<IList<Zalsabex.Broker.Api.PersistentWorkId>>(new MemoryStream(result.Value), false);
+                                        result_=new Base.Result<IList<Zalsabex.Broker.Api.PersistentWorkId>>(_cx.GetObject<IList<Zalsabex.Broker.Api.PersistentWorkId>>(new MemoryStream(result.Value), false));
                                     }
                                     catch(System.Exception e)
                                     {
-                                        result_=new Base.Result(Base.Errors.BrokerInternalError);
+                                        result_=new Base.Result<IList<Zalsabex.Broker.Api.PersistentWorkId>>(Base.Status.UnexpectedError);
                                     }
                                     clientcx.Post(() => cb_result((Base.Result<IList<Zalsabex.Broker.Api.PersistentWorkId>>)result_));
                                 }
@@ -875,7 +876,7 @@ public partial class Zalsabex_Broker_Api_Library_Proxy : Zalsabex.Concurrency.Sh
                         {
                             if(cb_result!=null)
                             {
-                                if (result.Error != null)
+                                if (result.IsFailure)
                                 {
                                     clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.PersistentPerformanceId>(new Base.Result(result))));
                                 }
@@ -884,11 +885,11 @@ public partial class Zalsabex_Broker_Api_Library_Proxy : Zalsabex.Concurrency.Sh
                                     object result_ = null;
                                     try
                                     {
-                                        result_=_cx.GetObject<Zalsabex.Broker.Api.PersistentPerformanceId>(new MemoryStream(result.Value), false);
+                                        result_=new Base.Result<Zalsabex.Broker.Api.PersistentPerformanceId>(_cx.GetObject<Zalsabex.Broker.Api.PersistentPerformanceId>(new MemoryStream(result.Value), false));
                                     }
                                     catch(System.Exception e)
                                     {
-                                        result_=new Base.Result(Base.Errors.BrokerInternalError);
+                                        result_=new Base.Result<Zalsabex.Broker.Api.PersistentPerformanceId>(Base.Status.UnexpectedError);
                                     }
                                     clientcx.Post(() => cb_result((Base.Result<Zalsabex.Broker.Api.PersistentPerformanceId>)result_));
                                 }

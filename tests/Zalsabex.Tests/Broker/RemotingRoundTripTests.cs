@@ -267,5 +267,112 @@ namespace Zalsabex.Tests.Broker
                 tcp.Dispose();
             }
         }
+
+        // The server's Library, as a DispatchProxy so the test needn't write its members: it
+        // answers the listen-later duration for one profile, and fails the daily-picks count.
+        public class ServerLibrary : System.Reflection.DispatchProxy
+        {
+            internal static readonly Sooid Profile = new Sooid(1, 42L);
+
+            protected override object Invoke(System.Reflection.MethodInfo m, object[] args)
+            {
+                if (m.Name == "GetListenLaterDurationPreference")
+                    ((ResultCallback<int>)args[1])(new Result<int>(Profile.Equals(args[0]) ? 1800 : 0));
+                else if (m.Name == "GetDailyPicksBlacklistCount")
+                    ((ResultCallback<int>)args[1])(Status.NotFound);
+                else if (m.ReturnType.IsValueType && m.ReturnType != typeof(void))
+                    return Activator.CreateInstance(m.ReturnType);
+                return null;
+            }
+        }
+
+        // Both sides name the two calls by the ids the Library proxy sends them under.
+        static void _RegisterLibrary(IRemotingContext cx)
+        {
+            cx.RegisterType(new TypeDescriptor(3, RemotingStrategy.Reference, TypePersistence.Persistent,
+                "Zalsabex.Broker.Api.Library", typeof(Library),
+                new[] { new MemberDescriptor(573, "GetListenLaterDurationPreference"), new MemberDescriptor(711, "GetDailyPicksBlacklistCount") },
+                MemberDescriptor.EmptyArray, PropertyDescriptor.EmptyArray,
+                new Zalsabex_Broker_Api_Library_Adapter(cx)));
+        }
+
+        [Fact]
+        public void LibraryCall_ThroughTheProxy_ReachesTheServersLibraryAndAnswers()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var tcp = new TcpClient();
+            tcp.Connect((IPEndPoint)listener.LocalEndpoint);
+            var serversocket = listener.AcceptSocket();
+            listener.Stop();
+
+            var context = new RemotingClientContext<Zalsabex.Broker.RemotingThread>();
+            context.Entry += SharedState<Zalsabex.Broker.RemotingThread>.BeginMutation;
+            context.Exit += SharedState<Zalsabex.Broker.RemotingThread>.EndMutation;
+            context.Start();
+
+            var server = new Server(serversocket);
+            var client = new RemotingClientV2(context, new Sessions(), tcp.Client, null);
+            try
+            {
+                _RegisterLibrary(server);
+                _RegisterLibrary(client);
+                server.Start();
+                client.Start();
+
+                var lib = System.Reflection.DispatchProxy.Create<Library, ServerLibrary>();
+                byte[] wire = null;
+                server.Send(() =>
+                {
+                    using (var s = new MemoryStream())
+                    {
+                        ((IRemotingContext)server).PutObject(lib, s, false);
+                        wire = s.ToArray();
+                    }
+                    server.Flush();
+                });
+
+                Library back = null;
+                for (int i = 0; i < 100 && back == null; i++)
+                {
+                    context.Send(() =>
+                    {
+                        try
+                        {
+                            int pos = 0;
+                            back = (Library)((IRemotingContext)client).GetObject(wire, ref pos);
+                        }
+                        catch (RemotingException)
+                        {
+                        }
+                    });
+                    if (back == null)
+                        Thread.Sleep(50);
+                }
+                Assert.IsType<Zalsabex_Broker_Api_Library_Proxy>(back);
+
+                Result<int> duration = null, picks = null;
+                using (var done = new CountdownEvent(2))
+                {
+                    context.Send(() =>
+                    {
+                        back.GetListenLaterDurationPreference(ServerLibrary.Profile, r => { duration = r; done.Signal(); });
+                        back.GetDailyPicksBlacklistCount(ServerLibrary.Profile, r => { picks = r; done.Signal(); });
+                    });
+                    Assert.True(done.Wait(10000));
+                }
+
+                Assert.True(duration.IsSuccess);
+                Assert.Equal(1800, duration.Value);
+                Assert.Equal(Status.NotFound, picks.Status);
+            }
+            finally
+            {
+                client.Dispose();
+                server.Dispose();
+                context.Dispose();
+                tcp.Dispose();
+            }
+        }
     }
 }

@@ -925,5 +925,52 @@ namespace Zalsabex.Broker.Remoting
 		{
 			s.WriteByte(b);
 		}
+
+		// Readers of a reply stream (the Library proxy reads its replies this way): each reads one
+		// value from the stream's position and leaves the stream just past it.
+		public static int ReadInteger(Stream s)
+		{
+			var r = _Rest(s); int pos = 0;
+			var v = ReadInteger(r, ref pos);
+			s.Position -= r.Length - pos;
+			return v;
+		}
+
+		public static double ReadDouble(Stream s)
+		{
+			var r = _Rest(s); int pos = 0;
+			var v = ReadDouble(r, ref pos);
+			s.Position -= r.Length - pos;
+			return v;
+		}
+
+		/// <summary>
+		/// Reads one object, or a list as the adapters write one (a length prefix, a count and each
+		/// item). inline is accepted like PutObject's.
+		/// </summary>
+		public static T GetObject<T>(this IRemotingContext cx, Stream s, bool inline)
+		{
+			var r = _Rest(s); int pos = 0;
+			object v;
+			if (typeof(T).IsGenericType && typeof(T).GetGenericTypeDefinition() == typeof(System.Collections.Generic.IList<>))
+			{
+				ReadInteger(r, ref pos);
+				var list = (System.Collections.IList)Activator.CreateInstance(typeof(System.Collections.Generic.List<>).MakeGenericType(typeof(T).GetGenericArguments()));
+				for (int c = ReadInteger(r, ref pos); c > 0; c--)
+					list.Add(cx.GetObject(r, ref pos));
+				v = list;
+			}
+			else
+				v = cx.GetObject(r, ref pos);
+			s.Position -= r.Length - pos;
+			return (T)v;
+		}
+
+		static byte[] _Rest(Stream s)
+		{
+			var r = new byte[s.Length - s.Position];
+			s.ReadExactly(r);
+			return r;
+		}
 	}
 }
