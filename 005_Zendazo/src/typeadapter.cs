@@ -220,8 +220,8 @@ public static class TypeAdapter_Zendazo_Runtime_ZendazoList
     
     /// <summary>
     /// randomize, clear, remove_at, remove, insert, pop, add and push are exposed only under
-    /// method_ names. Each points at a member of the same method_ name rather than at a
-    /// constmethod_ member.
+    /// method_ names. Each points at a member of the same method_ name (add at method_push) rather
+    /// than at a constmethod_ member.
     /// </summary>
     public static System.Reflection.MethodBase[] method_randomize() {
         var arg0 = new System.Type[] {  };
@@ -300,13 +300,13 @@ public static class TypeAdapter_Zendazo_Runtime_ZendazoList
     
     public static System.Reflection.MethodBase[] method_add() {
         var arg0 = new System.Type[] { typeof(Zendazo.Runtime.Value) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("method_add", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("method_push", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     /// <summary>
     /// Same pattern as insert: method_add_consthack points at constmethod_add_consthack, while
-    /// plain method_add points at method_add.
+    /// plain method_add points at method_push.
     /// </summary>
     public static System.Reflection.MethodBase[] method_add_consthack() {
         var arg0 = new System.Type[] { typeof(Zendazo.Runtime.Value) };
@@ -387,13 +387,13 @@ public static class TypeAdapter_Zendazo_Runtime_ZendazoList
     
     public static System.Reflection.MethodBase[] method_to_list() {
         var arg0 = new System.Type[] {  };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_to_list", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_clone", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] constmethod_to_list() {
         var arg0 = new System.Type[] {  };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_to_list", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_clone", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     

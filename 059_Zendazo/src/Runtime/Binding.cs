@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq.Expressions;
 using System.Reflection;
 
 namespace Zendazo.Runtime
@@ -74,6 +75,8 @@ namespace Zendazo.Runtime
         private readonly Dictionary<Type, ExposedType> _typeadapters = new Dictionary<Type, ExposedType>();
 
         private readonly Dictionary<Type, Func<Binding, object, object>> _create_delegates = new Dictionary<Type, Func<Binding, object, object>>();
+
+        private readonly Dictionary<Type, Func<Function, Delegate>> _function_delegates = new Dictionary<Type, Func<Function, Delegate>>();
 		
 		/// <summary>
 		/// These differ only in arity. Arguments after the first are ignored, and only r is
@@ -552,23 +555,40 @@ namespace Zendazo.Runtime
         }
 
         /// <summary>
-        /// Only script Functions convert. The adapter in DelegateAdapters is found by the delegate
-        /// type's ToString() and bound with the Function as the delegate's target.
+        /// Only script Functions convert. The generated adapters in DelegateAdapters are named
+        /// HandleN, not after the delegate type, and take their arguments as `in` parameters,
+        /// which CreateDelegate can't bind: the adapter is the one whose return type and
+        /// parameters after the Function are the delegate's, called from a lambda of the
+        /// delegate's type that is made once per type.
         /// </summary>
         public object CoerceFunctionValue(Value val, Type typ)
         {
             var dval = val.GetDynamicValue();
             if(dval is Function)
             {
-                var meth = _type_delegateadapters.GetMethod(typ.ToString());
-                
-                if( meth == null )
-                    throw new MissingBindingException();
-
-                return Delegate.CreateDelegate( typ, dval, meth );
+                if (!_function_delegates.TryGetValue(typ, out var make))
+                    _function_delegates[typ] = make = MakeFunctionDelegate(typ);
+                return make((Function)dval);
             }
 
             throw new ConversionFailedException( val, typ );
+        }
+
+        private Func<Function, Delegate> MakeFunctionDelegate(Type typ)
+        {
+            // The generated class stands in a namespace, so the name alone may not find it.
+            var adapters = _type_delegateadapters ?? Array.Find(_bindingassembly.GetTypes(), t => t.Name == "DelegateAdapters");
+            var invoke = typ.GetMethod("Invoke");
+            var types = invoke.GetParameters().Select(p => p.ParameterType).Prepend(typeof(Function));
+            var meth = adapters?.GetMethods().FirstOrDefault(m => m.ReturnType == invoke.ReturnType
+                && m.GetParameters().Select(p => p.ParameterType.IsByRef ? p.ParameterType.GetElementType() : p.ParameterType).SequenceEqual(types));
+            if (meth == null)
+                throw new MissingBindingException();
+
+            var func = Expression.Parameter(typeof(Function));
+            var args = invoke.GetParameters().Select(p => Expression.Parameter(p.ParameterType)).ToArray();
+            var call = Expression.Call(meth, args.Prepend<Expression>(func));
+            return Expression.Lambda<Func<Function, Delegate>>(Expression.Lambda(typ, call, args), func).Compile();
         }
 
         public Value EnumerableGetEnumerator(Value e)

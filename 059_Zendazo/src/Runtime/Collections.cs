@@ -180,6 +180,202 @@ namespace Zendazo.Runtime
             OnChanged();
         }
 
+        /// <summary>
+        /// The consthack members add and insert where the script is in a const context (an
+        /// equation building a list); they change the list as add and insert do.
+        /// </summary>
+        public void constmethod_add_consthack(Value val)
+        {
+            method_push(val);
+        }
+
+        public void constmethod_insert_consthack(int index, Value val)
+        {
+            method_insert(index, val);
+        }
+
+        public void method_insert(int index, Value val)
+        {
+            _imp.Insert(index, val ?? Value.UndefinedValue);
+            OnChanged();
+        }
+
+        /// <summary>
+        /// Takes the last item off and gives it; undefined (and no change) for an empty list.
+        /// </summary>
+        public Value method_pop()
+        {
+            var top = property_top;
+            if (_imp.Count > 0)
+            {
+                _imp.RemoveAt(_imp.Count - 1);
+                OnChanged();
+            }
+            return top;
+        }
+
+        public void method_remove(Value val)
+        {
+            if (_imp.Remove(val))
+                OnChanged();
+        }
+
+        public void method_remove_at(int index)
+        {
+            _imp.RemoveAt(index);
+            OnChanged();
+        }
+
+        public void method_reverse()
+        {
+            _imp.Reverse();
+            OnChanged();
+        }
+
+        public void method_clear()
+        {
+            _imp.Clear();
+            OnChanged();
+        }
+
+        /// <summary>
+        /// Puts the items in a random order; with a MathRandom (math.new_random(seed)) the order
+        /// follows its sequence, so one seed gives one order.
+        /// </summary>
+        public void method_randomize()
+        {
+            Base.Extensions.Shuffle(_imp);
+            OnChanged();
+        }
+
+        public void method_randomize_seed(Zendazo.Lib.MathRandom random)
+        {
+            for (int i = _imp.Count - 1; i > 0; i--)
+            {
+                int j = random.constmethod_next_range(i + 1);
+                (_imp[i], _imp[j]) = (_imp[j], _imp[i]);
+            }
+            OnChanged();
+        }
+
+        /// <summary>
+        /// The const members leave the list as it is and give a new list (or a value).
+        /// </summary>
+        public ZendazoList constmethod_randomized()
+        {
+            var list = constmethod_clone();
+            Base.Extensions.Shuffle(list._imp);
+            return list;
+        }
+
+        public ZendazoList constmethod_randomized_seed(int seed)
+        {
+            var list = constmethod_clone();
+            list.method_randomize_seed(new Zendazo.Lib.MathRandom(new Random(seed)));
+            return list;
+        }
+
+        public ZendazoList constmethod_clone()
+        {
+            return new ZendazoList(_imp);
+        }
+
+        public ZendazoList constmethod_skip(int count)
+        {
+            return new ZendazoList(_imp.Skip(count));
+        }
+
+        public ZendazoList constmethod_take(int count)
+        {
+            return new ZendazoList(_imp.Take(count));
+        }
+
+        /// <summary>
+        /// The items from start up to (not including) end.
+        /// </summary>
+        public ZendazoList constmethod_slice(int start, int end)
+        {
+            return new ZendazoList(_imp.Skip(start).Take(end - start));
+        }
+
+        public ZendazoList constmethod_concat(ZendazoList other)
+        {
+            return new ZendazoList(_imp.Concat(other._imp));
+        }
+
+        public ZendazoList constmethod_distinct()
+        {
+            return new ZendazoList(_imp.Distinct());
+        }
+
+        /// <summary>
+        /// Items that are lists are replaced by their items, down to depth levels.
+        /// </summary>
+        public ZendazoList constmethod_flatten(int depth)
+        {
+            var list = new ZendazoList();
+            foreach (var v in _imp)
+            {
+                if (depth > 0 && v.GetObject() is ZendazoList inner)
+                    list._imp.AddRange(inner.constmethod_flatten(depth - 1)._imp);
+                else
+                    list._imp.Add(v);
+            }
+            return list;
+        }
+
+        public ZendazoList constmethod_map(Func<Value, Value> f)
+        {
+            return new ZendazoList(_imp.Select(f));
+        }
+
+        /// <summary>
+        /// A stable sort by the comparison f (negative, zero or positive, as for Comparison).
+        /// </summary>
+        public ZendazoList constmethod_order_by(Func<Value, Value, int> f)
+        {
+            return new ZendazoList(_imp.OrderBy(v => v, Comparer<Value>.Create((a, b) => f(a, b))));
+        }
+
+        public Value constmethod_reduce(Value initial, Func<Value, Value, Value> f)
+        {
+            return _imp.Aggregate(initial, f);
+        }
+
+        public bool constmethod_all(Func<Value, bool> f)
+        {
+            return _imp.All(f);
+        }
+
+        public bool constmethod_contains(Value val)
+        {
+            return _imp.Contains(val);
+        }
+
+        public int constmethod_index_of(Value val)
+        {
+            return _imp.IndexOf(val);
+        }
+
+        public Value constmethod_get_first_or_null()
+        {
+            return property_first;
+        }
+
+        /// <summary>
+        /// A list of key/value pairs (two-item tuples, as a map enumerates) made into a map.
+        /// </summary>
+        public ZendazoMap constmethod_to_map()
+        {
+            var map = new ZendazoMap();
+            foreach (var v in _imp)
+            {
+                var pair = (ZendazoTuple)v.GetObject();
+                map._imp[pair[0]] = pair[1];
+            }
+            return map;
+        }
+
         public IEnumerator<Value> GetEnumerator()
         {
             return _imp.GetEnumerator();

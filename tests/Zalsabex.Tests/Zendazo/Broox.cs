@@ -48,6 +48,23 @@ namespace Zalsabex.Tests.ZendazoRuntime
             return Add(BrooxObjectType.Code, ms => { RemotingUtils.WriteFlexInt(file, ms); RemotingUtils.WriteFlexInt(b.Length, ms); ms.Write(b); });
         }
 
+        /// <summary>
+        /// A function of the named parameters (none with a default) and the body.
+        /// </summary>
+        public int Function(string name, string[] args, Action<Asm> body)
+        {
+            int n = Str(name), scope = Scope(args), code = Code(body), none = Code(a => { });
+            var ids = Array.ConvertAll(args, Str);
+            return Add(BrooxObjectType.Function, ms =>
+            {
+                RemotingUtils.WriteFlexInt(n, ms);
+                RemotingUtils.WriteFlexInt(ids.Length, ms);
+                foreach (var i in ids) { RemotingUtils.WriteFlexInt(i, ms); RemotingUtils.WriteFlexInt(none, ms); }
+                RemotingUtils.WriteFlexInt(scope, ms);
+                RemotingUtils.WriteFlexInt(code, ms);
+            });
+        }
+
         public void Dir(string ns, string key, int obj)
         {
             _dir.Add((Str(ns), Str(key), obj));

@@ -103,6 +103,44 @@ namespace Zalsabex.Tests.ZendazoRuntime
             Assert.Equal(16, eq.GetNumberValue());
         }
 
+        /// <summary>
+        /// Through the generated list adapter: `xs.map(f).order_by(cmp)` gives a new list and leaves
+        /// xs as it was; `xs.insert(0, 4)` changes xs and tells the equation that read it. A seed
+        /// gives one order; popping an empty list gives undefined and changes nothing.
+        /// </summary>
+        [Fact]
+        public void ScriptList_Methods()
+        {
+            var b = new Broox();
+            var f = b.Function("f", new[] { "x" }, s => s.Load("x").Number(10).Binary(BinaryOp.Mul).Op(OpCode.Return));
+            var cmp = b.Function("cmp", new[] { "a", "b" }, s => s.Load("b").Load("a").Binary(BinaryOp.Sub).Op(OpCode.Return));
+            var mapped = b.Code(s => s.Load("xs").Member("map").Op(OpCode.MakeFunction, f).Op(OpCode.Call, 1, 0)
+                .Member("order_by").Op(OpCode.MakeFunction, cmp).Op(OpCode.Call, 1, 0).Op(OpCode.Return));
+            var insert = b.Code(s => s.Load("xs").Member("insert").Number(0).Number(4).Op(OpCode.Call, 2, 0, 0).Op(OpCode.Return));
+            b.Dir("_global", "scope", b.Scope("xs"));
+            b.Dir("_global", "code", b.Code(s => { }));
+            var cx = new BrooContext(b.Build(), Array.Empty<string>(), typeof(BrooContext).Assembly);
+            var xs = new ZendazoList(new[] { Value.Make(2), Value.Make(3), Value.Make(1) });
+            cx.GlobalScope.Set("xs", xs);
+            var scope = ((GlobalScope)cx.GlobalScope).Scope;
+            var eq = new Equation(cx, scope, cx.Loader.GetCode(mapped));
+            int calls = 0;
+            eq.Connect(_ => calls++);
+            string Items(object list) => string.Join(",", ((ZendazoList)list).Select(v => v.GetNumber()));
+
+            Assert.Equal("30,20,10", Items(eq.GetObjectValue()));
+            Assert.Equal("2,3,1", Items(xs));
+            new Interpreter(cx).Run(scope, cx.Loader.GetCode(insert), ArgList.Empty, "insert");
+            Assert.Equal(1, calls);
+            Assert.Equal("40,30,20,10", Items(eq.GetObjectValue()));
+
+            Assert.Equal(Items(xs.constmethod_randomized_seed(7)), Items(xs.constmethod_randomized_seed(7)));
+            var empty = new ZendazoList();
+            empty.Changed += _ => calls++;
+            Assert.True(empty.method_pop().IsUndefined);
+            Assert.Equal(1, calls);
+        }
+
         class ListView : IZendazoPropertyHost
         {
             public DataSourceZendazoProperty Data = new DataSourceZendazoProperty(null);
