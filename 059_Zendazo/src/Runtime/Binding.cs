@@ -1180,19 +1180,41 @@ namespace Zendazo.Runtime
                 for (var t = typ; t != null; t = t.BaseType)
                 {
                     var tn = Binding.GetTypeAdapterName(t);
-                    var type = bindingassembly.GetType(tn);
+                    var type = FindAdapter(bindingassembly, tn);
                     if (type != null)
                         adapters.Add(type);
                 }
 
                 foreach (var ifc in typ.GetInterfaces())
                 {
-                    var type = bindingassembly.GetType(Binding.GetTypeAdapterName(ifc));
+                    var type = FindAdapter(bindingassembly, Binding.GetTypeAdapterName(ifc));
                     if (type != null)
                         adapters.Add(type);
                 }
 
                 _adapters = adapters.ToArray();
+            }
+
+            private static readonly System.Collections.Concurrent.ConcurrentDictionary<Assembly, Dictionary<string, Type>> _namespaced_adapters = new System.Collections.Concurrent.ConcurrentDictionary<Assembly, Dictionary<string, Type>>();
+
+            /// <summary>
+            /// Most generated adapters stand in the global namespace; those that some files put in
+            /// a namespace are found by their simple name.
+            /// </summary>
+            private static Type FindAdapter(Assembly bindingassembly, string name)
+            {
+                var type = bindingassembly.GetType(name);
+                if (type != null)
+                    return type;
+                var byname = _namespaced_adapters.GetOrAdd(bindingassembly, a =>
+                {
+                    var d = new Dictionary<string, Type>();
+                    foreach (var t in a.GetTypes())
+                        if (t.Namespace != null && t.Name.StartsWith("TypeAdapter_"))
+                            d.TryAdd(t.Name, t);
+                    return d;
+                });
+                return byname.GetValueOrDefault(name);
             }
 
             public PropertyGetDelegate GetPropertyGet(string s)

@@ -27,6 +27,20 @@ public static class TypeAdapter_Zalsabex_Tests_ZendazoRuntime_Album
 
 namespace Zalsabex.Tests.ZendazoRuntime
 {
+    // Some generated adapters stand in a namespace; the runtime finds them by their simple name.
+    public static class TypeAdapter_Zalsabex_Tests_ZendazoRuntime_Disc
+    {
+        public static Value property_get_number(Binding binding, object obj)
+        {
+            return binding.MakeDynamic(((Disc)obj).Number);
+        }
+    }
+
+    public class Disc
+    {
+        public int Number;
+    }
+
     public class Album
     {
         string _title;
@@ -264,6 +278,18 @@ namespace Zalsabex.Tests.ZendazoRuntime
             cx.ReleaseUnobservedEquations();
             Assert.Equal(0, album.Listeners);
             Assert.Equal("Giant Steps", eq.GetStringValue());
+        }
+
+        [Fact]
+        public void NamespacedAdapter_IsFound()
+        {
+            var b = new Broox();
+            var code = b.Code(s => s.Load("disc").Member("number").Op(OpCode.Return));
+            b.Dir("_global", "scope", b.Scope("disc"));
+            b.Dir("_global", "code", b.Code(s => { }));
+            var cx = Context(b);
+            cx.GlobalScope.Set("disc", new Disc { Number = 2 });
+            Assert.Equal(2, new Equation(cx, ((GlobalScope)cx.GlobalScope).Scope, cx.Loader.GetCode(code)).GetNumberValue());
         }
 
         /// <summary>

@@ -81,6 +81,27 @@ namespace Zalsabex.Client
             });
         }
 
+        /// <summary>
+        /// The paged lists: cb gets the result's status and, on success, the page (else null).
+        /// Genres, moods and radio categories come as playlists; the favorite playlists are the
+        /// collected ones.
+        /// </summary>
+        public static void method_get_favorite_tracks(KKBox kkbox, int offset, int count, Action<string, PartialList<TrackLite>> cb) { kkbox.GetFavoriteTracks(offset, count, Page(cb)); }
+        public static void method_get_favorite_albums(KKBox kkbox, int offset, int count, Action<string, PartialList<AlbumLite>> cb) { kkbox.GetFavoriteAlbums(offset, count, Page(cb)); }
+        public static void method_get_favorite_playlists(KKBox kkbox, int offset, int count, Action<string, PartialList<Playlist>> cb) { kkbox.GetCollectedPlaylists(offset, count, Page(cb)); }
+        public static void method_get_new_hits_playlists(KKBox kkbox, int offset, int count, Action<string, PartialList<Playlist>> cb) { kkbox.GetNewHitsPlaylists(offset, count, Page(cb)); }
+        public static void method_get_featured_playlists(KKBox kkbox, int offset, int count, Action<string, PartialList<Playlist>> cb) { kkbox.GetFeaturedPlaylists(offset, count, Page(cb)); }
+        public static void method_get_session_playlists(KKBox kkbox, int offset, int count, Action<string, PartialList<Playlist>> cb) { kkbox.GetSessionPlaylists(offset, count, Page(cb)); }
+        public static void method_get_recommended_seeds(KKBox kkbox, int offset, int count, Action<string, PartialList<Playlist>> cb) { kkbox.GetRecommendedSeeds(offset, count, Page(cb)); }
+        public static void method_get_genre_playlists(KKBox kkbox, int offset, int count, Action<string, PartialList<Playlist>> cb) { kkbox.GetGenres(offset, count, Page(cb)); }
+        public static void method_get_mood_playlists(KKBox kkbox, int offset, int count, Action<string, PartialList<Playlist>> cb) { kkbox.GetMoods(offset, count, Page(cb)); }
+        public static void method_get_radio_categories(KKBox kkbox, int offset, int count, Action<string, PartialList<Playlist>> cb) { kkbox.GetRadioCategories(offset, count, Page(cb)); }
+
+        static ResultCallback<PartialList<T>> Page<T>(Action<string, PartialList<T>> cb)
+        {
+            return result => cb(result.Status, result.IsSuccess ? result.Value : null);
+        }
+
         public static bool property_get_is_logged_in(KKBox kkbox)
         {
             return kkbox.LoginStatus == LoginStatus.LoginSucceeded;

@@ -5,8 +5,9 @@ namespace Zalsabex.Client
 {
     /// <summary>
     /// Script properties the broker's API objects show through helpers: the protocol of the
-    /// broker (from its distributed broker), a recent item's time, the transport's zone displays,
-    /// the library maintenance settings and the listening details of a profile.
+    /// broker (from its distributed broker), a recent item's time, the transport's zone displays
+    /// (and its refresh, HQPlayer add and Songcast Direct subnet calls), the library maintenance
+    /// settings and the listening details of a profile.
     /// </summary>
     [Zendazo.Extension(typeof(global::Zalsabex.Broker.Api.Root))]
     public static class brooexposure_BROKERRoot
@@ -37,6 +38,24 @@ namespace Zalsabex.Client
         public static DataList<ZoneDisplay> property_get_zone_displays(Transport transport)
         {
             return transport.ZoneDisplays;
+        }
+
+        public static void method_refresh(Transport transport)
+        {
+            transport.Refresh();
+        }
+
+        /// <summary>
+        /// cb gets the result's status.
+        /// </summary>
+        public static void method_add_hqplayer_audio_device(Transport transport, string hostname, Action<string> cb)
+        {
+            transport.AddHQPlayerAudioDevice(hostname, result => cb(result.Status));
+        }
+
+        public static void method_set_songcast_direct_subnet(Transport transport, string value, Action<string> cb)
+        {
+            transport.SetSongcastDirectSubnet(value, result => cb(result.Status));
         }
     }
 

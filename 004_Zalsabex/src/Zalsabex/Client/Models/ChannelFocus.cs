@@ -34,7 +34,7 @@ namespace Zalsabex.Client.Models
             _requireinlibrary = c.RequireInLibrary;
         }
 
-        public void save_for_bookmark(Action<ZendazoMap> cb)
+        public void method_save_for_bookmark(Action<ZendazoMap> cb)
         {
             JDictionary d = new JDictionary();
             d["type"] = "channel";
@@ -56,7 +56,7 @@ namespace Zalsabex.Client.Models
 
         public static void restore_from_bookmark(ZendazoMap d, Action<ChannelFocus> cb)
         {
-            // Expects the map written by save_for_bookmark; a missing "focusdata" entry or bad
+            // Expects the map written by method_save_for_bookmark; a missing "focusdata" entry or bad
             // base64 throws here, before the server is called.
             RootBase.Instance.Broker.Radio.DeserializeChannelQuery(
                 Convert.FromBase64String((string)BrooJSON.Convert(d)["focusdata"]),

@@ -47,7 +47,7 @@ namespace Zalsabex.Client.Models
                 Get<PathFilterFocusUnit>().Value = c.PathTextFilter;
         }
 
-        public void save_for_bookmark(Action<ZendazoMap> cb)
+        public void method_save_for_bookmark(Action<ZendazoMap> cb)
         {
             JDictionary d = new JDictionary();
             d["type"] = "playlistitem";

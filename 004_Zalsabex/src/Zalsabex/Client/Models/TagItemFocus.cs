@@ -35,7 +35,7 @@ namespace Zalsabex.Client.Models
                 Get<FilterFocusUnit>().Value = c.TextFilter;
         }
 
-        public void save_for_bookmark(Action<ZendazoMap> cb)
+        public void method_save_for_bookmark(Action<ZendazoMap> cb)
         {
             JDictionary d = new JDictionary();
             d["type"] = "tagitem";
