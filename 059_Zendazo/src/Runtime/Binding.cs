@@ -120,9 +120,10 @@ namespace Zendazo.Runtime
         }
 
         /// <summary>
-        /// The helper in CreateHelpers is found by typ.ToString() and must be a static method
-        /// taking (Binding, object) and returning object. The delegate is cached per type, and a
-        /// missing helper throws.
+        /// The helper in CreateHelpers is found by typ.ToString(), else by the name the generated
+        /// helpers have (see CreateHelperName), and must be a static method taking (Binding,
+        /// object) and returning object. The delegate is cached per type, and a missing helper
+        /// throws.
         /// </summary>
         private object _CreateValue(Type typ, object val)
         {
@@ -130,7 +131,7 @@ namespace Zendazo.Runtime
             if (_create_delegates.TryGetValue(typ, out d))
                 return d(this, val);
 
-            var meth = _type_createhelpers.GetMethod(typ.ToString());
+            var meth = _type_createhelpers.GetMethod(typ.ToString()) ?? _type_createhelpers.GetMethod(CreateHelperName(typ));
             if (meth == null)
                 throw new BrooRuntimeException("failed to get create method for " + typ);
 
@@ -138,6 +139,24 @@ namespace Zendazo.Runtime
             _create_delegates[typ] = d;
             return d(this, val);
 
+        }
+
+        /// <summary>
+        /// The generated helpers are named after what they make from the element types:
+        /// BoxNullableInt (int?), CreateTrackLiteList (IList or IEnumerable of TrackLite),
+        /// CreateStringObjectMap (IDictionary of string to object), CopyDoubleArray (double[]).
+        /// </summary>
+        private static string CreateHelperName(Type typ)
+        {
+            string Name(Type t) => t == typeof(int) ? "Int" : t == typeof(long) ? "Long" : t == typeof(bool) ? "Bool" : t.Name;
+            if (typ.IsArray)
+                return "Copy" + Name(typ.GetElementType()) + "Array";
+            var args = typ.IsGenericType ? typ.GetGenericArguments() : Type.EmptyTypes;
+            if (args.Length == 1 && typ.GetGenericTypeDefinition() == typeof(Nullable<>))
+                return "BoxNullable" + Name(args[0]);
+            if (args.Length == 2)
+                return "Create" + Name(args[0]) + Name(args[1]) + "Map";
+            return args.Length == 1 ? "Create" + Name(args[0]) + "List" : typ.ToString();
         }
 
         /// <summary>

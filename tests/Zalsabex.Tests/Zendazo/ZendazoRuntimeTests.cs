@@ -119,8 +119,9 @@ namespace Zalsabex.Tests.ZendazoRuntime
 
         /// <summary>
         /// Through the generated list adapter: `xs.map(f).order_by(cmp)` gives a new list and leaves
-        /// xs as it was; `xs.insert(0, 4)` changes xs and tells the equation that read it. A seed
-        /// gives one order; popping an empty list gives undefined and changes nothing.
+        /// xs as it was; `xs.insert(0, 4)` changes xs and tells the equation that read it; a host
+        /// IList&lt;int&gt; parameter takes the list through the generated helper. A seed gives one
+        /// order; popping an empty list gives undefined and changes nothing.
         /// </summary>
         [Fact]
         public void ScriptList_Methods()
@@ -147,6 +148,9 @@ namespace Zalsabex.Tests.ZendazoRuntime
             new Interpreter(cx).Run(scope, cx.Loader.GetCode(insert), ArgList.Empty, "insert");
             Assert.Equal(1, calls);
             Assert.Equal("40,30,20,10", Items(eq.GetObjectValue()));
+
+            var ints = (System.Collections.Generic.IList<int>)cx.Binding.CoerceValue(Value.Make(xs), typeof(System.Collections.Generic.IList<int>));
+            Assert.Equal(4, ints[0]);
 
             Assert.Equal(Items(xs.constmethod_randomized_seed(7)), Items(xs.constmethod_randomized_seed(7)));
             var empty = new ZendazoList();
