@@ -3,7 +3,7 @@ using Zendazo.Runtime;
 /// <summary>
 /// Adapter for the Language type, with a getter and a setter for every property.
 /// </summary>
-public static class TypeAdapter_System_Collections_Generic_Language
+public static class TypeAdapter_Zalsabex_Language
 {
     public static Value property_get_tag( Binding arg0, object arg1 )
     {

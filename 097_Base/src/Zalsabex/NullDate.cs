@@ -53,6 +53,12 @@ public class NullDate : IEquatable<NullDate>, IComparable<NullDate>
     public DateTime ToDateTime() => new DateTime(_year ?? 1, _month ?? 1, _day ?? 1);
 
     /// <summary>
+    /// The date the given number of days later (earlier when negative); empty parts count as 1,
+    /// as in ToDateTime.
+    /// </summary>
+    public NullDate AddDays(int days) => new NullDate(ToDateTime().AddDays(days));
+
+    /// <summary>
     /// As ToDateTime, for a date whose year is known and whose parts are valid; false otherwise,
     /// leaving dt as it was.
     /// </summary>

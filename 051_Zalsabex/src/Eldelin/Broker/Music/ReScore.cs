@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using RccData = Zalsabex.Search.CatalogNumberData;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Metadata;
 using Zalsabex.Search;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Metadata;
