@@ -144,11 +144,27 @@ namespace Zendazo.Runtime
         /// <summary>
         /// The generated helpers are named after what they make from the element types:
         /// BoxNullableInt (int?), CreateTrackLiteList (IList or IEnumerable of TrackLite),
-        /// CreateStringObjectMap (IDictionary of string to object), CopyDoubleArray (double[]).
+        /// CreateStringObjectMap (IDictionary of string to object), CopyDoubleArray (double[]),
+        /// CopyLongListArray (List&lt;long&gt;[]). A Browser&lt;TItem, TFocus&gt;.Element is named
+        /// after its item less "Lite" (CreateAlbumElementList, CreateAlbumLiteVersionsElementList),
+        /// or after its focus less "Focus" where that focus narrows the same item
+        /// (CreatePerformerWorkElementList for WorkLite with PerformerWorkFocus).
         /// </summary>
         private static string CreateHelperName(Type typ)
         {
-            string Name(Type t) => t == typeof(int) ? "Int" : t == typeof(long) ? "Long" : t == typeof(bool) ? "Bool" : t.Name;
+            string Stem(Type t, string suffix) => t.Name.EndsWith(suffix) ? t.Name[..^suffix.Length] : t.Name;
+            string Name(Type t)
+            {
+                if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+                    return Name(t.GetGenericArguments()[0]) + "List";
+                if (t.IsNested && t.IsGenericType && t.Name == "Element")
+                {
+                    var item = Stem(t.GetGenericArguments()[0], "Lite");
+                    var focus = Stem(t.GetGenericArguments()[1], "Focus");
+                    return (focus.EndsWith(item) ? focus : item) + "Element";
+                }
+                return t == typeof(int) ? "Int" : t == typeof(long) ? "Long" : t == typeof(bool) ? "Bool" : t.Name;
+            }
             if (typ.IsArray)
                 return "Copy" + Name(typ.GetElementType()) + "Array";
             var args = typ.IsGenericType ? typ.GetGenericArguments() : Type.EmptyTypes;

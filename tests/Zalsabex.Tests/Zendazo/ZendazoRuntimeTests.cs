@@ -120,8 +120,9 @@ namespace Zalsabex.Tests.ZendazoRuntime
         /// <summary>
         /// Through the generated list adapter: `xs.map(f).order_by(cmp)` gives a new list and leaves
         /// xs as it was; `xs.insert(0, 4)` changes xs and tells the equation that read it; a host
-        /// IList&lt;int&gt; parameter takes the list through the generated helper. A seed gives one
-        /// order; popping an empty list gives undefined and changes nothing.
+        /// IList&lt;int&gt; parameter, or a list of a browser's elements, takes the list through the
+        /// generated helper. A seed gives one order; popping an empty list gives undefined and
+        /// changes nothing.
         /// </summary>
         [Fact]
         public void ScriptList_Methods()
@@ -151,6 +152,8 @@ namespace Zalsabex.Tests.ZendazoRuntime
 
             var ints = (System.Collections.Generic.IList<int>)cx.Binding.CoerceValue(Value.Make(xs), typeof(System.Collections.Generic.IList<int>));
             Assert.Equal(4, ints[0]);
+            var works = cx.Binding.CoerceValue(Value.Make(xs), typeof(System.Collections.Generic.IList<Zalsabex.Client.Models.Browser<Zalsabex.Broker.Api.WorkLite, Zalsabex.Client.Models.PerformerWorkFocus>.Element>));
+            Assert.IsAssignableFrom<System.Collections.Generic.IList<Zalsabex.Client.Models.Browser<Zalsabex.Broker.Api.WorkLite, Zalsabex.Client.Models.PerformerWorkFocus>.Element>>(works);
 
             Assert.Equal(Items(xs.constmethod_randomized_seed(7)), Items(xs.constmethod_randomized_seed(7)));
             var empty = new ZendazoList();
