@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq.Expressions;
 using System.Reflection;
 
 namespace Zendazo.Runtime
@@ -74,6 +75,8 @@ namespace Zendazo.Runtime
         private readonly Dictionary<Type, ExposedType> _typeadapters = new Dictionary<Type, ExposedType>();
 
         private readonly Dictionary<Type, Func<Binding, object, object>> _create_delegates = new Dictionary<Type, Func<Binding, object, object>>();
+
+        private readonly Dictionary<Type, Func<Function, Delegate>> _function_delegates = new Dictionary<Type, Func<Function, Delegate>>();
 		
 		/// <summary>
 		/// These differ only in arity. Arguments after the first are ignored, and only r is
@@ -117,9 +120,10 @@ namespace Zendazo.Runtime
         }
 
         /// <summary>
-        /// The helper in CreateHelpers is found by typ.ToString() and must be a static method
-        /// taking (Binding, object) and returning object. The delegate is cached per type, and a
-        /// missing helper throws.
+        /// The helper in CreateHelpers is found by typ.ToString(), else by the name the generated
+        /// helpers have (see CreateHelperName), and must be a static method taking (Binding,
+        /// object) and returning object. The delegate is cached per type, and a missing helper
+        /// throws.
         /// </summary>
         private object _CreateValue(Type typ, object val)
         {
@@ -127,7 +131,7 @@ namespace Zendazo.Runtime
             if (_create_delegates.TryGetValue(typ, out d))
                 return d(this, val);
 
-            var meth = _type_createhelpers.GetMethod(typ.ToString());
+            var meth = _type_createhelpers.GetMethod(typ.ToString()) ?? _type_createhelpers.GetMethod(CreateHelperName(typ));
             if (meth == null)
                 throw new BrooRuntimeException("failed to get create method for " + typ);
 
@@ -135,6 +139,40 @@ namespace Zendazo.Runtime
             _create_delegates[typ] = d;
             return d(this, val);
 
+        }
+
+        /// <summary>
+        /// The generated helpers are named after what they make from the element types:
+        /// BoxNullableInt (int?), CreateTrackLiteList (IList or IEnumerable of TrackLite),
+        /// CreateStringObjectMap (IDictionary of string to object), CopyDoubleArray (double[]),
+        /// CopyLongListArray (List&lt;long&gt;[]). A Browser&lt;TItem, TFocus&gt;.Element is named
+        /// after its item less "Lite" (CreateAlbumElementList, CreateAlbumLiteVersionsElementList),
+        /// or after its focus less "Focus" where that focus narrows the same item
+        /// (CreatePerformerWorkElementList for WorkLite with PerformerWorkFocus).
+        /// </summary>
+        private static string CreateHelperName(Type typ)
+        {
+            string Stem(Type t, string suffix) => t.Name.EndsWith(suffix) ? t.Name[..^suffix.Length] : t.Name;
+            string Name(Type t)
+            {
+                if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+                    return Name(t.GetGenericArguments()[0]) + "List";
+                if (t.IsNested && t.IsGenericType && t.Name == "Element")
+                {
+                    var item = Stem(t.GetGenericArguments()[0], "Lite");
+                    var focus = Stem(t.GetGenericArguments()[1], "Focus");
+                    return (focus.EndsWith(item) ? focus : item) + "Element";
+                }
+                return t == typeof(int) ? "Int" : t == typeof(long) ? "Long" : t == typeof(bool) ? "Bool" : t.Name;
+            }
+            if (typ.IsArray)
+                return "Copy" + Name(typ.GetElementType()) + "Array";
+            var args = typ.IsGenericType ? typ.GetGenericArguments() : Type.EmptyTypes;
+            if (args.Length == 1 && typ.GetGenericTypeDefinition() == typeof(Nullable<>))
+                return "BoxNullable" + Name(args[0]);
+            if (args.Length == 2)
+                return "Create" + Name(args[0]) + Name(args[1]) + "Map";
+            return args.Length == 1 ? "Create" + Name(args[0]) + "List" : typ.ToString();
         }
 
         /// <summary>
@@ -552,23 +590,40 @@ namespace Zendazo.Runtime
         }
 
         /// <summary>
-        /// Only script Functions convert. The adapter in DelegateAdapters is found by the delegate
-        /// type's ToString() and bound with the Function as the delegate's target.
+        /// Only script Functions convert. The generated adapters in DelegateAdapters are named
+        /// HandleN, not after the delegate type, and take their arguments as `in` parameters,
+        /// which CreateDelegate can't bind: the adapter is the one whose return type and
+        /// parameters after the Function are the delegate's, called from a lambda of the
+        /// delegate's type that is made once per type.
         /// </summary>
         public object CoerceFunctionValue(Value val, Type typ)
         {
             var dval = val.GetDynamicValue();
             if(dval is Function)
             {
-                var meth = _type_delegateadapters.GetMethod(typ.ToString());
-                
-                if( meth == null )
-                    throw new MissingBindingException();
-
-                return Delegate.CreateDelegate( typ, dval, meth );
+                if (!_function_delegates.TryGetValue(typ, out var make))
+                    _function_delegates[typ] = make = MakeFunctionDelegate(typ);
+                return make((Function)dval);
             }
 
             throw new ConversionFailedException( val, typ );
+        }
+
+        private Func<Function, Delegate> MakeFunctionDelegate(Type typ)
+        {
+            // The generated class stands in a namespace, so the name alone may not find it.
+            var adapters = _type_delegateadapters ?? Array.Find(_bindingassembly.GetTypes(), t => t.Name == "DelegateAdapters");
+            var invoke = typ.GetMethod("Invoke");
+            var types = invoke.GetParameters().Select(p => p.ParameterType).Prepend(typeof(Function));
+            var meth = adapters?.GetMethods().FirstOrDefault(m => m.ReturnType == invoke.ReturnType
+                && m.GetParameters().Select(p => p.ParameterType.IsByRef ? p.ParameterType.GetElementType() : p.ParameterType).SequenceEqual(types));
+            if (meth == null)
+                throw new MissingBindingException();
+
+            var func = Expression.Parameter(typeof(Function));
+            var args = invoke.GetParameters().Select(p => Expression.Parameter(p.ParameterType)).ToArray();
+            var call = Expression.Call(meth, args.Prepend<Expression>(func));
+            return Expression.Lambda<Func<Function, Delegate>>(Expression.Lambda(typ, call, args), func).Compile();
         }
 
         public Value EnumerableGetEnumerator(Value e)
@@ -1160,19 +1215,41 @@ namespace Zendazo.Runtime
                 for (var t = typ; t != null; t = t.BaseType)
                 {
                     var tn = Binding.GetTypeAdapterName(t);
-                    var type = bindingassembly.GetType(tn);
+                    var type = FindAdapter(bindingassembly, tn);
                     if (type != null)
                         adapters.Add(type);
                 }
 
                 foreach (var ifc in typ.GetInterfaces())
                 {
-                    var type = bindingassembly.GetType(Binding.GetTypeAdapterName(ifc));
+                    var type = FindAdapter(bindingassembly, Binding.GetTypeAdapterName(ifc));
                     if (type != null)
                         adapters.Add(type);
                 }
 
                 _adapters = adapters.ToArray();
+            }
+
+            private static readonly System.Collections.Concurrent.ConcurrentDictionary<Assembly, Dictionary<string, Type>> _namespaced_adapters = new System.Collections.Concurrent.ConcurrentDictionary<Assembly, Dictionary<string, Type>>();
+
+            /// <summary>
+            /// Most generated adapters stand in the global namespace; those that some files put in
+            /// a namespace are found by their simple name.
+            /// </summary>
+            private static Type FindAdapter(Assembly bindingassembly, string name)
+            {
+                var type = bindingassembly.GetType(name);
+                if (type != null)
+                    return type;
+                var byname = _namespaced_adapters.GetOrAdd(bindingassembly, a =>
+                {
+                    var d = new Dictionary<string, Type>();
+                    foreach (var t in a.GetTypes())
+                        if (t.Namespace != null && t.Name.StartsWith("TypeAdapter_"))
+                            d.TryAdd(t.Name, t);
+                    return d;
+                });
+                return byname.GetValueOrDefault(name);
             }
 
             public PropertyGetDelegate GetPropertyGet(string s)

@@ -27,6 +27,20 @@ public static class TypeAdapter_Zalsabex_Tests_ZendazoRuntime_Album
 
 namespace Zalsabex.Tests.ZendazoRuntime
 {
+    // Some generated adapters stand in a namespace; the runtime finds them by their simple name.
+    public static class TypeAdapter_Zalsabex_Tests_ZendazoRuntime_Disc
+    {
+        public static Value property_get_number(Binding binding, object obj)
+        {
+            return binding.MakeDynamic(((Disc)obj).Number);
+        }
+    }
+
+    public class Disc
+    {
+        public int Number;
+    }
+
     public class Album
     {
         string _title;
@@ -101,6 +115,51 @@ namespace Zalsabex.Tests.ZendazoRuntime
             Assert.Equal(3, new Equation(cx, scope, cx.Loader.GetCode(map)).GetNumberValue());
             cx.GlobalScope.Set("x", 4);
             Assert.Equal(16, eq.GetNumberValue());
+        }
+
+        /// <summary>
+        /// Through the generated list adapter: `xs.map(f).order_by(cmp)` gives a new list and leaves
+        /// xs as it was; `xs.insert(0, 4)` changes xs and tells the equation that read it; a host
+        /// IList&lt;int&gt; parameter, or a list of a browser's elements, takes the list through the
+        /// generated helper. A seed gives one order; popping an empty list gives undefined and
+        /// changes nothing.
+        /// </summary>
+        [Fact]
+        public void ScriptList_Methods()
+        {
+            var b = new Broox();
+            var f = b.Function("f", new[] { "x" }, s => s.Load("x").Number(10).Binary(BinaryOp.Mul).Op(OpCode.Return));
+            var cmp = b.Function("cmp", new[] { "a", "b" }, s => s.Load("b").Load("a").Binary(BinaryOp.Sub).Op(OpCode.Return));
+            var mapped = b.Code(s => s.Load("xs").Member("map").Op(OpCode.MakeFunction, f).Op(OpCode.Call, 1, 0)
+                .Member("order_by").Op(OpCode.MakeFunction, cmp).Op(OpCode.Call, 1, 0).Op(OpCode.Return));
+            var insert = b.Code(s => s.Load("xs").Member("insert").Number(0).Number(4).Op(OpCode.Call, 2, 0, 0).Op(OpCode.Return));
+            b.Dir("_global", "scope", b.Scope("xs"));
+            b.Dir("_global", "code", b.Code(s => { }));
+            var cx = new BrooContext(b.Build(), Array.Empty<string>(), typeof(BrooContext).Assembly);
+            var xs = new ZendazoList(new[] { Value.Make(2), Value.Make(3), Value.Make(1) });
+            cx.GlobalScope.Set("xs", xs);
+            var scope = ((GlobalScope)cx.GlobalScope).Scope;
+            var eq = new Equation(cx, scope, cx.Loader.GetCode(mapped));
+            int calls = 0;
+            eq.Connect(_ => calls++);
+            string Items(object list) => string.Join(",", ((ZendazoList)list).Select(v => v.GetNumber()));
+
+            Assert.Equal("30,20,10", Items(eq.GetObjectValue()));
+            Assert.Equal("2,3,1", Items(xs));
+            new Interpreter(cx).Run(scope, cx.Loader.GetCode(insert), ArgList.Empty, "insert");
+            Assert.Equal(1, calls);
+            Assert.Equal("40,30,20,10", Items(eq.GetObjectValue()));
+
+            var ints = (System.Collections.Generic.IList<int>)cx.Binding.CoerceValue(Value.Make(xs), typeof(System.Collections.Generic.IList<int>));
+            Assert.Equal(4, ints[0]);
+            var works = cx.Binding.CoerceValue(Value.Make(xs), typeof(System.Collections.Generic.IList<Zalsabex.Client.Models.Browser<Zalsabex.Broker.Api.WorkLite, Zalsabex.Client.Models.PerformerWorkFocus>.Element>));
+            Assert.IsAssignableFrom<System.Collections.Generic.IList<Zalsabex.Client.Models.Browser<Zalsabex.Broker.Api.WorkLite, Zalsabex.Client.Models.PerformerWorkFocus>.Element>>(works);
+
+            Assert.Equal(Items(xs.constmethod_randomized_seed(7)), Items(xs.constmethod_randomized_seed(7)));
+            var empty = new ZendazoList();
+            empty.Changed += _ => calls++;
+            Assert.True(empty.method_pop().IsUndefined);
+            Assert.Equal(1, calls);
         }
 
         class ListView : IZendazoPropertyHost
@@ -226,6 +285,18 @@ namespace Zalsabex.Tests.ZendazoRuntime
             cx.ReleaseUnobservedEquations();
             Assert.Equal(0, album.Listeners);
             Assert.Equal("Giant Steps", eq.GetStringValue());
+        }
+
+        [Fact]
+        public void NamespacedAdapter_IsFound()
+        {
+            var b = new Broox();
+            var code = b.Code(s => s.Load("disc").Member("number").Op(OpCode.Return));
+            b.Dir("_global", "scope", b.Scope("disc"));
+            b.Dir("_global", "code", b.Code(s => { }));
+            var cx = Context(b);
+            cx.GlobalScope.Set("disc", new Disc { Number = 2 });
+            Assert.Equal(2, new Equation(cx, ((GlobalScope)cx.GlobalScope).Scope, cx.Loader.GetCode(code)).GetNumberValue());
         }
 
         /// <summary>
