@@ -14,6 +14,7 @@ using Eldelin.Broker.Api;
 using Eldelin.Broker.Remoting;
 using Eldelin.Concurrency;
 using Eldelin.Msg.DistributedBroker;
+using Image = Zalsabex.Broker.Api.Image;
 
 namespace ZalsabexHelper;
 
@@ -48,7 +49,7 @@ internal sealed class ZalsabexBrokerClient : IAsyncDisposable
                 IncludeUninterestingComposers = true,
                 Ordering = new PerformerQueryOrdering
                 {
-                    Ordering = PerformerOrdering.SortableName,
+                    Ordering = PerformerOrdering.Name,
                     Direction = OrderingDirection.Descending
                 }
             };
