@@ -299,6 +299,45 @@ namespace Zalsabex.Tests.Broker
         [Fact]
         public void LibraryCall_ThroughTheProxy_ReachesTheServersLibraryAndAnswers()
         {
+            _LibraryCallsAnswer(_RegisterLibrary);
+        }
+
+        // Both sides register the whole type directory in place of the hand descriptor: the names
+        // it gives the proxy's method ids bring each call to the case its adapter dispatches.
+        [Fact]
+        public void LibraryCall_WithTheTypeDirectoryOnBothSides_ReachesTheServersLibraryAndAnswers()
+        {
+            _LibraryCallsAnswer(cx =>
+            {
+                foreach (var type in TypeDirectory.GetTypes(cx))
+                    cx.RegisterType(type);
+            });
+        }
+
+        // What the remoting layer takes from the directory: the peer names properties by position,
+        // so property i must carry tag i + 1, and a member name the peer sends maps back to one id.
+        [Fact]
+        public void TypeDirectory_PropertiesStandAtTheirTags_AndEachMemberNameHasOneId()
+        {
+            var types = TypeDirectory.GetTypes(null);
+            Assert.All(types, t => Assert.Equal(Enumerable.Range(1, t.Properties.Length), t.Properties.Select(p => p.Id)));
+            Assert.All(types.SelectMany(t => t.Methods).GroupBy(m => m.Name), g => Assert.Single(g.Select(m => m.Id).Distinct()));
+            Assert.All(types.SelectMany(t => t.Events).GroupBy(e => e.Name), g => Assert.Single(g.Select(e => e.Id).Distinct()));
+        }
+
+        // SharedState posts to the first mutator context it meets for a thread type, for the rest of
+        // the process, so the calls of both Library tests run on one.
+        static readonly Lazy<RemotingClientContext<Zalsabex.Broker.RemotingThread>> _libraryContext = new(() =>
+        {
+            var context = new RemotingClientContext<Zalsabex.Broker.RemotingThread>();
+            context.Entry += SharedState<Zalsabex.Broker.RemotingThread>.BeginMutation;
+            context.Exit += SharedState<Zalsabex.Broker.RemotingThread>.EndMutation;
+            context.Start();
+            return context;
+        });
+
+        static void _LibraryCallsAnswer(Action<IRemotingContext> register)
+        {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var tcp = new TcpClient();
@@ -306,17 +345,13 @@ namespace Zalsabex.Tests.Broker
             var serversocket = listener.AcceptSocket();
             listener.Stop();
 
-            var context = new RemotingClientContext<Zalsabex.Broker.RemotingThread>();
-            context.Entry += SharedState<Zalsabex.Broker.RemotingThread>.BeginMutation;
-            context.Exit += SharedState<Zalsabex.Broker.RemotingThread>.EndMutation;
-            context.Start();
-
+            var context = _libraryContext.Value;
             var server = new Server(serversocket);
             var client = new RemotingClientV2(context, new Sessions(), tcp.Client, null);
             try
             {
-                _RegisterLibrary(server);
-                _RegisterLibrary(client);
+                register(server);
+                register(client);
                 server.Start();
                 client.Start();
 
@@ -370,7 +405,6 @@ namespace Zalsabex.Tests.Broker
             {
                 client.Dispose();
                 server.Dispose();
-                context.Dispose();
                 tcp.Dispose();
             }
         }
