@@ -326,7 +326,7 @@ public partial class Zalsabex_Broker_Api_Library_Proxy {
 				case 22 : this._preferredstreamingservice = (MediaSource?)RemotingUtils.ReadOptionalInteger(r, ref pos); break;
 				case 23 : this._prefereditedversions = RemotingUtils.ReadOptionalBoolean(r, ref pos); break;
 				case 24 : this._mqapreference = RemotingUtils.ReadString(r, ref pos); break;
-				case 25 : this._loggedinstreamingservices = _ReadList<MediaSource>(r, ref pos, (byte[] b, ref int p) => (MediaSource)RemotingUtils.ReadInteger(b, ref p)); break;
+				case 25 : this._loggedinstreamingservices = RemotingUtils.ReadList<MediaSource>(r, ref pos, (byte[] b, ref int p) => (MediaSource)RemotingUtils.ReadInteger(b, ref p)); break;
 				case 26 : this._islocalizednamesenabled = RemotingUtils.ReadBoolean(r, ref pos); break;
 				case 27 : this._islocalizedcontentsourcesenabled = RemotingUtils.ReadBoolean(r, ref pos); break;
 				case 28 : this._supportedmetadatalanguages = (DataList<MetadataLanguage>)_cx.GetObject(r, ref pos); break;
@@ -574,35 +574,15 @@ public partial class Zalsabex_Broker_Api_Library_Proxy {
 	bool Library.IsWorkMappingSupported => Read(self => self._isworkmappingsupported);
 	bool Library.SupportsVirtualHistoryQuery => Read(self => self._supportsvirtualhistoryquery);
 
-	delegate T Reader<T>(byte[] r, ref int pos);
-
 	T _Obj<T>(byte[] r, ref int pos) {
 		return (T)_cx.GetObject(r, ref pos);
-	}
-
-	/// <summary>
-	/// A list goes as a length prefix, a count and then each item, as in the calls above.
-	/// </summary>
-	static void _PutList<T>(IEnumerable<T> list, Stream s, Action<T, Stream> put) {
-		int p = RemotingUtils.BeginLengthPrefix(s);
-		RemotingUtils.WriteInteger(list.Count(), s);
-		foreach(var x in list) put(x, s);
-		RemotingUtils.EndLengthPrefix(s, p);
-	}
-
-	static IList<T> _ReadList<T>(byte[] r, ref int pos, Reader<T> read) {
-		RemotingUtils.ReadInteger(r, ref pos);
-		int c = RemotingUtils.ReadInteger(r, ref pos);
-		var ret = new List<T>(Math.Max(0, Math.Min(c, r.Length - pos)));
-		for(int i = 0; i < c; i++) ret.Add(read(r, ref pos));
-		return ret;
 	}
 
 	/// <summary>
 	/// One call with a reply: the arguments go under the method id, and the reply, read by read, or
 	/// the failure reaches cb_result through the caller's context. A null cb_result drops it.
 	/// </summary>
-	void _Call<T>(ClientContext clientcx, int mid, Action<Stream> args, Reader<T> read, ResultCallback<T> cb_result) {
+	void _Call<T>(ClientContext clientcx, int mid, Action<Stream> args, RemotingUtils.Reader<T> read, ResultCallback<T> cb_result) {
 		using(var _s = new MemoryStream()) {
 			args(_s);
 			_cx.CallMethod(_oid, mid, _s.ToArray(), result => {
@@ -635,14 +615,14 @@ public partial class Zalsabex_Broker_Api_Library_Proxy {
 	void Library.AddToLibrary(TrackBase track) => Post(clientcx => _Send(463, s => _cx.PutObject(track, s, false)));
 	void Library.AddToLibrary(AlbumBase album) => Post(clientcx => _Send(464, s => _cx.PutObject(album, s, false)));
 	void Library.AddToLibrary(long mediaid) => Post(clientcx => _Send(465, s => RemotingUtils.WriteLong(mediaid, s)));
-	void Library.AddToLibrary(IEnumerable<TrackBase> track) => Post(clientcx => _Send(466, s => _PutList(track, s, (v, w) => _cx.PutObject(v, w, false))));
-	void Library.AddToLibrary(IEnumerable<AlbumBase> album) => Post(clientcx => _Send(467, s => _PutList(album, s, (v, w) => _cx.PutObject(v, w, false))));
-	void Library.AddToLibrary(IEnumerable<long> mediaid) => Post(clientcx => _Send(468, s => _PutList(mediaid, s, (v, w) => RemotingUtils.WriteLong(v, w))));
+	void Library.AddToLibrary(IEnumerable<TrackBase> track) => Post(clientcx => _Send(466, s => RemotingUtils.WriteList(track, s, (v, w) => _cx.PutObject(v, w, false))));
+	void Library.AddToLibrary(IEnumerable<AlbumBase> album) => Post(clientcx => _Send(467, s => RemotingUtils.WriteList(album, s, (v, w) => _cx.PutObject(v, w, false))));
+	void Library.AddToLibrary(IEnumerable<long> mediaid) => Post(clientcx => _Send(468, s => RemotingUtils.WriteList(mediaid, s, (v, w) => RemotingUtils.WriteLong(v, w))));
 	void Library.SetPreferredStreamingService(string value, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 469, s => RemotingUtils.WriteString(value, s), cb_result));
 	void Library.SetPreferEditedVersions(bool value, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 470, s => RemotingUtils.WriteBoolean(value, s), cb_result));
 	void Library.SetMqaPreference(string value, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 471, s => RemotingUtils.WriteString(value, s), cb_result));
-	void Library.GetLocalizedEntityText(Sooid? sooid, long selfid, string blobtype, IList<string> sources, Base.ResultCallback<LocalizedDescriptionContainer> cb) => Post(clientcx => _Call<LocalizedDescriptionContainer>(clientcx, 472, s => { RemotingUtils.WriteOptionalSooid(sooid, s); RemotingUtils.WriteLong(selfid, s); RemotingUtils.WriteString(blobtype, s); _PutList(sources, s, (v, w) => RemotingUtils.WriteString(v, w)); }, _Obj<LocalizedDescriptionContainer>, cb));
-	void Library.GetLocalizedEntityText(Sooid? sooid, string blobtype, IList<string> sources, Base.ResultCallback<LocalizedDescriptionContainer> cb) => Post(clientcx => _Call<LocalizedDescriptionContainer>(clientcx, 473, s => { RemotingUtils.WriteOptionalSooid(sooid, s); RemotingUtils.WriteString(blobtype, s); _PutList(sources, s, (v, w) => RemotingUtils.WriteString(v, w)); }, _Obj<LocalizedDescriptionContainer>, cb));
+	void Library.GetLocalizedEntityText(Sooid? sooid, long selfid, string blobtype, IList<string> sources, Base.ResultCallback<LocalizedDescriptionContainer> cb) => Post(clientcx => _Call<LocalizedDescriptionContainer>(clientcx, 472, s => { RemotingUtils.WriteOptionalSooid(sooid, s); RemotingUtils.WriteLong(selfid, s); RemotingUtils.WriteString(blobtype, s); RemotingUtils.WriteList(sources, s, (v, w) => RemotingUtils.WriteString(v, w)); }, _Obj<LocalizedDescriptionContainer>, cb));
+	void Library.GetLocalizedEntityText(Sooid? sooid, string blobtype, IList<string> sources, Base.ResultCallback<LocalizedDescriptionContainer> cb) => Post(clientcx => _Call<LocalizedDescriptionContainer>(clientcx, 473, s => { RemotingUtils.WriteOptionalSooid(sooid, s); RemotingUtils.WriteString(blobtype, s); RemotingUtils.WriteList(sources, s, (v, w) => RemotingUtils.WriteString(v, w)); }, _Obj<LocalizedDescriptionContainer>, cb));
 	void Library.GetAlbum(AlbumBase album, Base.ResultCallback<Album> cb_result) => Post(clientcx => _Call<Album>(clientcx, 474, s => _cx.PutObject(album, s, false), _Obj<Album>, cb_result));
 	void Library.GetAlbum(long albumid, Base.ResultCallback<Album> cb_result) => Post(clientcx => _Call<Album>(clientcx, 475, s => RemotingUtils.WriteLong(albumid, s), _Obj<Album>, cb_result));
 	void Library.GetAlbum(AlbumBase album, GetAlbumMode mode, Base.ResultCallback<Album> cb_result) => Post(clientcx => _Call<Album>(clientcx, 476, s => { _cx.PutObject(album, s, false); RemotingUtils.WriteInteger((int)mode, s); }, _Obj<Album>, cb_result));
@@ -659,66 +639,66 @@ public partial class Zalsabex_Broker_Api_Library_Proxy {
 	void Library.GetGenre(GetGenreParameters p, string genre, Base.ResultCallback<Genre> cb_result) => Post(clientcx => _Call<Genre>(clientcx, 487, s => { _cx.PutObject(p, s, false); RemotingUtils.WriteString(genre, s); }, _Obj<Genre>, cb_result));
 	void Library.GetAlbumLite(long albumid, Base.ResultCallback<AlbumLite> cb_result) => Post(clientcx => _Call<AlbumLite>(clientcx, 488, s => RemotingUtils.WriteLong(albumid, s), _Obj<AlbumLite>, cb_result));
 	void Library.GetAlbumLite(AlbumBase albumid, Base.ResultCallback<AlbumLite> cb_result) => Post(clientcx => _Call<AlbumLite>(clientcx, 489, s => _cx.PutObject(albumid, s, false), _Obj<AlbumLite>, cb_result));
-	void Library.GetAlbumLites(IEnumerable<long> albumids, Base.ResultCallback<IList<AlbumLite>> cb_result) => Post(clientcx => _Call<IList<AlbumLite>>(clientcx, 490, s => _PutList(albumids, s, (v, w) => RemotingUtils.WriteLong(v, w)), (byte[] b, ref int p) => _ReadList<AlbumLite>(b, ref p, _Obj<AlbumLite>), cb_result));
-	void Library.GetAlbumLites(IEnumerable<AlbumBase> albumids, Base.ResultCallback<IList<AlbumLite>> cb_result) => Post(clientcx => _Call<IList<AlbumLite>>(clientcx, 491, s => _PutList(albumids, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => _ReadList<AlbumLite>(b, ref p, _Obj<AlbumLite>), cb_result));
+	void Library.GetAlbumLites(IEnumerable<long> albumids, Base.ResultCallback<IList<AlbumLite>> cb_result) => Post(clientcx => _Call<IList<AlbumLite>>(clientcx, 490, s => RemotingUtils.WriteList(albumids, s, (v, w) => RemotingUtils.WriteLong(v, w)), (byte[] b, ref int p) => RemotingUtils.ReadList<AlbumLite>(b, ref p, _Obj<AlbumLite>), cb_result));
+	void Library.GetAlbumLites(IEnumerable<AlbumBase> albumids, Base.ResultCallback<IList<AlbumLite>> cb_result) => Post(clientcx => _Call<IList<AlbumLite>>(clientcx, 491, s => RemotingUtils.WriteList(albumids, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => RemotingUtils.ReadList<AlbumLite>(b, ref p, _Obj<AlbumLite>), cb_result));
 	void Library.GetOpenableAlbumForMetadataAlbum(long albumid, string expectedtitle, Base.ResultCallback<AlbumLite> cb_result) => Post(clientcx => _Call<AlbumLite>(clientcx, 492, s => { RemotingUtils.WriteLong(albumid, s); RemotingUtils.WriteString(expectedtitle, s); }, _Obj<AlbumLite>, cb_result));
-	void Library.GetOpenableAlbumsForMetadataAlbums(IList<long> albumids, IList<string> expectedtitles, Base.ResultCallback<IList<OpenableAlbum>> cb_result) => Post(clientcx => _Call<IList<OpenableAlbum>>(clientcx, 493, s => { _PutList(albumids, s, (v, w) => RemotingUtils.WriteLong(v, w)); _PutList(expectedtitles, s, (v, w) => RemotingUtils.WriteString(v, w)); }, (byte[] b, ref int p) => _ReadList<OpenableAlbum>(b, ref p, _Obj<OpenableAlbum>), cb_result));
-	void Library.GetGenreLites(IEnumerable<string> genres, Base.ResultCallback<IList<GenreLite>> cb_result) => Post(clientcx => _Call<IList<GenreLite>>(clientcx, 494, s => _PutList(genres, s, (v, w) => RemotingUtils.WriteString(v, w)), (byte[] b, ref int p) => _ReadList<GenreLite>(b, ref p, _Obj<GenreLite>), cb_result));
+	void Library.GetOpenableAlbumsForMetadataAlbums(IList<long> albumids, IList<string> expectedtitles, Base.ResultCallback<IList<OpenableAlbum>> cb_result) => Post(clientcx => _Call<IList<OpenableAlbum>>(clientcx, 493, s => { RemotingUtils.WriteList(albumids, s, (v, w) => RemotingUtils.WriteLong(v, w)); RemotingUtils.WriteList(expectedtitles, s, (v, w) => RemotingUtils.WriteString(v, w)); }, (byte[] b, ref int p) => RemotingUtils.ReadList<OpenableAlbum>(b, ref p, _Obj<OpenableAlbum>), cb_result));
+	void Library.GetGenreLites(IEnumerable<string> genres, Base.ResultCallback<IList<GenreLite>> cb_result) => Post(clientcx => _Call<IList<GenreLite>>(clientcx, 494, s => RemotingUtils.WriteList(genres, s, (v, w) => RemotingUtils.WriteString(v, w)), (byte[] b, ref int p) => RemotingUtils.ReadList<GenreLite>(b, ref p, _Obj<GenreLite>), cb_result));
 	void Library.GetTrackLite(long trackid, Base.ResultCallback<TrackLite> cb_result) => Post(clientcx => _Call<TrackLite>(clientcx, 495, s => RemotingUtils.WriteLong(trackid, s), _Obj<TrackLite>, cb_result));
 	void Library.GetTrackLite(TrackBase trackid, Base.ResultCallback<TrackLite> cb_result) => Post(clientcx => _Call<TrackLite>(clientcx, 496, s => _cx.PutObject(trackid, s, false), _Obj<TrackLite>, cb_result));
-	void Library.GetTrackLites(IEnumerable<long> trackids, Base.ResultCallback<IList<TrackLite>> cb_result) => Post(clientcx => _Call<IList<TrackLite>>(clientcx, 497, s => _PutList(trackids, s, (v, w) => RemotingUtils.WriteLong(v, w)), (byte[] b, ref int p) => _ReadList<TrackLite>(b, ref p, _Obj<TrackLite>), cb_result));
-	void Library.GetTrackLites(IEnumerable<TrackBase> trackids, Base.ResultCallback<IList<TrackLite>> cb_result) => Post(clientcx => _Call<IList<TrackLite>>(clientcx, 498, s => _PutList(trackids, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => _ReadList<TrackLite>(b, ref p, _Obj<TrackLite>), cb_result));
-	void Library.GetTrackLites(IEnumerable<Sooid> trackids, Base.ResultCallback<IList<TrackLite>> cb_result) => Post(clientcx => _Call<IList<TrackLite>>(clientcx, 499, s => _PutList(trackids, s, (v, w) => RemotingUtils.WriteSooid(v, w)), (byte[] b, ref int p) => _ReadList<TrackLite>(b, ref p, _Obj<TrackLite>), cb_result));
+	void Library.GetTrackLites(IEnumerable<long> trackids, Base.ResultCallback<IList<TrackLite>> cb_result) => Post(clientcx => _Call<IList<TrackLite>>(clientcx, 497, s => RemotingUtils.WriteList(trackids, s, (v, w) => RemotingUtils.WriteLong(v, w)), (byte[] b, ref int p) => RemotingUtils.ReadList<TrackLite>(b, ref p, _Obj<TrackLite>), cb_result));
+	void Library.GetTrackLites(IEnumerable<TrackBase> trackids, Base.ResultCallback<IList<TrackLite>> cb_result) => Post(clientcx => _Call<IList<TrackLite>>(clientcx, 498, s => RemotingUtils.WriteList(trackids, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => RemotingUtils.ReadList<TrackLite>(b, ref p, _Obj<TrackLite>), cb_result));
+	void Library.GetTrackLites(IEnumerable<Sooid> trackids, Base.ResultCallback<IList<TrackLite>> cb_result) => Post(clientcx => _Call<IList<TrackLite>>(clientcx, 499, s => RemotingUtils.WriteList(trackids, s, (v, w) => RemotingUtils.WriteSooid(v, w)), (byte[] b, ref int p) => RemotingUtils.ReadList<TrackLite>(b, ref p, _Obj<TrackLite>), cb_result));
 	void Library.GetPerformerLite(long performerid, Base.ResultCallback<PerformerLite> cb_result) => Post(clientcx => _Call<PerformerLite>(clientcx, 500, s => RemotingUtils.WriteLong(performerid, s), _Obj<PerformerLite>, cb_result));
 	void Library.GetPerformerLite(PerformerBase performerid, Base.ResultCallback<PerformerLite> cb_result) => Post(clientcx => _Call<PerformerLite>(clientcx, 501, s => _cx.PutObject(performerid, s, false), _Obj<PerformerLite>, cb_result));
-	void Library.GetPerformerLites(IEnumerable<long> performerids, Base.ResultCallback<IList<PerformerLite>> cb_result) => Post(clientcx => _Call<IList<PerformerLite>>(clientcx, 502, s => _PutList(performerids, s, (v, w) => RemotingUtils.WriteLong(v, w)), (byte[] b, ref int p) => _ReadList<PerformerLite>(b, ref p, _Obj<PerformerLite>), cb_result));
-	void Library.GetPerformerLites(IEnumerable<PerformerBase> performerids, Base.ResultCallback<IList<PerformerLite>> cb_result) => Post(clientcx => _Call<IList<PerformerLite>>(clientcx, 503, s => _PutList(performerids, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => _ReadList<PerformerLite>(b, ref p, _Obj<PerformerLite>), cb_result));
+	void Library.GetPerformerLites(IEnumerable<long> performerids, Base.ResultCallback<IList<PerformerLite>> cb_result) => Post(clientcx => _Call<IList<PerformerLite>>(clientcx, 502, s => RemotingUtils.WriteList(performerids, s, (v, w) => RemotingUtils.WriteLong(v, w)), (byte[] b, ref int p) => RemotingUtils.ReadList<PerformerLite>(b, ref p, _Obj<PerformerLite>), cb_result));
+	void Library.GetPerformerLites(IEnumerable<PerformerBase> performerids, Base.ResultCallback<IList<PerformerLite>> cb_result) => Post(clientcx => _Call<IList<PerformerLite>>(clientcx, 503, s => RemotingUtils.WriteList(performerids, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => RemotingUtils.ReadList<PerformerLite>(b, ref p, _Obj<PerformerLite>), cb_result));
 	void Library.GetWorkLite(long workid, Base.ResultCallback<WorkLite> cb_result) => Post(clientcx => _Call<WorkLite>(clientcx, 504, s => RemotingUtils.WriteLong(workid, s), _Obj<WorkLite>, cb_result));
 	void Library.GetWorkLite(WorkBase workid, Base.ResultCallback<WorkLite> cb_result) => Post(clientcx => _Call<WorkLite>(clientcx, 505, s => _cx.PutObject(workid, s, false), _Obj<WorkLite>, cb_result));
-	void Library.GetWorkLites(IEnumerable<long> workids, Base.ResultCallback<IList<WorkLite>> cb_result) => Post(clientcx => _Call<IList<WorkLite>>(clientcx, 506, s => _PutList(workids, s, (v, w) => RemotingUtils.WriteLong(v, w)), (byte[] b, ref int p) => _ReadList<WorkLite>(b, ref p, _Obj<WorkLite>), cb_result));
-	void Library.GetWorkLites(IEnumerable<WorkBase> workids, Base.ResultCallback<IList<WorkLite>> cb_result) => Post(clientcx => _Call<IList<WorkLite>>(clientcx, 507, s => _PutList(workids, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => _ReadList<WorkLite>(b, ref p, _Obj<WorkLite>), cb_result));
-	void Library.GetAlbumIdsForTrackIds(IEnumerable<Sooid> trackids, Base.ResultCallback<IList<Tuple<Sooid, long>>> cb_result) => Post(clientcx => _Call<IList<Tuple<Sooid, long>>>(clientcx, 508, s => _PutList(trackids, s, (v, w) => RemotingUtils.WriteSooid(v, w)), (byte[] b, ref int p) => _ReadList<Tuple<Sooid, long>>(b, ref p, (byte[] b, ref int p) => { var a = RemotingUtils.ReadSooid(b, ref p); return Tuple.Create(a, RemotingUtils.ReadLong(b, ref p)); }), cb_result));
-	void Library.GetAlbumTrackLites(AlbumBase album, Base.ResultCallback<IList<TrackLite>> cb_result) => Post(clientcx => _Call<IList<TrackLite>>(clientcx, 509, s => _cx.PutObject(album, s, false), (byte[] b, ref int p) => _ReadList<TrackLite>(b, ref p, _Obj<TrackLite>), cb_result));
-	void Library.GetAlbumTrackLitesIncludingHidden(AlbumBase album, Base.ResultCallback<IList<TrackLite>> cb_result) => Post(clientcx => _Call<IList<TrackLite>>(clientcx, 510, s => _cx.PutObject(album, s, false), (byte[] b, ref int p) => _ReadList<TrackLite>(b, ref p, _Obj<TrackLite>), cb_result));
+	void Library.GetWorkLites(IEnumerable<long> workids, Base.ResultCallback<IList<WorkLite>> cb_result) => Post(clientcx => _Call<IList<WorkLite>>(clientcx, 506, s => RemotingUtils.WriteList(workids, s, (v, w) => RemotingUtils.WriteLong(v, w)), (byte[] b, ref int p) => RemotingUtils.ReadList<WorkLite>(b, ref p, _Obj<WorkLite>), cb_result));
+	void Library.GetWorkLites(IEnumerable<WorkBase> workids, Base.ResultCallback<IList<WorkLite>> cb_result) => Post(clientcx => _Call<IList<WorkLite>>(clientcx, 507, s => RemotingUtils.WriteList(workids, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => RemotingUtils.ReadList<WorkLite>(b, ref p, _Obj<WorkLite>), cb_result));
+	void Library.GetAlbumIdsForTrackIds(IEnumerable<Sooid> trackids, Base.ResultCallback<IList<Tuple<Sooid, long>>> cb_result) => Post(clientcx => _Call<IList<Tuple<Sooid, long>>>(clientcx, 508, s => RemotingUtils.WriteList(trackids, s, (v, w) => RemotingUtils.WriteSooid(v, w)), (byte[] b, ref int p) => RemotingUtils.ReadList<Tuple<Sooid, long>>(b, ref p, (byte[] b, ref int p) => { var a = RemotingUtils.ReadSooid(b, ref p); return Tuple.Create(a, RemotingUtils.ReadLong(b, ref p)); }), cb_result));
+	void Library.GetAlbumTrackLites(AlbumBase album, Base.ResultCallback<IList<TrackLite>> cb_result) => Post(clientcx => _Call<IList<TrackLite>>(clientcx, 509, s => _cx.PutObject(album, s, false), (byte[] b, ref int p) => RemotingUtils.ReadList<TrackLite>(b, ref p, _Obj<TrackLite>), cb_result));
+	void Library.GetAlbumTrackLitesIncludingHidden(AlbumBase album, Base.ResultCallback<IList<TrackLite>> cb_result) => Post(clientcx => _Call<IList<TrackLite>>(clientcx, 510, s => _cx.PutObject(album, s, false), (byte[] b, ref int p) => RemotingUtils.ReadList<TrackLite>(b, ref p, _Obj<TrackLite>), cb_result));
 	void Library.UnifiedSearch(SearchParameters p, Base.ResultCallback<UnifiedSearchResults> cb_result) => Post(clientcx => _Call<UnifiedSearchResults>(clientcx, 511, s => _cx.PutObject(p, s, false), _Obj<UnifiedSearchResults>, cb_result));
 	void Library.UnifiedAutocomplete(AutocompleteParameters p, Base.ResultCallback<UnifiedAutocompleteSearchResults> callbackResult) => Post(clientcx => _Call<UnifiedAutocompleteSearchResults>(clientcx, 512, s => _cx.PutObject(p, s, false), _Obj<UnifiedAutocompleteSearchResults>, callbackResult));
 	void Library.VoiceSearch(VoiceSearchParameters p, Base.ResultCallback<VoiceSearchResults> callbackResult) => Post(clientcx => _Call<VoiceSearchResults>(clientcx, 513, s => _cx.PutObject(p, s, false), _Obj<VoiceSearchResults>, callbackResult));
 	void Library.GetExtendedTrackInfo(TrackBase track, Base.ResultCallback<ExtendedTrackInfo> cb_result) => Post(clientcx => _Call<ExtendedTrackInfo>(clientcx, 514, s => _cx.PutObject(track, s, false), _Obj<ExtendedTrackInfo>, cb_result));
 	void Library.GetExtendedTrackInfo(long trackid, Base.ResultCallback<ExtendedTrackInfo> cb_result) => Post(clientcx => _Call<ExtendedTrackInfo>(clientcx, 515, s => RemotingUtils.WriteLong(trackid, s), _Obj<ExtendedTrackInfo>, cb_result));
-	void Library.GetPersistentPerformanceIds(IEnumerable<PerformanceBase> performances, Base.ResultCallback<IList<PersistentPerformanceId>> cb_result) => Post(clientcx => _Call<IList<PersistentPerformanceId>>(clientcx, 586, s => _PutList(performances, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => _ReadList<PersistentPerformanceId>(b, ref p, _Obj<PersistentPerformanceId>), cb_result));
+	void Library.GetPersistentPerformanceIds(IEnumerable<PerformanceBase> performances, Base.ResultCallback<IList<PersistentPerformanceId>> cb_result) => Post(clientcx => _Call<IList<PersistentPerformanceId>>(clientcx, 586, s => RemotingUtils.WriteList(performances, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => RemotingUtils.ReadList<PersistentPerformanceId>(b, ref p, _Obj<PersistentPerformanceId>), cb_result));
 	void Library.GetAlbumLite(PersistentAlbumId albumid, Base.ResultCallback<AlbumLite> cb_result) => Post(clientcx => _Call<AlbumLite>(clientcx, 587, s => _cx.PutObject(albumid, s, false), _Obj<AlbumLite>, cb_result));
-	void Library.GetAlbumLites(IEnumerable<PersistentAlbumId> albumids, Base.ResultCallback<IList<AlbumLite>> cb_result) => Post(clientcx => _Call<IList<AlbumLite>>(clientcx, 588, s => _PutList(albumids, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => _ReadList<AlbumLite>(b, ref p, _Obj<AlbumLite>), cb_result));
+	void Library.GetAlbumLites(IEnumerable<PersistentAlbumId> albumids, Base.ResultCallback<IList<AlbumLite>> cb_result) => Post(clientcx => _Call<IList<AlbumLite>>(clientcx, 588, s => RemotingUtils.WriteList(albumids, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => RemotingUtils.ReadList<AlbumLite>(b, ref p, _Obj<AlbumLite>), cb_result));
 	void Library.GetAlbum(PersistentAlbumId albumid, Base.ResultCallback<Album> cb_result) => Post(clientcx => _Call<Album>(clientcx, 589, s => _cx.PutObject(albumid, s, false), _Obj<Album>, cb_result));
 	void Library.GetTrackLite(PersistentTrackId trackid, Base.ResultCallback<TrackLite> cb_result) => Post(clientcx => _Call<TrackLite>(clientcx, 590, s => _cx.PutObject(trackid, s, false), _Obj<TrackLite>, cb_result));
-	void Library.GetTrackLites(IEnumerable<PersistentTrackId> trackids, Base.ResultCallback<IList<TrackLite>> cb_result) => Post(clientcx => _Call<IList<TrackLite>>(clientcx, 591, s => _PutList(trackids, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => _ReadList<TrackLite>(b, ref p, _Obj<TrackLite>), cb_result));
+	void Library.GetTrackLites(IEnumerable<PersistentTrackId> trackids, Base.ResultCallback<IList<TrackLite>> cb_result) => Post(clientcx => _Call<IList<TrackLite>>(clientcx, 591, s => RemotingUtils.WriteList(trackids, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => RemotingUtils.ReadList<TrackLite>(b, ref p, _Obj<TrackLite>), cb_result));
 	void Library.GetPerformerLite(PersistentPerformerId performerid, Base.ResultCallback<PerformerLite> cb_result) => Post(clientcx => _Call<PerformerLite>(clientcx, 592, s => _cx.PutObject(performerid, s, false), _Obj<PerformerLite>, cb_result));
-	void Library.GetPerformerLites(IEnumerable<PersistentPerformerId> performerids, Base.ResultCallback<IList<PerformerLite>> cb_result) => Post(clientcx => _Call<IList<PerformerLite>>(clientcx, 593, s => _PutList(performerids, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => _ReadList<PerformerLite>(b, ref p, _Obj<PerformerLite>), cb_result));
+	void Library.GetPerformerLites(IEnumerable<PersistentPerformerId> performerids, Base.ResultCallback<IList<PerformerLite>> cb_result) => Post(clientcx => _Call<IList<PerformerLite>>(clientcx, 593, s => RemotingUtils.WriteList(performerids, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => RemotingUtils.ReadList<PerformerLite>(b, ref p, _Obj<PerformerLite>), cb_result));
 	void Library.GetPerformer(PersistentPerformerId performerid, Base.ResultCallback<Performer> cb_result) => Post(clientcx => _Call<Performer>(clientcx, 594, s => _cx.PutObject(performerid, s, false), _Obj<Performer>, cb_result));
 	void Library.GetWorkLite(PersistentWorkId workid, Base.ResultCallback<WorkLite> cb_result) => Post(clientcx => _Call<WorkLite>(clientcx, 595, s => _cx.PutObject(workid, s, false), _Obj<WorkLite>, cb_result));
-	void Library.GetWorkLites(IEnumerable<PersistentWorkId> workids, Base.ResultCallback<IList<WorkLite>> cb_result) => Post(clientcx => _Call<IList<WorkLite>>(clientcx, 596, s => _PutList(workids, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => _ReadList<WorkLite>(b, ref p, _Obj<WorkLite>), cb_result));
+	void Library.GetWorkLites(IEnumerable<PersistentWorkId> workids, Base.ResultCallback<IList<WorkLite>> cb_result) => Post(clientcx => _Call<IList<WorkLite>>(clientcx, 596, s => RemotingUtils.WriteList(workids, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => RemotingUtils.ReadList<WorkLite>(b, ref p, _Obj<WorkLite>), cb_result));
 	void Library.GetWork(PersistentWorkId workid, Base.ResultCallback<Work> cb_result) => Post(clientcx => _Call<Work>(clientcx, 597, s => _cx.PutObject(workid, s, false), _Obj<Work>, cb_result));
 	void Library.GetPerformanceLite(PersistentPerformanceId performanceid, Base.ResultCallback<PerformanceLite> cb_result) => Post(clientcx => _Call<PerformanceLite>(clientcx, 598, s => _cx.PutObject(performanceid, s, false), _Obj<PerformanceLite>, cb_result));
-	void Library.GetPerformanceLites(IEnumerable<PersistentPerformanceId> performanceids, Base.ResultCallback<IList<PerformanceLite>> cb_result) => Post(clientcx => _Call<IList<PerformanceLite>>(clientcx, 599, s => _PutList(performanceids, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => _ReadList<PerformanceLite>(b, ref p, _Obj<PerformanceLite>), cb_result));
-	void Library.GetAlternateAlbumVersions(IEnumerable<AlbumBase> albums, Base.ResultCallback<IList<AlternateAlbumVersion>> cb_result) => Post(clientcx => _Call<IList<AlternateAlbumVersion>>(clientcx, 600, s => _PutList(albums, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => _ReadList<AlternateAlbumVersion>(b, ref p, _Obj<AlternateAlbumVersion>), cb_result));
-	void Library.FileSearch(FileSearchParameters ps, int count, Base.ResultCallback<IList<FileSearchResult>> cb_result) => Post(clientcx => _Call<IList<FileSearchResult>>(clientcx, 601, s => { _cx.PutObject(ps, s, false); RemotingUtils.WriteInteger(count, s); }, (byte[] b, ref int p) => _ReadList<FileSearchResult>(b, ref p, _Obj<FileSearchResult>), cb_result));
-	void Library.ReIdentify(IEnumerable<AlbumBase> albums, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 602, s => _PutList(albums, s, (v, w) => _cx.PutObject(v, w, false)), cb_result));
-	void Library.ReIdentify(IEnumerable<TrackBase> tracks, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 603, s => _PutList(tracks, s, (v, w) => _cx.PutObject(v, w, false)), cb_result));
-	void Library.ReAnalyze(IEnumerable<AlbumBase> albums, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 604, s => _PutList(albums, s, (v, w) => _cx.PutObject(v, w, false)), cb_result));
-	void Library.ReAnalyze(IEnumerable<TrackBase> tracks, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 605, s => _PutList(tracks, s, (v, w) => _cx.PutObject(v, w, false)), cb_result));
-	void Library.ReScan(IEnumerable<AlbumBase> albums, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 606, s => _PutList(albums, s, (v, w) => _cx.PutObject(v, w, false)), cb_result));
-	void Library.ReScan(IEnumerable<TrackBase> tracks, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 607, s => _PutList(tracks, s, (v, w) => _cx.PutObject(v, w, false)), cb_result));
+	void Library.GetPerformanceLites(IEnumerable<PersistentPerformanceId> performanceids, Base.ResultCallback<IList<PerformanceLite>> cb_result) => Post(clientcx => _Call<IList<PerformanceLite>>(clientcx, 599, s => RemotingUtils.WriteList(performanceids, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => RemotingUtils.ReadList<PerformanceLite>(b, ref p, _Obj<PerformanceLite>), cb_result));
+	void Library.GetAlternateAlbumVersions(IEnumerable<AlbumBase> albums, Base.ResultCallback<IList<AlternateAlbumVersion>> cb_result) => Post(clientcx => _Call<IList<AlternateAlbumVersion>>(clientcx, 600, s => RemotingUtils.WriteList(albums, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => RemotingUtils.ReadList<AlternateAlbumVersion>(b, ref p, _Obj<AlternateAlbumVersion>), cb_result));
+	void Library.FileSearch(FileSearchParameters ps, int count, Base.ResultCallback<IList<FileSearchResult>> cb_result) => Post(clientcx => _Call<IList<FileSearchResult>>(clientcx, 601, s => { _cx.PutObject(ps, s, false); RemotingUtils.WriteInteger(count, s); }, (byte[] b, ref int p) => RemotingUtils.ReadList<FileSearchResult>(b, ref p, _Obj<FileSearchResult>), cb_result));
+	void Library.ReIdentify(IEnumerable<AlbumBase> albums, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 602, s => RemotingUtils.WriteList(albums, s, (v, w) => _cx.PutObject(v, w, false)), cb_result));
+	void Library.ReIdentify(IEnumerable<TrackBase> tracks, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 603, s => RemotingUtils.WriteList(tracks, s, (v, w) => _cx.PutObject(v, w, false)), cb_result));
+	void Library.ReAnalyze(IEnumerable<AlbumBase> albums, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 604, s => RemotingUtils.WriteList(albums, s, (v, w) => _cx.PutObject(v, w, false)), cb_result));
+	void Library.ReAnalyze(IEnumerable<TrackBase> tracks, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 605, s => RemotingUtils.WriteList(tracks, s, (v, w) => _cx.PutObject(v, w, false)), cb_result));
+	void Library.ReScan(IEnumerable<AlbumBase> albums, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 606, s => RemotingUtils.WriteList(albums, s, (v, w) => _cx.PutObject(v, w, false)), cb_result));
+	void Library.ReScan(IEnumerable<TrackBase> tracks, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 607, s => RemotingUtils.WriteList(tracks, s, (v, w) => _cx.PutObject(v, w, false)), cb_result));
 	void Library.GetMaintenanceInfo(Base.ResultCallback<LibraryMaintenanceInfo> cb_result) => Post(clientcx => _Call<LibraryMaintenanceInfo>(clientcx, 608, s => { }, _Obj<LibraryMaintenanceInfo>, cb_result));
 	void Library.PerformMaintenance(LibraryMaintenance maintenance, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 609, s => _cx.PutObject(maintenance, s, false), cb_result));
 	void Library.GetSettingsInfo(Base.ResultCallback<LibrarySettingsInfo> cb_result) => Post(clientcx => _Call<LibrarySettingsInfo>(clientcx, 610, s => { }, _Obj<LibrarySettingsInfo>, cb_result));
 	void Library.EditSettings(LibrarySettingsEdit edit, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 611, s => _cx.PutObject(edit, s, false), cb_result));
-	void Library.GetSkippedFiles(Base.ResultCallback<IList<SkippedFile>> cb_result) => Post(clientcx => _Call<IList<SkippedFile>>(clientcx, 612, s => { }, (byte[] b, ref int p) => _ReadList<SkippedFile>(b, ref p, _Obj<SkippedFile>), cb_result));
+	void Library.GetSkippedFiles(Base.ResultCallback<IList<SkippedFile>> cb_result) => Post(clientcx => _Call<IList<SkippedFile>>(clientcx, 612, s => { }, (byte[] b, ref int p) => RemotingUtils.ReadList<SkippedFile>(b, ref p, _Obj<SkippedFile>), cb_result));
 	void Library.SetMainImage(AlbumBase album, AuxFileBase auxfile, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 613, s => { _cx.PutObject(album, s, false); _cx.PutObject(auxfile, s, false); }, cb_result));
 	void Library.GetRecents(Profile profile, string mode, Base.ResultCallback<DataList<RecentItem>> cb_result) => Post(clientcx => _Call<DataList<RecentItem>>(clientcx, 614, s => { _cx.PutObject(profile, s, false); RemotingUtils.WriteString(mode, s); }, _Obj<DataList<RecentItem>>, cb_result));
-	void Library.GetRecentsv2(Profile profile, string mode, IList<string> languageSettings, Base.ResultCallback<DataList<RecentItem>> cb_result) => Post(clientcx => _Call<DataList<RecentItem>>(clientcx, 615, s => { _cx.PutObject(profile, s, false); RemotingUtils.WriteString(mode, s); _PutList(languageSettings, s, (v, w) => RemotingUtils.WriteString(v, w)); }, _Obj<DataList<RecentItem>>, cb_result));
+	void Library.GetRecentsv2(Profile profile, string mode, IList<string> languageSettings, Base.ResultCallback<DataList<RecentItem>> cb_result) => Post(clientcx => _Call<DataList<RecentItem>>(clientcx, 615, s => { _cx.PutObject(profile, s, false); RemotingUtils.WriteString(mode, s); RemotingUtils.WriteList(languageSettings, s, (v, w) => RemotingUtils.WriteString(v, w)); }, _Obj<DataList<RecentItem>>, cb_result));
 	void Library.GetProfileListening(Profile profile, DateTime nowtime, Base.ResultCallback<ProfileListening> cb_result) => Post(clientcx => _Call<ProfileListening>(clientcx, 616, s => { _cx.PutObject(profile, s, false); RemotingUtils.WriteDateTime(nowtime, s); }, _Obj<ProfileListening>, cb_result));
 	void Library.GetProfileStats(Profile profile, string period, Base.ResultCallback<ProfileStats> cb_result) => Post(clientcx => _Call<ProfileStats>(clientcx, 617, s => { _cx.PutObject(profile, s, false); RemotingUtils.WriteString(period, s); }, _Obj<ProfileStats>, cb_result));
 	void Library.NotifyLongNav(Sooid profileid, string type, Sooid id) => Post(clientcx => _Send(618, s => { RemotingUtils.WriteSooid(profileid, s); RemotingUtils.WriteString(type, s); RemotingUtils.WriteSooid(id, s); }));
-	void Library.ReportJunkContent(IList<AlbumBase> albums, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 619, s => _PutList(albums, s, (v, w) => _cx.PutObject(v, w, false)), cb_result));
+	void Library.ReportJunkContent(IList<AlbumBase> albums, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 619, s => RemotingUtils.WriteList(albums, s, (v, w) => _cx.PutObject(v, w, false)), cb_result));
 	void Library.AddRecentSearch(Profile profile, string text) => Post(clientcx => _Send(620, s => { _cx.PutObject(profile, s, false); RemotingUtils.WriteString(text, s); }));
 	void Library.AddRecentSearch(Profile profile, AlbumBase album) => Post(clientcx => _Send(621, s => { _cx.PutObject(profile, s, false); _cx.PutObject(album, s, false); }));
 	void Library.AddRecentSearch(Profile profile, TrackBase track) => Post(clientcx => _Send(622, s => { _cx.PutObject(profile, s, false); _cx.PutObject(track, s, false); }));
@@ -733,7 +713,7 @@ public partial class Zalsabex_Broker_Api_Library_Proxy {
 	void Library.GetFolder(Guid locationid, string relativepath, Base.ResultCallback<Folder> cb_result) => Post(clientcx => _Call<Folder>(clientcx, 631, s => { RemotingUtils.WriteGuid(locationid, s); RemotingUtils.WriteString(relativepath, s); }, _Obj<Folder>, cb_result));
 	void Library.GetFolderBrowserToplevel(Sooid profileid, Base.ResultCallback<FolderBrowserToplevel> cb_result) => Post(clientcx => _Call<FolderBrowserToplevel>(clientcx, 632, s => RemotingUtils.WriteSooid(profileid, s), _Obj<FolderBrowserToplevel>, cb_result));
 	void Library.FavoriteOrBan(Sooid profileid, Folder folder, FavoriteBanState state, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 633, s => { RemotingUtils.WriteSooid(profileid, s); _cx.PutObject(folder, s, false); RemotingUtils.WriteInteger((int)state, s); }, cb_result));
-	void Library.FavoriteOrBan(Sooid profileid, IEnumerable<Folder> folders, FavoriteBanState state, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 634, s => { RemotingUtils.WriteSooid(profileid, s); _PutList(folders, s, (v, w) => _cx.PutObject(v, w, false)); RemotingUtils.WriteInteger((int)state, s); }, cb_result));
+	void Library.FavoriteOrBan(Sooid profileid, IEnumerable<Folder> folders, FavoriteBanState state, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 634, s => { RemotingUtils.WriteSooid(profileid, s); RemotingUtils.WriteList(folders, s, (v, w) => _cx.PutObject(v, w, false)); RemotingUtils.WriteInteger((int)state, s); }, cb_result));
 	void Library.GetFolder(TrackBase track, Base.ResultCallback<Folder> cb_result) => Post(clientcx => _Call<Folder>(clientcx, 635, s => _cx.PutObject(track, s, false), _Obj<Folder>, cb_result));
 	void Library.GetFolder(AlbumBase album, Base.ResultCallback<Folder> cb_result) => Post(clientcx => _Call<Folder>(clientcx, 636, s => _cx.PutObject(album, s, false), _Obj<Folder>, cb_result));
 	void Library.GetArtistDrops(long performerId, Sooid profileId, Base.ResultCallback<ArtistDrops> cb_result) => Post(clientcx => _Call<ArtistDrops>(clientcx, 637, s => { RemotingUtils.WriteLong(performerId, s); RemotingUtils.WriteSooid(profileId, s); }, _Obj<ArtistDrops>, cb_result));
@@ -754,14 +734,14 @@ public partial class Zalsabex_Broker_Api_Library_Proxy {
 	void Library.GetOneBoxTopPerformers(Sooid profileid, Base.ResultCallback<DataList<PerformerLite>> cb_result) => Post(clientcx => _Call<DataList<PerformerLite>>(clientcx, 652, s => RemotingUtils.WriteSooid(profileid, s), _Obj<DataList<PerformerLite>>, cb_result));
 	void Library.GetOneBoxFeaturedPerformers(Sooid profileid, Base.ResultCallback<DataList<PerformerLite>> cb_result) => Post(clientcx => _Call<DataList<PerformerLite>>(clientcx, 653, s => RemotingUtils.WriteSooid(profileid, s), _Obj<DataList<PerformerLite>>, cb_result));
 	void Library.GetOneBoxRecommendedPerformers(Sooid profileid, Base.ResultCallback<DataList<PerformerWithExtras>> cb_result) => Post(clientcx => _Call<DataList<PerformerWithExtras>>(clientcx, 654, s => RemotingUtils.WriteSooid(profileid, s), _Obj<DataList<PerformerWithExtras>>, cb_result));
-	void Library.GetOneBoxRecommendedPerformers(Sooid profileid, Base.ResultCallback<DataList<PerformerWithExtras>> cb_result, IList<string> preferredLanguages) => Post(clientcx => _Call<DataList<PerformerWithExtras>>(clientcx, 655, s => { RemotingUtils.WriteSooid(profileid, s); _PutList(preferredLanguages, s, (v, w) => RemotingUtils.WriteString(v, w)); }, _Obj<DataList<PerformerWithExtras>>, cb_result));
+	void Library.GetOneBoxRecommendedPerformers(Sooid profileid, Base.ResultCallback<DataList<PerformerWithExtras>> cb_result, IList<string> preferredLanguages) => Post(clientcx => _Call<DataList<PerformerWithExtras>>(clientcx, 655, s => { RemotingUtils.WriteSooid(profileid, s); RemotingUtils.WriteList(preferredLanguages, s, (v, w) => RemotingUtils.WriteString(v, w)); }, _Obj<DataList<PerformerWithExtras>>, cb_result));
 	void Library.GetOneBoxHeydayAlbums(PerformerLite performer, Sooid profileid, Base.ResultCallback<OneBox_HeydayAlbums> cb_result) => Post(clientcx => _Call<OneBox_HeydayAlbums>(clientcx, 656, s => { _cx.PutObject(performer, s, false); RemotingUtils.WriteSooid(profileid, s); }, _Obj<OneBox_HeydayAlbums>, cb_result));
 	void Library.GetOneBoxHeydayAlbumsLocalized(PerformerLite performer, Sooid profileid, string textsources, Base.ResultCallback<OneBox_HeydayAlbums> cb_result) => Post(clientcx => _Call<OneBox_HeydayAlbums>(clientcx, 657, s => { _cx.PutObject(performer, s, false); RemotingUtils.WriteSooid(profileid, s); RemotingUtils.WriteString(textsources, s); }, _Obj<OneBox_HeydayAlbums>, cb_result));
 	void Library.GetOneBoxSimilarPerformers(PerformerLite performer, Sooid profileid, Base.ResultCallback<DataList<PerformerWithExtras>> cb_result) => Post(clientcx => _Call<DataList<PerformerWithExtras>>(clientcx, 658, s => { _cx.PutObject(performer, s, false); RemotingUtils.WriteSooid(profileid, s); }, _Obj<DataList<PerformerWithExtras>>, cb_result));
-	void Library.GetOneBoxSimilarPerformers(PerformerLite performer, Sooid profileid, IList<string> languagePreferences, Base.ResultCallback<DataList<PerformerWithExtras>> cb_result) => Post(clientcx => _Call<DataList<PerformerWithExtras>>(clientcx, 659, s => { _cx.PutObject(performer, s, false); RemotingUtils.WriteSooid(profileid, s); _PutList(languagePreferences, s, (v, w) => RemotingUtils.WriteString(v, w)); }, _Obj<DataList<PerformerWithExtras>>, cb_result));
+	void Library.GetOneBoxSimilarPerformers(PerformerLite performer, Sooid profileid, IList<string> languagePreferences, Base.ResultCallback<DataList<PerformerWithExtras>> cb_result) => Post(clientcx => _Call<DataList<PerformerWithExtras>>(clientcx, 659, s => { _cx.PutObject(performer, s, false); RemotingUtils.WriteSooid(profileid, s); RemotingUtils.WriteList(languagePreferences, s, (v, w) => RemotingUtils.WriteString(v, w)); }, _Obj<DataList<PerformerWithExtras>>, cb_result));
 	void Library.GetOneBoxSimilarComposers(PerformerLite performer, Sooid profileid, Base.ResultCallback<DataList<PerformerWithExtras>> cb_result) => Post(clientcx => _Call<DataList<PerformerWithExtras>>(clientcx, 660, s => { _cx.PutObject(performer, s, false); RemotingUtils.WriteSooid(profileid, s); }, _Obj<DataList<PerformerWithExtras>>, cb_result));
 	void Library.GetOneBoxAlbumSimilarPerformers(AlbumLite album, Sooid profileid, Base.ResultCallback<DataList<PerformerWithExtras>> cb_result) => Post(clientcx => _Call<DataList<PerformerWithExtras>>(clientcx, 661, s => { _cx.PutObject(album, s, false); RemotingUtils.WriteSooid(profileid, s); }, _Obj<DataList<PerformerWithExtras>>, cb_result));
-	void Library.GetOneBoxAlbumSimilarPerformers(AlbumLite album, Sooid profileid, IList<string> languagePreferences, Base.ResultCallback<DataList<PerformerWithExtras>> cb_result) => Post(clientcx => _Call<DataList<PerformerWithExtras>>(clientcx, 662, s => { _cx.PutObject(album, s, false); RemotingUtils.WriteSooid(profileid, s); _PutList(languagePreferences, s, (v, w) => RemotingUtils.WriteString(v, w)); }, _Obj<DataList<PerformerWithExtras>>, cb_result));
+	void Library.GetOneBoxAlbumSimilarPerformers(AlbumLite album, Sooid profileid, IList<string> languagePreferences, Base.ResultCallback<DataList<PerformerWithExtras>> cb_result) => Post(clientcx => _Call<DataList<PerformerWithExtras>>(clientcx, 662, s => { _cx.PutObject(album, s, false); RemotingUtils.WriteSooid(profileid, s); RemotingUtils.WriteList(languagePreferences, s, (v, w) => RemotingUtils.WriteString(v, w)); }, _Obj<DataList<PerformerWithExtras>>, cb_result));
 	void Library.GetOneBoxPerformerNewReleases(PerformerLite performer, Sooid profileid, Base.ResultCallback<DataList<AlbumWithExtras>> cb_result) => Post(clientcx => _Call<DataList<AlbumWithExtras>>(clientcx, 663, s => { _cx.PutObject(performer, s, false); RemotingUtils.WriteSooid(profileid, s); }, _Obj<DataList<AlbumWithExtras>>, cb_result));
 	void Library.GetOneBoxPerformerRecommendedAlbums(PerformerLite performer, Sooid profileid, Base.ResultCallback<PerformerRecommendedAlbums> cb_result) => Post(clientcx => _Call<PerformerRecommendedAlbums>(clientcx, 664, s => { _cx.PutObject(performer, s, false); RemotingUtils.WriteSooid(profileid, s); }, _Obj<PerformerRecommendedAlbums>, cb_result));
 	void Library.GetOneBoxComposerTopPerformers(PerformerLite performer, Sooid profileid, Base.ResultCallback<DataList<PerformerWithExtras>> cb_result) => Post(clientcx => _Call<DataList<PerformerWithExtras>>(clientcx, 665, s => { _cx.PutObject(performer, s, false); RemotingUtils.WriteSooid(profileid, s); }, _Obj<DataList<PerformerWithExtras>>, cb_result));
@@ -784,7 +764,7 @@ public partial class Zalsabex_Broker_Api_Library_Proxy {
 	void Library.GetOneBoxAlbumMoreFromCollaborators(AlbumLite album, Sooid profileid, Base.ResultCallback<OneBox_MoreFromCollaborators> cb_result) => Post(clientcx => _Call<OneBox_MoreFromCollaborators>(clientcx, 682, s => { _cx.PutObject(album, s, false); RemotingUtils.WriteSooid(profileid, s); }, _Obj<OneBox_MoreFromCollaborators>, cb_result));
 	void Library.GetOneBoxMoreFromGenre(AlbumLite album, Sooid profileid, Base.ResultCallback<DataList<OneBox_MoreFromGenre>> cb_result) => Post(clientcx => _Call<DataList<OneBox_MoreFromGenre>>(clientcx, 683, s => { _cx.PutObject(album, s, false); RemotingUtils.WriteSooid(profileid, s); }, _Obj<DataList<OneBox_MoreFromGenre>>, cb_result));
 	void Library.GetOneBoxAlbumNotableContributors(AlbumLite album, Sooid profileid, Base.ResultCallback<DataList<PerformerWithExtras>> cb_result) => Post(clientcx => _Call<DataList<PerformerWithExtras>>(clientcx, 684, s => { _cx.PutObject(album, s, false); RemotingUtils.WriteSooid(profileid, s); }, _Obj<DataList<PerformerWithExtras>>, cb_result));
-	void Library.GetOneBoxAlbumNotableContributors(AlbumLite album, Sooid profileid, Base.ResultCallback<DataList<PerformerWithExtras>> cb_result, IList<string> preferredLanguages) => Post(clientcx => _Call<DataList<PerformerWithExtras>>(clientcx, 685, s => { _cx.PutObject(album, s, false); RemotingUtils.WriteSooid(profileid, s); _PutList(preferredLanguages, s, (v, w) => RemotingUtils.WriteString(v, w)); }, _Obj<DataList<PerformerWithExtras>>, cb_result));
+	void Library.GetOneBoxAlbumNotableContributors(AlbumLite album, Sooid profileid, Base.ResultCallback<DataList<PerformerWithExtras>> cb_result, IList<string> preferredLanguages) => Post(clientcx => _Call<DataList<PerformerWithExtras>>(clientcx, 685, s => { _cx.PutObject(album, s, false); RemotingUtils.WriteSooid(profileid, s); RemotingUtils.WriteList(preferredLanguages, s, (v, w) => RemotingUtils.WriteString(v, w)); }, _Obj<DataList<PerformerWithExtras>>, cb_result));
 	void Library.GetOneBoxAlbumRecommendedForYou(AlbumLite album, Sooid profileid, Base.ResultCallback<DataList<AlbumLite>> cb_result) => Post(clientcx => _Call<DataList<AlbumLite>>(clientcx, 686, s => { _cx.PutObject(album, s, false); RemotingUtils.WriteSooid(profileid, s); }, _Obj<DataList<AlbumLite>>, cb_result));
 	void Library.GetOneBoxWorkTopConductors(WorkLite performer, Sooid profileid, Base.ResultCallback<DataList<PerformerWithExtras>> cb_result) => Post(clientcx => _Call<DataList<PerformerWithExtras>>(clientcx, 687, s => { _cx.PutObject(performer, s, false); RemotingUtils.WriteSooid(profileid, s); }, _Obj<DataList<PerformerWithExtras>>, cb_result));
 	void Library.GetOneBoxWorkTopEnsembles(WorkLite performer, Sooid profileid, Base.ResultCallback<DataList<PerformerWithExtras>> cb_result) => Post(clientcx => _Call<DataList<PerformerWithExtras>>(clientcx, 688, s => { _cx.PutObject(performer, s, false); RemotingUtils.WriteSooid(profileid, s); }, _Obj<DataList<PerformerWithExtras>>, cb_result));
@@ -800,28 +780,28 @@ public partial class Zalsabex_Broker_Api_Library_Proxy {
 	void Library.GetOneBoxGenreNewReleasesLocalized(string genre, Sooid profileid, string textsources, Base.ResultCallback<DataList<AlbumWithExtras>> cb_result) => Post(clientcx => _Call<DataList<AlbumWithExtras>>(clientcx, 698, s => { RemotingUtils.WriteString(genre, s); RemotingUtils.WriteSooid(profileid, s); RemotingUtils.WriteString(textsources, s); }, _Obj<DataList<AlbumWithExtras>>, cb_result));
 	void Library.GetOneBoxGenreRecommendedAlbums(string genre, Sooid profileid, Base.ResultCallback<DataList<AlbumWithExtras>> cb_result) => Post(clientcx => _Call<DataList<AlbumWithExtras>>(clientcx, 699, s => { RemotingUtils.WriteString(genre, s); RemotingUtils.WriteSooid(profileid, s); }, _Obj<DataList<AlbumWithExtras>>, cb_result));
 	void Library.GetOneBoxGenreRecommendedPerformers(string genre, Sooid profileid, Base.ResultCallback<DataList<PerformerWithExtras>> cb_result) => Post(clientcx => _Call<DataList<PerformerWithExtras>>(clientcx, 700, s => { RemotingUtils.WriteString(genre, s); RemotingUtils.WriteSooid(profileid, s); }, _Obj<DataList<PerformerWithExtras>>, cb_result));
-	void Library.GetOneBoxGenreRecommendedPerformers(string genre, Sooid profileid, IList<string> languagePreferences, Base.ResultCallback<DataList<PerformerWithExtras>> cb_result) => Post(clientcx => _Call<DataList<PerformerWithExtras>>(clientcx, 701, s => { RemotingUtils.WriteString(genre, s); RemotingUtils.WriteSooid(profileid, s); _PutList(languagePreferences, s, (v, w) => RemotingUtils.WriteString(v, w)); }, _Obj<DataList<PerformerWithExtras>>, cb_result));
+	void Library.GetOneBoxGenreRecommendedPerformers(string genre, Sooid profileid, IList<string> languagePreferences, Base.ResultCallback<DataList<PerformerWithExtras>> cb_result) => Post(clientcx => _Call<DataList<PerformerWithExtras>>(clientcx, 701, s => { RemotingUtils.WriteString(genre, s); RemotingUtils.WriteSooid(profileid, s); RemotingUtils.WriteList(languagePreferences, s, (v, w) => RemotingUtils.WriteString(v, w)); }, _Obj<DataList<PerformerWithExtras>>, cb_result));
 	void Library.GetOneBoxGenreWorksByForm(string genre, Sooid profileid, Base.ResultCallback<DataList<OneBox_WorksByForm>> cb_result) => Post(clientcx => _Call<DataList<OneBox_WorksByForm>>(clientcx, 702, s => { RemotingUtils.WriteString(genre, s); RemotingUtils.WriteSooid(profileid, s); }, _Obj<DataList<OneBox_WorksByForm>>, cb_result));
 	void Library.GetMixes(Sooid profileid, DateTime localtime, Base.ResultCallback<DataList<Mix>> cb_result) => Post(clientcx => _Call<DataList<Mix>>(clientcx, 703, s => { RemotingUtils.WriteSooid(profileid, s); RemotingUtils.WriteDateTime(localtime, s); }, _Obj<DataList<Mix>>, cb_result));
-	void Library.GetMixes(Sooid profileid, DateTime localtime, Base.ResultCallback<DataList<Mix>> cb_result, IList<string> languagePreferences) => Post(clientcx => _Call<DataList<Mix>>(clientcx, 704, s => { RemotingUtils.WriteSooid(profileid, s); RemotingUtils.WriteDateTime(localtime, s); _PutList(languagePreferences, s, (v, w) => RemotingUtils.WriteString(v, w)); }, _Obj<DataList<Mix>>, cb_result));
+	void Library.GetMixes(Sooid profileid, DateTime localtime, Base.ResultCallback<DataList<Mix>> cb_result, IList<string> languagePreferences) => Post(clientcx => _Call<DataList<Mix>>(clientcx, 704, s => { RemotingUtils.WriteSooid(profileid, s); RemotingUtils.WriteDateTime(localtime, s); RemotingUtils.WriteList(languagePreferences, s, (v, w) => RemotingUtils.WriteString(v, w)); }, _Obj<DataList<Mix>>, cb_result));
 	void Library.GetMixes(Sooid profileid, string localtime, Base.ResultCallback<DataList<Mix>> cb_result) => Post(clientcx => _Call<DataList<Mix>>(clientcx, 705, s => { RemotingUtils.WriteSooid(profileid, s); RemotingUtils.WriteString(localtime, s); }, _Obj<DataList<Mix>>, cb_result));
-	void Library.GetMixes(Sooid profileid, string localtime, Base.ResultCallback<DataList<Mix>> cb_result, IList<string> languagePreferences) => Post(clientcx => _Call<DataList<Mix>>(clientcx, 706, s => { RemotingUtils.WriteSooid(profileid, s); RemotingUtils.WriteString(localtime, s); _PutList(languagePreferences, s, (v, w) => RemotingUtils.WriteString(v, w)); }, _Obj<DataList<Mix>>, cb_result));
+	void Library.GetMixes(Sooid profileid, string localtime, Base.ResultCallback<DataList<Mix>> cb_result, IList<string> languagePreferences) => Post(clientcx => _Call<DataList<Mix>>(clientcx, 706, s => { RemotingUtils.WriteSooid(profileid, s); RemotingUtils.WriteString(localtime, s); RemotingUtils.WriteList(languagePreferences, s, (v, w) => RemotingUtils.WriteString(v, w)); }, _Obj<DataList<Mix>>, cb_result));
 	void Library.GetMix(Sooid mixid, Base.ResultCallback<Mix> cb_result) => Post(clientcx => _Call<Mix>(clientcx, 707, s => RemotingUtils.WriteSooid(mixid, s), _Obj<Mix>, cb_result));
-	void Library.GetMix(Sooid mixid, Base.ResultCallback<Mix> cb_result, IList<string> languagePreferences) => Post(clientcx => _Call<Mix>(clientcx, 708, s => { RemotingUtils.WriteSooid(mixid, s); _PutList(languagePreferences, s, (v, w) => RemotingUtils.WriteString(v, w)); }, _Obj<Mix>, cb_result));
+	void Library.GetMix(Sooid mixid, Base.ResultCallback<Mix> cb_result, IList<string> languagePreferences) => Post(clientcx => _Call<Mix>(clientcx, 708, s => { RemotingUtils.WriteSooid(mixid, s); RemotingUtils.WriteList(languagePreferences, s, (v, w) => RemotingUtils.WriteString(v, w)); }, _Obj<Mix>, cb_result));
 	void Library.GetDailyPicks(Sooid profileid, DailyPicksParameters parameters, Base.ResultCallback<DataList<DailyPicksBox>> cb_result) => Post(clientcx => _Call<DataList<DailyPicksBox>>(clientcx, 709, s => { RemotingUtils.WriteSooid(profileid, s); _cx.PutObject(parameters, s, false); }, _Obj<DataList<DailyPicksBox>>, cb_result));
 	void Library.ClearDailyPicksBlacklist(Sooid profileid, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 710, s => RemotingUtils.WriteSooid(profileid, s), cb_result));
 	void Library.GetDailyPicksBlacklistCount(Sooid profileid, Base.ResultCallback<int> cb_result) => Post(clientcx => _Call<int>(clientcx, 711, s => RemotingUtils.WriteSooid(profileid, s), RemotingUtils.ReadInteger, cb_result));
 	void Library.GetZalsabexEditorialPlaylists(Sooid profileid, Base.ResultCallback<DataList<Playlist>> cb_result) => Post(clientcx => _Call<DataList<Playlist>>(clientcx, 712, s => RemotingUtils.WriteSooid(profileid, s), _Obj<DataList<Playlist>>, cb_result));
-	void Library.DismissRecommendations(string rectype, IList<object> objs, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 713, s => { RemotingUtils.WriteString(rectype, s); _PutList(objs, s, (v, w) => _cx.PutObject(v, w, false)); }, cb_result));
+	void Library.DismissRecommendations(string rectype, IList<object> objs, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 713, s => { RemotingUtils.WriteString(rectype, s); RemotingUtils.WriteList(objs, s, (v, w) => _cx.PutObject(v, w, false)); }, cb_result));
 	void Library.GetAllTagLites(Profile p, Base.ResultCallback<DataList<TagLite>> cb_result) => Post(clientcx => _Call<DataList<TagLite>>(clientcx, 714, s => _cx.PutObject(p, s, false), _Obj<DataList<TagLite>>, cb_result));
 	void Library.GetTag(Profile p, TagBase tag, Base.ResultCallback<Tag> cb_result) => Post(clientcx => _Call<Tag>(clientcx, 715, s => { _cx.PutObject(p, s, false); _cx.PutObject(tag, s, false); }, _Obj<Tag>, cb_result));
 	void Library.GetTag(Profile p, Sooid tag_id, Base.ResultCallback<Tag> cb_result) => Post(clientcx => _Call<Tag>(clientcx, 716, s => { _cx.PutObject(p, s, false); RemotingUtils.WriteSooid(tag_id, s); }, _Obj<Tag>, cb_result));
 	void Library.CreateTag(CreateTagParameters ps, Base.ResultCallback<CreateTagResult> cb_result) => Post(clientcx => _Call<CreateTagResult>(clientcx, 717, s => _cx.PutObject(ps, s, false), _Obj<CreateTagResult>, cb_result));
 	void Library.EditTag(TagBase tag, EditTagParameters ps, Base.ResultCallback<EditTagResult> cb_result) => Post(clientcx => _Call<EditTagResult>(clientcx, 718, s => { _cx.PutObject(tag, s, false); _cx.PutObject(ps, s, false); }, _Obj<EditTagResult>, cb_result));
 	void Library.DeleteTag(TagBase tag, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 719, s => _cx.PutObject(tag, s, false), cb_result));
-	void Library.DeleteTags(IList<TagBase> tags, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 720, s => _PutList(tags, s, (v, w) => _cx.PutObject(v, w, false)), cb_result));
-	void Library.PreviewDelete(IEnumerable<long> mediaids, Base.ResultCallback<IList<DeletePreview>> cb_result) => Post(clientcx => _Call<IList<DeletePreview>>(clientcx, 721, s => _PutList(mediaids, s, (v, w) => RemotingUtils.WriteLong(v, w)), (byte[] b, ref int p) => _ReadList<DeletePreview>(b, ref p, _Obj<DeletePreview>), cb_result));
-	void Library.Delete(IList<DeletePreview> tracks, Base.ResultCallback<IList<DeleteResult>> cb_result) => Post(clientcx => _Call<IList<DeleteResult>>(clientcx, 722, s => _PutList(tracks, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => _ReadList<DeleteResult>(b, ref p, _Obj<DeleteResult>), cb_result));
+	void Library.DeleteTags(IList<TagBase> tags, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 720, s => RemotingUtils.WriteList(tags, s, (v, w) => _cx.PutObject(v, w, false)), cb_result));
+	void Library.PreviewDelete(IEnumerable<long> mediaids, Base.ResultCallback<IList<DeletePreview>> cb_result) => Post(clientcx => _Call<IList<DeletePreview>>(clientcx, 721, s => RemotingUtils.WriteList(mediaids, s, (v, w) => RemotingUtils.WriteLong(v, w)), (byte[] b, ref int p) => RemotingUtils.ReadList<DeletePreview>(b, ref p, _Obj<DeletePreview>), cb_result));
+	void Library.Delete(IList<DeletePreview> tracks, Base.ResultCallback<IList<DeleteResult>> cb_result) => Post(clientcx => _Call<IList<DeleteResult>>(clientcx, 722, s => RemotingUtils.WriteList(tracks, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => RemotingUtils.ReadList<DeleteResult>(b, ref p, _Obj<DeleteResult>), cb_result));
 	void Library.GetAlbumEditInfo(AlbumBase albumid, Base.ResultCallback<AlbumEditInfo> cb_result) => Post(clientcx => _Call<AlbumEditInfo>(clientcx, 723, s => _cx.PutObject(albumid, s, false), _Obj<AlbumEditInfo>, cb_result));
 	void Library.GetAlbumEditInfoV2(AlbumEditInfoParameters p, Base.ResultCallback<AlbumEditInfo> cb_result) => Post(clientcx => _Call<AlbumEditInfo>(clientcx, 724, s => _cx.PutObject(p, s, false), _Obj<AlbumEditInfo>, cb_result));
 	void Library.GetTrackEditInfo(TrackBase trackid, Base.ResultCallback<TrackEditInfo> cb_result) => Post(clientcx => _Call<TrackEditInfo>(clientcx, 725, s => _cx.PutObject(trackid, s, false), _Obj<TrackEditInfo>, cb_result));
@@ -830,15 +810,15 @@ public partial class Zalsabex_Broker_Api_Library_Proxy {
 	void Library.GetPerformerEditInfo(PerformerBase performerid, Base.ResultCallback<PerformerEditInfo> cb_result) => Post(clientcx => _Call<PerformerEditInfo>(clientcx, 728, s => _cx.PutObject(performerid, s, false), _Obj<PerformerEditInfo>, cb_result));
 	void Library.GetPerformerEditInfoV2(PerformerEditInfoParameters p, Base.ResultCallback<PerformerEditInfo> cb_result) => Post(clientcx => _Call<PerformerEditInfo>(clientcx, 729, s => _cx.PutObject(p, s, false), _Obj<PerformerEditInfo>, cb_result));
 	void Library.GetGenreEditInfo(string genre, Base.ResultCallback<GenreEditInfo> cb_result) => Post(clientcx => _Call<GenreEditInfo>(clientcx, 730, s => RemotingUtils.WriteString(genre, s), _Obj<GenreEditInfo>, cb_result));
-	void Library.GetTrackEditInfo(AlbumBase albumid, Base.ResultCallback<IList<TrackEditInfo>> cb_result) => Post(clientcx => _Call<IList<TrackEditInfo>>(clientcx, 731, s => _cx.PutObject(albumid, s, false), (byte[] b, ref int p) => _ReadList<TrackEditInfo>(b, ref p, _Obj<TrackEditInfo>), cb_result));
-	void Library.GetAlbumEditInfo(IEnumerable<AlbumBase> albumids, Base.ResultCallback<IList<AlbumEditInfo>> cb_result) => Post(clientcx => _Call<IList<AlbumEditInfo>>(clientcx, 732, s => _PutList(albumids, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => _ReadList<AlbumEditInfo>(b, ref p, _Obj<AlbumEditInfo>), cb_result));
-	void Library.GetMultiAlbumEditInfo(AlbumEditInfoParameters p, Base.ResultCallback<IList<AlbumEditInfo>> cb_result) => Post(clientcx => _Call<IList<AlbumEditInfo>>(clientcx, 733, s => _cx.PutObject(p, s, false), (byte[] b, ref int p) => _ReadList<AlbumEditInfo>(b, ref p, _Obj<AlbumEditInfo>), cb_result));
-	void Library.GetTrackEditInfo(IEnumerable<TrackBase> trackids, Base.ResultCallback<IList<TrackEditInfo>> cb_result) => Post(clientcx => _Call<IList<TrackEditInfo>>(clientcx, 734, s => _PutList(trackids, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => _ReadList<TrackEditInfo>(b, ref p, _Obj<TrackEditInfo>), cb_result));
-	void Library.GetWorkEditInfo(IEnumerable<WorkBase> workids, Base.ResultCallback<IList<WorkEditInfo>> cb_result) => Post(clientcx => _Call<IList<WorkEditInfo>>(clientcx, 735, s => _PutList(workids, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => _ReadList<WorkEditInfo>(b, ref p, _Obj<WorkEditInfo>), cb_result));
-	void Library.GetPerformanceEditInfo(IEnumerable<PerformanceBase> performanceids, Base.ResultCallback<IList<PerformanceEditInfo>> cb_result) => Post(clientcx => _Call<IList<PerformanceEditInfo>>(clientcx, 736, s => _PutList(performanceids, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => _ReadList<PerformanceEditInfo>(b, ref p, _Obj<PerformanceEditInfo>), cb_result));
-	void Library.GetPerformerEditInfo(IEnumerable<PerformerBase> performerids, Base.ResultCallback<IList<PerformerEditInfo>> cb_result) => Post(clientcx => _Call<IList<PerformerEditInfo>>(clientcx, 737, s => _PutList(performerids, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => _ReadList<PerformerEditInfo>(b, ref p, _Obj<PerformerEditInfo>), cb_result));
-	void Library.GetMultiPerformerEditInfo(PerformerEditInfoParameters p, Base.ResultCallback<IList<PerformerEditInfo>> cb_result) => Post(clientcx => _Call<IList<PerformerEditInfo>>(clientcx, 738, s => _cx.PutObject(p, s, false), (byte[] b, ref int p) => _ReadList<PerformerEditInfo>(b, ref p, _Obj<PerformerEditInfo>), cb_result));
-	void Library.GetGenreEditInfo(IEnumerable<string> genres, Base.ResultCallback<IList<GenreEditInfo>> cb_result) => Post(clientcx => _Call<IList<GenreEditInfo>>(clientcx, 739, s => _PutList(genres, s, (v, w) => RemotingUtils.WriteString(v, w)), (byte[] b, ref int p) => _ReadList<GenreEditInfo>(b, ref p, _Obj<GenreEditInfo>), cb_result));
+	void Library.GetTrackEditInfo(AlbumBase albumid, Base.ResultCallback<IList<TrackEditInfo>> cb_result) => Post(clientcx => _Call<IList<TrackEditInfo>>(clientcx, 731, s => _cx.PutObject(albumid, s, false), (byte[] b, ref int p) => RemotingUtils.ReadList<TrackEditInfo>(b, ref p, _Obj<TrackEditInfo>), cb_result));
+	void Library.GetAlbumEditInfo(IEnumerable<AlbumBase> albumids, Base.ResultCallback<IList<AlbumEditInfo>> cb_result) => Post(clientcx => _Call<IList<AlbumEditInfo>>(clientcx, 732, s => RemotingUtils.WriteList(albumids, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => RemotingUtils.ReadList<AlbumEditInfo>(b, ref p, _Obj<AlbumEditInfo>), cb_result));
+	void Library.GetMultiAlbumEditInfo(AlbumEditInfoParameters p, Base.ResultCallback<IList<AlbumEditInfo>> cb_result) => Post(clientcx => _Call<IList<AlbumEditInfo>>(clientcx, 733, s => _cx.PutObject(p, s, false), (byte[] b, ref int p) => RemotingUtils.ReadList<AlbumEditInfo>(b, ref p, _Obj<AlbumEditInfo>), cb_result));
+	void Library.GetTrackEditInfo(IEnumerable<TrackBase> trackids, Base.ResultCallback<IList<TrackEditInfo>> cb_result) => Post(clientcx => _Call<IList<TrackEditInfo>>(clientcx, 734, s => RemotingUtils.WriteList(trackids, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => RemotingUtils.ReadList<TrackEditInfo>(b, ref p, _Obj<TrackEditInfo>), cb_result));
+	void Library.GetWorkEditInfo(IEnumerable<WorkBase> workids, Base.ResultCallback<IList<WorkEditInfo>> cb_result) => Post(clientcx => _Call<IList<WorkEditInfo>>(clientcx, 735, s => RemotingUtils.WriteList(workids, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => RemotingUtils.ReadList<WorkEditInfo>(b, ref p, _Obj<WorkEditInfo>), cb_result));
+	void Library.GetPerformanceEditInfo(IEnumerable<PerformanceBase> performanceids, Base.ResultCallback<IList<PerformanceEditInfo>> cb_result) => Post(clientcx => _Call<IList<PerformanceEditInfo>>(clientcx, 736, s => RemotingUtils.WriteList(performanceids, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => RemotingUtils.ReadList<PerformanceEditInfo>(b, ref p, _Obj<PerformanceEditInfo>), cb_result));
+	void Library.GetPerformerEditInfo(IEnumerable<PerformerBase> performerids, Base.ResultCallback<IList<PerformerEditInfo>> cb_result) => Post(clientcx => _Call<IList<PerformerEditInfo>>(clientcx, 737, s => RemotingUtils.WriteList(performerids, s, (v, w) => _cx.PutObject(v, w, false)), (byte[] b, ref int p) => RemotingUtils.ReadList<PerformerEditInfo>(b, ref p, _Obj<PerformerEditInfo>), cb_result));
+	void Library.GetMultiPerformerEditInfo(PerformerEditInfoParameters p, Base.ResultCallback<IList<PerformerEditInfo>> cb_result) => Post(clientcx => _Call<IList<PerformerEditInfo>>(clientcx, 738, s => _cx.PutObject(p, s, false), (byte[] b, ref int p) => RemotingUtils.ReadList<PerformerEditInfo>(b, ref p, _Obj<PerformerEditInfo>), cb_result));
+	void Library.GetGenreEditInfo(IEnumerable<string> genres, Base.ResultCallback<IList<GenreEditInfo>> cb_result) => Post(clientcx => _Call<IList<GenreEditInfo>>(clientcx, 739, s => RemotingUtils.WriteList(genres, s, (v, w) => RemotingUtils.WriteString(v, w)), (byte[] b, ref int p) => RemotingUtils.ReadList<GenreEditInfo>(b, ref p, _Obj<GenreEditInfo>), cb_result));
 	void Library.Edit(LibraryEdit edit, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 740, s => _cx.PutObject(edit, s, false), cb_result));
 	void Library.GetGenreMappingEditInfo(Base.ResultCallback<GenreMappingEditInfo> cb_result) => Post(clientcx => _Call<GenreMappingEditInfo>(clientcx, 741, s => { }, _Obj<GenreMappingEditInfo>, cb_result));
 	void Library.EditGenreMappings(GenreMappingEdit edit, Base.ResultCallback cb_result) => Post(clientcx => _Call(clientcx, 742, s => _cx.PutObject(edit, s, false), cb_result));
@@ -899,14 +879,14 @@ public partial class Zalsabex_Broker_Api_Library_Proxy {
 		public IEnumerable<TrackBase> tracks;
 		public Zalsabex_Broker_Api_Library_Proxy vlj;
 		public Base.ResultCallback<IList<ExtendedTrackInfo>> cb_result;
-		public void vlk(ClientContext clientcx) => vlj._Call<IList<ExtendedTrackInfo>>(clientcx, 516, s => _PutList(tracks, s, (v, w) => vlj._cx.PutObject(v, w, false)), (byte[] b, ref int p) => _ReadList<ExtendedTrackInfo>(b, ref p, vlj._Obj<ExtendedTrackInfo>), cb_result);
+		public void vlk(ClientContext clientcx) => vlj._Call<IList<ExtendedTrackInfo>>(clientcx, 516, s => RemotingUtils.WriteList(tracks, s, (v, w) => vlj._cx.PutObject(v, w, false)), (byte[] b, ref int p) => RemotingUtils.ReadList<ExtendedTrackInfo>(b, ref p, vlj._Obj<ExtendedTrackInfo>), cb_result);
 	}
 
 	sealed class daf {
 		public IEnumerable<long> trackids;
 		public Zalsabex_Broker_Api_Library_Proxy vlr;
 		public Base.ResultCallback<IList<ExtendedTrackInfo>> cb_result;
-		public void vls(ClientContext clientcx) => vlr._Call<IList<ExtendedTrackInfo>>(clientcx, 517, s => _PutList(trackids, s, (v, w) => RemotingUtils.WriteLong(v, w)), (byte[] b, ref int p) => _ReadList<ExtendedTrackInfo>(b, ref p, vlr._Obj<ExtendedTrackInfo>), cb_result);
+		public void vls(ClientContext clientcx) => vlr._Call<IList<ExtendedTrackInfo>>(clientcx, 517, s => RemotingUtils.WriteList(trackids, s, (v, w) => RemotingUtils.WriteLong(v, w)), (byte[] b, ref int p) => RemotingUtils.ReadList<ExtendedTrackInfo>(b, ref p, vlr._Obj<ExtendedTrackInfo>), cb_result);
 	}
 
 	sealed class daj {
@@ -930,7 +910,7 @@ public partial class Zalsabex_Broker_Api_Library_Proxy {
 		public Zalsabex_Broker_Api_Library_Proxy vmp;
 		public ExtendedTrackInfoIntent intent;
 		public Base.ResultCallback<IList<ExtendedTrackInfo>> cb_result;
-		public void vmq(ClientContext clientcx) => vmp._Call<IList<ExtendedTrackInfo>>(clientcx, 520, s => { _PutList(tracks, s, (v, w) => vmp._cx.PutObject(v, w, false)); RemotingUtils.WriteInteger((int)intent, s); }, (byte[] b, ref int p) => _ReadList<ExtendedTrackInfo>(b, ref p, vmp._Obj<ExtendedTrackInfo>), cb_result);
+		public void vmq(ClientContext clientcx) => vmp._Call<IList<ExtendedTrackInfo>>(clientcx, 520, s => { RemotingUtils.WriteList(tracks, s, (v, w) => vmp._cx.PutObject(v, w, false)); RemotingUtils.WriteInteger((int)intent, s); }, (byte[] b, ref int p) => RemotingUtils.ReadList<ExtendedTrackInfo>(b, ref p, vmp._Obj<ExtendedTrackInfo>), cb_result);
 	}
 
 	sealed class dav {
@@ -938,14 +918,14 @@ public partial class Zalsabex_Broker_Api_Library_Proxy {
 		public ExtendedTrackInfoIntent intent;
 		public Zalsabex_Broker_Api_Library_Proxy vmx;
 		public Base.ResultCallback<IList<ExtendedTrackInfo>> cb_result;
-		public void vmy(ClientContext clientcx) => vmx._Call<IList<ExtendedTrackInfo>>(clientcx, 521, s => { _PutList(trackids, s, (v, w) => RemotingUtils.WriteLong(v, w)); RemotingUtils.WriteInteger((int)intent, s); }, (byte[] b, ref int p) => _ReadList<ExtendedTrackInfo>(b, ref p, vmx._Obj<ExtendedTrackInfo>), cb_result);
+		public void vmy(ClientContext clientcx) => vmx._Call<IList<ExtendedTrackInfo>>(clientcx, 521, s => { RemotingUtils.WriteList(trackids, s, (v, w) => RemotingUtils.WriteLong(v, w)); RemotingUtils.WriteInteger((int)intent, s); }, (byte[] b, ref int p) => RemotingUtils.ReadList<ExtendedTrackInfo>(b, ref p, vmx._Obj<ExtendedTrackInfo>), cb_result);
 	}
 
 	sealed class daz {
 		public string keyname;
 		public Zalsabex_Broker_Api_Library_Proxy vnf;
 		public Base.ResultCallback<IList<PerformerLite>> cb_result;
-		public void vng(ClientContext clientcx) => vnf._Call<IList<PerformerLite>>(clientcx, 522, s => RemotingUtils.WriteString(keyname, s), (byte[] b, ref int p) => _ReadList<PerformerLite>(b, ref p, vnf._Obj<PerformerLite>), cb_result);
+		public void vng(ClientContext clientcx) => vnf._Call<IList<PerformerLite>>(clientcx, 522, s => RemotingUtils.WriteString(keyname, s), (byte[] b, ref int p) => RemotingUtils.ReadList<PerformerLite>(b, ref p, vnf._Obj<PerformerLite>), cb_result);
 	}
 
 	sealed class dbp {
@@ -998,21 +978,21 @@ public partial class Zalsabex_Broker_Api_Library_Proxy {
 		public IList<TrackBase> tracks;
 		public Zalsabex_Broker_Api_Library_Proxy vqp;
 		public Base.ResultCallback<DumpToExcelResult> cb_result;
-		public void vqq(ClientContext clientcx) => vqp._Call<DumpToExcelResult>(clientcx, 541, s => _PutList(tracks, s, (v, w) => vqp._cx.PutObject(v, w, false)), vqp._Obj<DumpToExcelResult>, cb_result);
+		public void vqq(ClientContext clientcx) => vqp._Call<DumpToExcelResult>(clientcx, 541, s => RemotingUtils.WriteList(tracks, s, (v, w) => vqp._cx.PutObject(v, w, false)), vqp._Obj<DumpToExcelResult>, cb_result);
 	}
 
 	sealed class dcv {
 		public IList<AlbumBase> albums;
 		public Zalsabex_Broker_Api_Library_Proxy vqx;
 		public Base.ResultCallback<DumpToExcelResult> cb_result;
-		public void vqy(ClientContext clientcx) => vqx._Call<DumpToExcelResult>(clientcx, 542, s => _PutList(albums, s, (v, w) => vqx._cx.PutObject(v, w, false)), vqx._Obj<DumpToExcelResult>, cb_result);
+		public void vqy(ClientContext clientcx) => vqx._Call<DumpToExcelResult>(clientcx, 542, s => RemotingUtils.WriteList(albums, s, (v, w) => vqx._cx.PutObject(v, w, false)), vqx._Obj<DumpToExcelResult>, cb_result);
 	}
 
 	sealed class dcz {
 		public IList<PerformerBase> performers;
 		public Zalsabex_Broker_Api_Library_Proxy vrf;
 		public Base.ResultCallback<DumpToExcelResult> cb_result;
-		public void vrg(ClientContext clientcx) => vrf._Call<DumpToExcelResult>(clientcx, 543, s => _PutList(performers, s, (v, w) => vrf._cx.PutObject(v, w, false)), vrf._Obj<DumpToExcelResult>, cb_result);
+		public void vrg(ClientContext clientcx) => vrf._Call<DumpToExcelResult>(clientcx, 543, s => RemotingUtils.WriteList(performers, s, (v, w) => vrf._cx.PutObject(v, w, false)), vrf._Obj<DumpToExcelResult>, cb_result);
 	}
 
 	sealed class ddd {
@@ -1026,63 +1006,63 @@ public partial class Zalsabex_Broker_Api_Library_Proxy {
 		public IEnumerable<ImportCandidate> candidates;
 		public Zalsabex_Broker_Api_Library_Proxy vrv;
 		public Base.ResultCallback<IList<ImportCandidateStatus>> cb_result;
-		public void vrw(ClientContext clientcx) => vrv._Call<IList<ImportCandidateStatus>>(clientcx, 545, s => _PutList(candidates, s, (v, w) => vrv._cx.PutObject(v, w, false)), (byte[] b, ref int p) => _ReadList<ImportCandidateStatus>(b, ref p, vrv._Obj<ImportCandidateStatus>), cb_result);
+		public void vrw(ClientContext clientcx) => vrv._Call<IList<ImportCandidateStatus>>(clientcx, 545, s => RemotingUtils.WriteList(candidates, s, (v, w) => vrv._cx.PutObject(v, w, false)), (byte[] b, ref int p) => RemotingUtils.ReadList<ImportCandidateStatus>(b, ref p, vrv._Obj<ImportCandidateStatus>), cb_result);
 	}
 
 	sealed class ddl {
 		public IEnumerable<long> ids;
 		public Zalsabex_Broker_Api_Library_Proxy vsd;
 		public Base.ResultCallback<IEnumerable<long>> cb_result;
-		public void vse(ClientContext clientcx) => vsd._Call<IEnumerable<long>>(clientcx, 546, s => _PutList(ids, s, (v, w) => RemotingUtils.WriteLong(v, w)), (byte[] b, ref int p) => _ReadList<long>(b, ref p, RemotingUtils.ReadLong), cb_result);
+		public void vse(ClientContext clientcx) => vsd._Call<IEnumerable<long>>(clientcx, 546, s => RemotingUtils.WriteList(ids, s, (v, w) => RemotingUtils.WriteLong(v, w)), (byte[] b, ref int p) => RemotingUtils.ReadList<long>(b, ref p, RemotingUtils.ReadLong), cb_result);
 	}
 
 	sealed class ddp {
 		public IEnumerable<long> ids;
 		public Zalsabex_Broker_Api_Library_Proxy vsl;
 		public Base.ResultCallback<IList<TrackExportInfo>> cb_result;
-		public void vsm(ClientContext clientcx) => vsl._Call<IList<TrackExportInfo>>(clientcx, 547, s => _PutList(ids, s, (v, w) => RemotingUtils.WriteLong(v, w)), (byte[] b, ref int p) => _ReadList<TrackExportInfo>(b, ref p, vsl._Obj<TrackExportInfo>), cb_result);
+		public void vsm(ClientContext clientcx) => vsl._Call<IList<TrackExportInfo>>(clientcx, 547, s => RemotingUtils.WriteList(ids, s, (v, w) => RemotingUtils.WriteLong(v, w)), (byte[] b, ref int p) => RemotingUtils.ReadList<TrackExportInfo>(b, ref p, vsl._Obj<TrackExportInfo>), cb_result);
 	}
 
 	sealed class ddt {
 		public IEnumerable<AlbumBase> albums;
 		public Zalsabex_Broker_Api_Library_Proxy vst;
 		public Base.ResultCallback<IList<TrackExportInfo>> cb_result;
-		public void vsu(ClientContext clientcx) => vst._Call<IList<TrackExportInfo>>(clientcx, 548, s => _PutList(albums, s, (v, w) => vst._cx.PutObject(v, w, false)), (byte[] b, ref int p) => _ReadList<TrackExportInfo>(b, ref p, vst._Obj<TrackExportInfo>), cb_result);
+		public void vsu(ClientContext clientcx) => vst._Call<IList<TrackExportInfo>>(clientcx, 548, s => RemotingUtils.WriteList(albums, s, (v, w) => vst._cx.PutObject(v, w, false)), (byte[] b, ref int p) => RemotingUtils.ReadList<TrackExportInfo>(b, ref p, vst._Obj<TrackExportInfo>), cb_result);
 	}
 
 	sealed class ddx {
 		public IEnumerable<TrackBase> tracks;
 		public Zalsabex_Broker_Api_Library_Proxy vtb;
 		public Base.ResultCallback<IList<TrackExportInfo>> cb_result;
-		public void vtc(ClientContext clientcx) => vtb._Call<IList<TrackExportInfo>>(clientcx, 549, s => _PutList(tracks, s, (v, w) => vtb._cx.PutObject(v, w, false)), (byte[] b, ref int p) => _ReadList<TrackExportInfo>(b, ref p, vtb._Obj<TrackExportInfo>), cb_result);
+		public void vtc(ClientContext clientcx) => vtb._Call<IList<TrackExportInfo>>(clientcx, 549, s => RemotingUtils.WriteList(tracks, s, (v, w) => vtb._cx.PutObject(v, w, false)), (byte[] b, ref int p) => RemotingUtils.ReadList<TrackExportInfo>(b, ref p, vtb._Obj<TrackExportInfo>), cb_result);
 	}
 
 	sealed class deb {
 		public IEnumerable<WorkBase> works;
 		public Zalsabex_Broker_Api_Library_Proxy vtj;
 		public Base.ResultCallback<IList<TrackExportInfo>> cb_result;
-		public void vtk(ClientContext clientcx) => vtj._Call<IList<TrackExportInfo>>(clientcx, 550, s => _PutList(works, s, (v, w) => vtj._cx.PutObject(v, w, false)), (byte[] b, ref int p) => _ReadList<TrackExportInfo>(b, ref p, vtj._Obj<TrackExportInfo>), cb_result);
+		public void vtk(ClientContext clientcx) => vtj._Call<IList<TrackExportInfo>>(clientcx, 550, s => RemotingUtils.WriteList(works, s, (v, w) => vtj._cx.PutObject(v, w, false)), (byte[] b, ref int p) => RemotingUtils.ReadList<TrackExportInfo>(b, ref p, vtj._Obj<TrackExportInfo>), cb_result);
 	}
 
 	sealed class def {
 		public IEnumerable<PerformanceBase> performances;
 		public Zalsabex_Broker_Api_Library_Proxy vtr;
 		public Base.ResultCallback<IList<TrackExportInfo>> cb_result;
-		public void vts(ClientContext clientcx) => vtr._Call<IList<TrackExportInfo>>(clientcx, 551, s => _PutList(performances, s, (v, w) => vtr._cx.PutObject(v, w, false)), (byte[] b, ref int p) => _ReadList<TrackExportInfo>(b, ref p, vtr._Obj<TrackExportInfo>), cb_result);
+		public void vts(ClientContext clientcx) => vtr._Call<IList<TrackExportInfo>>(clientcx, 551, s => RemotingUtils.WriteList(performances, s, (v, w) => vtr._cx.PutObject(v, w, false)), (byte[] b, ref int p) => RemotingUtils.ReadList<TrackExportInfo>(b, ref p, vtr._Obj<TrackExportInfo>), cb_result);
 	}
 
 	sealed class dej {
 		public IEnumerable<PerformerBase> composers;
 		public Zalsabex_Broker_Api_Library_Proxy vtz;
 		public Base.ResultCallback<IList<TrackExportInfo>> cb_result;
-		public void vua(ClientContext clientcx) => vtz._Call<IList<TrackExportInfo>>(clientcx, 552, s => _PutList(composers, s, (v, w) => vtz._cx.PutObject(v, w, false)), (byte[] b, ref int p) => _ReadList<TrackExportInfo>(b, ref p, vtz._Obj<TrackExportInfo>), cb_result);
+		public void vua(ClientContext clientcx) => vtz._Call<IList<TrackExportInfo>>(clientcx, 552, s => RemotingUtils.WriteList(composers, s, (v, w) => vtz._cx.PutObject(v, w, false)), (byte[] b, ref int p) => RemotingUtils.ReadList<TrackExportInfo>(b, ref p, vtz._Obj<TrackExportInfo>), cb_result);
 	}
 
 	sealed class den {
 		public IEnumerable<PerformerBase> performers;
 		public Zalsabex_Broker_Api_Library_Proxy vuh;
 		public Base.ResultCallback<IList<TrackExportInfo>> cb_result;
-		public void vui(ClientContext clientcx) => vuh._Call<IList<TrackExportInfo>>(clientcx, 553, s => _PutList(performers, s, (v, w) => vuh._cx.PutObject(v, w, false)), (byte[] b, ref int p) => _ReadList<TrackExportInfo>(b, ref p, vuh._Obj<TrackExportInfo>), cb_result);
+		public void vui(ClientContext clientcx) => vuh._Call<IList<TrackExportInfo>>(clientcx, 553, s => RemotingUtils.WriteList(performers, s, (v, w) => vuh._cx.PutObject(v, w, false)), (byte[] b, ref int p) => RemotingUtils.ReadList<TrackExportInfo>(b, ref p, vuh._Obj<TrackExportInfo>), cb_result);
 	}
 
 	sealed class der {

@@ -966,6 +966,31 @@ namespace Zalsabex.Broker.Remoting
 			return (T)v;
 		}
 
+		public delegate T Reader<T>(byte[] r, ref int pos);
+
+		/// <summary>
+		/// A list as the generated Library proxy and adapter send one: a length prefix, an Int32
+		/// count, then each item as put writes it.
+		/// </summary>
+		public static void WriteList<T>(System.Collections.Generic.IEnumerable<T> list, Stream s, Action<T, Stream> put)
+		{
+			int p = BeginLengthPrefix(s);
+			WriteInteger(list.Count(), s);
+			foreach (var x in list)
+				put(x, s);
+			EndLengthPrefix(s, p);
+		}
+
+		public static System.Collections.Generic.IList<T> ReadList<T>(byte[] r, ref int pos, Reader<T> read)
+		{
+			ReadInteger(r, ref pos);
+			int n = ReadInteger(r, ref pos);
+			var ret = new System.Collections.Generic.List<T>(n);
+			for (int i = 0; i < n; i++)
+				ret.Add(read(r, ref pos));
+			return ret;
+		}
+
 		static byte[] _Rest(Stream s)
 		{
 			var r = new byte[s.Length - s.Position];
