@@ -6,7 +6,7 @@ namespace Zalsabex.Client
     /// <summary>
     /// Script properties the broker's API objects show through helpers: the protocol of the
     /// broker (from its distributed broker), a recent item's time, the transport's zone displays
-    /// (and its refresh, HQPlayer add and Songcast Direct subnet calls), the library maintenance
+    /// (and its refresh, audio device add and direct subnet calls), the library maintenance
     /// settings and the listening details of a profile.
     /// </summary>
     [Zendazo.Extension(typeof(global::Zalsabex.Broker.Api.Root))]
