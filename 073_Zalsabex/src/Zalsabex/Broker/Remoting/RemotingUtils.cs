@@ -930,18 +930,12 @@ namespace Zalsabex.Broker.Remoting
 		// value from the stream's position and leaves the stream just past it.
 		public static int ReadInteger(Stream s)
 		{
-			var r = _Rest(s); int pos = 0;
-			var v = ReadInteger(r, ref pos);
-			s.Position -= r.Length - pos;
-			return v;
+			return _Read<int>(s, ReadInteger);
 		}
 
 		public static double ReadDouble(Stream s)
 		{
-			var r = _Rest(s); int pos = 0;
-			var v = ReadDouble(r, ref pos);
-			s.Position -= r.Length - pos;
-			return v;
+			return _Read<double>(s, ReadDouble);
 		}
 
 		/// <summary>
@@ -950,20 +944,16 @@ namespace Zalsabex.Broker.Remoting
 		/// </summary>
 		public static T GetObject<T>(this IRemotingContext cx, Stream s, bool inline)
 		{
-			var r = _Rest(s); int pos = 0;
-			object v;
-			if (typeof(T).IsGenericType && typeof(T).GetGenericTypeDefinition() == typeof(System.Collections.Generic.IList<>))
+			return _Read(s, (byte[] r, ref int pos) =>
 			{
+				if (!typeof(T).IsGenericType || typeof(T).GetGenericTypeDefinition() != typeof(System.Collections.Generic.IList<>))
+					return (T)cx.GetObject(r, ref pos);
 				ReadInteger(r, ref pos);
 				var list = (System.Collections.IList)Activator.CreateInstance(typeof(System.Collections.Generic.List<>).MakeGenericType(typeof(T).GetGenericArguments()));
 				for (int c = ReadInteger(r, ref pos); c > 0; c--)
 					list.Add(cx.GetObject(r, ref pos));
-				v = list;
-			}
-			else
-				v = cx.GetObject(r, ref pos);
-			s.Position -= r.Length - pos;
-			return (T)v;
+				return (T)list;
+			});
 		}
 
 		public delegate T Reader<T>(byte[] r, ref int pos);
@@ -991,11 +981,14 @@ namespace Zalsabex.Broker.Remoting
 			return ret;
 		}
 
-		static byte[] _Rest(Stream s)
+		static T _Read<T>(Stream s, Reader<T> read)
 		{
 			var r = new byte[s.Length - s.Position];
 			s.ReadExactly(r);
-			return r;
+			int pos = 0;
+			var v = read(r, ref pos);
+			s.Position -= r.Length - pos;
+			return v;
 		}
 	}
 }
