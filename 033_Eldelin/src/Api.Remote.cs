@@ -246,7 +246,7 @@ public class Eldelin_Broker_Api_PEQDelayRule_Proxy :
 				RemotingUtils.WriteDouble(value, stream);
 				// The payload is only the double, written by WriteDouble. A null cb_result means
 				// the outcome is ignored.
-				_cx.CallMethod(_oid, 409, stream.ToArray(), (Base.Result<byte[]> result) =>
+				_cx.CallMethod(_oid, 423, stream.ToArray(), (Base.Result<byte[]> result) =>
 				{
 					if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result(result)));
 				}
@@ -472,7 +472,7 @@ public class Eldelin_Broker_Api_PEQParametricEqualizer_Proxy :
 				// these writes changes what the receiving side reads for each argument.
 				_cx.PutObject(spec, stream, false);
 				RemotingUtils.WriteBoolean(apply, stream);
-				_cx.CallMethod(_oid, 406, stream.ToArray(), (Base.Result<byte[]> result) =>
+				_cx.CallMethod(_oid, 410, stream.ToArray(), (Base.Result<byte[]> result) =>
 				{
 					// A null cb_result means the result is dropped after the call finishes.
 					if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -490,7 +490,7 @@ public class Eldelin_Broker_Api_PEQParametricEqualizer_Proxy :
 			{
 				// Only the preset object is written; there is no apply flag here.
 				_cx.PutObject(preset, stream, false);
-				_cx.CallMethod(_oid, 407, stream.ToArray(), (Base.Result<byte[]> result) =>
+				_cx.CallMethod(_oid, 411, stream.ToArray(), (Base.Result<byte[]> result) =>
 				{
 					if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result(result)));
 				}
@@ -506,7 +506,7 @@ public class Eldelin_Broker_Api_PEQParametricEqualizer_Proxy :
 			using (var stream = new MemoryStream())
 			{
 				// No arguments, so an empty payload is sent.
-				_cx.CallMethod(_oid, 408, stream.ToArray(), (Base.Result<byte[]> result) =>
+				_cx.CallMethod(_oid, 412, stream.ToArray(), (Base.Result<byte[]> result) =>
 				{
 					if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result(result)));
 				}

@@ -582,7 +582,7 @@ public class Eldelin_Broker_Api_Album_Proxy : SharedObject<Eldelin_Broker_Api_Al
             RemotingUtils.WriteInteger((int)source, __k_);
             RemotingUtils.WriteInteger((int)mode, __k_);
             _cx.PutObject(criteria, __k_, false);
-            _cx.CallMethod(_oid, 780, __k_.ToArray(), new Base.ResultCallback<byte[]>(result => {
+            _cx.CallMethod(_oid, 808, __k_.ToArray(), new Base.ResultCallback<byte[]>(result => {
                if (result.IsSuccess) {
                   int pos = 0;
                   var __ret_ = (Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.AlbumLite>)_cx.GetObject(result.Value, ref pos);
@@ -600,7 +600,7 @@ public class Eldelin_Broker_Api_Album_Proxy : SharedObject<Eldelin_Broker_Api_Al
          using (MemoryStream __k_ = new MemoryStream()) {
             RemotingUtils.WriteInteger((int)mode, __k_);
             RemotingUtils.WriteBoolean(only_complete_performances, __k_);
-            _cx.CallMethod(_oid, 781, __k_.ToArray(), new Base.ResultCallback<byte[]>(result => {
+            _cx.CallMethod(_oid, 809, __k_.ToArray(), new Base.ResultCallback<byte[]>(result => {
                if (result.IsSuccess) {
                   int pos = 0;
                   var __ret_ = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.WorkCounts>)_cx.GetObject(result.Value, ref pos);
@@ -616,7 +616,7 @@ public class Eldelin_Broker_Api_Album_Proxy : SharedObject<Eldelin_Broker_Api_Al
    {
       Post(clientcx => {
          using (MemoryStream __k_ = new MemoryStream()) {
-            _cx.CallMethod(_oid, 782, __k_.ToArray());
+            _cx.CallMethod(_oid, 810, __k_.ToArray());
          }
       });
    }

@@ -176,9 +176,9 @@ public class Eldelin_Broker_Api_BS2BItem_Proxy : SharedObject<Eldelin_Broker_Api
             using (var os = new System.IO.MemoryStream())
             {
                 RemotingUtils.WriteString(value, os);
-                // 353, 354 and 355 are the method ids for SetPreset, SetCutFrequency and
+                // 357, 358 and 359 are the method ids for SetPreset, SetCutFrequency and
                 // SetFeedLevelDb. The same id must be used on the receiving side.
-                _cx.CallMethod(_oid, 353, os.ToArray(), result =>
+                _cx.CallMethod(_oid, 357, os.ToArray(), result =>
                 {
                     // The callback is posted back to the caller's context instead of being run on
                     // the thread that delivered the result. A null callback means the call is sent
@@ -196,7 +196,7 @@ public class Eldelin_Broker_Api_BS2BItem_Proxy : SharedObject<Eldelin_Broker_Api
             using (var os = new System.IO.MemoryStream())
             {
                 RemotingUtils.WriteInteger(value, os);
-                _cx.CallMethod(_oid, 354, os.ToArray(), result =>
+                _cx.CallMethod(_oid, 358, os.ToArray(), result =>
                 {
                     if (cb_result != null) clientcx.Post(() => cb_result(new Result(result)));
                 });
@@ -211,7 +211,7 @@ public class Eldelin_Broker_Api_BS2BItem_Proxy : SharedObject<Eldelin_Broker_Api
             using (var os = new System.IO.MemoryStream())
             {
                 RemotingUtils.WriteDouble(value, os);
-                _cx.CallMethod(_oid, 355, os.ToArray(), result =>
+                _cx.CallMethod(_oid, 359, os.ToArray(), result =>
                 {
                     if (cb_result != null) clientcx.Post(() => cb_result(new Result(result)));
                 });

@@ -219,9 +219,9 @@ public class Eldelin_Broker_Api_DspConfigItem_Proxy : SharedObject<Eldelin_Broke
       using (MemoryStream k = new MemoryStream())
       {
         RemotingUtils.WriteBoolean(enabled, k);
-        // The argument is the single boolean written above; 352 is the method id the server
+        // The argument is the single boolean written above; 356 is the method id the server
         // expects for this call.
-        _cx.CallMethod(_oid, 352, k.ToArray(), (Result<byte[]> result) =>
+        _cx.CallMethod(_oid, 356, k.ToArray(), (Result<byte[]> result) =>
         {
           // A null callback is allowed and simply drops the result; otherwise it runs on the
           // caller's context, not the remoting thread.

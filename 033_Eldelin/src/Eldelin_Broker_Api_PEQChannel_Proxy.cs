@@ -118,9 +118,9 @@ public class Eldelin_Broker_Api_PEQChannel_Proxy
 		SharedObject<Eldelin_Broker_Api_PEQChannel_Proxy, RemotingThread>.Post((clientcx) => {
 			using (var _wstream = new System.IO.MemoryStream()) {
 				RemotingUtils.WriteBoolean((Boolean) enabled, _wstream);
-				// Method id 394 sets enabled on the remote side. IsEnabled changes only once the
+				// Method id 408 sets enabled on the remote side. IsEnabled changes only once the
 				// server pushes a new state back.
-				_cx.CallMethod(_oid, 394, _wstream.ToArray(), (result) => {
+				_cx.CallMethod(_oid, 408, _wstream.ToArray(), (result) => {
 					if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result(result)));
 				});
 			}

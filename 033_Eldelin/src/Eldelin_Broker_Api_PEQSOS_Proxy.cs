@@ -142,9 +142,9 @@ public class Eldelin_Broker_Api_PEQSOS_Proxy
 		SharedObject<Eldelin_Broker_Api_PEQSOS_Proxy, RemotingThread>.Post((clientcx) => {
 			using (var _wstream = new System.IO.MemoryStream()) {
 				RemotingUtils.WriteDouble((Double) value, _wstream);
-				// The ids 395 to 399 pick the a1, a2, b0, b1 and b2 setters on the remote side, so
+				// The ids 409 to 413 pick the a1, a2, b0, b1 and b2 setters on the remote side, so
 				// each id must match its property.
-				_cx.CallMethod(_oid, 395, _wstream.ToArray(), (result) => {
+				_cx.CallMethod(_oid, 409, _wstream.ToArray(), (result) => {
 					if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result(result)));
 				});
 			}
@@ -159,7 +159,7 @@ public class Eldelin_Broker_Api_PEQSOS_Proxy
 		SharedObject<Eldelin_Broker_Api_PEQSOS_Proxy, RemotingThread>.Post((clientcx) => {
 			using (var _wstream = new System.IO.MemoryStream()) {
 				RemotingUtils.WriteDouble((Double) value, _wstream);
-				_cx.CallMethod(_oid, 396, _wstream.ToArray(), (result) => {
+				_cx.CallMethod(_oid, 410, _wstream.ToArray(), (result) => {
 					if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result(result)));
 				});
 			}
@@ -174,7 +174,7 @@ public class Eldelin_Broker_Api_PEQSOS_Proxy
 		SharedObject<Eldelin_Broker_Api_PEQSOS_Proxy, RemotingThread>.Post((clientcx) => {
 			using (var _wstream = new System.IO.MemoryStream()) {
 				RemotingUtils.WriteDouble((Double) value, _wstream);
-				_cx.CallMethod(_oid, 397, _wstream.ToArray(), (result) => {
+				_cx.CallMethod(_oid, 411, _wstream.ToArray(), (result) => {
 					if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result(result)));
 				});
 			}
@@ -189,7 +189,7 @@ public class Eldelin_Broker_Api_PEQSOS_Proxy
 		SharedObject<Eldelin_Broker_Api_PEQSOS_Proxy, RemotingThread>.Post((clientcx) => {
 			using (var _wstream = new System.IO.MemoryStream()) {
 				RemotingUtils.WriteDouble((Double) value, _wstream);
-				_cx.CallMethod(_oid, 398, _wstream.ToArray(), (result) => {
+				_cx.CallMethod(_oid, 412, _wstream.ToArray(), (result) => {
 					if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result(result)));
 				});
 			}
@@ -204,7 +204,7 @@ public class Eldelin_Broker_Api_PEQSOS_Proxy
 		SharedObject<Eldelin_Broker_Api_PEQSOS_Proxy, RemotingThread>.Post((clientcx) => {
 			using (var _wstream = new System.IO.MemoryStream()) {
 				RemotingUtils.WriteDouble((Double) value, _wstream);
-				_cx.CallMethod(_oid, 399, _wstream.ToArray(), (result) => {
+				_cx.CallMethod(_oid, 413, _wstream.ToArray(), (result) => {
 					if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result(result)));
 				});
 			}

@@ -289,11 +289,11 @@
    
    				using (MemoryStream ms = new MemoryStream())
    				{
-   					// The method ids 305 to 312 must match the server's numbering for this
+   					// The method ids 319 to 326 must match the server's numbering for this
    					// interface; the request body is empty here.
    					this._cx.CallMethod(
    						this._oid,
-   						305 /* methods[0] */,
+   						319 /* methods[0] */,
    						ms.ToArray(),
    						result =>
    						{
@@ -343,7 +343,7 @@
    				{
    					this._cx.CallMethod(
    						this._oid,
-   						306 /* methods[1] */,
+   						320 /* methods[1] */,
    						ms.ToArray(),
    						result =>
    						{
@@ -373,7 +373,7 @@
    				{
    					this._cx.CallMethod(
    						this._oid,
-   						307 /* methods[2] */,
+   						321 /* methods[2] */,
    						ms.ToArray(),
    						result =>
    						{
@@ -404,7 +404,7 @@
    					RemotingUtils.WriteString(config, ms);
   					this._cx.CallMethod(
   						this._oid,
-  						308 /* methods[3] */,
+  						322 /* methods[3] */,
   						ms.ToArray(),
   						result =>
   						{
@@ -432,7 +432,7 @@
    				{
    					this._cx.CallMethod(
    						this._oid,
-   						309 /* methods[4] */,
+   						323 /* methods[4] */,
    						ms.ToArray(),
    						result =>
    						{
@@ -477,7 +477,7 @@
    					RemotingUtils.WriteString(options, ms);
   					this._cx.CallMethod(
   						this._oid,
-  						310 /* methods[5] */,
+  						324 /* methods[5] */,
   						ms.ToArray(),
   						result =>
   						{
@@ -521,7 +521,7 @@
    				{
    					this._cx.CallMethod(
    						this._oid,
-   						311 /* methods[6] */,
+   						325 /* methods[6] */,
    						ms.ToArray(),
    						result =>
    						{
@@ -568,7 +568,7 @@
    					this._cx.PutObject(ps, ms, false);
   					this._cx.CallMethod(
   						this._oid,
-  						312 /* methods[7] */,
+  						326 /* methods[7] */,
   						ms.ToArray(),
   						result =>
   						{

@@ -134,7 +134,7 @@ public class Eldelin_Broker_Api_RaatServer_Proxy : Eldelin.Concurrency.SharedObj
         {
           // The method takes no arguments, so the stream stays empty and an empty payload is sent.
           using (MemoryStream w = new MemoryStream()) {
-            const int __methodId = 304;
+            const int __methodId = 308;
             // The result is posted back to the caller's context rather than run on the remoting
             // thread. With a null callback the call is still made and its result is dropped.
             _cx.CallMethod(_oid, __methodId, w.ToArray(), new ResultCallback<byte[]>((result) => { if (cb_result != null) clientcx.Post(() => cb_result(new Result(result))); }));

@@ -115,7 +115,7 @@ public class Eldelin_Broker_Api_SourceControl_Proxy : Eldelin.Concurrency.Shared
                     {
                         using (var __xs = new System.IO.MemoryStream())
                         {
-                            _cx.CallMethod(_oid, 121, __xs.ToArray());
+                            _cx.CallMethod(_oid, 125, __xs.ToArray());
                         }
                     }
                 }
@@ -128,7 +128,7 @@ public class Eldelin_Broker_Api_SourceControl_Proxy : Eldelin.Concurrency.Shared
                     {
                         using (var __xs = new System.IO.MemoryStream())
                         {
-                            _cx.CallMethod(_oid, 122, __xs.ToArray());
+                            _cx.CallMethod(_oid, 126, __xs.ToArray());
                         }
                     }
                 }
@@ -144,7 +144,7 @@ public class Eldelin_Broker_Api_SourceControl_Proxy : Eldelin.Concurrency.Shared
                 {
                     using (var __xs = new System.IO.MemoryStream())
                     {
-                        _cx.CallMethod(_oid, 123, __xs.ToArray(), ((Base.Result<byte[]> result) => 
+                        _cx.CallMethod(_oid, 127, __xs.ToArray(), ((Base.Result<byte[]> result) => 
                                     {
                                         if (cb_result is not null)
                                         {

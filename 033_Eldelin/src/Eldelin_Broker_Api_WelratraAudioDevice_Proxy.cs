@@ -161,13 +161,13 @@ remove { RemoveHandler<Action<Zalsabex.Broker.Api.WelratraAudioDevice>>(Eldelin_
 }
 
 /// <summary>
-/// Method 299 sends an empty argument buffer. On success the reply is read as one Endpoint. On
+/// Method 313 sends an empty argument buffer. On success the reply is read as one Endpoint. On
 /// failure the server's error is handed to the callback unchanged.
 /// </summary>
 void Zalsabex.Broker.Api.WelratraAudioDevice.Enable(Base.ResultCallback<Zalsabex.Broker.Api.Endpoint> cb_result) {
 Post((ClientContext clientcx) => {
 using (var ms = new MemoryStream())
-_cx.CallMethod(_oid, 299, ms.ToArray(), (Base.Result<byte[]> result) => {
+_cx.CallMethod(_oid, 313, ms.ToArray(), (Base.Result<byte[]> result) => {
 if (result.IsSuccess) {
 var p = 0; var r = result.Value; var ret = (Zalsabex.Broker.Api.Endpoint)_cx.GetObject(r, ref p);
 // The callback is posted back to the client context instead of being run on the remoting thread. A
@@ -181,13 +181,13 @@ else { if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zals
 );
 }
 /// <summary>
-/// Method 300 returns no value, so success and failure both reach the callback as a plain Result
+/// Method 314 returns no value, so success and failure both reach the callback as a plain Result
 /// built from the raw reply.
 /// </summary>
 void Zalsabex.Broker.Api.WelratraAudioDevice.Disable(Base.ResultCallback cb_result) {
 Post((ClientContext clientcx) => {
 using (var ms = new MemoryStream())
-_cx.CallMethod(_oid, 300, ms.ToArray(), (Base.Result<byte[]> result) => {
+_cx.CallMethod(_oid, 314, ms.ToArray(), (Base.Result<byte[]> result) => {
 if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result(result)));
 }
 );
@@ -195,7 +195,7 @@ if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result(result)));
 );
 }
 /// <summary>
-/// Method 301 takes one boolean and sends no reply callback, so the caller never learns whether it
+/// Method 315 takes one boolean and sends no reply callback, so the caller never learns whether it
 /// worked. DisableVolume changes only when the server later sends a refresh.
 /// </summary>
 void Zalsabex.Broker.Api.WelratraAudioDevice.SetDisableVolume(System.Boolean enabled) {
@@ -203,19 +203,19 @@ Post((ClientContext clientcx) => {
 using (var ms = new MemoryStream())
 {
 RemotingUtils.WriteBoolean(enabled, ms);
-_cx.CallMethod(_oid, 301, ms.ToArray());
+_cx.CallMethod(_oid, 315, ms.ToArray());
 }
 }
 );
 }
 /// <summary>
-/// This overload with no parameters calls method 302, and the one with parameters calls method 303.
+/// This overload with no parameters calls method 316, and the one with parameters calls method 317.
 /// The two ids must not be swapped.
 /// </summary>
 void Zalsabex.Broker.Api.AudioDevice.BeginSetup(Base.ResultCallback<Zalsabex.Broker.Api.AudioDeviceSetup> cb_result) {
 Post((ClientContext clientcx) => {
 using (var ms = new MemoryStream())
-_cx.CallMethod(_oid, 302, ms.ToArray(), (Base.Result<byte[]> result) => {
+_cx.CallMethod(_oid, 316, ms.ToArray(), (Base.Result<byte[]> result) => {
 if (result.IsSuccess) {
 var p = 0; var r = result.Value; var ret = (Zalsabex.Broker.Api.AudioDeviceSetup)_cx.GetObject(r, ref p);
 if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup>(ret)));
@@ -231,9 +231,9 @@ Post((ClientContext clientcx) => {
 using (var ms = new MemoryStream())
 {
 // The parameters are written as an object with the flag set to false. The server reads this buffer
-// as the only argument of method 303.
+// as the only argument of method 317.
 _cx.PutObject(ps, ms, false);
-_cx.CallMethod(_oid, 303, ms.ToArray(), (Base.Result<byte[]> result) => {
+_cx.CallMethod(_oid, 317, ms.ToArray(), (Base.Result<byte[]> result) => {
 if (result.IsSuccess) {
 var p = 0; var r = result.Value; var ret = (Zalsabex.Broker.Api.AudioDeviceSetup)_cx.GetObject(r, ref p);
 if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup>(ret)));

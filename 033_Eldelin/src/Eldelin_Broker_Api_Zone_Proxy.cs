@@ -299,9 +299,9 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 {
                     RemotingUtils.WriteBoolean(autoswim, my_oarg_autoswim);
                 
-                    // Method 131. Each command uses its own fixed number from 131 to 155, and the
+                    // Method 145. Each command uses its own fixed number from 145 to 169, and the
                     // order of the arguments written to the stream is part of that contract.
-                    _cx.CallMethod(_oid, 131,
+                    _cx.CallMethod(_oid, 145,
                         my_oarg_autoswim.ToArray());
                 }
             });
@@ -314,7 +314,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 using (var my_oarg = new MemoryStream())
                 {
                 
-                    _cx.CallMethod(_oid, 132,
+                    _cx.CallMethod(_oid, 146,
                         my_oarg.ToArray());
                 }
             });
@@ -331,7 +331,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                     // changes what the server receives.
                     RemotingUtils.WriteInteger((int)loop, my_oarg_loop);
                 
-                    _cx.CallMethod(_oid, 133,
+                    _cx.CallMethod(_oid, 147,
                         my_oarg_loop.ToArray());
                 }
             });
@@ -346,7 +346,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 {
                     RemotingUtils.WriteBoolean(shuffle, my_oarg_shuffle);
                 
-                    _cx.CallMethod(_oid, 134,
+                    _cx.CallMethod(_oid, 148,
                         my_oarg_shuffle.ToArray());
                 }
             });
@@ -361,7 +361,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 {
                     RemotingUtils.WriteString(name, my_oarg_name);
                 
-                    _cx.CallMethod(_oid, 135,
+                    _cx.CallMethod(_oid, 149,
                         my_oarg_name.ToArray());
                 }
             });
@@ -376,7 +376,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 {
                     RemotingUtils.WriteInteger(crossfade, my_oarg_crossfade);
                 
-                    _cx.CallMethod(_oid, 136,
+                    _cx.CallMethod(_oid, 150,
                         my_oarg_crossfade.ToArray());
                 }
             });
@@ -392,7 +392,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                     // VolumeLeveling is sent as its integer value, the same way as LoopMode.
                     RemotingUtils.WriteInteger((int)volumeleveling, my_oarg_volumeleveling);
                 
-                    _cx.CallMethod(_oid, 137,
+                    _cx.CallMethod(_oid, 151,
                         my_oarg_volumeleveling.ToArray());
                 }
             });
@@ -407,7 +407,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 {
                     RemotingUtils.WriteDouble(adj, my_oarg_adj);
                 
-                    _cx.CallMethod(_oid, 138,
+                    _cx.CallMethod(_oid, 152,
                         my_oarg_adj.ToArray());
                 }
             });
@@ -422,7 +422,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 {
                     RemotingUtils.WriteDouble(adj, my_oarg_adj);
                 
-                    _cx.CallMethod(_oid, 139,
+                    _cx.CallMethod(_oid, 153,
                         my_oarg_adj.ToArray());
                 }
             });
@@ -444,7 +444,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                     RemotingUtils.WriteOptionalBoolean(is_enabled, my_oarg);
                     RemotingUtils.WriteOptionalInteger(duration_minutes, my_oarg);
                 
-                    _cx.CallMethod(_oid, 140,
+                    _cx.CallMethod(_oid, 154,
                         my_oarg.ToArray(),
                         new ResultCallback<byte[]>(result =>
                         {
@@ -472,7 +472,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 {
                     RemotingUtils.WriteString(icon_key, my_oarg_icon_key);
                 
-                    _cx.CallMethod(_oid, 141,
+                    _cx.CallMethod(_oid, 155,
                         my_oarg_icon_key.ToArray(),
                         new ResultCallback<byte[]>(result =>
                         {
@@ -493,7 +493,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 using (var my_oarg = new MemoryStream())
                 {
                 
-                    _cx.CallMethod(_oid, 142,
+                    _cx.CallMethod(_oid, 156,
                         my_oarg.ToArray());
                 }
             });
@@ -508,7 +508,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 {
                     RemotingUtils.WriteString(mode, my_oarg_mode);
                 
-                    _cx.CallMethod(_oid, 143,
+                    _cx.CallMethod(_oid, 157,
                         my_oarg_mode.ToArray());
                 }
             });
@@ -521,7 +521,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 using (var my_oarg = new MemoryStream())
                 {
                 
-                    _cx.CallMethod(_oid, 144,
+                    _cx.CallMethod(_oid, 158,
                         my_oarg.ToArray());
                 }
             });
@@ -534,7 +534,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 using (var my_oarg = new MemoryStream())
                 {
                 
-                    _cx.CallMethod(_oid, 145,
+                    _cx.CallMethod(_oid, 159,
                         my_oarg.ToArray());
                 }
             });
@@ -547,7 +547,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 using (var my_oarg = new MemoryStream())
                 {
                 
-                    _cx.CallMethod(_oid, 146,
+                    _cx.CallMethod(_oid, 160,
                         my_oarg.ToArray());
                 }
             });
@@ -560,7 +560,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 using (var my_oarg = new MemoryStream())
                 {
                 
-                    _cx.CallMethod(_oid, 147,
+                    _cx.CallMethod(_oid, 161,
                         my_oarg.ToArray());
                 }
             });
@@ -573,7 +573,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 using (var my_oarg = new MemoryStream())
                 {
                 
-                    _cx.CallMethod(_oid, 148,
+                    _cx.CallMethod(_oid, 162,
                         my_oarg.ToArray());
                 }
             });
@@ -586,7 +586,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 using (var my_oarg = new MemoryStream())
                 {
                 
-                    _cx.CallMethod(_oid, 149,
+                    _cx.CallMethod(_oid, 163,
                         my_oarg.ToArray());
                 }
             });
@@ -599,7 +599,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 using (var my_oarg = new MemoryStream())
                 {
                 
-                    _cx.CallMethod(_oid, 150,
+                    _cx.CallMethod(_oid, 164,
                         my_oarg.ToArray());
                 }
             });
@@ -612,7 +612,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 using (var my_oarg = new MemoryStream())
                 {
                 
-                    _cx.CallMethod(_oid, 151,
+                    _cx.CallMethod(_oid, 165,
                         my_oarg.ToArray());
                 }
             });
@@ -625,7 +625,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 using (var my_oarg = new MemoryStream())
                 {
                 
-                    _cx.CallMethod(_oid, 152,
+                    _cx.CallMethod(_oid, 166,
                         my_oarg.ToArray());
                 }
             });
@@ -633,7 +633,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
     /// <summary>
     /// Seek sends seconds as an absolute value, while SeekRelative sends the same integer as an
     /// offset from the current position, for example -10 to go back ten seconds. Each uses its own
-    /// method number, 153 or 154.
+    /// method number, 167 or 168.
     /// </summary>
     void Zalsabex.Broker.Api.Zone.Seek(
         int seconds, 
@@ -646,7 +646,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 {
                     RemotingUtils.WriteInteger(seconds, my_oarg_seconds);
                 
-                    _cx.CallMethod(_oid, 153,
+                    _cx.CallMethod(_oid, 167,
                         my_oarg_seconds.ToArray(),
                         new ResultCallback<byte[]>(result =>
                         {
@@ -674,7 +674,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 {
                     RemotingUtils.WriteInteger(seconds, my_oarg_seconds);
                 
-                    _cx.CallMethod(_oid, 154,
+                    _cx.CallMethod(_oid, 168,
                         my_oarg_seconds.ToArray(),
                         new ResultCallback<byte[]>(result =>
                         {
@@ -695,7 +695,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 using (var my_oarg = new MemoryStream())
                 {
                 
-                    _cx.CallMethod(_oid, 155,
+                    _cx.CallMethod(_oid, 169,
                         my_oarg.ToArray());
                 }
             });

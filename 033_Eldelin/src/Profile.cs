@@ -4,7 +4,7 @@ using Base;
 
 /// <summary>
 /// Adapter between the remoting context and Profile objects: writes Profile state as tagged fields
-/// and dispatches Edit (62) and Delete (63) calls from clients.
+/// and dispatches Edit (62), Delete (63) and the scrobbler calls (64-67) from clients.
 /// </summary>
 public class Eldelin_Broker_Api_Profile_Adapter : ITypeAdapter
 {
@@ -106,6 +106,28 @@ public class Eldelin_Broker_Api_Profile_Adapter : ITypeAdapter
                         case 63: // Zalsabex.Broker.Api.Profile.Delete
                         {
                                 target.Delete(result => { if (result.IsSuccess) { cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes)); } else { cb_result(new Result<byte[]>(result)); } });
+                                break;
+                        }
+                        case 64: // Zalsabex.Broker.Api.Profile.SetScrobbleRadioTracksLastFm
+                        {
+                                bool _0 = RemotingUtils.ReadBoolean(r, ref pos);
+                                target.SetScrobbleRadioTracksLastFm(_0, result => { if (result.IsSuccess) { cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes)); } else { cb_result(new Result<byte[]>(result)); } });
+                                break;
+                        }
+                        case 65: // Zalsabex.Broker.Api.Profile.SetScrobbleRadioTracksListenBrainz
+                        {
+                                bool _0 = RemotingUtils.ReadBoolean(r, ref pos);
+                                target.SetScrobbleRadioTracksListenBrainz(_0, result => { if (result.IsSuccess) { cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes)); } else { cb_result(new Result<byte[]>(result)); } });
+                                break;
+                        }
+                        case 66: // Zalsabex.Broker.Api.Profile.RetryLastFmConnection
+                        {
+                                target.RetryLastFmConnection(result => { if (result.IsSuccess) { cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes)); } else { cb_result(new Result<byte[]>(result)); } });
+                                break;
+                        }
+                        case 67: // Zalsabex.Broker.Api.Profile.RetryListenBrainzConnection
+                        {
+                                target.RetryListenBrainzConnection(result => { if (result.IsSuccess) { cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes)); } else { cb_result(new Result<byte[]>(result)); } });
                                 break;
                         }
                         default:

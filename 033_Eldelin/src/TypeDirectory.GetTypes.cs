@@ -11033,7 +11033,11 @@ public static partial class TypeDirectory
                 typeof(Zalsabex.Broker.Api.Profile), 
                 new MemberDescriptor[] {
                     new MemberDescriptor(62, "Zalsabex.Broker.Api.Profile::Edit"), 
-                    new MemberDescriptor(63, "Zalsabex.Broker.Api.Profile::Delete")
+                    new MemberDescriptor(63, "Zalsabex.Broker.Api.Profile::Delete"), 
+                    new MemberDescriptor(64, "Zalsabex.Broker.Api.Profile::SetScrobbleRadioTracksLastFm"), 
+                    new MemberDescriptor(65, "Zalsabex.Broker.Api.Profile::SetScrobbleRadioTracksListenBrainz"), 
+                    new MemberDescriptor(66, "Zalsabex.Broker.Api.Profile::RetryLastFmConnection"), 
+                    new MemberDescriptor(67, "Zalsabex.Broker.Api.Profile::RetryListenBrainzConnection")
                 }, 
                 MemberDescriptor.EmptyArray, 
                 new PropertyDescriptor[] {

@@ -199,9 +199,9 @@ public class Eldelin_Broker_Api_DspConfig_Proxy : SharedObject<Eldelin_Broker_Ap
 			using (IO::MemoryStream argmem = new IO::MemoryStream()) {
 				this._cx.PutObject(preset, argmem, false);
 				// The number passed to CallMethod picks the server method; each action here uses
-				// its own number from 340 to 351, and changing one sends the call to a different
+				// its own number from 354 to 365, and changing one sends the call to a different
 				// method.
-				this._cx.CallMethod(this._oid, 340, argmem.ToArray(), delegate(Result<byte[]> result) {
+				this._cx.CallMethod(this._oid, 354, argmem.ToArray(), delegate(Result<byte[]> result) {
 					// The callback is posted back to the client context rather than invoked on the
 					// remoting thread, and a null callback just drops the result.
 					if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result(result)); });
@@ -214,7 +214,7 @@ public class Eldelin_Broker_Api_DspConfig_Proxy : SharedObject<Eldelin_Broker_Ap
 			using (IO::MemoryStream argmem = new IO::MemoryStream()) {
 				// The call takes no arguments, but an empty byte array is still sent as the
 				// argument block.
-				this._cx.CallMethod(this._oid, 341, argmem.ToArray(), delegate(Result<byte[]> result) {
+				this._cx.CallMethod(this._oid, 355, argmem.ToArray(), delegate(Result<byte[]> result) {
 					if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result(result)); });
 				});
 			}
@@ -223,7 +223,7 @@ public class Eldelin_Broker_Api_DspConfig_Proxy : SharedObject<Eldelin_Broker_Ap
 	void DspConfig.SaveToActivePreset(ResultCallback cb_result) {
 		Post(delegate(ClientContext clientcx) {
 			using (IO::MemoryStream argmem = new IO::MemoryStream()) {
-				this._cx.CallMethod(this._oid, 342, argmem.ToArray(), delegate(Result<byte[]> result) {
+				this._cx.CallMethod(this._oid, 356, argmem.ToArray(), delegate(Result<byte[]> result) {
 					if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result(result)); });
 				});
 			}
@@ -233,7 +233,7 @@ public class Eldelin_Broker_Api_DspConfig_Proxy : SharedObject<Eldelin_Broker_Ap
 		Post(delegate(ClientContext clientcx) {
 			using (IO::MemoryStream argmem = new IO::MemoryStream()) {
 				RemotingUtils.WriteBoolean(enabled, argmem);
-				this._cx.CallMethod(this._oid, 343, argmem.ToArray(), delegate(Result<byte[]> result) {
+				this._cx.CallMethod(this._oid, 357, argmem.ToArray(), delegate(Result<byte[]> result) {
 					if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result(result)); });
 				});
 			}
@@ -242,7 +242,7 @@ public class Eldelin_Broker_Api_DspConfig_Proxy : SharedObject<Eldelin_Broker_Ap
 	void DspConfig.ResetToDefault(ResultCallback cb_result) {
 		Post(delegate(ClientContext clientcx) {
 			using (IO::MemoryStream argmem = new IO::MemoryStream()) {
-				this._cx.CallMethod(this._oid, 344, argmem.ToArray(), delegate(Result<byte[]> result) {
+				this._cx.CallMethod(this._oid, 358, argmem.ToArray(), delegate(Result<byte[]> result) {
 					if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result(result)); });
 				});
 			}
@@ -259,7 +259,7 @@ public class Eldelin_Broker_Api_DspConfig_Proxy : SharedObject<Eldelin_Broker_Ap
 					this._cx.PutObject(subitem_items, argmem, false);
 				}
 				RemotingUtils.EndLengthPrefix(argmem, posold_items);
-				this._cx.CallMethod(this._oid, 345, argmem.ToArray(), delegate(Result<byte[]> result) {
+				this._cx.CallMethod(this._oid, 359, argmem.ToArray(), delegate(Result<byte[]> result) {
 					if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result(result)); });
 				});
 			}
@@ -278,7 +278,7 @@ public class Eldelin_Broker_Api_DspConfig_Proxy : SharedObject<Eldelin_Broker_Ap
 					this._cx.PutObject(subitem_items, argmem, false);
 				}
 				RemotingUtils.EndLengthPrefix(argmem, posold_items);
-				this._cx.CallMethod(this._oid, 346, argmem.ToArray(), delegate(Result<byte[]> result) {
+				this._cx.CallMethod(this._oid, 360, argmem.ToArray(), delegate(Result<byte[]> result) {
 					if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result(result)); });
 				});
 			}
@@ -288,7 +288,7 @@ public class Eldelin_Broker_Api_DspConfig_Proxy : SharedObject<Eldelin_Broker_Ap
 		Post(delegate(ClientContext clientcx) {
 			using (IO::MemoryStream argmem = new IO::MemoryStream()) {
 				RemotingUtils.WriteString(item_type, argmem);
-				this._cx.CallMethod(this._oid, 347, argmem.ToArray(), delegate(Result<byte[]> result) {
+				this._cx.CallMethod(this._oid, 361, argmem.ToArray(), delegate(Result<byte[]> result) {
 					// Only on success is the reply decoded; its buffer holds a single object read
 					// from offset 0, while failures are passed on as they are.
 					if (result.IsSuccess) {
@@ -314,7 +314,7 @@ public class Eldelin_Broker_Api_DspConfig_Proxy : SharedObject<Eldelin_Broker_Ap
 	void DspConfig.Apply() {
 		Post(delegate(ClientContext clientcx) {
 			using (IO::MemoryStream argmem = new IO::MemoryStream()) {
-				this._cx.CallMethod(this._oid, 348, argmem.ToArray());
+				this._cx.CallMethod(this._oid, 362, argmem.ToArray());
 			}
 		});
 	}
@@ -322,7 +322,7 @@ public class Eldelin_Broker_Api_DspConfig_Proxy : SharedObject<Eldelin_Broker_Ap
 		Post(delegate(ClientContext clientcx) {
 			using (IO::MemoryStream argmem = new IO::MemoryStream()) {
 				RemotingUtils.WriteBoolean(autoapply, argmem);
-				this._cx.CallMethod(this._oid, 349, argmem.ToArray(), delegate(Result<byte[]> result) {
+				this._cx.CallMethod(this._oid, 363, argmem.ToArray(), delegate(Result<byte[]> result) {
 					if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result(result)); });
 				});
 			}
@@ -331,7 +331,7 @@ public class Eldelin_Broker_Api_DspConfig_Proxy : SharedObject<Eldelin_Broker_Ap
 	void DspConfig.BypassFilters(ResultCallback cb_result) {
 		Post(delegate(ClientContext clientcx) {
 			using (IO::MemoryStream argmem = new IO::MemoryStream()) {
-				this._cx.CallMethod(this._oid, 350, argmem.ToArray(), delegate(Result<byte[]> result) {
+				this._cx.CallMethod(this._oid, 364, argmem.ToArray(), delegate(Result<byte[]> result) {
 					if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result(result)); });
 				});
 			}
@@ -340,7 +340,7 @@ public class Eldelin_Broker_Api_DspConfig_Proxy : SharedObject<Eldelin_Broker_Ap
 	void DspConfig.RestoreFilters(ResultCallback cb_result) {
 		Post(delegate(ClientContext clientcx) {
 			using (IO::MemoryStream argmem = new IO::MemoryStream()) {
-				this._cx.CallMethod(this._oid, 351, argmem.ToArray(), delegate(Result<byte[]> result) {
+				this._cx.CallMethod(this._oid, 365, argmem.ToArray(), delegate(Result<byte[]> result) {
 					if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result(result)); });
 				});
 			}

@@ -178,9 +178,9 @@ public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObje
         Post(clientcx => {
             using (System.IO.MemoryStream w = new System.IO.MemoryStream()) {
                 _cx.PutObject(location, w, false);
-                // 42 through 49 are the server's method ids for this interface. Renumbering any of
+                // 52 through 59 are the server's method ids for this interface. Renumbering any of
                 // them sends the request to a different server method.
-                _cx.CallMethod(_oid, 42, w.ToArray());
+                _cx.CallMethod(_oid, 52, w.ToArray());
             }
         });
     }
@@ -190,7 +190,7 @@ public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObje
                 _cx.PutObject(location, w, false);
                 // On success the reply holds one serialized Location, decoded from position 0. On
                 // failure the error result is passed through unchanged.
-                _cx.CallMethod(_oid, 43, w.ToArray(), result => {
+                _cx.CallMethod(_oid, 53, w.ToArray(), result => {
                     if (result.IsSuccess) {
                         int pos = 0;
                         byte[] snack = result.Value;
@@ -211,7 +211,7 @@ public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObje
         Post(clientcx => {
             using (System.IO.MemoryStream w = new System.IO.MemoryStream()) {
                 _cx.PutObject(spec, w, false);
-                _cx.CallMethod(_oid, 44, w.ToArray(), result => {
+                _cx.CallMethod(_oid, 54, w.ToArray(), result => {
                     if (result.IsSuccess) {
                         int pos = 0;
                         byte[] snack = result.Value;
@@ -229,7 +229,7 @@ public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObje
         Post(clientcx => {
             using (System.IO.MemoryStream w = new System.IO.MemoryStream()) {
                 _cx.PutObject(spec, w, false);
-                _cx.CallMethod(_oid, 45, w.ToArray(), result => {
+                _cx.CallMethod(_oid, 55, w.ToArray(), result => {
                     // Calls without a return value only forward success or failure.
                     if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result(result)));
                 });
@@ -240,7 +240,7 @@ public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObje
         Post(clientcx => {
             using (System.IO.MemoryStream w = new System.IO.MemoryStream()) {
                 _cx.PutObject(location, w, false);
-                _cx.CallMethod(_oid, 46, w.ToArray(), result => {
+                _cx.CallMethod(_oid, 56, w.ToArray(), result => {
                     if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result(result)));
                 });
             }
@@ -250,7 +250,7 @@ public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObje
         Post(clientcx => {
             using (System.IO.MemoryStream w = new System.IO.MemoryStream()) {
                 _cx.PutObject(location, w, false);
-                _cx.CallMethod(_oid, 47, w.ToArray(), result => {
+                _cx.CallMethod(_oid, 57, w.ToArray(), result => {
                     if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result(result)));
                 });
             }
@@ -260,7 +260,7 @@ public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObje
         Post(clientcx => {
             using (System.IO.MemoryStream w = new System.IO.MemoryStream()) {
                 _cx.PutObject(location, w, false);
-                _cx.CallMethod(_oid, 48, w.ToArray(), result => {
+                _cx.CallMethod(_oid, 58, w.ToArray(), result => {
                     if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result(result)));
                 });
             }
@@ -270,7 +270,7 @@ public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObje
         Post(clientcx => {
             using (System.IO.MemoryStream w = new System.IO.MemoryStream()) {
                 _cx.PutObject(location, w, false);
-                _cx.CallMethod(_oid, 49, w.ToArray(), result => {
+                _cx.CallMethod(_oid, 59, w.ToArray(), result => {
                     if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result(result)));
                 });
             }

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using Base;
 using Eldelin;
@@ -323,6 +324,27 @@ namespace Zalsabex.Tests.Broker
             Assert.All(types, t => Assert.Equal(Enumerable.Range(1, t.Properties.Length), t.Properties.Select(p => p.Id)));
             Assert.All(types.SelectMany(t => t.Methods).GroupBy(m => m.Name), g => Assert.Single(g.Select(m => m.Id).Distinct()));
             Assert.All(types.SelectMany(t => t.Events).GroupBy(e => e.Name), g => Assert.Single(g.Select(e => e.Id).Distinct()));
+            // Each proxy's CallMethod(_oid, N, ...), read from its IL (the constant after the load of
+            // _oid), is the method of that name in the descriptor of the proxy's type.
+            FieldInfo field(Module module, int token) { try { return module.ResolveField(token); } catch (ArgumentException) { return null; } }
+            var flags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+            foreach (var proxy in typeof(TypeDirectory).Assembly.GetTypes().Where(p => p.IsClass && !p.ContainsGenericParameters && typeof(IReferenceTypeProxy).IsAssignableFrom(p)))
+            {
+                var own = types.Where(t => t.Type.IsAssignableFrom(proxy)).ToList();
+                var type = own.SingleOrDefault(t => !own.Any(u => u != t && t.Type.IsAssignableFrom(u.Type)));
+                foreach (var m in proxy.GetNestedTypes(BindingFlags.NonPublic).Append(proxy).SelectMany(n => n.GetMethods(flags)))
+                {
+                    var il = m.GetMethodBody()?.GetILAsByteArray() ?? Array.Empty<byte>();
+                    for (int i = 0; i + 6 < il.Length; i++)
+                    {
+                        byte ldc = il[i + 5];
+                        if (il[i] != 0x7B || !(ldc == 0x20 || ldc == 0x1F || ldc >= 0x16 && ldc <= 0x1E) || field(m.Module, BitConverter.ToInt32(il, i + 1))?.Name != "_oid") continue;
+                        int id = ldc == 0x20 ? BitConverter.ToInt32(il, i + 6) : ldc == 0x1F ? (sbyte)il[i + 6] : ldc - 0x16;
+                        var name = m.Name.StartsWith('<') ? m.Name[1..m.Name.LastIndexOf('>')] : m.Name;
+                        Assert.True(type != null && type.Methods.Any(d => d.Id == id && d.Name.Split("::")[1].Split('(')[0] == name[(name.LastIndexOf('.') + 1)..]), $"{proxy.Name}: {id} {name}");
+                    }
+                }
+            }
         }
 
         // SharedState posts to the first mutator context it meets for a thread type, for the rest of

@@ -129,9 +129,9 @@ namespace Eldelin.Broker.Api
 						_cx.PutObject(v, ms, false);
 					}
 					RemotingUtils.EndLengthPrefix(ms, bm);
-					// 400 is RemoveRules and 401 is CreateRule on the remote side. The cached
+					// 404 is RemoveRules and 405 is CreateRule on the remote side. The cached
 					// Rules list changes only when a later Populate arrives.
-					_cx.CallMethod(_oid, 400, ms.ToArray(), result =>
+					_cx.CallMethod(_oid, 404, ms.ToArray(), result =>
 					{
 						if (cb_result != null) clientcx.Post(()=>cb_result(new global::Base.Result(result)));
 					});
@@ -145,7 +145,7 @@ namespace Eldelin.Broker.Api
 				using (var ms = new MemoryStream())
 				{
 					_cx.PutObject(data, ms, false);
-					_cx.CallMethod(_oid, 401, ms.ToArray(), result =>
+					_cx.CallMethod(_oid, 405, ms.ToArray(), result =>
 					{
 						if (cb_result != null) clientcx.Post(()=>cb_result(new global::Base.Result(result)));
 					});

@@ -141,9 +141,9 @@ namespace Eldelin.Broker.Api
 				using (var ms = new MemoryStream())
 				{
 					_cx.PutObject(input_channel, ms, false);
-					// 402 to 405 are the remote method ids for the four setters; they must match
+					// 406 to 409 are the remote method ids for the four setters; they must match
 					// the remote side.
-					_cx.CallMethod(_oid, 402, ms.ToArray(), result =>
+					_cx.CallMethod(_oid, 406, ms.ToArray(), result =>
 					{
 						// The callback is posted back to the caller's context, not run on the
 						// remoting thread; a null callback means fire-and-forget.
@@ -159,7 +159,7 @@ namespace Eldelin.Broker.Api
 				using (var ms = new MemoryStream())
 				{
 					_cx.PutObject(output_channel, ms, false);
-					_cx.CallMethod(_oid, 403, ms.ToArray(), result =>
+					_cx.CallMethod(_oid, 407, ms.ToArray(), result =>
 					{
 						if (cb_result != null) clientcx.Post(()=>cb_result(new global::Base.Result(result)));
 					});
@@ -173,7 +173,7 @@ namespace Eldelin.Broker.Api
 				using (var ms = new MemoryStream())
 				{
 					RemotingUtils.WriteDouble(gain_db, ms);
-					_cx.CallMethod(_oid, 404, ms.ToArray(), result =>
+					_cx.CallMethod(_oid, 408, ms.ToArray(), result =>
 					{
 						if (cb_result != null) clientcx.Post(()=>cb_result(new global::Base.Result(result)));
 					});
@@ -187,7 +187,7 @@ namespace Eldelin.Broker.Api
 				using (var ms = new MemoryStream())
 				{
 					RemotingUtils.WriteBoolean(invert_phase, ms);
-					_cx.CallMethod(_oid, 405, ms.ToArray(), result =>
+					_cx.CallMethod(_oid, 409, ms.ToArray(), result =>
 					{
 						if (cb_result != null) clientcx.Post(()=>cb_result(new global::Base.Result(result)));
 					});

@@ -297,7 +297,7 @@ public class Eldelin_Broker_Api_BackupStatus_Proxy : SharedObject<Eldelin_Broker
         Post((ClientContext clientcx) =>
         {
             using (MemoryStream b = new MemoryStream()) {
-                _cx.CallMethod(_oid, 188, b.ToArray());
+                _cx.CallMethod(_oid, 202, b.ToArray());
             }
         });
     }
@@ -307,7 +307,7 @@ public class Eldelin_Broker_Api_BackupStatus_Proxy : SharedObject<Eldelin_Broker
         Post((ClientContext clientcx) =>
         {
             using (MemoryStream b = new MemoryStream()) {
-                _cx.CallMethod(_oid, 189, b.ToArray());
+                _cx.CallMethod(_oid, 203, b.ToArray());
             }
         });
     }
