@@ -25,6 +25,15 @@ namespace System.Windows.Forms
         {
         }
 
+        public delegate bool MessageLoopCallback();
+
+        /// <summary>
+        /// Does nothing: this loop runs until Exit and asks no callback whether to go on.
+        /// </summary>
+        public static void RegisterMessageLoop(MessageLoopCallback callback)
+        {
+        }
+
         public static void Run()
         {
             WindowsFormsSynchronizationContext.InstallIfNeeded().RunLoop();

@@ -33,6 +33,33 @@ namespace System.Windows.Forms
 
         public bool IsHandleCreated => _handleCreated;
 
+        public event EventHandler HandleCreated;
+
+        public event MouseEventHandler MouseDown;
+
+        public event MouseEventHandler MouseMove;
+
+        public event MouseEventHandler MouseUp;
+
+        public event MouseEventHandler MouseWheel;
+
+        public event EventHandler MouseEnter;
+
+        public event EventHandler MouseLeave;
+
+        public event KeyEventHandler KeyDown;
+
+        public event EventHandler LocationChanged;
+
+        public event EventHandler SizeChanged;
+
+        public event EventHandler Move;
+
+        /// <summary>
+        /// No keyboard here: no modifier is held.
+        /// </summary>
+        public static Keys ModifierKeys => Keys.None;
+
         public bool InvokeRequired => !_context.IsOwnThread;
 
         public string Text { get; set; }
@@ -47,6 +74,21 @@ namespace System.Windows.Forms
             set => Bounds = new System.Drawing.Rectangle(Bounds.Location, value);
         }
 
+        public System.Drawing.Point Location
+        {
+            get => Bounds.Location;
+            set => Bounds = new System.Drawing.Rectangle(value, Bounds.Size);
+        }
+
+        /// <summary>
+        /// A control has no frame here, so its client area is its whole size.
+        /// </summary>
+        public System.Drawing.Size ClientSize
+        {
+            get => Size;
+            set => Size = value;
+        }
+
         public Control Parent { get; internal set; }
 
         public ControlCollection Controls => _controls ??= new ControlCollection(this);
@@ -59,6 +101,19 @@ namespace System.Windows.Forms
         public void BringToFront()
         {
             Parent?.Controls.SetChildIndex(this, 0);
+        }
+
+        /// <summary>
+        /// Moves the control to the back of its parent's children.
+        /// </summary>
+        public void SendToBack()
+        {
+            Parent?.Controls.SetChildIndex(this, Parent.Controls.Count);
+        }
+
+        public void Hide()
+        {
+            Visible = false;
         }
 
         protected void SetStyle(ControlStyles flag, bool value)
@@ -79,7 +134,12 @@ namespace System.Windows.Forms
 
         protected virtual void CreateHandle()
         {
+            if (_handleCreated)
+            {
+                return;
+            }
             _handleCreated = true;
+            HandleCreated?.Invoke(this, EventArgs.Empty);
         }
 
         public IAsyncResult BeginInvoke(Delegate method) => BeginInvoke(method, null);
@@ -186,6 +246,13 @@ namespace System.Windows.Forms
         Sizable = 4,
     }
 
+    public enum FormWindowState
+    {
+        Normal = 0,
+        Minimized = 1,
+        Maximized = 2,
+    }
+
     public enum FormStartPosition
     {
         Manual = 0,
@@ -194,7 +261,21 @@ namespace System.Windows.Forms
 
     public class Form : Control
     {
+        private bool _loaded;
+
         public event EventHandler Closed;
+
+        public event EventHandler Load;
+
+        public event FormClosingEventHandler FormClosing;
+
+        public event FormClosedEventHandler FormClosed;
+
+        public System.Drawing.Icon Icon { get; set; }
+
+        public FormWindowState WindowState { get; set; }
+
+        public bool TopMost { get; set; }
 
         public bool ShowInTaskbar { get; set; } = true;
 
@@ -208,15 +289,40 @@ namespace System.Windows.Forms
 
         public FormStartPosition StartPosition { get; set; }
 
+        /// <summary>
+        /// Raises Load the first time the form is shown, as Windows Forms does.
+        /// </summary>
         public void Show()
         {
+            if (!_loaded)
+            {
+                _loaded = true;
+                Load?.Invoke(this, EventArgs.Empty);
+            }
             Visible = true;
         }
 
+        /// <summary>
+        /// Does nothing: there is no window to activate.
+        /// </summary>
+        public void Activate()
+        {
+        }
+
+        /// <summary>
+        /// Asks FormClosing (which may cancel), then hides the form and raises Closed and FormClosed.
+        /// </summary>
         public void Close()
         {
+            var closing = new FormClosingEventArgs(CloseReason.UserClosing, false);
+            FormClosing?.Invoke(this, closing);
+            if (closing.Cancel)
+            {
+                return;
+            }
             Visible = false;
             Closed?.Invoke(this, EventArgs.Empty);
+            FormClosed?.Invoke(this, new FormClosedEventArgs());
         }
     }
 }

@@ -13,7 +13,6 @@ using System.Threading;
 using System.Windows.Forms;
 using Base;
 using QuameRio.WebView;
-using Meltelio.Numerics;
 using Zalsabex;
 
 
@@ -1018,7 +1017,7 @@ namespace QuameRio
 
         public IWebViewSurface CreateWebViewSurface(WebViewSurfaceOptions options)
         {
-            return new WinWebViewSurface(_win, bounds => new Rectangle(_ScaleUp(new PointF(bounds.X, bounds.Y)),
+            return new WinWebViewSurface(_win, bounds => new System.Drawing.Rectangle(_ScaleUp(new PointF(bounds.X, bounds.Y)),
                                                                           _ScaleUp(new SizeF(bounds.Width, bounds.Height))), options);
         }
 
@@ -1040,7 +1039,7 @@ namespace QuameRio
 
             foreach (Screen s in Screen.AllScreens)
             {
-                var r = (Rectangle)s.Bounds;
+                var r = (System.Drawing.Rectangle)s.Bounds;
                 // Only the upper-left corner is tested, with screen edges included, so a rectangle
                 // that mostly hangs off a screen still counts as on the desktop.
                 if (ul.X >= r.Left && ul.X <= r.Right && ul.Y >= r.Top && ul.Y <= r.Bottom)
@@ -1235,7 +1234,7 @@ namespace QuameRio
         public float KeyboardHeight => 0f;
         public event Action KeyboardHeightChanged { add { } remove { } }
 
-        private Rectangle _TextAreaRect(RectangleF r) => new(_ScaleUp(r.Location), _ScaleUp(r.Size));
+        private System.Drawing.Rectangle _TextAreaRect(RectangleF r) => new(_ScaleUp(r.Location), _ScaleUp(r.Size));
 
         public void ShowTextArea(RectangleF frame, RectangleF clip, string text, PointF? caretAt,
                                  TextAreaStyle style, TextAreaOptions options, ITextAreaCallbacks callbacks)

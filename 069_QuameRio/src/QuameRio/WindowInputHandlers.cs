@@ -30,3 +30,21 @@ namespace QuameRio
 		ReverseTab,
 	}
 }
+
+namespace QuameRio
+{
+	/// <summary>Told of a mouse button or touch at a point in engine units; <c>shift</c> is true while Shift is held.</summary>
+	public delegate void MouseClickHandler(bool shift, float x, float y);
+
+	/// <summary>Told of a wheel or trackpad scroll at a point in engine units: the vertical and horizontal lines (or pixels), and the gesture's phase and direction.</summary>
+	public delegate void MouseWheelHandler(float x, float y, double verticallines, double horizontallines, bool reversed, bool ispixels, bool fromtrackpad, WheelPhase? phase, EventDirection direction);
+
+	/// <summary>Asked to handle a key; true when it was consumed, which stops the later handlers.</summary>
+	public delegate bool KeyPressHandler(KeyEvent ev);
+
+	/// <summary>Told that a shortcut made by AddShortcut was chosen.</summary>
+	public delegate void ShortcutHandler(object shortcut);
+
+	/// <summary>Handed the chosen directory, or null when the chooser was cancelled.</summary>
+	public delegate void DirectoryChooserDelegate(string path);
+}
