@@ -156,7 +156,6 @@ namespace System.Windows.Forms
 
         public void Add(Control value)
         {
-            value.Parent?.Controls.Remove(value);
             _items.Add(value);
             value.Parent = _owner;
         }
@@ -174,7 +173,7 @@ namespace System.Windows.Forms
         public void SetChildIndex(Control child, int newIndex)
         {
             _items.Remove(child);
-            _items.Insert(Math.Min(newIndex, _items.Count), child);
+            _items.Insert(newIndex, child);
         }
 
         public IEnumerator GetEnumerator() => _items.GetEnumerator();
@@ -183,12 +182,10 @@ namespace System.Windows.Forms
     public enum FormBorderStyle
     {
         None = 0,
-        Sizable = 4,
     }
 
     public enum FormStartPosition
     {
-        Manual = 0,
         CenterScreen = 1,
     }
 
@@ -196,15 +193,15 @@ namespace System.Windows.Forms
     {
         public event EventHandler Closed;
 
-        public bool ShowInTaskbar { get; set; } = true;
+        public bool ShowInTaskbar { get; set; }
 
-        public FormBorderStyle FormBorderStyle { get; set; } = FormBorderStyle.Sizable;
+        public FormBorderStyle FormBorderStyle { get; set; }
 
-        public bool MaximizeBox { get; set; } = true;
+        public bool MaximizeBox { get; set; }
 
-        public bool MinimizeBox { get; set; } = true;
+        public bool MinimizeBox { get; set; }
 
-        public bool ControlBox { get; set; } = true;
+        public bool ControlBox { get; set; }
 
         public FormStartPosition StartPosition { get; set; }
 

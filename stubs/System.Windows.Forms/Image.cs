@@ -1,5 +1,5 @@
 // Stand-in for System.Drawing's Image, Graphics and Brushes (System.Drawing.Common runs on Windows
-// only): an image holds its file and the size read from its PNG header; nothing is drawn here.
+// only): an image has the size read from its PNG header; nothing is drawn here.
 using System.Buffers.Binary;
 using System.IO;
 
@@ -9,7 +9,6 @@ namespace System.Drawing
     {
         private Image(byte[] data)
         {
-            Data = data;
             // A PNG file starts with an 8-byte signature and its IHDR chunk: width and height are
             // big-endian at bytes 16 and 20.
             if (data.Length >= 24)
@@ -22,11 +21,8 @@ namespace System.Drawing
 
         public Size Size { get; }
 
-        internal byte[] Data { get; private set; }
-
         public void Dispose()
         {
-            Data = null;
         }
     }
 

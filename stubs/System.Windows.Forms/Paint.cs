@@ -13,6 +13,6 @@ namespace System.Windows.Forms
 
     public class PaintEventArgs : EventArgs
     {
-        public Graphics Graphics { get; } = new Graphics();
+        public Graphics Graphics { get; }
     }
 }
