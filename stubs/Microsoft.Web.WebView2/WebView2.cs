@@ -1,6 +1,7 @@
 // Stand-in for the WebView2 WinForms control and its core: the WebView2 runtime is a host this
 // machine lacks, so creating an environment fails as it does where no runtime is installed, and
-// no core is ever made; the control itself is a plain control holding its bounds.
+// no environment or core is ever made (their members do nothing); the control itself is a plain
+// control holding its bounds.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -12,27 +13,19 @@ namespace Microsoft.Web.WebView2.WinForms
 {
     public class WebView2 : System.Windows.Forms.Control
     {
-        public CoreWebView2 CoreWebView2 { get; private set; }
+        public CoreWebView2 CoreWebView2 { get; }
 
         public Color DefaultBackgroundColor { get; set; }
 
         public Task EnsureCoreWebView2Async(CoreWebView2Environment environment)
         {
-            return Task.FromException(new WebView2RuntimeNotFoundException());
+            return Task.FromException(new PlatformNotSupportedException());
         }
     }
 }
 
 namespace Microsoft.Web.WebView2.Core
 {
-    public class WebView2RuntimeNotFoundException : Exception
-    {
-        public WebView2RuntimeNotFoundException()
-            : base("Couldn't find a compatible WebView2 runtime installation to host WebViews.")
-        {
-        }
-    }
-
     public enum CoreWebView2WebResourceContext
     {
         All = 0,
@@ -47,10 +40,7 @@ namespace Microsoft.Web.WebView2.Core
     {
         public CoreWebView2CustomSchemeRegistration(string schemeName)
         {
-            SchemeName = schemeName;
         }
-
-        public string SchemeName { get; }
 
         public bool TreatAsSecure { get; set; }
 
@@ -72,13 +62,10 @@ namespace Microsoft.Web.WebView2.Core
 
         public static Task<CoreWebView2Environment> CreateAsync(string browserExecutableFolder, string userDataFolder, CoreWebView2EnvironmentOptions options)
         {
-            return Task.FromException<CoreWebView2Environment>(new WebView2RuntimeNotFoundException());
+            return Task.FromException<CoreWebView2Environment>(new PlatformNotSupportedException());
         }
 
-        public CoreWebView2WebResourceResponse CreateWebResourceResponse(Stream content, int statusCode, string reasonPhrase, string headers)
-        {
-            return new CoreWebView2WebResourceResponse();
-        }
+        public CoreWebView2WebResourceResponse CreateWebResourceResponse(Stream content, int statusCode, string reasonPhrase, string headers) => null;
     }
 
     public class CoreWebView2WebResourceResponse
@@ -108,7 +95,7 @@ namespace Microsoft.Web.WebView2.Core
 
         public string WebMessageAsJson { get; }
 
-        public string TryGetWebMessageAsString() => WebMessageAsJson;
+        public string TryGetWebMessageAsString() => null;
     }
 
     public class CoreWebView2NavigationStartingEventArgs : EventArgs
@@ -131,7 +118,7 @@ namespace Microsoft.Web.WebView2.Core
 
         public CoreWebView2WebResourceResponse Response { get; set; }
 
-        public CoreWebView2Deferral GetDeferral() => new CoreWebView2Deferral();
+        public CoreWebView2Deferral GetDeferral() => null;
     }
 
     public class CoreWebView2FrameCreatedEventArgs : EventArgs
@@ -170,11 +157,10 @@ namespace Microsoft.Web.WebView2.Core
 
         public CoreWebView2Settings Settings { get; } = new CoreWebView2Settings();
 
-        public string Source { get; private set; }
+        public string Source { get; }
 
         public void Navigate(string uri)
         {
-            Source = uri;
         }
 
         public void NavigateToString(string htmlContent)
@@ -185,9 +171,9 @@ namespace Microsoft.Web.WebView2.Core
         {
         }
 
-        public Task<string> ExecuteScriptAsync(string javaScript) => Task.FromResult("null");
+        public Task<string> ExecuteScriptAsync(string javaScript) => null;
 
-        public Task<string> AddScriptToExecuteOnDocumentCreatedAsync(string javaScript) => Task.FromResult(Guid.NewGuid().ToString());
+        public Task<string> AddScriptToExecuteOnDocumentCreatedAsync(string javaScript) => null;
 
         public void RemoveScriptToExecuteOnDocumentCreated(string id)
         {
@@ -205,6 +191,6 @@ namespace Microsoft.Web.WebView2.Core
         {
         }
 
-        public Task CapturePreviewAsync(CoreWebView2CapturePreviewImageFormat imageFormat, Stream imageStream) => Task.CompletedTask;
+        public Task CapturePreviewAsync(CoreWebView2CapturePreviewImageFormat imageFormat, Stream imageStream) => null;
     }
 }
