@@ -216,7 +216,6 @@ namespace System.Windows.Forms
 
         public void Add(Control value)
         {
-            value.Parent?.Controls.Remove(value);
             _items.Add(value);
             value.Parent = _owner;
         }
@@ -234,7 +233,7 @@ namespace System.Windows.Forms
         public void SetChildIndex(Control child, int newIndex)
         {
             _items.Remove(child);
-            _items.Insert(Math.Min(newIndex, _items.Count), child);
+            _items.Insert(newIndex, child);
         }
 
         public IEnumerator GetEnumerator() => _items.GetEnumerator();
@@ -243,7 +242,6 @@ namespace System.Windows.Forms
     public enum FormBorderStyle
     {
         None = 0,
-        Sizable = 4,
     }
 
     public enum FormWindowState
@@ -277,15 +275,15 @@ namespace System.Windows.Forms
 
         public bool TopMost { get; set; }
 
-        public bool ShowInTaskbar { get; set; } = true;
+        public bool ShowInTaskbar { get; set; }
 
-        public FormBorderStyle FormBorderStyle { get; set; } = FormBorderStyle.Sizable;
+        public FormBorderStyle FormBorderStyle { get; set; }
 
-        public bool MaximizeBox { get; set; } = true;
+        public bool MaximizeBox { get; set; }
 
-        public bool MinimizeBox { get; set; } = true;
+        public bool MinimizeBox { get; set; }
 
-        public bool ControlBox { get; set; } = true;
+        public bool ControlBox { get; set; }
 
         public FormStartPosition StartPosition { get; set; }
 
