@@ -7,6 +7,15 @@ namespace Zalsabex
     /// </summary>
     public static class ZalsabexPushCommonHelpers
     {
+        /// <summary>
+        /// Readies the process's push client: the platform's own process commands join the
+        /// command table that pushes name their commands from.
+        /// </summary>
+        public static void InitInstance(ZalsabexPush push)
+        {
+            PlatformToolsAccess.ProcessPushCommands.RegisterProcessCommands(PushCommands.Instance);
+        }
+
         static readonly char[] _unsafe = { '/', '\\', ':', '*', '?', '"', '<', '>', '|' };
 
         /// <summary>

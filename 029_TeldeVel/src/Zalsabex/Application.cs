@@ -173,7 +173,7 @@ namespace Zalsabex
             PT.Restart("applicationcommon.init2");  // start first init step (a task, since we want other things going before we continue)
             // Started as a task and only awaited just before the broker is created, so the work in
             // between overlaps with it.
-            Task init2_task = Zalsabex.Client.ApplicationCommon.Init2(argv, allow_internet_activation: true, Debug.Product);  // true for allow_internet_activation allows for fast fastrooting to occur even before the network comes up
+            Task init2_task = Zalsabex.Client.ApplicationCommon.Init2(argv, supportupdates: true, Debug.Product);  // true: this server takes updates
 
             PT.Restart("brokermessagescore.init()");
 
@@ -236,7 +236,7 @@ namespace Zalsabex
                 HQPlayerSupported                       = true,
                 MQACoreDecoderSupported                 = true,
                 AutoEnableAudioDevices                  = is_roonbox,
-                AnalysisSpeedDefault                    = is_roonbox ? AnalysisSpeed.FAST : AnalysisSpeed.BALANCED,
+                AnalysisSpeedDefault                    = is_roonbox ? AnalysisSpeed.Fast : AnalysisSpeed.Normal,
                 MultichannelSupported                   = true,
                 CrestronSupported                       = isRfcTvBox || isRfcPlayer || isWhirlAudioProduct,
                 Control4Supported                       = isRfcTvBox || isRfcPlayer || isWhirlAudioProduct,
@@ -253,12 +253,12 @@ namespace Zalsabex
             }
 
             string deviceTypeEnv = Environment.GetEnvironmentVariable("ZALSABEX_DEVICETYPE");
-            // When the variable is unset or blank, the device type defaults to Endpoint. When it
+            // When the variable is unset or blank, the device type defaults to TeldeVel. When it
             // is set to anything that does not parse as a DeviceType, startup throws rather than
             // guessing.
             if (string.IsNullOrWhiteSpace(deviceTypeEnv))
             {
-                broker_config.DeviceType = DeviceType.Endpoint;
+                broker_config.DeviceType = DeviceType.TeldeVel;
             }
             else
             {
