@@ -168,7 +168,18 @@ namespace Zalsabex.Broker
             _state.Settings.MachineNameChanged += ev_machinenamechanged;
             // Must run after everything else, since IsLicensed and _UpdatePush compare the value
             // at this pointer with GetHashCode().
-            _seq = ZalsabexPlatform.Invoke(48, 0, new IntPtr(GetHashCode()));
+            try
+            {
+                _seq = ZalsabexPlatform.Invoke(48, 0, new IntPtr(GetHashCode()));
+            }
+            catch (EntryPointNotFoundException e)
+            {
+                // The platform routine is not in this build's native library: _seq points at no
+                // sequence (zero), so IsLicensed stays false, and the broker goes on unlicensed.
+                Log.WriteWarning("[accounts] platform routine not available: {0}", e.Message);
+                _seq = Marshal.AllocHGlobal(IntPtr.Size);
+                Marshal.WriteIntPtr(_seq, IntPtr.Zero);
+            }
         }
 
         public Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.BumpMachine> BumpMachines => _bumpmachines;

@@ -1423,7 +1423,7 @@ namespace Zalsabex.Broker
         {
             PT.Start("initmiscthreadsync()");
 
-            Debug.Refresh();
+            Debug.Refresh?.Invoke();
 
             PT.Start("init diagnostics");
             _diagnostics = new Diagnostics(this);

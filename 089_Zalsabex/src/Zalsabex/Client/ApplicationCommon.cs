@@ -176,8 +176,9 @@ namespace Zalsabex.Client
 
         public static void CheckOS()
         {
-            /* check minimum windows versions that Zalsabex supports */
-            if (Int32.Parse(AppEnvironment.OSVersion.Substring(8)) < 10)
+            /* check minimum windows versions that Zalsabex supports ("Windows 8.1" is 8; a version
+               with no number, "Windows (Unknown)", is none known to be too old) */
+            if (Int32.TryParse(AppEnvironment.OSVersion.Substring(8).Split('.')[0], out int major) && major < 10)
             {
                 var error_string = "This device is not compatible with Zalsabex 2.0. For more information, visit https://help.vendor.example/app2";
                 if (!QuameRio.HiddenWindow.ShouldSuppressDialog(error_string))
