@@ -1,0 +1,8 @@
+#!/bin/sh
+# Compiles this folder's C files into libjpegdds.so, the name 038's Meltelio image codecs import.
+# $1: output folder; the rest: libraries to link.
+set -e
+here=$(dirname "$0")
+out=$1; shift
+mkdir -p "$out"
+cc -shared -fPIC -O2 -Wall -o "$out/libjpegdds.so" "$here"/*.c "$@"
