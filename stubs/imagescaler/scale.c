@@ -1,8 +1,8 @@
 /* Replacement for the maker's image scaler that 038's NativeUtils.scale imports as "imagescaler"
  * (see imagescaler.csproj): scale() resamples an 8-bit image of 1, 3 or 4 channels into the
- * caller's buffer (packed rows of dest_w * channels bytes) with pixman: a box filter when
- * shrinking, bilinear when growing, edges padded. It answers 0, or non-zero for bad arguments or
- * a failure. */
+ * caller's buffer (packed rows of dest_w * channels bytes) with pixman: each destination pixel
+ * the average of the source pixels its box covers when shrinking, bilinear when growing, edges
+ * padded. It answers 0, or non-zero for bad arguments or a failure. */
 #include <stdlib.h>
 #include <string.h>
 #include <pixman.h>
@@ -44,7 +44,7 @@ int scale(const unsigned char *src, int stride, int src_w, int src_h, unsigned c
     pixman_image_set_repeat(si, PIXMAN_REPEAT_PAD);
     if (sx > 1 || sy > 1) {
         params = pixman_filter_create_separable_convolution(&nparams, pixman_double_to_fixed(sx > 1 ? sx : 1), pixman_double_to_fixed(sy > 1 ? sy : 1),
-                                                            PIXMAN_KERNEL_BOX, PIXMAN_KERNEL_BOX, PIXMAN_KERNEL_LINEAR, PIXMAN_KERNEL_LINEAR, 4, 4);
+                                                            PIXMAN_KERNEL_IMPULSE, PIXMAN_KERNEL_IMPULSE, PIXMAN_KERNEL_BOX, PIXMAN_KERNEL_BOX, 4, 4);
         if (!params || !pixman_image_set_filter(si, PIXMAN_FILTER_SEPARABLE_CONVOLUTION, params, nparams))
             goto done;
     } else {
