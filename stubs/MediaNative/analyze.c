@@ -8,6 +8,7 @@
  * spectrogram in dB (slices x mels, slice after slice, FFTs by FFTW), freed by
  * raltadex_analyze_free_spectrogram. No DTS or MQA detection is here: isdts is false, mqa_orfs 0. */
 #include <stdlib.h>
+#include <pthread.h>
 #include <string.h>
 #include <math.h>
 #include <ebur128.h>
@@ -23,6 +24,9 @@
 #define FLOOR_DB (-200.0)
 
 typedef int32_t (*cancel_cb)(void *ud);
+
+/* FFTW's planner may be used by one thread at a time; analyses run on several */
+static pthread_mutex_t planner = PTHREAD_MUTEX_INITIALIZER;
 
 struct blocks { float *peak; float *treble; size_t n, cap; };
 
@@ -79,7 +83,11 @@ static int mel_init(struct mel *m, int rate)
     m->out = fftw_malloc(nbins * sizeof(fftw_complex));
     if (!m->window || !m->ring || !m->fbank || !m->in || !m->out)
         return -1;
+    pthread_mutex_lock(&planner);
     m->plan = fftw_plan_dft_r2c_1d(NFFT, m->in, m->out, FFTW_ESTIMATE);
+    pthread_mutex_unlock(&planner);
+    if (!m->plan)
+        return -1;
     for (int i = 0; i < NFFT; i++)
         m->window[i] = 0.5 - 0.5 * cos(2 * M_PI * i / NFFT);
     for (int i = 0; i < NMELS + 2; i++)
@@ -139,8 +147,11 @@ static int mel_push(struct mel *m, double sample)
 
 static void mel_free(struct mel *m)
 {
-    if (m->plan)
+    if (m->plan) {
+        pthread_mutex_lock(&planner);
         fftw_destroy_plan(m->plan);
+        pthread_mutex_unlock(&planner);
+    }
     fftw_free(m->in);
     fftw_free(m->out);
     free(m->window);

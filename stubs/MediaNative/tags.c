@@ -272,6 +272,54 @@ static int read_flac(struct reader *r, int ogg)
 
 /* ---- MPEG audio (ID3) ---- */
 
+static void add_field(struct dump *d, const char *name, const unsigned char *p, size_t n)
+{
+    while (n > 0 && (p[n - 1] == 0 || p[n - 1] == ' '))
+        n--;
+    for (size_t i = 0; i < n; i++)
+        if (!p[i]) {
+            n = i;
+            break;
+        }
+    if (n > 0)
+        add_raw(d, name, strlen(name), (const char *)p, n);
+}
+
+/* An ID3v1 tag, in the last 128 bytes (libmpg123 reports it only after reading to the end).
+ * Its text is Latin-1, passed on as it is when plain ASCII and converted to UTF-8 otherwise. */
+static void read_id3v1(struct reader *r)
+{
+    unsigned char t[128], u[61];
+    int64_t len;
+    static const struct { const char *name; int at, n; } fields[] = {
+        { "title", 3, 30 }, { "artist", 33, 30 }, { "album", 63, 30 }, { "year", 93, 4 }, { "comment", 97, 30 },
+    };
+    if (!raltadex_mediafile_is_seekable(r->mf) || raltadex_mediafile_length(r->mf, &len) != IO_OK || len < 128
+        || raltadex_mediafile_seek(r->mf, len - 128) != IO_OK || mf_read_full(r->mf, t, 128) != 128 || memcmp(t, "TAG", 3))
+        return;
+    for (size_t f = 0; f < sizeof fields / sizeof *fields; f++) {
+        size_t o = 0;
+        int n = fields[f].n;
+        if (f == 4 && t[125] == 0 && t[126] != 0)
+            n = 28;
+        for (int i = 0; i < n; i++) {
+            unsigned char c = t[fields[f].at + i];
+            if (c < 0x80) {
+                u[o++] = c;
+            } else {
+                u[o++] = 0xC0 | (c >> 6);
+                u[o++] = 0x80 | (c & 63);
+            }
+        }
+        add_field(r->dump, fields[f].name, u, o);
+    }
+    if (t[125] == 0 && t[126] != 0) {
+        char num[8];
+        snprintf(num, sizeof num, "%d", t[126]);
+        add(r->dump, "tracknumber", num);
+    }
+}
+
 static int read_mpeg(struct reader *r)
 {
     mpg123_handle *mh;
@@ -294,6 +342,7 @@ static int read_mpeg(struct reader *r)
         mpg123_delete(mh);
         return TAG_INVALID_FILE;
     }
+    size_t before = r->dump ? r->dump->list.count : 0;
     if (mpg123_id3(mh, &v1, &v2) == MPG123_OK && v2) {
         for (size_t i = 0; i < v2->texts; i++)
             add_id3_text(r->dump, v2->text[i].id, &v2->text[i].text);
@@ -318,13 +367,10 @@ static int read_mpeg(struct reader *r)
         }
         for (size_t i = 0; i < v2->pictures; i++)
             offer_picture(r, v2->picture[i].data, v2->picture[i].size, v2->picture[i].type);
-    } else if (v1) {
-        char field[31];
-        snprintf(field, sizeof field, "%.30s", v1->title); add(r->dump, "title", field[0] ? field : NULL);
-        snprintf(field, sizeof field, "%.30s", v1->artist); add(r->dump, "artist", field[0] ? field : NULL);
-        snprintf(field, sizeof field, "%.30s", v1->album); add(r->dump, "album", field[0] ? field : NULL);
-        snprintf(field, sizeof field, "%.4s", v1->year); add(r->dump, "year", field[0] ? field : NULL);
     }
+    /* without an ID3v2 tag (or with an empty one) an ID3v1 tag at the end gives the tags */
+    if (r->dump && r->dump->list.count == before)
+        read_id3v1(r);
     mpg123_close(mh);
     mpg123_delete(mh);
     return TAG_OK;
