@@ -184,6 +184,46 @@ namespace Zalsabex.Tests.Media
         }
 
         [Fact]
+        public void FolderScanListsTaggedAudioAndSkipsWhatIsNoAudio()
+        {
+            var flac = MakeFlac("tone.flac", Rate / 2);
+            Assert.Equal(Status.Success, Zalsabex.Media.ServiceManager.TagExtractionService.UpdateTags(flac, AlbumTags("Scanned Tone"), null, false, null));
+            MakeWav("tone.wav", Rate / 2, 0.25);
+            File.WriteAllText(Path.Combine(_dir, "notes.mp3"), "these are notes, not music\n");
+            File.WriteAllText(Path.Combine(_dir, "readme.txt"), "not a media file\n");
+
+            // the scan keeps its file cache under the application's data folder, as the server's does
+            if (AppEnvironment.AppName == null)
+                AppEnvironment.SetApplicationName("ZalsabexTests", "Zalsabex Tests");
+            var found = new System.Collections.Concurrent.ConcurrentDictionary<string, Zalsabex.Storage.MediaFile>();
+            var storage = new Zalsabex.Storage.DirectoryStorage(new Zalsabex.Storage.DirectoryStorageConfig { UniqueId = Guid.NewGuid(), DisplayName = "music", LocationOnDisk = _dir },
+                null, _ => { }, new Zalsabex.Storage.DirectoryWatcher(_dir, true), () => { });
+            var client = storage.BeginChangeDetection(new Zalsabex.Storage.ExistingMediaFile[0],
+                (sender, group) => group.Get(files => { foreach (var f in files) found[Path.GetFileName(f.UserVisiblePath)] = f; }),
+                (sender, keys) => { }, (sender, changes) => { });
+            try
+            {
+                var until = DateTime.UtcNow.AddSeconds(30);
+                while (found.Count < 3 && DateTime.UtcNow < until)
+                    System.Threading.Thread.Sleep(50);
+            }
+            finally
+            {
+                client.EndChangeDetection();
+            }
+
+            Assert.Equal(new[] { "notes.mp3", "tone.flac", "tone.wav" }, found.Keys.OrderBy(k => k));
+            Assert.Equal(Zalsabex.Storage.MediaFileType.Audio_Flac, found["tone.flac"].Type);
+            Assert.Equal("Scanned Tone", found["tone.flac"].Tags.First("title"));
+            Assert.Equal("Ada Example", found["tone.flac"].Tags.First("artist"));
+            Assert.Equal("flac", found["tone.flac"].Tags.First("format"));
+            Assert.Equal("22050", found["tone.flac"].Tags.First("framecount"));
+            Assert.Equal(Zalsabex.Storage.MediaFileType.Audio_Wav, found["tone.wav"].Type);
+            Assert.Equal(Zalsabex.Storage.MediaFileType.Skipped_File, found["notes.mp3"].Type);
+            Assert.Equal("audio_stream_format_not_supported", found["notes.mp3"].Tags.First("skipped_reason"));
+        }
+
+        [Fact]
         public void FileThatIsNoAudioIsUnsupported()
         {
             var path = Path.Combine(_dir, "notes.mp3");
