@@ -5,7 +5,7 @@
  * of samples (nsamples) is per channel. Narrowing to fewer bits rounds and clips, with TPDF dither
  * of one step of the output unless the dither type is None; the clipped samples are counted.
  * Fades and crossfades are linear. The filters, resamplers, DSD and convolution calls of the same
- * class are not here. */
+ * class are not here. Also the playback path's MQA check (zalsabex_dsp_flags), which finds none. */
 #include <stdint.h>
 #include <string.h>
 #include <math.h>
@@ -175,4 +175,14 @@ void zalsabex_dsp_crossfade(const double *fadein, const double *fadeout, double 
         for (int c = 0; c < channels; c++)
             out[s * channels + c] = fadein[s * channels + c] * g + fadeout[s * channels + c] * (1 - g);
     }
+}
+
+/* The playback path's check for an MQA stream (051's FormatDetectAudioSignal). No MQA decoder or
+ * detector is here, so no stream is recognised as one: 0, with no original rate. */
+int zalsabex_dsp_flags(const int32_t *samples, int channels, int nsamples, int *out_orfs)
+{
+    (void)samples; (void)channels; (void)nsamples;
+    if (out_orfs)
+        *out_orfs = 0;
+    return 0;
 }
