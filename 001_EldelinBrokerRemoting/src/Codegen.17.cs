@@ -54,7 +54,7 @@ namespace Eldelin.Broker.Remoting {
       CodegenUtils.bprintfn(a, "    public void Bind(object obj) { }");
       CodegenUtils.bprintfn(a, "    public void Unbind(object obj) { }");
       CodegenUtils.bprintfn(a, "    public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) {");
-      CodegenUtils.bprintfn(a, "        throw new Eldelin.Broker.Remoting.MissingMethodException(\"unknown method id: \" + methodid);");
+      CodegenUtils.bprintfn(a, "        throw new Zalsabex.Broker.Remoting.MissingMethodException(\"unknown method id: \" + methodid);");
       CodegenUtils.bprintfn(a, "    }");
       CodegenUtils.bprintfn(a, "}");
       var d = new StringBuilder();

@@ -140,7 +140,7 @@ namespace Eldelin.Broker.Remoting {
                 CodegenUtils.bprintfn<Microsoft.FSharp.Core.Unit>(
                   sb0,
                   new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.Unit, System.Text.StringBuilder, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>("    public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) {"));
-                CodegenUtils.bprintfn<Microsoft.FSharp.Core.Unit>(sb0, new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.Unit, System.Text.StringBuilder, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>("        throw new Eldelin.Broker.Remoting.MissingMethodException(\"unknown method id: \" + methodid);"));
+                CodegenUtils.bprintfn<Microsoft.FSharp.Core.Unit>(sb0, new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.Unit, System.Text.StringBuilder, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>("        throw new Zalsabex.Broker.Remoting.MissingMethodException(\"unknown method id: \" + methodid);"));
                 CodegenUtils.bprintfn<Microsoft.FSharp.Core.Unit>(sb0, new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.Unit, System.Text.StringBuilder, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>("    }"));
                 CodegenUtils.bprintfn<Microsoft.FSharp.Core.Unit>(sb0, new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.Unit, System.Text.StringBuilder, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>("}"));
 
@@ -302,7 +302,7 @@ namespace Eldelin.Broker.Remoting {
                 CodegenUtils.bprintfn<Microsoft.FSharp.Core.Unit>(
                   sb0,
                   new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.Unit, System.Text.StringBuilder, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>("    void IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {"));
-                CodegenUtils.bprintfn<Microsoft.FSharp.Core.Unit>(sb0, new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.Unit, System.Text.StringBuilder, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>("        throw new Eldelin.Broker.Remoting.MissingEventException(\"unknown event id: \" + eid);"));
+                CodegenUtils.bprintfn<Microsoft.FSharp.Core.Unit>(sb0, new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.Unit, System.Text.StringBuilder, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>("        throw new Zalsabex.Broker.Remoting.MissingEventException(\"unknown event id: \" + eid);"));
                 CodegenUtils.bprintfn<Microsoft.FSharp.Core.Unit>(sb0, new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.Unit, System.Text.StringBuilder, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>("    }"));
                 CodegenUtils.bprintfn<Microsoft.FSharp.Core.Unit>(sb0, new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.Unit, System.Text.StringBuilder, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>(""));
 

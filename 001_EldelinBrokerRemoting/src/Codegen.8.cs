@@ -17,8 +17,9 @@ namespace Eldelin.Broker.Remoting {
         /// invalid type or compile failure makes it false, though output is still attempted.
         /// </summary>
         public static Boolean gen(Env env, FSharpList<string> inasmfiles, string outfile, FSharpOption<string> arch) {
-            // Paths are made absolute because Assembly.LoadFile rejects relative paths.
-            var asms = ListModule.Map<string, Assembly>(FSharpFunc<string, Assembly>.FromConverter(a => Assembly.LoadFile(new FileInfo(a).FullName)), inasmfiles);
+            // LoadFrom loads into the default context, so an input the generator itself is built on
+            // (the core library) is the copy already loaded and its types carry the attributes tested below.
+            var asms = ListModule.Map<string, Assembly>(FSharpFunc<string, Assembly>.FromConverter(a => Assembly.LoadFrom(new FileInfo(a).FullName)), inasmfiles);
             // GetTypes throws if any type in an input library cannot be loaded, which stops the
             // whole run.
             var alltypes = SeqModule.ToList<Type>(SeqModule.Concat<Type[], Type>(ListModule.Map<Assembly, Type[]>(FSharpFunc<Assembly, Type[]>.FromConverter(ass => ass.GetTypes()), asms)));
@@ -116,7 +117,7 @@ namespace Eldelin.Broker.Remoting {
             CodegenUtils.bprintfn<Unit>(frag, text("using Base;"));
             CodegenUtils.bprintfn<Unit>(frag, text("using Eldelin;"));
             CodegenUtils.bprintfn<Unit>(frag, text("using Eldelin.Concurrency;"));
-            CodegenUtils.bprintfn<Unit>(frag, text("using Eldelin.Broker.Remoting;"));
+            CodegenUtils.bprintfn<Unit>(frag, text("using Zalsabex.Broker.Remoting;"));
             CodegenUtils.bprintfn<Unit>(frag, text(""));
             CodegenUtils.bprintfn<Unit>(frag, text("#pragma warning disable 0414"));
             CodegenUtils.bprintfn<Unit>(frag, text("#pragma warning disable 0219"));

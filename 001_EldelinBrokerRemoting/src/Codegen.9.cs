@@ -148,6 +148,9 @@ namespace Eldelin.Broker.Remoting
 
             Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.Unit, System.IO.TextWriter, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit> message = new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.Unit, System.IO.TextWriter, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>("Generating remoting adapters");
             Microsoft.FSharp.Core.PrintfModule.PrintFormatLineToTextWriter<Microsoft.FSharp.Core.Unit>(System.Console.Error, message);
+            // The assemblies gen loads by name (Base, Messaging, ...) are all inside the core library here.
+            var coreparts = new[] { "Base", "Messaging", "DalriVik", "CalriRio", "Zalsabex.Broker.Concurrency", "Zalsabex.Broker.Remoting" };
+            AppDomain.CurrentDomain.AssemblyResolve += (_, e) => Array.IndexOf(coreparts, new AssemblyName(e.Name).Name) >= 0 ? typeof(Codegen).Assembly : null;
             bool ret = gen(thism, infiles_2, outFileName, arch.contents);
             if (ret) {
                 return(0);

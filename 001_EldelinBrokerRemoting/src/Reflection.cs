@@ -132,7 +132,8 @@ namespace Eldelin.Broker.Remoting {
 
     public static ValType make_valtype(Env env, Type typ) {
       int propid = 0;
-      var props = typ.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.GetIndexParameters().Length == 0).Select(p => make_property(p, ++propid));
+      // A value travels by its settable properties: one computed from them (a link's Source) is not sent.
+      var props = typ.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.GetIndexParameters().Length == 0 && p.CanWrite).Select(p => make_property(p, ++propid));
       return new ValType { Type = typ, TypeId = ++env.next_type_id, Properties = ListModule.OfSeq(props) };
     }
 

@@ -160,7 +160,7 @@ public static partial class Codegen
         }
         // An id with no case throws here instead of being ignored, so a client built against a
         // different method table fails loudly.
-        CodegenUtils.bprintfn(csb, new Line("            default: throw new Eldelin.Broker.Remoting.MissingMethodException(\"unknown method id: \" + methodid);"));
+        CodegenUtils.bprintfn(csb, new Line("            default: throw new Zalsabex.Broker.Remoting.MissingMethodException(\"unknown method id: \" + methodid);"));
         CodegenUtils.bprintfn(csb, new Line("        }"));
         CodegenUtils.bprintfn(csb, new Line("    }"));
         CodegenUtils.bprintfn(csb, new Line("}"));
@@ -264,7 +264,7 @@ public static partial class Codegen
             }
             CodegenUtils.bprintfn(sbp, new Line("            } break;"));
         }
-        CodegenUtils.bprintfn(sbp, new Line("            default: throw new Eldelin.Broker.Remoting.MissingEventException(\"unknown event id: \" + eid);"));
+        CodegenUtils.bprintfn(sbp, new Line("            default: throw new Zalsabex.Broker.Remoting.MissingEventException(\"unknown event id: \" + eid);"));
         CodegenUtils.bprintfn(sbp, new Line("        }"));
         CodegenUtils.bprintfn(sbp, new Line("    }"));
         foreach (Event e in events) {

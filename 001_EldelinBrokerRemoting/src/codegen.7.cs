@@ -43,24 +43,24 @@ namespace Eldelin.Broker.Remoting {
       // The first array lists methods: index lookups, navigation and Dispose, each keyed by its
       // RemoteQuery method id.
       CodegenUtils.bprintfn(sb, new Line("    new MemberDescriptor[] {"));
-      CodegenUtils.bprintfn(sb, new StrLine("        new MemberDescriptor(Eldelin.Broker.Api.RemoteQuery.METHODID_NUMERICINDEXOF,    \"Eldelin.Broker.Api.Query<%s>::NumericIndexOf\"),")).Invoke(argType);
-      CodegenUtils.bprintfn(sb, new StrLine("        new MemberDescriptor(Eldelin.Broker.Api.RemoteQuery.METHODID_ALPHAINDEXOF,      \"Eldelin.Broker.Api.Query<%s>::AlphaIndexOf\"),")).Invoke(argType);
-      CodegenUtils.bprintfn(sb, new StrLine("        new MemberDescriptor(Eldelin.Broker.Api.RemoteQuery.METHODID_ALPHANAVNEXTCHARS, \"Eldelin.Broker.Api.Query<%s>::AlphaNavNextChars\"),")).Invoke(argType);
-      CodegenUtils.bprintfn(sb, new StrLine("        new MemberDescriptor(Eldelin.Broker.Api.RemoteQuery.METHODID_ALPHANAVINDEXOF,   \"Eldelin.Broker.Api.Query<%s>::AlphaNavIndexOf\"),")).Invoke(argType);
+      CodegenUtils.bprintfn(sb, new StrLine("        new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.METHODID_NUMERICINDEXOF,    \"Eldelin.Broker.Api.Query<%s>::NumericIndexOf\"),")).Invoke(argType);
+      CodegenUtils.bprintfn(sb, new StrLine("        new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.METHODID_ALPHAINDEXOF,      \"Eldelin.Broker.Api.Query<%s>::AlphaIndexOf\"),")).Invoke(argType);
+      CodegenUtils.bprintfn(sb, new StrLine("        new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.METHODID_ALPHANAVNEXTCHARS, \"Eldelin.Broker.Api.Query<%s>::AlphaNavNextChars\"),")).Invoke(argType);
+      CodegenUtils.bprintfn(sb, new StrLine("        new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.METHODID_ALPHANAVINDEXOF,   \"Eldelin.Broker.Api.Query<%s>::AlphaNavIndexOf\"),")).Invoke(argType);
       // The last entry has no trailing comma, so new members must be inserted above it.
-      CodegenUtils.bprintfn(sb, new StrLine("        new MemberDescriptor(Eldelin.Broker.Api.RemoteQuery.METHODID_DISPOSE,           \"Eldelin.Broker.Api.Query<%s>::Dispose\")")).Invoke(argType);
+      CodegenUtils.bprintfn(sb, new StrLine("        new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.METHODID_DISPOSE,           \"Eldelin.Broker.Api.Query<%s>::Dispose\")")).Invoke(argType);
       CodegenUtils.bprintfn(sb, new Line("    },"));
       // The second array lists events, one entry per RemoteQuery event id.
       CodegenUtils.bprintfn(sb, new Line("    new MemberDescriptor[] {"));
-      CodegenUtils.bprintfn(sb, new StrLine("        new MemberDescriptor(Eldelin.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, \"Eldelin.Broker.Api.Query<%s>::ElementAdded\"),")).Invoke(argType);
-      CodegenUtils.bprintfn(sb, new StrLine("        new MemberDescriptor(Eldelin.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   \"Eldelin.Broker.Api.Query<%s>::ElementRemoved\")")).Invoke(argType);
+      CodegenUtils.bprintfn(sb, new StrLine("        new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, \"Eldelin.Broker.Api.Query<%s>::ElementAdded\"),")).Invoke(argType);
+      CodegenUtils.bprintfn(sb, new StrLine("        new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   \"Eldelin.Broker.Api.Query<%s>::ElementRemoved\")")).Invoke(argType);
       CodegenUtils.bprintfn(sb, new Line("    },"));
       CodegenUtils.bprintfn(sb, new Line("    new PropertyDescriptor[] {"));
-      CodegenUtils.bprintfn(sb, new StrLine("        new PropertyDescriptor(Eldelin.Broker.Api.RemoteQuery.PROPID_COUNT,           \"int Eldelin.Broker.Api.Query<%s>::Count\", PropertyType.Int),")).Invoke(argType);
+      CodegenUtils.bprintfn(sb, new StrLine("        new PropertyDescriptor(Zalsabex.Broker.Api.RemoteQuery.PROPID_COUNT,           \"int Eldelin.Broker.Api.Query<%s>::Count\", PropertyType.Int),")).Invoke(argType);
       CodegenUtils.bprintfn(sb, new Line("    },"));
       // bprintfn with two %s placeholders returns a curried function; nothing is written until
       // both strings are supplied.
-      FSharpFunc<string, FSharpFunc<string, Unit>> copyCode = CodegenUtils.bprintfn(sb, new Str2Line("    new Eldelin.Broker.Api.RemoteQueryAdapter<%s,%s>(cx)"));
+      FSharpFunc<string, FSharpFunc<string, Unit>> copyCode = CodegenUtils.bprintfn(sb, new Str2Line("    new Zalsabex.Broker.Api.RemoteQueryAdapter<%s,%s>(cx)"));
       // The wrapper passes argType and env.context_type as the adapter's two type arguments.
       FSharpFunc<string, string>.InvokeFast<Unit>(new Codegen.of(copyCode), argType, env.context_type);
       CodegenUtils.bprintfn(sb, new Line(")"));

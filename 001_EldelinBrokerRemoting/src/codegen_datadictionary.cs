@@ -75,7 +75,7 @@ namespace Eldelin.Broker.Remoting {
             CodegenUtils.bprintfn(adaptercs, "    public void Unbind(object obj) { }");
             CodegenUtils.bprintfn(adaptercs, "    public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) {");
             // This type exposes no callable methods, so every method id is rejected.
-            CodegenUtils.bprintfn(adaptercs, "        throw new Eldelin.Broker.Remoting.MissingMethodException(\"unknown method id: \" + methodid);");
+            CodegenUtils.bprintfn(adaptercs, "        throw new Zalsabex.Broker.Remoting.MissingMethodException(\"unknown method id: \" + methodid);");
             CodegenUtils.bprintfn(adaptercs, "    }");
             CodegenUtils.bprintfn(adaptercs, "}");
 
@@ -161,7 +161,7 @@ namespace Eldelin.Broker.Remoting {
             CodegenUtils.bprintfn(cs, "");
 
             CodegenUtils.bprintfn(cs, "    void IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {");
-            CodegenUtils.bprintfn(cs, "        throw new Eldelin.Broker.Remoting.MissingEventException(\"unknown event id: \" + eid);");
+            CodegenUtils.bprintfn(cs, "        throw new Zalsabex.Broker.Remoting.MissingEventException(\"unknown event id: \" + eid);");
             CodegenUtils.bprintfn(cs, "    }");
             CodegenUtils.bprintfn(cs, "");
 
