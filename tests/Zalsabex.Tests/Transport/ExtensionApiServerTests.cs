@@ -1,0 +1,198 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.WebSockets;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using Base;
+using Xunit;
+using Zalsabex.Moo;
+
+namespace Zalsabex.Tests.Transport
+{
+    using Process = System.Diagnostics.Process;
+
+    /// <summary>
+    /// The built server (build/TeldeVel) started as a process on a temporary data root, driven
+    /// through its extension API: a websocket on the HTTP port's /api, spoken with the code's own
+    /// Moo connection.
+    /// </summary>
+    public class ExtensionApiServerTests
+    {
+        // The services' ids are read from the code: the ping service's id less its own name.
+        static readonly string Prefix = new Zalsabex.Broker.ZalsabexApi.PingService().ServiceIds[0].Replace("ping:1", "");
+
+        internal sealed class Server : IDisposable
+        {
+            public readonly string Root = Path.Combine(Path.GetTempPath(), "teldevel-api-" + Guid.NewGuid().ToString("N"));
+            public readonly string Music;
+            public int HttpPort;
+            public int SlimProtoPort;
+            public int ApiPort;
+            readonly Process _process;
+            readonly TaskCompletionSource<int> _http = new TaskCompletionSource<int>(TaskCreationOptions.RunContinuationsAsynchronously);
+            readonly TaskCompletionSource<int> _api = new TaskCompletionSource<int>(TaskCreationOptions.RunContinuationsAsynchronously);
+            readonly TaskCompletionSource<int> _slim = new TaskCompletionSource<int>(TaskCreationOptions.RunContinuationsAsynchronously);
+            public readonly ConcurrentQueue<string> Log = new ConcurrentQueue<string>();
+
+            static string ServerExe()
+            {
+                var dir = new DirectoryInfo(Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory));
+                string config = dir.Parent.Name;
+                while (!File.Exists(Path.Combine(dir.FullName, "Zalsabex.slnx")))
+                    dir = dir.Parent;
+                return Path.Combine(dir.FullName, "build", "TeldeVel", "bin", config, "net10.0", "TeldeVel");
+            }
+
+            public Server(bool squeezebox, params string[] args)
+            {
+                string modifier = "t" + Guid.NewGuid().ToString("N").Substring(0, 8);
+                Directory.CreateDirectory(Path.Combine(Root, "data"));
+                Music = Path.Combine(Root, "music");
+                Directory.CreateDirectory(Path.Combine(Music, "Test Artist", "Test Album"));
+                WriteTone(Path.Combine(Music, "Test Artist", "Test Album", "01 First.wav"), 20);
+                WriteTone(Path.Combine(Music, "Test Artist", "Test Album", "02 Second.wav"), 20);
+                if (squeezebox)
+                {
+                    // The user's setting, as the server keeps it in its settings folder.
+                    string settings = Path.Combine(Root, "VelneNia-" + modifier, "Settings");
+                    Directory.CreateDirectory(settings);
+                    File.WriteAllText(Path.Combine(settings, "enable_squeezebox"), "1");
+                }
+                var psi = new ProcessStartInfo(ServerExe()) { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
+                psi.ArgumentList.Add("-app=" + modifier);
+                foreach (var a in args)
+                    psi.ArgumentList.Add(a);
+                psi.Environment["XDG_DATA_HOME"] = Path.Combine(Root, "data");
+                psi.Environment["ZALSABEX_DATAROOT"] = Root;
+                psi.Environment["ZALSABEX_DEFAULT_MUSIC_FOLDER_PATH"] = Music;
+                psi.Environment["NO_COLOR"] = "1";
+                _process = Process.Start(psi);
+                _process.OutputDataReceived += (_, e) =>
+                {
+                    if (e.Data == null)
+                        return;
+                    Log.Enqueue(e.Data);
+                    var m = Regex.Match(e.Data, @"http listening on port (\d+)");
+                    if (m.Success)
+                        _http.TrySetResult(int.Parse(m.Groups[1].Value));
+                    // The extension API's own line, once its init is done.
+                    m = Regex.Match(e.Data, @"\] listening on port (\d+)$");
+                    if (m.Success)
+                        _api.TrySetResult(int.Parse(m.Groups[1].Value));
+                    m = Regex.Match(e.Data, @"listening for slimproto clients on port (\d+)");
+                    if (m.Success)
+                        _slim.TrySetResult(int.Parse(m.Groups[1].Value));
+                };
+                _process.ErrorDataReceived += (_, e) => { if (e.Data != null) Log.Enqueue(e.Data); };
+                _process.BeginOutputReadLine();
+                _process.BeginErrorReadLine();
+                HttpPort = _http.Task.WaitAsync(TimeSpan.FromSeconds(40)).GetAwaiter().GetResult();
+                ApiPort = _api.Task.WaitAsync(TimeSpan.FromSeconds(20)).GetAwaiter().GetResult();
+                if (squeezebox)
+                    SlimProtoPort = _slim.Task.WaitAsync(TimeSpan.FromSeconds(20)).GetAwaiter().GetResult();
+            }
+
+            static void WriteTone(string path, int seconds)
+            {
+                const int rate = 44100;
+                int frames = rate * seconds;
+                using var w = new BinaryWriter(File.Create(path));
+                w.Write("RIFF"u8); w.Write(36 + frames * 4); w.Write("WAVEfmt "u8);
+                w.Write(16); w.Write((short)1); w.Write((short)2); w.Write(rate); w.Write(rate * 4); w.Write((short)4); w.Write((short)16);
+                w.Write("data"u8); w.Write(frames * 4);
+                for (int i = 0; i < frames; i++)
+                {
+                    short s = (short)(8000 * Math.Sin(i * 2 * Math.PI * 440 / rate));
+                    w.Write(s); w.Write(s);
+                }
+            }
+
+            public void Dispose()
+            {
+                try { Process.GetProcessById(_process.Id).Kill(true); } catch { }
+                _process.WaitForExit(10000);
+                _process.Dispose();
+                try { Directory.Delete(Root, true); } catch { }
+            }
+        }
+
+        /// <summary>An extension's connection: requests go out under the code's service ids.</summary>
+        internal sealed class Extension : IDisposable
+        {
+            readonly MooConnection _conn;
+
+            public Extension(int httpport)
+            {
+                var ws = new ClientWebSocket();
+                ws.ConnectAsync(new Uri($"ws://127.0.0.1:{httpport}/api"), CancellationToken.None).Wait(10000);
+                // No context of the test runner's: replies come on pool threads while a test waits.
+                var saved = SynchronizationContext.Current;
+                SynchronizationContext.SetSynchronizationContext(null);
+                try
+                {
+                    _conn = new MooConnection(new MooClientWebSocketTransport(ws));
+                    _conn.Start();
+                }
+                finally
+                {
+                    SynchronizationContext.SetSynchronizationContext(saved);
+                }
+            }
+
+            /// <summary>Sends a request; every reply (Continue or Complete) goes to the queue.</summary>
+            public BlockingCollection<(string Name, JDictionary Body)> Send(string service, string request, JDictionary body)
+            {
+                var replies = new BlockingCollection<(string, JDictionary)>();
+                var msg = new MooMessage { Name = Prefix + service + "/" + request };
+                if (body != null)
+                {
+                    msg.Headers["Content-Type"] = "application/json";
+                    msg.Content.Set(JSON.JsonEncode(body));
+                }
+                _conn.Request(msg, m =>
+                {
+                    if (m == null)
+                        replies.Add(("Disconnected", null));
+                    else
+                        replies.Add((m.Name, m.ContentType == "application/json" ? JSON.JsonDecode(m.Content.AsString()) as JDictionary : null));
+                });
+                return replies;
+            }
+
+            public (string Name, JDictionary Body) Call(string service, string request, JDictionary body = null, int timeoutms = 15000)
+            {
+                Assert.True(Send(service, request, body).TryTake(out var reply, timeoutms), service + "/" + request + " got no answer");
+                return reply;
+            }
+
+            public BlockingCollection<(string Name, JDictionary Body)> Register(string id, params string[] services)
+            {
+                return Send("registry:1", "register", new JDictionary
+                {
+                    {"extension_id", id}, {"display_name", "Test Extension"}, {"display_version", "1.0"},
+                    {"publisher", "Tests"}, {"email", "tests@localhost"},
+                    {"required_services", new JList(services.Select(s => (object)(Prefix + s)))},
+                    {"optional_services", new JList()}, {"provided_services", new JList()}
+                });
+            }
+
+            public void Dispose() => _conn.Dispose();
+        }
+
+        [Fact]
+        public void Extension_StaysUnauthorized_UntilEnabled()
+        {
+            using var server = new Server(false);
+            using var ext = new Extension(server.HttpPort);
+            var info = ext.Call("registry:1", "info");
+            Assert.Equal("Success", info.Name);
+            var registered = ext.Register("test.unauthorized", "transport:2");
+            Assert.Equal("Unauthorized", ext.Call("transport:2", "get_zones").Name);
+            Assert.False(registered.TryTake(out _, 500));
+        }
+    }
+}
