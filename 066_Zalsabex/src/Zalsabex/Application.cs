@@ -368,7 +368,7 @@ namespace Zalsabex
             PT.Restart("pick broox file");
             var prop_selectedlang = new EldelinSettings("selected_language");
             string broolang = null;
-            string broox = ApplicationCommon.PickLanguageBrooX(prop_selectedlang, ref broolang);
+            string broox = ApplicationCommon.PickLanguageBrooX(prop_selectedlang, out broolang);
 
             // Both delegates capture broolang and the setting, so later calls see the language
             // picked above.
@@ -409,7 +409,7 @@ namespace Zalsabex
                 PT.Restart("brooloader load");
                 try
                 {
-                    load_result = BrooLoader.Load(CommandLine.Get("rendertrace") != null, broox, "Zalsabex.Client.Desktop.bindings.dll", "ui", ref engine, ref window, ref loadcontext, ref error);
+                    load_result = BrooLoader.Load(CommandLine.Get("rendertrace") != null, broox, "Zalsabex.Core.dll", "ui", out engine, out window, out loadcontext, out error);
                     loaded = load_result.loaded;
                     atlas_task = load_result.atlas_task;
                     Debug.WriteInfo("Loaded broo project: {0}, atlas: ui", broox);

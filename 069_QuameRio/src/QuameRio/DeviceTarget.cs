@@ -121,6 +121,19 @@ namespace QuameRio
             }
         }
 
+        /// <summary>
+        /// Creates the window the engine draws into and takes what its GL context offers: the
+        /// capabilities, and the stock shaders compiled for them.
+        /// </summary>
+        public DeviceTarget(out Window window)
+        {
+            var glwindow = new OpenGlWindow();
+            glwindow.Init();
+            window = glwindow;
+            OpenGlCapabilities = OpenGlCapabilities.GetCurrentCapabilities(glwindow.ColorSpaceAware, glwindow.DeepColor);
+            GlShaderHelper.Compile(OpenGlCapabilities);
+        }
+
         public OpenGlCapabilities OpenGlCapabilities { get; private set; }
 
         public readonly GlState State = new GlState();

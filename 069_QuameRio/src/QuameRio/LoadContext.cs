@@ -117,6 +117,31 @@ namespace QuameRio
 		}
 
 		/// <summary>
+		/// Starts loading the atlas of that name: the images of the resource folder of that name
+		/// (no atlas file or format is in the first commit), each into a texture, kept as the
+		/// icons GetIcon hands out under their resource names ("ui/..."). Null when no resource
+		/// path holds it.
+		/// </summary>
+		public Task LoadAtlasByName(string name)
+		{
+			var dir = AppEnvironment.PathForResource(name, true);
+			if (dir == null)
+				return null;
+			return Task.Run(() => {
+				var icons = new Dictionary<string, Icon>();
+				foreach (var file in System.IO.Directory.GetFiles(dir, "*", System.IO.SearchOption.AllDirectories)) {
+					var res = name + "/" + System.IO.Path.GetRelativePath(dir, file).Replace('\\', '/');
+					icons[res] = GetIconFromFile(res, NullSize.Null, false, false);
+				}
+				// Handed over on the render thread, where GetIcon reads them.
+				Engine.DeviceTarget.Post(() => {
+					foreach (var kv in icons)
+						_icons[kv.Key] = kv.Value;
+				});
+			});
+		}
+
+		/// <summary>
 		/// Loads an image resource into a texture of its own, at size where given (device pixels);
 		/// wrap repeats it (tiled images). Throws when there is no such resource or it can't be
 		/// loaded.
