@@ -34,6 +34,16 @@ namespace Zalsabex
 	}
 
 	/// <summary>
+	/// The server executable Start starts: the platform's production path, else the appliance
+	/// executable in this app's folder; null when the platform reports no server install.
+	/// </summary>
+	public static string FindServer() {
+		if (!PlatformToolsAccess.VelneNiaRunner.TryGetServerPaths(out string prodpath, out string appliance))
+			return null;
+		return prodpath ?? (appliance == null ? null : Path.Combine(AppEnvironment.ApplicationStartupPath, appliance));
+	}
+
+	/// <summary>
 	/// Ends the server this app started directly (a development run); a server the platform
 	/// started is left running.
 	/// </summary>

@@ -287,6 +287,10 @@ namespace System.Windows.Forms
 
         public FormStartPosition StartPosition { get; set; }
 
+        public System.Drawing.Color BackColor { get; set; }
+
+        public System.Drawing.Color TransparencyKey { get; set; }
+
         /// <summary>
         /// Raises Load the first time the form is shown, as Windows Forms does.
         /// </summary>

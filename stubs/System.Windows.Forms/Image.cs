@@ -37,6 +37,10 @@ namespace System.Drawing
 
     public sealed class Graphics
     {
+        public void Clear(Color color)
+        {
+        }
+
         public void DrawImage(Image image, Rectangle rect)
         {
         }

@@ -7,9 +7,12 @@ namespace System.Windows.Forms
     [Flags]
     public enum ControlStyles
     {
+        SupportsTransparentBackColor = 0x800,
         AllPaintingInWmPaint = 0x2000,
         DoubleBuffer = 0x10000,
     }
+
+    public delegate void MethodInvoker();
 
     public class PaintEventArgs : EventArgs
     {

@@ -216,7 +216,7 @@ namespace Zalsabex
 
             // On failure, RAATServer processes are killed before one last attempt through
             // GetAppLockOrExit.
-            var app_lock_result = AppLock.GetAppLock(AppLock.AppLockType.Client);
+            var app_lock_result = AppLock.GetAppLock(AppLock.AppLockType.Zalsabex);
             if (!app_lock_result.IsSuccess)
             {
                 Log.WriteDebug("failed to get applock, killing existing RAATServer processes and retrying");
@@ -231,7 +231,7 @@ namespace Zalsabex
                         // ignore
                     }
                 }
-                _applock = AppLock.GetAppLockOrExit(AppLock.AppLockType.Client);
+                _applock = AppLock.GetAppLockOrExit(AppLock.AppLockType.Zalsabex);
             }
             else
             {
@@ -634,7 +634,7 @@ namespace Zalsabex
             var broker_config = new BrokerConfig(AppType.Desktop)
             {
                 Product = "Zalsabex",
-                DeviceType = DeviceType.ComputerDesktop,
+                DeviceType = DeviceType.PC,
                 SoodSupported = true,
                 ServerSupported = true,
                 ServerDefault = false,
@@ -789,7 +789,7 @@ namespace Zalsabex
                             Log.WriteDebug("RestartVelneNiaIfNeeded, VelneNia process has not exited, waiting for it");
                             p.WaitForExit();
 
-                            if (!AppLock.TestAppLock(AppLock.AppLockType.Service))
+                            if (!AppLock.TestAppLock(AppLock.AppLockType.VelneNia))
                             {
                                 Log.WriteDebug("RestartVelneNiaNeeded, VelneNia process has been killed but we still couldn't get the Zalsabex app lock, waiting for it to be available before trying to restart Zalsabex");
                                 int attempts = 20;
@@ -798,7 +798,7 @@ namespace Zalsabex
                                 // not the lock was obtained.
                                 while (--attempts != 0)
                                 {
-                                    if (AppLock.TestAppLock(AppLock.AppLockType.Service))
+                                    if (AppLock.TestAppLock(AppLock.AppLockType.VelneNia))
                                     {
                                         Log.WriteDebug("RestartVelneNiaNeeded, got VelneNia applock, trying to restart it now");
                                         break;
@@ -917,7 +917,7 @@ namespace Zalsabex
                 //we are not permitted to restart VelneNia while it's doing an update.
                 //The update code places a lock on a specific file during an update.
                 //Determine whether the Zalsabex app lock has been placed.
-                if (!AppLock.TestAppLock(AppLock.AppLockType.Service))
+                if (!AppLock.TestAppLock(AppLock.AppLockType.VelneNia))
                 {
                     Log.WriteDebug("ServerRestartNeeded, could not get VelneNia app lock, VelneNia may be copying update files into place, leaving it alone");
                     return false;

@@ -474,7 +474,7 @@ namespace Zalsabex
                                 // needed before that data can be moved.
                                 while (--tries != 0)
                                 {
-                                    var r = AppLock.GetAppLock(AppLock.AppLockType.Server);
+                                    var r = AppLock.GetAppLock(AppLock.AppLockType.VelneNia);
                                     if (r.IsSuccess)
                                     {
                                         Base.Log.WriteDebug("VelneNia is not running, proceeding with migration process");

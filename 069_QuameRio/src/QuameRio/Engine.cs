@@ -84,6 +84,7 @@ namespace QuameRio
 		/// <summary>The "ui" script object, set when the loader creates it.</summary>
 		public UiScriptObject UI { get; set; }
 		public bool RenderTrace { get; set; }
+		public bool LayoutTrace { get; set; }
 
 		/// <summary>Set when the render tree changed in a way that needs a new frame.</summary>
 		public bool ForceUpdate { get; set; }
@@ -327,6 +328,27 @@ namespace QuameRio
 				changed = true;
 			}
 			return changed;
+		}
+
+		/// <summary>
+		/// The UI thread's loop for the rest of the UI's life (closing the window ends the process):
+		/// it handles the window's events and, at each frame the window grants, runs what was
+		/// posted and the frame calls, then the engine's pass, and shows a new frame when anything
+		/// changed. No file draws a frame's batches yet.
+		/// </summary>
+		public void GuiMainLoop()
+		{
+			_window.ObtainUiThreadScheduling();
+			while (true) {
+				_window.DrainEventLoopOrWait(0);
+				if (!_window.ReadyForFrame())
+					continue;
+				var ran = _dt.BeginFrame(_window.GetFrameTimestamp());
+				if (Update() || ran) {
+					RenderHelper.BatchNodes(_dt, RootRenNode);
+					_window.SwapBuffers();
+				}
+			}
 		}
 
 		/// <summary>The live web view surfaces of singleton integrations, one per registry entry.</summary>

@@ -54,6 +54,16 @@ namespace QuameRio
 		void MinimizeToTray();
 		/// <summary>Shows the window off screen without activating it (the hidden-window mode).</summary>
 		void ShowHidden();
+
+		// What the engine's main loop asks of its window each turn.
+		void ObtainUiThreadScheduling();
+		/// <summary>Handles the window's pending events, waiting up to timeout seconds for one.</summary>
+		void DrainEventLoopOrWait(double timeout);
+		/// <summary>Whether the next frame is due (paced to the display's refresh).</summary>
+		bool ReadyForFrame();
+		/// <summary>The timestamp, in seconds, of the frame ReadyForFrame granted.</summary>
+		double GetFrameTimestamp();
+		void SwapBuffers();
 		void SetChromeDark(bool dark);
 		void SetIsOkToCloseHandler(WindowClosingHandler handler);
 		void SetDragDropHandlers(DragDropIsOkHandler isokhandler, DragDropEnterExitHandler enterexithandler, DragDropDroppedHandler droppedhandler);

@@ -85,7 +85,7 @@ namespace Zalsabex.Client
 		    // The splash runs its own message loop on a background thread, so it keeps painting
 		    // while startup continues and does not keep the process alive.
 		    new Thread(new ThreadStart(delegate() {
-		        Application.Run(this);
+		        System.Windows.Forms.Application.Run(this);
 		    })) { IsBackground = true }.Start();
 		}
 
