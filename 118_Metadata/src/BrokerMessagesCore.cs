@@ -1,13 +1,13 @@
 /// <summary>
-/// Registers the message schemas the broker's core reads and writes: the common and metadata
-/// schemas (EldelinMessages), the identifier and the metadata service ones.
+/// Registers the message schemas the broker core reads and writes (common, metadata, the metadata
+/// service's and the identifier's), once, before a program starts its broker.
 /// </summary>
 public static class BrokerMessagesCore
 {
   public static void Init()
   {
-    EldelinMessages.Init();
-    Identifier_sooschema.Register();
+    MetadataMessages.Init();
     metadata_service_sooschema.Register();
+    Identifier_sooschema.Register();
   }
 }
