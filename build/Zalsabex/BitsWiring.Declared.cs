@@ -1,3 +1,2 @@
-// The client's bits wiring: no provider of the maker's bits service is here, so every bit reads
-// its declared default (NoBitsWiring, as the runtime's warning names it).
-[assembly: Zalsabex.BitsManagement.BitsWiring(typeof(Zalsabex.BitsManagement.NoBitsWiring))]
+// The client's bits wiring (123_ZalsabexBitsManagement/src/LocalBitsWiring.cs), as the server's: Bits reads it from the entry assembly.
+[assembly: Zalsabex.BitsManagement.BitsWiring(typeof(Zalsabex.BitsManagement.LocalBitsWiring))]
