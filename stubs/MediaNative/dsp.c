@@ -4,8 +4,9 @@
  * 16-, 24- or 32-bit, floating-point samples interleaved doubles with full scale at 1.0. A count
  * of samples (nsamples) is per channel. Narrowing to fewer bits rounds and clips, with TPDF dither
  * of one step of the output unless the dither type is None; the clipped samples are counted.
- * Fades and crossfades are linear. The filters, resamplers, DSD and convolution calls of the same
- * class are not here. Also the playback path's MQA check (zalsabex_dsp_flags), which finds none. */
+ * Fades and crossfades are linear. The resampler, DSD, noise-shaping and convolution calls of the
+ * same class are not here (the IIR filter is in filters.c). Also the playback path's MQA check
+ * (zalsabex_dsp_flags), which finds none. */
 #include <stdint.h>
 #include <string.h>
 #include <math.h>
