@@ -1,0 +1,9 @@
+#!/bin/sh
+# Compiles this folder's C files into the shared library under the name 110's RAATServer imports
+# (read from its DllImport). $1: output folder.
+set -e
+here=$(dirname "$0")
+out=$1; shift
+name=$(sed -n 's/.*DllImport( "\([a-z]*\)".*/\1/p' "$here/../../110_Zalsabex/src/Main.cs" | head -1)
+mkdir -p "$out"
+cc -shared -fPIC -O2 -Wall -o "$out/lib$name.so" "$here"/*.c -lpthread "$@"
