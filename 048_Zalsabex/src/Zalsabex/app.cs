@@ -43,7 +43,7 @@ namespace Zalsabex {
             // If the lock can't be taken, leftover RAATServer processes are killed and the lock is
             // tried once more. GetAppLockOrExit ends this process if the second attempt also
             // fails.
-            var appLock = AppLock.GetAppLock(AppLock.AppLockType.VELNENIA);
+            var appLock = AppLock.GetAppLock(AppLock.AppLockType.VelneNia);
             if (!appLock.IsSuccess) {
                 Log.WriteDebug("failed to get applock, killing existing RAATServer processes and retrying");
             
@@ -54,7 +54,7 @@ namespace Zalsabex {
                     } catch (Exception) { }
                 }
 
-                _applock = AppLock.GetAppLockOrExit(AppLock.AppLockType.VELNENIA);
+                _applock = AppLock.GetAppLockOrExit(AppLock.AppLockType.VelneNia);
             }
             else {
                 _applock = appLock.Value;
@@ -315,7 +315,7 @@ namespace Zalsabex {
                         }
 
                         // assuming the Zalsabex process has exited, we should get the app lock shortly
-                        if (!AppLock.TestAppLock(AppLock.AppLockType.ZALSABEX)) {
+                        if (!AppLock.TestAppLock(AppLock.AppLockType.Zalsabex)) {
                             Log.WriteDebug("RestartZalsabexIfNeeded, Zalsabex process has been killed but we still couldn't get the Zalsabex app lock, waiting for it to be available before trying to restart Zalsabex");
 
                             // Pre-decrement allows at most 19 checks 100 ms apart, about 2 s in
@@ -323,7 +323,7 @@ namespace Zalsabex {
                             // and if the lock is still held it only sends SHOW over IPC.
                             int attemptsRemaining = 20;
                             while (--attemptsRemaining > 0) {
-                                if (AppLock.TestAppLock(AppLock.AppLockType.ZALSABEX)) {
+                                if (AppLock.TestAppLock(AppLock.AppLockType.Zalsabex)) {
                                     Log.WriteDebug("RestartZalsabexIfNeeded, got Zalsabex applock, trying to restart it now");
                                     break;
                                 }
@@ -379,7 +379,7 @@ namespace Zalsabex {
 
             // A false result means Zalsabex already holds its lock and is running, so it is brought
             // forward over IPC instead of being started a second time.
-            if (AppLock.TestAppLock(AppLock.AppLockType.ZALSABEX) == false) {
+            if (AppLock.TestAppLock(AppLock.AppLockType.Zalsabex) == false) {
                 Log.WriteWarning("ActionOpenZalsabex(), inside ipc block");
                 IPC.SendMessage("Zalsabex-main-host" + AppEnvironment.AppNameModifier, "SHOW");
                 return;
@@ -421,7 +421,7 @@ namespace Zalsabex {
             AppEnvironment.Exit(0);
         }
 
-        static System.Func<int, string> ExitCodeFallback => null;
+        static System.Func<int, string> ExitCodeFallback => ExitSignalLabels.Label;
 
         public void SetStatus(string msg) {
             _statusitem.Text = "VelneNia Status: " + msg;
@@ -621,7 +621,7 @@ namespace Zalsabex {
             try {
                 // could not get the Zalsabex applock, meaning Zalsabex is running and may be transitioning
                 // update files into place. restarting it now could disrupt that update
-                if (AppLock.TestAppLock(AppLock.AppLockType.ZALSABEX) == false) {
+                if (AppLock.TestAppLock(AppLock.AppLockType.Zalsabex) == false) {
                     Log.WriteDebug("ZalsabexRestartNeeded, could not get Zalsabex app lock, Zalsabex may be copying update files into place, leaving it alone");
                     return false;
                 }
