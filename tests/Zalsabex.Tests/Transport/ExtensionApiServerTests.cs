@@ -9,6 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Base;
 using Xunit;
+using Zalsabex.JSONExtensions;
 using Zalsabex.Moo;
 
 namespace Zalsabex.Tests.Transport
@@ -28,14 +29,11 @@ namespace Zalsabex.Tests.Transport
         internal sealed class Server : IDisposable
         {
             public readonly string Root = Path.Combine(Path.GetTempPath(), "teldevel-api-" + Guid.NewGuid().ToString("N"));
-            public readonly string Music;
             public int HttpPort;
-            public int SlimProtoPort;
             public int ApiPort;
             readonly Process _process;
             readonly TaskCompletionSource<int> _http = new TaskCompletionSource<int>(TaskCreationOptions.RunContinuationsAsynchronously);
             readonly TaskCompletionSource<int> _api = new TaskCompletionSource<int>(TaskCreationOptions.RunContinuationsAsynchronously);
-            readonly TaskCompletionSource<int> _slim = new TaskCompletionSource<int>(TaskCreationOptions.RunContinuationsAsynchronously);
             public readonly ConcurrentQueue<string> Log = new ConcurrentQueue<string>();
 
             static string ServerExe()
@@ -47,28 +45,16 @@ namespace Zalsabex.Tests.Transport
                 return Path.Combine(dir.FullName, "build", "TeldeVel", "bin", config, "net10.0", "TeldeVel");
             }
 
-            public Server(bool squeezebox, params string[] args)
+            public Server(params string[] args)
             {
                 string modifier = "t" + Guid.NewGuid().ToString("N").Substring(0, 8);
                 Directory.CreateDirectory(Path.Combine(Root, "data"));
-                Music = Path.Combine(Root, "music");
-                Directory.CreateDirectory(Path.Combine(Music, "Test Artist", "Test Album"));
-                WriteTone(Path.Combine(Music, "Test Artist", "Test Album", "01 First.wav"), 20);
-                WriteTone(Path.Combine(Music, "Test Artist", "Test Album", "02 Second.wav"), 20);
-                if (squeezebox)
-                {
-                    // The user's setting, as the server keeps it in its settings folder.
-                    string settings = Path.Combine(Root, "VelneNia-" + modifier, "Settings");
-                    Directory.CreateDirectory(settings);
-                    File.WriteAllText(Path.Combine(settings, "enable_squeezebox"), "1");
-                }
                 var psi = new ProcessStartInfo(ServerExe()) { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
                 psi.ArgumentList.Add("-app=" + modifier);
                 foreach (var a in args)
                     psi.ArgumentList.Add(a);
                 psi.Environment["XDG_DATA_HOME"] = Path.Combine(Root, "data");
                 psi.Environment["ZALSABEX_DATAROOT"] = Root;
-                psi.Environment["ZALSABEX_DEFAULT_MUSIC_FOLDER_PATH"] = Music;
                 psi.Environment["NO_COLOR"] = "1";
                 _process = Process.Start(psi);
                 _process.OutputDataReceived += (_, e) =>
@@ -83,32 +69,12 @@ namespace Zalsabex.Tests.Transport
                     m = Regex.Match(e.Data, @"\] listening on port (\d+)$");
                     if (m.Success)
                         _api.TrySetResult(int.Parse(m.Groups[1].Value));
-                    m = Regex.Match(e.Data, @"listening for slimproto clients on port (\d+)");
-                    if (m.Success)
-                        _slim.TrySetResult(int.Parse(m.Groups[1].Value));
                 };
                 _process.ErrorDataReceived += (_, e) => { if (e.Data != null) Log.Enqueue(e.Data); };
                 _process.BeginOutputReadLine();
                 _process.BeginErrorReadLine();
                 HttpPort = _http.Task.WaitAsync(TimeSpan.FromSeconds(40)).GetAwaiter().GetResult();
                 ApiPort = _api.Task.WaitAsync(TimeSpan.FromSeconds(20)).GetAwaiter().GetResult();
-                if (squeezebox)
-                    SlimProtoPort = _slim.Task.WaitAsync(TimeSpan.FromSeconds(20)).GetAwaiter().GetResult();
-            }
-
-            static void WriteTone(string path, int seconds)
-            {
-                const int rate = 44100;
-                int frames = rate * seconds;
-                using var w = new BinaryWriter(File.Create(path));
-                w.Write("RIFF"u8); w.Write(36 + frames * 4); w.Write("WAVEfmt "u8);
-                w.Write(16); w.Write((short)1); w.Write((short)2); w.Write(rate); w.Write(rate * 4); w.Write((short)4); w.Write((short)16);
-                w.Write("data"u8); w.Write(frames * 4);
-                for (int i = 0; i < frames; i++)
-                {
-                    short s = (short)(8000 * Math.Sin(i * 2 * Math.PI * 440 / rate));
-                    w.Write(s); w.Write(s);
-                }
             }
 
             public void Dispose()
@@ -186,13 +152,31 @@ namespace Zalsabex.Tests.Transport
         [Fact]
         public void Extension_StaysUnauthorized_UntilEnabled()
         {
-            using var server = new Server(false);
+            using var server = new Server();
             using var ext = new Extension(server.HttpPort);
             var info = ext.Call("registry:1", "info");
             Assert.Equal("Success", info.Name);
             var registered = ext.Register("test.unauthorized", "transport:2");
             Assert.Equal("Unauthorized", ext.Call("transport:2", "get_zones").Name);
             Assert.False(registered.TryTake(out _, 500));
+        }
+
+        [Fact]
+        public void EnabledExtension_IsRegistered_AndTransportAnswersIt()
+        {
+            // -authextensions: the registry enables a registering extension, as Authorize does.
+            using var server = new Server("-authextensions");
+            using var ext = new Extension(server.HttpPort);
+            var registered = ext.Register("test.enabled", "transport:2", "browse:1", "image:1");
+            Assert.True(registered.TryTake(out var reg, 15000));
+            Assert.Equal("Registered", reg.Name);
+            Assert.False(string.IsNullOrEmpty(reg.Body.GetString("token")));
+            var zones = ext.Call("transport:2", "get_zones");
+            Assert.Equal("Success", zones.Name);
+            Assert.NotNull(zones.Body.GetList("zones"));
+            // A zone that doesn't exist gets the service's error.
+            var control = ext.Call("transport:2", "control", new JDictionary { { "zone_or_output_id", "no-such-zone" }, { "control", "play" } });
+            Assert.Equal("ZoneNotFound", control.Name);
         }
     }
 }
