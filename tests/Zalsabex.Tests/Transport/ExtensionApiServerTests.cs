@@ -162,7 +162,7 @@ namespace Zalsabex.Tests.Transport
         }
 
         [Fact]
-        public void EnabledExtension_IsRegistered_AndTransportAnswersIt()
+        public void EnabledExtension_IsRegistered_AndTransportAndBrowseAnswerIt()
         {
             // -authextensions: the registry enables a registering extension, as Authorize does.
             using var server = new Server("-authextensions");
@@ -177,6 +177,10 @@ namespace Zalsabex.Tests.Transport
             // A zone that doesn't exist gets the service's error.
             var control = ext.Call("transport:2", "control", new JDictionary { { "zone_or_output_id", "no-such-zone" }, { "control", "play" } });
             Assert.Equal("ZoneNotFound", control.Name);
+            // Browse opens a session at the top level, with no account signed in.
+            var browse = ext.Call("browse:1", "browse", new JDictionary { { "hierarchy", "browse" } });
+            Assert.Equal("Success", browse.Name);
+            Assert.Equal("list", browse.Body.GetString("action"));
         }
     }
 }

@@ -51,7 +51,7 @@ namespace Zalsabex.Broker.ZalsabexApi
                 if (_cx == null) {
                     _cx = new UContext();
                     // Use the first profile. If not set, the client must set it before calling browse.
-                    if(_state.Accounts.Account.Profiles.Count > 0) {
+                    if(_state.Accounts.Account?.Profiles.Count > 0) {
                         _cx.ProfileId = _state.Accounts.Account.Profiles.First().ProfileId;
                     }
                 }
