@@ -15,6 +15,7 @@ namespace Zalsabex.Broker.Api
 		long? ZalsabexPerformerId   { get; }
 		string Name             { get; }
 		LocalizedTextLookup LocalizedName { get; }
+		string Description      { get; }
 		PerformerType Type      { get; }
 		string SortKey          { get; }
 		string FilterKey        { get; }

@@ -721,13 +721,13 @@ internal sealed class ZalsabexBrokerClient : IAsyncDisposable
     }
 
     /// <summary>
-    /// Frame layout is the ZALSABEX magic, version byte 1, the command byte, then each GUID's 16 bytes;
+    /// Frame layout is the ZALSABEX magic's first four bytes, version byte 1, the command byte, then each GUID's 16 bytes;
     /// command 4 with two ids is 38 bytes.
     /// </summary>
     private static byte[] Pack(byte command, params Guid[] values)
     {
         using var stream = new MemoryStream();
-        stream.Write("ZALSABEX"u8);
+        stream.Write("ZALSABEX"u8[..4]);
         stream.WriteByte(1);
         stream.WriteByte(command);
         foreach (var value in values)
@@ -738,10 +738,10 @@ internal sealed class ZalsabexBrokerClient : IAsyncDisposable
     private static void ValidateHeader(byte[] header, byte expectedCommand)
     {
         if (header.Length != 6 ||
-            header[0] != (byte)'R' ||
-            header[1] != (byte)'O' ||
-            header[2] != (byte)'O' ||
-            header[3] != (byte)'N' ||
+            header[0] != (byte)'Z' ||
+            header[1] != (byte)'A' ||
+            header[2] != (byte)'L' ||
+            header[3] != (byte)'S' ||
             header[4] != 1)
         {
             throw new ZalsabexException("Zalsabex returned an invalid Remoting V2 header.");

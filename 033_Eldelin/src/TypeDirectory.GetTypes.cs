@@ -10036,6 +10036,71 @@ public static partial class TypeDirectory
                 new Eldelin_Broker_Api_PerformerLink_Adapter(cx)
             ),
             new TypeDescriptor(
+                822,                            // type id
+                RemotingStrategy.Reference,    // remoting strategy
+                TypePersistence.Persistent,    // persistence on remote end
+                "Zalsabex.Broker.Api.PerformerLite", 
+                typeof(Zalsabex.Broker.Api.PerformerLite), 
+                new MemberDescriptor[] {
+                    new MemberDescriptor(779, "Zalsabex.Broker.Api.PerformerLite::GetIsListenLater")
+                }, 
+                MemberDescriptor.EmptyArray, 
+                new PropertyDescriptor[] {
+                    new PropertyDescriptor(1, "System.Nullable<long> Zalsabex.Broker.Api.PerformerLite::ZalsabexPerformerId", PropertyType.NullableLong), 
+                    new PropertyDescriptor(2, "string Zalsabex.Broker.Api.PerformerLite::Name", PropertyType.String), 
+                    new PropertyDescriptor(3, "Zalsabex.Broker.Api.LocalizedTextLookup Zalsabex.Broker.Api.PerformerLite::LocalizedName", PropertyType.Object), 
+                    new PropertyDescriptor(4, "string Zalsabex.Broker.Api.PerformerLite::Description", PropertyType.String), 
+                    new PropertyDescriptor(5, "Zalsabex.Broker.Api.PerformerType Zalsabex.Broker.Api.PerformerLite::Type", PropertyType.Enum), 
+                    new PropertyDescriptor(6, "string Zalsabex.Broker.Api.PerformerLite::SortKey", PropertyType.String), 
+                    new PropertyDescriptor(7, "string Zalsabex.Broker.Api.PerformerLite::FilterKey", PropertyType.String), 
+                    new PropertyDescriptor(8, "string Zalsabex.Broker.Api.PerformerLite::LastFirstName", PropertyType.String), 
+                    new PropertyDescriptor(9, "string Zalsabex.Broker.Api.PerformerLite::LastFirstSortKey", PropertyType.String), 
+                    new PropertyDescriptor(10, "bool Zalsabex.Broker.Api.PerformerLite::IsExportSupported", PropertyType.Bool), 
+                    new PropertyDescriptor(11, "bool Zalsabex.Broker.Api.PerformerLite::IsComposerExportSupported", PropertyType.Bool), 
+                    new PropertyDescriptor(12, "Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TagLite> Zalsabex.Broker.Api.PerformerLite::PerformerTags", PropertyType.Object), 
+                    new PropertyDescriptor(13, "Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TagLite> Zalsabex.Broker.Api.PerformerLite::ComposerTags", PropertyType.Object), 
+                    new PropertyDescriptor(14, "Zalsabex.Broker.Api.Image Zalsabex.Broker.Api.PerformerLite::Avatar", PropertyType.Object), 
+                    new PropertyDescriptor(15, "System.Nullable<int> Zalsabex.Broker.Api.PerformerLite::AvatarCount", PropertyType.NullableInt), 
+                    new PropertyDescriptor(16, "Zalsabex.Broker.Api.Image Zalsabex.Broker.Api.PerformerLite::Photo", PropertyType.Object), 
+                    new PropertyDescriptor(17, "System.Nullable<int> Zalsabex.Broker.Api.PerformerLite::PhotoCount", PropertyType.NullableInt), 
+                    new PropertyDescriptor(18, "bool Zalsabex.Broker.Api.PerformerLite::HasLegacyImage", PropertyType.Bool), 
+                    new PropertyDescriptor(19, "System.Nullable<int> Zalsabex.Broker.Api.PerformerLite::MainPerformerAlbumCount", PropertyType.NullableInt), 
+                    new PropertyDescriptor(20, "System.Nullable<int> Zalsabex.Broker.Api.PerformerLite::MainPerformerAlbumCountIncludingHidden", PropertyType.NullableInt), 
+                    new PropertyDescriptor(21, "System.Nullable<int> Zalsabex.Broker.Api.PerformerLite::WorkCount", PropertyType.NullableInt), 
+                    new PropertyDescriptor(22, "System.Nullable<double> Zalsabex.Broker.Api.PerformerLite::PerformerPopularity", PropertyType.NullableDouble), 
+                    new PropertyDescriptor(23, "System.Nullable<double> Zalsabex.Broker.Api.PerformerLite::ComposerPopularity", PropertyType.NullableDouble), 
+                    new PropertyDescriptor(24, "System.Nullable<double> Zalsabex.Broker.Api.PerformerLite::Classicalness", PropertyType.NullableDouble), 
+                    new PropertyDescriptor(25, "System.Nullable<double> Zalsabex.Broker.Api.PerformerLite::Composerness", PropertyType.NullableDouble), 
+                    new PropertyDescriptor(26, "System.Nullable<double> Zalsabex.Broker.Api.PerformerLite::Conductorness", PropertyType.NullableDouble), 
+                    new PropertyDescriptor(27, "System.Nullable<double> Zalsabex.Broker.Api.PerformerLite::Ensembleness", PropertyType.NullableDouble), 
+                    new PropertyDescriptor(28, "System.Nullable<double> Zalsabex.Broker.Api.PerformerLite::Producerness", PropertyType.NullableDouble), 
+                    new PropertyDescriptor(29, "System.Nullable<double> Zalsabex.Broker.Api.PerformerLite::Performerness", PropertyType.NullableDouble), 
+                    new PropertyDescriptor(30, "System.Nullable<double> Zalsabex.Broker.Api.PerformerLite::AlbumArtistness", PropertyType.NullableDouble), 
+                    new PropertyDescriptor(31, "bool Zalsabex.Broker.Api.PerformerLite::IsClassicalComposer", PropertyType.Bool), 
+                    new PropertyDescriptor(32, "bool Zalsabex.Broker.Api.PerformerLite::IsPerformerInteresting", PropertyType.Bool), 
+                    new PropertyDescriptor(33, "bool Zalsabex.Broker.Api.PerformerLite::IsProductionInteresting", PropertyType.Bool), 
+                    new PropertyDescriptor(34, "bool Zalsabex.Broker.Api.PerformerLite::IsComposerInteresting", PropertyType.Bool), 
+                    new PropertyDescriptor(35, "bool Zalsabex.Broker.Api.PerformerLite::IsIdentified", PropertyType.Bool), 
+                    new PropertyDescriptor(36, "bool Zalsabex.Broker.Api.PerformerLite::IsVariousArtists", PropertyType.Bool), 
+                    new PropertyDescriptor(37, "bool Zalsabex.Broker.Api.PerformerLite::IsUnknownComposer", PropertyType.Bool), 
+                    new PropertyDescriptor(38, "bool Zalsabex.Broker.Api.PerformerLite::IsNameOnly", PropertyType.Bool), 
+                    new PropertyDescriptor(39, "string Zalsabex.Broker.Api.PerformerLite::BirthPlace", PropertyType.String), 
+                    new PropertyDescriptor(40, "string Zalsabex.Broker.Api.PerformerLite::DeathPlace", PropertyType.String), 
+                    new PropertyDescriptor(41, "Zalsabex.NullDate Zalsabex.Broker.Api.PerformerLite::BirthDate", PropertyType.LengthPrefixed), 
+                    new PropertyDescriptor(42, "Zalsabex.NullDate Zalsabex.Broker.Api.PerformerLite::DeathDate", PropertyType.LengthPrefixed), 
+                    new PropertyDescriptor(43, "Zalsabex.Broker.Api.ProfileData<bool> Zalsabex.Broker.Api.PerformerLite::IsFavorite", PropertyType.LengthPrefixed), 
+                    new PropertyDescriptor(44, "Zalsabex.Broker.Api.ProfileData<bool> Zalsabex.Broker.Api.PerformerLite::IsBanned", PropertyType.LengthPrefixed), 
+                    new PropertyDescriptor(45, "Zalsabex.Broker.Api.ProfileData<bool> Zalsabex.Broker.Api.PerformerLite::IsListenLater", PropertyType.LengthPrefixed), 
+                    new PropertyDescriptor(46, "Zalsabex.Broker.Api.ProfileData<Zalsabex.Broker.Api.PlayInfo> Zalsabex.Broker.Api.PerformerLite::PlayInfo", PropertyType.LengthPrefixed), 
+                    new PropertyDescriptor(47, "Zalsabex.Broker.Api.ProfileData<int> Zalsabex.Broker.Api.PerformerLite::FavoriteCount", PropertyType.LengthPrefixed), 
+                    new PropertyDescriptor(48, "long Zalsabex.Broker.Api.PerformerBase::PerformerId", PropertyType.Long), 
+                    new PropertyDescriptor(49, "Zalsabex.Broker.Api.Broker Zalsabex.Broker.Api.PerformerBase::Broker", PropertyType.Object), 
+                    new PropertyDescriptor(50, "Zalsabex.Broker.Api.MediaSource Zalsabex.Broker.Api.PerformerBase::Source", PropertyType.Enum), 
+                    new PropertyDescriptor(51, "Zalsabex.Broker.Api.ProfileData<bool> Zalsabex.Broker.Api.PerformerLite::IsDiscoveryStripHidden", PropertyType.LengthPrefixed)
+                }, 
+                new Eldelin_Broker_Api_PerformerLite_Adapter(cx)
+            ),
+            new TypeDescriptor(
                 545,                            // type id
                 RemotingStrategy.Value,        // remoting strategy
                 TypePersistence.Transient,     // persistence on remote end

@@ -251,6 +251,7 @@ namespace Zalsabex.Broker.Metadata
         public string FilterKey             { get { return Read(self => self._metadataperformerlite.FilterKey); } }
         public string SortKey              { get { return Read(self => self._metadataperformerlite.SortKey); } }
         public LocalizedTextLookup LocalizedName { get { return Read(self => self._metadataperformerlite.LocalizedName); } }
+        public string Description { get { return Read(self => self._metadataperformerlite.Description); } }
         public int? MainPerformerAlbumCount { get { return 0; } }
         public int? MainPerformerAlbumCountIncludingHidden { get { return MainPerformerAlbumCount; } }
         public int?  WorkCount             { get { return Read(self => self._metadataperformerlite.WorkCount); } }

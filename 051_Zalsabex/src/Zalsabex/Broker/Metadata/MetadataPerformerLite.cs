@@ -47,6 +47,8 @@ namespace Zalsabex.Broker.Metadata
         public string FilterKey => Read(self => self._filterkey);
         public string SortKey => Read(self => self._sortkey);
         public LocalizedTextLookup LocalizedName => Read(self => self._localizedName);
+        // The metadata record carries no description of a performer.
+        public string Description => null;
 
         /// <summary>
         /// This falls back to the plain sort key when there is no last-first sort key.

@@ -4388,6 +4388,9 @@ LocalizedTextLookup PerformerLite.LocalizedName
 get { return Read(self => self._localizedName); }
 }
 
+// The library keeps no description of a performer.
+string PerformerLite.Description => null;
+
 
 #line 6566
 int? PerformerLite.MainPerformerAlbumCount

@@ -577,6 +577,7 @@ namespace Zalsabex.Broker.Music
         public string                        LastFirstName              => _performerlite.LastFirstName;
         public string                        LastFirstSortKey           => _performerlite.LastFirstSortKey;
         public Api.LocalizedTextLookup       LocalizedName              => _performerlite.LocalizedName;
+        public string                        Description                => _performerlite.Description;
         public string                        SortKey                    => _performerlite.SortKey;
         public string                        FilterKey                  => _performerlite.FilterKey;
 
