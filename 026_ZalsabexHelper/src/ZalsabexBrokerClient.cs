@@ -312,6 +312,10 @@ internal sealed class ZalsabexBrokerClient : IAsyncDisposable
             context = new RemotingClientContext<RemotingThread>();
             context.Entry += SharedState<RemotingThread>.BeginMutation;
             context.Exit += SharedState<RemotingThread>.EndMutation;
+            // The proxies are of both built shared states (the Broker, Library and query proxies
+            // Zalsabex's, the performer and image proxies Eldelin's), so both threads join both.
+            context.Entry += Zalsabex.Concurrency.SharedState<RemotingThread>.BeginMutation;
+            context.Exit += Zalsabex.Concurrency.SharedState<RemotingThread>.EndMutation;
             context.Start();
 
             accessContext = new SynchronizationContextThread("zalsabex-helper-access");
@@ -319,6 +323,9 @@ internal sealed class ZalsabexBrokerClient : IAsyncDisposable
                 SharedState<RemotingThread>.BeginAccess(null);
             accessContext.Exit += SharedState<RemotingThread>.EndAccess;
             accessContext.AfterExit += SharedState<RemotingThread>.FlushEvents;
+            accessContext.Entry += () => Zalsabex.Concurrency.SharedState<RemotingThread>.BeginAccess();
+            accessContext.Exit += Zalsabex.Concurrency.SharedState<RemotingThread>.EndAccess;
+            accessContext.AfterExit += Zalsabex.Concurrency.SharedState<RemotingThread>.FlushEvents;
             accessContext.Start();
 
             var accessReady = new TaskCompletionSource(
@@ -330,6 +337,7 @@ internal sealed class ZalsabexBrokerClient : IAsyncDisposable
                 try
                 {
                     SharedState<RemotingThread>.InitAccess();
+                    Zalsabex.Concurrency.SharedState<RemotingThread>.InitAccess("zalsabex-helper-access");
                     accessReady.TrySetResult();
                 }
                 catch (Exception ex)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -190,11 +191,7 @@ namespace Zalsabex.Tests.Broker
             var serversocket = listener.AcceptSocket();
             listener.Stop();
 
-            var context = new RemotingClientContext<Zalsabex.Broker.RemotingThread>();
-            context.Entry += Eldelin.Concurrency.SharedState<Zalsabex.Broker.RemotingThread>.BeginMutation;
-            context.Exit += Eldelin.Concurrency.SharedState<Zalsabex.Broker.RemotingThread>.EndMutation;
-            context.Start();
-
+            var context = _libraryContext.Value;
             var server = new Server(serversocket);
             var client = new RemotingClientV2(context, new Sessions(), tcp.Client, null);
             try
@@ -264,7 +261,6 @@ namespace Zalsabex.Tests.Broker
             {
                 client.Dispose();
                 server.Dispose();
-                context.Dispose();
                 tcp.Dispose();
             }
         }
@@ -347,13 +343,176 @@ namespace Zalsabex.Tests.Broker
             }
         }
 
+        // The server's side of the helper's path, as DispatchProxies answering by member name: its
+        // Broker gives the Library and Images, the Library a query of its performers and the edit
+        // it was sent, Images an image for the bytes it gets.
+        public class ServerObject : System.Reflection.DispatchProxy
+        {
+            internal Dictionary<string, object> Values = new Dictionary<string, object>();
+
+            protected override object Invoke(System.Reflection.MethodInfo m, object[] args)
+            {
+                if (m.Name.StartsWith("get_") && Values.TryGetValue(m.Name[4..], out var value))
+                    return value;
+                if (Values.TryGetValue(m.Name, out var answer))
+                    ((Action<object[]>)answer)(args);
+                else if (m.ReturnType.IsValueType && m.ReturnType != typeof(void))
+                    return Activator.CreateInstance(m.ReturnType);
+                return null;
+            }
+
+            internal static T Create<T>(params (string, object)[] values)
+            {
+                var o = System.Reflection.DispatchProxy.Create<T, ServerObject>();
+                foreach (var (name, value) in values)
+                    ((ServerObject)(object)o).Values[name] = value;
+                return o;
+            }
+        }
+
+        sealed class ServerQuery<T> : List<T>, Query<T>
+        {
+            public event Action<Query<T>, T> ElementAdded { add { } remove { } }
+            public event Action<Query<T>, T> ElementRemoved { add { } remove { } }
+            public event Action<Query<T>> Changed { add { } remove { } }
+            public void NumericIndexOf(int value, ResultCallback<int> index) { }
+            public void AlphaIndexOf(string value, AlphaIndexOfMode mode, ResultCallback<int> index) { }
+            public void AlphaNavNextChars(IList<IList<char>> prefix, ResultCallback<IList<HistogramItem<char>>> chars) { }
+            public void AlphaNavIndexOf(IList<IList<char>> prefix, ResultCallback<int> index) { }
+            public void Dispose() { }
+        }
+
+        sealed class BrokerServer : RemotingServerV2
+        {
+            internal static readonly Guid BrokerObject = new Guid("846ED3BC-A378-11E1-B272-5B4A6188709B");
+            readonly object _broker;
+
+            public BrokerServer(Socket socket, object broker) : base(socket)
+            {
+                _broker = broker;
+                Initialize();
+            }
+
+            protected override void OnDispatchMessage(IRequestContext cx, IMessage r)
+            {
+            }
+
+            protected override void OnGetService(Guid guid, ResultCallback<object> cb_result)
+            {
+                if (guid == BrokerObject)
+                    cb_result(new Result<object>(_broker));
+                else
+                    cb_result(Status.NotFound);
+            }
+        }
+
+        // What the helper does over remoting: it gets the Broker service, lists the performer query's
+        // rows (PerformerLite crosses by the type directory's descriptor and its adapter), adds an
+        // image from bytes and sends the edit that makes it a performer's main image.
+        [Fact]
+        public void HelperPath_ListsPerformersAndSetsAnImage_OverRemoting()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var tcp = new TcpClient();
+            tcp.Connect((IPEndPoint)listener.LocalEndpoint);
+            var serversocket = listener.AcceptSocket();
+            listener.Stop();
+
+            var photo = ServerObject.Create<Image>(("Url", "/api/image/7"));
+            var performers = new ServerQuery<PerformerLite>
+            {
+                ServerObject.Create<PerformerLite>(("PerformerId", 1794L), ("Name", "Ada Quartet"), ("Photo", photo), ("PhotoCount", (int?)1)),
+                ServerObject.Create<PerformerLite>(("PerformerId", 2050L), ("Name", "Bruno")),
+            };
+            PerformerQueryCriteria criteria = null;
+            LibraryEdit edit = null;
+            byte[] imagebytes = null;
+            var added = ServerObject.Create<Image>(("Url", "/api/image/8"));
+            var library = ServerObject.Create<Library>(
+                ("PerformerQuery", (Action<object[]>)(a => { criteria = (PerformerQueryCriteria)a[1]; ((ResultCallback<Query<PerformerLite>>)a[2])(new Result<Query<PerformerLite>>(performers)); })),
+                ("Edit", (Action<object[]>)(a => { edit = (LibraryEdit)a[0]; ((ResultCallback)a[1])(Status.Success); })));
+            var images = ServerObject.Create<Images>(
+                ("AddImage", (Action<object[]>)(a => { imagebytes = (byte[])a[0]; ((ResultCallback<Image>)a[1])(new Result<Image>(added)); })));
+            var broker = ServerObject.Create<Zalsabex.Broker.Api.Broker>(("Library", library), ("Images", images));
+
+            var context = _libraryContext.Value;
+            var server = new BrokerServer(serversocket, broker);
+            var client = new RemotingClientV2(context, new Sessions(), tcp.Client, null);
+            try
+            {
+                foreach (var cx in new IRemotingContext[] { server, client })
+                    foreach (var type in TypeDirectory.GetTypes(cx))
+                        cx.RegisterType(type);
+                server.Start();
+                client.Start();
+
+                T call<T>(Action<ResultCallback<T>> send)
+                {
+                    Result<T> result = null;
+                    using (var done = new ManualResetEventSlim())
+                    {
+                        context.Send(() => send(r => { result = r; done.Set(); }));
+                        Assert.True(done.Wait(10000));
+                    }
+                    Assert.True(result.IsSuccess, result.Status.ToString());
+                    return result.Value;
+                }
+
+                var remote = (Zalsabex.Broker.Api.Broker)call<object>(cb => client.GetService(BrokerServer.BrokerObject, cb));
+                var query = call<Query<PerformerLite>>(cb => remote.Library.PerformerQuery(Sooid.Empty,
+                    new PerformerQueryCriteria { IncludeHidden = true }, cb));
+                var rows = new List<(long, string, string, int?)>();
+                context.Send(() =>
+                {
+                    foreach (var p in query)
+                        rows.Add((p.PerformerId, p.Name, p.Photo?.Url, p.PhotoCount));
+                });
+                Assert.True(criteria.IncludeHidden);
+                Assert.Equal(new[] { (1794L, "Ada Quartet", "/api/image/7", (int?)1), (2050L, "Bruno", (string)null, (int?)null) }, rows);
+
+                var bytes = new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10 };
+                var image = call<Image>(cb => remote.Images.AddImage(bytes, cb));
+                string url = null;
+                context.Send(() => url = image.Url);
+                Assert.Equal("/api/image/8", url);
+                Assert.Equal(bytes, imagebytes);
+
+                call<bool>(cb => remote.Library.Edit(new LibraryEdit
+                {
+                    Performers = new List<PerformerEdit>
+                    {
+                        new PerformerEdit
+                        {
+                            PerformerId = 1794,
+                            MainImage = new EditOptionalRef<Image> { EditValue = image },
+                            Images = new EditList<Image> { AddValues = new List<Image> { image } },
+                        }
+                    }
+                }, r => cb(r.IsSuccess ? new Result<bool>(true) : new Result<bool>(r))));
+                var sent = Assert.Single(edit.Performers);
+                Assert.Equal(1794, sent.PerformerId);
+                Assert.Same(added, sent.MainImage.EditValue);
+                Assert.Same(added, Assert.Single(sent.Images.AddValues));
+            }
+            finally
+            {
+                client.Dispose();
+                server.Dispose();
+                tcp.Dispose();
+            }
+        }
+
         // SharedState posts to the first mutator context it meets for a thread type, for the rest of
-        // the process, so the calls of both Library tests run on one.
+        // the process, so the calls of all the tests with the RemotingThread run on one; it joins
+        // both built shared states, as the proxies are of both.
         static readonly Lazy<RemotingClientContext<Zalsabex.Broker.RemotingThread>> _libraryContext = new(() =>
         {
             var context = new RemotingClientContext<Zalsabex.Broker.RemotingThread>();
             context.Entry += SharedState<Zalsabex.Broker.RemotingThread>.BeginMutation;
             context.Exit += SharedState<Zalsabex.Broker.RemotingThread>.EndMutation;
+            context.Entry += Eldelin.Concurrency.SharedState<Zalsabex.Broker.RemotingThread>.BeginMutation;
+            context.Exit += Eldelin.Concurrency.SharedState<Zalsabex.Broker.RemotingThread>.EndMutation;
             context.Start();
             return context;
         });
