@@ -95,7 +95,7 @@ namespace Zalsabex.Broker.Distributed {
         /// magic, a version other than Version, or a zero command.
         /// </summary>
         public static int ValidateHeader(byte[] header) {
-            if (header[0] != 'R' || header[1] != 'O' || header[2] != 'O' || header[3] != 'N') {
+            if (header[0] != 'Z' || header[1] != 'A' || header[2] != 'L' || header[3] != 'S') { // as Pack writes it
                 throw new FormatException("missing 'ZALSABEX' header");
             }
             if (header[4] != Version) {

@@ -33,10 +33,11 @@ namespace Zalsabex.Broker.Distributed
                         return true;
                     }
                 }
-                Eldelin.Debug.WriteWarning("======================================================");
-                Eldelin.Debug.WriteWarning("Zalsabex.Broker.Api.Remote.dll not found. Verify that");
-                Eldelin.Debug.WriteWarning("Zalsabex.Remoting.targets ran successfully.");
-                Eldelin.Debug.WriteWarning("======================================================");
+                // This build compiles the directory into the core library: without the outside
+                // assembly, that one is registered.
+                foreach (var t in global::TypeDirectory.GetTypes(cx))
+                    cx.RegisterType(t);
+                return true;
             }
             catch(Exception x) {
                 Eldelin.Debug.WriteWarning("======================================================");

@@ -61,6 +61,14 @@ public static class Constants
                             }
                         }
 
+                        // This build compiles the directory into the core library: without the
+                        // outside assembly, its version is the hash.
+                        if( __version == null )
+                        {
+                            __version = global::TypeDirectory.Version;
+                            __versionfailed = false;
+                        }
+
                         DeviceMap.Instance.ChangeMyInfo( "protocol_version", CurrentProtocolVersion );
                         DeviceMap.Instance.ChangeMyInfo( "protocol_hash", __version );
                     }

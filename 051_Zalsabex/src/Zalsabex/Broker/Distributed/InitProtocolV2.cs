@@ -182,7 +182,7 @@ namespace Zalsabex.Broker.Distributed
         /// </summary>
         public static int ValidateHeader(byte[] header)
         {
-            if (header[0] != 'Z' || header[1] != 'A' || header[2] != 'L' || header[3] != 'S')    // ZALSABEX, as Pack writes it
+            if (header[0] != 'R' || header[1] != 'O' || header[2] != 'O' || header[3] != 'N')    // ZALSABEX
                 throw new FormatException("missing 'ZALSABEX' header");
             if (header[4] != Version) // only support version 0x01
                 throw new FormatException($"Invalid version: {header[4]}. Expected {Version}");

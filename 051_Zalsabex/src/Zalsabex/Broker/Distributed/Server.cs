@@ -230,6 +230,9 @@ namespace Zalsabex.Broker.Distributed
             init.Dispose();
 
             var conn = new ServerConnectionV2(_state, socket, this, sessionid, brokerid, null);
+            // The connection writes the API's objects by the type directory, as the remote brokers
+            // read them.
+            RemotingTypeHelper.Register(conn);
             _sessions[sessionid] = conn;
             conn.Start();
         }

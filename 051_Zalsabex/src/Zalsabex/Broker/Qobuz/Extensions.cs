@@ -36,6 +36,8 @@ namespace Zalsabex.Broker.Qobuz {
         return QobuzStreamFormat.SMRP;
       case FormatId.FormatMP3_320:
         return QobuzStreamFormat.STD;
+      case default(FormatId): // no streaming rights known (_get_available_stream_formats)
+        return QobuzStreamFormat.None;
       default:
         throw new ArgumentException("qobuz_sq");
       }

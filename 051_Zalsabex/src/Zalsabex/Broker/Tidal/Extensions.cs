@@ -23,6 +23,8 @@ namespace Zalsabex.Broker.Tidal
 				case Api.TidalStreamFormat.Low:               return SoundQuality.Low;
 				case Api.TidalStreamFormat.AchievableLossless:return SoundQuality.AchievableLossless;
 				case Api.TidalStreamFormat.BasicLossless:     return SoundQuality.BasicLossless;
+				case Api.TidalStreamFormat.HiResLossless:     return SoundQuality.HiResLossless;
+				case Api.TidalStreamFormat.None:              return SoundQuality.None;
 				default:
 					throw new System.ArgumentException("api");
 			}
@@ -41,6 +43,8 @@ namespace Zalsabex.Broker.Tidal
 				case SoundQuality.Low:      return Api.TidalStreamFormat.Low;
 				case SoundQuality.AchievableLossless: return Api.TidalStreamFormat.AchievableLossless;
 				case SoundQuality.BasicLossless:      return Api.TidalStreamFormat.BasicLossless;
+				case SoundQuality.HiResLossless:      return Api.TidalStreamFormat.HiResLossless;
+				case SoundQuality.None:               return Api.TidalStreamFormat.None;
 				default:
 					throw new System.ArgumentException("tidal_sq");
 			}
