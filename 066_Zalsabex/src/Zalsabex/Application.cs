@@ -9,10 +9,8 @@ using Zalsabex.Analytics;
 using Zalsabex.Broker.Api;
 using Zalsabex.Client;
 using Zalsabex.Exceptions;
-using Zalsabex.HelperProcesses;
 using Eldelin;
 using Zalsabex.Storage;
-using Zalsabex.Windows.Interop;
 using Eldelin;
 using CalriRio;
 using System;
@@ -218,7 +216,7 @@ namespace Zalsabex
 
             // On failure, RAATServer processes are killed before one last attempt through
             // GetAppLockOrExit.
-            var app_lock_result = AppLock.GetAppLock(AppLock.AppLockType.Client);
+            var app_lock_result = AppLock.GetAppLock(AppLock.AppLockType.Zalsabex);
             if (!app_lock_result.IsSuccess)
             {
                 Log.WriteDebug("failed to get applock, killing existing RAATServer processes and retrying");
@@ -233,7 +231,7 @@ namespace Zalsabex
                         // ignore
                     }
                 }
-                _applock = AppLock.GetAppLockOrExit(AppLock.AppLockType.Client);
+                _applock = AppLock.GetAppLockOrExit(AppLock.AppLockType.Zalsabex);
             }
             else
             {
@@ -368,7 +366,7 @@ namespace Zalsabex
             PT.Restart("pick broox file");
             var prop_selectedlang = new EldelinSettings("selected_language");
             string broolang = null;
-            string broox = ApplicationCommon.PickLanguageBrooX(prop_selectedlang, ref broolang);
+            string broox = ApplicationCommon.PickLanguageBrooX(prop_selectedlang, out broolang);
 
             // Both delegates capture broolang and the setting, so later calls see the language
             // picked above.
@@ -409,7 +407,7 @@ namespace Zalsabex
                 PT.Restart("brooloader load");
                 try
                 {
-                    load_result = BrooLoader.Load(CommandLine.Get("rendertrace") != null, broox, "Zalsabex.Client.Desktop.bindings.dll", "ui", ref engine, ref window, ref loadcontext, ref error);
+                    load_result = BrooLoader.Load(CommandLine.Get("rendertrace") != null, broox, "Zalsabex.Core.dll", "ui", out engine, out window, out loadcontext, out error);
                     loaded = load_result.loaded;
                     atlas_task = load_result.atlas_task;
                     Debug.WriteInfo("Loaded broo project: {0}, atlas: ui", broox);
@@ -636,7 +634,7 @@ namespace Zalsabex
             var broker_config = new BrokerConfig(AppType.Desktop)
             {
                 Product = "Zalsabex",
-                DeviceType = DeviceType.ComputerDesktop,
+                DeviceType = DeviceType.PC,
                 SoodSupported = true,
                 ServerSupported = true,
                 ServerDefault = false,
@@ -791,7 +789,7 @@ namespace Zalsabex
                             Log.WriteDebug("RestartVelneNiaIfNeeded, VelneNia process has not exited, waiting for it");
                             p.WaitForExit();
 
-                            if (!AppLock.TestAppLock(AppLock.AppLockType.Service))
+                            if (!AppLock.TestAppLock(AppLock.AppLockType.VelneNia))
                             {
                                 Log.WriteDebug("RestartVelneNiaNeeded, VelneNia process has been killed but we still couldn't get the Zalsabex app lock, waiting for it to be available before trying to restart Zalsabex");
                                 int attempts = 20;
@@ -800,7 +798,7 @@ namespace Zalsabex
                                 // not the lock was obtained.
                                 while (--attempts != 0)
                                 {
-                                    if (AppLock.TestAppLock(AppLock.AppLockType.Service))
+                                    if (AppLock.TestAppLock(AppLock.AppLockType.VelneNia))
                                     {
                                         Log.WriteDebug("RestartVelneNiaNeeded, got VelneNia applock, trying to restart it now");
                                         break;
@@ -919,7 +917,7 @@ namespace Zalsabex
                 //we are not permitted to restart VelneNia while it's doing an update.
                 //The update code places a lock on a specific file during an update.
                 //Determine whether the Zalsabex app lock has been placed.
-                if (!AppLock.TestAppLock(AppLock.AppLockType.Service))
+                if (!AppLock.TestAppLock(AppLock.AppLockType.VelneNia))
                 {
                     Log.WriteDebug("ServerRestartNeeded, could not get VelneNia app lock, VelneNia may be copying update files into place, leaving it alone");
                     return false;
