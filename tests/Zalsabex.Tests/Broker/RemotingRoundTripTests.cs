@@ -343,6 +343,17 @@ namespace Zalsabex.Tests.Broker
             }
         }
 
+        // A v2 connection opens with init frames: the header Pack writes is the one ValidateHeader
+        // takes, and another magic is refused.
+        [Fact]
+        public void InitFrame_AsPackWritesIt_PassesTheHeaderCheck()
+        {
+            var frame = Zalsabex.Broker.Distributed.InitProtocolV2.Pack(4, Guid.NewGuid(), Guid.NewGuid());
+            Assert.Equal(4, Zalsabex.Broker.Distributed.InitProtocolV2.ValidateHeader(frame));
+            frame[0] ^= 1;
+            Assert.Throws<FormatException>(() => Zalsabex.Broker.Distributed.InitProtocolV2.ValidateHeader(frame));
+        }
+
         // The server's side of the helper's path, as DispatchProxies answering by member name: its
         // Broker gives the Library and Images, the Library a query of its performers and the edit
         // it was sent, Images an image for the bytes it gets.
