@@ -73,8 +73,17 @@ namespace Zalsabex.Tests.Transport
                 _process.ErrorDataReceived += (_, e) => { if (e.Data != null) Log.Enqueue(e.Data); };
                 _process.BeginOutputReadLine();
                 _process.BeginErrorReadLine();
-                HttpPort = _http.Task.WaitAsync(TimeSpan.FromSeconds(40)).GetAwaiter().GetResult();
-                ApiPort = _api.Task.WaitAsync(TimeSpan.FromSeconds(20)).GetAwaiter().GetResult();
+                try
+                {
+                    HttpPort = _http.Task.WaitAsync(TimeSpan.FromSeconds(40)).GetAwaiter().GetResult();
+                    ApiPort = _api.Task.WaitAsync(TimeSpan.FromSeconds(20)).GetAwaiter().GetResult();
+                }
+                catch
+                {
+                    // A start that never got this far is ended here: no using owns it yet.
+                    Dispose();
+                    throw;
+                }
             }
 
             public void Dispose()
