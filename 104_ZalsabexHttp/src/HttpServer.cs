@@ -339,6 +339,17 @@ namespace Zalsabex.Http
                 _bodydone = !_chunked && _bodyremaining == 0;
                 _bodystreaming = false;
 
+                // a form body is read here, so its fields are in the request's Data when it is handled
+                if (request.Headers.ContentType != null && request.Headers.ContentType.StartsWith("application/x-www-form-urlencoded", StringComparison.OrdinalIgnoreCase))
+                {
+                    var form = new MemoryStream();
+                    byte[] buffer = new byte[_buffersize];
+                    int n;
+                    while ((n = await _ReadBody(buffer, 0, buffer.Length).ConfigureAwait(false)) > 0)
+                        form.Write(buffer, 0, n);
+                    request.Data = new HttpQueryData(null) { request.QueryData, new HttpQueryData(Encoding.UTF8.GetString(form.ToArray())) };
+                }
+
                 return request;
             }
 

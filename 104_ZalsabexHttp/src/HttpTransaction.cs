@@ -104,9 +104,10 @@ namespace Zalsabex.Http
         internal bool        IsHttp11       { get; private set; }
 
         /// <summary>
-        /// The request's parameters (those of the query string).
+        /// The request's parameters: those of the query string, then those of a form body
+        /// (application/x-www-form-urlencoded), as the remote file browser posts its "drive" and "path".
         /// </summary>
-        public HttpQueryData Data { get { return QueryData; } }
+        public HttpQueryData Data { get; internal set; }
 
         public bool IsStreamingRequestBody { get { return _connection._HasBody; } }
 
@@ -141,6 +142,7 @@ namespace Zalsabex.Http
             int q = target.IndexOf('?');
             request.Path = Uri.UnescapeDataString(q < 0 ? target : target.Substring(0, q));
             request.QueryData = new HttpQueryData(q < 0 ? null : target.Substring(q + 1));
+            request.Data = request.QueryData;
             return request;
         }
 

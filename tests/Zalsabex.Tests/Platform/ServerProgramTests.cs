@@ -62,6 +62,14 @@ namespace Zalsabex.Tests.Platform
                 {
                     var response = await client.GetAsync($"http://127.0.0.1:{http}/nobody-owns-this");
                     Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+
+                    // The remote file browser lists a folder of this machine: its client posts the
+                    // drive (on Linux the root volume's id) and the path as a form. The volume scan
+                    // ends after the port opens, so the drive is asked for until it is there.
+                    var form = new System.Collections.Generic.Dictionary<string, string> { ["drive"] = "LINUXROOT", ["path"] = root };
+                    for (int i = 0; i < 20 && (response = await client.PostAsync($"http://127.0.0.1:{http}/remotefs/lsdir", new FormUrlEncodedContent(form))).StatusCode == HttpStatusCode.NotFound; i++)
+                        await Task.Delay(500);
+                    Assert.Equal(HttpStatusCode.OK, response.StatusCode);
                 }
 
                 // The goer's ping, answered on the goer's channel.
