@@ -8,6 +8,8 @@ using Xunit;
 
 namespace Zalsabex.Tests.Discovery
 {
+    // Servers that the programs start answer SOOD on its fixed port, so these run one at a time.
+    [Collection("SOOD port")]
     public class SoodConnectionTests
     {
         /// <summary>

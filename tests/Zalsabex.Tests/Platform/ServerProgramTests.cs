@@ -15,6 +15,8 @@ namespace Zalsabex.Tests.Platform
     /// The built server program (build/TeldeVel) started as its users start it, on this machine,
     /// with its data in a temporary folder and an app-name modifier of its own.
     /// </summary>
+    // Servers that the programs start answer SOOD on its fixed port, so these run one at a time.
+    [Collection("SOOD port")]
     public class ServerProgramTests
     {
         static string ServerExe()

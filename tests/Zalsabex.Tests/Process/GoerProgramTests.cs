@@ -15,6 +15,8 @@ namespace Zalsabex.Tests.Process
     /// answered, it starts the server again when the server is killed, and QUIT sent to its IPC
     /// name ends it.
     /// </summary>
+    // Servers that the programs start answer SOOD on its fixed port, so these run one at a time.
+    [Collection("SOOD port")]
     public class GoerProgramTests
     {
         /// <summary>The processes whose parent is the given one and whose name is the given one.</summary>

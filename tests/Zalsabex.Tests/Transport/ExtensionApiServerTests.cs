@@ -21,6 +21,8 @@ namespace Zalsabex.Tests.Transport
     /// through its extension API: a websocket on the HTTP port's /api, spoken with the code's own
     /// Moo connection.
     /// </summary>
+    // Servers that the programs start answer SOOD on its fixed port, so these run one at a time.
+    [Collection("SOOD port")]
     public class ExtensionApiServerTests
     {
         // The services' ids are read from the code: the ping service's id less its own name.
