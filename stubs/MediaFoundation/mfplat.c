@@ -1,7 +1,7 @@
 /* Stand-in for Media Foundation's platform library (mfplat), which Windows ships and this machine
  * lacks: the entry point the programs' start calls. MFStartup accepts the startup version a
- * Windows 7 or later Media Foundation accepts (SDK version 2, API version up to 0x70) and counts
- * the startups, as Windows does; any other version is refused with MF_E_BAD_STARTUP_VERSION.
+ * Windows 7 or later Media Foundation accepts (SDK version 2, API version up to 0x70); any other
+ * version is refused with MF_E_BAD_STARTUP_VERSION.
  * Decoding goes through the project's own media library (stubs/MediaNative), not through here. */
 #include <stdint.h>
 
@@ -10,13 +10,10 @@
 #define MF_SDK_VERSION 0x0002
 #define MF_API_VERSION 0x0070
 
-static int g_startups;
-
 int32_t MFStartup(uint32_t version, uint32_t flags)
 {
     (void)flags;
     if ((version >> 16) != MF_SDK_VERSION || (version & 0xFFFF) > MF_API_VERSION)
         return MF_E_BAD_STARTUP_VERSION;
-    __atomic_add_fetch(&g_startups, 1, __ATOMIC_SEQ_CST);
     return S_OK;
 }

@@ -1,17 +1,15 @@
 /* Part of the replacement for the maker's native media library (see MediaNative.csproj): the
  * callback 068's ServiceManager installs when its media services are made, through which the
- * maker's library asked for the account's DSP token and the platform token. The callback is
- * kept; nothing here asks it for a token, as the DSP routines those tokens were for are not
- * written. */
+ * maker's library asked for the account's DSP token and the platform token. Nothing here
+ * asks it for a token, as the DSP routines those tokens were for are not written, so it is not
+ * kept. */
 #include <stdint.h>
 #include <stddef.h>
 
 typedef uint64_t (*token_callback)(int32_t n);
 
-static token_callback g_token_cb;
-
 void *sooc_install_loginfo_callback(token_callback cb)
 {
-    g_token_cb = cb;
+    (void)cb;
     return NULL;
 }
