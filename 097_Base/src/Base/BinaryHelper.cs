@@ -10,7 +10,9 @@ namespace Base;
 /// The little-endian fixed-width binary layout of the bundled resource files and of the library's
 /// stored records and keys: an int is 4 bytes, a long 8, a double 8, a Guid 16, a string or byte
 /// array its byte count as an int (-1 for null) and then the bytes, a Sooid its bytes as a byte
-/// array. An optional value is a flag byte (0 for null, 1 for a value), then the value.
+/// array. An optional value is a flag byte (0 for null, 1 for a value), then the value; but an
+/// optional string is the string's own form, whose -1 stands for null: the records write a
+/// string with one and read it with the other.
 /// </summary>
 public static class BinaryHelper
 {
@@ -100,7 +102,7 @@ public static class BinaryHelper
     public static void WriteOptionalGuid(Guid? v, Stream s) { WriteBoolean(v.HasValue, s); if (v.HasValue) WriteGuid(v.Value, s); }
     public static void WriteOptionalDateTime(DateTime? v, Stream s) { WriteBoolean(v.HasValue, s); if (v.HasValue) WriteDateTime(v.Value, s); }
     public static void WriteOptionalSooid(Sooid? v, Stream s) { WriteBoolean(v.HasValue, s); if (v.HasValue) WriteSooid(v.Value, s); }
-    public static void WriteOptionalString(string v, Stream s) { WriteBoolean(v != null, s); if (v != null) WriteString(v, s); }
+    public static void WriteOptionalString(string v, Stream s) => WriteString(v, s);
     public static void WriteOptionalByteArray(byte[] v, Stream s) { WriteBoolean(v != null, s); if (v != null) WriteByteArray(v, s); }
 
     /// <summary>
@@ -236,7 +238,7 @@ public static class BinaryHelper
     public static Guid? ReadOptionalGuid(byte[] buf, ref int pos) => ReadBoolean(buf, ref pos) ? ReadGuid(buf, ref pos) : null;
     public static DateTime? ReadOptionalDateTime(byte[] buf, ref int pos) => ReadBoolean(buf, ref pos) ? ReadDateTime(buf, ref pos) : null;
     public static Sooid? ReadOptionalSooid(byte[] buf, ref int pos) => ReadBoolean(buf, ref pos) ? ReadSooid(buf, ref pos) : null;
-    public static string ReadOptionalString(byte[] buf, ref int pos) => ReadBoolean(buf, ref pos) ? ReadString(buf, ref pos) : null;
+    public static string ReadOptionalString(byte[] buf, ref int pos) => ReadString(buf, ref pos);
     public static byte[] ReadOptionalByteArray(byte[] buf, ref int pos) => ReadBoolean(buf, ref pos) ? ReadByteArray(buf, ref pos) : null;
 
     public static int? ReadOptionalPositiveInteger(byte[] buf, ref int pos)
