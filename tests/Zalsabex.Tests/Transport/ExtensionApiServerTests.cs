@@ -11,6 +11,7 @@ using Base;
 using Xunit;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Moo;
+using Zalsabex.Tests.Platform;
 
 namespace Zalsabex.Tests.Transport
 {
@@ -27,75 +28,6 @@ namespace Zalsabex.Tests.Transport
     {
         // The services' ids are read from the code: the ping service's id less its own name.
         static readonly string Prefix = new Zalsabex.Broker.ZalsabexApi.PingService().ServiceIds[0].Replace("ping:1", "");
-
-        internal sealed class Server : IDisposable
-        {
-            public readonly string Root = Path.Combine(Path.GetTempPath(), "teldevel-api-" + Guid.NewGuid().ToString("N"));
-            public int HttpPort;
-            public int ApiPort;
-            readonly Process _process;
-            readonly TaskCompletionSource<int> _http = new TaskCompletionSource<int>(TaskCreationOptions.RunContinuationsAsynchronously);
-            readonly TaskCompletionSource<int> _api = new TaskCompletionSource<int>(TaskCreationOptions.RunContinuationsAsynchronously);
-            public readonly ConcurrentQueue<string> Log = new ConcurrentQueue<string>();
-
-            static string ServerExe()
-            {
-                var dir = new DirectoryInfo(Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory));
-                string config = dir.Parent.Name;
-                while (!File.Exists(Path.Combine(dir.FullName, "Zalsabex.slnx")))
-                    dir = dir.Parent;
-                return Path.Combine(dir.FullName, "build", "TeldeVel", "bin", config, "net10.0", "TeldeVel");
-            }
-
-            public Server(params string[] args)
-            {
-                string modifier = "t" + Guid.NewGuid().ToString("N").Substring(0, 8);
-                Directory.CreateDirectory(Path.Combine(Root, "data"));
-                var psi = new ProcessStartInfo(ServerExe()) { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
-                psi.ArgumentList.Add("-app=" + modifier);
-                foreach (var a in args)
-                    psi.ArgumentList.Add(a);
-                psi.Environment["XDG_DATA_HOME"] = Path.Combine(Root, "data");
-                psi.Environment["ZALSABEX_DATAROOT"] = Root;
-                psi.Environment["NO_COLOR"] = "1";
-                _process = Process.Start(psi);
-                _process.OutputDataReceived += (_, e) =>
-                {
-                    if (e.Data == null)
-                        return;
-                    Log.Enqueue(e.Data);
-                    var m = Regex.Match(e.Data, @"http listening on port (\d+)");
-                    if (m.Success)
-                        _http.TrySetResult(int.Parse(m.Groups[1].Value));
-                    // The extension API's own line, once its init is done.
-                    m = Regex.Match(e.Data, @"\] listening on port (\d+)$");
-                    if (m.Success)
-                        _api.TrySetResult(int.Parse(m.Groups[1].Value));
-                };
-                _process.ErrorDataReceived += (_, e) => { if (e.Data != null) Log.Enqueue(e.Data); };
-                _process.BeginOutputReadLine();
-                _process.BeginErrorReadLine();
-                try
-                {
-                    HttpPort = _http.Task.WaitAsync(TimeSpan.FromSeconds(40)).GetAwaiter().GetResult();
-                    ApiPort = _api.Task.WaitAsync(TimeSpan.FromSeconds(20)).GetAwaiter().GetResult();
-                }
-                catch
-                {
-                    // A start that never got this far is ended here: no using owns it yet.
-                    Dispose();
-                    throw;
-                }
-            }
-
-            public void Dispose()
-            {
-                try { Process.GetProcessById(_process.Id).Kill(true); } catch { }
-                _process.WaitForExit(10000);
-                _process.Dispose();
-                try { Directory.Delete(Root, true); } catch { }
-            }
-        }
 
         /// <summary>An extension's connection: requests go out under the code's service ids.</summary>
         internal sealed class Extension : IDisposable
@@ -163,7 +95,7 @@ namespace Zalsabex.Tests.Transport
         [Fact]
         public void Extension_StaysUnauthorized_UntilEnabled()
         {
-            using var server = new Server();
+            using var server = new ServerProcess();
             using var ext = new Extension(server.HttpPort);
             var info = ext.Call("registry:1", "info");
             Assert.Equal("Success", info.Name);
@@ -176,7 +108,7 @@ namespace Zalsabex.Tests.Transport
         public void EnabledExtension_IsRegistered_AndTransportAndBrowseAnswerIt()
         {
             // -authextensions: the registry enables a registering extension, as Authorize does.
-            using var server = new Server("-authextensions");
+            using var server = new ServerProcess("-authextensions");
             using var ext = new Extension(server.HttpPort);
             var registered = ext.Register("test.enabled", "transport:2", "browse:1", "image:1");
             Assert.True(registered.TryTake(out var reg, 15000));
