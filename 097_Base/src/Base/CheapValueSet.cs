@@ -7,9 +7,10 @@ namespace Base;
 /// <summary>
 /// A set for a handful of values: they are kept in one array and looked up by a linear scan, so
 /// an empty or small set costs little memory. Each value is held at most once; the comparer
-/// decides which values are the same. Not safe for use from several threads.
+/// decides which values are the same. The default value is the empty set, as the library's
+/// records read their sets before their first load. Not safe for use from several threads.
 /// </summary>
-public class CheapValueSet<T> : IEnumerable<T>
+public struct CheapValueSet<T> : IEnumerable<T>
 {
     static readonly T[] _empty = Array.Empty<T>();
 
@@ -38,7 +39,7 @@ public class CheapValueSet<T> : IEnumerable<T>
     {
         if (IndexOf(value) >= 0)
             return false;
-        if (_count == _items.Length)
+        if (_count == (_items?.Length ?? 0))
             Array.Resize(ref _items, _count == 0 ? 2 : _count * 2);
         _items[_count++] = value;
         return true;
@@ -58,7 +59,7 @@ public class CheapValueSet<T> : IEnumerable<T>
     int IndexOf(T value)
     {
         for (int i = 0; i < _count; i++)
-            if (_comparer.Equals(_items[i], value))
+            if ((_comparer ?? EqualityComparer<T>.Default).Equals(_items[i], value))
                 return i;
         return -1;
     }
