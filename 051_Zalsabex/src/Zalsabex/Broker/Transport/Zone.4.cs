@@ -49,7 +49,7 @@ namespace Zalsabex.Broker.Transport
 
 			// While a delayed start is pending, only the stored position changes; the position is
 			// applied when playback actually begins, so no low-level seek is issued here.
-			if ( _is_delay_play && _zonestate == T.ZoneState.Playing)
+			if ( _is_delay_play && _zonestate == T.ZoneState.Paused)
 			{
 				Dirty();
 				_savedseekposition = seconds;
@@ -57,10 +57,10 @@ namespace Zalsabex.Broker.Transport
 				cb_done( Base.Status.Success );
 				return;
 			}
-			else if ( _zonestate == T.ZoneState.Paused )
+			else if ( _zonestate == T.ZoneState.Stopped )
 			{
 				_is_delay_play = true;
-				_zonestate = T.ZoneState.Playing;
+				_zonestate = T.ZoneState.Paused;
 				_savedseekposition = seconds;
 				_seekposition = seconds;
 				cb_done( Base.Status.Success );
@@ -259,10 +259,9 @@ namespace Zalsabex.Broker.Transport
 					_SelectSource( result =>
 					{
 						if ( result.IsSuccess == false ) return;
-						// The first item starts now and the rest are queued right after it, in
-						// shuffled order when shuffle was asked for.
-						_PlayNow( items.First() );
-						_queue.InsertFront( items.Skip( 1 ) , false );
+						// The items go to the queue's end and the one to start with plays now; the
+						// rest follow it, in shuffled order when shuffle was asked for.
+						_PlayNow( _queue.InsertEndForPlayNow( items , parameters.IsFromHere ) );
 					} );
 					break;
 
