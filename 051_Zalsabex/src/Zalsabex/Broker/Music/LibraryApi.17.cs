@@ -41,7 +41,7 @@ namespace Zalsabex.Broker.Music {
                 }
 
                 var recent = new Recent {
-                    ProfileId = profileid.GuidData,
+                    ProfileId = profileid.ToProfileGuid(),
                     Type = type,
                     Time = timestamp ?? RealTime.UtcNow,
                 };

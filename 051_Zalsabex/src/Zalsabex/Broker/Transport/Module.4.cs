@@ -605,7 +605,7 @@ namespace Zalsabex.Broker.Transport
 		private void ReportPlay(Api.Zone zone, Sooid profileid, string item_type, Api.PlayParameters parameters, int? item_count, bool? is_favorites_only = null, bool? is_include_hidden = null, bool? is_include_all_performances = null, bool? is_browser = null, Api.Mix mix = null, Api.Playlist playlist = null)
 		{
 			Dictionary<string, PropertyValue> analyticsZoneProperties = ((Zone)zone).GetAnalyticsZoneProperties(null);
-			analyticsZoneProperties["profile_id"] = profileid.GuidData.ToString();
+			analyticsZoneProperties["profile_id"] = profileid.ToProfileGuid().ToString();
 			Dictionary<string, PropertyValue> dictionary = analyticsZoneProperties;
 			string key = "play_priority";
 			// Missing parameters are reported with the priority "Now". Otherwise the enum name is
