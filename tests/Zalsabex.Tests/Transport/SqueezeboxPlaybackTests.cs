@@ -15,81 +15,182 @@ namespace Zalsabex.Tests.Transport
     using Process = System.Diagnostics.Process;
 
     /// <summary>
-    /// Behind the licence check: Debian's squeezelite (sound to ALSA's null device) joins the
-    /// server's Squeezebox host, and a library track plays to it, driven through the extension API.
+    /// Behind the licence check: Debian's squeezelite joins the server's Squeezebox host, and a
+    /// library track plays to it, driven through the extension API.
     /// </summary>
     [Collection("SOOD port")]
-    public class SqueezeboxPlaybackTests : IClassFixture<SqueezeboxPlaybackTests.Player>
+    public class SqueezeboxPlaybackTests : IClassFixture<SqueezeboxPlaybackTests.Host>
     {
+        const string NullMac = "02:fc:00:00:00:01", PacedMac = "02:fc:00:00:00:02";
+
+        // An output's id as the server derives it from the player's MAC address.
+        static string OutputId(string mac) => new Sooid(23, StringHash.StringToGuid(mac)).Encode();
+
         /// <summary>
-        /// One server with the Squeezebox setting on and the player's output enabled (both as
-        /// command-line values of their settings keys), a library of two tagged tracks, and
-        /// squeezelite connected to the logged slimproto port; both ended by their pid.
+        /// One server with the Squeezebox setting on and both players' outputs enabled (as
+        /// command-line values of their settings keys), and a library of two tagged tracks.
         /// </summary>
-        public sealed class Player : IDisposable
+        public sealed class Host : IDisposable
         {
-            const string Mac = "02:fc:00:00:00:01";
-            // The output's id as the server derives it from the player's MAC address.
-            public readonly string OutputId = new Sooid(23, StringHash.StringToGuid(Mac)).Encode();
             readonly string _music = Path.Combine(Path.GetTempPath(), "squeeze-" + Guid.NewGuid().ToString("N"));
             internal readonly ServerProcess Server;
-            readonly Process _squeezelite;
+            internal readonly string SlimprotoPort;
 
-            public Player()
+            public Host()
             {
-                Server = ServerProcess.BehindLicence(_music, "-authextensions", "-enable_squeezebox=1", "-squeezebox_isenabled_" + OutputId + "=1");
-                string port = Server.WaitForLog(@"listening for slimproto clients on port (\d+)").Groups[1].Value;
-                Server.WaitForLog(@"\[transport\] enabling transport");
-                string staging = _music + "-staging";
-                Directory.CreateDirectory(staging);
-                TaggedFiles.Wav(Path.Combine(staging, "1.wav"), "First Song", "Squeeze Artist", "Squeeze Album", 1, 30);
-                TaggedFiles.Wav(Path.Combine(staging, "2.wav"), "Second Song", "Squeeze Artist", "Squeeze Album", 2, 30);
-                Directory.Move(staging, _music);
-                _squeezelite = Process.Start(new ProcessStartInfo("squeezelite", $"-s 127.0.0.1:{port} -o null -m {Mac}") { RedirectStandardError = true, RedirectStandardOutput = true });
+                Server = ServerProcess.BehindLicence(_music, "-authextensions", "-enable_squeezebox=1",
+                    "-squeezebox_isenabled_" + OutputId(NullMac) + "=1", "-squeezebox_isenabled_" + OutputId(PacedMac) + "=1");
+                try
+                {
+                    SlimprotoPort = Server.WaitForLog(@"listening for slimproto clients on port (\d+)").Groups[1].Value;
+                    Server.WaitForLog(@"\[transport\] enabling transport");
+                    string staging = _music + "-staging";
+                    Directory.CreateDirectory(staging);
+                    TaggedFiles.Wav(Path.Combine(staging, "1.wav"), "First Song", "Squeeze Artist", "Squeeze Album", 1, 30);
+                    TaggedFiles.Wav(Path.Combine(staging, "2.wav"), "Second Song", "Squeeze Artist", "Squeeze Album", 2, 30);
+                    Directory.Move(staging, _music);
+                }
+                catch
+                {
+                    // A fixture that fails to start is not disposed by the runner.
+                    Dispose();
+                    throw;
+                }
             }
 
             public void Dispose()
             {
-                try { Process.GetProcessById(_squeezelite.Id).Kill(); } catch { }
-                _squeezelite.WaitForExit(5000);
-                _squeezelite.Dispose();
                 Server.Dispose();
                 try { Directory.Delete(_music, true); } catch { }
             }
         }
 
-        readonly Player _player;
+        readonly Host _host;
 
-        public SqueezeboxPlaybackTests(Player player) => _player = player;
+        public SqueezeboxPlaybackTests(Host host) => _host = host;
+
+        Process Squeezelite(string mac, string output) =>
+            Process.Start(new ProcessStartInfo("squeezelite", $"-s 127.0.0.1:{_host.SlimprotoPort} -m {mac} {output}") { RedirectStandardOutput = true, RedirectStandardError = true });
+
+        static void End(Process process)
+        {
+            try { Process.GetProcessById(process.Id).Kill(); } catch { }
+            process.WaitForExit(5000);
+            process.Dispose();
+        }
 
         Extension Connect()
         {
-            var ext = new Extension(_player.Server.HttpPort);
+            var ext = new Extension(_host.Server.HttpPort);
             Assert.True(ext.Register("test.squeezebox", "transport:2", "browse:1").TryTake(out var reg, 15000));
             Assert.Equal("Registered", reg.Name);
             return ext;
         }
 
         /// <summary>The player's zone from get_zones, once it passes <paramref name="until"/>.</summary>
-        JDictionary Zone(Extension ext, Func<JDictionary, bool> until = null, int seconds = 30)
+        static JDictionary Zone(Extension ext, string mac, Func<JDictionary, bool> until = null)
         {
             JDictionary zone = null;
-            for (var end = DateTime.UtcNow.AddSeconds(seconds); DateTime.UtcNow < end; Thread.Sleep(500))
+            for (var end = DateTime.UtcNow.AddSeconds(30); DateTime.UtcNow < end; Thread.Sleep(300))
             {
                 zone = ext.Call("transport:2", "get_zones").Body.GetList("zones").Cast<JDictionary>()
-                    .FirstOrDefault(z => z.GetList("outputs").Cast<JDictionary>().Any(o => o.GetString("output_id") == _player.OutputId));
+                    .FirstOrDefault(z => z.GetList("outputs").Cast<JDictionary>().Any(o => o.GetString("output_id") == OutputId(mac)));
                 if (zone != null && (until == null || until(zone)))
                     return zone;
             }
             throw new TimeoutException("the zone was not so: " + (zone == null ? "no zone" : JSON.JsonEncode(zone)));
         }
 
+        static int? Seek(JDictionary zone) => zone.GetOptObject("now_playing")?.GetOptInt("seek_position");
+
+        static string Title(JDictionary zone) => zone.GetOptObject("now_playing")?.GetOptObject("one_line").GetString("line1");
+
+        /// <summary>Opens the item of that title in the current list of browse's albums hierarchy.</summary>
+        static void Open(Extension ext, string zoneid, string title)
+        {
+            var items = ext.Call("browse:1", "load", new JDictionary { { "hierarchy", "albums" }, { "count", 100 } }).Body.GetList("items").Cast<JDictionary>();
+            var key = items.First(i => i.GetString("title") == title).GetString("item_key");
+            Assert.Equal("Success", ext.Call("browse:1", "browse", new JDictionary { { "hierarchy", "albums" }, { "zone_or_output_id", zoneid }, { "item_key", key } }).Name);
+        }
+
+        static void Control(Extension ext, string zoneid, string control) =>
+            Assert.Equal("Success", ext.Call("transport:2", "control", new JDictionary { { "zone_or_output_id", zoneid }, { "control", control } }).Name);
+
         [Fact]
         public void Squeezelite_JoinsAsZone()
         {
-            using var ext = Connect();
-            var output = Zone(ext).GetList("outputs").Cast<JDictionary>().Single();
-            Assert.Equal("SqueezeLite", output.GetList("source_controls").Cast<JDictionary>().Single().GetString("display_name"));
+            var squeezelite = Squeezelite(NullMac, "-o null");
+            try
+            {
+                using var ext = Connect();
+                var output = Zone(ext, NullMac).GetList("outputs").Cast<JDictionary>().Single();
+                Assert.Equal("SqueezeLite", output.GetList("source_controls").Cast<JDictionary>().Single().GetString("display_name"));
+            }
+            finally
+            {
+                End(squeezelite);
+            }
+        }
+
+        [Fact]
+        public void LibraryTrack_PlaysInTheZone_AndPauseSeekNextChangeIt()
+        {
+            // ALSA's null device takes samples as fast as they are decoded; squeezelite's samples on
+            // standard output (16-bit stereo), read here at 44.1 kHz, pace it as a sound card does.
+            var squeezelite = Squeezelite(PacedMac, "-o - -a 16");
+            var samples = squeezelite.StandardOutput.BaseStream;
+            new Thread(() =>
+            {
+                var buffer = new byte[17640];
+                var clock = Stopwatch.StartNew();
+                long read = 0;
+                int n;
+                try
+                {
+                    while ((n = samples.Read(buffer)) > 0)
+                        Thread.Sleep((int)Math.Max(0, (read += n) * 1000 / 176400 - clock.ElapsedMilliseconds));
+                }
+                catch (ObjectDisposedException)
+                {
+                    // squeezelite ended.
+                }
+            }) { IsBackground = true }.Start();
+            try
+            {
+                using var ext = Connect();
+                string zoneid = Zone(ext, PacedMac).GetString("zone_id");
+                for (var end = DateTime.UtcNow.AddSeconds(60); ; Thread.Sleep(500))
+                {
+                    ext.Call("browse:1", "browse", new JDictionary { { "hierarchy", "albums" }, { "zone_or_output_id", zoneid }, { "pop_all", true } });
+                    if (ext.Call("browse:1", "load", new JDictionary { { "hierarchy", "albums" } }).Body.GetList("items").Count > 0 || DateTime.UtcNow > end)
+                        break;
+                }
+                Open(ext, zoneid, "Squeeze Album");
+                Open(ext, zoneid, "1. First Song");
+                Open(ext, zoneid, "Play Now");
+
+                // The server streams it, squeezelite plays it: the zone plays and its position advances.
+                var playing = Zone(ext, PacedMac, z => z.GetString("state") == "playing" && Seek(z) >= 2);
+                Assert.StartsWith("First Song", Title(playing));
+                Control(ext, zoneid, "pause");
+                Zone(ext, PacedMac, z => z.GetString("state") == "paused");
+                var seek = ext.Call("transport:2", "seek", new JDictionary { { "zone_or_output_id", zoneid }, { "how", "absolute" }, { "seconds", 20 } });
+                Assert.Equal("Success", seek.Name);
+                Control(ext, zoneid, "play");
+                Zone(ext, PacedMac, z => z.GetString("state") == "playing" && Seek(z) >= 21);
+                // Play Now left the browse session at the album's tracks.
+                Open(ext, zoneid, "2. Second Song");
+                Open(ext, zoneid, "Queue");
+                Control(ext, zoneid, "next");
+                Zone(ext, PacedMac, z => z.GetString("state") == "playing" && Title(z).StartsWith("Second Song"));
+
+                var control = ext.Call("transport:2", "control", new JDictionary { { "zone_or_output_id", "no-such-zone" }, { "control", "play" } });
+                Assert.Equal("ZoneNotFound", control.Name);
+            }
+            finally
+            {
+                End(squeezelite);
+            }
         }
     }
 }
