@@ -14,7 +14,7 @@ namespace Zalsabex.Client
 {
 	/// <summary>
 	/// Exposes one storage volume of the current broker as a file system, sending every operation
-	/// as an HTTP call to that broker's base URL with the volume id as the "drive" field.
+	/// as an HTTP call under that broker's "/remotefs/" path with the volume id as the "drive" field.
 	/// </summary>
 	public class RemoteBrokerFileSystem : IFileSystemService, IDisposable
 	{
@@ -49,7 +49,7 @@ namespace Zalsabex.Client
 				// matches the property is null and every request URL starts from null.
 				var remotebroker = _root.LocalBroker.DistributedBroker.AllRemoteBrokers.FirstOrDefault(b => b.BrokerId == _root.Broker.BrokerId);
 				if(remotebroker != null)
-					return remotebroker.BaseUrl.TrimEnd('/') + "/";
+					return remotebroker.BaseUrl.TrimEnd('/') + "/remotefs/";
 				return null;
 			}
 		}

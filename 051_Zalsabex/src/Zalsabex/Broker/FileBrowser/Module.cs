@@ -202,7 +202,9 @@ namespace Zalsabex.Broker.FileBrowser
 							IFileSystemDir					dir = fs.GetDir(t.Item2, path);
 							Base.Result<List<IFileSystemEntry>>	res = await fs.LsDir(dir, CancellationToken.None);
 							if(res.IsSuccess)
-								tx.Response.Respond(HttpStatusCode.OK, new Base.JDictionary() { { "type", res.Value.ToString().ToLower() } }.ToOneLine());
+								tx.Response.Respond(HttpStatusCode.OK, new Base.JDictionary() { { "entries", new Base.JList(res.Value.Select(e => e.Directory != null
+									? new Base.JDictionary() { { "name", e.Name }, { "type", "folder" }, { "ishidden", e.IsHidden } }
+									: new Base.JDictionary() { { "name", e.Name }, { "type", "file" }, { "ishidden", e.IsHidden }, { "size", e.Size } })) } }.ToOneLine());
 							else if(res.Status == Base.Status.NotFound)
 								tx.Response.Respond(HttpStatusCode.NotFound, res.ToString());
 							else
@@ -218,6 +220,24 @@ namespace Zalsabex.Broker.FileBrowser
 						_CheckPath(path);
 						using(var fs = t.Item1.Use("broker/filebrowser/webhandler/rmfile")) {
 							Base.Result						res = await fs.RmFile(t.Item2, path, CancellationToken.None);
+							if(res.IsSuccess)
+								tx.Response.Respond(HttpStatusCode.OK);
+							else if(res.Status == Base.Status.NotFound)
+								tx.Response.Respond(HttpStatusCode.NotFound, res.ToString());
+							else
+								tx.Response.Respond(HttpStatusCode.InternalServerError, res.ToString());
+						}
+					});
+					break;
+				}
+
+				case "move": {
+					string					driveid = tx.Request.Data["drive"], frompath = tx.Request.Data["from_path"], topath = tx.Request.Data["to_path"];
+					use(driveid, async delegate(Tuple<IFileSystemProvider, IFileSystemDir> t) {
+						_CheckPath(frompath);
+						_CheckPath(topath);
+						using(var fs = t.Item1.Use("broker/filebrowser/webhandler/move")) {
+							Base.Result						res = await fs.Move(t.Item2, frompath, t.Item2, topath, CancellationToken.None);
 							if(res.IsSuccess)
 								tx.Response.Respond(HttpStatusCode.OK);
 							else if(res.Status == Base.Status.NotFound)
