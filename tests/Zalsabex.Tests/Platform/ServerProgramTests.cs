@@ -38,61 +38,33 @@ namespace Zalsabex.Tests.Platform
             return Process.Start(psi);
         }
 
-        /// <summary>
-        /// A temporary data root (with its data folder) and an app-name modifier of its own.
-        /// </summary>
-        internal static (string root, string modifier) NewRoot()
-        {
-            string root = Path.Combine(Path.GetTempPath(), "teldevel-test-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(root, "data"));
-            return (root, "t" + Guid.NewGuid().ToString("N").Substring(0, 8));
-        }
-
-        /// <summary>
-        /// Starts the server; <paramref name="http"/> gives its HTTP port once its log names it.
-        /// </summary>
-        internal static Process StartListening(string root, string modifier, out Task<int> http)
-        {
-            var port = new TaskCompletionSource<int>(TaskCreationOptions.RunContinuationsAsynchronously);
-            var server = Start(root, modifier);
-            server.OutputDataReceived += (_, e) =>
-            {
-                var m = e.Data == null ? null : Regex.Match(e.Data, @"http listening on port (\d+)");
-                if (m != null && m.Success)
-                    port.TrySetResult(int.Parse(m.Groups[1].Value));
-            };
-            server.ErrorDataReceived += (_, _) => { };
-            server.BeginOutputReadLine();
-            server.BeginErrorReadLine();
-            http = port.Task.WaitAsync(TimeSpan.FromSeconds(40));
-            return server;
-        }
-
-        /// <summary>
-        /// Ends the server by its process id and removes its data root.
-        /// </summary>
-        internal static void Stop(Process server, string root)
-        {
-            try { Process.GetProcessById(server.Id).Kill(true); } catch { }
-            server.WaitForExit(10000);
-            server.Dispose();
-            try { Directory.Delete(root, true); } catch { }
-        }
-
         [Fact]
         public async Task Server_OpensItsPort_AnswersThePing_AndHoldsItsLock()
         {
-            var (root, modifier) = NewRoot();
-            var server = StartListening(root, modifier, out var port);
+            string root = Path.Combine(Path.GetTempPath(), "teldevel-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(root, "data"));
+            string modifier = "t" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var port = new TaskCompletionSource<int>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var server = Start(root, modifier);
             try
             {
-                int http = await port;
+                server.OutputDataReceived += (_, e) =>
+                {
+                    var m = e.Data == null ? null : Regex.Match(e.Data, @"http listening on port (\d+)");
+                    if (m != null && m.Success)
+                        port.TrySetResult(int.Parse(m.Groups[1].Value));
+                };
+                server.ErrorDataReceived += (_, _) => { };
+                server.BeginOutputReadLine();
+                server.BeginErrorReadLine();
+                int http = await port.Task.WaitAsync(TimeSpan.FromSeconds(40));
 
                 // A path no part of the server owns.
                 using (var client = new HttpClient())
                 {
                     var response = await client.GetAsync($"http://127.0.0.1:{http}/nobody-owns-this");
                     Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+
                 }
 
                 // The goer's ping, answered on the goer's channel.
@@ -115,7 +87,10 @@ namespace Zalsabex.Tests.Platform
             }
             finally
             {
-                Stop(server, root);
+                try { Process.GetProcessById(server.Id).Kill(true); } catch { }
+                server.WaitForExit(10000);
+                server.Dispose();
+                try { Directory.Delete(root, true); } catch { }
             }
         }
     }
