@@ -31,26 +31,26 @@ namespace Zalsabex.Tests.Backups
             File.WriteAllText(path, text);
         }
 
-        // What the broker's BackupCompute does: every file in the manifest, and those whose hash
-        // the destination lacks in the upload list.
-        private async Task<PribeNia.Backup> BackUp(DateTime when, int? kept, PribeNia.SyncCtx ctx = null)
+        // What the broker's BackupCompute does: every file of src in the manifest, and those whose
+        // hash the destination lacks in the upload list.
+        internal static async Task<PribeNia.Backup> BackUp(IFileSystemService fs, IFileSystemDir dest, string src, DateTime when, int? kept, PribeNia.SyncCtx ctx = null)
         {
             using var canceler = new PribeNia.Canceler();
             if (ctx == null)
             {
-                var prep = await PribeNia.Backups.SyncPrepare(canceler, _fs, Dest, MachineId, "test machine", null);
+                var prep = await PribeNia.Backups.SyncPrepare(canceler, fs, dest, MachineId, "test machine", null);
                 Assert.True(prep.IsSuccess, prep.ToString());
                 ctx = prep.Value;
             }
             var manifest = new PribeNia.Backup(when) { MachineId = MachineId, BrokerVersion = new Eldelin.Version(100, "1.0", "test"), MachineName = "test machine" };
             var upload = new List<PribeNia.Backup.File>();
-            foreach (var file in Directory.GetFiles(Src, "*", SearchOption.AllDirectories))
+            foreach (var file in Directory.GetFiles(src, "*", SearchOption.AllDirectories))
             {
                 string hash;
                 using (var s = File.OpenRead(file))
                     hash = Eldelin.StreamHash.Sha256Xored(s, 0xff);
                 var len = new FileInfo(file).Length;
-                manifest.Files.Add(new PribeNia.Backup.File { Hash = hash, Length = len, Path = Path.GetRelativePath(Src, file).Replace('\\', '/') });
+                manifest.Files.Add(new PribeNia.Backup.File { Hash = hash, Length = len, Path = Path.GetRelativePath(src, file).Replace('\\', '/') });
                 if (!ctx.LatestHashes.Contains(hash))
                     upload.Add(new PribeNia.Backup.File { Hash = hash, Length = len, Path = file });
             }
@@ -67,7 +67,7 @@ namespace Zalsabex.Tests.Backups
             Write("Database/a.db", "library");
             Write("Settings/x.json", "{\"zone\":1}");
             Write("Settings/copy.json", "{\"zone\":1}");
-            var manifest = await BackUp(new DateTime(2024, 1, 3, 2, 5, 9, DateTimeKind.Utc), null);
+            var manifest = await BackUp(_fs, Dest, Src, new DateTime(2024, 1, 3, 2, 5, 9, DateTimeKind.Utc), null);
 
             // Found from the folder above it, then listed with the manifest's details.
             var found = await PribeNia.Backups.FindBackupDir(_fs, _fs.GetDir(_root), CancellationToken.None);
@@ -93,10 +93,10 @@ namespace Zalsabex.Tests.Backups
         {
             Write("kept.txt", "in both");
             Write("old.txt", "only in the first");
-            var first = await BackUp(new DateTime(2024, 1, 1, 0, 0, 0, DateTimeKind.Utc), 1);
+            var first = await BackUp(_fs, Dest, Src, new DateTime(2024, 1, 1, 0, 0, 0, DateTimeKind.Utc), 1);
             File.Delete(Path.Combine(Src, "old.txt"));
             Write("new.txt", "only in the second");
-            var second = await BackUp(new DateTime(2024, 1, 2, 0, 0, 0, DateTimeKind.Utc), 1);
+            var second = await BackUp(_fs, Dest, Src, new DateTime(2024, 1, 2, 0, 0, 0, DateTimeKind.Utc), 1);
 
             var items = await PribeNia.Backups.GetRestoreItems(_fs, Dest, CancellationToken.None);
             Assert.Equal(second.BackupName, Assert.Single(items.Value).BackupName);

@@ -1,0 +1,79 @@
+using System.Reflection;
+using Eldelin;
+using Zalsabex.Broker.Api;
+using ZalsabexHelper;
+
+namespace BackupsClient;
+
+/// <summary>
+/// The backups test's client (tests/Zalsabex.Tests/Backups/BackupsOverRemotingTests.cs):
+/// `BackupsClient <broker id> <folder>` connects through the helper's connection (026
+/// ZalsabexBrokerClient: SOOD, the v2 handshake, the session, the Broker service) and makes the
+/// calls of the client's backup settings (004 BrooBackups) on the folder, reached on the server's
+/// root drive as its file browser reaches it, printing a line for what each answers. Exits 3 when
+/// another server answered SOOD.
+/// </summary>
+internal static class Program
+{
+    static SynchronizationContextThread _access;
+
+    // The proxies' shared state is read on the helper's access thread.
+    static Task<T> On<T>(Func<T> read)
+    {
+        var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+        _access.Post(_ => { try { done.SetResult(read()); } catch (Exception e) { done.SetException(e); } }, null);
+        return done.Task;
+    }
+
+    static async Task<T> Call<T>(Action<Base.ResultCallback<T>> call) => await await On(() => ZalsabexCallbacks.Call(call, CancellationToken.None));
+
+    // A value that a status shows once the server is done, waited for.
+    static async Task<T> Until<T>(Func<T> read) where T : class
+    {
+        for (int i = 0; i < 150; i++)
+        {
+            if (await On(read) is { } value)
+                return value;
+            await Task.Delay(200);
+        }
+        return null;
+    }
+
+    static async Task<int> Main(string[] args)
+    {
+        await using var client = new ZalsabexBrokerClient();
+        var connecting = (Task)typeof(ZalsabexBrokerClient).GetMethod("GetConnectionAsync", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(client, new object[] { CancellationToken.None });
+        await connecting;
+        var connection = connecting.GetType().GetProperty("Result").GetValue(connecting);
+        _access = (SynchronizationContextThread)connection.GetType().GetProperty("AccessContext").GetValue(connection);
+        var broker = (Broker)connection.GetType().GetProperty("Broker").GetValue(connection);
+        if (await On(() => broker.BrokerId) != Guid.Parse(args[0]))
+            return 3;
+
+        var drives = await Call<Drives>(cb => broker.FileBrowser.GetDrives(new GetDrivesOptions { EnableAttached = true }, cb));
+        var drive = await Until(() => drives.DriveList.FirstOrDefault(d => d.VolumeId == "LINUXROOT"));
+        var folder = await On(() => drive.Root);
+        foreach (var name in args[1].Split('/', StringSplitOptions.RemoveEmptyEntries))
+        {
+            var entries = await Call<IList<FileSystemEntry>>(cb => drive.GetEntries(null, folder, cb));
+            folder = await On(() => entries.First(e => e.Name == name));
+        }
+
+        await On(() => { broker.Backups.StartImmediateBackupNow(folder); return 0; });
+        var backup = await On(() => broker.Backups.ImmediateBackup.Status);
+        Console.WriteLine("backup: " + await Until(() => backup.LastFailedBackupError ?? (backup.LastSuccessfulBackupTime != null ? "Success" : null)));
+
+        var items = await Call<IList<RestoreItem>>(cb => broker.Backups.GetRestoreItems(folder, cb));
+        foreach (var item in items)
+            Console.WriteLine($"item: {item.BackupName} {item.MachineName}");
+        var restoring = items.First();
+
+        await On(() => { broker.Backups.RestoreBackup2(folder, restoring.MachineId, restoring.BackupName); return 0; });
+        Console.WriteLine("restore: " + await Until(() => broker.Backups.RestoreProgress?.ResultStatus));
+
+        var removal = await Call<BackupStatus>(cb => broker.Backups.RemoveBackup(folder, restoring.MachineId, restoring.BackupName, cb));
+        Console.WriteLine("remove: " + await Until(() => removal.LastFailedBackupError ?? (removal.LastSuccessfulBackupTime != null ? "Success" : null)));
+        Console.WriteLine("items: " + (await Call<IList<RestoreItem>>(cb => broker.Backups.GetRestoreItems(folder, cb))).Count);
+        return 0;
+    }
+}
