@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 
@@ -10,7 +11,11 @@ namespace Zalsabex.Tests.Tools
     /// </summary>
     static class ProgramRun
     {
-        public static (int Exit, string Out, string Err) Run(string program, string workdir, params string[] args)
+        public static (int Exit, string Out, string Err) Run(string program, string workdir, params string[] args) =>
+            Run(program, workdir, new Dictionary<string, string>(), args);
+
+        /// <summary>The same run with variables of the user's environment set, as a shell sets them.</summary>
+        public static (int Exit, string Out, string Err) Run(string program, string workdir, IDictionary<string, string> env, params string[] args)
         {
             var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
             {
@@ -22,6 +27,8 @@ namespace Zalsabex.Tests.Tools
             foreach (var arg in args)
                 start.ArgumentList.Add(arg);
             start.Environment["NO_COLOR"] = "1";
+            foreach (var kv in env)
+                start.Environment[kv.Key] = kv.Value;
             using var process = System.Diagnostics.Process.Start(start);
             var stdout = process.StandardOutput.ReadToEndAsync();
             var stderr = process.StandardError.ReadToEndAsync();
