@@ -71,6 +71,8 @@ namespace Zalsabex.Broker.Distributed
                 ExportRegistry.HandleHttpRequest(tx);
             else if (path.StartsWith("/api/image/", StringComparison.Ordinal))
                 Dispatch(tx, _state.ZalsabexApi, m => m.HandleImageRequest(tx));
+            else if (path.StartsWith("/image/", StringComparison.Ordinal))
+                Dispatch(tx, _state.Images, m => HandleImageRequest(tx, m));
             else if (path == "/api" || path.StartsWith("/api/", StringComparison.Ordinal))
                 Dispatch(tx, _state.ZalsabexApi, m => m.NotifyWebSocketConnection(tx));
             else if (path.StartsWith("/updates/", StringComparison.Ordinal))
@@ -81,6 +83,42 @@ namespace Zalsabex.Broker.Distributed
                 _state.Web.HandleWebRequest(tx);
             else
                 tx.Response.Respond(HttpStatusCode.NotFound);
+        }
+
+        /// <summary>
+        /// /image/&lt;key&gt;.&lt;scale spec&gt;&lt;ext&gt;, where the images' broker:///image/ addresses point
+        /// (ImageCollection.RenderImage fetches them here, reading the ETag and original-size).
+        /// </summary>
+        async void HandleImageRequest(HttpTransaction tx, ImageCollection images)
+        {
+            try
+            {
+                string name = tx.Request.Path.Substring("/image/".Length);
+                int dot = name.IndexOf('.'), ext = name.LastIndexOf('.');
+                var spec = ImageScaleSpec.Parse(dot == ext ? null : name.Substring(dot + 1, ext - dot - 1));
+                var result = await images.GetImageData(ImageCollection.ImageKeyToImageId(dot == -1 ? name : name.Substring(0, dot)), spec);
+                if (result.Status != Status.Success)
+                {
+                    tx.Response.Respond(result.Status == Status.NotFound ? HttpStatusCode.NotFound : HttpStatusCode.InternalServerError);
+                    return;
+                }
+                if (result.ETag != null)
+                    tx.Response.SetHeader("ETag", result.ETag);
+                if (result.OriginalWidth != null && result.OriginalHeight != null)
+                    tx.Response.SetHeader("original-size", result.OriginalWidth + "x" + result.OriginalHeight);
+                if (tx.Request.Headers.TryGetValue("If-None-Match", out var etag) && etag == result.ETag)
+                {
+                    tx.Response.Respond(HttpStatusCode.NotModified);
+                    return;
+                }
+                tx.Response.Headers.ContentType = result.ContentType ?? "image/jpeg";
+                tx.Response.Respond(HttpStatusCode.OK, result.Data.ToArray());
+            }
+            catch (Exception e)
+            {
+                Log.WriteWarning("image request " + tx.Request.Path + ": " + e.Message);
+                tx.Response.Respond(HttpStatusCode.NotFound);
+            }
         }
 
         static void Dispatch<T>(HttpTransaction tx, T module, Action<T> handle) where T : class
