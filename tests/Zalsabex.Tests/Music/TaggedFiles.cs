@@ -56,7 +56,7 @@ namespace Zalsabex.Tests.Music
             return path;
         }
 
-        public static string Flac(string path, string title, string artist, string album, int track, int seconds = 2)
+        public static string Flac(string path, string title, string artist, string album, int track, int seconds = 2, string albumartist = null, byte[] cover = null)
         {
             int frames = Rate * seconds;
             Assert.Equal(Status.Success, Zalsabex.Media.ServiceManager.AudioCompressionService.CreateFileEncoder(path, EncodeFormat.Flac, new StreamFormat(2, 16, Rate), frames, out var encoder));
@@ -73,7 +73,9 @@ namespace Zalsabex.Tests.Music
             tags.Add("artist", artist);
             tags.Add("album", album);
             tags.Add("tracknumber", track.ToString());
-            Assert.Equal(Status.Success, Zalsabex.Media.ServiceManager.TagExtractionService.UpdateTags(path, tags, null, false, null));
+            if (albumartist != null)
+                tags.Add("albumartist", albumartist);
+            Assert.Equal(Status.Success, Zalsabex.Media.ServiceManager.TagExtractionService.UpdateTags(path, tags, cover == null ? null : Base.ByteBuffer.Get(cover), false, null));
             return path;
         }
     }
