@@ -26,7 +26,7 @@ namespace Zalsabex.Tests.Platform
         readonly TaskCompletionSource<int> _api = new TaskCompletionSource<int>(TaskCreationOptions.RunContinuationsAsynchronously);
         public readonly ConcurrentQueue<string> Log = new ConcurrentQueue<string>();
 
-        static string ServerExe()
+        internal static string ServerExe()
         {
             var dir = new DirectoryInfo(Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory));
             string config = dir.Parent.Name;

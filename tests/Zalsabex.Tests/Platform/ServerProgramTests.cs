@@ -19,18 +19,9 @@ namespace Zalsabex.Tests.Platform
     [Collection("SOOD port")]
     public class ServerProgramTests
     {
-        static string ServerExe()
-        {
-            var dir = new DirectoryInfo(Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory));
-            string config = dir.Parent.Name;
-            while (!File.Exists(Path.Combine(dir.FullName, "Zalsabex.slnx")))
-                dir = dir.Parent;
-            return Path.Combine(dir.FullName, "build", "TeldeVel", "bin", config, "net10.0", "TeldeVel");
-        }
-
         static Process Start(string root, string modifier)
         {
-            var psi = new ProcessStartInfo(ServerExe()) { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
+            var psi = new ProcessStartInfo(ServerProcess.ServerExe()) { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
             psi.ArgumentList.Add("-app=" + modifier);
             psi.Environment["XDG_DATA_HOME"] = Path.Combine(root, "data");
             psi.Environment["ZALSABEX_DATAROOT"] = root;

@@ -45,6 +45,7 @@ namespace Zalsabex.Tests.Tools
             TaggedFiles.Wav(Path.Combine(stage, "a.wav"), "First Song", "Ada Example", "Small Tones", 1);
             TaggedFiles.Mp3(Path.Combine(stage, "b.mp3"), "Other Song", "Bob Sample", "Big Tones", 1);
             Directory.Move(stage, watch);
+            server.WaitForLog(@"\[library\] imported 2 tracks");
             server.WaitForLog(@"\[clumping\] finished");
             string png = Path.Combine(_dir, "one.png");
             File.WriteAllBytes(png, Png);

@@ -111,13 +111,13 @@ namespace Zalsabex.Broker.Distributed
                     tx.Response.Respond(HttpStatusCode.NotModified);
                     return;
                 }
-                tx.Response.Headers.ContentType = result.ContentType ?? "image/jpeg";
+                tx.Response.Headers.ContentType = result.ContentType;
                 tx.Response.Respond(HttpStatusCode.OK, result.Data.ToArray());
             }
             catch (Exception e)
             {
                 Log.WriteWarning("image request " + tx.Request.Path + ": " + e.Message);
-                tx.Response.Respond(HttpStatusCode.NotFound);
+                tx.Response.Respond(HttpStatusCode.InternalServerError);
             }
         }
 
