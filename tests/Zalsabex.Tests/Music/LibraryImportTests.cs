@@ -21,12 +21,7 @@ namespace Zalsabex.Tests.Music
         /// <summary>"title / subtitle / item_key" of each item of a hierarchy's top list, or of the list one of its items opens.</summary>
         static string[] Lines(ExtensionApiServerTests.Extension ext, string hierarchy, string itemkey = null)
         {
-            var body = new JDictionary { { "hierarchy", hierarchy } };
-            body[itemkey == null ? "pop_all" : "item_key"] = itemkey ?? (object)true;
-            Assert.Equal("Success", ext.Call("browse:1", "browse", body).Name);
-            var load = ext.Call("browse:1", "load", new JDictionary { { "hierarchy", hierarchy }, { "offset", 0 }, { "count", 100 } });
-            Assert.Equal("Success", load.Name);
-            return load.Body.GetList("items").Cast<JDictionary>().Select(x => x.GetString("title") + " / " + x.GetOptString("subtitle") + " / " + x.GetString("item_key")).ToArray();
+            return ext.Browse(hierarchy, itemkey).Select(x => x.GetString("title") + " / " + x.GetOptString("subtitle") + " / " + x.GetString("item_key")).ToArray();
         }
 
         /// <summary>Each album as "title / artist: track lines", read from the albums list and each album's own list.</summary>

@@ -78,6 +78,21 @@ namespace Zalsabex.Tests.Transport
                 return reply;
             }
 
+            /// <summary>
+            /// Browse's browse call on an item of the hierarchy's current list (the top level for
+            /// null), then the items of the list it opens, as load answers them.
+            /// </summary>
+            public JDictionary[] Browse(string hierarchy, string itemkey)
+            {
+                var body = new JDictionary { { "hierarchy", hierarchy } };
+                body[itemkey == null ? "pop_all" : "item_key"] = itemkey ?? (object)true;
+                var browse = Call("browse:1", "browse", body);
+                Assert.Equal(("Success", "list"), (browse.Name, browse.Body.GetString("action")));
+                var load = Call("browse:1", "load", new JDictionary { { "hierarchy", hierarchy }, { "offset", 0 }, { "count", 100 } });
+                Assert.Equal("Success", load.Name);
+                return load.Body.GetList("items").Cast<JDictionary>().ToArray();
+            }
+
             public BlockingCollection<(string Name, JDictionary Body)> Register(string id, params string[] services)
             {
                 return Send("registry:1", "register", new JDictionary

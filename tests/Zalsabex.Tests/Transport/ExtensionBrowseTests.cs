@@ -75,11 +75,7 @@ namespace Zalsabex.Tests.Transport
             var until = DateTime.UtcNow.AddSeconds(30);
             while (true)
             {
-                var body = new JDictionary { { "hierarchy", "browse" } };
-                body[itemkey == null ? "pop_all" : "item_key"] = itemkey ?? (object)true;
-                var browse = _library.Extension.Call("browse:1", "browse", body);
-                Assert.Equal("list", browse.Body.GetString("action"));
-                var items = _library.Extension.Call("browse:1", "load", new JDictionary { { "hierarchy", "browse" } }).Body.GetList("items").Cast<JDictionary>().ToArray();
+                var items = _library.Extension.Browse("browse", itemkey);
                 if (items.Any(i => i.GetString("title") == title) || DateTime.UtcNow > until)
                     return items;
                 Thread.Sleep(500);
