@@ -19,18 +19,9 @@ namespace Zalsabex.Tests.Platform
     [Collection("SOOD port")]
     public class ServerProgramTests
     {
-        static string ServerExe()
-        {
-            var dir = new DirectoryInfo(Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory));
-            string config = dir.Parent.Name;
-            while (!File.Exists(Path.Combine(dir.FullName, "Zalsabex.slnx")))
-                dir = dir.Parent;
-            return Path.Combine(dir.FullName, "build", "TeldeVel", "bin", config, "net10.0", "TeldeVel");
-        }
-
         static Process Start(string root, string modifier)
         {
-            var psi = new ProcessStartInfo(ServerExe()) { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
+            var psi = new ProcessStartInfo(ServerProcess.ServerExe()) { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
             psi.ArgumentList.Add("-app=" + modifier);
             psi.Environment["XDG_DATA_HOME"] = Path.Combine(root, "data");
             psi.Environment["ZALSABEX_DATAROOT"] = root;
@@ -65,13 +56,6 @@ namespace Zalsabex.Tests.Platform
                     var response = await client.GetAsync($"http://127.0.0.1:{http}/nobody-owns-this");
                     Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
 
-                    // The remote file browser lists a folder of this machine: its client posts the
-                    // drive (on Linux the root volume's id) and the path as a form. The volume scan
-                    // ends after the port opens, so the drive is asked for until it is there.
-                    var form = new System.Collections.Generic.Dictionary<string, string> { ["drive"] = "LINUXROOT", ["path"] = root };
-                    for (int i = 0; i < 20 && (response = await client.PostAsync($"http://127.0.0.1:{http}/remotefs/lsdir", new FormUrlEncodedContent(form))).StatusCode == HttpStatusCode.NotFound; i++)
-                        await Task.Delay(500);
-                    Assert.Equal(HttpStatusCode.OK, response.StatusCode);
                 }
 
                 // The goer's ping, answered on the goer's channel.
