@@ -105,13 +105,9 @@ namespace Zalsabex.Tests.Transport
 
         static string Title(JDictionary zone) => zone.GetOptObject("now_playing")?.GetOptObject("one_line").GetString("line1");
 
-        /// <summary>Opens the item of that title in the current list of browse's albums hierarchy.</summary>
-        static void Open(Extension ext, string zoneid, string title)
-        {
-            var items = ext.Call("browse:1", "load", new JDictionary { { "hierarchy", "albums" }, { "count", 100 } }).Body.GetList("items").Cast<JDictionary>();
-            var key = items.First(i => i.GetString("title") == title).GetString("item_key");
-            Assert.Equal("Success", ext.Call("browse:1", "browse", new JDictionary { { "hierarchy", "albums" }, { "zone_or_output_id", zoneid }, { "item_key", key } }).Name);
-        }
+        /// <summary>Opens the item of that title among browse's albums items, for the zone.</summary>
+        static JDictionary[] Open(Extension ext, JDictionary[] items, string title, string zoneid) =>
+            ext.Browse("albums", items.First(i => i.GetString("title") == title).GetString("item_key"), zoneid);
 
         static void Control(Extension ext, string zoneid, string control) =>
             Assert.Equal("Success", ext.Call("transport:2", "control", new JDictionary { { "zone_or_output_id", zoneid }, { "control", control } }).Name);
@@ -159,15 +155,12 @@ namespace Zalsabex.Tests.Transport
             {
                 using var ext = Connect();
                 string zoneid = Zone(ext, PacedMac).GetString("zone_id");
-                for (var end = DateTime.UtcNow.AddSeconds(60); ; Thread.Sleep(500))
-                {
-                    ext.Call("browse:1", "browse", new JDictionary { { "hierarchy", "albums" }, { "zone_or_output_id", zoneid }, { "pop_all", true } });
-                    if (ext.Call("browse:1", "load", new JDictionary { { "hierarchy", "albums" } }).Body.GetList("items").Count > 0 || DateTime.UtcNow > end)
-                        break;
-                }
-                Open(ext, zoneid, "Squeeze Album");
-                Open(ext, zoneid, "1. First Song");
-                Open(ext, zoneid, "Play Now");
+                var albums = ext.Browse("albums", null, zoneid);
+                for (var end = DateTime.UtcNow.AddSeconds(60); albums.Length == 0 && DateTime.UtcNow < end; Thread.Sleep(500))
+                    albums = ext.Browse("albums", null, zoneid);
+                var tracks = Open(ext, albums, "Squeeze Album", zoneid);
+                // Play Now leaves the session at the album's tracks.
+                tracks = Open(ext, Open(ext, tracks, "1. First Song", zoneid), "Play Now", zoneid);
 
                 // The server streams it, squeezelite plays it: the zone plays and its position advances.
                 var playing = Zone(ext, PacedMac, z => z.GetString("state") == "playing" && Seek(z) >= 2);
@@ -178,9 +171,7 @@ namespace Zalsabex.Tests.Transport
                 Assert.Equal("Success", seek.Name);
                 Control(ext, zoneid, "play");
                 Zone(ext, PacedMac, z => z.GetString("state") == "playing" && Seek(z) >= 21);
-                // Play Now left the browse session at the album's tracks.
-                Open(ext, zoneid, "2. Second Song");
-                Open(ext, zoneid, "Queue");
+                Open(ext, Open(ext, tracks, "2. Second Song", zoneid), "Queue", zoneid);
                 Control(ext, zoneid, "next");
                 Zone(ext, PacedMac, z => z.GetString("state") == "playing" && Title(z).StartsWith("Second Song"));
 
