@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Concurrent;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Net.WebSockets;
-using System.Text.RegularExpressions;
 using System.Threading;
-using System.Threading.Tasks;
 using Base;
 using Xunit;
 using Zalsabex.JSONExtensions;
@@ -15,12 +11,9 @@ using Zalsabex.Tests.Platform;
 
 namespace Zalsabex.Tests.Transport
 {
-    using Process = System.Diagnostics.Process;
-
     /// <summary>
-    /// The built server (build/TeldeVel) started as a process on a temporary data root, driven
-    /// through its extension API: a websocket on the HTTP port's /api, spoken with the code's own
-    /// Moo connection.
+    /// The built server (build/TeldeVel, started by ServerProcess) driven through its extension
+    /// API: a websocket on the HTTP port's /api, spoken with the code's own Moo connection.
     /// </summary>
     // Servers that the programs start answer SOOD on its fixed port, so these run one at a time.
     [Collection("SOOD port")]
