@@ -62,6 +62,8 @@ internal static class Program
         await On(() => { broker.Backups.StartImmediateBackupNow(folder); return 0; });
         var backup = await On(() => broker.Backups.ImmediateBackup.Status);
         Console.WriteLine("backup: " + await Until(() => backup.LastFailedBackupError ?? (backup.LastSuccessfulBackupTime != null ? "Success" : null)));
+        // Behind the licence check the tests' hook makes the server's backup now (ZALSABEX_TEST_BACKUP).
+        Console.WriteLine("server's backup: " + await Until(() => broker.Backups.ImmediateBackup.Status.LastSuccessfulBackupTime != null ? "Success" : null));
 
         var items = await Call<IList<RestoreItem>>(cb => broker.Backups.GetRestoreItems(folder, cb));
         foreach (var item in items)

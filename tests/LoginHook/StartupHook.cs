@@ -10,6 +10,10 @@ using System.Threading;
 /// State.NotifyIsLoggedIn(user id), posted to the broker's misc thread. It is made once the
 /// broker's modules are initialised (State._did_init_transport), for the user id in
 /// ZALSABEX_TEST_USERID. Everything that follows is the program's own code.
+/// With ZALSABEX_TEST_BACKUP set, the immediate backup is made behind the licence check as well:
+/// once a client's StartImmediateBackupNow has set the immediate destination's location (and
+/// stopped at ImmediateBackupDestination.StartBackup's IsLicensed), the line after that check,
+/// StartBackup(location, null, false), is called on the misc thread.
 /// </summary>
 internal class StartupHook
 {
@@ -38,5 +42,23 @@ internal class StartupHook
         var context = (SynchronizationContext)misc.GetType().GetProperty("SynchronizationContext").GetValue(misc);
         var notify = state.GetType().GetMethod("NotifyIsLoggedIn", all);
         context.Post(_ => notify.Invoke(state, new object[] { userid }), null);
+
+        if (Environment.GetEnvironmentVariable("ZALSABEX_TEST_BACKUP") == null)
+            return;
+        var backups = state.GetType().GetProperty("Backups", all).GetValue(state);
+        var immediate = backups.GetType().GetField("_immediate", all).GetValue(backups);
+        var location = immediate.GetType().GetField("_location", all);
+        var start = immediate.GetType().GetMethods(all).Single(m => m.Name == "StartBackup" && m.GetParameters().Length == 3);
+        // The location is read on the misc thread, where StartImmediateBackupNow sets it.
+        var started = new ManualResetEventSlim();
+        while (!started.Wait(200))
+            context.Post(_ =>
+            {
+                var entry = location.GetValue(immediate);
+                if (entry == null || started.IsSet)
+                    return;
+                started.Set();
+                start.Invoke(immediate, new object[] { entry, null, false });
+            }, null);
     }
 }

@@ -89,7 +89,10 @@ namespace Zalsabex.Tests.Platform
         /// test's. <paramref name="musicwatch"/> is the default music folder's watch path
         /// (ZALSABEX_DEFAULT_MUSIC_FOLDER_WATCH_PATH): the folder is added, enabled, once it exists.
         /// </summary>
-        public static ServerProcess BehindLicence(string musicwatch, params string[] args)
+        public static ServerProcess BehindLicence(string musicwatch, params string[] args) => BehindLicence(musicwatch, null, args);
+
+        /// <summary>As above, with <paramref name="more"/> added to the environment (the hook's own, as ZALSABEX_TEST_BACKUP).</summary>
+        public static ServerProcess BehindLicence(string musicwatch, IDictionary<string, string> more, params string[] args)
         {
             var env = new Dictionary<string, string>
             {
@@ -97,6 +100,8 @@ namespace Zalsabex.Tests.Platform
                 ["ZALSABEX_TEST_USERID"] = Guid.NewGuid().ToString(),
                 ["ZALSABEX_DEFAULT_MUSIC_FOLDER_WATCH_PATH"] = musicwatch,
             };
+            foreach (var kv in more ?? new Dictionary<string, string>())
+                env[kv.Key] = kv.Value;
             return new ServerProcess(env, args);
         }
 
