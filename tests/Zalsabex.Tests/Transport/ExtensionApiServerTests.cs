@@ -74,14 +74,16 @@ namespace Zalsabex.Tests.Transport
             /// <summary>
             /// Browse's browse call on an item of the hierarchy's current list (the top level for
             /// null), then the items of the list it opens, as load answers them. An action item
-            /// acts on the zone given.
+            /// acts on the zone given; an input item (a search) takes the text given.
             /// </summary>
-            public JDictionary[] Browse(string hierarchy, string itemkey, string zoneid = null)
+            public JDictionary[] Browse(string hierarchy, string itemkey, string zoneid = null, string input = null)
             {
                 var body = new JDictionary { { "hierarchy", hierarchy } };
                 body[itemkey == null ? "pop_all" : "item_key"] = itemkey ?? (object)true;
                 if (zoneid != null)
                     body["zone_or_output_id"] = zoneid;
+                if (input != null)
+                    body["input"] = input;
                 var browse = Call("browse:1", "browse", body);
                 Assert.Equal(("Success", "list"), (browse.Name, browse.Body.GetString("action")));
                 var load = Call("browse:1", "load", new JDictionary { { "hierarchy", hierarchy }, { "offset", 0 }, { "count", 100 } });

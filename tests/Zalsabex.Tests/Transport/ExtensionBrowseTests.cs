@@ -109,5 +109,22 @@ namespace Zalsabex.Tests.Transport
             Assert.Equal("image/" + format.ToString().ToLowerInvariant(), response.Content.Headers.ContentType.MediaType);
             Assert.Equal(2 * height, width);
         }
+
+        /// <summary>
+        /// Library -> Search and the search hierarchy: the index finds the album's candidates, the
+        /// glossary comes from the bundled file, and the answer is the search service's, whose
+        /// requests the hidden platform routine signs: with none here each search logs its cause
+        /// and answers "No Results", as a text that matches nothing does.
+        /// </summary>
+        [Fact]
+        public void Search_FromLibraryAndTheSearchHierarchy_AnswersAndLogsTheServicesFailure()
+        {
+            string search = Key(Key(null, "Library"), "Search");
+            var answers = new[] { _library.Extension.Browse("browse", search, input: "Small Tones"), _library.Extension.Browse("search", null, input: "Zzyzx") };
+            Assert.All(answers, items => Assert.Equal(new[] { "No Results" }, items.Select(i => i.GetString("title"))));
+            _library.Server.WaitForLog(@"LibrarySearchTotal Query 'Small Tones'.* Album Count 1, Track Count 2,");
+            _library.Server.WaitForLog(@"\[search\] error computing search results: \S");
+            Assert.DoesNotContain(_library.Server.Log, l => l.Contains("Failed to obtain any glossary"));
+        }
     }
 }

@@ -430,7 +430,7 @@ public class UnifiedSearchResults : SharedObject<UnifiedSearchResults, MediaThre
         var searchTask = await GetSearchResult(libraryResults, playlists, tags, cancellationToken, context);
 
         if (!searchTask.IsSuccess)
-            return searchTask.Status;
+            return new Result(searchTask);
 
         var serviceResult = searchTask.Value;
         // Dependencies must be inflated before any Get*Lite lookups below, which read them from
