@@ -55,7 +55,12 @@ internal static class Program
         var folder = await On(() => drive.Root);
         foreach (var name in args[1].Split('/', StringSplitOptions.RemoveEmptyEntries))
         {
-            var entries = await Call<IList<FileSystemEntry>>(cb => drive.GetEntries(null, folder, cb));
+            // A listing fails when one of its files goes while it is read (another process' file in
+            // the temporary folder): the folder is listed again.
+            IList<FileSystemEntry> entries = null;
+            for (int i = 0; entries == null; i++)
+                try { entries = await Call<IList<FileSystemEntry>>(cb => drive.GetEntries(null, folder, cb)); }
+                catch (ZalsabexException) when (i < 10) { await Task.Delay(100); }
             folder = await On(() => entries.First(e => e.Name == name));
         }
 
