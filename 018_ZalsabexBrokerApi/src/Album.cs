@@ -76,14 +76,14 @@ namespace Zalsabex.Broker.Api
     public interface AlbumBase
     {
         /// <summary>
-        /// The property numbers a remoting proxy reads; AlbumLite's continue after these, so the two
-        /// never overlap in one proxy's switch.
+        /// The property numbers AlbumLite's remoting proxy reads: the ids of AlbumLite's type
+        /// descriptor (033 TypeDirectory), after AlbumLite's own.
         /// </summary>
         public enum Property
         {
-            AlbumId = 1,
-            Broker = 2,
-            Source = 3,
+            AlbumId = 59,
+            Broker = 60,
+            Source = 61,
         }
 
         long AlbumId { get; }

@@ -16593,6 +16593,28 @@ public static partial class TypeDirectory
                 },
                 new Zalsabex.Broker.Api.RemoteQueryAdapter<Zalsabex.Broker.Api.WorkLite,Zalsabex.Broker.RemotingThread>(cx)
             ),
+            new TypeDescriptor(
+                823,                            // type id
+                RemotingStrategy.Reference,    // remoting strategy
+                TypePersistence.Persistent,    // persistence on remote end
+                "Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AutocompleteResult>", 
+                typeof(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AutocompleteResult>), 
+                MemberDescriptor.EmptyArray, 
+                MemberDescriptor.EmptyArray, 
+                PropertyDescriptor.EmptyArray, 
+                new Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AutocompleteResult___Adapter(cx)
+            ),
+            new TypeDescriptor(
+                824,                            // type id
+                RemotingStrategy.Reference,    // remoting strategy
+                TypePersistence.Persistent,    // persistence on remote end
+                "Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Disc>", 
+                typeof(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Disc>), 
+                MemberDescriptor.EmptyArray, 
+                MemberDescriptor.EmptyArray, 
+                PropertyDescriptor.EmptyArray, 
+                new Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Disc___Adapter(cx)
+            ),
         };
     }
 }

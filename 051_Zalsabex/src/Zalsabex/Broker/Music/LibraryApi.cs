@@ -338,14 +338,13 @@ namespace Zalsabex.Broker.Music
                         cb_result(new Result<UnifiedAutocompleteSearchResults>(instantSearch.Status, instantSearch.ErrorText));
                         return;
                     }
-                    // The first reply posted back always carries an empty result list, so the
-                    // caller receives an empty list before the ranked results of the second
-                    // search.
+                    // The first reply posted back carries this search's results: a caller over
+                    // remoting, or one awaiting the call, takes only the first reply.
                     clientcx.Post(() =>
                     {
                         cb_result(new Result<UnifiedAutocompleteSearchResults>(new UnifiedAutocompleteSearchResults
                         {
-                            AutocompleteResults = new EmptyDataList<AutocompleteResult>()
+                            AutocompleteResults = instantSearch.Value.AutocompleteResults
                         }));
                     });
 
