@@ -14,6 +14,10 @@ using System.Threading;
 /// once a client's StartImmediateBackupNow has set the immediate destination's location (and
 /// stopped at ImmediateBackupDestination.StartBackup's IsLicensed), the line after that check,
 /// StartBackup(location, null, false), is called on the misc thread.
+/// With ZALSABEX_TEST_UNSIGNED set, the maker's services' requests are begun behind their signing
+/// too (the hidden platform routine, which stays unwritten): after the login, the program's own
+/// NullAuthProvider is put back as BaseProxy.DefaultAuthProvider, so a request goes out unsigned,
+/// as to the tests' search service stand-in (stubs/SearchService).
 /// </summary>
 internal class StartupHook
 {
@@ -29,11 +33,12 @@ internal class StartupHook
     {
         const BindingFlags all = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
         object state = null;
+        Assembly core = null;
         while (true)
         {
             Thread.Sleep(200);
             // The core library is not loaded here before the program loads it.
-            var core = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == "Zalsabex.Core");
+            core ??= AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == "Zalsabex.Core");
             state ??= core?.GetType("Zalsabex.Broker.Modules.Core").GetProperty("State", all).GetValue(null);
             if (state != null && (bool)state.GetType().GetField("_did_init_transport", all).GetValue(state))
                 break;
@@ -42,6 +47,9 @@ internal class StartupHook
         var context = (SynchronizationContext)misc.GetType().GetProperty("SynchronizationContext").GetValue(misc);
         var notify = state.GetType().GetMethod("NotifyIsLoggedIn", all);
         context.Post(_ => notify.Invoke(state, new object[] { userid }), null);
+        if (Environment.GetEnvironmentVariable("ZALSABEX_TEST_UNSIGNED") != null)
+            core.GetType("Zalsabex.ServiceProxies.BaseProxy").GetProperty("DefaultAuthProvider")
+                .SetValue(null, Activator.CreateInstance(core.GetType("Zalsabex.ServiceProxies.NullAuthProvider")));
 
         if (Environment.GetEnvironmentVariable("ZALSABEX_TEST_BACKUP") == null)
             return;

@@ -3,14 +3,16 @@ using Eldelin;
 using Zalsabex.Broker.Api;
 using ZalsabexHelper;
 
-namespace BackupsClient;
+namespace RemotingClient;
 
 /// <summary>
-/// The backups test's client (tests/Zalsabex.Tests/Backups/BackupsOverRemotingTests.cs):
-/// `BackupsClient <broker id> <folder>` connects through the helper's connection (026
-/// ZalsabexBrokerClient: SOOD, the v2 handshake, the session, the Broker service) and makes the
-/// calls of the client's backup settings (004 BrooBackups) on the folder, reached on the server's
-/// root drive as its file browser reaches it, printing a line for what each answers. Exits 3 when
+/// The backups and search tests' client (tests/Zalsabex.Tests/Backups/BackupsOverRemotingTests.cs,
+/// Transport/ExtensionBrowseTests.cs). It connects through the helper's connection (026
+/// ZalsabexBrokerClient: SOOD, the v2 handshake, the session, the Broker service), then:
+/// `RemotingClient backups <broker id> <folder>` makes the calls of the client's backup settings
+/// (004 BrooBackups) on the folder, reached on the server's root drive as its file browser reaches
+/// it; `RemotingClient autocomplete <broker id> <text>` makes the client's search as the user types
+/// (Library.UnifiedAutocomplete). Each prints a line for what each call answers. Exits 3 when
 /// another server answered SOOD.
 /// </summary>
 internal static class Program
@@ -47,13 +49,29 @@ internal static class Program
         var connection = connecting.GetType().GetProperty("Result").GetValue(connecting);
         _access = (SynchronizationContextThread)connection.GetType().GetProperty("AccessContext").GetValue(connection);
         var broker = (Broker)connection.GetType().GetProperty("Broker").GetValue(connection);
-        if (await On(() => broker.BrokerId) != Guid.Parse(args[0]))
+        if (await On(() => broker.BrokerId) != Guid.Parse(args[1]))
             return 3;
+        return args[0] == "autocomplete" ? await Autocomplete(broker, args[2]) : await Backups(broker, args[2]);
+    }
 
+    static async Task<int> Autocomplete(Broker broker, string text)
+    {
+        // The account's profile, as the client takes its current one; none is there behind the
+        // licence check, where the server's own dummy profile stands for it.
+        var profile = await On(() => broker.Accounts.Account?.Profiles.FirstOrDefault()?.ProfileId) ?? Zalsabex.Broker.Profile.DummyProfileId;
+        var answer = await Call<UnifiedAutocompleteSearchResults>(cb => broker.Library.UnifiedAutocomplete(new AutocompleteParameters { ProfileId = profile, Terms = text, MaxCount = 10 }, cb));
+        var results = await On(() => answer.AutocompleteResults.Select(r =>
+            r.Album?.Title ?? r.Performer?.Name ?? r.Track?.Title ?? r.Work?.Title ?? r.Playlist?.Name ?? r.Tag?.Name ?? r.Genre?.Name).ToList());
+        results.ForEach(r => Console.WriteLine("result: " + r));
+        return 0;
+    }
+
+    static async Task<int> Backups(Broker broker, string path)
+    {
         var drives = await Call<Drives>(cb => broker.FileBrowser.GetDrives(new GetDrivesOptions { EnableAttached = true }, cb));
         var drive = await Until(() => drives.DriveList.FirstOrDefault(d => d.VolumeId == "LINUXROOT"));
         var folder = await On(() => drive.Root);
-        foreach (var name in args[1].Split('/', StringSplitOptions.RemoveEmptyEntries))
+        foreach (var name in path.Split('/', StringSplitOptions.RemoveEmptyEntries))
         {
             // A listing fails when one of its files goes while it is read (another process' file in
             // the temporary folder): the folder is listed again.

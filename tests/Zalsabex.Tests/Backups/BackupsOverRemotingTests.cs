@@ -13,7 +13,7 @@ namespace Zalsabex.Tests.Backups
     public class BackupsOverRemotingTests
     {
         /// <summary>
-        /// The built server behind the licence check; tests/BackupsClient makes the client's backup
+        /// The built server behind the licence check; tests/RemotingClient makes the client's backup
         /// settings' calls on a folder of its root drive over remoting. StartImmediateBackupNow stops
         /// at the licence check, which stays in force; behind it the tests' hook makes the line after
         /// the check (ZALSABEX_TEST_BACKUP), so the server writes its own backup in the folder, then
@@ -31,9 +31,9 @@ namespace Zalsabex.Tests.Backups
             Directory.CreateDirectory(dest);
 
             // Every server on this machine answers SOOD and the helper takes the first answer.
-            var run = ProgramRun.Run("BackupsClient", server.Root, brokerid, dest);
+            var run = ProgramRun.Run("RemotingClient", server.Root, "backups", brokerid, dest);
             for (int i = 0; run.Exit == 3 && i < 20; i++)
-                run = ProgramRun.Run("BackupsClient", server.Root, brokerid, dest);
+                run = ProgramRun.Run("RemotingClient", server.Root, "backups", brokerid, dest);
             Assert.True(run.Exit == 0, run.Out + run.Err + string.Join("\n", server.Log));
             var lines = run.Out.Split('\n').Select(l => l.TrimEnd('\r')).ToList();
 

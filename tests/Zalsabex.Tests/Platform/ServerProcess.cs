@@ -26,13 +26,16 @@ namespace Zalsabex.Tests.Platform
         readonly TaskCompletionSource<int> _api = new TaskCompletionSource<int>(TaskCreationOptions.RunContinuationsAsynchronously);
         public readonly ConcurrentQueue<string> Log = new ConcurrentQueue<string>();
 
-        internal static string ServerExe()
+        internal static string ServerExe() => Built("build", "TeldeVel");
+
+        /// <summary>The executable of a program of the solution (its folder's, in the tests' configuration).</summary>
+        internal static string Built(string folder, string program)
         {
             var dir = new DirectoryInfo(Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory));
             string config = dir.Parent.Name;
             while (!File.Exists(Path.Combine(dir.FullName, "Zalsabex.slnx")))
                 dir = dir.Parent;
-            return Path.Combine(dir.FullName, "build", "TeldeVel", "bin", config, "net10.0", "TeldeVel");
+            return Path.Combine(dir.FullName, folder, program, "bin", config, "net10.0", program);
         }
 
         public ServerProcess(params string[] args) : this(null, args)
@@ -127,6 +130,36 @@ namespace Zalsabex.Tests.Platform
             _process.WaitForExit(10000);
             _process.Dispose();
             try { Directory.Delete(Root, true); } catch { }
+        }
+    }
+
+    /// <summary>
+    /// The search service's stand-in (stubs/SearchService) started as a program on a free loopback
+    /// port, ended by its process id. The server points at it with <see cref="Argument"/>.
+    /// </summary>
+    internal sealed class SearchServiceStandIn : IDisposable
+    {
+        readonly Process _process;
+        public readonly string Argument;
+
+        public SearchServiceStandIn()
+        {
+            var psi = new ProcessStartInfo(ServerProcess.Built("stubs", "SearchService"), "--urls http://127.0.0.1:0") { RedirectStandardOutput = true, UseShellExecute = false };
+            _process = Process.Start(psi);
+            string line;
+            while ((line = _process.StandardOutput.ReadLine()) != null && !line.StartsWith("listening on "))
+            {
+            }
+            Argument = "-searchservice=" + line?.Substring("listening on ".Length);
+            // The rest of its output is read, so that it never waits on a full pipe.
+            _ = _process.StandardOutput.ReadToEndAsync();
+        }
+
+        public void Dispose()
+        {
+            try { Process.GetProcessById(_process.Id).Kill(true); } catch { }
+            _process.WaitForExit(10000);
+            _process.Dispose();
         }
     }
 }

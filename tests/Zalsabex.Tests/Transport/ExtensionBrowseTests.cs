@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -9,6 +10,7 @@ using Xunit;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Tests.Music;
 using Zalsabex.Tests.Platform;
+using Zalsabex.Tests.Tools;
 using Extension = Zalsabex.Tests.Transport.ExtensionApiServerTests.Extension;
 
 namespace Zalsabex.Tests.Transport
@@ -16,7 +18,8 @@ namespace Zalsabex.Tests.Transport
     /// <summary>
     /// The built server behind the licence check, its library filled from a folder of tagged FLAC
     /// files with an embedded front cover, browsed by an extension (-authextensions) through the
-    /// extension API, and the album's image fetched by the key browse hands out.
+    /// extension API, and the album's image fetched by the key browse hands out; its searches answered
+    /// through the search service's stand-in.
     /// </summary>
     [Collection("SOOD port")]
     public class ExtensionBrowseTests : IClassFixture<ExtensionBrowseTests.LibraryServer>
@@ -27,6 +30,7 @@ namespace Zalsabex.Tests.Transport
             // A 2x1 PNG: its shape is seen again in the images served.
             static readonly byte[] Cover = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAABCAIAAAB7QOjdAAAADUlEQVR42mM4YGAARAAJBwJB9XIthQAAAABJRU5ErkJggg==");
             readonly string _watch = Path.Combine(Path.GetTempPath(), "music-" + Guid.NewGuid().ToString("N"));
+            internal readonly SearchServiceStandIn SearchService;
             internal readonly ServerProcess Server;
             internal readonly Extension Extension;
 
@@ -38,7 +42,10 @@ namespace Zalsabex.Tests.Transport
                 TaggedFiles.Flac(Path.Combine(staging, "two.flac"), "Second Wind", "Ada Quill", "Small Tones", 2, albumartist: "Ada Quill", cover: Cover);
                 try
                 {
-                    Server = ServerProcess.BehindLicence(_watch, "-authextensions");
+                    // The search service's requests are begun behind their signing as well (the hook's
+                    // ZALSABEX_TEST_UNSIGNED), answered by the service's stand-in.
+                    SearchService = new SearchServiceStandIn();
+                    Server = ServerProcess.BehindLicence(_watch, new Dictionary<string, string> { ["ZALSABEX_TEST_UNSIGNED"] = "1" }, "-authextensions", SearchService.Argument);
                     Server.WaitForLog(@"\[transport\] enabling transport");
                     Directory.Move(staging, _watch);
                     Server.WaitForLog(@"\[library\] imported 2 tracks");
@@ -57,6 +64,7 @@ namespace Zalsabex.Tests.Transport
             {
                 Extension?.Dispose();
                 Server?.Dispose();
+                SearchService?.Dispose();
                 try { Directory.Delete(_watch, true); } catch { }
                 try { Directory.Delete(_watch + "-staging", true); } catch { }
             }
@@ -110,21 +118,46 @@ namespace Zalsabex.Tests.Transport
             Assert.Equal(2 * height, width);
         }
 
+        string[] Row(string hierarchy, JDictionary[] list, string title) =>
+            _library.Extension.Browse(hierarchy, list.Single(i => i.GetString("title") == title).GetString("item_key")).Select(i => i.GetString("title")).ToArray();
+
         /// <summary>
-        /// Library -> Search and the search hierarchy: the index finds the album's candidates, the
-        /// glossary comes from the bundled file, and the answer is the search service's, whose
-        /// requests the hidden platform routine signs: with none here each search logs its cause
-        /// and answers "No Results", as a text that matches nothing does.
+        /// Library -> Search and the search hierarchy: the index's candidates go to the search
+        /// service, its stand-in here (stubs/SearchService), whose answer lists them; the glossary
+        /// comes from the bundled file. The album's name lists the album (the top item and the
+        /// Albums row) and its tracks, the artist's name the artist, and a text that matches
+        /// nothing answers "No Results".
         /// </summary>
         [Fact]
-        public void Search_FromLibraryAndTheSearchHierarchy_AnswersAndLogsTheServicesFailure()
+        public void Search_FromLibraryAndTheSearchHierarchy_ListsTheAlbumItsTracksAndTheArtist()
         {
             string search = Key(Key(null, "Library"), "Search");
-            var answers = new[] { _library.Extension.Browse("browse", search, input: "Small Tones"), _library.Extension.Browse("search", null, input: "Zzyzx") };
-            Assert.All(answers, items => Assert.Equal(new[] { "No Results" }, items.Select(i => i.GetString("title"))));
-            _library.Server.WaitForLog(@"LibrarySearchTotal Query 'Small Tones'.* Album Count 1, Track Count 2,");
-            _library.Server.WaitForLog(@"\[search\] error computing search results: \S");
+            foreach (var (hierarchy, itemkey) in new[] { ("browse", search), ("search", null) })
+            {
+                var album = _library.Extension.Browse(hierarchy, itemkey, input: "Small Tones");
+                Assert.Equal(new[] { "Small Tones", "Albums", "Tracks" }, album.Select(i => i.GetString("title")));
+                Assert.Equal(new[] { "Small Tones" }, Row(hierarchy, album, "Albums"));
+                Assert.Equal(new[] { "First Light", "Second Wind" }, Row(hierarchy, album, "Tracks").Order());
+                Assert.Equal(new[] { "Ada Quill" }, Row(hierarchy, _library.Extension.Browse(hierarchy, itemkey, input: "Ada Quill"), "Artists"));
+                Assert.Equal(new[] { "No Results" }, _library.Extension.Browse(hierarchy, itemkey, input: "Zzyzx").Select(i => i.GetString("title")));
+            }
             Assert.DoesNotContain(_library.Server.Log, l => l.Contains("Failed to obtain any glossary"));
+        }
+
+        /// <summary>
+        /// The client's search as the user types (Library.UnifiedAutocomplete), called over the v2
+        /// remoting as the helper connects (tests/RemotingClient), has the album among its results.
+        /// </summary>
+        [Fact]
+        public void Autocomplete_OverRemoting_HasTheAlbum()
+        {
+            string brokerid = _library.Server.WaitForLog(@"\[broker\] starting ([0-9a-f-]{36})").Groups[1].Value;
+            // Every server on this machine answers SOOD and the helper takes the first answer.
+            var run = ProgramRun.Run("RemotingClient", _library.Server.Root, "autocomplete", brokerid, "Small Tones");
+            for (int i = 0; run.Exit == 3 && i < 20; i++)
+                run = ProgramRun.Run("RemotingClient", _library.Server.Root, "autocomplete", brokerid, "Small Tones");
+            Assert.True(run.Exit == 0, run.Out + run.Err);
+            Assert.Contains("result: Small Tones", run.Out.Split('\n').Select(l => l.TrimEnd('\r')));
         }
     }
 }
