@@ -146,11 +146,20 @@ namespace Zalsabex.Tests.Platform
         {
             var psi = new ProcessStartInfo(ServerProcess.Built("stubs", "SearchService"), "--urls http://127.0.0.1:0") { RedirectStandardOutput = true, UseShellExecute = false };
             _process = Process.Start(psi);
-            string line;
-            while ((line = _process.StandardOutput.ReadLine()) != null && !line.StartsWith("listening on "))
+            var listening = Task.Run(() =>
             {
+                string line;
+                while ((line = _process.StandardOutput.ReadLine()) != null && !line.StartsWith("listening on "))
+                {
+                }
+                return line;
+            });
+            if (!listening.Wait(TimeSpan.FromSeconds(60)) || listening.Result == null)
+            {
+                Dispose();
+                throw new InvalidOperationException("the search service's stand-in did not start");
             }
-            Argument = "-searchservice=" + line?.Substring("listening on ".Length);
+            Argument = "-searchservice=" + listening.Result.Substring("listening on ".Length);
             // The rest of its output is read, so that it never waits on a full pipe.
             _ = _process.StandardOutput.ReadToEndAsync();
         }

@@ -118,6 +118,19 @@ namespace Zalsabex.Tests.Transport
             Assert.Equal(2 * height, width);
         }
 
+        /// <summary>A search's list, searched again until it is <paramref name="titles"/>, as the index settles after the import.</summary>
+        JDictionary[] Search(string hierarchy, string itemkey, string text, params string[] titles)
+        {
+            var until = DateTime.UtcNow.AddSeconds(30);
+            while (true)
+            {
+                var items = _library.Extension.Browse(hierarchy, itemkey, input: text);
+                if (items.Select(i => i.GetString("title")).SequenceEqual(titles) || DateTime.UtcNow > until)
+                    return items;
+                Thread.Sleep(500);
+            }
+        }
+
         string[] Row(string hierarchy, JDictionary[] list, string title) =>
             _library.Extension.Browse(hierarchy, list.Single(i => i.GetString("title") == title).GetString("item_key")).Select(i => i.GetString("title")).ToArray();
 
@@ -134,7 +147,7 @@ namespace Zalsabex.Tests.Transport
             string search = Key(Key(null, "Library"), "Search");
             foreach (var (hierarchy, itemkey) in new[] { ("browse", search), ("search", null) })
             {
-                var album = _library.Extension.Browse(hierarchy, itemkey, input: "Small Tones");
+                var album = Search(hierarchy, itemkey, "Small Tones", "Small Tones", "Albums", "Tracks");
                 Assert.Equal(new[] { "Small Tones", "Albums", "Tracks" }, album.Select(i => i.GetString("title")));
                 Assert.Equal(new[] { "Small Tones" }, Row(hierarchy, album, "Albums"));
                 Assert.Equal(new[] { "First Light", "Second Wind" }, Row(hierarchy, album, "Tracks").Order());
