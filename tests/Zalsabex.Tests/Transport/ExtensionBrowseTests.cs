@@ -76,14 +76,15 @@ namespace Zalsabex.Tests.Transport
 
         /// <summary>
         /// The items of the list an item of the current list opens (the top level for null), opened
-        /// again until one is titled <paramref name="title"/>, as the library settles after the import.
+        /// again until one is titled <paramref name="title"/>, as the library settles after the import;
+        /// in <paramref name="hierarchy"/> with its <paramref name="input"/> (a search's text).
         /// </summary>
-        JDictionary[] Open(string itemkey, string title)
+        JDictionary[] Open(string itemkey, string title, string hierarchy = "browse", string input = null)
         {
             var until = DateTime.UtcNow.AddSeconds(30);
             while (true)
             {
-                var items = _library.Extension.Browse("browse", itemkey);
+                var items = _library.Extension.Browse(hierarchy, itemkey, input: input);
                 if (items.Any(i => i.GetString("title") == title) || DateTime.UtcNow > until)
                     return items;
                 Thread.Sleep(500);
@@ -118,19 +119,6 @@ namespace Zalsabex.Tests.Transport
             Assert.Equal(2 * height, width);
         }
 
-        /// <summary>A search's list, searched again until it is <paramref name="titles"/>, as the index settles after the import.</summary>
-        JDictionary[] Search(string hierarchy, string itemkey, string text, params string[] titles)
-        {
-            var until = DateTime.UtcNow.AddSeconds(30);
-            while (true)
-            {
-                var items = _library.Extension.Browse(hierarchy, itemkey, input: text);
-                if (items.Select(i => i.GetString("title")).SequenceEqual(titles) || DateTime.UtcNow > until)
-                    return items;
-                Thread.Sleep(500);
-            }
-        }
-
         string[] Row(string hierarchy, JDictionary[] list, string title) =>
             _library.Extension.Browse(hierarchy, list.Single(i => i.GetString("title") == title).GetString("item_key")).Select(i => i.GetString("title")).ToArray();
 
@@ -147,7 +135,7 @@ namespace Zalsabex.Tests.Transport
             string search = Key(Key(null, "Library"), "Search");
             foreach (var (hierarchy, itemkey) in new[] { ("browse", search), ("search", null) })
             {
-                var album = Search(hierarchy, itemkey, "Small Tones", "Small Tones", "Albums", "Tracks");
+                var album = Open(itemkey, "Albums", hierarchy, "Small Tones");
                 Assert.Equal(new[] { "Small Tones", "Albums", "Tracks" }, album.Select(i => i.GetString("title")));
                 Assert.Equal(new[] { "Small Tones" }, Row(hierarchy, album, "Albums"));
                 Assert.Equal(new[] { "First Light", "Second Wind" }, Row(hierarchy, album, "Tracks").Order());
