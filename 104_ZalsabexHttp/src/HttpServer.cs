@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -13,6 +15,7 @@ namespace Zalsabex.Http
     /// <summary>
     /// HTTP/1.1 server on a TCP port. Every request is handed to <see cref="HandleRequest"/> as an
     /// <see cref="HttpTransaction"/>, on the synchronization context given (or the thread pool).
+    /// Given a certificate, it serves HTTPS: each connection is a TLS server stream first.
     /// </summary>
     public class HttpServer : IDisposable
     {
@@ -23,6 +26,7 @@ namespace Zalsabex.Http
         readonly IPAddress           _specificInterfaceAddress;
         readonly SynchronizationContext _synchronizationContext;
         readonly IEnumerable<int>    _portRange;
+        readonly X509Certificate2    _certificate;
 
         TcpListener                  _listener;
         readonly HashSet<_Connection> _connections = new HashSet<_Connection>();
@@ -36,13 +40,14 @@ namespace Zalsabex.Http
         /// <param name="port">port to listen on; 0 takes the first free port of portRange, or any free port</param>
         /// <param name="maxConcurrentTransactions">requests beyond this many in flight are answered 503</param>
         public HttpServer(int port, int maxConcurrentTransactions = 100, IPAddress specificInterfaceAddress = null,
-            SynchronizationContext synchronizationContext = null, IEnumerable<int> portRange = null)
+            SynchronizationContext synchronizationContext = null, IEnumerable<int> portRange = null, X509Certificate2 certificate = null)
         {
             _port = port;
             _maxConcurrentTransactions = maxConcurrentTransactions;
             _specificInterfaceAddress = specificInterfaceAddress;
             _synchronizationContext = synchronizationContext;
             _portRange = portRange;
+            _certificate = certificate;
         }
 
         public int BoundPort { get; private set; }
@@ -251,7 +256,7 @@ namespace Zalsabex.Http
             {
                 _server = server;
                 _client = client;
-                _stream = client.GetStream();
+                _stream = server._certificate == null ? client.GetStream() : new SslStream(client.GetStream(), false);
                 _remote = client.Client.RemoteEndPoint;
             }
 
@@ -259,6 +264,9 @@ namespace Zalsabex.Http
             {
                 try
                 {
+                    if (_stream is SslStream tls)
+                        await tls.AuthenticateAsServerAsync(_server._certificate).ConfigureAwait(false);
+
                     while (true)
                     {
                         var request = await _ReadRequest().ConfigureAwait(false);

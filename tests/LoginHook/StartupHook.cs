@@ -18,6 +18,11 @@ using System.Threading;
 /// too (the hidden platform routine, which stays unwritten): after the login, the program's own
 /// NullAuthProvider is put back as BaseProxy.DefaultAuthProvider, so a request goes out unsigned,
 /// as to the tests' search service stand-in (stubs/SearchService).
+/// With ZALSABEX_TEST_NOMOBILEAUTH set, the mobile API's requests are begun behind its checks: once
+/// the Mobile module is made, its own view of the account (what its ev_accounts_changed reads
+/// from a passing login) is logged in and licensed, and, as the request's keypair comes from the
+/// maker's mobile service and the hidden platform routine (both unwritten), its own plain-JSON
+/// mode, NoMobileAuth, is turned on.
 /// </summary>
 internal class StartupHook
 {
@@ -50,6 +55,18 @@ internal class StartupHook
         if (Environment.GetEnvironmentVariable("ZALSABEX_TEST_UNSIGNED") != null)
             core.GetType("Zalsabex.ServiceProxies.BaseProxy").GetProperty("DefaultAuthProvider")
                 .SetValue(null, Activator.CreateInstance(core.GetType("Zalsabex.ServiceProxies.NullAuthProvider")));
+        if (Environment.GetEnvironmentVariable("ZALSABEX_TEST_NOMOBILEAUTH") != null)
+        {
+            object mobile;
+            while ((mobile = state.GetType().GetProperty("Mobile", all).GetValue(state)) == null)
+                Thread.Sleep(200);
+            foreach (var (name, value) in new[] { ("_accountStatus", "LoggedIn"), ("_machineStatus", "Licensed") })
+            {
+                var field = mobile.GetType().GetField(name, all);
+                field.SetValue(mobile, Enum.Parse(field.FieldType, value));
+            }
+            mobile.GetType().GetField("NoMobileAuth", all).SetValue(mobile, true);
+        }
 
         if (Environment.GetEnvironmentVariable("ZALSABEX_TEST_BACKUP") == null)
             return;

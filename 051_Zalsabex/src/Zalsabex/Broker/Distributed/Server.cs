@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using Base;
 using Zalsabex.BitsManagement;
+using Zalsabex.BitsManagement.Contracts;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
 using Zalsabex.Broker.Remoting;
@@ -28,7 +32,9 @@ namespace Zalsabex.Broker.Distributed
     /// socket can resume. The first commit holds no v1 remoting server, so "tcp_port" names the v2
     /// listener too.
     ///
-    /// There is no TLS server in the HTTP stack, so no HTTPS port is offered: HttpsPort stays null.
+    /// Beside the HTTP port, an HTTPS port (the bit default_https_port, or a free port with
+    /// use_random_https_port) serves the mobile API under /mobile/1/api/, with a self-signed
+    /// certificate kept in the data folder, so its hash stays the same from start to start.
     /// </summary>
     public class Server : IDisposable
     {
@@ -36,6 +42,7 @@ namespace Zalsabex.Broker.Distributed
 
         private readonly State _state;
         private readonly HttpServer _http;
+        private readonly HttpServer _https;
         private Socket _listener;
         private readonly List<InitConnectionV2> _initconnections = new List<InitConnectionV2>();
         private readonly Dictionary<Guid, ServerConnectionV2> _sessions = new Dictionary<Guid, ServerConnectionV2>();
@@ -52,13 +59,57 @@ namespace Zalsabex.Broker.Distributed
             _http.ErrorMessage += (msg, e) => Log.WriteWarning(msg + ": " + e);
             _http.Start();
             Log.WriteInfo("http listening on port " + _http.BoundPort);
+
+            try
+            {
+                var certificate = LoadOrCreateCertificate(Path.Combine(AppEnvironment.GetLocalApplicationDataDirectory(), "https_certificate.pfx"));
+                _https = new HttpServer(BitsModel.BrokerRoot.UseRandomHttpsPort ? 0 : BitsModel.BrokerRoot.DefaultHttpsPort, 100, null, null, null, certificate);
+                _https.HandleRequest += ev_https_request;
+                _https.ErrorMessage += (msg, e) => Log.WriteWarning("https: " + msg + ": " + e.Message);
+                _https.Start();
+                HttpsPort = _https.BoundPort;
+                HttpsCertHash = certificate.GetCertHashString(HashAlgorithmName.SHA256);
+                Log.WriteInfo("https listening on port " + HttpsPort);
+                HttpsPortChanged?.Invoke();
+            }
+            catch (Exception e)
+            {
+                Log.WriteError("no https port: " + e.Message);
+            }
         }
 
         public int HttpPort => _http.BoundPort;
 
-        public int? HttpsPort => null;
+        public int? HttpsPort { get; private set; }
 
-        public string HttpsCertHash => null;
+        public string HttpsCertHash { get; private set; }
+
+        /// <summary>The self-signed certificate kept at <paramref name="path"/>, made there at the first start.</summary>
+        static X509Certificate2 LoadOrCreateCertificate(string path)
+        {
+            if (!File.Exists(path))
+            {
+                using var key = RSA.Create(2048);
+                var request = new CertificateRequest("CN=" + Environment.MachineName, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                using var certificate = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(20));
+                File.WriteAllBytes(path, certificate.Export(X509ContentType.Pfx));
+            }
+            return X509CertificateLoader.LoadPkcs12FromFile(path, null);
+        }
+
+        /// <summary>
+        /// The HTTPS port serves the mobile API: a path under its root goes to the Mobile module
+        /// with the rest of the path, from its "/"; any other path is 404.
+        /// </summary>
+        void ev_https_request(HttpTransaction tx)
+        {
+            const string prefix = "/mobile/1/api/";
+            string path = tx.Request.Path;
+            if (path.StartsWith(prefix, StringComparison.Ordinal))
+                Dispatch(tx, _state.Mobile, m => m.HandleApiRequest(tx, path.Substring(prefix.Length - 1)));
+            else
+                tx.Response.Respond(HttpStatusCode.NotFound);
+        }
 
         /// <summary>
         /// Hands each request to the module that owns its path. Modules created after the server
@@ -348,6 +399,7 @@ namespace Zalsabex.Broker.Distributed
             Connection.Instance.MessageReceived -= ev_discovery_message;
             _listener?.Dispose();
             _http.Dispose();
+            _https?.Dispose();
         }
     }
 }

@@ -49,8 +49,9 @@ namespace Zalsabex.Broker.Mobile {
 		public Context(State state, Sooid profileid) : this(state)
 		{
 			_profileid = profileid;
-			// First throws when the account has no profile with this id.
-			_profile = (Profile)state.Accounts.Account.Profiles.Where(x => x.ProfileId == profileid).First();
+			// First throws when the account has no profile with this id; with no account there is no
+			// profile, as the library's other readers of the account's profiles take it.
+			_profile = (Profile)state.Accounts.Account?.Profiles.Where(x => x.ProfileId == profileid).First();
 		}
 
 		/// <summary>

@@ -315,7 +315,7 @@ namespace Zalsabex.Broker.Mobile
             {
                 if (contenttype.Contains("application/json"))
                 {
-                    jsonbody = (JDictionary)JSON.JsonDecode(Encoding.UTF8.GetString(body));
+                    jsonbody = JSON.JsonDecode(Encoding.UTF8.GetString(body)) as JDictionary ?? throw new JSONException("JSON: the body is not a JSON object");
                 }
 
                 await ifok(jsonbody, null);
@@ -353,7 +353,7 @@ namespace Zalsabex.Broker.Mobile
                 if (result != 0)
                     throw new Exception($"decrypt failed: {result}");
 
-                jsonbody = (JDictionary)JSON.JsonDecode(Encoding.UTF8.GetString(output));
+                jsonbody = JSON.JsonDecode(Encoding.UTF8.GetString(output)) as JDictionary ?? throw new JSONException("JSON: the body is not a JSON object");
             }
 
             // Non-JSON content types reach ifok with a null body but with whatever keypair the

@@ -1,0 +1,149 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Threading.Tasks;
+using Xunit;
+using Zalsabex.Broker.Api;
+using Zalsabex.Tests.Music;
+using Zalsabex.Tests.Platform;
+
+namespace Zalsabex.Tests.Mobile
+{
+    /// <summary>
+    /// The mobile API on the built server's HTTPS port (a free one, by the bit
+    /// use_random_https_port), talked to as the mobile app talks to it: a user's server refuses it,
+    /// and behind the login, the licence check and the keypair (the tests' startup hook with
+    /// ZALSABEX_TEST_NOMOBILEAUTH) it answers in plain JSON for a library of tagged tracks.
+    /// </summary>
+    [Collection("SOOD port")]
+    public class MobileApiTests : IClassFixture<MobileApiTests.MobileServer>
+    {
+        internal const string RandomHttpsPort = "-bit:zalsabex.broker.use_random_https_port=true";
+
+        /// <summary>The server behind the checks with its library imported, and an HTTPS client of it.</summary>
+        public sealed class MobileServer : IDisposable
+        {
+            readonly string _watch = Path.Combine(Path.GetTempPath(), "music-" + Guid.NewGuid().ToString("N"));
+            internal readonly SearchServiceStandIn SearchService;
+            internal readonly ServerProcess Server;
+            internal readonly MobileClient Client;
+            internal readonly string CoreId;
+
+            public MobileServer()
+            {
+                string staging = _watch + "-staging";
+                Directory.CreateDirectory(staging);
+                TaggedFiles.Flac(Path.Combine(staging, "one.flac"), "First Light", "Ada Quill", "Small Tones", 1, albumartist: "Ada Quill");
+                TaggedFiles.Flac(Path.Combine(staging, "two.flac"), "Second Wind", "Ada Quill", "Small Tones", 2, albumartist: "Ada Quill");
+                try
+                {
+                    SearchService = new SearchServiceStandIn();
+                    var env = new Dictionary<string, string> { ["ZALSABEX_TEST_UNSIGNED"] = "1", ["ZALSABEX_TEST_NOMOBILEAUTH"] = "1" };
+                    Server = ServerProcess.BehindLicence(_watch, env, SearchService.Argument, RandomHttpsPort);
+                    CoreId = Server.WaitForLog(@"\[broker\] starting ([0-9a-f-]{36})").Groups[1].Value;
+                    Client = new MobileClient(Server);
+                    Server.WaitForLog(@"\[transport\] enabling transport");
+                    Directory.Move(staging, _watch);
+                    Server.WaitForLog(@"\[library\] imported 2 tracks");
+                }
+                catch
+                {
+                    Dispose();
+                    throw;
+                }
+            }
+
+            public void Dispose()
+            {
+                Client?.Dispose();
+                Server?.Dispose();
+                SearchService?.Dispose();
+                try { Directory.Delete(_watch, true); } catch { }
+                try { Directory.Delete(_watch + "-staging", true); } catch { }
+            }
+        }
+
+        /// <summary>
+        /// The mobile app's side: HTTPS to the server's port on loopback, trusting the certificate
+        /// the server keeps in its data folder (and no other).
+        /// </summary>
+        internal sealed class MobileClient : IDisposable
+        {
+            readonly HttpClient _http;
+            public readonly int Port;
+
+            public MobileClient(ServerProcess server)
+            {
+                Port = int.Parse(server.WaitForLog(@"https listening on port (\d+)").Groups[1].Value);
+                string pfx = Directory.GetFiles(server.Root, "https_certificate.pfx", SearchOption.AllDirectories).Single();
+                using var kept = X509CertificateLoader.LoadPkcs12FromFile(pfx, null);
+                string hash = kept.GetCertHashString();
+                _http = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (_, cert, _, _) => cert.GetCertHashString() == hash });
+            }
+
+            public HttpResponseMessage Send(HttpMethod method, string path, string json = null)
+            {
+                var request = new HttpRequestMessage(method, $"https://127.0.0.1:{Port}{path}");
+                if (json != null)
+                    request.Content = new StringContent(json, Encoding.UTF8, "application/json");
+                return _http.Send(request);
+            }
+
+            /// <summary>A POST of a JSON body to the mobile API's <paramref name="route"/>.</summary>
+            public HttpResponseMessage Post(string route, string json) => Send(HttpMethod.Post, "/mobile/1/api" + route, json);
+
+            public void Dispose() => _http.Dispose();
+        }
+
+        readonly MobileServer _mobile;
+
+        public MobileApiTests(MobileServer mobile) => _mobile = mobile;
+
+        /// <summary>
+        /// A user's server (no login) listens on HTTPS, refuses every mobile route with 503 and
+        /// any other path with 404, and its extension API's discovery answer names the port.
+        /// </summary>
+        [Fact]
+        public async Task UserServer_RefusesTheMobileApi_AndAnnouncesItsHttpsPort()
+        {
+            using var server = new ServerProcess(RandomHttpsPort);
+            using var client = new MobileClient(server);
+            Assert.Equal(HttpStatusCode.ServiceUnavailable, client.Post("/hello", "{}").StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, client.Send(HttpMethod.Get, "/mobile/2/api/hello").StatusCode);
+
+            string brokerid = server.WaitForLog(@"\[broker\] starting ([0-9a-f-]{36})").Groups[1].Value;
+            var answer = new TaskCompletionSource<Dictionary<string, string>>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var sood = Eldelin.SOOD.Connection.Instance;
+            sood.AddUserIP(IPAddress.Loopback);
+            for (int i = 0; i < 20 && !answer.Task.IsCompleted; i++)
+            {
+                sood.SendMessage(new Dictionary<string, string> { ["query_service_id"] = BrokerConfig.ApiDiscoveryServiceId.ToString() }, (_, reply) =>
+                {
+                    if (reply.TryGetValue("unique_id", out var id) && id == brokerid)
+                        answer.TrySetResult(reply);
+                });
+                await Task.WhenAny(answer.Task, Task.Delay(500));
+            }
+            Assert.Equal(client.Port.ToString(), (await answer.Task.WaitAsync(TimeSpan.FromSeconds(5)))["https_port"]);
+        }
+
+        /// <summary>
+        /// Behind the checks, hello takes the core's own id (200) and refuses another (401); a body
+        /// that does not parse as a JSON object is 400 and a path no route has is 404.
+        /// </summary>
+        [Fact]
+        public void Hello_TakesTheCoresId_AndBadBodiesAndPathsAreRefused()
+        {
+            var client = _mobile.Client;
+            Assert.Equal(HttpStatusCode.OK, client.Post("/hello", $"{{\"coreId\":\"{_mobile.CoreId}\"}}").StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, client.Post("/hello", $"{{\"coreId\":\"{Guid.NewGuid()}\"}}").StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, client.Post("/hello", "{\"coreId\":").StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, client.Post("/pages/nothing", "{}").StatusCode);
+        }
+    }
+}
