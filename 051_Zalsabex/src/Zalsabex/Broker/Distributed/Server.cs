@@ -79,6 +79,10 @@ namespace Zalsabex.Broker.Distributed
                 Dispatch(tx, _state.ClientUpgrades, m => m.HandleWebRequest(tx));
             else if (path.StartsWith("/remotefs/", StringComparison.Ordinal))
                 Dispatch(tx, _state.FileBrowser, m => m.HandleWebRequest(tx));
+            else if (Web.Module.OwnsWebUiRequest(path))
+                Dispatch(tx, _state.Web, m => m.HandleWebUiRequest(tx));
+            else if (path.StartsWith("/devicedb/", StringComparison.Ordinal))
+                Dispatch(tx, _state.Transport?.DeviceDb, m => m.HandleWebRequest(tx));
             else if (_state.Web != null && _state.Web.Prefixes.Any(p => path.StartsWith(p, StringComparison.Ordinal)))
                 _state.Web.HandleWebRequest(tx);
             else
