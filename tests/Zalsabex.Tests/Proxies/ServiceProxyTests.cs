@@ -12,8 +12,8 @@ using Xunit;
 namespace Zalsabex.Tests.Proxies
 {
     /// <summary>
-    /// A loopback HTTP server that answers every request with one canned reply and keeps what
-    /// the proxy sent.
+    /// A loopback HTTP server that answers every request with one canned reply (or each path with
+    /// its own, any other 404) and keeps what the proxy sent.
     /// </summary>
     sealed class LoopbackService : IDisposable
     {
@@ -21,6 +21,7 @@ namespace Zalsabex.Tests.Proxies
         readonly int _status;
         readonly string _contenttype;
         readonly byte[] _reply;
+        readonly IReadOnlyDictionary<string, (string contenttype, byte[] reply)> _paths;
 
         public string BaseUrl { get; }
         public string Method { get; private set; }
@@ -44,6 +45,11 @@ namespace Zalsabex.Tests.Proxies
             _ = Task.Run(Serve);
         }
 
+        public LoopbackService(IReadOnlyDictionary<string, (string contenttype, byte[] reply)> paths) : this(404, null, Array.Empty<byte>())
+        {
+            _paths = paths;
+        }
+
         async Task Serve()
         {
             while (_listener.IsListening)
@@ -59,10 +65,11 @@ namespace Zalsabex.Tests.Proxies
                     cx.Request.InputStream.CopyTo(ms);
                     Body = ms.ToArray();
                 }
-                cx.Response.StatusCode = _status;
-                if (_contenttype != null) cx.Response.ContentType = _contenttype;
-                cx.Response.ContentLength64 = _reply.Length;
-                await cx.Response.OutputStream.WriteAsync(_reply);
+                var (status, contenttype, reply) = _paths != null && _paths.TryGetValue(PathAndQuery, out var p) ? (200, p.contenttype, p.reply) : (_status, _contenttype, _reply);
+                cx.Response.StatusCode = status;
+                if (contenttype != null) cx.Response.ContentType = contenttype;
+                cx.Response.ContentLength64 = reply.Length;
+                await cx.Response.OutputStream.WriteAsync(reply);
                 cx.Response.Close();
             }
         }
