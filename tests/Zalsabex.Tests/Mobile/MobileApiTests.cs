@@ -6,9 +6,12 @@ using System.Net;
 using System.Net.Http;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
+using Base;
 using Xunit;
 using Zalsabex.Broker.Api;
+using Zalsabex.JSONExtensions;
 using Zalsabex.Tests.Music;
 using Zalsabex.Tests.Platform;
 
@@ -144,6 +147,45 @@ namespace Zalsabex.Tests.Mobile
             Assert.Equal(HttpStatusCode.Unauthorized, client.Post("/hello", $"{{\"coreId\":\"{Guid.NewGuid()}\"}}").StatusCode);
             Assert.Equal(HttpStatusCode.BadRequest, client.Post("/hello", "{\"coreId\":").StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, client.Post("/pages/nothing", "{}").StatusCode);
+        }
+
+        /// <summary>
+        /// A page's multipart/related reply as its parts: each part's fragment type
+        /// (X-Torvolix-Fragment-Type), its id (X-Torvolix-Fragment-Id) and its JSON body.
+        /// </summary>
+        static (string Type, string Id, JDictionary Json)[] Parts(HttpResponseMessage reply)
+        {
+            string boundary = reply.Content.Headers.ContentType.Parameters.Single(p => p.Name == "boundary").Value;
+            return reply.Content.ReadAsStringAsync().Result.Split("--" + boundary).Skip(1).SkipLast(1).Select(part =>
+            {
+                string head = part.Substring(0, part.IndexOf("\r\n\r\n")), body = part.Substring(head.Length + 4);
+                string Header(string name) => head.Split("\r\n").FirstOrDefault(l => l.StartsWith(name + ": "))?.Substring(name.Length + 2);
+                return (Header("X-Torvolix-Fragment-Type"), Header("X-Torvolix-Fragment-Id"), JSON.JsonDecode(body.TrimEnd()) as JDictionary);
+            }).ToArray();
+        }
+
+        /// <summary>
+        /// The search page with the body the app sends (q and its browseSettings): the library's
+        /// candidates go to the search service's stand-in, and the artist's name lists the artist
+        /// (its id under page.search.artists, its object.artist named), searched again while the
+        /// library's index settles after the import.
+        /// </summary>
+        [Fact]
+        public void SearchPage_ListsTheArtist()
+        {
+            var until = DateTime.UtcNow.AddSeconds(30);
+            while (true)
+            {
+                var parts = Parts(_mobile.Client.Post("/pages/search", "{\"q\":\"Ada Quill\",\"browseSettings\":{\"uiLanguage\":\"en\"}}"));
+                var names = parts.Single(p => p.Type == "page.search.artists").Json.GetList<string>("artists", a => a.GetString("artistId"))
+                    .Select(id => parts.Single(p => p.Type == "object.artist" && p.Id == id).Json.GetString("name")).ToArray();
+                if (names.Length > 0 || DateTime.UtcNow > until)
+                {
+                    Assert.Equal(new[] { "Ada Quill" }, names);
+                    return;
+                }
+                Thread.Sleep(500);
+            }
         }
     }
 }
