@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Http;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Text.Json;
 using System.Threading.Tasks;
 using Xunit;
 using Zalsabex.Broker.Api;
@@ -144,6 +145,54 @@ namespace Zalsabex.Tests.Mobile
             Assert.Equal(HttpStatusCode.Unauthorized, client.Post("/hello", $"{{\"coreId\":\"{Guid.NewGuid()}\"}}").StatusCode);
             Assert.Equal(HttpStatusCode.BadRequest, client.Post("/hello", "{\"coreId\":").StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, client.Post("/pages/nothing", "{}").StatusCode);
+        }
+
+        /// <summary>
+        /// The library's pages, reached as the app reaches them: the album browser lists the
+        /// album's id, the album's page its two tracks and its main artist's id, and that
+        /// artist's page the album among the artist's library albums. An id that is no album's
+        /// answers the page's error fragment under that id.
+        /// </summary>
+        [Fact]
+        public void AlbumAndArtistPages_ListTheLibrarysTracksAndAlbum()
+        {
+            var client = _mobile.Client;
+            const string settings = "\"browseSettings\":{\"uiLanguage\":\"en\"}";
+            var browser = Fragments(client.Post("/pages/albumbrowser", $"{{\"version\":3,{settings}}}"));
+            string albumId = Assert.Single(browser.Single(f => f.Type == "page.albumbrowser.items.sorted.album_title").Json.GetProperty("primarySort").EnumerateArray()).GetString();
+
+            var album = Fragments(client.Post("/pages/album", $"{{\"albumId\":\"{albumId}\",{settings}}}"));
+            var trackIds = album.Single(f => f.Type == "page.album.tracks").Json.GetProperty("tracks").EnumerateArray().Select(t => t.GetProperty("trackId").GetString());
+            Assert.Equal(new[] { "First Light", "Second Wind" }, trackIds.Select(id => album.Single(f => f.Type == "object.track" && f.Id == id).Json.GetProperty("title").GetString()));
+            string artistId = Assert.Single(album.Single(f => f.Type == "page.album.info").Json.GetProperty("mainArtistsIds").EnumerateArray()).GetString();
+
+            var artist = Fragments(client.Post("/pages/artist", $"{{\"artistId\":\"{artistId}\",{settings}}}"));
+            Assert.Equal("Ada Quill", artist.Single(f => f.Type == "object.artist" && f.Id == artistId).Json.GetProperty("name").GetString());
+            var groups = artist.Single(f => f.Type == "page.artist.library_albums").Json.GetProperty("groups").EnumerateArray();
+            Assert.Contains(albumId, groups.SelectMany(g => g.GetProperty("items").EnumerateArray()).Select(i => i.GetProperty("albumId").GetString()));
+
+            var none = Assert.Single(Fragments(client.Post("/pages/album", $"{{\"albumId\":\"{artistId}\",{settings}}}")));
+            Assert.Equal(("page.unexpected_error", artistId), (none.Type, none.Id));
+        }
+
+        /// <summary>
+        /// A page's reply, multipart/related: each part's fragment type and id (its headers) and
+        /// its JSON body (none for an empty fragment).
+        /// </summary>
+        static List<(string Type, string Id, JsonElement Json)> Fragments(HttpResponseMessage reply)
+        {
+            Assert.Equal(HttpStatusCode.OK, reply.StatusCode);
+            string boundary = reply.Content.Headers.ContentType.Parameters.Single(p => p.Name == "boundary").Value;
+            string body = new StreamReader(reply.Content.ReadAsStream()).ReadToEnd();
+            var fragments = new List<(string, string, JsonElement)>();
+            foreach (string part in body.Split("--" + boundary).Skip(1).SkipLast(1))
+            {
+                int end = part.IndexOf("\r\n\r\n");
+                var headers = part[..end].Split("\r\n").Select(h => h.Split(": ", 2)).Where(h => h.Length == 2).ToDictionary(h => h[0], h => h[1]);
+                string json = part[(end + 4)..].TrimEnd('\r', '\n');
+                fragments.Add((headers["X-Torvolix-Fragment-Type"], headers.GetValueOrDefault("X-Torvolix-Fragment-Id"), json.Length == 0 ? default : JsonSerializer.Deserialize<JsonElement>(json)));
+            }
+            return fragments;
         }
     }
 }

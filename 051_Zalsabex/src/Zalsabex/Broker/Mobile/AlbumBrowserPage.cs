@@ -127,7 +127,7 @@ public static class AlbumBrowserPage
             Log.WriteInfo("AlbumQuery");
             // Version 1 returns a single unindexed list with every sort key and filter key sent
             // inline for each album.
-            var query_result = await cx.Api.Library.AlbumQuery(cx.Profile.ProfileId, new AlbumQueryCriteria { Ordering = new AlbumQueryOrdering(), IncludeHidden = settings.IncludeHiddenItems });
+            var query_result = await cx.Api.Library.AlbumQuery(cx.ProfileId, new AlbumQueryCriteria { Ordering = new AlbumQueryOrdering(), IncludeHidden = settings.IncludeHiddenItems });
             Log.WriteInfo($"    result {query_result.Status}");
             if (query_result.IsSuccess)
             {
@@ -192,24 +192,24 @@ public static class AlbumBrowserPage
                     // one query does not change the shared criteria or the other queries.
                     var dateAddedCriteria = criteria.Clone();
                     dateAddedCriteria.Ordering.Ordering = AlbumOrdering.ImportDate;
-                    var dateAddedTask = cx.Api.Library.AlbumQuery(cx.Profile.ProfileId, dateAddedCriteria);
+                    var dateAddedTask = cx.Api.Library.AlbumQuery(cx.ProfileId, dateAddedCriteria);
                     var mostPlayedCriteria = criteria.Clone();
                     mostPlayedCriteria.Ordering.Ordering = AlbumOrdering.MostPlayed;
                     mostPlayedCriteria.Ordering.Direction = OrderingDirection.Descending;
-                    var mostPlayedTask = cx.Api.Library.AlbumQuery(cx.Profile.ProfileId, mostPlayedCriteria);
+                    var mostPlayedTask = cx.Api.Library.AlbumQuery(cx.ProfileId, mostPlayedCriteria);
                     var mostPlayedAscendingCriteria = criteria.Clone();
                     mostPlayedAscendingCriteria.Ordering.Ordering = AlbumOrdering.MostPlayed;
                     mostPlayedAscendingCriteria.Ordering.Direction = OrderingDirection.Ascending;
-                    var mostPlayedAscendingTask = cx.Api.Library.AlbumQuery(cx.Profile.ProfileId, mostPlayedAscendingCriteria);
+                    var mostPlayedAscendingTask = cx.Api.Library.AlbumQuery(cx.ProfileId, mostPlayedAscendingCriteria);
                     var dateCriteria = criteria.Clone();
                     dateCriteria.Ordering.Ordering = AlbumOrdering.Date;
-                    var dateTask = cx.Api.Library.AlbumQuery(cx.Profile.ProfileId, dateCriteria);
+                    var dateTask = cx.Api.Library.AlbumQuery(cx.ProfileId, dateCriteria);
                     var albumArtistCriteria = criteria.Clone();
                     albumArtistCriteria.Ordering.Ordering = AlbumOrdering.MainPerformerName;
-                    var albumArtistTask = cx.Api.Library.AlbumQuery(cx.Profile.ProfileId, albumArtistCriteria);
+                    var albumArtistTask = cx.Api.Library.AlbumQuery(cx.ProfileId, albumArtistCriteria);
                     var albumTitleCriteria = criteria.Clone();
                     albumTitleCriteria.Ordering.Ordering = AlbumOrdering.Title;
-                    var albumTitleTask = cx.Api.Library.AlbumQuery(cx.Profile.ProfileId, albumTitleCriteria);
+                    var albumTitleTask = cx.Api.Library.AlbumQuery(cx.ProfileId, albumTitleCriteria);
                     // All six queries run concurrently; their results are read through .Result
                     // only after WhenAll completes, so those reads do not block.
                     await Task.WhenAll(new[] {dateAddedTask, mostPlayedTask, mostPlayedAscendingTask, dateTask, albumArtistTask, albumTitleTask});
@@ -351,28 +351,28 @@ public static class AlbumBrowserPage
                 {
                     var dateAddedCriteria = baseCriteria.Clone();
                     dateAddedCriteria.Ordering.Ordering = AlbumOrdering.ImportDate;
-                    var dateAddedTask = cx.Api.Library.AlbumQuery(cx.Profile.ProfileId, dateAddedCriteria);
+                    var dateAddedTask = cx.Api.Library.AlbumQuery(cx.ProfileId, dateAddedCriteria);
                     var mostPlayedCriteria = baseCriteria.Clone();
                     mostPlayedCriteria.Ordering.Ordering = AlbumOrdering.MostPlayed;
                     mostPlayedCriteria.Ordering.Direction = OrderingDirection.Descending;
-                    var mostPlayedTask = cx.Api.Library.AlbumQuery(cx.Profile.ProfileId, mostPlayedCriteria);
+                    var mostPlayedTask = cx.Api.Library.AlbumQuery(cx.ProfileId, mostPlayedCriteria);
                     var mostPlayedAscendingCriteria = baseCriteria.Clone();
                     mostPlayedAscendingCriteria.Ordering.Ordering = AlbumOrdering.MostPlayed;
                     mostPlayedAscendingCriteria.Ordering.Direction = OrderingDirection.Ascending;
-                    var mostPlayedAscendingTask = cx.Api.Library.AlbumQuery(cx.Profile.ProfileId, mostPlayedAscendingCriteria);
+                    var mostPlayedAscendingTask = cx.Api.Library.AlbumQuery(cx.ProfileId, mostPlayedAscendingCriteria);
                     var dateCriteria = baseCriteria.Clone();
                     dateCriteria.Ordering.Ordering = AlbumOrdering.Date;
-                    var dateTask = cx.Api.Library.AlbumQuery(cx.Profile.ProfileId, dateCriteria);
+                    var dateTask = cx.Api.Library.AlbumQuery(cx.ProfileId, dateCriteria);
                     var albumArtistCriteria = baseCriteria.Clone();
                     albumArtistCriteria.Ordering.Ordering = AlbumOrdering.MainPerformerName;
-                    var albumArtistTask = cx.Api.Library.AlbumQuery(cx.Profile.ProfileId, albumArtistCriteria);
+                    var albumArtistTask = cx.Api.Library.AlbumQuery(cx.ProfileId, albumArtistCriteria);
                     var albumTitleCriteria = baseCriteria.Clone();
                     albumTitleCriteria.Ordering.Ordering = AlbumOrdering.Title;
-                    var albumTitleTask = cx.Api.Library.AlbumQuery(cx.Profile.ProfileId, albumTitleCriteria);
+                    var albumTitleTask = cx.Api.Library.AlbumQuery(cx.ProfileId, albumTitleCriteria);
                     var albumQueryInfoCriteria = baseCriteria.Clone();
                     // The query info uses the focused criteria without an ordering change; its
                     // failure alone does not abort the page.
-                    var albumQueryInfoTask = cx.Api.Library.GetAlbumQueryInfo(cx.Profile.ProfileId, albumQueryInfoCriteria);
+                    var albumQueryInfoTask = cx.Api.Library.GetAlbumQueryInfo(cx.ProfileId, albumQueryInfoCriteria);
                     await Task.WhenAll(new Task[] {dateAddedTask, mostPlayedTask, mostPlayedAscendingTask, dateTask, albumArtistTask, albumTitleTask, albumQueryInfoTask});
                     dateAddedResult = dateAddedTask.Result;
                     mostPlayedResult = mostPlayedTask.Result;

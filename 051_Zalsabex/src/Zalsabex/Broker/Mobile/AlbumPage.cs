@@ -371,7 +371,7 @@ namespace Zalsabex.Broker.Mobile
 										.AsJList()
 									}
 								}),
-								MobileApiHelperExtensions.ToApiMetadataObjects((ICollection<Performer>)creditssummary.AllCreditedPerformers, cx, settings),
+								MobileApiHelperExtensions.ToApiMetadataObjects(creditssummary.AllCreditedPerformers, cx, settings),
 								new Json("page.album.credits", new JDictionary
 								{
 									{

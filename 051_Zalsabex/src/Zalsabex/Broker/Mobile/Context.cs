@@ -29,11 +29,15 @@ namespace Zalsabex.Broker.Mobile {
 		}
 
 		private Profile _profile;
+		/// <summary>
+		/// Null for a context built with a profile id when there is no account: the library's
+		/// readers of a profile take null as no profile.
+		/// </summary>
 		public Profile Profile
 		{
 			get
 			{
-				if (_profile == null)
+				if (!_profileid.HasValue)
 					throw new InvalidOperationException("this context has no profile");
 				return _profile;
 			}

@@ -14,8 +14,9 @@ public class AlbumBrowserFilterInfo : SharedObject<AlbumBrowserFilterInfo, Media
 {
     public AlbumBrowserFilterInfo(Library library, AlbumBrowserLibraryFilter topfilter, bool isinlibrary, Api.Profile profile, AlbumFilterInfo? browse_filterinfo, IEnumerable<AlbumBrowserItem> items, HashSet<LibraryAlbum> libraryunfiltered, SortEnv sortEnv, LibraryPerformer? performer = null, PerformerAlbumsGroupKeyComputation? groupkey = null)
     {
-        // The profile's id scopes the favourite and last-play lookups to this user.
-        var per_user_key = profile.ProfileId.GuidData;
+        // The profile's id scopes the favourite and last-play lookups to this user; with no
+        // profile, the dummy profile's id.
+        var per_user_key = (profile?.ProfileId ?? Profile.DummyProfileId).GuidData;
         var qualities = new Dictionary<string, int>();
         var sources = new Dictionary<MediaSource, int>();
         var groups = new Dictionary<string, int>();

@@ -27,7 +27,8 @@ namespace Zalsabex.Broker.Music
          _library = library;
          _profile = profile;
 
-         _profileid = profile.ProfileId;
+         // With no profile (no account), the dummy profile's id, as the library's other readers take it.
+         _profileid = profile?.ProfileId ?? Profile.DummyProfileId;
          _profileidguid = _profileid.GuidData;
       }
 
