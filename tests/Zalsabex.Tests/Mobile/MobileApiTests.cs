@@ -187,5 +187,33 @@ namespace Zalsabex.Tests.Mobile
                 Thread.Sleep(500);
             }
         }
+
+        /// <summary>
+        /// The library's pages, reached as the app reaches them: the album browser lists the
+        /// album's id, the album's page its two tracks and its main artist's id, and that
+        /// artist's page the album among the artist's library albums. An id that is no album's
+        /// answers the page's error fragment under that id.
+        /// </summary>
+        [Fact]
+        public void AlbumAndArtistPages_ListTheLibrarysTracksAndAlbum()
+        {
+            var client = _mobile.Client;
+            const string settings = "\"browseSettings\":{\"uiLanguage\":\"en\"}";
+            var browser = Parts(client.Post("/pages/albumbrowser", $"{{\"version\":3,{settings}}}"));
+            string albumId = Assert.Single(browser.Single(f => f.Type == "page.albumbrowser.items.sorted.album_title").Json.GetList("primarySort", x => (string)x));
+
+            var album = Parts(client.Post("/pages/album", $"{{\"albumId\":\"{albumId}\",{settings}}}"));
+            var trackIds = album.Single(f => f.Type == "page.album.tracks").Json.GetList("tracks", t => t.GetString("trackId"));
+            Assert.Equal(new[] { "First Light", "Second Wind" }, trackIds.Select(id => album.Single(f => f.Type == "object.track" && f.Id == id).Json.GetString("title")));
+            string artistId = Assert.Single(album.Single(f => f.Type == "page.album.info").Json.GetList("mainArtistsIds", x => (string)x));
+
+            var artist = Parts(client.Post("/pages/artist", $"{{\"artistId\":\"{artistId}\",{settings}}}"));
+            Assert.Equal("Ada Quill", artist.Single(f => f.Type == "object.artist" && f.Id == artistId).Json.GetString("name"));
+            var groups = artist.Single(f => f.Type == "page.artist.library_albums").Json.GetList("groups", g => g.GetList("items", i => i.GetString("albumId")));
+            Assert.Contains(albumId, groups.SelectMany(g => g));
+
+            var none = Assert.Single(Parts(client.Post("/pages/album", $"{{\"albumId\":\"{artistId}\",{settings}}}")));
+            Assert.Equal(("page.unexpected_error", artistId), (none.Type, none.Id));
+        }
     }
 }
