@@ -6,6 +6,8 @@ using System.Net;
 using System.Net.Http;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Text.Json;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 using Zalsabex.Broker.Api;
@@ -144,6 +146,41 @@ namespace Zalsabex.Tests.Mobile
             Assert.Equal(HttpStatusCode.Unauthorized, client.Post("/hello", $"{{\"coreId\":\"{Guid.NewGuid()}\"}}").StatusCode);
             Assert.Equal(HttpStatusCode.BadRequest, client.Post("/hello", "{\"coreId\":").StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, client.Post("/pages/nothing", "{}").StatusCode);
+        }
+
+        /// <summary>
+        /// A track plays as the app plays it, as far as the checks let it: the search page gives the
+        /// track's playbackTrackId, whose playback info is JSON null (no transcode: the app plays
+        /// the file itself) and, for a lossy quality, 404 (that transcode of a 44.1 kHz track needs
+        /// the resampler, which is not here) rather than no answer. The audio route takes its track
+        /// from a token sealed to a playback keypair of the maker's mobile service, so GET and HEAD
+        /// alike stop at the keypair, 500 with no body.
+        /// </summary>
+        [Fact]
+        public void Playback_InfoAnswersForASearchedTrack_AndTheAudioStopsAtTheKeypair()
+        {
+            var client = _mobile.Client;
+            string id = null;
+            for (var until = DateTime.UtcNow.AddSeconds(30); id == null && DateTime.UtcNow < until; Thread.Sleep(500))
+            {
+                string page = client.Post("/pages/search", "{\"q\":\"First Light\",\"browseSettings\":{\"uiLanguage\":\"en\"}}").Content.ReadAsStringAsync().Result;
+                id = page.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("{\"trackId\"") && l.Contains("\"title\":\"First Light\""))
+                    .Select(l => JsonDocument.Parse(l).RootElement.GetProperty("playbackTrackId").GetString()).FirstOrDefault();
+            }
+            Assert.NotNull(id);
+
+            var info = client.Send(HttpMethod.Get, "/mobile/1/api/playback/info/" + id);
+            Assert.Equal(HttpStatusCode.OK, info.StatusCode);
+            Assert.Equal("application/json", info.Content.Headers.ContentType.MediaType);
+            Assert.Equal("null", info.Content.ReadAsStringAsync().Result);
+            Assert.Equal(HttpStatusCode.NotFound, client.Send(HttpMethod.Get, "/mobile/1/api/playback/info/" + id + "?quality=lossy").StatusCode);
+
+            foreach (var method in new[] { HttpMethod.Get, HttpMethod.Head })
+            {
+                var audio = client.Send(method, $"/mobile/1/api/playback/{Guid.NewGuid()}/00112233");
+                Assert.Equal(HttpStatusCode.InternalServerError, audio.StatusCode);
+                Assert.Empty(audio.Content.ReadAsByteArrayAsync().Result);
+            }
         }
     }
 }

@@ -448,7 +448,7 @@ namespace Zalsabex.Broker.Mobile
                 {
                     if (result2.IsSuccess)
                     {
-                        Log.WriteTrace("    got playbackinfo: " + result2.Value.ToOneLine());
+                        Log.WriteTrace("    got playbackinfo: " + result2.Value?.ToOneLine());
                         tx.Response.RespondJson(HttpStatusCode.OK, kp, result2.Value);
                     }
                     else
