@@ -42,7 +42,7 @@ namespace Zalsabex.Tests.Mobile
                 string staging = _watch + "-staging";
                 Directory.CreateDirectory(staging);
                 TaggedFiles.Flac(Path.Combine(staging, "one.flac"), "First Light", "Ada Quill", "Small Tones", 1, albumartist: "Ada Quill");
-                TaggedFiles.Flac(Path.Combine(staging, "two.flac"), "Second Wind", "Ada Quill", "Small Tones", 2, albumartist: "Ada Quill");
+                TaggedFiles.Flac(Path.Combine(staging, "two.flac"), "Second Wind", "Ada Quill", "Small Tones", 2, albumartist: "Ada Quill", rate: 48000);
                 try
                 {
                     SearchService = new SearchServiceStandIn();
@@ -214,6 +214,40 @@ namespace Zalsabex.Tests.Mobile
 
             var none = Assert.Single(Parts(client.Post("/pages/album", $"{{\"albumId\":\"{artistId}\",{settings}}}")));
             Assert.Equal(("page.unexpected_error", artistId), (none.Type, none.Id));
+        }
+
+        /// <summary>
+        /// A track plays as the app plays it, as far as the checks let it: the search page gives
+        /// each track's playbackTrackId, whose playback info is JSON null for a track the app plays
+        /// as it is (the 44.1 kHz FLAC) and an HLS playlist of Opus segments for a lossy quality of
+        /// the 48 kHz one. The audio route takes its track from a token sealed to a playback keypair
+        /// of the maker's mobile service, so GET and HEAD alike stop at the keypair, 500 with no body.
+        /// </summary>
+        [Fact]
+        public void Playback_InfoAnswersForTheSearchedTracks_AndTheAudioStopsAtTheKeypair()
+        {
+            var client = _mobile.Client;
+            var ids = new Dictionary<string, string>();
+            for (var until = DateTime.UtcNow.AddSeconds(30); ids.Count < 2 && DateTime.UtcNow < until; Thread.Sleep(500))
+                ids = Parts(client.Post("/pages/search", "{\"q\":\"Small Tones\",\"browseSettings\":{\"uiLanguage\":\"en\"}}"))
+                    .Where(p => p.Type == "object.track").ToDictionary(p => p.Json.GetString("title"), p => p.Json.GetString("playbackTrackId"));
+
+            var info = client.Send(HttpMethod.Get, "/mobile/1/api/playback/info/" + ids["First Light"]);
+            Assert.Equal(HttpStatusCode.OK, info.StatusCode);
+            Assert.Equal("application/json", info.Content.Headers.ContentType.MediaType);
+            Assert.Equal("null", info.Content.ReadAsStringAsync().Result);
+            info = client.Send(HttpMethod.Get, "/mobile/1/api/playback/info/" + ids["Second Wind"] + "?quality=lossy");
+            Assert.Equal(HttpStatusCode.OK, info.StatusCode);
+            string playlist = (JSON.JsonDecode(info.Content.ReadAsStringAsync().Result) as JDictionary).GetString("hlsPlaylist");
+            Assert.StartsWith("#EXTM3U", playlist);
+            Assert.Contains(".opus", playlist);
+
+            foreach (var method in new[] { HttpMethod.Get, HttpMethod.Head })
+            {
+                var audio = client.Send(method, $"/mobile/1/api/playback/{Guid.NewGuid()}/00112233");
+                Assert.Equal(HttpStatusCode.InternalServerError, audio.StatusCode);
+                Assert.Empty(audio.Content.ReadAsByteArrayAsync().Result);
+            }
         }
     }
 }

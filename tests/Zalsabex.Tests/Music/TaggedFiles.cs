@@ -56,15 +56,15 @@ namespace Zalsabex.Tests.Music
             return path;
         }
 
-        public static string Flac(string path, string title, string artist, string album, int track, int seconds = 2, string albumartist = null, byte[] cover = null)
+        public static string Flac(string path, string title, string artist, string album, int track, int seconds = 2, string albumartist = null, byte[] cover = null, int rate = Rate)
         {
-            int frames = Rate * seconds;
-            Assert.Equal(Status.Success, Zalsabex.Media.ServiceManager.AudioCompressionService.CreateFileEncoder(path, EncodeFormat.Flac, new StreamFormat(2, 16, Rate), frames, out var encoder));
+            int frames = rate * seconds;
+            Assert.Equal(Status.Success, Zalsabex.Media.ServiceManager.AudioCompressionService.CreateFileEncoder(path, EncodeFormat.Flac, new StreamFormat(2, 16, rate), frames, out var encoder));
             using (encoder)
             {
                 var buf = new int[frames * 2];
                 for (int i = 0; i < frames; i++)
-                    buf[i * 2] = (int)(8000 * Math.Sin(2 * Math.PI * 440 * i / Rate)) << 16;
+                    buf[i * 2] = (int)(8000 * Math.Sin(2 * Math.PI * 440 * i / rate)) << 16;
                 Assert.Equal(Status.Success, encoder.Write(buf, frames));
                 Assert.Equal(Status.Success, encoder.Finish());
             }
