@@ -6,15 +6,15 @@ namespace Zalsabex.Broker.Api
 	#region Enums
 
 	/// <summary>
-	/// Bit flags that can be combined; the gaps at bits 2 and 6 are unused. None is bit 4 and
-	/// not zero, so test it with an exact compare. Library marks an object of the local library
-	/// (an album's Source, and combined with the content's source in ContentSource).
+	/// Bit flags that can be combined; the gaps at bits 1, 2 and 6 are unused. None is bit 4 and
+	/// not zero, so test it with an exact compare. Library is Local under the name that other
+	/// versions' files use for an object of the local library.
 	/// </summary>
 	[Flags]
 	public enum MediaSource
 	{
 		Local = 1 << 0,
-		Library = 1 << 1,
+		Library = Local,
 		MetadataService = 1 << 3,
 		None = 1 << 4,
 		IHeartRadio = 1 << 5,

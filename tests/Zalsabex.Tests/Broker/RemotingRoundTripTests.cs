@@ -222,7 +222,8 @@ namespace Zalsabex.Tests.Broker
 
                 // The folder's fields come ahead of the flush; until then the client doesn't know its id.
                 Folder back = null;
-                string path = null, sourcename = null;
+                string path = null;
+                MediaSource? source = null;
                 int? tracks = null;
                 long? size = 1;
                 DateTime? modified = null;
@@ -240,7 +241,7 @@ namespace Zalsabex.Tests.Broker
                             return;
                         }
                         path = back.PathName;
-                        sourcename = back.Source.ToString();
+                        source = back.Source;
                         tracks = back.TrackCount;
                         size = back.FileSize;
                         modified = back.ModificationTime;
@@ -252,7 +253,7 @@ namespace Zalsabex.Tests.Broker
                 Assert.NotNull(back);
                 Assert.IsType<Eldelin_Broker_Api_Folder_Proxy>(back);
                 Assert.Equal(sent.PathName, path);
-                Assert.Equal(nameof(MediaSource.Library), sourcename);
+                Assert.Equal(MediaSource.Library, source);
                 Assert.Equal(sent.TrackCount, tracks);
                 Assert.Null(size);
                 Assert.Equal(sent.ModificationTime, modified);

@@ -167,8 +167,9 @@ namespace Zalsabex.Tests.Mobile
         /// <summary>
         /// The search page with the body the app sends (q and its browseSettings): the library's
         /// candidates go to the search service's stand-in, and the artist's name lists the artist
-        /// (its id under page.search.artists, its object.artist named), searched again while the
-        /// library's index settles after the import.
+        /// (its id under page.search.artists, its object.artist named) and its two tracks, each
+        /// also under libraryTracks, searched again while the library's index settles after the
+        /// import.
         /// </summary>
         [Fact]
         public void SearchPage_ListsTheArtist()
@@ -182,6 +183,9 @@ namespace Zalsabex.Tests.Mobile
                 if (names.Length > 0 || DateTime.UtcNow > until)
                 {
                     Assert.Equal(new[] { "Ada Quill" }, names);
+                    var tracks = parts.Single(p => p.Type == "page.search.tracks").Json;
+                    Assert.Equal(2, tracks.GetList("tracks", t => t.GetString("trackId")).Count);
+                    Assert.Equal(tracks.GetList("tracks", t => t.GetString("trackId")), tracks.GetList("libraryTracks", t => t.GetString("trackId")));
                     return;
                 }
                 Thread.Sleep(500);

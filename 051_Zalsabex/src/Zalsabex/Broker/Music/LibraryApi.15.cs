@@ -156,7 +156,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Zalsabe
 
         Post((ClientContext clientcx) =>
         {
-            if (track.ContentSource != MediaSource.Local || track is not LibraryTrack)
+            if (track.ContentSource != MediaSource.Library)
             {
                 // Non-library tracks have neither an original nor a transformed stream
                 // description.
@@ -208,9 +208,9 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Zalsabe
     {
         Post((ClientContext clientcx) =>
         {
-            // The cast is guarded by the type check that precedes it, so only library tracks
-            // are cast.
-            if (transcodeManager != null && track.ContentSource == MediaSource.Local && track is LibraryTrack && NeedsTranscode((LibraryTrack)track, quality))
+            // The cast is guarded by the ContentSource check that precedes it, so only library
+            // tracks are cast.
+            if (transcodeManager != null && track.ContentSource == MediaSource.Library && NeedsTranscode((LibraryTrack)track, quality))
             {
                 var libtrack = (LibraryTrack)track;
                 // The transcode runs in the mobile transcode manager, as for the now playing
@@ -264,7 +264,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Zalsabe
         Post((ClientContext clientcx) =>
         {
             LibraryTrack libtrack = _library.GetTrackById(trackid, false, false);
-            if (libtrack == null || libtrack.ContentSource != MediaSource.Local)
+            if (libtrack == null || libtrack.ContentSource != MediaSource.Library)
             {
                 clientcx.Post(() =>
                 {
