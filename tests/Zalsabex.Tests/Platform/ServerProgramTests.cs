@@ -62,7 +62,14 @@ namespace Zalsabex.Tests.Platform
                 var answered = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
                 using (IPC.CreateServer("ZalsabexGoer-" + modifier, m => answered.TrySetResult(m)))
                 {
-                    Assert.True(IPC.SendMessage("VelneNia-" + modifier, "GOER-PING#7"));
+                    // The server opens its HTTP port before its ping channel, so the ping may
+                    // find no channel yet.
+                    var until = DateTime.UtcNow.AddSeconds(20);
+                    while (!IPC.SendMessage("VelneNia-" + modifier, "GOER-PING#7"))
+                    {
+                        Assert.True(DateTime.UtcNow < until);
+                        await Task.Delay(200);
+                    }
                     Assert.Equal("OK#7", await answered.Task.WaitAsync(TimeSpan.FromSeconds(10)));
                 }
 
