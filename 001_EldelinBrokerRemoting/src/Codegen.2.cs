@@ -205,11 +205,12 @@ public static partial class Codegen {
             CodegenUtils.bprintfn(sb, new BuilderFormat0("{"));
             CodegenUtils.bprintfn(sb, new BuilderFormat2("    var %s = RemotingUtils.BeginLengthPrefix(%s);")).Invoke(lengthVar).Invoke(streamexpr);
             CodegenUtils.bprintfn(sb, new BuilderFormat2("    RemotingUtils.WriteInteger(%s.Count, %s);")).Invoke(valexpr).Invoke(streamexpr);
-            CodegenUtils.bprintfn(sb, new BuilderFormat1("    foreach (var kv in %s) {")).Invoke(valexpr);
-            // The loop variable is the literal "kv", so the key and value expressions are passed
-            // as fixed text rather than built from valexpr.
-            CodegenUtils.bprintfn(sb, new BuilderFormat1("        %s")).Invoke(CodegenUtils.indent(1, serialize_val(env, keyType, false, "kv.Key", streamexpr)));
-            CodegenUtils.bprintfn(sb, new BuilderFormat1("        %s")).Invoke(CodegenUtils.indent(1, serialize_val(env, valueType, false, "kv.Value", streamexpr)));
+            string kvVar = CodegenUtils.unique_name();
+            CodegenUtils.bprintfn(sb, new BuilderFormat2("    foreach (var %s in %s) {")).Invoke(kvVar).Invoke(valexpr);
+            // The loop variable gets a generated name, so the key and value expressions are built
+            // from it rather than from valexpr.
+            CodegenUtils.bprintfn(sb, new BuilderFormat1("        %s")).Invoke(CodegenUtils.indent(1, serialize_val(env, keyType, false, PrintfModule.PrintFormatToStringThen(new Format1("%s.Key")).Invoke(kvVar), streamexpr)));
+            CodegenUtils.bprintfn(sb, new BuilderFormat1("        %s")).Invoke(CodegenUtils.indent(1, serialize_val(env, valueType, false, PrintfModule.PrintFormatToStringThen(new Format1("%s.Value")).Invoke(kvVar), streamexpr)));
             PrintfModule.PrintFormatToStringBuilder(sb, new BuilderFormat0("    }"));
             CodegenUtils.bprintfn(sb, new BuilderFormat2("    RemotingUtils.EndLengthPrefix(%s, %s);")).Invoke(streamexpr).Invoke(lengthVar);
             PrintfModule.PrintFormatToStringBuilder(sb, new BuilderFormat0("}"));
@@ -225,7 +226,7 @@ public static partial class Codegen {
             Type elementType = enumerableType.Value;
             StringBuilder sb = new StringBuilder();
             string lengthVar = CodegenUtils.unique_name();
-            // Unlike the dictionary branch, the element variable gets a generated name, so nested
+            // As in the dictionary branch, the element variable gets a generated name, so nested
             // collections do not shadow each other's loop variables.
             string itemVar = CodegenUtils.unique_name();
             CodegenUtils.bprintfn(sb, new BuilderFormat0("{"));
