@@ -103,11 +103,11 @@ namespace Eldelin.Broker.Remoting
                 sb.bprintfn("    RemotingUtils.ReadInteger({0}, ref {1}); // skip length prefix", bufexpr, posexpr);
                 sb.bprintfn("    var hasvalue = RemotingUtils.ReadBoolean({0}, ref {1});", bufexpr, posexpr);
                 sb.bprintfn("    if (hasvalue) {");
-                // Recursion on the inner type writes straight into assignto; an absent value gets
-                // the inner type's default instead of null.
+                // Recursion on the inner type writes straight into assignto; an absent value is
+                // stored as null.
                 sb.bprintfn("        {0}", CodegenUtils.indent(2, deserialize_val(env, otyp, assignto, bufexpr, posexpr)));
                 sb.bprintfn("    } else {");
-                sb.bprintfn("        {0} = {1};", assignto, CodegenUtils.default_val(otyp));
+                sb.bprintfn("        {0} = null;", assignto);
                 sb.bprintfn("    }");
                 sb.Append("}");
                 return sb.ToString();
@@ -158,19 +158,22 @@ namespace Eldelin.Broker.Remoting
                 // Two integers follow in sequence: the skipped length prefix, then the entry count
                 // used for the loop; a count of zero or less yields an empty dictionary.
                 sb.bprintfn("    RemotingUtils.ReadInteger({0}, ref {1}); // skip length prefix", bufexpr, posexpr);
-                sb.bprintfn("    var lendict = RemotingUtils.ReadInteger({0}, ref {1});", bufexpr, posexpr);
+                var varx = CodegenUtils.unique_name();
+                var varkey = CodegenUtils.unique_name();
+                var varvalue = CodegenUtils.unique_name();
+                var varlen = CodegenUtils.unique_name();
+                sb.bprintfn("    var {0} = RemotingUtils.ReadInteger({1}, ref {2});", varlen, bufexpr, posexpr);
                 sb.bprintfn("    {0} = new Dictionary<{1},{2}>();", assignto, CodegenUtils.format_cstype(kty), CodegenUtils.format_cstype(vty));
-                // The loop variable, key and value use fixed names, so a dictionary nested inside
-                // another dictionary's key or value would emit a clashing declaration; lists and
-                // sets use unique_name to avoid this.
-                sb.bprintfn("    for (int idict = 0; idict < lendict; idict++) {");
-                sb.bprintfn("        {0} key;", CodegenUtils.format_cstype(kty));
-                sb.bprintfn("        {0} value;", CodegenUtils.format_cstype(vty));
-                sb.bprintfn("        {0}", CodegenUtils.indent(2, deserialize_val(env, kty, "key", bufexpr, posexpr)));
-                sb.bprintfn("        {0}", CodegenUtils.indent(2, deserialize_val(env, vty, "value", bufexpr, posexpr)));
+                // The loop variable, key and value use fresh names from unique_name, as lists and
+                // sets do, so nested dictionaries do not emit clashing declarations.
+                sb.bprintfn("    for (int {0} = 0; {0} < {1}; {0}++) {{", varx, varlen);
+                sb.bprintfn("        {0} {1};", CodegenUtils.format_cstype(kty), varkey);
+                sb.bprintfn("        {0} {1};", CodegenUtils.format_cstype(vty), varvalue);
+                sb.bprintfn("        {0}", CodegenUtils.indent(2, deserialize_val(env, kty, varkey, bufexpr, posexpr)));
+                sb.bprintfn("        {0}", CodegenUtils.indent(2, deserialize_val(env, vty, varvalue, bufexpr, posexpr)));
                 // Add throws on a duplicate key, so a buffer holding repeated keys fails when the
                 // generated code runs.
-                sb.bprintfn("        {0}.Add(key, value);", assignto);
+                sb.bprintfn("        {0}.Add({1}, {2});", assignto, varkey, varvalue);
                 sb.bprintfn("    }");
                 sb.Append("}");
                 return sb.ToString();
@@ -210,15 +213,15 @@ namespace Eldelin.Broker.Remoting
                 sb.bprintfn("{");
                 sb.bprintfn("    RemotingUtils.ReadInteger({0}, ref {1}); // skip length prefix", bufexpr, posexpr);
                 sb.bprintfn("    var {0} = RemotingUtils.ReadInteger({1}, ref {2});", varlen, bufexpr, posexpr);
-                // tmplist is a fixed name, so two sets nested directly inside each other would
-                // declare it twice in overlapping scopes.
-                sb.bprintfn("    var tmplist = new List<{0}>();", CodegenUtils.format_cstype(ty));
+                // The temporary list also gets a fresh name, so sets can nest inside sets.
+                var vartmp = CodegenUtils.unique_name();
+                sb.bprintfn("    var {0} = new List<{1}>();", vartmp, CodegenUtils.format_cstype(ty));
                 sb.bprintfn("    for (int {0} = 0; {0} < {1}; {0}++) {{", varx, varlen);
                 sb.bprintfn("        {0} {1};", CodegenUtils.format_cstype(ty), varelem);
                 sb.bprintfn("        {0}", CodegenUtils.indent(2, deserialize_val(env, ty, varelem, bufexpr, posexpr)));
-                sb.bprintfn("        tmplist.Add({0});", varelem);
+                sb.bprintfn("        {0}.Add({1});", vartmp, varelem);
                 sb.bprintfn("    }");
-                sb.bprintfn("    {0} = tmplist;", assignto);
+                sb.bprintfn("    {0} = {1};", assignto, vartmp);
                 sb.Append("}");
                 return sb.ToString();
             }
