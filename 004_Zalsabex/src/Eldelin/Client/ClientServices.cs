@@ -327,6 +327,7 @@ public static class brooexposure_Bit {
 			
 			System.Threading.Tasks.Task.Run( async () => 
 			{
+			try {
 				(Zalsabex.FileSystem.IFileSystemProvider fsprov, Zalsabex.FileSystem.IFileSystemDir dir, string filename) = 
 					await (location is Zalsabex.Broker.Api.FileSystemEntry entry ? entry.GetAttachedFSPathAsync() :
 						                                                       this.GetCoreFSPathAsync( (string)location ));
@@ -340,6 +341,10 @@ public static class brooexposure_Bit {
 				} else {
 					cx.Post( () => cb(image) );
 				}
+			} catch( System.Exception ex ) {
+				Debug.WriteWarning("could not load image at "+location+": "+ex.Message);
+				cx.Post( () => cb(default(Zalsabex.Broker.Api.Image)) );
+			}
 			});
 		}
 
