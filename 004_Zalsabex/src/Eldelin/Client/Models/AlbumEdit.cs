@@ -177,14 +177,15 @@ namespace Eldelin.Client.Models
             // Added main performers and added credit performers whose ids are in _fakes are new.
             // Their fake records are added to the same edit so that they are created along with
             // the references to them.
+            var added_fakes = new HashSet<long>();
             foreach (var x in e.MainPerformers.AddValues)
             {
-                if (_fakes.TryGetValue(x, out var fake))
+                if (added_fakes.Add(x) && _fakes.TryGetValue(x, out var fake))
                     le.Performers.Add(fake.Fake);
             }
             foreach (var x in e.Credits.AddValues.Select(x => x.Performer))
             {
-                if (_fakes.TryGetValue(x, out var fake))
+                if (added_fakes.Add(x) && _fakes.TryGetValue(x, out var fake))
                     le.Performers.Add(fake.Fake);
             }
 
