@@ -56,14 +56,15 @@ namespace Eldelin.Client.Models
                 _genres.Add(new Client.Models.HistogramItem
                 {
                     Value = s.Value,
+                    FocusCount = s.Count,
                     LibraryCount = s.Count,
                     IsPriority = s.IsPriority
                 });
                 // The peak is taken over library counts, before the filter below removes items.
                 _peak_genre_count = Math.Max(_peak_genre_count, s.Count);
             }
-            // FocusCount is never set when items are built here, so this filter keeps only items
-            // whose FocusCount is above 0.
+            // FocusCount is set from the count when items are built here; this filter keeps only
+            // items whose FocusCount is above 0.
             _genres = _genres.Where(hi => hi.FocusCount > 0).OrderByDescending(hi => hi.FocusCount).ThenByDescending(hi => hi.IsPriority).ThenBy(hi => ((GenreLite)hi.Value).Name).ToList();
             i = 0; foreach (var _g in _genres) { _g.Index = i++; }
         }
@@ -123,6 +124,7 @@ namespace Eldelin.Client.Models
                 _periods.Add(new HistogramItem
                 {
                     Value = i_.Value,
+                    FocusCount = i_.Count,
                     LibraryCount = i_.Count,
                     IsPriority = i_.IsPriority
                 });
@@ -141,6 +143,7 @@ namespace Eldelin.Client.Models
                 _genres.Add(new HistogramItem
                 {
                     Value = i_.Value,
+                    FocusCount = i_.Count,
                     LibraryCount = i_.Count,
                     IsPriority = i_.IsPriority
                 });
