@@ -296,9 +296,9 @@ namespace Eldelin.Client.Models
                     var np = zone.NowPlaying;
                     if ( np != null )
                     {
-                        // First() throws if no track is flagged current; the code relies on a
-                        // playlist always having one.
-                        var trackItem = np.Tracks.Where( x => x.IsCurrent ).First();
+                        // If no track is flagged current, the text and image stay empty.
+                        var trackItem = np.Tracks.Where( x => x.IsCurrent ).FirstOrDefault();
+                        if ( trackItem == null ) break;
                         // With more than one track and a performance, the work title is shown
                         // instead of the track title.
                         if ( np.Tracks.Count > 1 && trackItem.Track.Performance != null ) line1 = trackItem.Track.Performance.Work.Title;
