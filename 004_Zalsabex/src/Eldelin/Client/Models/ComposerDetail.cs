@@ -94,6 +94,9 @@ namespace Eldelin.Client.Models
                 // the callback supplied on the last load.
                 composer.Deleted += (_, newobj) =>
                 {
+                    if (composer != _composer)
+                        return;
+
                     _deleted = true;
                     _root.NotifyChanged(this);
 
@@ -107,7 +110,7 @@ namespace Eldelin.Client.Models
                     // stale objects don't rebuild this model's sections.
                     if (composer == _composer)
                     {
-                        _sections.Clear();
+                        ClearSections();
                         ComputeSections();
                     }
                 };
