@@ -415,6 +415,7 @@ namespace Eldelin.Client.Models
 			}
 			else
 			{
+				_peak_loudnessrange_count = 1;
 				foreach (var lr in Stats.LoudnessRange)
 				{
 					_peak_loudnessrange_count = Math.Max(_peak_loudnessrange_count, lr.Count);
@@ -438,6 +439,7 @@ namespace Eldelin.Client.Models
 			}
 			else
 			{
+				_peak_year_count = 1;
 				foreach (var y in Stats.Years)
 				{
 					_peak_year_count = Math.Max(_peak_year_count, y.Count);
@@ -597,6 +599,7 @@ namespace Eldelin.Client.Models
 			}
 			else
 			{
+				_peak_loudnessrange_count = 1;
 				foreach (var lr in Stats.LoudnessRange)
 				{
 					_peak_loudnessrange_count = Math.Max(_peak_loudnessrange_count, lr.Count);
@@ -617,6 +620,7 @@ namespace Eldelin.Client.Models
 			}
 			else
 			{
+				_peak_year_count = 1;
 				foreach (var y in Stats.Years)
 				{
 					_peak_year_count = Math.Max(_peak_year_count, y.Count);
