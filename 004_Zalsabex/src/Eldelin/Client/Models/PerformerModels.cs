@@ -45,6 +45,7 @@ namespace Eldelin.Client.Models
 		public void method_load( PerformerBase perf, Action<string, string> cb, Action<PerformerBase> replacedcb )
 		{
 			_deleted = false;
+			_lazyworkdone = false;
 			_isloaded = false;
 			_replacedcb = replacedcb;
 
