@@ -255,11 +255,12 @@ namespace Eldelin.Client.Models
                     });
 
                     // If a newer image was requested while this one loaded, its data is dropped
-                    // and a null image is sent.
-                    if (Equals(nowplaying_image, _currentImageSpec))
+                    // and nothing is sent.
+                    if (!Equals(nowplaying_image, _currentImageSpec))
                     {
-                        imageData = data;
+                        return;
                     }
+                    imageData = data;
                 }
                 catch (Exception e)
                 {
