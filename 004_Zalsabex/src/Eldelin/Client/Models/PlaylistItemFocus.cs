@@ -147,27 +147,27 @@ namespace Eldelin.Client.Models {
 
     public string property_track_title_filter {
       get { return GetNoAdd<TrackTitleFilterFocusUnit>().Value; }
-      set { GetNoAdd<TrackTitleFilterFocusUnit>().Value = value; Dirty(); }
+      set { Get<TrackTitleFilterFocusUnit>().Value = value; Dirty(); }
     }
     public string property_album_title_filter {
       get { return GetNoAdd<AlbumTitleFilterFocusUnit>().Value; }
-      set { GetNoAdd<AlbumTitleFilterFocusUnit>().Value = value; Dirty(); }
+      set { Get<AlbumTitleFilterFocusUnit>().Value = value; Dirty(); }
     }
     public string property_album_performed_by_filter {
       get { return GetNoAdd<AlbumPerformedByFilterFocusUnit>().Value; }
-      set { GetNoAdd<AlbumPerformedByFilterFocusUnit>().Value = value; Dirty(); }
+      set { Get<AlbumPerformedByFilterFocusUnit>().Value = value; Dirty(); }
     }
     public string property_track_main_performer_filter {
       get { return GetNoAdd<TrackMainPerformerFilterFocusUnit>().Value; }
-      set { GetNoAdd<TrackMainPerformerFilterFocusUnit>().Value = value; Dirty(); }
+      set { Get<TrackMainPerformerFilterFocusUnit>().Value = value; Dirty(); }
     }
     public string property_track_composer_filter {
       get { return GetNoAdd<TrackComposerFilterFocusUnit>().Value; }
-      set { GetNoAdd<TrackComposerFilterFocusUnit>().Value = value; Dirty(); }
+      set { Get<TrackComposerFilterFocusUnit>().Value = value; Dirty(); }
     }
     public string property_path_filter {
       get { return GetNoAdd<PathFilterFocusUnit>().Value; }
-      set { GetNoAdd<PathFilterFocusUnit>().Value = value; Dirty(); }
+      set { Get<PathFilterFocusUnit>().Value = value; Dirty(); }
     }
     #endregion
   }
