@@ -77,7 +77,7 @@ namespace Eldelin.Client.Models {
     #region Public Fields
     public string property_text_filter {
       get { return GetNoAdd<FilterFocusUnit>().Value; }
-      set { GetNoAdd<FilterFocusUnit>().Value = value; Dirty(); }
+      set { Get<FilterFocusUnit>().Value = value; Dirty(); }
     }
     TagItemOrdering _order;
     bool _lastnamesort;
