@@ -44,8 +44,8 @@ namespace Eldelin.Client.Models
         public override void Discard()
         {
             base.Discard();
-            // Removes the handler from the playlist held now; if property_playlist was reassigned,
-            // the first playlist keeps the subscription.
+            // Removes the handler from the playlist held now; the setter moves the subscription
+            // when property_playlist is reassigned.
             _playlist.Deleted -= ev_playlist_deleted;
         }
 
@@ -85,11 +85,13 @@ namespace Eldelin.Client.Models
             {
                 return _playlist;
             }
-            // Replacing the playlist notifies listeners but does not move the Deleted subscription
-            // or re-query.
+            // Replacing the playlist moves the Deleted subscription and notifies listeners, but
+            // does not re-query.
             set
             {
+                if (_playlist != null) _playlist.Deleted -= ev_playlist_deleted;
                 _playlist = value;
+                if (_playlist != null) _playlist.Deleted += ev_playlist_deleted;
                 RootBase.Instance.NotifyChanged(this);
             }
         }
