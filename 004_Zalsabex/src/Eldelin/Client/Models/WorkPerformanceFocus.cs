@@ -102,7 +102,7 @@ namespace Eldelin.Client.Models
         public string property_text_filter
         {
             get { return GetNoAdd<FilterFocusUnit>().Value; }
-            set { GetNoAdd<FilterFocusUnit>().Value = value; n (); }
+            set { Get<FilterFocusUnit>().Value = value; n (); }
         }
         public string property_jump_type => (this as IJumpTo).JumpType;
 
