@@ -150,7 +150,7 @@ namespace Eldelin.Client.Models
                     // A newer favourite or ban request has replaced the overlay, so this older
                     // reply neither clears it nor calls back. Only the latest request's callback
                     // ever runs.
-                    if (ov[profile].Item2 != seq)
+                    if (!ov.TryGetValue(profile, out var cur) || cur.Item2 != seq)
                     {
                         return;
                     }
@@ -177,7 +177,7 @@ namespace Eldelin.Client.Models
             RootBase.Instance.Broker.Library.FavoriteOrBan(profile.ProfileId, o, v,
                 new ResultCallback(res =>
                 {
-                    if (ov[profile].Item2 != seq)
+                    if (!ov.TryGetValue(profile, out var cur) || cur.Item2 != seq)
                     {
                         return;
                     }
