@@ -96,6 +96,7 @@ namespace Eldelin.Client.Models
             else
             {
                 Log.WriteWarning("unknown condition moving queue items from {0} to {1}", newidx, idx);
+                q.MoveItems(items, InsertionPoint.afteritemid, browser[newidx - 1].Data, new ResultCallback(res => cb(res.Status)));
             }
         }
     }
