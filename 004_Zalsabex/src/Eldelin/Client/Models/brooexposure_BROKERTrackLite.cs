@@ -187,7 +187,7 @@ namespace Eldelin.Client.Models
             broker.Library.FavoriteOrBan(profile.ProfileId, o, new_state, res => {
                 // Only the reply to the latest request removes the overlay and runs the callback.
                 // Removing it on an older reply would briefly show a stale server value.
-                if (dict[profile].Item2 != seq)
+                if (!dict.ContainsKey(profile) || dict[profile].Item2 != seq)
                     return;
                 dict.Remove(profile);
                 RootBase.Instance.NotifyChanged(o);
@@ -208,7 +208,7 @@ namespace Eldelin.Client.Models
             dict[profile] = Tuple.Create(new_state, seq);
             RootBase.Instance.NotifyChanged(o);
             broker.Library.FavoriteOrBan(profile.ProfileId, o, new_state, res => {
-                if (dict[profile].Item2 != seq)
+                if (!dict.ContainsKey(profile) || dict[profile].Item2 != seq)
                     return;
                 dict.Remove(profile);
                 RootBase.Instance.NotifyChanged(o);
