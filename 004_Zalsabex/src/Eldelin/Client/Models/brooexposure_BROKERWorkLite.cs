@@ -126,7 +126,7 @@ public static void method_set_is_favorite(WorkLite o, bool value, System.Action<
     root.Broker.Library.FavoriteOrBan (profile.ProfileId, o, state, res => {
         // A newer request for this profile owns the overlay entry, so a stale reply leaves it and
         // skips the callback.
-        if (dict[profile].Item2 != seq) return;
+        Tuple<FavoriteBanState,int> cur; if (!dict.TryGetValue (profile, out cur) || cur.Item2 != seq) return;
         dict.Remove (profile);
         root.NotifyChanged (o);
         cb (res.Status);
@@ -145,7 +145,7 @@ public static void method_set_is_banned(WorkLite o, bool value, System.Action<st
     dict[profile] = new Tuple<FavoriteBanState, int>(state, seq);
     root.NotifyChanged(o);
     root.Broker.Library.FavoriteOrBan (profile.ProfileId, o, state, res => {
-        if (dict[profile].Item2 != seq) return;
+        Tuple<FavoriteBanState,int> cur; if (!dict.TryGetValue (profile, out cur) || cur.Item2 != seq) return;
         dict.Remove (profile);
         root.NotifyChanged (o);
         cb (res.Status);
