@@ -74,6 +74,7 @@ namespace Eldelin.Client
 			{
 				oldbroker.Accounts.Changed -= ev_accountschanged;
 				oldbroker.Library.Changed -= ev_librarychanged;
+				oldbroker.Accounts.Changed -= ev_userid_accountschanged;
 				var remotebroker = _localbroker.DistributedBroker.AllRemoteBrokers.FirstOrDefault(x => x.Broker == oldbroker);
 				if (remotebroker != null)
 				{
@@ -109,37 +110,19 @@ namespace Eldelin.Client
 
 			if (_broker != null)
 			{
-				bool set_user_id = false;
-
 				if (_broker.Accounts?.Account?.UserId != null)
 				{
 					Zalsabex.Analytics.EventManager.Instance.AddUserId("zalsabex:" + _broker.Accounts?.Account?.UserId);
 					Zalsabex.Updates.Instance.UserId = _broker.Accounts?.Account?.UserId;
 					UpdateMessagingRegistrationIfNeeded();
-					set_user_id = true;
 				}
 				else
 				{
-					// This handler is added each time a broker without a user id is selected and
-					// is not removed here. The captured set_user_id flag keeps it from reporting
-					// the user id more than once for that selection.
-					_broker.Accounts.Changed += (Zalsabex.Broker.Api.Accounts a) =>
-					{
-						// It reads _broker when it fires, not the broker that was current when it
-						// was added.
-						if (set_user_id)
-						{
-							return;
-						}
-
-						if (_broker.Accounts?.Account?.UserId != null)
-						{
-							Zalsabex.Analytics.EventManager.Instance.AddUserId("zalsabex:" + _broker.Accounts?.Account?.UserId);
-							Zalsabex.Updates.Instance.UserId = _broker.Accounts?.Account?.UserId;
-							UpdateMessagingRegistrationIfNeeded();
-							set_user_id = true;
-						}
-					};
+					// This handler is added when a broker without a user id is selected and is
+					// removed when another broker is selected. The _userid_reported flag keeps it
+					// from reporting the user id more than once for that selection.
+					_userid_reported = false;
+					_broker.Accounts.Changed += ev_userid_accountschanged;
 				}
 
 				var remotebroker = _localbroker.DistributedBroker.AllRemoteBrokers.FirstOrDefault(x => x.Broker == _broker);
@@ -237,6 +220,23 @@ namespace Eldelin.Client
 		}
 
 		public int property_libraryseq { get { return _libraryseq; } }
+
+		bool _userid_reported;
+
+		void ev_userid_accountschanged(Accounts a)
+		{
+			// It reads the accounts that raised the event, which belong to the selected broker.
+			if (_userid_reported)
+				return;
+
+			if (a?.Account?.UserId != null)
+			{
+				Zalsabex.Analytics.EventManager.Instance.AddUserId("zalsabex:" + a.Account.UserId);
+				Zalsabex.Updates.Instance.UserId = a.Account.UserId;
+				UpdateMessagingRegistrationIfNeeded();
+				_userid_reported = true;
+			}
+		}
 
 		void ev_accountschanged(Accounts a)
 		{
