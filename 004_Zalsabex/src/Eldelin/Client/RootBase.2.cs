@@ -336,12 +336,14 @@ public abstract partial class RootBase
 		{
 			// IndexOf returns -1 when there is no '?', so +1 parses the whole remainder as the
 			// query string.
-			url = url.Substring (url.IndexOf ('?') + 1);
-			var query = HttpUtility.ParseQueryString (url, Encoding.UTF8);
+			var query = HttpUtility.ParseQueryString (url.Substring (url.IndexOf ('?') + 1), Encoding.UTF8);
 			if (Broker is not null)
 				Broker.Accounts.LoginSSOConfirm(query ["code"]);
 			else
+			{
 				Log.WriteInfo ("URL: login: Broker isn't yet available. Trying again later.");
+				CallingThread.Current.AddOneShotTimer (1000, () => _ParseBackToAppUrl (url));
+			}
 			return true;
 		}
 		else if (url.StartsWith ("victrola", StringComparison.Ordinal))
