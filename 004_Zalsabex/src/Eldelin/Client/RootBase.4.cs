@@ -689,9 +689,9 @@ namespace Eldelin.Client {
 
                     score = (int)first_cluster.Points.Select(x => x[0]).Average();
                     // x[0] is always in the range [0, 255], so scale it into
-                    // the range [0 <-> EDITBATCHTRACKCOUNT]
+                    // the range [0 <-> 100]
                     //
-                    score = score * RootBase.EDITBATCHTRACKCOUNT >> 8;
+                    score = score * 100 >> 8;
 
                     Base.Log.WriteDebug("[broo/lightness] -----------------------------------");
 
