@@ -471,7 +471,7 @@ namespace Zalsabex.Client.Models
 
 				foreach (var (credit, track) in GetCredits(CreditType.Composer))
 				{
-					if (NormalizedComposerPopularity(credit.Performer) < NotabilityThreshold) { isNotable = true; }
+					if (NormalizedComposerPopularity(credit.Performer) >= NotabilityThreshold) { isNotable = true; }
 
 					Accumulate(Composers, credit, track);
 				}
