@@ -48,6 +48,7 @@ namespace Zalsabex.Client.Models
 		public void method_load(AlbumBase album, bool showperformances, Action<string, string> cb, Action<AlbumBase> replacedcb)
 		{
 			_deleted = false;
+			_lazyworkdone = false;
 			_isloaded = false;
 			_showperformances = showperformances;
 			_replacedcb = replacedcb;
@@ -97,6 +98,16 @@ namespace Zalsabex.Client.Models
 			{
 				Album a = result.Value;
 
+				if (_album != null)
+				{
+					_album.Deleted -= ev_deleted;
+					_album.Changed -= ev_changed;
+					_album.Changed -= ev_lazy_changed;
+					if (_album != a)
+						_album.Destroy();
+				}
+				if (_creditsummary != null)
+					_creditsummary.Dispose();
 				_album = a;
 				_creditsummary = new AlbumCreditsSummary(_album);
 
