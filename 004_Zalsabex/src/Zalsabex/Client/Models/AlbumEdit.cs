@@ -10,6 +10,8 @@ namespace Zalsabex.Client.Models {
         AlbumEditInfo? _albumedit;
         // The id of the album last loaded.
         long _loaded_albumid;
+        // Counts load requests, so only the latest reply is applied.
+        int _load_seq;
         // The last disc result, so the screen can show it.
         DiscEditUnit? _last_disc;
         string? _last_disc_title;
@@ -79,6 +81,7 @@ namespace Zalsabex.Client.Models {
         public void method_load(AlbumBase album, Action<string> cb) {
             _loaded_albumid = album.AlbumId;
             _loaded_album = album as AlbumLite;
+            int seq = ++_load_seq;
             var lib = _root.Broker.Library;
 
             // The V2 call also passes the user's language preferences; servers without it fall
@@ -91,13 +94,13 @@ namespace Zalsabex.Client.Models {
                 lib.GetAlbumEditInfoV2(param, new ResultCallback<AlbumEditInfo>(res => {
                     // On failure the previous units are kept as they were, and cb still receives
                     // the status.
-                    if (res.IsSuccess)
+                    if (res.IsSuccess && seq == _load_seq)
                         ev_load(res.Value);
                     cb(res.Status);
                 }));
             } else {
                 lib.GetAlbumEditInfo(album, new ResultCallback<AlbumEditInfo>(res => {
-                    if (res.IsSuccess)
+                    if (res.IsSuccess && seq == _load_seq)
                         ev_load(res.Value);
                     cb(res.Status);
                 }));
