@@ -146,6 +146,7 @@ namespace Zalsabex.Client.Models
 			Action done = () => { queries--; if (queries != 0) return; cb(); };
 
 			_loudnessranges.Clear();
+			_peak_loudnessrange_count = 1;
 
 			// Twenty fixed loudness buckets, 0 to 19.
 			for (int i = 0; i <= 19; i++)
@@ -177,6 +178,7 @@ namespace Zalsabex.Client.Models
 			// The year range starts inverted, so the first item sets both ends.
 			int minyear = int.MaxValue;
 			int maxyear = int.MinValue;
+			_peak_year_count = 1;
 
 			if (_wholestats.Years.Count == 0)
 			{
@@ -691,6 +693,7 @@ namespace Zalsabex.Client.Models
 			// Track counts are built from the filtered set only, with one column for each integer
 			// between the smallest and largest value present.
 			int mintrackcount = int.MaxValue;
+			_peak_trackcount_count = 1;
 			int maxtrackcount = int.MinValue;
 
 			if (_stats.TrackCount.Count == 0)
@@ -732,6 +735,7 @@ namespace Zalsabex.Client.Models
 
 			// Same construction as the track counts, applied to media counts.
 			int minmediacount = int.MaxValue;
+			_peak_mediacount_count = 1;
 			int maxmediacount = int.MinValue;
 
 			if (_stats.MediaCount.Count == 0)
@@ -772,6 +776,7 @@ namespace Zalsabex.Client.Models
 			// Same construction again, applied to lossy bit rates. One column per integer value
 			// means a wide bit rate spread produces many columns.
 			int minbitrate = int.MaxValue;
+			_peak_bitrate_count = 1;
 			int maxbitrate = int.MinValue;
 
 			if (_stats.LossyBitRate.Count == 0)
@@ -852,8 +857,8 @@ namespace Zalsabex.Client.Models
 			foreach (var item in _tags)
 				item.Index = tagindex++;
 
-			// Entries are overwritten, not cleared, so genres from an earlier pass keep their old
-			// counts when missing from the new data.
+			// Entries are cleared first, so genres missing from the new data report no count.
+			_genrecounts.Clear();
 			foreach (var item in _stats.AllGenres)
 			{
 				_genrecounts[item.Value.Name] = item.Count;
