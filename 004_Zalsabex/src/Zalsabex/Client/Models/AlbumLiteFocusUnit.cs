@@ -35,20 +35,22 @@ namespace Zalsabex.Client.Models
         public AlbumLite Value { get { return _Value; } }
 
         /// <summary>
-        /// Swapping albums does not move the event subscription to the new one.
+        /// Swapping albums moves the event subscription to the new one.
         /// </summary>
         public void SetValue(AlbumLite p)
         {
             if (_Value == p)
                 return;
+            _Value.Changed -= ev_Changed;
             _Value = p;
+            _Value.Changed += ev_Changed;
             OnChanged();
         }
         public override bool IsSame(FocusUnit o)
         {
             if (!base.IsSame(o))
                 return false;
-            return Value != ((AlbumLiteFocusUnit)o).Value;
+            return Value == ((AlbumLiteFocusUnit)o).Value;
         }
 
         /// <summary>
