@@ -129,9 +129,13 @@ namespace Zalsabex.Client.Models
 
             _selected_tracks_count = 0;
             IsFileMediaNumberMixed = false;
+            FileMediaNumber = null;
             IsDirectoryMixed = false;
+            Directory = null;
             IsAlbumArtistMixed = false;
+            AlbumArtist = null;
             IsAlbumTitleMixed = false;
+            AlbumTitle = null;
             CanRenumberTracks = false;
             CanSortTracks = false;
             LengthSeconds = 0;
@@ -151,7 +155,7 @@ namespace Zalsabex.Client.Models
                 if (track.IsSelected)
                     ++_selected_tracks_count;
 
-                // AlbumTitle carries over from the last run and is not cleared first. Once it is
+                // AlbumTitle is cleared before the loop starts. Once it is
                 // null because of a mix, each later track is compared against null.
                 if (IsAlbumTitleMixed == false && AlbumTitle == null)
                     AlbumTitle = track.AlbumTitle;
