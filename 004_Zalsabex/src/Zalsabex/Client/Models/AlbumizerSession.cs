@@ -323,10 +323,9 @@ namespace Zalsabex.Client.Models
         {
             var found = false;
 
-            // The short-circuit stops at the first disc that reports a removal, so discs after it
-            // are not searched.
+            // Every disc is searched, and found records whether any of them reported a removal.
             foreach (var disc in Discs)
-                found = found || disc.RemoveTracks(tracks);
+                found = disc.RemoveTracks(tracks) || found;
 
             if (found)
                 Compute();
