@@ -55,6 +55,7 @@ namespace Zalsabex.Client.Models
 			// sorted list.
 			foreach(var g in Stats.Periods) {
 				var him = new HistogramItem {
+					FocusCount		= g.Count,
 					Value			= g.Value,
 					LibraryCount	= g.Count,
 					IsPriority		= g.IsPriority,
@@ -89,6 +90,7 @@ namespace Zalsabex.Client.Models
 
 			foreach(var g in Stats.ToplevelGenres) {
 				var him = new HistogramItem {
+					FocusCount		= g.Count,
 					Value			= g.Value,
 					LibraryCount	= g.Count,
 					IsPriority		= g.IsPriority,
