@@ -247,6 +247,7 @@ namespace Zalsabex.Client.Models
                                  {
                                      Value = d.Value, 
                                      LibraryCount = d.Count, 
+                                     FocusCount = d.Count,
                                      IsPriority = d.IsPriority
                                  });
                 _peak_period_count = Math.Max(_peak_period_count, d.Count);
@@ -324,6 +325,7 @@ namespace Zalsabex.Client.Models
             }
             else
             {
+                _peak_loudnessrange_count = 1;
                 foreach (HistogramItem<double> d in Stats.LoudnessRange)
                 {
                     _peak_loudnessrange_count = Math.Max(_peak_loudnessrange_count, d.Count);
@@ -343,6 +345,7 @@ namespace Zalsabex.Client.Models
             }
             else
             {
+                _peak_year_count = 1;
                 foreach (HistogramItem<int> d in Stats.Years)
                 {
                     _peak_year_count = Math.Max(_peak_year_count, d.Count);
@@ -399,6 +402,7 @@ namespace Zalsabex.Client.Models
                                 {
                                     Value = d.Value,
                                     LibraryCount = d.Count,
+                                    FocusCount = d.Count,
                                     IsPriority = d.IsPriority
                                 });
                 _peak_genre_count = Math.Max(_peak_genre_count, d.Count);
@@ -486,6 +490,7 @@ namespace Zalsabex.Client.Models
             }
             else
             {
+                _peak_loudnessrange_count = 1;
                 foreach (HistogramItem<double> d in Stats.LoudnessRange)
                 {
                     _peak_loudnessrange_count = Math.Max(_peak_loudnessrange_count, d.Count);
@@ -506,6 +511,7 @@ namespace Zalsabex.Client.Models
             }
             else
             {
+                _peak_year_count = 1;
                 foreach (HistogramItem<int> d in Stats.Years)
                 {
                     _peak_year_count = Math.Max(_peak_year_count, d.Count);
@@ -557,6 +563,7 @@ namespace Zalsabex.Client.Models
                                 {
                                     Value = d.Value,
                                     LibraryCount = d.Count,
+                                    FocusCount = d.Count,
                                     IsPriority = d.IsPriority
                                 });
                 _peak_genre_count = Math.Max(_peak_genre_count, d.Count);
