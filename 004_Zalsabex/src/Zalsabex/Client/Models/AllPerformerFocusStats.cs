@@ -56,6 +56,7 @@ namespace Zalsabex.Client.Models
 				var him = new HistogramItem {
 					Value			= g.Value,
 					LibraryCount	= g.Count,
+					FocusCount		= g.Count,
 					IsPriority		= g.IsPriority,
 				};
 				_genres.Add(him);
