@@ -74,18 +74,17 @@ namespace Eldelin.Client.Models
                     Albums = new List<AlbumBase> { o },
                     LanguagePreferences = RootBase.Instance.Localization.LanguagePreferences,
                 };
-                // res.Value is read without checking IsSuccess, so both branches rely on the
-                // result carrying an image map even on failure.
+                // A failed call in either branch hands on a null list.
                 library.GetAlbumEditInfoV2(aeip, new ResultCallback<AlbumEditInfo>
                 (
-                    res => cb(res.Status, new List<Image>(res.Value.Images.Values))
+                    res => cb(res.Status, res.IsSuccess ? new List<Image>(res.Value.Images.Values) : null)
                 ));
             }
             else
             {
                 library.GetAlbumEditInfo(o, new ResultCallback<AlbumEditInfo>
                 (
-                    res => cb(res.Status, new List<Image>(res.Value.Images.Values))
+                    res => cb(res.Status, res.IsSuccess ? new List<Image>(res.Value.Images.Values) : null)
                 ));
             }
         }

@@ -88,12 +88,12 @@ namespace Zalsabex.Client.Models
                     LanguagePreferences = RootBase.Instance.Localization.LanguagePreferences
                 };
                 // Only the image values are handed on; the keys of the Images map are dropped, and
-                // this reads res.Value without checking IsSuccess.
-                library.GetAlbumEditInfoV2(parameters, (res) => { cb(res.Status, new List<Image>(res.Value.Images.Values)); });
+                // a failed call hands on a null list.
+                library.GetAlbumEditInfoV2(parameters, (res) => { cb(res.Status, res.IsSuccess ? new List<Image>(res.Value.Images.Values) : null); });
             }
             else
             {
-                library.GetAlbumEditInfo(o, (res) => { cb(res.Status, new List<Image>(res.Value.Images.Values)); });
+                library.GetAlbumEditInfo(o, (res) => { cb(res.Status, res.IsSuccess ? new List<Image>(res.Value.Images.Values) : null); });
             }
         }
 
