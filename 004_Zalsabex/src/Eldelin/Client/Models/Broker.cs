@@ -259,7 +259,7 @@ namespace Eldelin.Client.Models {
                 // for the same profile came after this one, the entry now holds a higher sequence
                 // number. Returning early keeps that newer optimistic state visible until its own
                 // reply arrives; this call's callback is then never invoked.
-                if (dict[profile].Item2 != seq) {
+                if (!dict.TryGetValue(profile, out var cur) || cur.Item2 != seq) {
                     // a later click happened, so data promise from this one is no longer valid. abandon attempt.
                     return;
                 }
@@ -279,7 +279,7 @@ namespace Eldelin.Client.Models {
             RootBase.Instance.Broker.Library.FavoriteOrBan(profile.ProfileId, o, state, delegate(Base.Result res) {
                 // Same stale-reply check as in method_set_is_favorite: a later favourite or ban
                 // click on this album for this profile wins, and this callback is dropped.
-                if (dict[profile].Item2 != seq) {
+                if (!dict.TryGetValue(profile, out var cur) || cur.Item2 != seq) {
                     // a later click happened, so data promise from this one is no longer valid. abandon attempt.
                     return;
                 }

@@ -321,7 +321,7 @@ namespace Zalsabex.Client.Models
             // favourite sends Neither, which also clears any ban.
             RootBase.Instance.Broker.Library.FavoriteOrBan(profile.ProfileId, o, state, (res) =>
             {
-                if (dict[profile].Item2 != seq)
+                if (!dict.TryGetValue(profile, out var cur) || cur.Item2 != seq)
                     return;
                 dict.Remove(profile);
                 RootBase.Instance.NotifyChanged(o);
@@ -340,7 +340,7 @@ namespace Zalsabex.Client.Models
             // Setting banned to false sends Neither, which also clears any favourite.
             RootBase.Instance.Broker.Library.FavoriteOrBan(profile.ProfileId, o, state, (res) =>
             {
-                if (dict[profile].Item2 != seq)
+                if (!dict.TryGetValue(profile, out var cur) || cur.Item2 != seq)
                     return;
                 dict.Remove(profile);
                 RootBase.Instance.NotifyChanged(o);

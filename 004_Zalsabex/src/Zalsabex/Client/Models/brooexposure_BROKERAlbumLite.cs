@@ -286,7 +286,7 @@ album.Rating);
                 {
                     // Another account action came in while we 
                     // were waiting, ignore this one
-                    if (dict[profile].Item2 != seq)
+                    if (!dict.TryGetValue(profile, out var cur) || cur.Item2 != seq)
                         return;
                 
                     dict.Remove (profile);
@@ -310,7 +310,7 @@ album.Rating);
                 {
                     // Another account action came in while we 
                     // were waiting, ignore this one
-                    if (dict[profile].Item2 != seq)
+                    if (!dict.TryGetValue(profile, out var cur) || cur.Item2 != seq)
                         return;
                 
                     dict.Remove (profile);

@@ -126,7 +126,7 @@ namespace Zalsabex.Client.Models
             {
                 // Only the latest request clears the overlay and reports its status; an older
                 // response returns without calling cb.
-                if (dict[profile].Item2 != seq)
+                if (!dict.TryGetValue(profile, out var cur) || cur.Item2 != seq)
                     return;
                 dict.Remove(profile);
                 RootBase.Instance.NotifyChanged(o);
@@ -148,7 +148,7 @@ namespace Zalsabex.Client.Models
             RootBase.Instance.NotifyChanged(o);
             RootBase.Instance.Broker.Library.FavoriteOrBan(profile.ProfileId, o, val, r =>
             {
-                if (dict[profile].Item2 != seq)
+                if (!dict.TryGetValue(profile, out var cur) || cur.Item2 != seq)
                     return;
                 dict.Remove(profile);
                 RootBase.Instance.NotifyChanged(o);
