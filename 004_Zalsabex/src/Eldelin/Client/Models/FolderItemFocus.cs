@@ -34,6 +34,7 @@ namespace Eldelin.Client.Models
 
 		public FolderItemFocus(FolderItemQueryCriteria c) : this()
 		{
+			_sortva = c.Ordering.VariousArtistsSortKey;
 			_order = c.Ordering.Ordering;
 			_direction = c.Ordering.Direction;
 			_lastnamesort = c.Ordering.OrderByLastFirstName;
@@ -50,8 +51,7 @@ namespace Eldelin.Client.Models
 		public object method_clone()
 		{
 			// The copy is made by round-tripping through the query criteria, so only state that
-			// ToQueryCriteria writes survives. The various-artists sort key is written there but
-			// never read back, so it does not survive.
+			// ToQueryCriteria writes survives.
 			return new FolderItemFocus(ToQueryCriteria());
 		}
 

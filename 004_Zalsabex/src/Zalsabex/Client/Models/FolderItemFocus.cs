@@ -31,6 +31,7 @@ namespace Zalsabex.Client.Models
         public FolderItemFocus(FolderItemQueryCriteria c)
             : this()
         {
+            _sortva         = c.Ordering.VariousArtistsSortKey;
             _order          = c.Ordering.Ordering;
             _direction      = c.Ordering.Direction;
             _lastnamesort   = c.Ordering.OrderByLastFirstName;
