@@ -34,20 +34,22 @@ namespace Zalsabex.Client.Models
         }
 
         /// <summary>
-        /// The subscription remains on the constructor's genre after a replacement.
+        /// Swapping genres moves the event subscription to the new one.
         /// </summary>
         public void SetValue(GenreLite p)
         {
             if (_Value == p)
                 return;
+            _Value.Changed -= ev_Changed;
             _Value = p;
+            _Value.Changed += ev_Changed;
             OnChanged();
         }
         public override bool IsSame(FocusUnit o)
         {
             if (!base.IsSame(o))
                 return false;
-            return Value != ((GenreLiteFocusUnit)o).Value;
+            return Value == ((GenreLiteFocusUnit)o).Value;
         }
 
         /// <summary>
