@@ -29,6 +29,7 @@ namespace Zalsabex.Client.Models
         public DetailsBrowser(TBrokerBrowser browser)
         {
             _browser = browser;
+            _browser.Changed += ev_changed;
             LoadState = new LoadState();
             Update();
         }
