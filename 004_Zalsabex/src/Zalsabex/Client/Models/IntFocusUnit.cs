@@ -30,7 +30,7 @@ namespace Zalsabex.Client.Models
         {
             if (!base.IsSame(o))
                 return false;
-            return _Value != ((IntFocusUnit)o)._Value;
+            return _Value == ((IntFocusUnit)o)._Value;
         }
 
         /// <summary>
