@@ -35,13 +35,15 @@ namespace Zalsabex.Client.Models
         public Location Value { get { return _Value; } }
 
         /// <summary>
-        /// Updates Value only; Location and the event subscription stay on the original.
+        /// Updates Value and moves the event subscription to it; Location stays on the original.
         /// </summary>
         public void SetValue(Location p)
         {
             if (_Value == p)
                 return;
+            _Value.Changed -= ev_Changed;
             _Value = p;
+            _Value.Changed += ev_Changed;
             OnChanged();
         }
         public override bool IsSame(FocusUnit o)
@@ -49,7 +51,7 @@ namespace Zalsabex.Client.Models
             if (!base.IsSame(o))
                 return false;
             // Compares the original Location, not the replaceable Value.
-            return Location != ((LocationFocusUnit)o).Location;
+            return Location == ((LocationFocusUnit)o).Location;
         }
 
         /// <summary>
