@@ -87,6 +87,15 @@ namespace Zalsabex.Client.Models
 			// performer as loaded or deleted while the new one is fetched.
 			_deleted = false;
 			_isloaded = false;
+			_lazyworkdone = false;
+
+			if (_performer != null)
+			{
+				_performer.Deleted -= ev_deleted;
+				_performer.Changed -= ev_lazy_changed;
+				_performer.Destroy();
+				_performer = null;
+			}
 
 			// Stored before the null check, so even a rejected call replaces the callback of an
 			// earlier load.
