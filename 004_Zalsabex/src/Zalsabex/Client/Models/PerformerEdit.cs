@@ -159,9 +159,9 @@ namespace Zalsabex.Client.Models
 				// Null until a load has succeeded; afterwards the local, metadata and added images
 				// are joined in that order.
 				if (_e != null)
-					return _e.Images.LocalValues
-						.Concat(_e.Images.MetadataValues)
-						.Concat(_e.Images.AddValues)
+					return (_e.Images.LocalValues ?? Enumerable.Empty<Image>())
+						.Concat(_e.Images.MetadataValues ?? Enumerable.Empty<Image>())
+						.Concat(_e.Images.AddValues ?? Enumerable.Empty<Image>())
 						.ToList();
 				return null;
 			}
