@@ -117,6 +117,7 @@ namespace Zalsabex.Client.Models
 			}
 			else
 			{
+				_peak_albumcount_count = 1;
 				foreach (var count in _stats.AlbumCount)
 				{
 					_peak_albumcount_count = Math.Max(_peak_albumcount_count, count.Count);
@@ -165,9 +166,9 @@ namespace Zalsabex.Client.Models
 				{
 					missing.Remove(item.Value);
 
-					var w = _wholestats.Types.Where(x => x.Value == item.Value).FirstOrDefault();
+					var f = _stats.Types.Where(x => x.Value == item.Value).FirstOrDefault();
 
-					HistogramItem i = new HistogramItem() { Value = item.Value, FocusCount = item.Count, LibraryCount = w == null ? 0 : w.Count };
+					HistogramItem i = new HistogramItem() { Value = item.Value, FocusCount = f == null ? 0 : f.Count, LibraryCount = item.Count };
 
 					_performer_types.Add(i);
 					_peak_performer_type_count = Math.Max(_peak_performer_type_count, i.FocusCount);
