@@ -36,21 +36,23 @@ namespace Zalsabex.Client.Models
         public PerformerLite Value { get { return _Value; } }
 
         /// <summary>
-        /// Replacing the value keeps the handler on the first performer, so Discard detaches that
+        /// Replacing the value moves the handler to the new performer, so Discard detaches that
         /// one.
         /// </summary>
         public void SetValue(PerformerLite p)
         {
             if (_Value == p)
                 return;
+            _Value.Changed -= ev_Changed;
             _Value = p;
+            _Value.Changed += ev_Changed;
             OnChanged();
         }
         public override bool IsSame(FocusUnit o)
         {
             if (!base.IsSame(o))
                 return false;
-            return Value != ((PerformerLiteFocusUnit)o).Value;
+            return Value == ((PerformerLiteFocusUnit)o).Value;
         }
 
         /// <summary>
