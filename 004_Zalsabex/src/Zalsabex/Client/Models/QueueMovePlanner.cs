@@ -52,7 +52,7 @@ public static class QueueMovePlanner
         if (toRow > fromRow)
         {
             // Land below the row's own items: after its skip group, else right behind it
-            var afterGroup = (row.QiType == 'S' && row.Expanded) ? row.RealIndex - 1 : row.RealIndex + row.SkippedCount;
+            var afterGroup = (row.QiType == 'S' && row.Expanded) ? row.RealIndex : row.RealIndex + row.SkippedCount;
 
             return afterGroup + 1;
         }
