@@ -30,8 +30,9 @@ namespace Zalsabex.Client.Models
 
 		public bool Exists(string name)
 		{
-			// A name cached by Set or Get counts as existing, even if storage has since lost it.
-			if (_cache.ContainsKey(name))
+			// A name cached with a non-empty value by Set or Get counts as existing, even if storage
+			// has since lost it; storage reads a missing setting as "", so that is left to storage.
+			if (_cache.TryGetValue(name, out string cached) && !string.IsNullOrEmpty(cached))
 				return true;
 
 			return EldelinSettings.Get(name).Exists;
