@@ -38,7 +38,7 @@ namespace Zalsabex.Client.Models
                 return false;
 
             // The sign is checked in the base class, and this compares the text values.
-            return _Value != ((StringFocusUnit)o)._Value;
+            return _Value == ((StringFocusUnit)o)._Value;
         }
 
         /// <summary>
