@@ -26,7 +26,7 @@ namespace Zalsabex.Client.Models
         }
 
         /// <summary>
-        /// Unsubscribes from the original tag, which is the one subscribed in the constructor.
+        /// Unsubscribes from the current tag, which is the one SetValue keeps subscribed.
         /// </summary>
         public override void Discard()
         {
@@ -38,13 +38,16 @@ namespace Zalsabex.Client.Models
         public TagLite Value { get { return _Value; } }
 
         /// <summary>
-        /// Changes Value only; Tag and the subscription still point at the constructor argument.
+        /// Changes Value and moves the subscription to it; Tag still points at the constructor
+        /// argument.
         /// </summary>
         public void SetValue(TagLite p)
         {
             if (_Value == p)
                 return;
+            _Value.Changed -= ev_Changed;
             _Value = p;
+            _Value.Changed += ev_Changed;
             OnChanged();
         }
         public override bool IsSame(FocusUnit o)
@@ -52,7 +55,7 @@ namespace Zalsabex.Client.Models
             if (!base.IsSame(o))
                 return false;
             // Compares the original Tag, not the possibly replaced Value.
-            return Tag != ((TagFocusUnit)o).Tag;
+            return Tag == ((TagFocusUnit)o).Tag;
         }
 
         /// <summary>
