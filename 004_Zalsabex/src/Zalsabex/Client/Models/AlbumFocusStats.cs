@@ -162,16 +162,18 @@ namespace Zalsabex.Client.Models
 			{
 				foreach (var item in _wholestats.LoudnessRange)
 				{
-					_peak_loudnessrange_count = Math.Max(_peak_loudnessrange_count, item.Count);
 					// Values are floored and clamped into 0..19. For example, 7.8 goes to bucket
-					// 7, 25 to bucket 19, and -1 to bucket 0.
-					_loudnessranges[Math.Max(0, Math.Min(19, (int)Math.Floor(item.Value)))].LibraryCount = item.Count;
+					// 7, 25 to bucket 19, and -1 to bucket 0; values in one bucket add up.
+					var li = _loudnessranges[Math.Max(0, Math.Min(19, (int)Math.Floor(item.Value)))];
+					li.LibraryCount += item.Count;
+					_peak_loudnessrange_count = Math.Max(_peak_loudnessrange_count, li.LibraryCount);
 				}
 
 				foreach (var item in _stats.LoudnessRange)
 				{
-					_peak_loudnessrange_count = Math.Max(_peak_loudnessrange_count, item.Count);
-					_loudnessranges[Math.Max(0, Math.Min(19, (int)Math.Floor(item.Value)))].FocusCount = item.Count;
+					var li = _loudnessranges[Math.Max(0, Math.Min(19, (int)Math.Floor(item.Value)))];
+					li.FocusCount += item.Count;
+					_peak_loudnessrange_count = Math.Max(_peak_loudnessrange_count, li.FocusCount);
 				}
 			}
 

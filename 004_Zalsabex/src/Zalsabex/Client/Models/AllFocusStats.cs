@@ -328,8 +328,9 @@ namespace Zalsabex.Client.Models
                 _peak_loudnessrange_count = 1;
                 foreach (HistogramItem<double> d in Stats.LoudnessRange)
                 {
-                    _peak_loudnessrange_count = Math.Max(_peak_loudnessrange_count, d.Count);
-                    _loudnessranges[Math.Max(0, Math.Min(19, (int)Math.Floor(d.Value)))].LibraryCount = d.Count;
+                    var li = _loudnessranges[Math.Max(0, Math.Min(19, (int)Math.Floor(d.Value)))];
+                    li.LibraryCount += d.Count;
+                    _peak_loudnessrange_count = Math.Max(_peak_loudnessrange_count, li.LibraryCount);
                 }
             }
 
@@ -493,9 +494,11 @@ namespace Zalsabex.Client.Models
                 _peak_loudnessrange_count = 1;
                 foreach (HistogramItem<double> d in Stats.LoudnessRange)
                 {
-                    _peak_loudnessrange_count = Math.Max(_peak_loudnessrange_count, d.Count);
-                    // Same 0–19 flooring and clamping as the track loudness buckets.
-                    _loudnessranges[Math.Max(0, Math.Min(19, (int)Math.Floor(d.Value)))].LibraryCount = d.Count;
+                    // Same 0–19 flooring and clamping as the track loudness buckets; values in one
+                    // bucket add up.
+                    var li = _loudnessranges[Math.Max(0, Math.Min(19, (int)Math.Floor(d.Value)))];
+                    li.LibraryCount += d.Count;
+                    _peak_loudnessrange_count = Math.Max(_peak_loudnessrange_count, li.LibraryCount);
                 }
             }
 

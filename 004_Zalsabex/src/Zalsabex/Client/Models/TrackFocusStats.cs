@@ -176,20 +176,21 @@ namespace Zalsabex.Client.Models
          if (_wholestats.LoudnessRange.Count == 0) _peak_loudnessrange_count = 1;
          else
          {
+            _peak_loudnessrange_count = 1;
             foreach (var lri in _wholestats.LoudnessRange)
             {
                // Library and focus share one peak, so both series are scaled against the same
                // maximum.
-               int c = _peak_loudnessrange_count = Math.Max(_peak_loudnessrange_count, lri.Count);
                int n = Math.Max(0, Math.Min(19, (int)Math.Floor(lri.Value)));
-               _loudnessranges[n].LibraryCount = lri.Count;
+               _loudnessranges[n].LibraryCount += lri.Count;
+               int c = _peak_loudnessrange_count = Math.Max(_peak_loudnessrange_count, _loudnessranges[n].LibraryCount);
             }
 
             foreach (var lri in _stats.LoudnessRange)
             {
-               int c = _peak_loudnessrange_count = Math.Max(_peak_loudnessrange_count, lri.Count);
                int n = Math.Max(0, Math.Min(19, (int)Math.Floor(lri.Value)));
-               _loudnessranges[n].FocusCount = lri.Count;
+               _loudnessranges[n].FocusCount += lri.Count;
+               int c = _peak_loudnessrange_count = Math.Max(_peak_loudnessrange_count, _loudnessranges[n].FocusCount);
             }
          }
 
@@ -198,6 +199,7 @@ namespace Zalsabex.Client.Models
          if (_wholestats.Years.Count == 0) { _years.Clear(); min = -1; max = -1; _peak_year_count = 1; }
          else
          {
+            _peak_year_count = 1;
             foreach (var yi in _wholestats.Years)
             {
                _peak_year_count = Math.Max(_peak_year_count, yi.Count);
@@ -467,6 +469,7 @@ namespace Zalsabex.Client.Models
          if (_stats.LossyBitRate.Count == 0) { _bitrates.Clear(); bmin = -1; bmax = -1; _peak_bitrate_count = 1; }
          else
          {
+            _peak_bitrate_count = 1;
             foreach (var yi in _stats.LossyBitRate)
             {
                _peak_bitrate_count = Math.Max(_peak_bitrate_count, yi.Count);
