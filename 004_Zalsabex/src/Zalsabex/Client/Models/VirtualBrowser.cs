@@ -633,6 +633,12 @@ namespace Zalsabex.Client.Models
             // request does not cancel a pending jump.
             var seq = ++_navseq;
 
+            if (_query == null)
+            {
+                cb(null);
+                return;
+            }
+
             var prefix = new AlphaNavPrefix(s);
 
             _query.AlphaNavNextChars(prefix.Prefix, result =>
@@ -649,6 +655,12 @@ namespace Zalsabex.Client.Models
         public override void AlphaNavJumpTo(string s, Action<int> cb)
         {
             var seq = ++_navjumpseq;
+
+            if (_query == null)
+            {
+                cb(-1);
+                return;
+            }
 
             var prefix = new AlphaNavPrefix(s);
 
