@@ -17,7 +17,7 @@ namespace Zalsabex.Client.Models
     	//----------------------------------------------------------
     	private bool _deleted;
     	/// <summary>
-    	/// Holds the playlist whose Deleted event was subscribed in the constructor; Discard
+    	/// Holds the playlist whose Deleted event is currently subscribed; Discard
     	/// unsubscribes from this field.
     	/// </summary>
     	private Playlist _playlist;
@@ -85,8 +85,16 @@ namespace Zalsabex.Client.Models
             set
             {
                 // Swaps the queried playlist and notifies listeners; the Deleted subscription
-                // stays on the playlist passed to the constructor.
+                // moves to the new playlist.
+                if (_playlist != null)
+                {
+                    _playlist.Deleted -= ev_playlist_deleted;
+                }
                 _playlist = value;
+                if (_playlist != null)
+                {
+                    _playlist.Deleted += ev_playlist_deleted;
+                }
                 RootBase.Instance.NotifyChanged(this);
             }
         }
