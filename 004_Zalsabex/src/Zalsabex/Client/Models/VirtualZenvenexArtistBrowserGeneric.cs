@@ -127,6 +127,7 @@ namespace Zalsabex.Client.Models {
 			// Not streaming capable means no request is sent; the error is surfaced as NotLoggedIn
 			// and loading stops.
 			if (!_root.Broker.Zenvenex.IsStreamingCapable) {
+				_refreshing = false;
 				_loading = false;
 				_error = Base.Status.NotLoggedIn;
 				OnChanged();
