@@ -94,6 +94,8 @@ namespace Zalsabex.Client.Models
             {
                 Work p = result.Value;
 
+                if (_work != null)
+                    _work.Deleted -= ev_deleted;
                 _work = p;
                 // Subscribed before notifying, so a deletion arriving during the callbacks below
                 // is still caught.
