@@ -140,6 +140,7 @@ namespace Zalsabex.Client.Models
             }
             else
             {
+                _peak_performancecount_count = 1;
                 foreach (var hi in _stats.PerformanceCount)
                 {
                     _peak_performancecount_count = Math.Max(_peak_performancecount_count, hi.Count);
