@@ -173,6 +173,13 @@ namespace Zalsabex.Client.Models
         public void Dispose()
         {
             Stop();
+            _debounce_seq++;
+            if (_internetquery != null)
+            {
+                _internetquery.DeviceFound -= ev_internetdevicefound;
+                _internetquery.Stop();
+                _internetquery = null;
+            }
         }
 
         /// <summary>
