@@ -147,6 +147,7 @@ if (d.AlbumCriteria != null)
 Zalsabex.Client.RootBase.Instance.Broker.Library.DeserializeAlbumQuery(d.AlbumCriteria, new Base.ResultCallback<Zalsabex.Broker.Api.AlbumQueryCriteria>(
 (Base.Result<Zalsabex.Broker.Api.AlbumQueryCriteria> res) =>
 {
+if (!res.IsSuccess) return;
 rv = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Concat<string>(rv, System.Linq.Enumerable.Select<GenreFocusUnit, string>(new AlbumFocus(res.Value).property_genres, ((GenreFocusUnit x) => x.Value))));
                 GenresProperty.Set(d, rv);
                 Zalsabex.Client.RootBase.Instance.NotifyChanged(d);
@@ -172,6 +173,7 @@ if (d.AlbumCriteria != null)
 Zalsabex.Client.RootBase.Instance.Broker.Library.DeserializeAlbumQuery(d.AlbumCriteria, new Base.ResultCallback<Zalsabex.Broker.Api.AlbumQueryCriteria>(
 (Base.Result<Zalsabex.Broker.Api.AlbumQueryCriteria> res) =>
 {
+if (!res.IsSuccess) return;
 rv = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Concat<string>(rv, System.Linq.Enumerable.Select<TagFocusUnit, string>(new AlbumFocus(res.Value).property_tags, ((TagFocusUnit x) => x.Value.Name))));
                 TagsProperty.Set(d, rv);
                 Zalsabex.Client.RootBase.Instance.NotifyChanged(d);
@@ -195,6 +197,7 @@ if (d.AlbumCriteria != null)
 Zalsabex.Client.RootBase.Instance.Broker.Library.DeserializeAlbumQuery(d.AlbumCriteria, new Base.ResultCallback<Zalsabex.Broker.Api.AlbumQueryCriteria>(
 (Base.Result<Zalsabex.Broker.Api.AlbumQueryCriteria> res) =>
 {
+                    if (!res.IsSuccess) return;
                     rv = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.Concat<string>(rv, System.Linq.Enumerable.Select<LabelFocusUnit, string>(new AlbumFocus(res.Value).property_labels, ((LabelFocusUnit x) => x.Value))));
 LabelsProperty.Set(d, rv);
 Zalsabex.Client.RootBase.Instance.NotifyChanged(d);
@@ -328,9 +331,10 @@ q.MoveItems(moveitems, Zalsabex.Broker.Api.InsertionPoint.Before, browser[newidx
             new Base.ResultCallback( (Base.Result res) => { cb.Invoke(res.Status); } ));
 return;
 }
-// Only reached when newidx equals idx, so nothing is sent and cb is never invoked.
+// Only reached when newidx equals idx: nothing is sent, and cb still receives a status.
 Base.Log.WriteWarning("unknown condition moving queue items from {0} to {1}",
 newidx, idx);
+cb.Invoke(Base.Status.Success);
 }
 }
 
