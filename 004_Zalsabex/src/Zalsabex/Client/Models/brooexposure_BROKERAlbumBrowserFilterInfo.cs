@@ -69,6 +69,7 @@ public static class brooexposure_BROKERAlbumBrowserFilterInfo
 			return browser;
 		
 		browser = new PerformerHistogramBrowser(brokerbrowser);
+		prop.Set(self, browser);
 		
 		return browser;
 	}
