@@ -17,7 +17,7 @@ namespace Zalsabex.Client.Models
     [global::Zendazo.ExposeProperty("name", "Name")]
     [global::Zendazo.ExposeProperty("product", "Product")]
     [global::Zendazo.ExposeProperty("product_state", "ProductState")]
-    [global::Zendazo.ExposeProperty("bridged_product_state", "ProductState")]
+    [global::Zendazo.ExposeProperty("bridged_product_state", "BridgedProductState")]
     [global::Zendazo.ExposeProperty("bridged_device_name", "BridgedDeviceName")]
     public static class brooexposure_BROKERAudioDevice
     {
