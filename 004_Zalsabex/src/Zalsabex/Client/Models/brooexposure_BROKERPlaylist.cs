@@ -347,7 +347,7 @@ namespace Zalsabex.Client.Models
 
         /// <summary>
         /// newidx 0 maps to Front and the last index maps to Back. Any other target is expressed
-        /// relative to a neighbouring entry at newidx - 1 or newidx + 1.
+        /// relative to the entry currently at newidx.
         /// </summary>
         public static void method_move_item(Playlist pl, PlaylistItemBrowser browser, Int32 idx, Int32 newidx, Action<String> cb)
         {
@@ -363,12 +363,13 @@ namespace Zalsabex.Client.Models
                 }
                 else
                 {
-                    // When newidx equals idx, neither branch runs, so no move request is sent and
-                    // cb is never called.
+                    // When newidx equals idx, no move request is sent and cb gets Success.
                     if (newidx < idx)
-                        RootBase.Instance.Broker.Library.Playlists.MoveItem(pl, browser[idx].Data, InsertionPoint.Before, browser[newidx - 1].Data, res => { cb(res.Status); });
+                        RootBase.Instance.Broker.Library.Playlists.MoveItem(pl, browser[idx].Data, InsertionPoint.Before, browser[newidx].Data, res => { cb(res.Status); });
                     else if (newidx > idx)
-                        RootBase.Instance.Broker.Library.Playlists.MoveItem(pl, browser[idx].Data, InsertionPoint.After, browser[newidx + 1].Data, res => { cb(res.Status); });
+                        RootBase.Instance.Broker.Library.Playlists.MoveItem(pl, browser[idx].Data, InsertionPoint.After, browser[newidx].Data, res => { cb(res.Status); });
+                    else
+                        cb(Status.Success);
                 }
             }
             else
@@ -386,9 +387,11 @@ namespace Zalsabex.Client.Models
                 else
                 {
                     if (newidx < idx)
-                        RootBase.Instance.Broker.Library.Playlists.MoveItems(pl, new[] { browser[idx].Data }, InsertionPoint.Before, browser[newidx - 1].Data, res => { cb(res.Status); });
+                        RootBase.Instance.Broker.Library.Playlists.MoveItems(pl, new[] { browser[idx].Data }, InsertionPoint.Before, browser[newidx].Data, res => { cb(res.Status); });
                     else if (newidx > idx)
-                        RootBase.Instance.Broker.Library.Playlists.MoveItems(pl, new[] { browser[idx].Data }, InsertionPoint.After, browser[newidx + 1].Data, res => { cb(res.Status); });
+                        RootBase.Instance.Broker.Library.Playlists.MoveItems(pl, new[] { browser[idx].Data }, InsertionPoint.After, browser[newidx].Data, res => { cb(res.Status); });
+                    else
+                        cb(Status.Success);
                 }
             }
         }
