@@ -60,7 +60,7 @@ public static class brooexposure_BROKERSharing {
 
         // The callback is queued before the fetch starts, because the fetch may complete
         // synchronously.
-        _get_share_link_cbs.Add(cb);
+        _get_share_link_cbs.Add(Tuple.Create(obj, cb));
         _GetShareLink(o, profile, obj);
     }
 
@@ -82,7 +82,7 @@ public static class brooexposure_BROKERSharing {
         Log.WriteDebug("get_share_link 5, null {0}", track == null);
         if (track != null) {
             o.GetShareLink(p.ProfileId, track, delegate(Result<string> result) {
-                ev_got_link(result);
+                ev_got_link(obj, result);
             });
             return;
         }
@@ -90,7 +90,7 @@ public static class brooexposure_BROKERSharing {
         Log.WriteDebug("get_share_link 6, null {0}", album == null);
         if (album != null) {
             o.GetShareLink(p.ProfileId, album, delegate(Result<string> result) {
-                ev_got_link(result);
+                ev_got_link(obj, result);
             });
             return;
         }
@@ -98,32 +98,37 @@ public static class brooexposure_BROKERSharing {
         Log.WriteDebug("get_share_link 7, null {0}", artist == null);
         if (artist != null) {
             o.GetShareLink(p.ProfileId, artist, delegate(Result<string> result) {
-                ev_got_link(result);
+                ev_got_link(obj, result);
             });
             return;
         }
 
         // Any type other than track, album or performer resolves at once as NotSupported.
-        ev_got_link(Status.NotSupported);
+        ev_got_link(obj, Status.NotSupported);
     }
 
-    private static void ev_got_link(Result<string> result)
+    private static void ev_got_link(object obj, Result<string> result)
     {
         Log.WriteDebug($"ev_got_link, result: {result}, _get_share_link_cbs count: {_get_share_link_cbs.Count}");
+        var status = (string)result.Status;
+        var url = result.IsSuccess ? result.Value : null;
         // A failed status is cached too, so repeated requests for that object return the failure
-        // until another object is requested.
-        _prefetch_status = result.Status;
-        _prefetch_url = result.IsSuccess ? result.Value : null;
+        // until another object is requested. A reply for an object that is no longer the cached
+        // one is not cached and only reaches the callers that asked for that object.
+        if (ReferenceEquals(obj, _prefetch_obj)) {
+            _prefetch_status = status;
+            _prefetch_url = url;
+        }
         // _get_share_link_cbs might change in the middle if a callback calls get_share_link synchronously (and we
-        // return early). So save off both the array of callbacks and clear the global one before making callbacks
-        var cbs = _get_share_link_cbs.ToArray();
-        _get_share_link_cbs.Clear();
+        // return early). So save off this object's callbacks and remove them from the global one before making callbacks
+        var cbs = _get_share_link_cbs.FindAll(x => ReferenceEquals(x.Item1, obj));
+        _get_share_link_cbs.RemoveAll(x => ReferenceEquals(x.Item1, obj));
         foreach (var cb in cbs) {
-            cb(_prefetch_status, _prefetch_url);
+            cb.Item2(status, url);
         }
     }
 
-    private static List<Action<string, string>> _get_share_link_cbs = new List<Action<string, string>>();
+    private static List<Tuple<object, Action<string, string>>> _get_share_link_cbs = new List<Tuple<object, Action<string, string>>>();
     private static object _prefetch_obj;
     private static string _prefetch_status;
     private static string _prefetch_url;
