@@ -82,6 +82,7 @@ public static class brooexposure_BROKERTrackBrowserFilterInfo
 			return browser;
 		
 		browser = new PerformerHistogramBrowser(brokerbrowser);
+		prop.Set(self, browser);
 		
 		return browser;
 	}
@@ -104,6 +105,7 @@ public static class brooexposure_BROKERTrackBrowserFilterInfo
 			return browser;
 		
 		browser = new WorkHistogramBrowser(brokerbrowser);
+		prop.Set(self, browser);
 		
 		return browser;
 	}
