@@ -137,7 +137,8 @@ namespace Zalsabex.Client.Models
                 {
                     // A stale callback leaves the newer overlay entry in place and never calls cb,
                     // so only the latest caller gets the status.
-                    if (dict[profile].Item2 != seq) return;
+                    Tuple<FavoriteBanState, int> current;
+                    if (!dict.TryGetValue(profile, out current) || current.Item2 != seq) return;
                     dict.Remove(profile);
                     RootBase.Instance.NotifyChanged(o);
                     cb((string)res.Status);
@@ -158,7 +159,8 @@ namespace Zalsabex.Client.Models
             RootBase.Instance.NotifyChanged(o);
             Zalsabex.Client.RootBase.Instance.Broker.Library.FavoriteOrBan(profile.ProfileId, o, state, res =>
                 {
-                    if (dict[profile].Item2 != seq) return;
+                    Tuple<FavoriteBanState, int> current;
+                    if (!dict.TryGetValue(profile, out current) || current.Item2 != seq) return;
                     dict.Remove(profile);
                     RootBase.Instance.NotifyChanged(o);
                     cb((string)res.Status);
