@@ -148,6 +148,7 @@ namespace Zalsabex.Client.Models
 										"Rap-HipHop-Urban.jpg",
 										"Reggae-Dub-Ska.jpg",
 										"Rock.jpg",
+										"Soundtracks.jpg",
 										"Vocal-EasyListening.jpg",
 										"World.jpg",
 										"Generic01.jpg",
@@ -211,7 +212,7 @@ namespace Zalsabex.Client.Models
 				case "Rap":             	return new GenericImage(Path.Combine(_prefixpath, "Rap-HipHop-Urban.jpg"));
 				case "Reggae":          	return new GenericImage(Path.Combine(_prefixpath, "Reggae-Dub-Ska.jpg"));
 				case "Religious":       	return new GenericImage(Path.Combine(_prefixpath, "Gospel-Christian.jpg"));
-				// This file is not in the required list, so its presence is not checked at
+				// This file is in the required list, so its presence is checked at
 				// startup.
 				case "Stage & Screen":  	return new GenericImage(Path.Combine(_prefixpath, "Soundtracks.jpg"));
 				case "Vocal":           	return new GenericImage(Path.Combine(_prefixpath, "Vocal-EasyListening.jpg"));
