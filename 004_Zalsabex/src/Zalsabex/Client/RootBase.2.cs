@@ -524,6 +524,7 @@ namespace Zalsabex.Client
         {
             CallingThread cx = CallingThread.Current;
             ServiceInternetDiscoveryQuery internetquery = null;
+            bool querystopped = false;
             Eldelin.SOOD.Connection.MessageReceivedDelegate cb =
             delegate (IPAddress addr, Dictionary<string, string> data, Action<Dictionary<string, string>> cb_respond)
             {
@@ -538,7 +539,12 @@ namespace Zalsabex.Client
             {
                 // internetquery is assigned after this work item is queued, so the worker can read
                 // it while it is still null. The 20-second timer also sets it to null.
-                while (internetquery.IsRunning)
+                ServiceInternetDiscoveryQuery q;
+                while ((q = internetquery) == null && !querystopped)
+                {
+                    Thread.Sleep(50);
+                }
+                while (q != null && q.IsRunning)
                 {
                     Thread.Sleep(50);
                 }
@@ -603,6 +609,7 @@ namespace Zalsabex.Client
                 if (internetquery != null)
                 {
                     internetquery.Stop();
+                    querystopped = true;
                     internetquery = null;
                 }
             });
