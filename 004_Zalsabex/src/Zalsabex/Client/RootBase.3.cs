@@ -178,7 +178,7 @@ public bool property_show_hover_tooltips {
                     results = (await System.Net.Dns.GetHostAddressesAsync(hostname))
                                           .Where(x => x.AddressFamily == AddressFamily.InterNetwork).ToList();
                 } catch (Exception) {
-                    cb.Invoke(false);
+                    resume.Invoke(() => cb.Invoke(false));
                     return;
                 }
                 switch (results.Count) {
@@ -509,6 +509,7 @@ protected bool _ParseBackToAppUrl(string url) {
                     Broker.Accounts.LoginSSOConfirm(qs["code"]);
                 } else {
                     Log.WriteInfo("URL: login: Broker isn't yet available. Trying again later.");
+                    CallingThread.Current.AddOneShotTimer(1000, () => _ParseBackToAppUrl("login?" + url));
                 }
                 return true;
             }
@@ -580,6 +581,7 @@ protected bool _ParseBackToAppUrl(string url) {
 		                            }
 		                        } else {
 		                            Log.WriteWarning($"translatesharelink failed, status: {res}");
+		                            return;
 		                        }
 		                        if (share_type.EndsWith("album", StringComparison.Ordinal) && res.Value.AlbumId != null) {
 		                            Log.WriteDebug("translateshareid, is album");
