@@ -291,13 +291,13 @@ namespace Zalsabex.Client
                 } else
                 _broker.Accounts.Changed += a =>
                 {
-                    if (set_user_id)
+                    if (set_user_id || this._broker != nbroker)
                         return;
 
-                    if (_broker.Accounts?.Account?.UserId != null)
+                    if (nbroker.Accounts?.Account?.UserId != null)
                     {
-                        Zalsabex.Analytics.EventManager.Instance.AddUserId("zalsabex:" + _broker.Accounts?.Account?.UserId);
-                        Updates.Instance.UserId = _broker.Accounts?.Account?.UserId;
+                        Zalsabex.Analytics.EventManager.Instance.AddUserId("zalsabex:" + nbroker.Accounts?.Account?.UserId);
+                        Updates.Instance.UserId = nbroker.Accounts?.Account?.UserId;
                         this.UpdateMessagingRegistrationIfNeeded();
                         set_user_id = true;
                     }
