@@ -295,7 +295,7 @@ public static class brooexposure_NullDateTime
     public static string property_get_time_as_string(NullDateTime o)
     {
         // A missing hour prints as an empty string.
-        return o.Hour.ToString() + ":" + o.Minute.Value.ToString("00") + ":" + o.Second.Value.ToString("00");
+        return o.Hour.ToString() + ":" + o.Minute?.ToString("00") + ":" + o.Second?.ToString("00");
     }
     
     public static double property_get_total_seconds(NullDateTime o)
