@@ -107,7 +107,7 @@ namespace Zalsabex.Client
             int count;
             // When the click lies past the visible count, every item is sent so the clicked one
             // appears; for example position 8 among albums with limit 6.
-            if (searchEvent.SelectedType == type && searchEvent.SelectedPosition > visibleItemCount)
+            if (searchEvent.SelectedType == type && searchEvent.SelectedPosition >= visibleItemCount)
             {
                 count = items?.Count() ?? 0;
             }
