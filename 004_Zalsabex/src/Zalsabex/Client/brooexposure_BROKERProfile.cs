@@ -356,6 +356,8 @@ namespace Zalsabex.Client
             var cx = CallingThread.Current;
 
             _ = Task.Run(async () => {
+              try
+              {
                 var photoreq = await svc.PostPhoto(spec.GetImageStream(null), null, CancellationToken.None);
                 var res = photoreq;
                 if (res.IsFailure) {
@@ -370,6 +372,11 @@ namespace Zalsabex.Client
                     string.Format("https://www.facebook.com/photo.php?fbid={0}", res.Value.GetString("id"))
                     ), null, null);
                 return;
+              } catch (Exception e)
+              {
+                Base.Log.WriteWarning("[client/share/facebook] post photo failed: {0}", e);
+                cx.Post(() => cb(Status.UnexpectedError, (string)null), null, null);
+              }
             });
         }
     }
