@@ -87,9 +87,9 @@ namespace Zalsabex.Clustering
 
         Point[] _regionQuery(Point point)
         {
-            // Visited points other than the query point are excluded, so neighbours already
-            // claimed by another cluster are not pulled in again.
-            return Array.FindAll(this._points, iterpoint => (iterpoint == point || !iterpoint.visited) && this._distance(iterpoint.v, point.v) < this._epsilon);
+            // Every point within epsilon counts, visited or not; _expandCluster skips visited
+            // neighbours, so points already claimed by another cluster are not pulled in again.
+            return Array.FindAll(this._points, iterpoint => this._distance(iterpoint.v, point.v) < this._epsilon);
         }
 
         void _expandCluster(Point point, Point[] region, Cluster k)
