@@ -39,7 +39,7 @@ public static class TypeAdapter_Zalsabex_Broker_Api_AudioDevice
     Binding bnd,
     object obj)
   {
-    return bnd.MakeDynamic(((AudioDevice)obj).ProductState);
+    return bnd.MakeDynamic(((AudioDevice)obj).BridgedProductState);
   }
 
   // property 'public System.String BridgedDeviceName'
