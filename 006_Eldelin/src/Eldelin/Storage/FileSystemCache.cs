@@ -57,7 +57,7 @@ namespace Eldelin.Storage {
 
                 // Walks up the path, creating any missing parents until it reaches the root, so
                 // every node is linked into the tree.
-                if (dirpath.TrimEnd(Path.DirectorySeparatorChar) != _rootpath) {
+                if (!PathComparer.Equals(dirpath.TrimEnd(Path.DirectorySeparatorChar), _rootpath.TrimEnd(Path.DirectorySeparatorChar))) {
                     string parentdirpath = LongPath.GetDirectoryName(dirpath);
 
                     DirectoryNode parentdn;
@@ -219,6 +219,11 @@ namespace Eldelin.Storage {
                                     }
                                 }
 
+                                w.Write(_dirs.Count);
+                                foreach (var dirpath in _dirs.Keys) {
+                                    w.Write(dirpath);
+                                }
+
                                 // Seeking on the writer flushes the buffer first, so the count
                                 // lands at offset 0 of the file.
                                 w.Seek(0, SeekOrigin.Begin);
@@ -244,8 +249,8 @@ namespace Eldelin.Storage {
             _dirs =
                 new Dictionary<string, DirectoryNode>(PathComparer);
 
-            // The root is re-added before the records are read back, because the file holds only
-            // files and parents are rebuilt from their paths.
+            // The root is re-added before the records are read back, because parents are rebuilt
+            // from the paths of the records.
             AddEmptyDirectory(_rootpath);
             try {
                 using (var file = File.Open(_unloadpath, FileMode.Open, FileAccess.Read)) {
@@ -265,6 +270,14 @@ namespace Eldelin.Storage {
                                 int seq = r.ReadInt32();
 
                                 _RealAddFile(new FileNode(this, path, creationtime, modificationtime, signature, seq));
+                            }
+
+                            int dircount = r.ReadInt32();
+                            for (int i = 0; i < dircount; ++i) {
+                                string dirpath = r.ReadString();
+                                if (!_dirs.ContainsKey(dirpath)) {
+                                    AddEmptyDirectory(dirpath);
+                                }
                             }
                         }
                     }

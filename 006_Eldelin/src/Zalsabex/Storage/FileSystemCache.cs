@@ -269,8 +269,8 @@ namespace Zalsabex.Storage
                         // A zero placeholder is written first. The real record count is written
                         // over it after the loop, once it is known.
                         bw.Write(count); // Goes back and updates this later
-                        // Only files are written. Empty directories and per-directory Seq values
-                        // are not kept and come back only as file parents.
+                        // Files are written first, then every directory path, so empty
+                        // directories come back too. Per-directory Seq values are not kept.
                         foreach (var dir in _dirs.Values)
                         {
                             foreach (var file in dir.Files)
@@ -297,6 +297,12 @@ namespace Zalsabex.Storage
 
                                 ++count;
                             }
+                        }
+
+                        bw.Write(_dirs.Count);
+                        foreach (var dirpath in _dirs.Keys)
+                        {
+                            bw.Write(dirpath);
                         }
 
                         bw.Seek(0, SeekOrigin.Begin);
@@ -332,7 +338,8 @@ namespace Zalsabex.Storage
                 using (var br = new BinaryReader(bfs))
                 {
                     // The fields are read in the same order Unload writes them: path, ctime,
-                    // mtime, signature length and bytes, seq. The two methods must stay in step.
+                    // mtime, signature length and bytes, seq, then the directory paths. The two
+                    // methods must stay in step.
                     int count = br.ReadInt32();
 
                     for(int i = 0; i < count; ++i)
@@ -350,6 +357,14 @@ namespace Zalsabex.Storage
                         int seq = br.ReadInt32();
 
                         _RealAddFile(new FileNode(this, path, ctime, mtime, sig, seq));
+                    }
+
+                    int dircount = br.ReadInt32();
+                    for (int i = 0; i < dircount; ++i)
+                    {
+                        string dirpath = br.ReadString();
+                        if (!_dirs.ContainsKey(dirpath))
+                            AddEmptyDirectory(dirpath);
                     }
                 }
 
