@@ -231,7 +231,7 @@ namespace Eldelin.Storage
                     _cbs.Add(new Pair<Callback<MediaFileGroup>, CallingThread>(cb_group, CallingThread.Current));
                     return;
                 }
-                if (_cb_group != null) {
+                if (_group == null) {
                     _cbs = new List<Pair<Callback<MediaFileGroup>, CallingThread>>();
                     _cbs.Add(new Pair<Callback<MediaFileGroup>, CallingThread>(cb_group, CallingThread.Current));
                     ThreadUtil.QueueUserWorkItem((object _) => {
