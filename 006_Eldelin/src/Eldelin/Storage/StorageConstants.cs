@@ -30,7 +30,7 @@ namespace Eldelin.Storage {
                         ".md5cache_",
                         "PribeNias",
                         Path.DirectorySeparatorChar + "system volume information" + Path.DirectorySeparatorChar,
-                        Path.DirectorySeparatorChar + "@eaDir/" + Path.DirectorySeparatorChar
+                        Path.DirectorySeparatorChar + "@eaDir" + Path.DirectorySeparatorChar
                     };
             }
         }
