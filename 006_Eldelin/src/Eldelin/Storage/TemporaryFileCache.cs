@@ -151,8 +151,8 @@ namespace Eldelin.Storage {
                         return path; // already extracted an image from this track signature
                     }
 
-                    // Tick-based names keep each extraction unique within the shared directory.
-                    filename = DateTime.Now.Ticks.ToString() + StorageUtils.GetExtensionForImageFileType(filetype);
+                    // GUID-based names keep each extraction unique within the shared directory.
+                    filename = Guid.NewGuid().ToString("N") + StorageUtils.GetExtensionForImageFileType(filetype);
                     path = Path.Combine(_tempdir, filename);
                     // The lock serialises directory creation with CleanImageTempDirOnce, so a file
                     // is not written into a folder that is being deleted.
@@ -210,7 +210,7 @@ namespace Eldelin.Storage {
                     return path;
                 }
 
-                filename = DateTime.Now.Ticks.ToString() + StorageUtils.GetExtensionForImageFileType(filetype);
+                filename = Guid.NewGuid().ToString("N") + StorageUtils.GetExtensionForImageFileType(filetype);
                 path = Path.Combine(_tempdir, filename);
                 try {
                     lock(_lock) {
@@ -253,7 +253,7 @@ namespace Eldelin.Storage {
                 return path;
             }
 
-            filename = DateTime.Now.Ticks.ToString() + StorageUtils.GetExtensionForImageFileType(filetype);
+            filename = Guid.NewGuid().ToString("N") + StorageUtils.GetExtensionForImageFileType(filetype);
             path = Path.Combine(_tempdir, filename);
             try {
                 lock(_lock) {
