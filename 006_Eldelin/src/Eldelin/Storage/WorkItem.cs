@@ -19,7 +19,9 @@ namespace Eldelin.Storage {
         public void Run() {
             // The sequence number is copied onto the args just before the call, so the delegate
             // always sees the value in force at run time rather than at construction.
-            _args.SequenceNumber = SequenceNumber;
+            if (_args != null) {
+                _args.SequenceNumber = SequenceNumber;
+            }
             _delegate(_args);
         }
 
@@ -35,8 +37,8 @@ namespace Eldelin.Storage {
 
             // Two items are equal when they hold equal delegates and equal args, so two items
             // wrapping the same call compare equal even though their ids differ.
-            return ((_delegate == null && otherItem._delegate == null) || _delegate.Equals(otherItem._delegate))
-                   && ((_args == null && otherItem._args == null) || _args.Equals(otherItem._args));
+            return object.Equals(_delegate, otherItem._delegate)
+                   && object.Equals(_args, otherItem._args);
         }
 
         public override int GetHashCode() {
