@@ -74,9 +74,21 @@ namespace Eldelin.Storage {
             lock (_lock) {
                 _EnsureLoaded();
                 string parentdirpath = LongPath.GetDirectoryName(dirpath);
-                // Throws if the parent directory is not cached.
+                // Throws if the parent directory is not cached. The removed node's cached
+                // subdirectories are removed from _dirs as well.
                 _dirs[parentdirpath].RemoveSubdirectory(dirpath);
+                DirectoryNode dn;
+                if (_dirs.TryGetValue(dirpath, out dn)) {
+                    _RemoveDescendants(dn);
+                }
                 _dirs.Remove(dirpath);
+            }
+        }
+
+        private void _RemoveDescendants(DirectoryNode dn) {
+            foreach (var sub in dn.Subdirectories) {
+                _RemoveDescendants(sub);
+                _dirs.Remove(sub.Path);
             }
         }
 

@@ -86,7 +86,7 @@ namespace Zalsabex.Storage
                 // Missing parents are created one level at a time up to the root. The root itself
                 // may arrive with a trailing separator. A path outside the root would keep
                 // climbing past it.
-                if (dirpath.TrimEnd(Path.DirectorySeparatorChar) != _rootpath)
+                if (!PathComparer.Equals(dirpath.TrimEnd(Path.DirectorySeparatorChar), _rootpath.TrimEnd(Path.DirectorySeparatorChar)))
                 {
                     var parentpath = LongPath.GetDirectoryName(dirpath);
 
@@ -108,10 +108,22 @@ namespace Zalsabex.Storage
                 _EnsureLoaded();
                 var parentpath = LongPath.GetDirectoryName(dirpath);
 
-                // Throws KeyNotFoundException if the parent is not cached. The removed node's own
-                // files and subdirectories are not removed from _dirs.
+                // Throws KeyNotFoundException if the parent is not cached. The removed node's
+                // cached subdirectories are removed from _dirs as well.
                 _dirs[parentpath].RemoveSubdirectory(dirpath);
+                DirectoryNode dn;
+                if (_dirs.TryGetValue(dirpath, out dn))
+                    _RemoveDescendants(dn);
                 _dirs.Remove(dirpath);
+            }
+        }
+
+        private void _RemoveDescendants(DirectoryNode dn)
+        {
+            foreach (var sub in dn.Subdirectories)
+            {
+                _RemoveDescendants(sub);
+                _dirs.Remove(sub.Path);
             }
         }
 
