@@ -72,7 +72,7 @@ public class LazyMediaFileGroup
             }
             // First asynchronous request: start the load on a worker thread, and let later
             // requests queue behind it.
-            if (_cb_group != null)
+            if (_cb_group != null && _group == null)
             {
                 _cbs = new();
                 _cbs.Add(new(cb_group, CallingThread.Current));
