@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace Eldelin.Storage
 {
@@ -162,9 +164,9 @@ namespace Eldelin.Storage
             var other = obj as FileNode;
             if (other == null)
                 return false;
-            // Signatures are compared as array references, so two nodes with equal signature bytes
-            // in different arrays are not equal.
-            return ((_sig == null && other._sig == null) || (_sig != null && _sig.Equals(other._sig)))
+            // Signatures are compared by their bytes, so two nodes with equal signature bytes in
+            // different arrays are equal.
+            return ((_sig == null && other._sig == null) || (_sig != null && other._sig != null && _sig.SequenceEqual(other._sig)))
                 && _computed_sig.Equals(other._computed_sig)
                 && ((Path == null && other.Path == null) || string.Equals(Path, other.Path, StringComparison.Ordinal))
                 && CreationTime.Equals(other.CreationTime)
@@ -180,8 +182,8 @@ namespace Eldelin.Storage
             unchecked // Overflow is fine, just wrap
             {
                 var hash = 17;
-                // Uses the array's reference hash, matching the reference comparison in Equals.
-                if (_sig != null) hash = hash * 23 + _sig.GetHashCode();
+                // Hashes the signature bytes, matching the byte comparison in Equals.
+                if (_sig != null) hash = hash * 23 + ((System.Collections.IStructuralEquatable)_sig).GetHashCode(EqualityComparer<byte>.Default);
                 hash = hash * 23 + _computed_sig.GetHashCode();
                 if (Path != null) hash = hash * 23 + Path.GetHashCode();
                 hash = hash * 23 + CreationTime.GetHashCode();

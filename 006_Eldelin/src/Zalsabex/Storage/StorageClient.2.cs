@@ -178,7 +178,7 @@ namespace Zalsabex.Storage
             // Every field takes part, including the computed flag and Seq. GetHashCode must use
             // the same set.
             return 
-                ((this._sig == null && n._sig == null) || (this._sig != null && this._sig.Equals(n._sig))) && 
+                ((this._sig == null && n._sig == null) || (this._sig != null && n._sig != null && this._sig.SequenceEqual(n._sig))) && 
                 ((this._computed_sig.Equals(n._computed_sig))) &&
                 ((this.Path == null && n.Path == null) || (string.Equals(this.Path, n.Path, StringComparison.Ordinal))) && 
                 ((this.CreationTime.Equals(n.CreationTime))) && 
@@ -197,7 +197,7 @@ namespace Zalsabex.Storage
             {
                 int hash = 17;
                 if (this._sig != null)
-                    hash = hash * 23 + this._sig.GetHashCode();
+                    hash = hash * 23 + ((System.Collections.IStructuralEquatable)this._sig).GetHashCode(EqualityComparer<byte>.Default);
                 hash = hash * 23 + this._computed_sig.GetHashCode();
                 if (this.Path != null)
                     hash = hash * 23 + this.Path.GetHashCode();
