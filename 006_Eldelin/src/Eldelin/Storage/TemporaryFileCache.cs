@@ -240,16 +240,19 @@ namespace Eldelin.Storage {
                 filetype = StorageUtils.GetImageFileType(inbuffer);
             } catch {
                 StorageUtils.Logger.WriteWarning("Corrupt image from stream");
+                inbuffer.Release();
                 return null;
             }
 
             signature = StorageUtils.GetSignatureForImage(inbuffer);
             if (signature == null) {
                 StorageUtils.Logger.WriteDebug("Failed to compute signature from stream");
+                inbuffer.Release();
                 return null;
             }
             path = TemporaryFileCache.Instance.GetPath(signature);
             if (path != null) {
+                inbuffer.Release();
                 return path;
             }
 

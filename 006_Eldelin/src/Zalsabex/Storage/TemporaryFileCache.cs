@@ -232,8 +232,8 @@ namespace Zalsabex.Storage
             }
 
             string extension = StorageUtils.GetExtensionForImageFileType(filetype);
-            // The file name is taken from the current tick count plus the image-type extension.
-            string outname = DateTime.Now.Ticks + extension;
+            // The file name is taken from a new unique identifier plus the image-type extension.
+            string outname = Guid.NewGuid().ToString("N") + extension;
             path = Path.Combine(_tempdir, outname);
 
             // Only a caller who passed tags without a cover reaches this point with a null cover,
@@ -287,6 +287,7 @@ namespace Zalsabex.Storage
             catch
             {
                 StorageUtils.Logger.WriteWarning("Corrupt image from stream");
+                image.Release();
                 return null;
             }
 
@@ -294,17 +295,19 @@ namespace Zalsabex.Storage
             if (signature == null)
             {
                 StorageUtils.Logger.WriteDebug("Failed to compute signature from stream");
+                image.Release();
                 return null;
             }
 
             string path = TemporaryFileCache.Instance.GetPath(signature);
             if (path != null)
             {
+                image.Release();
                 return path;
             }
 
             string extension = StorageUtils.GetExtensionForImageFileType(filetype);
-            string outname = DateTime.Now.Ticks + extension;
+            string outname = Guid.NewGuid().ToString("N") + extension;
             path = Path.Combine(_tempdir, outname);
 
             try
