@@ -37,11 +37,13 @@ namespace Zalsabex.Storage
                 return false;
 
             var other = obj as WorkItem;
+            if (other == null)
+                return false;
 
             // Equality compares the delegate and args, not the id, so two items wrapping the same
             // call count as duplicates.
-            return ((_delegate == null && other._delegate == null) || _delegate.Equals(other._delegate))
-                && ((_args == null && other._args == null) || _args.Equals(other._args));
+            return object.Equals(_delegate, other._delegate)
+                && object.Equals(_args, other._args);
         }
 
         public override int GetHashCode()
