@@ -59,9 +59,9 @@ namespace Eldelin.Concurrency
                 if (io._oid == ObjectId.Null)
                 {
                     // Ids start at 2 because 0 and 1 are reserved constants. The compare-exchange
-                    // here only ensures some generated id gets stored; the return reads the field
-                    // again.
-                    Interlocked.CompareExchange(ref io._oid, Generate(), io._oid);
+                    // here stores a generated id only while the field is still null; the return
+                    // reads the field again.
+                    Interlocked.CompareExchange(ref io._oid, Generate(), ObjectId.Null);
                 }
                 return io._oid;
             }
