@@ -121,9 +121,9 @@ namespace LevelDb
         {
             var timer = System.Diagnostics.Stopwatch.StartNew();
             int n = 0;
-            // The 1 passed here strips one leading byte, which matches the transaction's relative
-            // keys only when a key-space prefix is set.
-            foreach (var kv in _db.LoadPrefixedBy(prefix, 1))
+            // The key-space byte, when set, is stripped so loaded keys match the transaction's
+            // relative keys.
+            foreach (var kv in _db.LoadPrefixedBy(prefix, _prefix.HasValue ? 1 : 0))
             {
                 // Keys already written, deleted or preloaded in this transaction win over the
                 // stored value. The loaded buffer is released so its reference does not leak.
@@ -240,9 +240,9 @@ namespace LevelDb
         {
             _CheckLive();
             _sw.Start();
-            // The returned keys have one byte stripped, so they can be looked up in the pending
-            // sets, which hold relative keys.
-            foreach (var kv in _db.LoadPrefixedBy(KeySpaceUtils.PrefixKey(_prefix, prefix), 1))
+            // The returned keys have the key-space byte stripped, so they can be looked up in the
+            // pending sets, which hold relative keys.
+            foreach (var kv in _db.LoadPrefixedBy(KeySpaceUtils.PrefixKey(_prefix, prefix), _prefix.HasValue ? 1 : 0))
             {
                 if (_pending_deletes.Count > 0 && _pending_deletes.Contains(kv.Key))
                 {
@@ -346,9 +346,10 @@ namespace LevelDb
                     {
                         writer.Put(KeySpaceUtils.PrefixKey(_prefix, kv.Key), kv.Value);
                         // This releases the transaction's reference to each value once it is
-                        // queued. Dispose then releases the same pending-write values again.
+                        // queued. The map is cleared afterwards so Dispose does not release them again.
                         kv.Value.Release();
                     }
+                    _pending_writes.Clear();
                     _db.Write(writer);
                 }
             }

@@ -716,6 +716,8 @@ public class Transaction : IDisposable
                     wb.Put(KeySpaceUtils.PrefixKey(_prefix, it.Key), it.Value);
                     it.Value.Release();
                 }
+                // Cleared so Dispose does not release the same values again.
+                _pending_writes.Clear();
                 var keyed_in_order = new List<KeyedTypedOp>(_pending_keyed.Values);
                 // Keyed ops are enlisted in the order they were staged, first op first. Because of
                 // this, an entity that was deleted and then re-put in one transaction comes out
