@@ -32,16 +32,15 @@ public sealed class VoiceSearchParameters
     /// </summary>
     public override string ToString()
     {
-        // string.Join throws on a null list, so GenreNames and MoodNames must be set before this
-        // is called.
+        // A null GenreNames or MoodNames list is printed as empty.
         return $"ProfileId: {ProfileId}, " +
                $"IncludeHiddenItems: {IncludeHiddenItems}, " +
                $"Assistant: {Assistant}, " +
                $"MediaName: {MediaName}, " +
                $"ArtistName: {ArtistName}, " +
                $"AlbumName: {AlbumName}, " +
-               $"GenreNames: {string.Join(", ", GenreNames)}, " +
-               $"MoodNames: {string.Join(", ", MoodNames)}, " +
+               $"GenreNames: {(GenreNames == null ? "" : string.Join(", ", GenreNames))}, " +
+               $"MoodNames: {(MoodNames == null ? "" : string.Join(", ", MoodNames))}, " +
                $"MediaType: {MediaType}, " +
                $"SortOrder: {SortOrder}, " +
                $"ResultCount: {ResultCount} " +
