@@ -76,8 +76,8 @@ namespace Sqlite.Canary
                 try { Bits.TryUpdate().Wait(BitsFetchLimit); } catch { }
 
                 RunIfEnabled(
-                    // An unset bit defaults true.
-                    enabled: () => Bits.Get(BitName).GetBool(true),
+                    // An unset bit defaults false.
+                    enabled: () => Bits.Get(BitName).GetBool(false),
                     options: () => new CanaryRunOptions
                     {
                         Product = product,
