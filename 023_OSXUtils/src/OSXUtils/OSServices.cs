@@ -18,6 +18,7 @@ namespace OSXUtils
         public extern static IntPtr /* CSIdentityQueryRef */ CSIdentityQueryCreateForCurrentUser(IntPtr /* CFAllocatorRef */ alloc);
 
         [DllImport(OSServices.LibraryPath, EntryPoint = "CSIdentityQueryExecute")]
+        [return: MarshalAs(UnmanagedType.U1)]
         public extern static bool /* Boolean */ CSIdentityQueryExecute(IntPtr /* CSIdentityQueryRef */ query, uint /* CSIdentityQueryFlags */ flags, IntPtr /* CFErrorRef */ error);
 
         [DllImport(OSServices.LibraryPath, EntryPoint = "CSIdentityQueryCopyResults")]
