@@ -142,9 +142,9 @@ namespace OSXUtils
 	public override string ToString()
 	{
 	    if (_nativeptr == IntPtr.Zero) return null;
-	    // The buffer gets one extra slot for the terminator. Length counts UTF-16 units, so text
-	    // that needs more UTF-8 bytes than that may not fit.
-	    var len = CoreFoundation.CFStringGetLength (_nativeptr) + 1;
+	    // The buffer gets one extra slot for the terminator. Length counts UTF-16 units, and each
+	    // unit needs at most three UTF-8 bytes.
+	    var len = CoreFoundation.CFStringGetLength (_nativeptr) * 3 + 1;
 	    var buf = new StringBuilder((int)len);
 	    CoreFoundation.CFStringGetCString (_nativeptr, buf, (uint)len, CoreFoundation.kCFStringEncodingUTF8);
 	    return buf.ToString();
@@ -728,7 +728,7 @@ namespace OSXUtils
 	    // of at most pointer size.
 	    if ((retVal = sysctlbyname (name, ref val, ref len, IntPtr.Zero, IntPtr.Zero)) != 0) {
 		Log.WriteWarning ("could not receive length of {0}: rc:{1}", name, retVal);
-		// -1 marks failure, so GetSysctlBool reports true when the lookup fails.
+		// -1 marks failure, so GetSysctlBool counts only positive values as true.
 		return -1;
 	    }
 
@@ -740,7 +740,7 @@ namespace OSXUtils
 	/// </summary>
 	/// <param name="name">Name of record to query. Example "hw.optional.x86_64"</param>
 	public static bool GetSysctlBool(string name) {
-	    return GetSysctlInt(name) != 0;
+	    return GetSysctlInt(name) > 0;
 	}
     }
 
