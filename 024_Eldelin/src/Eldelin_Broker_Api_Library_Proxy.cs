@@ -41,7 +41,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy
              _cx.CallMethod(_oid,16,stream.ToArray(),new ResultCallback<byte[]>(result=>{
                 // The reply is handed back on the caller's context, not the remoting thread. With
                 // a null cb_result the call is still made and its reply is dropped.
-                if (cb_result!=null) clientcx.Post(()=>cb_result(new Result<Lyrics>(result)));})); 
+                if (cb_result!=null) clientcx.Post(()=>{Result<Lyrics> r; try{r=new Result<Lyrics>((Lyrics)_cx.GetObject(result.ToStream()));}catch(Exception){r=new Result<Lyrics>(result);} cb_result(r);});})); 
            }
          });
   }
@@ -345,9 +345,9 @@ public partial class Eldelin_Broker_Api_Library_Proxy
              RemotingUtils.WriteStrings(languageSettings,stream);  
              _cx.CallMethod(_oid,561,stream.ToArray(),new ResultCallback<byte[]>(result=>{
                // The reply bytes are decoded as one object and cast to DataList<ListenLaterItem>.
-               // If the decoding, the cast or the Post throws, the exception stops here and
-               // cb_result is not called.
-               try{if (cb_result!=null) clientcx.Post(()=>cb_result(new Result<DataList<ListenLaterItem>>((DataList<ListenLaterItem>)_cx.GetObject(result.ToStream()))));}
+               // If the decoding or the cast throws, cb_result receives a result built from the
+               // reply instead.
+               try{if (cb_result!=null) clientcx.Post(()=>{Result<DataList<ListenLaterItem>> r; try{r=new Result<DataList<ListenLaterItem>>((DataList<ListenLaterItem>)_cx.GetObject(result.ToStream()));}catch(Exception){r=new Result<DataList<ListenLaterItem>>(result);} cb_result(r);});}
                 catch(Exception){}}));
            }
          });
@@ -360,9 +360,9 @@ public partial class Eldelin_Broker_Api_Library_Proxy
            {
              RemotingUtils.WriteSooid(profileid,stream);  
              _cx.CallMethod(_oid,530,stream.ToArray(),new ResultCallback<byte[]>(result=>{
-               // The reply holds a single integer. A read failure is caught here, so cb_result is
-               // then never called.
-               try{if (cb_result!=null) clientcx.Post(()=>cb_result(new Result<int>(RemotingUtils.ReadInteger(result.ToStream()))));}
+               // The reply holds a single integer. A read failure is caught, and cb_result then
+               // receives a result built from the reply.
+               try{if (cb_result!=null) clientcx.Post(()=>{Result<int> r; try{r=new Result<int>(RemotingUtils.ReadInteger(result.ToStream()));}catch(Exception){r=new Result<int>(result);} cb_result(r);});}
                 catch(Exception){}}));
            }
          });
@@ -375,9 +375,9 @@ public partial class Eldelin_Broker_Api_Library_Proxy
            {
              RemotingUtils.WriteSooid(profileid,stream);  
              _cx.CallMethod(_oid,531,stream.ToArray(),new ResultCallback<byte[]>(result=>{
-               // The reply holds a single double. A read failure is caught here, and cb_result is
-               // not called.
-               try{if (cb_result!=null) clientcx.Post(()=>cb_result(new Result<double>(RemotingUtils.ReadDouble(result.ToStream()))));}
+               // The reply holds a single double. A read failure is caught, and cb_result then
+               // receives a result built from the reply.
+               try{if (cb_result!=null) clientcx.Post(()=>{Result<double> r; try{r=new Result<double>(RemotingUtils.ReadDouble(result.ToStream()));}catch(Exception){r=new Result<double>(result);} cb_result(r);});}
                 catch(Exception){}}));
            }
          });
@@ -439,8 +439,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy
              _cx.CallMethod(_oid,300,stream.ToArray(),new ResultCallback<byte[]>(result=>{
                // ReadMany decodes each element through _cx._typeRegistry, so PersistentAlbumId has
                // to be known there for decoding to succeed. Any exception is caught, and cb_result
-               // is not called.
-               try{if (cb_result!=null) clientcx.Post(()=>cb_result(new Result<IList<PersistentAlbumId>>(RemotingUtils.ReadMany<PersistentAlbumId>(result.ToStream(),_cx._typeRegistry))));}
+               // then receives a result built from the reply.
+               try{if (cb_result!=null) clientcx.Post(()=>{Result<IList<PersistentAlbumId>> r; try{r=new Result<IList<PersistentAlbumId>>(RemotingUtils.ReadMany<PersistentAlbumId>(result.ToStream(),_cx._typeRegistry));}catch(Exception){r=new Result<IList<PersistentAlbumId>>(result);} cb_result(r);});}
                 catch(Exception){}}));
            }
          });
@@ -467,8 +467,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy
              RemotingUtils.EndLengthPrefix(stream,lenpos); 
              _cx.CallMethod(_oid,301,stream.ToArray(),new ResultCallback<byte[]>(result=>{
                // Decoded the same way as the album ids, through the type registry, and a failure
-               // likewise leaves cb_result uncalled.
-               try{if (cb_result!=null) clientcx.Post(()=>cb_result(new Result<IList<PersistentTrackId>>(RemotingUtils.ReadMany<PersistentTrackId>(result.ToStream(),_cx._typeRegistry))));}
+               // likewise hands cb_result a result built from the reply.
+               try{if (cb_result!=null) clientcx.Post(()=>{Result<IList<PersistentTrackId>> r; try{r=new Result<IList<PersistentTrackId>>(RemotingUtils.ReadMany<PersistentTrackId>(result.ToStream(),_cx._typeRegistry));}catch(Exception){r=new Result<IList<PersistentTrackId>>(result);} cb_result(r);});}
                 catch(Exception){}}));
            }
          });
