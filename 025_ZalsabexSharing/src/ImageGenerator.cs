@@ -100,9 +100,12 @@ namespace Zalsabex.Sharing
             EnsureCacheTimer();
             
             // A cache hit skips all blurring and masking and returns the shared bitmap.
-            if (_showCoverCache.TryGetValue(albumId, out Bitmap cachedResult))
+            lock (_timerLock)
             {
-                return cachedResult;
+                if (_showCoverCache.TryGetValue(albumId, out Bitmap cachedResult))
+                {
+                    return cachedResult;
+                }
             }
             
             // Work on clones so the caller's cover is never modified.
@@ -112,8 +115,10 @@ namespace Zalsabex.Sharing
 
             Bitmap showcover_underlay_scale = new Bitmap(_coversize, _coversize, 4);
             showcover_underlay_scale.FillRGBA(0, 0, 0, 255, 0, 0, -1, -1);
-            showcover_underlay.Compose(showcover_underlay_scale, 0, 0, 255);
-            showcover_underlay_scale.Dispose();
+            showcover_underlay.Scale(_coversize, _coversize);
+            showcover_underlay_scale.Compose(showcover_underlay, 0, 0, 255);
+            showcover_underlay.Dispose();
+            showcover_underlay = showcover_underlay_scale;
 
             // The 28-pixel offset used for the overlay below equals (190 - 133) / 2 rounded down,
             // which roughly centres the 133-pixel copy.
@@ -160,7 +165,10 @@ namespace Zalsabex.Sharing
 
             // The cached bitmap is shared by every later call for this album until the timer
             // clears the cache, so callers must not dispose it.
-            _showCoverCache[albumId] = showcover_underlay;
+            lock (_timerLock)
+            {
+                _showCoverCache[albumId] = showcover_underlay;
+            }
             
             return showcover_underlay;
         }
@@ -271,8 +279,11 @@ namespace Zalsabex.Sharing
                 composition = images.GetTiled(totalheight);
                 if (is_show)
                 {
-                    Bitmap showcover_underlay = GenShowCoverWithCutout(albumId, images.Cover);
-                    composition.Compose(showcover_underlay, _bordersize, lefttextpad);
+                    lock (_timerLock)
+                    {
+                        Bitmap showcover_underlay = GenShowCoverWithCutout(albumId, images.Cover);
+                        composition.Compose(showcover_underlay, _bordersize, lefttextpad);
+                    }
                 }
                 else
                 {                    
@@ -992,11 +1003,14 @@ namespace Zalsabex.Sharing
 
                 if (is_show)
                 {
-                    Bitmap showcover_underlay = GenShowCoverWithCutout(albumId, images.Cover);
-                    composition_buffer.Compose(
-                        showcover_underlay,
-                        _bordersize,
-                        lefttextpad);
+                    lock (_timerLock)
+                    {
+                        Bitmap showcover_underlay = GenShowCoverWithCutout(albumId, images.Cover);
+                        composition_buffer.Compose(
+                            showcover_underlay,
+                            _bordersize,
+                            lefttextpad);
+                    }
                 }
                 else
                 {
