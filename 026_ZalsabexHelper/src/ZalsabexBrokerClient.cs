@@ -99,7 +99,7 @@ internal sealed class ZalsabexBrokerClient : IAsyncDisposable
                     cancellationToken)
                 .ConfigureAwait(false);
         }
-        catch
+        catch when (!cancellationToken.IsCancellationRequested)
         {
             InvalidateConnection();
             throw;
@@ -159,7 +159,7 @@ internal sealed class ZalsabexBrokerClient : IAsyncDisposable
                 .ConfigureAwait(false);
             return new ArtistImageResponse(performerId.ToString(CultureInfo.InvariantCulture), url);
         }
-        catch
+        catch when (!cancellationToken.IsCancellationRequested)
         {
             InvalidateConnection();
             throw;
