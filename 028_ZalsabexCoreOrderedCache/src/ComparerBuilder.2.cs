@@ -495,13 +495,9 @@ public class ComparerBuilder<T, C>
 
             var signedCompare = _dir == -1 ? Expression.Negate(invoke) : (Expression)invoke;
 
-            // With nullFirst the delegate receives nulls itself and decides their order, and the
-            // DESC negation applies to them too.
-            if (!_nullLast) return signedCompare;
-
-            // With nullLast, null strings never reach the delegate: a null sorts after any string,
-            // two nulls are equal, and direction does not flip this.
-            int nullResult = 1;
+            // Null strings never reach the delegate: a null sorts after (nullLast) or before
+            // (nullFirst) any string, two nulls are equal, and direction does not flip this.
+            int nullResult = _nullLast ? 1 : -1;
             var xIsNull = Expression.Equal(fromX, Expression.Constant(null, typeof(string)));
             var yIsNull = Expression.Equal(fromY, Expression.Constant(null, typeof(string)));
             var bothKnown = Expression.AndAlso(
@@ -513,8 +509,8 @@ public class ComparerBuilder<T, C>
                 Expression.Condition(onlyXNull,
                     Expression.Condition(yIsNull,
                         Expression.Constant(0),       // both null
-                        Expression.Constant(nullResult)),   // x null, y not: x > y (null last)
-                    Expression.Constant(-nullResult)));       // x not null, y null: x < y
+                        Expression.Constant(nullResult)),   // x null, y not: placed by the null rule
+                    Expression.Constant(-nullResult)));       // x not null, y null: opposite of above
         }
     }
 
