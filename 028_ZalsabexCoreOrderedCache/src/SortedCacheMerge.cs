@@ -21,7 +21,7 @@ public static class SortedCacheMerge
     ///      Removed items are zeroed immediately.
     ///      Items that break sort order are moved into pending (zeroed).
     ///
-    ///   Phase 2 (Sort + Dedup pending) — O(k log k): sort pending items, remove consecutive duplicates.
+    ///   Phase 2 (Sort + Dedup pending) — O(n + k log k): sort pending items, remove duplicates and items already cached.
     ///
     ///   Phase 3 (Merge) — O(n + k): single two-pointer merge into a newly rented array.
     ///      Zeroed (removed/promoted) slots are skipped.
@@ -61,11 +61,12 @@ public static class SortedCacheMerge
             Array.Sort<C>(sortedOnlyView, 0, pendingItems.Count, (IComparer<C>)comparer);
 
             int uniqueOnly = 0;
+            var seenOnly = new HashSet<T>(ReferenceEqualityComparer.Instance);
             for (int i = 0; i < pendingItems.Count; i++)
             {
-                // Only adjacent references are compared, so duplicates are removed only when the
-                // sort places them side by side.
-                if (uniqueOnly == 0 || !ReferenceEquals(sortedOnly[i], sortedOnly[uniqueOnly - 1]))
+                // Each reference is kept only the first time it appears, wherever the sort places
+                // its copies.
+                if (seenOnly.Add(sortedOnly[i]))
                     sortedOnly[uniqueOnly++] = sortedOnly[i];
             }
 
@@ -176,17 +177,22 @@ public static class SortedCacheMerge
         T[] sortedPending = ArrayPool<T>.Shared.Rent(pendingItems.Count);
         try
         {
-            // Phase 2: Sort pending items, remove consecutive duplicates.
+            // Phase 2: Sort pending items, remove duplicates and items already cached.
             pendingItems.CopyTo(sortedPending, 0);
             C[] sortedPendingView = sortedPending;
             Array.Sort<C>(sortedPendingView, 0, pendingItems.Count, (IComparer<C>)comparer);
 
             int uniqueCount = 0;
+            var seen = new HashSet<T>(ReferenceEqualityComparer.Instance);
+            for (int i = 0; i < originalSize; i++)
+            {
+                if (items[i] != null) seen.Add(items[i]);
+            }
+
             for (int i = 0; i < pendingItems.Count; i++)
             {
-                // The same adjacency rule as the empty-cache path: only neighbouring references
-                // are dropped.
-                if (i <= 0 || !ReferenceEquals(sortedPending[i], sortedPending[i - 1]))
+                // Each reference is kept only once, and not at all if it is still in the cache.
+                if (seen.Add(sortedPending[i]))
                     sortedPending[uniqueCount++] = sortedPending[i];
             }
 
@@ -232,8 +238,8 @@ public static class SortedCacheMerge
                 sortedPending[eStart++] = default!;
             }
 
-            // wPtr can be below afterRemoval + uniqueCount when pending copies matched items
-            // already in the cache.
+            // wPtr equals afterRemoval + uniqueCount, since pending copies of items already in
+            // the cache were dropped in Phase 2.
             return new FlushResult<T, C>(merged, wPtr, afterRemoval, promotedOutOfOrder, pendingCount, removalCount);
         }
         finally
