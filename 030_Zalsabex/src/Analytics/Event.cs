@@ -236,9 +236,8 @@ namespace Zalsabex.Analytics
                 properties[kvp.Key + ":" + kvp.Value.Type.ToString()] = kvp.Value.ToJson();
             foreach (var kvp in Properties)
             {
-                // Values whose payload is null still get through here, unlike the binary writer,
-                // which drops them.
-                if (kvp.Value == null)
+                // Values whose payload is null are dropped here, as the binary writer drops them.
+                if (kvp.Value == null || kvp.Value.IsNull)
                     continue;
                 properties[kvp.Key + ":" + kvp.Value.Type.ToString()] = kvp.Value.ToJson();
             }
@@ -456,9 +455,9 @@ namespace Zalsabex.Analytics
         public string StringValue => (string)_value;
 
         /// <summary>
-        /// Integers are stored boxed as long, so this cast throws for a value built from an int.
+        /// Integers are stored boxed as long, so the payload is unboxed as long and then narrowed.
         /// </summary>
-        public int IntValue => (int)_value;
+        public int IntValue => (int)(long)_value;
 
         public double DoubleValue => (double)_value;
 
