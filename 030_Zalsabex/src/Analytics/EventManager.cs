@@ -32,7 +32,7 @@ namespace Zalsabex.Analytics
                 lock (_lock)
                 {
                     // Only one zalsabex: id is kept, because AddUserId removes any earlier one.
-                    return _userids.FirstOrDefault(x => x.StartsWith("zalsabex:", StringComparison.Ordinal))?.Substring(5);
+                    return _userids.FirstOrDefault(x => x.StartsWith("zalsabex:", StringComparison.Ordinal))?.Substring("zalsabex:".Length);
                 }
             }
         }
