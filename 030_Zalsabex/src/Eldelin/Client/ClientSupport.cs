@@ -139,7 +139,7 @@ namespace Eldelin.Client
 
                             try {
                                 string diag;
-                                if (Utils.RunProcess("dmesg", null, out diag) != 0) {
+                                if (Utils.RunProcess("dmesg", null, out diag) == 0) {
                                     var entry = new ZipEntry("dmesg.txt");
                                     zip.PutNextEntry(entry);
                                     var diagbytes = System.Text.Encoding.UTF8.GetBytes(diag);
