@@ -88,6 +88,7 @@ namespace Zalsabex
 			if (!fetchingTime) {
 				Zalsabex.RealTime._FetchTimeFromServer(new Base.ResultCallback<double>((Base.Result<double> result) => {
 					finished = true;
+					if (aborted) return;
 					if (result.IsSuccess) {
 						cx.Post(() => {
 							cbResult((Base.Result<DateTime>)DateTime.UtcNow.AddMilliseconds(Zalsabex.RealTime._skew));
@@ -168,6 +169,7 @@ namespace Zalsabex
 		lock (Zalsabex.RealTime._skewUpdateLock) {
 			if (Zalsabex.RealTime._fetchingTime) return;
 			Zalsabex.RealTime._fetchingTime = true;
+			Zalsabex.RealTime._gotNetworkTime = false;
 		}
 		try {
 			Eldelin.Debug.WriteTrace("[realtime] fetching time from NTP server");
@@ -240,7 +242,7 @@ namespace Zalsabex
 						timeSpan, 
 						timeSpan.TotalMilliseconds
 					});
-					Zalsabex.RealTime._gotNetworkTime = false;
+					Zalsabex.RealTime._gotNetworkTime = true;
 					Zalsabex.RealTime._fetchingTime = false;
 					Zalsabex.RealTime._lastNetworkTimeCheck = Zalsabex.RealTime.UtcNow;
 					// Restarts the one-shot refresh timer so the next check is a full window after
@@ -261,7 +263,6 @@ namespace Zalsabex
 		}
 		finally {
 			lock (Zalsabex.RealTime._skewUpdateLock) {
-				Zalsabex.RealTime._gotNetworkTime = false;
 				Zalsabex.RealTime._fetchingTime = false;
 			}
 		}
