@@ -121,7 +121,8 @@ namespace Zalsabex.Metadata
                         // Only failures to obtain a response are reported to HttpFailure. Failures
                         // while copying the body go straight to cb.
                         HttpFailure.Notify(url, e);
-                        cb(new Response(e));
+                        try { cb(new Response(e)); }
+                        finally { var we = e as WebException; if (we != null && we.Response != null) we.Response.Close(); }
                     }
                 }, null);
             }
@@ -208,7 +209,8 @@ namespace Zalsabex.Metadata
                             catch (Exception e)
                             {
                                 HttpFailure.Notify(url, e);
-                                cb(new Response(e));
+                                try { cb(new Response(e)); }
+                                finally { var we = e as WebException; if (we != null && we.Response != null) we.Response.Close(); }
                             }
                         }, null);
                     }
