@@ -421,7 +421,7 @@ namespace Zalsabex.Metadata
 
             Action finish = delegate
             {
-                if (--left == 0)
+                if (Interlocked.Decrement(ref left) == 0)
                     cb_result(response);
             };
 
@@ -430,21 +430,26 @@ namespace Zalsabex.Metadata
             const int PARTITION_SIZE = 100;
             foreach (var part in metadataids.ToList().Partition(PARTITION_SIZE))
             {
-                int pending = left;
-                left = pending + 1;
+                Interlocked.Increment(ref left);
                 var url = _FormatUrl("/getmetadata", new string[] {"mode", mode}.Concat(_MakeArrayArg("metadataid[]", part)).ToArray());
-                // The callbacks may run on other threads, while left, failed and response.Objects
-                // are updated without locking.
+                // The callbacks may run on other threads, so left is updated atomically and failed
+                // and response.Objects under a lock on response.
                 _Get(url, false, (Result<GetMetadataResponse> result) =>
                 {
                     if (result.IsSuccess)
                     {
-                        response.Objects.AddAll(result.Value.Objects);
+                        lock (response)
+                            response.Objects.AddAll(result.Value.Objects);
                         finish();
                     }
-                    else if (!failed)
+                    else
                     {
-                        failed = true;
+                        lock (response)
+                        {
+                            if (failed)
+                                return;
+                            failed = true;
+                        }
                         cb_result(new Result<GetMetadataResponse>(result));
                     }
                 });
@@ -470,7 +475,7 @@ namespace Zalsabex.Metadata
 
             Action finish = delegate
             {
-                if (--left == 0)
+                if (Interlocked.Decrement(ref left) == 0)
                 {
                     // Keyed on MetadataId, since hash objects with the same id are not equal under
                     // the default comparer.
@@ -484,19 +489,24 @@ namespace Zalsabex.Metadata
             const int PARTITION_SIZE = 100;
             foreach(var part in metadataids.ToList().Partition(PARTITION_SIZE))
             {
-                int pending = left;
-                left = pending + 1;
+                Interlocked.Increment(ref left);
                 var url = _FormatUrl("/updatemetadata", _MakeArrayArg("metadataid[]", part));
                 _Get(url, false, (Result<UpdateMetadataResponse> result) =>
                 {
                     if (result.IsSuccess)
                     {
-                        response.MetadataContentHash.AddAll(result.Value.MetadataContentHash);
+                        lock (response)
+                            response.MetadataContentHash.AddAll(result.Value.MetadataContentHash);
                         finish();
                     }
-                    else if (!failed)
+                    else
                     {
-                        failed = true;
+                        lock (response)
+                        {
+                            if (failed)
+                                return;
+                            failed = true;
+                        }
                         cb_result(new Result<UpdateMetadataResponse>(result));
                     }
                 });

@@ -468,7 +468,7 @@ namespace Zalsabex.Metadata
             var response = new GetMetadataResponse();
             var done = new Action(() =>
             {
-                if(--left == 0)
+                if(Interlocked.Decrement(ref left) == 0)
                     cb_result(response);
             });
 
@@ -476,19 +476,25 @@ namespace Zalsabex.Metadata
             // each adding its own "metadataid[]" pairs to the query.
             foreach (var chunk in metadataids.ToList().Partition(100))
             {
-                ++left;
+                Interlocked.Increment(ref left);
                 var query = _FormatUrl("/getmetadata", new[] { "mode", mode }.Concat(_MakeArrayArg("metadataid[]", chunk)).ToArray());
                 _Get<GetMetadataResponse>(query, false, result =>
                 {
                     if (result.IsSuccess)
                     {
-                        response.Objects.AddAll(result.Value.Objects);
+                        lock (response)
+                            response.Objects.AddAll(result.Value.Objects);
                         done();
                     }
                     // once you fail any chunk, the whole request just fails.
-                    else if (!failed)
+                    else
                     {
-                        failed = true;
+                        lock (response)
+                        {
+                            if (failed)
+                                return;
+                            failed = true;
+                        }
                         cb_result(new Result<GetMetadataResponse>(result));
                     }
                 });
@@ -504,7 +510,7 @@ namespace Zalsabex.Metadata
             var response = new UpdateMetadataResponse();
             var done = new Action(() =>
             {
-                if(--left == 0)
+                if(Interlocked.Decrement(ref left) == 0)
                 {
                     // Chunks may report the same metadata id more than once, so the merged list is
                     // reduced to one entry per MetadataId before it is handed back.
@@ -515,18 +521,24 @@ namespace Zalsabex.Metadata
 
             foreach (var chunk in metadataids.ToList().Partition(100))
             {
-                ++left;
+                Interlocked.Increment(ref left);
                 var query = _FormatUrl("/updatemetadata", _MakeArrayArg("metadataid[]",chunk));
                 _Get<UpdateMetadataResponse>(query, false, result =>
                 {
                     if (result.IsSuccess)
                     {
-                        response.MetadataContentHash.AddAll(result.Value.MetadataContentHash);
+                        lock (response)
+                            response.MetadataContentHash.AddAll(result.Value.MetadataContentHash);
                         done();
                     }
-                    else if (!failed)
+                    else
                     {
-                        failed = true;
+                        lock (response)
+                        {
+                            if (failed)
+                                return;
+                            failed = true;
+                        }
                         cb_result(new Result<UpdateMetadataResponse>(result));
                     }
                 });
