@@ -223,7 +223,7 @@ namespace Zalsabex.Metadata
                         // A redirect is only followed to the same scheme and host; the new base is
                         // the Location minus the original path, so the Location must end with
                         // url_path.
-                        if (_IsSameOrigin(url_base + url_path, url1))
+                        if (_IsSameOrigin(url_base + url_path, url1) && url1.EndsWith(url_path, StringComparison.Ordinal))
                         {
                             var base1 = url1.Substring(0, url1.Length - url_path.Length);
 
