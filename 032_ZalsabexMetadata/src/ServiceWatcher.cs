@@ -107,9 +107,12 @@ namespace Zalsabex.Metadata
 
         public void Dispose()
         {
-            if (_backofftimer != null)
-                _backofftimer.Dispose();
-            _backofftimer = null;
+            lock (_lock)
+            {
+                if (_backofftimer != null)
+                    _backofftimer.Dispose();
+                _backofftimer = null;
+            }
         }
 
         // called periodically when service is unavailable.
@@ -127,7 +130,8 @@ namespace Zalsabex.Metadata
                         // test and is capped at 300 s. Example: _failcount 3 gives 5 × 2 = 10 s
                         // and leaves the count at 4.
                         int backoff = Math.Min(BackoffBaseTime * (_failcount++ - 1), 60 * 5);
-                        _backofftimer.Change(backoff * 1000, Timeout.Infinite);
+                        if (_backofftimer != null)
+                            _backofftimer.Change(backoff * 1000, Timeout.Infinite);
                     }
                 }
             }
