@@ -513,7 +513,11 @@ public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
 	            {
 	                if (result.IsSuccess)
 	                {
-	                    cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes));
+	                    using (var _ms = new MemoryStream())
+	                    {
+	                        _cx.PutObject(result.Value, _ms, false);
+	                        cb_result(new Result<byte[]>(_ms.ToArray()));
+	                    }
 	                }
 	                else
 	                {
