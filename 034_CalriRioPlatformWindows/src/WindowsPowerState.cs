@@ -49,8 +49,12 @@ namespace CalriRio.Platform.Windows
             {
                 // The call returns the previous state, or 0 on failure. ES_CONTINUOUS keeps the
                 // request until the state is set again from this thread.
-                _oldexecutionstate = SetThreadExecutionState(ES_CONTINUOUS | ES_SYSTEM_REQUIRED);
-                if (_oldexecutionstate == 0)
+                uint previous = SetThreadExecutionState(ES_CONTINUOUS | ES_SYSTEM_REQUIRED);
+                if (_oldexecutionstate == null)
+                {
+                    _oldexecutionstate = previous;
+                }
+                if (previous == 0)
                 {
                     Log.WriteWarning("Failed to lock idle sleep");
                 }
@@ -62,6 +66,7 @@ namespace CalriRio.Platform.Windows
                 {
                     Log.WriteWarning("Failed to ulock idle sleep");
                 }
+                _oldexecutionstate = null;
             }
         }
     }
