@@ -122,7 +122,7 @@ namespace Harfbuzz
 		// HB_EXTERN void
 		// hb_buffer_add_utf8 (hb_buffer_t *buffer, const char *text, int text_length, unsigned int item_offset, int item_length);
 		[DllImport(HB_NATIVE_LIBRARY, CallingConvention = HB_CALLING_CONVENTION)]
-		public static extern void hb_buffer_add_utf8 (IntPtr buffer, [MarshalAs (UnmanagedType.LPStr)] string text, int text_length, uint item_offset, int item_length);
+		public static extern void hb_buffer_add_utf8 (IntPtr buffer, [MarshalAs (UnmanagedType.LPUTF8Str)] string text, int text_length, uint item_offset, int item_length);
 
 		// HB_EXTERN void
 		// hb_buffer_add_utf16 (hb_buffer_t *buffer, const uint16_t *text, int text_length, unsigned int item_offset, int item_length);
