@@ -789,11 +789,11 @@ namespace Meltelio
 			if (h == 0)
 				return;
 
-			var row_ptr = this.Buffer.Data;
+			var row_ptr = this.Buffer.Data + x * Channels + y * Stride;
 			if (Channels == 4) {
-				for (int row = 0; row < Height; row++) {
+				for (int row = 0; row < h; row++) {
 					byte* power_ptr = row_ptr;
-					for (int col = 0; col < Width; col++) {
+					for (int col = 0; col < w; col++) {
 						*power_ptr++ = r;
 						*power_ptr++ = g;
 						*power_ptr++ = b;
@@ -803,9 +803,9 @@ namespace Meltelio
 					row_ptr += Stride;
 				}
 			} else if (Channels == 3) {
-				for (int row = 0; row < Height; row++) {
+				for (int row = 0; row < h; row++) {
 					byte* power_ptr = row_ptr;
-					for (int col = 0; col < Width; col++) {
+					for (int col = 0; col < w; col++) {
 						*power_ptr++ = r;
 						*power_ptr++ = g;
 						*power_ptr++ = b;
@@ -814,9 +814,9 @@ namespace Meltelio
 					row_ptr += Stride;
 				}
 			} else
-				for (int row = 0; row < Height; row++) {
+				for (int row = 0; row < h; row++) {
 					byte* temp_ptr = row_ptr;
-					for (int col = 0; col < Width; col++) {
+					for (int col = 0; col < w; col++) {
 						*temp_ptr++ = b;
 					}
 
@@ -846,11 +846,11 @@ namespace Meltelio
 			if (h == 0)
 				return;
 
-			var row_ptr = this.Buffer.Data;
+			var row_ptr = this.Buffer.Data + x * Channels + y * Stride;
 			if (Channels == 4) {
-				for (int row = 0; row < Height; row++) {
+				for (int row = 0; row < h; row++) {
 					var power_ptr = row_ptr;
-					for (int col = 0; col < Width; col++) {
+					for (int col = 0; col < w; col++) {
 						// Reads the existing alpha before the pointer moves past the RGB bytes.
 						byte a = power_ptr [3];
 						*power_ptr++ = (byte)(r * a * 257 + 257 >> 16);
@@ -862,9 +862,9 @@ namespace Meltelio
 					row_ptr += Stride;
 				}
 			} else if (Channels == 3) {
-				for (int row = 0; row < Height; row++) {
+				for (int row = 0; row < h; row++) {
 					var power_ptr = row_ptr;
-					for (int col = 0; col < Width; col++) {
+					for (int col = 0; col < w; col++) {
 						*power_ptr++ = r;
 						*power_ptr++ = g;
 						*power_ptr++ = b;
@@ -873,9 +873,9 @@ namespace Meltelio
 					row_ptr += Stride;
 				}
 			} else
-				for (int row = 0; row < Height; row++) {
+				for (int row = 0; row < h; row++) {
 					var temp_ptr = row_ptr;
-					for (int col = 0; col < Width; col++) {
+					for (int col = 0; col < w; col++) {
 						*temp_ptr++ = b;
 					}
 
@@ -1205,10 +1205,12 @@ namespace Meltelio
 			if (h == 0)
 				return;
 
-			// The blurred region is copied back over the source area at full opacity through the
-			// compose helper.
-			var membuf = Utils.BoxBlurRGB (Buffer.Data + offset, Stride, w, h, radius, 0);
-			Utils.ComposeRGBOnRGB (membuf.Data, Stride, 0, 0, w, h, Buffer.Data + offset, Stride, 0, 0, w, h, 255);
+			// The region is blurred from a packed copy, and the blurred region is copied back over
+			// the source area at full opacity through the compose helper.
+			var packed = Utils.Crop (Buffer.Data, Stride, Height, x, y, w, h, Channels);
+			var membuf = Utils.BoxBlurRGB (packed.Data, w * Channels, w, h, radius, 0);
+			packed.Release ();
+			Utils.ComposeRGBOnRGB (membuf.Data, w * Channels, 0, 0, w, h, Buffer.Data + offset, Stride, 0, 0, w, h, 255);
 			membuf.Release ();
 		}
 
