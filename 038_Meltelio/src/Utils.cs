@@ -155,7 +155,7 @@ public class Utils
         if (v > 0) {
             double m = lightness + lightness - v;
             double sv = (v - m) / v;
-            hue *= 6.0;
+            hue = (hue % 1.0) * 6.0;
             int sextant = (int)hue;
             double fract = hue - sextant;
             double vsf = v * sv * fract;
@@ -204,9 +204,9 @@ public class Utils
 
     public static void ToHSL(byte r_, byte g_, byte b_, out double hue, out double saturation, out double lightness)
     {
-        double r = r_ ;
-        double g = g_ ;
-        double b = b_ ;
+        double r = r_ / 255.0 ;
+        double g = g_ / 255.0 ;
+        double b = b_ / 255.0 ;
 
 		hue = 0 ;
 		saturation = 0 ;
@@ -589,7 +589,7 @@ public class Utils
     	}
         MemoryBuffer dest_buf = new MemoryBuffer(dest_w * dest_h * 4);
         byte* destbmp = dest_buf.Data;
-        int ret = Meltelio.NativeUtils.scale((IntPtr)srcbmp, src_w * 4, src_w, src_h, (IntPtr)destbmp, dest_w, dest_h, 4);
+        int ret = Meltelio.NativeUtils.scale((IntPtr)srcbmp, channels == 3 ? src_w * 4 : stride, src_w, src_h, (IntPtr)destbmp, dest_w, dest_h, 4);
         if (ret != 0) {
             throw new Exception("scale failed: rc=" + ret);
         }
@@ -608,12 +608,12 @@ public class Utils
     }
 
     /// <summary>
-    /// Here stride is compared with x + w in the bounds check, so it stands for a width in the same
-    /// units as x. Rows of w * channels bytes are copied into a packed buffer.
+    /// Here stride is the source row length in bytes, so the bounds check compares it with (x + w)
+    /// * channels. Rows of w * channels bytes are copied into a packed buffer.
     /// </summary>
     unsafe public static MemoryBuffer Crop(byte* srcbmp, int stride, int src_h, int x, int y, int w, int h, int channels)
     {
-    	if (x+w > stride || y+h > src_h)
+    	if ((x+w)*channels > stride || y+h > src_h)
     		throw new Exception(string.Format("invalid crop coordinates: {0},{1} {2}x{3} on image of stride{4}xheight{5}", x, y, w, h, stride, src_h)) ;
         MemoryBuffer dest_buf = new MemoryBuffer(w * h * channels);
         byte* dest = dest_buf.Data;
@@ -799,9 +799,9 @@ public class Utils
     		{
     			for(int i=0;i<width;i++)
     			{
-    				// In the straight branch the zero-alpha test reads byte 3, which in ARGB order
-    				// is the blue byte, not alpha.
-    				if (*(p+3) == 0)
+    				// In the straight branch the zero-alpha test reads byte 0, which in ARGB order
+    				// is the alpha byte.
+    				if (*p == 0)
     				{
     					*dest++ = 0 ;
     					*dest++ = 0 ;
@@ -810,10 +810,10 @@ public class Utils
     				}
     				else
     				{
-    					*dest++ = *p++ ;
-    					*dest++ = *p++ ;
-    					*dest++ = *p++ ;
     					p++ ;
+    					*dest++ = *p++ ;
+    					*dest++ = *p++ ;
+    					*dest++ = *p++ ;
     				}
     			}
     			p += stride - width*4 ;
@@ -1156,7 +1156,7 @@ public class Utils
 
     /// <summary>
     /// Alpha-blends an s_w x s_h block of RGBA onto RGB at (d_x, d_y). The source alpha is first
-    /// scaled by alpha_multiplier. A premultiplied source adds its colour directly; otherwise the
+    /// scaled by alpha_multiplier. A premultiplied source adds its colour scaled by alpha_multiplier; otherwise the
     /// colour is multiplied by the alpha first. d_w and d_h are not used for clipping.
     /// </summary>
     unsafe public static void ComposeRGBAOnRGB(byte* s, int s_stride, int s_x, int s_y, int s_w, int s_h, byte* d, int d_stride, int d_x, int d_y, int d_w, int d_h, byte alpha_multiplier, bool is_src_premultiplied)
@@ -1170,11 +1170,11 @@ public class Utils
     			for(int i=0;i<s_w;i++)
     			{
             		byte new_alpha = (byte)((src[3] * alpha_multiplier * 257 + 257) >> 16);
-            		*dest = (byte)(*src++ + (((*dest*(255 - new_alpha) * 257 + 257) >> 16))) ;
+            		*dest = (byte)(((*src++ * alpha_multiplier * 257 + 257) >> 16) + (((*dest*(255 - new_alpha) * 257 + 257) >> 16))) ;
             		dest++ ;
-            		*dest = (byte)(*src++ + (((*dest*(255 - new_alpha) * 257 + 257) >> 16))) ;
+            		*dest = (byte)(((*src++ * alpha_multiplier * 257 + 257) >> 16) + (((*dest*(255 - new_alpha) * 257 + 257) >> 16))) ;
             		dest++ ;
-            		*dest = (byte)(*src++ + (((*dest*(255 - new_alpha) * 257 + 257) >> 16))) ;
+            		*dest = (byte)(((*src++ * alpha_multiplier * 257 + 257) >> 16) + (((*dest*(255 - new_alpha) * 257 + 257) >> 16))) ;
             		dest++ ;
             		src++ ;
     			}
@@ -1349,15 +1349,15 @@ public class Utils
     }
 
     /// <summary>
-    /// Source and destination are both read as 3-byte pixels, but the start offset adds x without
-    /// multiplying by 3. The coverage ramps across the block: FromTop runs from 0 at the first row
+    /// Source and destination are both read as 3-byte pixels, so the start offset multiplies x
+    /// by 3. The coverage ramps across the block: FromTop runs from 0 at the first row
     /// to just under 255 at the last row.
     /// </summary>
     unsafe public static void ComposeGradientOnRGB(byte* s, int s_stride, int s_x, int s_y, int s_w, int s_h,
     byte* d, int d_stride, int d_x, int d_y, int d_w, int d_h, GradientDirection dir)
     {
-    	byte* src = s + s_y*s_stride + s_x ;
-    	byte* dest = d + d_y*d_stride + d_x;
+    	byte* src = s + s_y*s_stride + s_x*3 ;
+    	byte* dest = d + d_y*d_stride + d_x*3;
   		switch(dir)
   		{
   		case GradientDirection.FromTop:
@@ -1394,14 +1394,13 @@ public class Utils
     			dest += d_stride - s_w*3 ;
     		}
   			break;
-  		// The column-wise cases walk s_h pixels per outer step and use s_stride - s_h * 3 as the
-  		// step.
+  		// The column-wise cases also walk row by row and set the coverage per column.
   		case GradientDirection.FromLeft:
-    		for(int i=0;i<s_w;i++)
+    		for(int j=0;j<s_h;j++)
     		{
-    			byte new_alpha = (byte)((i * 255)/s_w) ;
-    			for(int j=0;j<s_h;j++)
+    			for(int i=0;i<s_w;i++)
     			{
+    				byte new_alpha = (byte)((i * 255)/s_w) ;
     				*dest = (byte)(*src++ + (((*dest*(255 - new_alpha) * 257 + 257) >> 16))) ;
     				dest++ ;
     				*dest = (byte)(*src++ + (((*dest*(255 - new_alpha) * 257 + 257) >> 16))) ;
@@ -1409,16 +1408,16 @@ public class Utils
     				*dest = (byte)(*src++ + (((*dest*(255 - new_alpha) * 257 + 257) >> 16))) ;
     				dest++ ;
     			}
-    			src += s_stride - s_h*3 ;
-    			dest += d_stride - s_h*3 ;
+    			src += s_stride - s_w*3 ;
+    			dest += d_stride - s_w*3 ;
     		}
   			break;
   		case GradientDirection.FromRight:
-    		for(int i=0;i<s_w;i++)
+    		for(int j=0;j<s_h;j++)
     		{
-    			byte new_alpha = (byte)(((s_w-i) * 255)/s_w) ;
-    			for(int j=0;j<s_h;j++)
+    			for(int i=0;i<s_w;i++)
     			{
+    				byte new_alpha = (byte)(((s_w-i) * 255)/s_w) ;
     				*dest = (byte)(*src++ + (((*dest*(255 - new_alpha) * 257 + 257) >> 16))) ;
     				dest++ ;
     				*dest = (byte)(*src++ + (((*dest*(255 - new_alpha) * 257 + 257) >> 16))) ;
@@ -1426,8 +1425,8 @@ public class Utils
     				*dest = (byte)(*src++ + (((*dest*(255 - new_alpha) * 257 + 257) >> 16))) ;
     				dest++ ;
     			}
-    			src += s_stride - s_h*3 ;
-    			dest += d_stride - s_h*3 ;
+    			src += s_stride - s_w*3 ;
+    			dest += d_stride - s_w*3 ;
     		}
   			break;
   		}
@@ -1436,10 +1435,10 @@ public class Utils
   	unsafe public static void ComposeRGBGradientOnRGB(byte* d, int d_stride, int d_x, int d_y, int d_w, int d_h, int grad_w, int grad_h,
   	  byte grad_r, byte grad_g, byte grad_b, byte start_a, byte end_a, GradientDirection dir)
     {
-    	byte* dest = d + d_y*d_stride + d_x;
-    	// fa wraps as a byte, so if end_a is below start_a it becomes a large value rather than a
-    	// negative one.
-    	byte fa = (byte)(end_a - start_a);
+    	byte* dest = d + d_y*d_stride + d_x*3;
+    	// fa is kept signed, so if end_a is below start_a it is negative and the coverage falls
+    	// toward end_a.
+    	int fa = end_a - start_a;
   		switch(dir)
   		{
   		case GradientDirection.FromTop:
@@ -1485,14 +1484,14 @@ public class Utils
     		}
   			break;
   		case GradientDirection.FromLeft:
-    		for(int i=0;i<grad_w;i++)
+    		for(int j=0;j<grad_h;j++)
     		{
-    			byte new_alpha = (byte)(start_a + ((i * fa) / grad_w)) ;
-    			byte new_r = (byte)((grad_r * new_alpha * 257 + 257) >> 16);
-    			byte new_g = (byte)((grad_g * new_alpha * 257 + 257) >> 16);
-    			byte new_b = (byte)((grad_b * new_alpha * 257 + 257) >> 16);
-    			for(int j=0;j<grad_h;j++)
+    			for(int i=0;i<grad_w;i++)
     			{
+    				byte new_alpha = (byte)(start_a + ((i * fa) / grad_w)) ;
+    				byte new_r = (byte)((grad_r * new_alpha * 257 + 257) >> 16);
+    				byte new_g = (byte)((grad_g * new_alpha * 257 + 257) >> 16);
+    				byte new_b = (byte)((grad_b * new_alpha * 257 + 257) >> 16);
     				*dest = (byte)(new_r + (((*dest*(255 - new_alpha) * 257 + 257) >> 16))) ;
     				dest++ ;
     				*dest = (byte)(new_g + (((*dest*(255 - new_alpha) * 257 + 257) >> 16))) ;
@@ -1500,18 +1499,18 @@ public class Utils
     				*dest = (byte)(new_b + (((*dest*(255 - new_alpha) * 257 + 257) >> 16))) ;
     				dest++ ;
     			}
-    			dest += d_stride - grad_h*3 ;
+    			dest += d_stride - grad_w*3 ;
     		}
   			break;
   		case GradientDirection.FromRight:
-    		for(int i=0;i<grad_w;i++)
+    		for(int j=0;j<grad_h;j++)
     		{
-    			byte new_alpha = (byte)(end_a - ((i * fa) / grad_w)) ;
-    			byte new_r = (byte)((grad_r * new_alpha * 257 + 257) >> 16);
-    			byte new_g = (byte)((grad_g * new_alpha * 257 + 257) >> 16);
-    			byte new_b = (byte)((grad_b * new_alpha * 257 + 257) >> 16);
-    			for(int j=0;j<grad_h;j++)
+    			for(int i=0;i<grad_w;i++)
     			{
+    				byte new_alpha = (byte)(end_a - ((i * fa) / grad_w)) ;
+    				byte new_r = (byte)((grad_r * new_alpha * 257 + 257) >> 16);
+    				byte new_g = (byte)((grad_g * new_alpha * 257 + 257) >> 16);
+    				byte new_b = (byte)((grad_b * new_alpha * 257 + 257) >> 16);
     				*dest = (byte)(new_r + (((*dest*(255 - new_alpha) * 257 + 257) >> 16))) ;
     				dest++ ;
     				*dest = (byte)(new_g + (((*dest*(255 - new_alpha) * 257 + 257) >> 16))) ;
@@ -1519,7 +1518,7 @@ public class Utils
     				*dest = (byte)(new_b + (((*dest*(255 - new_alpha) * 257 + 257) >> 16))) ;
     				dest++ ;
     			}
-    			dest += d_stride - grad_h*3 ;
+    			dest += d_stride - grad_w*3 ;
     		}
   			break;
   		}
@@ -1532,8 +1531,8 @@ public class Utils
   	unsafe public static void ComposeRGBGradientOnRGBA(byte* d, int d_stride, int d_x, int d_y, int d_w, int d_h, int grad_w, int grad_h,
   	  byte grad_r, byte grad_g, byte grad_b, byte start_a, byte end_a, GradientDirection dir)
     {
-    	byte* dest = d + d_y*d_stride + d_x;
-    	byte fa = (byte)(end_a - start_a);
+    	byte* dest = d + d_y*d_stride + d_x*4;
+    	int fa = end_a - start_a;
   		switch(dir)
   		{
   		case GradientDirection.FromTop:
@@ -1577,11 +1576,11 @@ public class Utils
     		}
   			break;
   		case GradientDirection.FromLeft:
-    		for(int i=0;i<grad_w;i++)
+    		for(int j=0;j<grad_h;j++)
     		{
-    			byte new_alpha = (byte)(start_a + ((i * fa) / grad_w)) ;
-    			for(int j=0;j<grad_h;j++)
+    			for(int i=0;i<grad_w;i++)
     			{
+    				byte new_alpha = (byte)(start_a + ((i * fa) / grad_w)) ;
     				byte dest_alpha = dest[3];
     				byte new_dest_alpha = (byte)(new_alpha + ((dest_alpha*(255 - new_alpha) * 257 + 257) >> 16));
     			
@@ -1593,15 +1592,15 @@ public class Utils
     				dest++ ;
     				*dest++ = new_dest_alpha ;
     			}
-    			dest += d_stride - grad_h*4 ;
+    			dest += d_stride - grad_w*4 ;
     		}
   			break;
   		case GradientDirection.FromRight:
-    		for(int i=0;i<grad_w;i++)
+    		for(int j=0;j<grad_h;j++)
     		{
-    			byte new_alpha = (byte)(end_a - ((i * fa) / grad_w)) ;
-    			for(int j=0;j<grad_h;j++)
+    			for(int i=0;i<grad_w;i++)
     			{
+    				byte new_alpha = (byte)(end_a - ((i * fa) / grad_w)) ;
     				byte dest_alpha = dest[3];
     				byte new_dest_alpha = (byte)(new_alpha + ((dest_alpha*(255 - new_alpha) * 257 + 257) >> 16));
     			
@@ -1613,7 +1612,7 @@ public class Utils
     				dest++ ;
     				*dest++ = new_dest_alpha ;
     			}
-    			dest += d_stride - grad_h*4 ;
+    			dest += d_stride - grad_w*4 ;
     		}
   			break;
   		}
