@@ -88,8 +88,8 @@ public class BrokerDiscoveryData : IComparable<BrokerDiscoveryData> {
 
     // match returns true when the other is of the same type and identity as the instance
     public bool Matches(BrokerDiscoveryData other) {
-        // When both UniqueIds are Guid.Empty, this returns true for any pair.
-        if (UniqueId == other.UniqueId) {
+        // An empty UniqueId does not identify a server, so it falls through to the address check.
+        if (UniqueId != Guid.Empty && UniqueId == other.UniqueId) {
             return true;
         }
         
