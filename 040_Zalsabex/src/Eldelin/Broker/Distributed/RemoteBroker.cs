@@ -30,6 +30,7 @@ namespace Eldelin.Broker.Distributed
         private int _connectdelay;
         private DateTime _connecttime;
         private int _shortconnectioncount;
+        private bool _banpending;
 
         private static Event<Action<Zalsabex.Broker.Api.RemoteBroker>> StaleDiscoveryDataEvent = new Event<Action<Zalsabex.Broker.Api.RemoteBroker>>();
         private static Event<Action<Zalsabex.Broker.Api.RemoteBroker>> ChangedEvent = new Event<Action<Zalsabex.Broker.Api.RemoteBroker>>();
@@ -296,15 +297,24 @@ namespace Eldelin.Broker.Distributed
                 _tcpclient = new TcpClient(Address.AddressFamily);
                 _client = null;
                 _remoteupdates = null;
+                _broker = null;
                 _ConnectOnce(_tcpclient);
             }
             else
             {
+                _client = null;
+                _remoteupdates = null;
+                _broker = null;
+                _ChangeStatus(ConnectionStatus.Disconnected);
+                if (_banpending)
+                    return;
+                _banpending = true;
                 Debug.WriteWarning("[brokerclient] ignoring " + Name + " (" + BrokerId + ") @ " + Address + ":" + TcpPort + " after " + _shortconnectioncount + " consecutive short connections");
                 // We've blown out our _connectiter loop, so try again in a little bit and set
                 // _shortconnectioncount back to 0 if things work out
                 CallingThread.Current.AddOneShotTimer(ShortConnectionBanDelay, () =>
                     {
+                        _banpending = false;
                         if (_isdisposed)
                             return;
                         _shortconnectioncount = 0;
