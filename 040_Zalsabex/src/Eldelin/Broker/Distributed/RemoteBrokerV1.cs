@@ -175,6 +175,7 @@ namespace Eldelin.Broker.Distributed {
 			var newIsEssentials = data.IsEssentials;
 			var newUserId = data.UserId;
 			var newIsInternetDiscovery = data.IsInternetDiscovery;
+			Post(delegate {
 
 			// can't yet force dupe except from disc or Essentials which are already authed
 			if (newIsInternetDiscovery && !IsInternetDiscovery)
@@ -228,6 +229,7 @@ namespace Eldelin.Broker.Distributed {
 			}
 			// (re)connect if requested or necessary
 			if (TryReconnect) _Connect();
+			});
 		}
 		//--------------------------------------------------------
 		private void _Disconnect() {
