@@ -701,6 +701,12 @@ namespace Eldelin.Broker.Distributed
             Log.WriteTrace("disposed");
             _isdisposed = true;
             foreach (var conn in _initconns.Values.ToList()) conn.Dispose();
+            _client?.Dispose();
+            _client = null;
+            _tcpclient?.Close();
+            _tcpclient = null;
+            _frozenClient?.Dispose();
+            _frozenClient = null;
         }
 
         /// <summary>
