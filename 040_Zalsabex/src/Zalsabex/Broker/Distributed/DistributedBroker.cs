@@ -595,6 +595,12 @@ namespace Zalsabex.Broker.Distributed
 			_isenabled = false;
 			Log.WriteTrace("Disabling remote broker tracking");
 			Eldelin.SOOD.Connection.Instance.MessageReceived -= ev_message;
+			if (_internetquery != null)
+			{
+				_internetquery.DeviceFound -= ev_internetdevicefound;
+				_internetquery.Stop();
+				_internetquery = null;
+			}
 			// The sequence is bumped so the periodic timer started by Enable exits on its next
 			// tick.
 			_enableseq++; // break enable loop

@@ -621,6 +621,12 @@ namespace Zalsabex.Broker.Distributed
             _isenabled = false;
             Log.WriteTrace("Disabling remote broker tracking");
             Connection.Instance.MessageReceived -= ev_message;
+            if (_internetquery != null)
+            {
+                _internetquery.DeviceFound -= ev_internetdevicefound;
+                _internetquery.Stop();
+                _internetquery = null;
+            }
 
             // Bumping the sequence retires the periodic timer started by Enable.
             _enableseq++;
