@@ -297,6 +297,7 @@ public class RemoteBrokerV1 :
         {
             _tcpclient = new TcpClient(Address.AddressFamily);
             _client = null;
+            _broker = null;
             _remoteupdates = null;
             _ConnectOnce(_tcpclient);
         }
@@ -305,6 +306,11 @@ public class RemoteBrokerV1 :
             Log.WriteWarning("ignoring " + Name + " (" + BrokerId + ")" +
                 " @ " + Address + ":" + TcpPort +
                 " after " + _shortconnectioncount + " consecutive short connections");
+
+            _client = null;
+            _broker = null;
+            _remoteupdates = null;
+            _ChangeStatus(ConnectionStatus.NotConnected);
 
             // After the ban the count is cleared, which makes the next _Connect start again from
             // attempt 1 with a 500 ms delay.
