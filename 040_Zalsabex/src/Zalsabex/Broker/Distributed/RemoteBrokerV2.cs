@@ -1190,6 +1190,14 @@ namespace Zalsabex.Broker.Distributed
 			{
 				value.Dispose();
 			}
+			var client = this._client;
+			this._client = null;
+			client?.Dispose();
+			var frozen = this._frozenClient;
+			this._frozenClient = null;
+			frozen?.Dispose();
+			this._tcpclient?.Close();
+			this._tcpclient = null;
 		}
 		#endregion
 
