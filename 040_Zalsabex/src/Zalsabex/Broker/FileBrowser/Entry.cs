@@ -179,6 +179,7 @@ namespace Zalsabex.Broker.FileBrowser
             // until GetFastFSDir rebuilds them from the path.
             Entry r = NewFromDirPath(drive, j.GetString("path"));
             r._isdir = j.GetBool("isdir");
+            r._is_restricted = r._is_restricted_access();
 
             return r;
         }
@@ -203,6 +204,7 @@ namespace Zalsabex.Broker.FileBrowser
 
             r._isdir = true;
             r._disppath = r._fixsep(path);
+            r._is_restricted = r._is_restricted_access();
             return r;
         }
 
@@ -351,7 +353,8 @@ namespace Zalsabex.Broker.FileBrowser
             else
             {
                 // if this is not a directory, we want the reference to this file excluding its actual name first
-                var result = _parent.GetFastFSDir();
+                Entry parent = _parent ?? NewFromDirPath(_drive, _disppath.Substring(0, Math.Max(_disppath.LastIndexOfAny(_dirseparators), 1)));
+                var result = parent.GetFastFSDir();
                 return result.IsSuccess ? Tuple.Create(result.Value.Item1, result.Value.Item2, _name) : null;
             }
         }

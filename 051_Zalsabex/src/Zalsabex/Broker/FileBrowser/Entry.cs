@@ -159,6 +159,7 @@ namespace Zalsabex.Broker.FileBrowser
         {
             Entry e = NewFromDirPath(drive, j.GetString("path"));
             e._isdir = j.GetBool("isdir");
+            e._is_restricted = e._is_restricted_access();
             return e;
         }
 
@@ -182,6 +183,7 @@ namespace Zalsabex.Broker.FileBrowser
 
             e._isdir = true;
             e._disppath = e._fixsep(path);
+            e._is_restricted = e._is_restricted_access();
             return e;
         }
 
@@ -286,7 +288,7 @@ namespace Zalsabex.Broker.FileBrowser
 
         /// <summary>
         /// A folder gives its own directory with no name; a file gives its parent's directory plus
-        /// its name, which requires _parent to be set.
+        /// its name. A file restored from JSON has no parent yet, so its folder comes from its path.
         /// </summary>
         Tuple<IFileSystemProvider, IFileSystemDir, string> IHackAttachedFSEntry.GetAttachedFSPath()
         {
@@ -299,7 +301,8 @@ namespace Zalsabex.Broker.FileBrowser
             }
 
             {
-                var r = _parent.GetFastFSDir();
+                Entry parent = _parent ?? NewFromDirPath(_drive, _disppath.Substring(0, Math.Max(_disppath.LastIndexOfAny(_dirseparators), 1)));
+                var r = parent.GetFastFSDir();
                 if (!r.IsSuccess)
                     return null;
                 return Tuple.Create(r.Value.Item1, r.Value.Item2, _name);
