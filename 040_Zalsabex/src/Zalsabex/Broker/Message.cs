@@ -86,14 +86,16 @@ public static class Message
     {
         // Repeated Subscribe calls for the same type name reuse one entry, so its callbacks are
         // all notified together.
-        if(!__subscriptions.TryGetValue(category.MessageTypeName,out var subscription)) 
+        var isnew = !__subscriptions.TryGetValue(category.MessageTypeName,out var subscription);
+        if(isnew) 
         {
             __subscriptions[category.MessageTypeName]= subscription = new Subscription();
         }
 
         subscription.Callbacks.Add(callback);
         
-        // A subscribe request is sent on every call, even when the entry already existed.
+        // A subscribe request is sent only when the entry is new; later calls share it.
+        if(!isnew) return;
         SendRequest(
             new SubscribeRequest { Category = category },
             delegate(IMessage r,Boolean isfinal) 

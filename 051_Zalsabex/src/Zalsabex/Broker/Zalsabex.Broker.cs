@@ -235,17 +235,20 @@ namespace Zalsabex.Broker
         static Dictionary<string, Subscription> __subscriptions = new Dictionary<string, Subscription>();
 
         /// <summary>
-        /// Every call sends its own SubscribeRequest, and responses from any of them fan out to all
-        /// callbacks in the shared entry.
+        /// Only the call that creates the entry sends a SubscribeRequest; its responses fan out to
+        /// all callbacks in the shared entry.
         /// </summary>
         public static void Subscribe(IMessage category, MessageResponseCallback callback)
         {
             Subscription sub;
-            if (!__subscriptions.TryGetValue(category.MessageTypeName, out sub))
+            bool isnew = !__subscriptions.TryGetValue(category.MessageTypeName, out sub);
+            if (isnew)
                 __subscriptions[category.MessageTypeName] = sub = new Subscription();
 
             sub.Callbacks.Add(callback);
 
+            if (!isnew)
+                return;
             SendRequest(new Eldelin.Msg.Common.SubscribeRequest { Category = category },
                         delegate(IMessage r, bool isfinal)
                             {
