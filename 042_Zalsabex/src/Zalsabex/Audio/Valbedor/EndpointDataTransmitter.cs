@@ -389,9 +389,12 @@ namespace Zalsabex.Audio.Valbedor
                             // send the bytes
                             foreach (Socket sock in _destsocks)
                             {
-                                // Marked before BeginSend, because the callback may run straight
-                                // away and must find the flag set in order to clear it.
+                                // Every socket is marked before any BeginSend, because a callback
+                                // may run straight away and must find all flags set.
                                 _writepending[sock] = true;
+                            }
+                            foreach (Socket sock in _destsocks)
+                            {
                                 _WriteLoopSendBufferToSocket(buf, sock);
                             }
                         }
@@ -448,7 +451,14 @@ namespace Zalsabex.Audio.Valbedor
             {
                 try
                 {
-                    s.EndSend(ar);
+                    try
+                    {
+                        s.EndSend(ar);
+                    }
+                    catch (SocketException)
+                    {
+                        // A failed datagram is dropped; NAKs can request it again.
+                    }
                     // continue the write loop
                     lock (_lock)
                     {
