@@ -299,7 +299,7 @@ namespace Zalsabex.Audio.Valbedor
 
                 if (_isready && VolumeTypeChanged != null)
                 {
-                    VolumeTypeChanged(_state.VolumeType, _state.VolumeStart, _state.VolumeEnd, _state.VolumeEnd);
+                    VolumeTypeChanged(_state.VolumeType, _state.VolumeStart, _state.VolumeEnd, _state.Volume);
                 }
 
                 return;
