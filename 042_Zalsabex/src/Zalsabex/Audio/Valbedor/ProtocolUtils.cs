@@ -37,9 +37,8 @@ public static class ProtocolUtils
 			d = double.NaN;
 			return true;
 		}
-		// NumberStyles.Number does not accept exponents, so a value such as "1E+20" fails to
-		// parse.
-		return double.TryParse(s, NumberStyles.Number, CultureInfo.InvariantCulture, out d);
+		// Exponents are accepted as well, so a value such as "1E+20" also parses.
+		return double.TryParse(s, NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out d);
 	}
 
 	public static string DoubleToString( double d ) {
