@@ -1034,12 +1034,14 @@ namespace Caltevia
 		/// </summary>
 		public ComplexTextLayoutResult Realign(int w, int h)
 		{
+			var freshLayout = false;
 			if (_cachedLayoutResults == null)
 			{
 				Layout();
+				freshLayout = true;
 			}
 
-			if (w == _widthAvailable && h == _heightAvailable)
+			if (freshLayout && w == _widthAvailable && h == _heightAvailable)
 			{
 				return _cachedLayoutResults;
 			}
