@@ -321,7 +321,7 @@ public class ComplexTextRun
         // The whole run is underlined all-or-nothing, even if some of the constituent runs are not underlined.
         if (underline)
         {
-          underlineCount += glyphCount;
+          underlineCount += runGlyphCount;
         }
       }
       // Concat with the rest
@@ -340,7 +340,7 @@ public class ComplexTextRun
     // Concatenated sequences are materialized once so later enumerations do not reshape or rebuild
     // the chain.
     _cachedGlyphs = glyphs as Glyph[];
-    if (_cachedGlyphs == null) _cachedGlyphs = glyphs.ToList();
+    if (_cachedGlyphs == null) _cachedGlyphs = glyphs?.ToList() ?? new List<Glyph>();
     _cachedGlyphDisplayScale = displayScale;
   }
 
