@@ -298,8 +298,8 @@ public class ComplexTextRun
         {
           ComplexTextFormat format = FormatForVisualIndex(i + runLength);
 
-          // Font is compared with the overloaded ==, so fonts with the same name and size join one
-          // shaping call even when their strokes differ.
+          // Font is compared with the overloaded ==, so only fonts with the same name, size and
+          // stroke join one shaping call.
           if (format.Font != prevFormat.Font) break;
           if (format.Underline || format.HoverUnderline) underline = true;
         }

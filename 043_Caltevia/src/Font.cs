@@ -51,18 +51,18 @@ public abstract class Font : IEquatable<Font>
 
   public bool Equals(Font other)
   {
-    // Equality and the hash use only Name and Size; two fonts differing only in Stroke compare
-    // equal.
+    // Equality and the hash use Name, Size and Stroke.
     if (other == null) return false;
 
     return Name == other.Name &&
-           Size == other.Size;
+           Size == other.Size &&
+           Stroke == other.Stroke;
   }
 
   public override int GetHashCode()
   {
-    // XOR of the two hashes; consistent with Equals because both ignore Stroke.
-    return (Name?.GetHashCode() ?? 0) ^ Size.GetHashCode();
+    // XOR of the three hashes; consistent with Equals because both use Name, Size and Stroke.
+    return (Name?.GetHashCode() ?? 0) ^ Size.GetHashCode() ^ Stroke.GetHashCode();
   }
 
   public static bool operator ==(Font left, Font right)
