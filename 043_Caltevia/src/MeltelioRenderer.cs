@@ -45,6 +45,20 @@ namespace Caltevia
                 g.RenderToBufferRGB(_bmp.Buffer.Data + x * 3 + y * _bmp.Stride, _bmp.Stride, color, skipX, skipY, _bmp.Width - x, _bmp.Height - y);
         }
 
+        // Writes w pixels of 3 bytes each, using the first three bytes of color in memory order.
+        private static unsafe void FillRowRGB(byte* p, int w, uint color)
+        {
+            byte* c = (byte*)&color;
+            int k = 0;
+            while (k++ < w)
+            {
+                p[0] = c[0];
+                p[1] = c[1];
+                p[2] = c[2];
+                p += 3;
+            }
+        }
+
         /*******************************************************************************/
         /*******************************************************************************/
         /*******************************************************************************/
@@ -55,15 +69,23 @@ namespace Caltevia
             int w = (x2 - x1);
             int dh = h;
 
-            // One 32-bit value is written per pixel, so x1 is scaled by 4 bytes. This method does
-            // no clipping.
-            byte* b = _bmp.Buffer.Data + x1 * 4 + y * _bmp.Stride; 
+            // One 32-bit value is written per pixel, so x1 is scaled by 4 bytes, except on
+            // 3-channel bitmaps, which take 3 bytes per pixel. This method does no clipping.
+            int bpp = _bmp.Channels == 3 ? 3 : 4;
+            byte* b = _bmp.Buffer.Data + x1 * bpp + y * _bmp.Stride; 
 
             int hi=0;
             // This runs exactly dh rows. If h is zero or negative, or x2 <= x1, nothing is
             // written.
             while(hi++ < dh)
             {
+                if (bpp == 3)
+                {
+                    FillRowRGB(b, w, color);
+                    b += _bmp.Stride;
+                    continue;
+                }
+
                 uint* p32 = (uint*)(b);
 
                 int k = 0; 
@@ -88,13 +110,21 @@ namespace Caltevia
             int w = (x2 - x1);
             int dh = h;
 
-            // Same layout as RenderUnderline: 4 bytes per pixel, no clipping, and nothing is
-            // written when the width or height is not positive.
-            byte* b = _bmp.Buffer.Data + x1 * 4 + y1 * _bmp.Stride;
+            // Same layout as RenderUnderline: 4 bytes per pixel (3 on 3-channel bitmaps), no
+            // clipping, and nothing is written when the width or height is not positive.
+            int bpp = _bmp.Channels == 3 ? 3 : 4;
+            byte* b = _bmp.Buffer.Data + x1 * bpp + y1 * _bmp.Stride;
 
             int hi=0;
             while(hi++ < dh)
             {
+                if (bpp == 3)
+                {
+                    FillRowRGB(b, w, color);
+                    b += _bmp.Stride;
+                    continue;
+                }
+
                 uint* p32 = (uint*)(b);
 
                 {
