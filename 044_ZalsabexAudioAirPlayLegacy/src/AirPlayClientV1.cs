@@ -1133,6 +1133,13 @@ public class AirPlayClientV1 : IAirPlayClient, IDisposable
         dict["method"] = "pin";
         dict["user"] = "I1Y67NO1F5VFAVPG";
 
+        if (_pubkey == null || _privkey == null)
+        {
+            var seed = new byte[32];
+            System.Security.Cryptography.RandomNumberGenerator.Fill(seed);
+            Chaos.NaCl.Ed25519.KeyPairFromSeed(out _pubkey, out _privkey, seed);
+        }
+
         var bplist = new BinaryPlist(dict).ToArray();
         var password = ASCIIEncoding.ASCII.GetBytes(_password);
         var clientid = ASCIIEncoding.ASCII.GetBytes("I1Y67NO1F5VFAVPG");
@@ -1423,7 +1430,7 @@ public class AirPlayClientV1 : IAirPlayClient, IDisposable
 
                             var response = ComputeHttpDigest(realm, username, _password, method, uri, nonce);
 
-                            _auth_header = string.Format("Digest username=\"{0}\", realm=\"{1}\", nonce=\"{2}\", uri=\"{3}\" response=\"{4}\"", username, realm, nonce, uri, response);
+                            _auth_header = string.Format("Digest username=\"{0}\", realm=\"{1}\", nonce=\"{2}\", uri=\"{3}\", response=\"{4}\"", username, realm, nonce, uri, response);
                             Options(cb_result);
                         }
                         else

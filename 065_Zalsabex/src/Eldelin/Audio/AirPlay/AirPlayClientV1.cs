@@ -733,7 +733,7 @@ namespace Eldelin.Audio.AirPlay
                                 var method = "OPTIONS";
                                 var uri = "*";
                                 var resp = ComputeHttpDigest(realm, username, _password, method, uri, nonce);
-                                _auth_header = string.Format("Digest username=\"{0}\", realm=\"{1}\", nonce=\"{2}\", uri=\"{3}\" response=\"{4}\"", username, realm, nonce, uri, resp);
+                                _auth_header = string.Format("Digest username=\"{0}\", realm=\"{1}\", nonce=\"{2}\", uri=\"{3}\", response=\"{4}\"", username, realm, nonce, uri, resp);
 
                                 this.Options(cb_result);
                             }
