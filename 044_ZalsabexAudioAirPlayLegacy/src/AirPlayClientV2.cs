@@ -1986,6 +1986,8 @@ namespace Zalsabex.Audio.AirPlay.Legacy
                 return;
             }
 
+            _setup_ok = true;
+
             // make sure we play at the correct volume
             var complete = new TaskCompletionSource<Base.Result>();
 
@@ -3831,7 +3833,7 @@ namespace Zalsabex.Audio.AirPlay.Legacy
                             // hex. A missing realm or nonce is formatted as empty.
                             var digest_response = ComputeHttpDigest(realm, username, this._password, method, uri, nonce);
 
-                            _auth_header = string.Format("Digest username=\"{0}\", realm=\"{1}\", nonce=\"{2}\", uri=\"{3}\" response=\"{4}\"", username, realm, nonce, uri, digest_response);
+                            _auth_header = string.Format("Digest username=\"{0}\", realm=\"{1}\", nonce=\"{2}\", uri=\"{3}\", response=\"{4}\"", username, realm, nonce, uri, digest_response);
 
                             // The retry reuses cb_result, so the caller gets the outcome of the
                             // authenticated OPTIONS.
@@ -3895,6 +3897,7 @@ namespace Zalsabex.Audio.AirPlay.Legacy
                 try { _timing_insock.Close(); } catch {}
                 try { _control_insock.Close(); } catch {}
                 try { _audio_outsock.Close(); } catch {}
+                try { _event_client?.Close(); } catch {}
 
                 if (_alac_encoder != IntPtr.Zero)
                 {

@@ -2696,7 +2696,7 @@ namespace Eldelin.Audio.AirPlay
                                 var uri = "*";
                                 var response_hash = ComputeHttpDigest(realm, username, _password, method, uri, nonce);
 
-                                _auth_header = string.Format("Digest username=\"{0}\", realm=\"{1}\", nonce=\"{2}\", uri=\"{3}\" response=\"{4}\"", username, realm, nonce, uri, response_hash);
+                                _auth_header = string.Format("Digest username=\"{0}\", realm=\"{1}\", nonce=\"{2}\", uri=\"{3}\", response=\"{4}\"", username, realm, nonce, uri, response_hash);
 
                                 Options(cb_result);
                             }
