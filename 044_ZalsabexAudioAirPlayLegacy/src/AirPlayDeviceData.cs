@@ -422,6 +422,9 @@ namespace Zalsabex.Audio.AirPlay.Legacy
                         ProtocolVersion = 0m;
                     }
 
+                    this.TightSyncUuid = null;
+                    this.PublicGroupId = null;
+                    this.IsPublicGroupLeader = false;
                     if (props.TryGetValue("tsid", out var tsid))
                     {
                         if (!string.IsNullOrEmpty(tsid))
@@ -590,7 +593,7 @@ namespace Zalsabex.Audio.AirPlay.Legacy
                     RequiresPassword = RequiresPassword,
                     SampleRate = SampleRate,
                     BitsPerSample = BitsPerSample,
-                    Transport = string.Join(", ", Transport),
+                    Transport = string.Join(", ", Transport ?? Enumerable.Empty<AirPlayTransport>()),
                     Version = Version,
                     Model = Model,
                     TightSyncUuid = TightSyncUuid,

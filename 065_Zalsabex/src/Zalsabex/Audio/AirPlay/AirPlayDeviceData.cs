@@ -644,7 +644,7 @@ namespace Zalsabex.Audio.AirPlay
                     RequiresPassword,
                     SampleRate,
                     BitsPerSample,
-                    string.Join( ", ", Transport ),
+                    string.Join( ", ", Transport ?? Enumerable.Empty<AirPlayTransport>() ),
                     Version,
                     Model,
                     Port,
