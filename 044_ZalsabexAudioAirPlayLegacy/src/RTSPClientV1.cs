@@ -69,6 +69,11 @@ namespace Zalsabex.Audio.AirPlay.Legacy
             
             _disconnected = true;
 
+            try { _netstream?.Close(); } catch {}
+            _netstream = null;
+            try { _tcp.Close(); } catch {}
+            _tcp = new TcpClient();
+
             if (Disconnected != null)
                 Disconnected(this);
         }
