@@ -477,7 +477,7 @@ namespace Zalsabex.Audio.AirPlay.Legacy
                     break;
                 case AirPlayChannelType.Events:
                     encryption_salt = Encoding.ASCII.GetBytes("Events-Salt");
-                    encryption_info = Encoding.ASCII.GetBytes("Control-Read-Encryption-Key");
+                    encryption_info = Encoding.ASCII.GetBytes("Events-Read-Encryption-Key");
                     decryption_salt = Encoding.ASCII.GetBytes("Events-Salt");
                     decryption_info = Encoding.ASCII.GetBytes("Events-Write-Encryption-Key");
                     break;

@@ -46,7 +46,7 @@ namespace Eldelin.Audio.AirPlay
 			else if (channel_type == AirPlayChannelType.Events)
 			{
 				encryption_salt = System.Text.Encoding.ASCII.GetBytes("Events-Salt");
-				encryption_labelbytes = System.Text.Encoding.ASCII.GetBytes("Control-Read-Encryption-Key");
+				encryption_labelbytes = System.Text.Encoding.ASCII.GetBytes("Events-Read-Encryption-Key");
 				decryption_salt = System.Text.Encoding.ASCII.GetBytes("Events-Salt");
 				decryption_labelbytes = System.Text.Encoding.ASCII.GetBytes("Events-Write-Encryption-Key");
 			}
