@@ -12,14 +12,13 @@ namespace PetitSearch
         private static readonly object _writeLock = new object();
         private static SharedNode root; // Tree is shared, so root is shared
         private static uint _seq_gen = 0;
-        private readonly byte _seq;
+        private readonly uint _seq;
         private bool needsCompacting;
         public SharedTernaryTree(string name = "")
         {
             this.name = name;
-            // The cast keeps only the low 8 bits of the shared counter, so sequence numbers repeat
-            // every 256 instances.
-            _seq = (byte)Interlocked.Increment(ref _seq_gen); // tree needs private meaningless copear of _seq, becuase it is NOT shared in memory
+            // Each instance takes the next value of the shared counter, so no two trees share one.
+            _seq = Interlocked.Increment(ref _seq_gen); // tree needs private meaningless copear of _seq, becuase it is NOT shared in memory
         }
 
         private class SharedNode
@@ -34,7 +33,7 @@ namespace PetitSearch
             /// Only postings tagged with the caller's seq are returned, keyed by document, and
             /// their positions are copied into a new array.
             /// </summary>
-            internal Dictionary<int, Posting> GetPostingsByDocumentId(byte seq)
+            internal Dictionary<int, Posting> GetPostingsByDocumentId(uint seq)
             {
                 var dict = new Dictionary<int, Posting>();
                 lock (Lock)
@@ -57,7 +56,7 @@ namespace PetitSearch
             /// This always appends, so adding the same document twice stores two postings, and the
             /// lookup dictionary keeps the last one.
             /// </summary>
-            internal void AddPosting(int documentHashId, byte seq, ref SharedPosting posting)
+            internal void AddPosting(int documentHashId, uint seq, ref SharedPosting posting)
             {
                 lock (Lock)
                 {
@@ -81,7 +80,7 @@ namespace PetitSearch
             }
         }
 
-        private static void Add(string token, int pos, int documentHashId, byte seq, SharedNode node, ref SharedPosting posting)
+        private static void Add(string token, int pos, int documentHashId, uint seq, SharedNode node, ref SharedPosting posting)
         {
             if (token[pos] < node.Value)
             {
@@ -130,7 +129,7 @@ namespace PetitSearch
             Add(token, 0, documentHashId, _seq, root, ref shPosting);
         }
 
-        private static IEnumerable<TrieResultItem> FindChildrenItems(int prefixLen, SharedNode node, byte seq)
+        private static IEnumerable<TrieResultItem> FindChildrenItems(int prefixLen, SharedNode node, uint seq)
         {
             if (node == null) yield break;
 
@@ -196,23 +195,23 @@ namespace PetitSearch
     {
         private readonly int documentHashId;
         private readonly byte pos0, pos1, pos2;
-        private readonly byte seq;
+        private readonly uint seq;
         private readonly byte[] allPositions;
 
-        public SharedPosting(byte[] allPositions, byte seq, int documentHashId)
+        public SharedPosting(byte[] allPositions, uint seq, int documentHashId)
         {
             pos0 = pos1 = pos2 = 0;
             this.seq = seq;
             this.documentHashId = documentHashId;
             // Up to three positions are stored inline in the byte fields, which avoids keeping an
             // array for short lists.
-            if (allPositions.Length > 3) // we only store full array if there are more that 3 values
+            if (allPositions.Length > 3 || Array.IndexOf(allPositions, (byte)0) >= 0) // we only store full array if there are more that 3 values or a 0 position
             {
                 this.allPositions = allPositions;
                 return;
             }
             this.allPositions = null; // Not needed, but let's be sure
-            // Inline, 0 means an empty slot, so a position of 0 is never returned.
+            // Inline, 0 means an empty slot, so lists holding position 0 are kept in the array.
             for (int i = 0; i < allPositions.Length; i++)
             {
                 if (i == 0) { pos0 = allPositions[0]; continue; }
@@ -224,7 +223,7 @@ namespace PetitSearch
         }
 
         public int DocumentHashId => documentHashId;
-        public byte Seq => seq;
+        public uint Seq => seq;
         public IEnumerable<byte> AllPositions
         {
             get
