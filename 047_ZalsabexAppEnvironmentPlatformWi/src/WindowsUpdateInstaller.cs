@@ -114,6 +114,7 @@ namespace Zalsabex.AppEnvironmentPlatform.Windows
                     // Another process already owns the event; dropping our handle lets it vanish
                     // once that owner closes, so a later attempt can create it anew.
                     ewh.Dispose();
+                    ewh = null;
                     Thread.Sleep(100);
                 }
             }
