@@ -32,7 +32,7 @@ namespace Zalsabex.Audio.Raat
 
         protected readonly CallingThread Dispatcher;
         private readonly IPEndPoint _ipep;
-        private readonly TcpClient _client;
+        private TcpClient _client;
         private volatile bool _isdisposed = false;
         private int _ridgen = 0;
         private readonly string _log_name;
@@ -209,6 +209,19 @@ namespace Zalsabex.Audio.Raat
             int connectseq = ++_connectseq;
             if (_clientstate != ClientState.Disconnected)
                 throw new InvalidOperationException("Connect called in " + _clientstate.ToString() + " state");
+            lock (SyncRoot)
+            {
+                // A client closed by OnDisconnected is replaced, and the buffer state of the old link is cleared.
+                if (_client.Client == null)
+                {
+                    _client = new TcpClient();
+                    _readcount = 0;
+                    _headerfill = 0;
+                    _readstate = ParseState.ReadingHeader;
+                    _writebuf = null;
+                    _pending_writes.Clear();
+                }
+            }
             _ChangeState(ClientState.Connecting);
             _client.Client.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.Debug, 1);
             // The timeout and the connect callback race to increment once; only the first one
