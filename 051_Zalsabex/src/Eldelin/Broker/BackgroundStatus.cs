@@ -48,6 +48,8 @@ namespace Eldelin.Broker
             {
                 if (_isinitializing)
                 {
+                    WriteBarrier(false);
+
                     _isinitializing = false;
 
                     OnChanged();

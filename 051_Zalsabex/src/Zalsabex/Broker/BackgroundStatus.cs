@@ -28,6 +28,7 @@ public class BackgroundStatus<T> : SharedObject<T, MiscThread>, BackgroundStatus
       {
          if(_isinitializing)
          {
+            WriteBarrier();
             _isinitializing = false;
             OnChanged();
          }
