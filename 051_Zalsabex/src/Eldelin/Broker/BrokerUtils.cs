@@ -363,8 +363,8 @@ namespace Eldelin.Broker
 							repeat = true;
 							break;
 						}
-						// A coin flip can also defer an item, which spreads out the placement.
-						if (rnd.Next(2) == 1)
+						// A coin flip, made once per item, can also defer it, which spreads out the placement.
+						if (j == results.Count - 1 && rnd.Next(2) == 1)
 						{
 							repeat = true;
 							break;
