@@ -133,7 +133,9 @@ namespace Eldelin.Broker
 				_dir_path = ((AttachedFileSystemDir)child_result2.Item2).Path;
 				// The handle from Use is disposed again when the drive becomes unavailable or on
 				// Shutdown.
+				var oldfs = _fs;
 				_fs = child_result2.Item1.Use("broker/locations/dirstorage");
+				oldfs?.Dispose();
 
 				Log.WriteDebug("[broker/locations/directorystoragelocation] drive path lookup took {0}ms: {1}", sw.ElapsedMilliseconds, _config.Location);
 				sw.Restart();

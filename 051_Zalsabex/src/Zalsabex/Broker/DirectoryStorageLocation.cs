@@ -175,7 +175,9 @@ namespace Zalsabex.Broker
 			// location can change between mounts.
 			Tuple<IFileSystemProvider, IFileSystemDir, string> fsentry = ((IHackAttachedFSEntry)_config.Location).GetAttachedFSPath();
 			_dir_path = ((AttachedFileSystemDir)fsentry.Item2).Path;
+			var oldfs = _fs;
 			_fs = fsentry.Item1.Use("broker/locations/dirstorage");
+			oldfs?.Dispose();
 
             Log.WriteDebug("[broker/locations/directorystoragelocation] drive path lookup took {0}ms: {1}", sw.ElapsedMilliseconds, _config.Location);
             sw.Restart();
