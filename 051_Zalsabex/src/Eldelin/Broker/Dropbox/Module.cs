@@ -151,8 +151,9 @@ namespace Eldelin.Broker.Dropbox
 
                 _loginstatus = Eldelin.Broker.Api.LoginStatus.NotLoggedIn;
 
-                // _authentication is still set here, so this saves the credentials again rather
-                // than deleting them.
+                // Clearing _authentication makes this delete the stored credentials.
+                _username = null;
+                _authentication = null;
                 _SaveAccountData();
 
                 OnChanged();

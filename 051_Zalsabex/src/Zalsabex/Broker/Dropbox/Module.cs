@@ -93,6 +93,8 @@ namespace Zalsabex.Broker.Dropbox
             {
                 WriteBarrier();
                 _loginstatus = LoginStatus.NoAccountConfigured;
+                _username = null;
+                _authentication = null;
                 _SaveAccountData();
                 OnChanged();
                 return status;
