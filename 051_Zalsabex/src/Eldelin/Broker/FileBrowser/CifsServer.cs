@@ -103,7 +103,7 @@ namespace Eldelin.Broker.FileBrowser
                     Password = _password,
                     Workgroup = _workgroup
                 };
-                Post(() => { cb_result( config ); } );
+                clientcx.Post(() => { cb_result( config ); } );
             });
         }
 

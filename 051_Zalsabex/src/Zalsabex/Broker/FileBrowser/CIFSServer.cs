@@ -100,7 +100,7 @@ namespace Zalsabex.Broker.FileBrowser
                         Password = _password,
                         Workgroup = _workgroup
                     };
-                Post(() =>
+                clientcx.Post(() =>
                         {
                             cb_result(config);
                         });
