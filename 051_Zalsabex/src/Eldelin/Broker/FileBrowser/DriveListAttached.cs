@@ -49,16 +49,18 @@ namespace Eldelin.Broker.FileBrowser
                     });
                 };
 
-                // Unlike the add handler, removal runs directly on the raising thread without
-                // posting.
+                // Like the add handler, removal is posted to the constructing thread.
                 VolumeAttached.VolumeAttachedRemoved += volume =>
                 {
-                    if (_volumes.Contains(volume))
+                    cx.Post(() =>
                     {
-                        _volumes.Remove(volume);
-                        foreach (var sub in _subs) sub.RemoveDrive(volume.Drive);
-                        DriveRemoved?.Invoke(volume.Drive);
-                    }
+                        if (_volumes.Contains(volume))
+                        {
+                            _volumes.Remove(volume);
+                            foreach (var sub in _subs) sub.RemoveDrive(volume.Drive);
+                            DriveRemoved?.Invoke(volume.Drive);
+                        }
+                    });
                 };
             }
             catch (Exception ex)
