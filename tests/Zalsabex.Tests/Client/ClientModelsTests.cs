@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Base;
+using QuameRio;
+using Xunit;
+using Zalsabex.Broker;
+using Zalsabex.Client;
+using Zalsabex.Client.Models;
+using Zalsabex.Tests.ZendazoRuntime;
+using Zendazo;
+using Api = Zalsabex.Broker.Api;
+
+namespace Zalsabex.Tests.Client
+{
+    /// <summary>
+    /// The desktop client's models (004 Client/Models) driven as the screens drive them, on a
+    /// client root whose broker answers from the test.
+    /// </summary>
+    public class ClientModelsTests
+    {
+        // The models reach the broker and change notices through RootBase.Instance only, so the
+        // shell is taken without running its constructor.
+        sealed class ClientRoot : RootBase
+        {
+            ClientRoot() : base(null, null, null, null) { }
+        }
+
+        // A broker object answering by member name: a property with its value, a method with the
+        // value its function returns.
+        public class Answers : DispatchProxy
+        {
+            internal Dictionary<string, object> Values = new Dictionary<string, object>();
+
+            protected override object Invoke(MethodInfo m, object[] args)
+            {
+                if (m.Name.StartsWith("get_") && Values.TryGetValue(m.Name[4..], out var value))
+                    return value;
+                if (Values.TryGetValue(m.Name, out var answer))
+                    return ((Func<object[], object>)answer)(args);
+                if (m.ReturnType.IsValueType && m.ReturnType != typeof(void))
+                    return Activator.CreateInstance(m.ReturnType);
+                return null;
+            }
+
+            internal static T Create<T>(params (string, object)[] values)
+            {
+                var o = DispatchProxy.Create<T, Answers>();
+                foreach (var (name, value) in values)
+                    ((Answers)(object)o).Values[name] = value;
+                return o;
+            }
+        }
+
+        static void WithRoot(Api.Library library, Api.Profile profile, Action test)
+        {
+            var b = new Broox();
+            b.Dir("_global", "scope", b.Scope());
+            b.Dir("_global", "code", b.Code(s => { }));
+            var cx = new BrooContext(b.Build(), Array.Empty<string>(), typeof(BrooContext).Assembly);
+            var account = Answers.Create<Api.Account>();
+            var root = (RootBase)RuntimeHelpers.GetUninitializedObject(typeof(ClientRoot));
+            typeof(RootBase).GetField("_loadcontext", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(root, new LoadContext(null, null, cx));
+            typeof(RootBase).GetField("_broker", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(root,
+                Answers.Create<Api.Broker>(("Library", library), ("Accounts", Answers.Create<Api.Accounts>(("Account", account)))));
+            // The chosen profile, as the account screen leaves it (without its settings file).
+            var current = typeof(BrokerAccount).GetField("CurrentProfileProperty", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            current.GetType().GetMethod("Set").Invoke(current, new object[] { account, profile });
+            var instance = typeof(RootBase).GetField("__instance", BindingFlags.NonPublic | BindingFlags.Static);
+            var before = instance.GetValue(null);
+            instance.SetValue(null, root);
+            try
+            {
+                test();
+            }
+            finally
+            {
+                instance.SetValue(null, before);
+            }
+        }
+
+        // Two taps on a performer's favourite: the second reply comes first and ends the pending
+        // state, and the first reply, now stale, is let go.
+        [Fact]
+        public void PerformerFavourite_RepliesInReverseOrder_TheStaleOneIsIgnored()
+        {
+            var replies = new List<ResultCallback>();
+            var library = Answers.Create<Api.Library>(("FavoriteOrBan", (Func<object[], object>)(a => { replies.Add((ResultCallback)a[3]); return null; })));
+            var performer = Answers.Create<Api.PerformerLite>(("PerformerId", 7L));
+            var statuses = new List<string>();
+            WithRoot(library, Answers.Create<Api.Profile>(), () =>
+            {
+                brooexposure_BROKERPerformerLite.method_set_is_favorite(performer, true, statuses.Add);
+                brooexposure_BROKERPerformerLite.method_set_is_favorite(performer, false, statuses.Add);
+
+                replies[1](Status.Success);
+                replies[0](Status.Success);
+            });
+            Assert.Equal(new[] { (string)Status.Success }, statuses);
+        }
+
+        static Api.ExtendedTrackInfo TrackInfo(long id, int disc, int number)
+        {
+            var track = Answers.Create<Api.TrackLite>(("TrackId", id), ("MediaNumber", disc), ("TrackNumber", number));
+            return Answers.Create<Api.ExtendedTrackInfo>(("Track", track), ("FileTagsMulti", new List<Tuple<string, string>>()),
+                ("UserVisiblePath", $"/music/album/{disc}-{number}.flac"));
+        }
+
+        // The albumizer's selection spans two discs: every selected track leaves the session.
+        [Fact]
+        public void Albumizer_RemovingTracksFromTwoDiscs_RemovesThemAll()
+        {
+            var infos = new List<Api.ExtendedTrackInfo> { TrackInfo(1, 1, 1), TrackInfo(2, 1, 2), TrackInfo(3, 2, 1), TrackInfo(4, 2, 2) };
+            var library = Answers.Create<Api.Library>(("GetExtendedTrackInfo", (Func<object[], object>)(a =>
+            {
+                ((ResultCallback<IList<Api.ExtendedTrackInfo>>)a[2])(new Result<IList<Api.ExtendedTrackInfo>>(infos));
+                return null;
+            })));
+            WithRoot(library, Answers.Create<Api.Profile>(), () =>
+            {
+                var session = new AlbumizerSession();
+                session.AddTracks(null, new List<Api.TrackBase>(), status => Assert.Equal((string)Status.Success, status));
+                Assert.Equal((2, 4), (session.DiscCount, session.TrackCount));
+
+                session.RemoveTracks(new[] { session.Discs[0].Tracks[1], session.Discs[1].Tracks[0] });
+
+                Assert.Equal(new long[] { 1, 4 }, session.Discs.SelectMany(d => d.Tracks).Select(t => t.Info.Track.TrackId));
+            });
+        }
+
+        // A classical album's credits: its composer, the best known one credited there, is shown.
+        [Fact]
+        public void AlbumCredits_ClassicalAlbum_ShowsItsWellKnownComposer()
+        {
+            var composer = Answers.Create<Api.PerformerLite>(("Name", "Haydn"), ("ComposerPopularity", (double?)0.9), ("PerformerPopularity", (double?)0.1));
+            var quartet = Answers.Create<Api.PerformerLite>(("Name", "Ada Quartet"), ("ComposerPopularity", (double?)0.1), ("PerformerPopularity", (double?)0.8));
+            var album = Answers.Create<Api.Album>(("Title", "String Quartets"), ("Genres", new[] { "Classical" }.ToDataList()),
+                ("MainPerformers", new[] { quartet }.ToDataList()), ("Tracks", new Api.Track[0].ToDataList()),
+                ("Credits", new[] { new Api.Credit(composer, "Composer", Api.CreditType.Composer), new Api.Credit(quartet, "Ensemble", Api.CreditType.Ensemble) }.ToDataList()));
+
+            var summary = new AlbumCreditsSummary(album);
+
+            Assert.Equal(new[] { "Haydn" }, summary.Composers.Select(c => c.Performer.Name));
+        }
+    }
+}
