@@ -68,5 +68,48 @@ namespace Zalsabex.Tests.Analytics
                 try { Directory.Delete(dir, true); } catch { }
             }
         }
+
+        /// <summary>
+        /// A property given no value (a list that is null) is left out when the event is sent,
+        /// and the event goes with its other properties; the account id comes without its
+        /// "zalsabex:" namespace.
+        /// </summary>
+        [Fact]
+        public async Task EventWithANullList_IsSentWithoutIt()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "analytics-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var previous = EventManager.Instance;
+            if (AppEnvironment.AppName == null)
+                AppEnvironment.SetApplicationName("ZalsabexTests", "Zalsabex Tests");
+            try
+            {
+                var sent = new List<JDictionary>();
+                var manager = new EventManager(dir, (evs, branch) =>
+                {
+                    sent.AddRange(evs);
+                    return Task.FromResult<Result<JDictionary>>(new JDictionary());
+                });
+                EventManager.Instance = manager;
+                manager.AddUserId("zalsabex:1234");
+                Assert.Equal("1234", manager.ZalsabexAccountId);
+                var ev = new Event { Type = "test.nulllist", Timestamp = DateTime.UtcNow };
+                ev.Properties["name"] = "zone";
+                ev.Properties["tags"] = new PropertyValue((IEnumerable<string>)null);
+                manager.Report(ev);
+                await manager.FlushAsync();
+                manager.Dispose();
+
+                var one = Assert.Single(sent, e => (string)e["type"] == "test.nulllist");
+                var p = (JDictionary)one["properties"];
+                Assert.Equal("zone", p["name:STRING"]);
+                Assert.False(p.ContainsKey("tags:STRING_REPEATED"));
+            }
+            finally
+            {
+                EventManager.Instance = previous;
+                try { Directory.Delete(dir, true); } catch { }
+            }
+        }
     }
 }
