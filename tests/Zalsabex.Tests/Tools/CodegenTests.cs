@@ -28,10 +28,19 @@ namespace Sample.Api
     [ByRef] public interface Greeter { string Name { get; } void Greet(Greeting greeting, ResultCallback<string> cb_result); }
 }";
 
-        string WriteApi()
+        // A value carrying nested collections: a dictionary of dictionaries, a sequence of sequences.
+        const string NestedApi = @"
+using System.Collections.Generic;
+using Zalsabex.Broker.Remoting;
+namespace Sample.Api
+{
+    [ByVal] public sealed class Tally { public Dictionary<string, Dictionary<string, int>> Counts { get; set; } public IEnumerable<IEnumerable<int>> Groups { get; set; } }
+}";
+
+        string WriteApi(string api = Api)
         {
             var runtime = ((string)AppContext.GetData("TRUSTED_PLATFORM_ASSEMBLIES")).Split(Path.PathSeparator);
-            var compilation = CSharpCompilation.Create("Sample.Api", new[] { CSharpSyntaxTree.ParseText(Api) },
+            var compilation = CSharpCompilation.Create("Sample.Api", new[] { CSharpSyntaxTree.ParseText(api) },
                 runtime.Append(typeof(ByRefAttribute).Assembly.Location).Distinct().Select(r => MetadataReference.CreateFromFile(r)),
                 new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
             var path = Path.Combine(_dir, "Sample.Api.dll");
@@ -58,6 +67,18 @@ namespace Sample.Api
             var again = ProgramRun.Run("Codegen", _dir, "-t", "Zalsabex.Broker.RemotingThread", "-o", output, input);
             Assert.Equal(0, again.Exit);
             Assert.Contains("Skipping remoting_codegen because output files are up to date", again.Err);
+        }
+
+        [Fact]
+        public void Run_WithNestedCollections_WritesTheRemoteTypesAssembly()
+        {
+            var input = WriteApi(NestedApi);
+            var output = Path.Combine(_dir, "Zalsabex.Broker.Api.Remote.dll");
+
+            var run = ProgramRun.Run("Codegen", _dir, "-t", "Zalsabex.Broker.RemotingThread", "-o", output, input);
+
+            Assert.True(run.Exit == 0, run.Err);
+            Assert.True(File.Exists(output));
         }
 
         [Fact]
