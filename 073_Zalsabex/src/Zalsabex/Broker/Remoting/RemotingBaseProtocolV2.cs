@@ -326,8 +326,12 @@ namespace Zalsabex.Broker.Remoting
                     {
                         lock (_lock)
                         {
+                            // The receive is ended even after disposal: one left unended leaves its fault unobserved.
                             if (_isdisposed || _socket != socket)
+                            {
+                                try { socket.EndReceive(ar); } catch { }
                                 return;
+                            }
 
                             try
                             {
@@ -381,7 +385,10 @@ namespace Zalsabex.Broker.Remoting
                         lock (_lock)
                         {
                             if (_isdisposed || socket != _socket)
+                            {
+                                try { socket.EndSend(ar); } catch { }
                                 return;
+                            }
 
                             try
                             {
