@@ -86,7 +86,7 @@ namespace Zalsabex.Storage
                 // Missing parents are created one level at a time up to the root. The root itself
                 // may arrive with a trailing separator. A path outside the root would keep
                 // climbing past it.
-                if (dirpath.TrimEnd(Path.DirectorySeparatorChar) != _rootpath)
+                if (!PathComparer.Equals(dirpath.TrimEnd(Path.DirectorySeparatorChar), _rootpath.TrimEnd(Path.DirectorySeparatorChar)))
                 {
                     var parentpath = LongPath.GetDirectoryName(dirpath);
 
@@ -108,10 +108,22 @@ namespace Zalsabex.Storage
                 _EnsureLoaded();
                 var parentpath = LongPath.GetDirectoryName(dirpath);
 
-                // Throws KeyNotFoundException if the parent is not cached. The removed node's own
-                // files and subdirectories are not removed from _dirs.
+                // Throws KeyNotFoundException if the parent is not cached. The removed node's
+                // cached subdirectories are removed from _dirs as well.
                 _dirs[parentpath].RemoveSubdirectory(dirpath);
+                DirectoryNode dn;
+                if (_dirs.TryGetValue(dirpath, out dn))
+                    _RemoveDescendants(dn);
                 _dirs.Remove(dirpath);
+            }
+        }
+
+        private void _RemoveDescendants(DirectoryNode dn)
+        {
+            foreach (var sub in dn.Subdirectories)
+            {
+                _RemoveDescendants(sub);
+                _dirs.Remove(sub.Path);
             }
         }
 
@@ -269,8 +281,8 @@ namespace Zalsabex.Storage
                         // A zero placeholder is written first. The real record count is written
                         // over it after the loop, once it is known.
                         bw.Write(count); // Goes back and updates this later
-                        // Only files are written. Empty directories and per-directory Seq values
-                        // are not kept and come back only as file parents.
+                        // Files are written first, then every directory path, so empty
+                        // directories come back too. Per-directory Seq values are not kept.
                         foreach (var dir in _dirs.Values)
                         {
                             foreach (var file in dir.Files)
@@ -297,6 +309,12 @@ namespace Zalsabex.Storage
 
                                 ++count;
                             }
+                        }
+
+                        bw.Write(_dirs.Count);
+                        foreach (var dirpath in _dirs.Keys)
+                        {
+                            bw.Write(dirpath);
                         }
 
                         bw.Seek(0, SeekOrigin.Begin);
@@ -332,7 +350,8 @@ namespace Zalsabex.Storage
                 using (var br = new BinaryReader(bfs))
                 {
                     // The fields are read in the same order Unload writes them: path, ctime,
-                    // mtime, signature length and bytes, seq. The two methods must stay in step.
+                    // mtime, signature length and bytes, seq, then the directory paths. The two
+                    // methods must stay in step.
                     int count = br.ReadInt32();
 
                     for(int i = 0; i < count; ++i)
@@ -350,6 +369,14 @@ namespace Zalsabex.Storage
                         int seq = br.ReadInt32();
 
                         _RealAddFile(new FileNode(this, path, ctime, mtime, sig, seq));
+                    }
+
+                    int dircount = br.ReadInt32();
+                    for (int i = 0; i < dircount; ++i)
+                    {
+                        string dirpath = br.ReadString();
+                        if (!_dirs.ContainsKey(dirpath))
+                            AddEmptyDirectory(dirpath);
                     }
                 }
 

@@ -247,6 +247,7 @@ namespace Zalsabex.Client.Models
                                  {
                                      Value = d.Value, 
                                      LibraryCount = d.Count, 
+                                     FocusCount = d.Count,
                                      IsPriority = d.IsPriority
                                  });
                 _peak_period_count = Math.Max(_peak_period_count, d.Count);
@@ -324,10 +325,12 @@ namespace Zalsabex.Client.Models
             }
             else
             {
+                _peak_loudnessrange_count = 1;
                 foreach (HistogramItem<double> d in Stats.LoudnessRange)
                 {
-                    _peak_loudnessrange_count = Math.Max(_peak_loudnessrange_count, d.Count);
-                    _loudnessranges[Math.Max(0, Math.Min(19, (int)Math.Floor(d.Value)))].LibraryCount = d.Count;
+                    var li = _loudnessranges[Math.Max(0, Math.Min(19, (int)Math.Floor(d.Value)))];
+                    li.LibraryCount += d.Count;
+                    _peak_loudnessrange_count = Math.Max(_peak_loudnessrange_count, li.LibraryCount);
                 }
             }
 
@@ -343,6 +346,7 @@ namespace Zalsabex.Client.Models
             }
             else
             {
+                _peak_year_count = 1;
                 foreach (HistogramItem<int> d in Stats.Years)
                 {
                     _peak_year_count = Math.Max(_peak_year_count, d.Count);
@@ -399,6 +403,7 @@ namespace Zalsabex.Client.Models
                                 {
                                     Value = d.Value,
                                     LibraryCount = d.Count,
+                                    FocusCount = d.Count,
                                     IsPriority = d.IsPriority
                                 });
                 _peak_genre_count = Math.Max(_peak_genre_count, d.Count);
@@ -486,11 +491,14 @@ namespace Zalsabex.Client.Models
             }
             else
             {
+                _peak_loudnessrange_count = 1;
                 foreach (HistogramItem<double> d in Stats.LoudnessRange)
                 {
-                    _peak_loudnessrange_count = Math.Max(_peak_loudnessrange_count, d.Count);
-                    // Same 0–19 flooring and clamping as the track loudness buckets.
-                    _loudnessranges[Math.Max(0, Math.Min(19, (int)Math.Floor(d.Value)))].LibraryCount = d.Count;
+                    // Same 0–19 flooring and clamping as the track loudness buckets; values in one
+                    // bucket add up.
+                    var li = _loudnessranges[Math.Max(0, Math.Min(19, (int)Math.Floor(d.Value)))];
+                    li.LibraryCount += d.Count;
+                    _peak_loudnessrange_count = Math.Max(_peak_loudnessrange_count, li.LibraryCount);
                 }
             }
 
@@ -506,6 +514,7 @@ namespace Zalsabex.Client.Models
             }
             else
             {
+                _peak_year_count = 1;
                 foreach (HistogramItem<int> d in Stats.Years)
                 {
                     _peak_year_count = Math.Max(_peak_year_count, d.Count);
@@ -557,6 +566,7 @@ namespace Zalsabex.Client.Models
                                 {
                                     Value = d.Value,
                                     LibraryCount = d.Count,
+                                    FocusCount = d.Count,
                                     IsPriority = d.IsPriority
                                 });
                 _peak_genre_count = Math.Max(_peak_genre_count, d.Count);
