@@ -43,7 +43,7 @@ namespace Eldelin.Broker.FileBrowser
         public event Action RemovableChanged;
 
         static public event Action<VolumeShare> VolumeShareAdded;
-        private static IFileSystemProvider _fsp;
+        private IFileSystemProvider _fsp;
         /// <summary>
         /// Weak references let volumes no longer referenced elsewhere drop out of the lookups by
         /// network location.
@@ -98,8 +98,7 @@ namespace Eldelin.Broker.FileBrowser
         }
 
         /// <summary>
-        /// Every instance gets a new provider, but the field is static, so FSP returns the one from
-        /// the latest instance for all volumes.
+        /// Every instance gets its own provider, so FSP returns the one bound to this volume.
         /// </summary>
         private VolumeShare() { _fsp = new ShareFileSystemProvider(this); }
 
