@@ -36,7 +36,7 @@ namespace Eldelin.Broker
                 _originalwidth = image.localImage.originalWidth;
                 _originalheight = image.localImage.originalHeight;
                 // Records from migration may carry "Unknown" as the format. Any value not in the
-                // switch below throws, and the image cannot be constructed.
+                // switch below keeps the default ".jpg" extension.
                 _originalformat = Utils.Parse<Meltelio.ImageFormat>(image.localImage.originalFormat);
 
                 switch (_originalformat)
@@ -46,7 +46,7 @@ namespace Eldelin.Broker
                     case Meltelio.ImageFormat.Gif: _ext = ".gif"; break;
                     case Meltelio.ImageFormat.Tiff: _ext = ".tif"; break;
                     case Meltelio.ImageFormat.Bmp: _ext = ".bmp"; break;
-                    default: throw new InvalidOperationException($"unsupported image format: {_originalformat}");
+                    default: break;
                 }
 
                 _isLocal = true;

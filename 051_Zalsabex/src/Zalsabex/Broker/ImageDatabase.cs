@@ -697,8 +697,8 @@ namespace Zalsabex.Broker
             _imageid = image.imageId;
             _ext = ".jpg";
 
-            // A local image takes precedence when both parts are set. Its stored format must be
-            // one of the five listed, or construction throws.
+            // A local image takes precedence when both parts are set. A stored format other than
+            // the five listed (e.g. "Unknown" from migration) keeps the default ".jpg" extension.
             if (image.localImage != null)
             {
                 _originalwidth = image.localImage.originalWidth;
@@ -711,7 +711,7 @@ namespace Zalsabex.Broker
                     case ImageFormat.Gif: _ext = ".gif"; break;
                     case ImageFormat.Tiff: _ext = ".tif"; break;
                     case ImageFormat.Bmp: _ext = ".bmp"; break;
-                    default: throw new InvalidOperationException($"unsupported image format: {_originalformat}");
+                    default: break;
                 }
 
                 _isLocal = true;
