@@ -143,10 +143,12 @@ namespace Eldelin.Broker.Mobile
             {
                 eof = FeedEncoder(dspHelper, pcmAB, pcmSamplesBuf);
             }
+            // Finish flushes the remaining frames through the write callback.
+            FLAC__stream_encoder_finish(encoder);
             // A null block marks the end of the queued output.
             EnqueueBlock(null);
 
-            // The encoder is deleted without calling finish first.
+            // The encoder is deleted after finish has flushed it.
             FLAC__stream_encoder_delete(encoder);
             encoder = IntPtr.Zero;
             writeCallback = null;
