@@ -68,9 +68,12 @@ namespace Eldelin.Broker.Mobile
                 tx.Response.Respond(HttpStatusCode.NotFound);
                 return;
             }
-            // The TryCreate result is not checked, so file is whatever TryCreate leaves on failure
-            // while the content type is still derived from the path.
-            MediaFile.TryCreate(mediafile.UserVisiblePath, out MediaFile file);
+            // A path that can no longer be opened is answered as not found; the content type is
+            // derived from the path.
+            if (MediaFile.TryCreate(mediafile.UserVisiblePath, out MediaFile file) != Zalsabex.Media.Status.Success) {
+                tx.Response.Respond(HttpStatusCode.NotFound);
+                return;
+            }
             tx.Response.Headers.ContentType = MimeTypes.GetMimeType(mediafile.UserVisiblePath);
             tx.Response.Respond(HttpStatusCode.OK, file);
             return;
