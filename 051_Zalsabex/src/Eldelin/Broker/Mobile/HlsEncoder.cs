@@ -19,9 +19,9 @@ namespace Eldelin.Broker.Mobile
             Log = log;
             _segmentizer = segmentizer;
             
-            // Invariant culture keeps the decimal point as '.' whatever the server locale is, as
-            // the playlist syntax requires.
-            var targetDuration = segmentizer.TargetDuration.ToString("F3", CultureInfo.InvariantCulture);
+            // The target duration is a whole number of seconds, rounded up, and invariant culture
+            // keeps its format independent of the server locale, as the playlist syntax requires.
+            var targetDuration = ((long)Math.Ceiling(segmentizer.TargetDuration)).ToString(CultureInfo.InvariantCulture);
             
             // The whole playlist is built at construction from the segment list the segmentizer
             // already knows. This lets clients fetch it before any segment has been encoded.

@@ -68,9 +68,9 @@ namespace Zalsabex.Broker.Mobile
             this.Log = log;
             this._segmentizer = segmentizer;
 
-            // The invariant culture keeps the decimal separator a dot whatever the server's locale
-            // is.
-            string d = segmentizer.TargetDuration.ToString("F3", System.Globalization.CultureInfo.InvariantCulture);
+            // The target duration is a whole number of seconds, rounded up; the invariant culture
+            // keeps its format whatever the server's locale is.
+            string d = ((long)Math.Ceiling(segmentizer.TargetDuration)).ToString(System.Globalization.CultureInfo.InvariantCulture);
             StringBuilder sb = new StringBuilder();
             sb.Append("#EXTM3U\n");
             sb.Append("#EXT-X-PLAYLIST-TYPE:VOD\n");
