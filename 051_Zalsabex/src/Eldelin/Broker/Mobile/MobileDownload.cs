@@ -362,7 +362,7 @@ namespace Eldelin.Broker.Mobile
     {
         Thread workerThread;
         protected bool encodingComplete;
-        protected volatile bool cancelRequested; // when true, feeder shuts down quickly, abandoning data in queue
+        protected bool cancelRequested => m_cancelRequested; // when true, feeder shuts down quickly, abandoning data in queue
         readonly object queueLock = new object();
         readonly Queue<byte[]> queue = new Queue<byte[]>();
 
