@@ -476,7 +476,7 @@ namespace Eldelin.Broker.Mobile
           linkTarget = "album";
         else if (Api.Utils.IsTrackId( objectSooid ))
           linkTarget = "track";
-        else if (Api.Utils.IsTrackId( objectSooid ))
+        else if (Api.Utils.IsPerformerId( objectSooid ))
           linkTarget = "artist";
         else
         {
