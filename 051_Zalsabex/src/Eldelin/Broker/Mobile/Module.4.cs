@@ -85,7 +85,8 @@ namespace Eldelin.Broker.Mobile
 
             // This is the address the outside service calls back on. The GUID lets the portverify
             // endpoint match the request it receives.
-            var uri = $"https://{new_externalip}:{server_port}/mobile/1/api/portverify/{verificationGuid}";
+            var uri_host = new_addr.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 ? $"[{new_addr}]" : new_externalip;
+            var uri = $"https://{uri_host}:{server_port}/mobile/1/api/portverify/{verificationGuid}";
 
             // The certificate hash is sent along, so the service can check that it reached this
             // server's HTTPS endpoint.
