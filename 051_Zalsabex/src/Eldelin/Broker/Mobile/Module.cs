@@ -110,9 +110,8 @@ namespace Eldelin.Broker.Mobile
         async Task API_download_album_info(HttpTransaction tx, KeypairResponse kp, string albumid, Quality quality)
         {
             var r = await _state.Music.Library.LibraryApi.GetDownloadAlbumInfo(albumid.TinySooidFromApi(), quality);
-            // Only NotFound is turned into 404; every other status is logged and answered with
-            // r.Value.
-            if (r.Status == Status.NotFound)
+            // Any non-success status is reported as 404.
+            if (r.Status != Status.Success)
             {
                 Log.WriteInfo($"dw album info({albumid},{quality}) --> error {r.Status}");
                 tx.Response.Respond(HttpStatusCode.NotFound);
@@ -227,7 +226,7 @@ namespace Eldelin.Broker.Mobile
         /// <summary>
         /// Path layout is "{keypair guid}/{sealed token}/...". Returns the track id only when the
         /// token opens with that keypair's playback key and carries version 1 and a track; every
-        /// other failure gives null, except a failed decrypt, which throws.
+        /// other failure, a failed decrypt included, gives null.
         /// </summary>
         async Task<long?> GetPlaybackTrackId(string path)
         {
@@ -253,11 +252,11 @@ namespace Eldelin.Broker.Mobile
             byte[] secretkey = Utils.ConvertFromBase16(kp.receiveKey.privateKey);
             // The sealed box holds the tag in front of the plaintext, so the output buffer is the
             // input length minus the tag length; a non-zero result means the data did not open
-            // with this keypair's receive key, and it throws instead of returning null.
+            // with this keypair's receive key, and it gives null.
             var result = ZalsabexPlatform.Crypto_box_seal_open(data, datap, data.Length, publickey, secretkey);
 
             if (result != 0)
-                throw new Exception($"decrypt failed: {result}");
+                return null;
 
             string playbackinfo = System.Text.Encoding.UTF8.GetString(datap);
 
@@ -311,7 +310,7 @@ namespace Eldelin.Broker.Mobile
                 return;
             }
             // The callback alone writes the response. A status other than success or NotFound
-            // writes none here.
+            // is answered with 500.
             if (tail.Length == 0)
             {
                 _state.Music.Library.LibraryApi.GetTrackFilePathForZalsabexMobile(trackid.Value, result =>
@@ -336,6 +335,10 @@ namespace Eldelin.Broker.Mobile
                     if (result.Status == Status.NotFound)
                     {
                         tx.Response.Respond(HttpStatusCode.NotFound);
+                    }
+                    else
+                    {
+                        tx.Response.Respond(HttpStatusCode.InternalServerError);
                     }
                 });
 
@@ -600,16 +603,16 @@ namespace Eldelin.Broker.Mobile
                     return;
                 }
 
-                switch (path)
+                switch (path.Split('/')[0])
                 {
                     case "download":
                         // Download and playback take their sub-route from the path and are handled
                         // before the shared body decrypt below. Playback gets no keypair because
                         // its token names its own.
-                        await API_download(tx, kp, await GetDecryptedJson(tx, kp), path);
+                        await API_download(tx, kp, await GetDecryptedJson(tx, kp), path.Substring(path.IndexOf('/') + 1));
                         return;
                     case "playback":
-                        await API_playback(tx, path);
+                        await API_playback(tx, path.Substring(path.IndexOf('/') + 1));
                         return;
                 }
 
