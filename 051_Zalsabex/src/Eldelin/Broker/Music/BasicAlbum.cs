@@ -110,9 +110,9 @@ namespace Eldelin.Broker.Music
 
         private void _Load(LibraryMutationEnv env, LoadBasicAlbum album)
         {
-            // Unlike on tracks, unresolved performer ids are not filtered out here, so the array
-            // can hold nulls.
-            _mainperformers = album.MainPerformerIds.Select(x => env.Library.GetBasicPerformer(album.BrokerId, x)).ToArray();
+            // As on tracks, unresolved performer ids are filtered out here, so the array
+            // holds no nulls.
+            _mainperformers = album.MainPerformerIds.Select(x => env.Library.GetBasicPerformer(album.BrokerId, x)).Where(x => x != null).ToArray();
             _performedby = album.PerformedBy;
             // Clearing the cached key makes SortKey rebuild it from the reloaded title.
             _sortkey = null;
