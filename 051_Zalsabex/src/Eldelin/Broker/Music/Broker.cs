@@ -288,6 +288,7 @@ namespace Eldelin.Broker.Music
 				case "Wav":
 					is_lossless = true;
 					break;
+				case "Aif":
 				case "Aiff":
 					is_lossless = true;
 					break;
