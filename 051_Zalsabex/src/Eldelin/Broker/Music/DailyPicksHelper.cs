@@ -134,7 +134,7 @@ public class DailyPicksHelper
         {
             foreach (var album in tcs.Task.Result.Value)
             {
-                var weight = Math.Exp((recent.Item2 - album.Time).TotalSeconds /
+                var weight = 1.0 / Math.Exp((recent.Item2 - album.Time).TotalSeconds /
                                     (recent.Item2 - recent.Item1).TotalSeconds);
 
                 var recentAlbum = album.Track?.Album ?? album.Album;
