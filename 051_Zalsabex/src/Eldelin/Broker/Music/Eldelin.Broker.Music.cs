@@ -461,7 +461,7 @@ namespace Eldelin.Broker.Music {
             if (((ps.Profile != null || ps.ClearProfile) || conflicts_on_name) && !ps.AllowDuplicateName && !ps.AllowDuplicateName)
             {
                 LibraryTag duplicate;
-                if (IsDuplicateName(ps.Profile, name, out duplicate) && duplicate != ntag)
+                if (IsDuplicateName(profile, name, out duplicate) && duplicate != ntag)
                     return new EditTagResult { DuplicatedTag = duplicate };
             }
 

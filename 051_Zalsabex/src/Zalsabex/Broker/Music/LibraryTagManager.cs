@@ -504,7 +504,7 @@ using TimestampUtil = Eldelin.Broker.TimestampUtil;
          {
             // Only a clash with a different tag counts as a duplicate. Re-saving a tag under its
             // own name is allowed.
-            if( !ps.AllowDuplicateName && IsDuplicateName( (Profile)ps.Profile, name, out var duplicated ) && duplicated != mtag )
+            if( !ps.AllowDuplicateName && IsDuplicateName( (Profile)userprofile, name, out var duplicated ) && duplicated != mtag )
                return new EditTagResult() { DuplicatedTag = duplicated };
          }
 
