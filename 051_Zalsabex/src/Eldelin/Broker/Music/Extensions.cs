@@ -641,14 +641,14 @@ namespace Eldelin.Broker.Music
             }
         }
         /// <summary>
-        /// Album credits are filtered to filterable credits before pred is tested, but the track
-        /// credits in the second clause are not filtered. The track pass that follows also adds
+        /// Album credits are filtered to filterable credits before pred is tested, and so are the
+        /// track credits in the second clause. The track pass that follows also adds
         /// work composers as synthetic credits.
         /// </summary>
         public static bool AnyCredit(this LibraryAlbum album, Func<LibraryCredit, bool> pred)
         {
             if (album.Credits.Where(x => Zalsabex.Metadata.Credits.FilterableCredits.IsFilterableCredit(x.Type.ToString(), x.Role.Name)).Any(x => pred(x))
-                || album.Tracks.Any(track => track.Credits.Any(x => pred(x))))
+                || album.Tracks.Any(track => track.Credits.Where(x => Zalsabex.Metadata.Credits.FilterableCredits.IsFilterableCredit(x.Type.ToString(), x.Role.Name)).Any(x => pred(x))))
                 return true;
             if (album.Tracks.Any(x => x.AnyCredit(pred)))
                 return true;

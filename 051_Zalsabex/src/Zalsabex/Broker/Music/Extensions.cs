@@ -761,13 +761,12 @@ namespace Zalsabex.Broker.Music
 
 		public static bool AnyCredit(this LibraryAlbum album, Func<LibraryCredit, bool> pred)
 		{
-			// The album's own credits are checked only if they are filterable. Track credits are
-			// first checked without that filter, then again through LibraryTrack.AnyCredit, which
-			// also counts work composers. So a non-filterable track credit can still match.
+			// Only filterable credits are checked, the album's own and the tracks', then again
+			// through LibraryTrack.AnyCredit, which also counts work composers.
 			if (album.Credits.Where((LibraryCredit x) => FilterableCredits.IsFilterableCredit(x.Type.CreditTypeName(), x.Role.Name)).Any((LibraryCredit x) => pred(x)) || album.Tracks.Any(delegate(LibraryTrack track)
 			{
 				ShortList<LibraryCredit> credits = track.Credits;
-				return credits.Any((LibraryCredit x) => pred(x));
+				return credits.Where((LibraryCredit x) => FilterableCredits.IsFilterableCredit(x.Type.CreditTypeName(), x.Role.Name)).Any((LibraryCredit x) => pred(x));
 			}))
 			{
 				return true;
