@@ -61,13 +61,11 @@ namespace Eldelin.Broker.Music
                 var file = new FileInfo(_file);
                 if (file.Exists)
                 {
-                    // A corrupt or unreadable file throws here, before the inner try. The outer
-                    // catch then skips the timer and the overlay load, and only the finally's
-                    // Flush runs.
-                    var upd_sav = (GenresUpdate)PELRAVIAMessageHelper.DecodeBinaryMessage(File.ReadAllBytes(_file));
-
+                    // A corrupt or unreadable file throws inside the inner try, so the timer,
+                    // the remote fetch and the overlay load still run.
                     try
                     {
+                        var upd_sav = (GenresUpdate)PELRAVIAMessageHelper.DecodeBinaryMessage(File.ReadAllBytes(_file));
                         _Load(upd_sav);
                         // The file's write time counts as the last fetch attempt, so a cache
                         // younger than seven days stops the remote fetch just below.
@@ -276,6 +274,8 @@ namespace Eldelin.Broker.Music
                         {
                             Log.WriteException($"error saving genres: ", e);
                         }
+
+                        Flush();
                     }
 
                     return;
