@@ -86,9 +86,9 @@ namespace Eldelin.Broker.Music
                 }
             }
 
-            // Replaced only when at least one play was seen, so an empty result leaves the
-            // previous histogram in place.
-            if( play_date != null ) _playdate.Replace( play_date );
+            // Replaced whenever the play-date query is computed, so an empty result clears the
+            // previous histogram.
+            if( _playdate_query == query ) _playdate.Replace( _Ensure(ref play_date) );
             OnChanged();
         }
 

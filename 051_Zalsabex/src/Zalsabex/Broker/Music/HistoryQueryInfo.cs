@@ -40,10 +40,10 @@ public class HistoryQueryInfo
 			}
 		}
 
-		// The histogram is replaced only when at least one play was counted, so an empty result
-		// leaves the previous buckets in place.
-		if (playdate != null)
-			_playdate.Replace(playdate);
+		// The histogram is replaced whenever the play-date query is computed, so an empty result
+		// clears the previous buckets.
+		if (object.ReferenceEquals(_playdate_query, query))
+			_playdate.Replace(_Ensure(ref playdate));
 
 		OnChanged();
 	}
