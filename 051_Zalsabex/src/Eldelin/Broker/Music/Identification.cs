@@ -717,8 +717,10 @@ namespace Eldelin.Broker.Music
                     // or not.
                     Log.WriteError("[identification] identifier is halted. abandoning identification until next run");
                     // Results already prepared are applied before everything queued is discarded.
-                    // _identifications_in_progress is not lowered here. _SpinQueue returns early
-                    // while _halted is set, until ev_accountstatus_changed clears it.
+                    // _identifications_in_progress is lowered here to free this lookup's slot.
+                    // _SpinQueue returns early while _halted is set, until ev_accountstatus_changed
+                    // clears it.
+                    _identifications_in_progress--;
                     _FlushBatch();
                     _loadalbums.Clear();
                     _unloadalbums.Clear();
