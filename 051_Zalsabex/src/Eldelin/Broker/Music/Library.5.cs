@@ -29,13 +29,13 @@ namespace Eldelin.Broker.Music
                 // it further down.
                 _storagemanager.Disable();
 
-                _identification.Dispose();
-                _updatemetadata.Dispose();
-                _analysis.Dispose();
-                _retagextract.Dispose();
-                _additionalimages.Dispose();
-                _folderimages.Dispose();
-                _tastesummary.Dispose();
+                _identification?.Dispose();
+                _updatemetadata?.Dispose();
+                _analysis?.Dispose();
+                _retagextract?.Dispose();
+                _additionalimages?.Dispose();
+                _folderimages?.Dispose();
+                _tastesummary?.Dispose();
 
                 // Only some disposed components are nulled here; _retagextract and _tastesummary
                 // keep their disposed instances until the load below replaces them.
@@ -47,10 +47,10 @@ namespace Eldelin.Broker.Music
                 _tagmanager = null;
 
                 // The databases are disposed after the components that were built on them.
-                _db.Dispose();
-                _playlistdb.Dispose();
-                _profiledb.Dispose();
-                _slurp.Dispose();
+                _db?.Dispose();
+                _playlistdb?.Dispose();
+                _profiledb?.Dispose();
+                _slurp?.Dispose();
 
                 _db = null;
                 _playlistdb = null;
@@ -113,7 +113,7 @@ namespace Eldelin.Broker.Music
                 _performances_by_work.Clear();
                 // The index is disposed but not nulled; a new LibraryIndex is only created when
                 // the load below succeeds.
-                _index.Dispose();
+                _index?.Dispose();
             }
 
             // The metadata proxy is rebuilt on every Init, whether or not a database was passed
@@ -243,7 +243,7 @@ namespace Eldelin.Broker.Music
 
             // Reached after a successful load or when db is null. With a null db, _env is the one
             // left from an earlier Init, or null on a first call.
-            _env.ForceDirty();
+            _env?.ForceDirty();
         }
 
         public bool IsLoadFailed

@@ -66,16 +66,16 @@ public partial class Library
                     _mobilesyncmanager.Dispose();
                 }
                 _storagemanager.Disable();
-                _identification.Dispose();
-                _updatemetadata.Dispose();
-                _analysis.Dispose();
-                _retagextract.Dispose();
+                _identification?.Dispose();
+                _updatemetadata?.Dispose();
+                _analysis?.Dispose();
+                _retagextract?.Dispose();
                 _phase0census?.Dispose();
                 _phase2census?.Dispose();
                 _yearinsound?.Dispose();
-                _additionalimages.Dispose();
-                _folderimages.Dispose();
-                _tastesummary.Dispose();
+                _additionalimages?.Dispose();
+                _folderimages?.Dispose();
+                _tastesummary?.Dispose();
                 _identification = null;
                 _updatemetadata = null;
                 _analysis = null;
@@ -111,7 +111,7 @@ public partial class Library
                     }
                 }
             }
-            _slurp.Dispose();
+            _slurp?.Dispose();
             _slurp = null;
             _deduper.Clear();
             _clumping_invalidation_primary.Clear();
@@ -155,7 +155,7 @@ public partial class Library
             _work_dependencies.Clear();
             _works_by_mergekey.Clear();
             _performances_by_work.Clear();
-            _index.Dispose();
+            _index?.Dispose();
         }
         // From here a fresh load starts. _is_initial_load lets OnUpgrading report schema upgrades
         // only while this load is running.
@@ -259,7 +259,7 @@ public partial class Library
         }
         // This runs after both a successful load and a load with no database. Everything is marked
         // dirty so it gets refreshed.
-        _env.ForceDirty();
+        _env?.ForceDirty();
     }
 
     public bool IsLoadFailed => _load_failed;
