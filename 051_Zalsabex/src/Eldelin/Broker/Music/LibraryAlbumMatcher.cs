@@ -1171,9 +1171,8 @@ namespace Eldelin.Broker.Music
 
             if( _criteria.MinLoudnessRange != null )
             {
-                // LoudnessRange is read with .Value, so an album without a loudness range throws
-                // here whenever a loudness limit is set.
-                if( album.LoudnessRange.Value < _criteria.MinLoudnessRange.Value )
+                // An album without a loudness range passes both loudness limits.
+                if( album.LoudnessRange != null && album.LoudnessRange.Value < _criteria.MinLoudnessRange.Value )
                 {
                     return false;
                 }
@@ -1181,7 +1180,7 @@ namespace Eldelin.Broker.Music
 
             if( _criteria.MaxLoudnessRange != null )
             {
-                if( album.LoudnessRange.Value > _criteria.MaxLoudnessRange.Value )
+                if( album.LoudnessRange != null && album.LoudnessRange.Value > _criteria.MaxLoudnessRange.Value )
                 {
                     return false;
                 }
