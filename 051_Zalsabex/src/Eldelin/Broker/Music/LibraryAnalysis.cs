@@ -513,7 +513,7 @@ namespace Eldelin.Broker.Music
 
         /// <summary>
         /// Each exit path must call cb_needsrequeue exactly once so the caller can free the track's
-        /// slot. The early returns on !_enabled and check_cancel do not call it.
+        /// slot. The early returns on !_enabled do not call it.
         /// </summary>
         private async void _Analyze(LibraryTrack librarytrack, bool is_priority, Callback<bool> cb_needsrequeue, Func<bool> check_cancel)
         {
@@ -546,7 +546,7 @@ namespace Eldelin.Broker.Music
                 Log.WriteTrace($"[analysis] Track {description} was found in AudioAnalysis API, updating Track...");
                 _nextok = null;
                 if (!_enabled) { return; }
-                if (check_cancel()) { return; }
+                if (check_cancel()) { cb_needsrequeue(needs_requeue); return; }
                 container = analysis.Value.analysis;
                 var localMinVersion = int.Parse(container.analysis.version);
 
