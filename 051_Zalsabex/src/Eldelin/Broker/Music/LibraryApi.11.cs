@@ -141,7 +141,7 @@ namespace Eldelin.Broker.Music
 
                     foreach (var credit in track.Credits)
                     {
-                        if (credit.Performer != performer)
+                        if (credit.Performer != libraryperformer)
                             continue;
 
                         if (credit.Type == CreditType.Artist || credit.Type == CreditType.AlbumArtist || credit.Type == CreditType.Composer)

@@ -90,9 +90,7 @@ namespace Zalsabex.Broker.Music
                         {
                             foreach (var c in track.Credits)
                             {
-                                // Compares against the requested performer itself, not the
-                                // performer found in the library.
-                                if (c.Performer == performer)
+                                if (c.Performer == libraryperformer)
                                 {
                                     if (c.Type == CreditType.Performer || c.Type == CreditType.Composer || c.Type == CreditType.Conductor)
                                     {
