@@ -201,6 +201,11 @@ namespace Eldelin.Broker.Music
 				if (transcodeManager != null && NeedsTranscode(libtrack, quality))
 				{
 					var backend = this._state.Storage.GetStorageBackendById(libtrack.StorageBackendId);
+					if (backend == null)
+					{
+						clientcx.Post(() => cb_result(Base.Status.NotFound));
+						return;
+					}
 					var path = backend.GetLocalPathSync(TinySooid.Get(libtrack.FileKey));
 
 					var transcodeResult = await transcodeManager.GetOrCreateTranscode(libtrack.TrackId, quality, path, result);

@@ -266,6 +266,11 @@ namespace Zalsabex.Broker.Music
 					if (transcodeManager != null && NeedsTranscode(libtrack, quality))
 					{
 						var file_backend = _state.Storage.GetStorageBackendById(libtrack.StorageBackendId);
+						if (file_backend == null)
+						{
+							clientcx.Post(()=> cb_result(Status.NotFound));
+							return;
+						}
 						var localfilepath = file_backend.GetLocalPathSync(TinySooid.Get(libtrack.FileKey));
 						var tc_op = await transcodeManager.GetOrCreateTranscode(libtrack.TrackId, quality, localfilepath, sourceitem);
 						hlsplaylist = tc_op.HlsPlaylist;
