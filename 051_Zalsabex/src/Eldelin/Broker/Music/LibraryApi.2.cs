@@ -327,9 +327,9 @@ namespace Eldelin.Broker.Music
                     // If FileKey has no local path, the PrimaryFileKey path is tried before giving
                     // up with NotFound.
                     var filepath = _state.Storage.GetStorageBackendById(dl.StorageBackendId)
-                                        .GetLocalPathSync(TinySooid.Get(dl.FileKey)) ??
+                                        ?.GetLocalPathSync(TinySooid.Get(dl.FileKey)) ??
                                    _state.Storage.GetStorageBackendById(dl.StorageBackendId)
-                                        .GetLocalPathSync(TinySooid.Get(dl.PrimaryFileKey));
+                                        ?.GetLocalPathSync(TinySooid.Get(dl.PrimaryFileKey));
                     if ( filepath is null )
                     {
                         clientcx.Post( () => 

@@ -217,6 +217,11 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Zalsabe
                 // extra data; its result is handed back to the client context before the callback
                 // is run.
                 var file_backend = _state.Storage.GetStorageBackendById(libtrack.StorageBackendId);
+                if (file_backend == null)
+                {
+                    clientcx.Post(() => cb_result(Status.NotFound));
+                    return;
+                }
                 var localfilepath = file_backend.GetLocalPathSync(TinySooid.Get(libtrack.FileKey));
                 var sourceitem = new JDictionary
                 {
