@@ -484,9 +484,22 @@ namespace Eldelin.Broker.Music
 
                     if (albumData.State == ProfileListenState.Pending)
                     {
-                        // A pending album is not given a duration or a threshold test here. Its
-                        // playback goes through CreateAlbum with a callback that ignores the
-                        // result, so any outcome is dropped.
+                        var updated_duration = albumData.DurationPlayed + deltaSeconds;
+
+                        // A pending album is checked against the seconds threshold, the same way
+                        // as a performer.
+                        if (!seconds_is_never && updated_duration >= seconds_threshold)
+                        {
+                            SetListenLaterState(new Sooid((byte)0x3F, play.ProfileId), (AlbumLite)track.Album,
+                                Api.ListenLaterState.Played, is_from_mobile: play.IsFromMobile.GetValueOrDefault());
+                        }
+                        else
+                        {
+                            _UpdateListenLaterDuration(albumData, deltaSeconds);
+                        }
+
+                        // Its playback also goes through CreateAlbum with a callback that ignores
+                        // the result.
                         _state.PlaybackManager.CreateAlbum(
                             new Sooid((byte)0x3f, albumData.ProfileId),
                             (long)(track.Album.LibraryAlbumId ?? album_id),

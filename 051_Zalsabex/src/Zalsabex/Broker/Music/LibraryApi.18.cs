@@ -91,8 +91,16 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>
 		if (_library.ProfileDb.TryGetValue(play.ProfileId, albumid, out album_listening) && album_listening.State != ProfileListenState.Cleared) {
 			profile_has_listening = true;
 			if (album_listening.State == ProfileListenState.Pending) {
-				// A pending album entry does not accumulate duration. Each play of one of its
-				// tracks triggers this call, and the result is ignored.
+				// A pending album is checked against the seconds threshold, the same way as a
+				// performer. Each play of one of its tracks also triggers this call, and the
+				// result is ignored.
+				var    duration_sum   = album_listening.DurationPlayed + deltaSeconds;
+				if (!seconds_is_never && duration_sum >= seconds_threshold) {
+					SetListenLaterState(new Sooid(63,play.ProfileId),(AlbumLite)track.Album,ListenLaterState.Played,null,play.IsFromMobile ?? false);
+				}
+				else {
+					_UpdateListenLaterDuration(album_listening,deltaSeconds);
+				}
 				_state.PlaybackManager.CreateAlbum(new Sooid(63, album_listening.ProfileId), libalbumid ?? albumid, false, false, (no_result) => { });
 			}
 		}
