@@ -222,6 +222,7 @@ namespace Eldelin.Broker.Music
 
 		                   foreach (PersistentAlbumId albumid in albumids)
 		                   {
+		                       left++;
 		                       GetAlbumLite(albumid, result => { if (result.IsSuccess) ret.Add(result.Value); finish(); });
                            }
 
@@ -307,6 +308,7 @@ namespace Eldelin.Broker.Music
 		                   {
 		                       // Failed lookups are not added to ret, so the list can be shorter
 		                       // than trackids.
+		                       left++;
 		                       GetTrackLite(trackid, result => { if (result.IsSuccess) ret.Add(result.Value); finish(); });
 		                   }
 		    
@@ -352,6 +354,7 @@ namespace Eldelin.Broker.Music
 		                   {
 		                       // Failed lookups are not added to ret, so the list can be shorter
 		                       // than workids.
+		                       left++;
 		                       GetWorkLite(workid, result => { if (result.IsSuccess) ret.Add(result.Value); finish(); });
 		                   }
 		    

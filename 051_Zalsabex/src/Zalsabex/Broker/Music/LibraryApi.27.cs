@@ -86,6 +86,7 @@ namespace Zalsabex.Broker.Music;
             // list can be shorter than the input and follows completion order, not input order.
             foreach (var albumid in albumids)
             {
+                left += 1;
                 GetAlbumLite(albumid, result =>
                 {
                     if (result.IsSuccess)
@@ -94,8 +95,7 @@ namespace Zalsabex.Broker.Music;
                 });
             }
             // Releases the guard count; with an empty albumids this call alone posts an empty
-            // list. Each request adds no count, so its completion releases the one held here and
-            // the result is posted after the first.
+            // list. Each request adds a count, so the result is posted after the last.
             finish();
         }
 
@@ -179,6 +179,7 @@ namespace Zalsabex.Broker.Music;
             });
             foreach (var trackid in trackids)
             {
+                left += 1;
                 GetTrackLite(trackid, result =>
                 {
                     if (result.IsSuccess)
@@ -186,8 +187,7 @@ namespace Zalsabex.Broker.Music;
                     finish();
                 });
             }
-            // Releases the guard count taken at initialisation; nothing in the loop increments
-            // left.
+            // Releases the guard count taken at initialisation.
             finish();
         }
 
@@ -287,6 +287,7 @@ namespace Zalsabex.Broker.Music;
             });
             foreach (var performerid in performerids)
             {
+                left += 1;
                 GetPerformerLite(performerid, result =>
                 {
                     if (result.IsSuccess)
