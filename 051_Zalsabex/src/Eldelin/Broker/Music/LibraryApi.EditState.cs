@@ -211,6 +211,9 @@ namespace Eldelin.Broker.Music {
                             performer_overlay = new MusicDb.PerformerOverlay { PerformerId = _GetRealSooidForEdit(e_performer.PerformerId)};
                         } else if (!_library.Database.TryGetValue(TinySooid.Get(e_performer.PerformerId), out performer_overlay, true)) {
                             performer_overlay = new MusicDb.PerformerOverlay { PerformerId = TinySooid.Get(e_performer.PerformerId)};
+                        } else {
+                            // Clone it, so we don't clobber the "base **" fields via the db lookup
+                            performer_overlay = (MusicDb.PerformerOverlay) performer_overlay.Clone();
                         }
                         // Images, MainImage and the other fields listed here are reset.
                         // IsClassicalComposer is included even though it is a local-only edit.
@@ -277,6 +280,9 @@ namespace Eldelin.Broker.Music {
                             work_overlay = new MusicDb.WorkOverlay { WorkId = _GetRealSooidForEdit(e_work.WorkId)};
                         } else if (!_library.Database.TryGetValue(TinySooid.Get(e_work.WorkId), out work_overlay, true)) {
                             work_overlay = new MusicDb.WorkOverlay { WorkId = TinySooid.Get(e_work.WorkId)};
+                        } else {
+                            // Clone it, so we don't clobber the "base **" fields via the db lookup
+                            work_overlay = (MusicDb.WorkOverlay) work_overlay.Clone();
                         }
 
                         if (e_work.ClearMetadataEdits)
@@ -323,6 +329,9 @@ namespace Eldelin.Broker.Music {
                             performance_overlay = new MusicDb.PerformanceOverlay { PerformanceId = _GetRealSooidForEdit(e_performance.PerformanceId)};
                         } else if (!_library.Database.TryGetValue(TinySooid.Get(e_performance.PerformanceId), out performance_overlay, true)) {
                             performance_overlay = new MusicDb.PerformanceOverlay { PerformanceId = TinySooid.Get(e_performance.PerformanceId)};
+                        } else {
+                            // Clone it, so we don't clobber the "base **" fields via the db lookup
+                            performance_overlay = (MusicDb.PerformanceOverlay) performance_overlay.Clone();
                         }
 
                         if (e_performance.ClearMetadataEdits)
@@ -476,6 +485,8 @@ namespace Eldelin.Broker.Music {
                                 // A track with no pending edit still gets its stored overlay saved
                                 // so the override applies.
                                 if (track_overlay == null && _library.Database.TryGetValue(TinySooid.Get(track.TrackId), out track_overlay, true)) {
+                                    // Clone it, so we don't clobber the "base **" fields via the db lookup
+                                    track_overlay = (MusicDb.TrackOverlay) track_overlay.Clone();
                                     tskipped_edits.Add(track_overlay);
                                 } else if(track_overlay == null) {
                                     // If we couldn't find an overlay in the database, create one

@@ -202,6 +202,8 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
                     {
                         if (!_library.Database.TryGetValue(TinySooid.Get(performer_edit.PerformerId), out overlay, true))
                             overlay = new MusicDb.PerformerOverlay { PerformerId = TinySooid.Get(performer_edit.PerformerId) };
+                        else
+                            overlay = (MusicDb.PerformerOverlay)overlay.Clone();
                     }
 
                     if (performer_edit.ClearMetadataEdits)
@@ -260,6 +262,8 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
                     {
                         if (!_library.Database.TryGetValue(TinySooid.Get(work_edit.WorkId), out overlay, true))
                             overlay = new MusicDb.WorkOverlay { WorkId = TinySooid.Get(work_edit.WorkId) };
+                        else
+                            overlay = (MusicDb.WorkOverlay)overlay.Clone();
                     }
 
                     if (work_edit.ClearMetadataEdits)
@@ -304,6 +308,8 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
                     {
                         if (!_library.Database.TryGetValue(TinySooid.Get(performance_edit.PerformanceId), out overlay, true))
                             overlay = new MusicDb.PerformanceOverlay { PerformanceId = TinySooid.Get(performance_edit.PerformanceId) };
+                        else
+                            overlay = (MusicDb.PerformanceOverlay)overlay.Clone();
                     }
 
                     if (performance_edit.ClearMetadataEdits)
@@ -443,7 +449,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
                             if (clump_id_override_track_overlay is null)
                             {
                                 if (_library.Database.TryGetValue(TinySooid.Get(track.TrackId), out clump_id_override_track_overlay, true))
-                                    track_overlays.Add(clump_id_override_track_overlay);
+                                    track_overlays.Add(clump_id_override_track_overlay = (MusicDb.TrackOverlay)clump_id_override_track_overlay.Clone());
                                 else
                                 {
                                     clump_id_override_track_overlay = new MusicDb.TrackOverlay { TrackId = TinySooid.Get(track.TrackId) };
