@@ -211,10 +211,11 @@ namespace Eldelin.Broker.Music
                 }
 
                 // Unlike the single lookup, this asks metadata even when there are no streaming
-                // collections. The result is read without checking IsSuccess.
+                // collections. On a failed call only the local performers are returned.
                 _state.Metadata.GetPerformerLites(libraryFilter, _state.Metadata.StreamingContext, performerResult =>
                 {
-                    result.AddRange(performerResult.Value);
+                    if (performerResult.IsSuccess)
+                        result.AddRange(performerResult.Value);
                     clientcx.Post(() => cb_result(new Result<IList<PerformerLite>>(result)));
                 }); 
             });
@@ -282,10 +283,11 @@ namespace Eldelin.Broker.Music
                 }
 
                 // Result order is local hits first, then metadata hits, not input order. The
-                // result is read without checking IsSuccess.
+                // local albums alone are returned when the metadata call fails.
                 _state.Metadata.GetAlbumLites(ids, _state.Metadata.StreamingContext, ContentPreferencesString, albumResult =>
                 {
-                    albums.AddRange(albumResult.Value);
+                    if (albumResult.IsSuccess)
+                        albums.AddRange(albumResult.Value);
                     clientcx.Post(() => cb_result(new Result<IList<AlbumLite>>(albums)));
                 });
             });
@@ -374,7 +376,8 @@ namespace Eldelin.Broker.Music
                 // Otherwise, check with metadata, streaming context, etc.
                 _state.Metadata.GetWorkLites(ids, _state.Metadata.StreamingContext, workResult =>
                 {
-                    works.AddRange(workResult.Value);
+                    if (workResult.IsSuccess)
+                        works.AddRange(workResult.Value);
                     clientcx.Post(() => cb_result(new Result<IList<WorkLite>>(works)));
                 }); 
             });
