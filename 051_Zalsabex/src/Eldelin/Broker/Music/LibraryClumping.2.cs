@@ -307,9 +307,8 @@ namespace Eldelin.Broker.Music
                         break;
                     case TrackNumberingStrategy.TrackNumberOnlyFromFilename:
                         media_number = 1;
-                        // This reads the media number from the file name first and uses it as the
-                        // track number.
-                        track_number = tags.MediaNumberFromFilename ?? tags.TrackNumberFromFilename ?? 0;
+                        // This reads only the track number from the file name.
+                        track_number = tags.TrackNumberFromFilename ?? 0;
                         break;
                     case TrackNumberingStrategy.BestEffort:
                         media_number = tags.MediaNumber ?? tags.MediaNumberFromFilename ?? 1;
@@ -321,8 +320,8 @@ namespace Eldelin.Broker.Music
                         // discs.
                         if (all_tracks_have_media_numbers && all_tracks_have_track_numbers)
                         {
-                            media_number = tags.MediaNumber ?? tags.MediaNumberFromFilename ?? 1;
-                            track_number = tags.TrackNumber ?? tags.TrackNumberFromFilename ?? 0;
+                            media_number = tags.MediaNumberFromFilename ?? tags.MediaNumber ?? 1;
+                            track_number = tags.TrackNumberFromFilename ?? tags.TrackNumber ?? 0;
                         }
                         else if (all_tracks_have_media_numbers)
                         {

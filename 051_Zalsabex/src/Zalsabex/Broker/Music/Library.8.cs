@@ -294,8 +294,8 @@ namespace Zalsabex.Broker.Music
                         // track number still falls back to the filename.
                         if ( no_medianumber_tag_present && no_tracknumber_tag_present)
                         {
-                            medianum = tags.MediaNumber ?? tags.MediaNumberFromFilename ?? 1;
-                            tracknum = tags.TrackNumber ?? tags.TrackNumberFromFilename ?? 0;
+                            medianum = tags.MediaNumberFromFilename ?? tags.MediaNumber ?? 1;
+                            tracknum = tags.TrackNumberFromFilename ?? tags.TrackNumber ?? 0;
                         }
                         else if (no_medianumber_tag_present)
                         {
