@@ -139,7 +139,7 @@ namespace Eldelin.Broker.Music
                             {
                                 // The disc number is always passed as 1 here, so every track is
                                 // counted as on one disc.
-                                counter.Add(1, clumping_track.ClumpingData.MediaNumberFromFilename ?? clumping_track.ClumpingData.TrackNumberFromFilename);
+                                counter.Add(1, clumping_track.ClumpingData.TrackNumberFromFilename);
                             }
                             if (counter.IsContiguous)
                             {
