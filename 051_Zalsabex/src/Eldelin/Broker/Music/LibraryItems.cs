@@ -739,6 +739,8 @@ namespace Eldelin.Broker.Music
             // radio path.
             foreach(var performer in _genre.Performers)
             {
+                if (!RadioUtils.CanPlayPerformer(performer, ps.ProfileId, ps.AllowBanned))
+                    continue;
                 foreach(var work in performer.Works)
                 {
                     if (work == null)

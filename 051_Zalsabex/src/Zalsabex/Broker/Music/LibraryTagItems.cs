@@ -784,6 +784,8 @@ namespace Zalsabex.Broker.Music
       // into the same set, so nothing is added twice.
       foreach (var performer in _genre.Performers)
       {
+        if (!RadioUtils.CanPlayPerformer(performer, ps.ProfileId, ps.AllowBanned))
+          continue;
         foreach (var work in performer.Works)
         {
           if (work == null || !work.HasReferences)
