@@ -293,8 +293,9 @@ namespace Eldelin.Broker.Music
 
         public override bool Equals(object obj)
         {
-            // The cast throws for any object that is not a LibraryCredit, including null.
-            var other = (LibraryCredit)obj;
+            // Any object that is not a LibraryCredit, including null, is not equal.
+            if (!(obj is LibraryCredit other))
+                return false;
             return ReferenceEquals(other._role, _role)
                 && ReferenceEquals(other._performer, _performer)
                 && _type == other._type;
