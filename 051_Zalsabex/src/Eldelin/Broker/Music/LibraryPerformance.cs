@@ -159,7 +159,9 @@ namespace Eldelin.Broker.Music
             if (HasReferences)
                 OnDead(env);
             env.Dirty(this, false, DirtyFlag.Load);
+            env.Library.RemovePerformanceByWork(this, _work);
             _work = env.Library.GetWorkById(_workid, false, false);
+            env.Library.AddPerformanceByWork(this, _work);
             if (HasReferences)
                 OnAlive(env);
         }
@@ -234,12 +236,10 @@ namespace Eldelin.Broker.Music
             _isexportsupported = false;
             _lastplay = EmptyArray<LibraryProfileLastPlay>.Instance;
             _popularity = null;
-            // The loop stops at the first exportable track, so play history and popularity gather
-            // only from tracks before it in sort order.
+            // Every track is visited, so play history and popularity gather from all tracks.
             foreach (var track in _tracks) {
                 if (track.IsExportSupported) {
                     _isexportsupported = true;
-                    break;
                 }
                 if (track._lastplay.Length > 0)
                     _lastplay = LibraryUtils.AggregateMax(_lastplay, track._lastplay); // tracks are rarely aggregated

@@ -205,7 +205,9 @@ namespace Zalsabex.Broker.Music
 
             // The work is looked up again from the stored id. If that id no longer resolves, _work
             // becomes null, and OnAlive/OnDead then skip it.
+            env.Library.RemovePerformanceByWork(this, _work);
             _work = env.Library.GetWorkById(_workid);
+            env.Library.AddPerformanceByWork(this, _work);
 
             if (HasReferences)
             {
@@ -281,14 +283,12 @@ namespace Zalsabex.Broker.Music
             _isexportsupported = false;
              _lastplay = Array.Empty<LibraryProfileLastPlay>();
             _popularity = null;
-            // The loop stops at the first track that supports export. Last-play and popularity
-            // from that track and all later tracks are then not aggregated.
+            // Every track is visited, so last-play and popularity gather from all tracks.
             foreach (var track in _tracks)
             {
                 if (track.IsExportSupported)
                 {
                     _isexportsupported = true;
-                    break;
                 }
 
                 if (track._lastplay.Length > 0)
