@@ -125,7 +125,16 @@ namespace Eldelin.Broker.Music
         public async Task EnsurePlaysLoaded(Dictionary<long, TrackLite> cache = null)
         {
             if (_loadplaystask != null)
-                await _loadplaystask;
+            {
+                try
+                {
+                    await _loadplaystask;
+                }
+                catch (Exception)
+                {
+                    // an earlier load failed; the load below tries again
+                }
+            }
             await (_loadplaystask = EnsurePlaysLoadedInternal(cache));
         }
 
@@ -268,7 +277,7 @@ namespace Eldelin.Broker.Music
                 return;
 
             // we need to know what these tracks used to be.
-            var cache = _plays.Select(x => x.Track).ToDictionaryDupsOk(x => x.TrackId);
+            var cache = _plays.Where(x => x.Track != null).Select(x => x.Track).ToDictionaryDupsOk(x => x.TrackId);
 
             // The list is rebuilt synchronously, so a reload of a large history blocks the caller.
             _plays = null;
