@@ -202,6 +202,7 @@ namespace Eldelin.Broker.Music
                 // flat while stale entries drain.
                 if (tracks.Count == 0)
                 {
+                    _immediateq.Remove(first);
                     _cx.Post(() => _SpinQueue());
                     return;
                 }
@@ -260,6 +261,7 @@ namespace Eldelin.Broker.Music
             var wtracks = atrack.Album.Tracks.Where(x => x.NeedsReTagExtract && x.HasReferences).ToList();
             if (wtracks.Count == 0)
             {
+                _workq.Remove(atrack);
                 _cx.Post(() => _SpinQueue());
                 return;
             }
