@@ -661,7 +661,7 @@ namespace Eldelin.Broker.Music
             if (!_in_library_settings_track && should_settingstrack)
             {
                 env.Library.Settings.AddTrack(this);
-                _in_library_settings_track = false;
+                _in_library_settings_track = true;
             }
 
             bool should_settingsclumping = HasReferences && _library_settings_clumping_seq != env.Library.Settings.ClumpingSettingsSeq;
@@ -673,7 +673,7 @@ namespace Eldelin.Broker.Music
             if (!_in_library_settings_clumping && should_settingsclumping)
             {
                 env.Library.Settings.AddClumpingTrack(this);
-                _in_library_settings_clumping = false;
+                _in_library_settings_clumping = true;
             }
 
             bool should_settingscompute = HasReferences && _library_settings_compute_seq != env.Library.Settings.ComputeSettingsSeq;
@@ -685,7 +685,7 @@ namespace Eldelin.Broker.Music
             if (!_in_library_settings_compute && should_settingscompute)
             {
                 env.Library.Settings.AddComputeTrack(this);
-                _in_library_settings_compute = false;
+                _in_library_settings_compute = true;
             }
 
             // Favourite, ban and listen-later data are looked up by library track id plus the
