@@ -884,8 +884,8 @@ namespace Eldelin.Broker.Music
 
             if(_criteria.MinLoudnessRange != null)
             {
-                // Assumes every track has a loudness range value whenever a loudness bound is set.
-                if(track.LoudnessRange.Value < _criteria.MinLoudnessRange.Value)
+                // A track without a loudness range value passes both loudness bounds.
+                if(track.LoudnessRange != null && track.LoudnessRange.Value < _criteria.MinLoudnessRange.Value)
                 {
                     return false;
                 }
@@ -893,7 +893,7 @@ namespace Eldelin.Broker.Music
 
             if(_criteria.MaxLoudnessRange != null)
             {
-                if(track.LoudnessRange.Value > _criteria.MaxLoudnessRange.Value)
+                if(track.LoudnessRange != null && track.LoudnessRange.Value > _criteria.MaxLoudnessRange.Value)
                 {
                     return false;
                 }
