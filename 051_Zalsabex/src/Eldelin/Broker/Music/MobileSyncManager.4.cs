@@ -236,10 +236,10 @@ namespace Eldelin.Broker.Music
                                 break;
                             }
                             remove_queue.Dequeue();
-                            // The size is requested on the id string rather than on the resolved
-                            // library object, unlike the over-quota loop, which calls
-                            // GetSmartCacheSize on the resolved item.
-                            var item_to_remove_size = await item_to_remove_id.GetSmartCacheSize( quality );
+                            // The size is requested on the resolved library object, as in the
+                            // over-quota loop, which also calls GetSmartCacheSize on the
+                            // resolved item.
+                            var item_to_remove_size = await ThingForDownloadSmartId( item_to_remove_id ).GetSmartCacheSize( quality );
                             if( item_to_remove_size != 0 )
                             {
                                 to_remove.Add( item_to_remove );
