@@ -2298,7 +2298,7 @@ namespace Eldelin.Broker.Music
             var auxsooid = TinySooid.Get( auxfilesooid );
 
             TX.Delete( KEY( LOAD_AUXFILE, auxsooid ) );
-            TX.Delete( KEY( LOCAL_AUXFILE, auxsooid ) );
+            TX.Delete( KEY( LOCAL_AUXFILE, auxfilesooid ) );
         }
 
         public bool TryGetValue( Sooid trackid, out Track msg, bool cache = true )

@@ -577,7 +577,7 @@ namespace Zalsabex.Broker.Music
 
             var tinyid = TinySooid.Get(auxfilesooid);
             _Delete(KEY((byte)207, tinyid));
-            _Delete(KEY((byte)27, tinyid));
+            _Delete(KEY((byte)27, auxfilesooid));
         }
 
         public bool TryGetValue(Sooid trackid, out Track msg, bool cache = true)
