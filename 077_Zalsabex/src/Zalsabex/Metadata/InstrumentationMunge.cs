@@ -563,7 +563,7 @@ namespace Zalsabex.Metadata
                             // the count is 1.
                             if(!sawmember) {
                                 /* matched a keyname without e.g. 'Ensemble' */
-                                int count = (keyname.TryGetMultiplierBefore(idx) ?? 1) * multiplier;
+                                int count = multiplier;
                                 _AggregateInstrument(counts, i, count);
                                 if (Trace) {
                                     Log.WriteInfo("[music/instrumentation]    found {1} {0}", i.Plural.Name, count);

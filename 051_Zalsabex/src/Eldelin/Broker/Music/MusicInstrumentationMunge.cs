@@ -241,7 +241,7 @@ namespace Eldelin.Broker.Music
             Instrument i;
             if (InstrumentsBySortKey.TryGetValue(keyname, out i))
             {
-                return is_plural ? i.KeyName : i.Plural.KeyName;
+                return is_plural ? i.Plural.KeyName : i.KeyName;
             }
 
             return keyname;
@@ -481,7 +481,7 @@ namespace Eldelin.Broker.Music
 
                         if (!matchedordinal)
                         {
-                            var cnt = keyname.TryGetMultiplierBefore(iof) ?? 1;
+                            var cnt = 1;
 
                             _AggregateInstrument(counts, i, cnt * mul);
                             if (Trace)
