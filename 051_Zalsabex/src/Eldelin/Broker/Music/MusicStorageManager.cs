@@ -87,6 +87,8 @@ namespace Eldelin.Broker.Music
                 backend.Dispose();
             }
             _backends.Clear();
+            _round_robin.Clear();
+            _current = null;
         }
 
         public void Dispose()

@@ -105,8 +105,6 @@ namespace Zalsabex.Broker.Music
 
             _storage.StorageBackendAdded -= ev_backend_added;
             _storage.StorageBackendRemoved -= ev_backend_removed;
-            // Backends are disposed here but not taken out of _round_robin, and _current is left
-            // as it is.
             foreach (var b in _backends)
             {
                 _live_storage_backend_ids.Remove(b.UniqueId);
@@ -114,6 +112,8 @@ namespace Zalsabex.Broker.Music
                 b.Dispose();
             }
             _backends.Clear();
+            _round_robin.Clear();
+            _current = null;
         }
 
         public void Dispose()
