@@ -559,12 +559,12 @@ namespace Eldelin.Broker.Music
         }
 
         /// <summary>
-        /// This reads the full-playlist key, not the load key. On a version mismatch it rebuilds
+        /// This reads the load key. On a version mismatch it rebuilds
         /// the summary and stores it under the load key.
         /// </summary>
         public bool TryGetValue(Sooid playlistid, out LoadPlaylist loadplaylist)
         {
-            if (_ks.TryGetValue(_MakePlaylistKey(playlistid), out var v))
+            if (_ks.TryGetValue(_MakeLoadPlaylistKey(playlistid), out var v))
             {
                 try
                 {
