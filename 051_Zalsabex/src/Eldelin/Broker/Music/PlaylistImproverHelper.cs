@@ -322,7 +322,7 @@ namespace Eldelin.Broker.Music
                     Log.WriteInfo("Getting Match To Library Improver");
                     improver.CalculateImprovements(result =>
                     {
-                        if (result.Value.Any(x => x.NewItem != null))
+                        if (result.IsSuccess && result.Value.Any(x => x.NewItem != null))
                             improvers.Add(improver);
                         else
                         {
@@ -341,7 +341,7 @@ namespace Eldelin.Broker.Music
             
                     improver.CalculateImprovements(result =>
                     {
-                        if (result.Value.Any(x => x.NewItem != null))
+                        if (result.IsSuccess && result.Value.Any(x => x.NewItem == null))
                             improvers.Add(improver);
                         else
                         {
