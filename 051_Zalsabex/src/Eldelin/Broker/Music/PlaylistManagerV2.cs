@@ -81,13 +81,21 @@ namespace Eldelin.Broker.Music
                 }
             }
 
-            // Reused items are appended after all fetched items. The returned list therefore does
-            // not follow the order of tracksooids when some items are reused and others are
-            // fetched.
+            // Reused items are added after all fetched items, then the list is put back into the
+            // order of tracksooids.
             streaming_items.AddRange(existing_items?.Where(x =>
                 tracksooids.Any(y => y.ToString() == x.Track.Key && x.Track.UI_Track != null)).ToList() ?? 
                 new List<PlaylistItem>());
-            return streaming_items;
+            var ordered_items = new List<PlaylistItem>();
+            foreach (var key in tracksooids.Select(x => x.ToString()))
+            {
+                var index = streaming_items.FindIndex(x => x.Track.Key == key);
+                if (index < 0) continue;
+                ordered_items.Add(streaming_items[index]);
+                streaming_items.RemoveAt(index);
+            }
+            ordered_items.AddRange(streaming_items);
+            return ordered_items;
         }
 
         /// <summary>
@@ -97,6 +105,8 @@ namespace Eldelin.Broker.Music
         /// </summary>
         public async void UpdateStorageBackendPlaylist(Playlist playlist, IStorageBackend backend, MediaFile file)
         {
+          try
+          {
             // The user modification time is read before the early return, so a malformed
             // "playlistmtime" tag throws even when the update is then skipped.
             var usermtime = GetUserModificationTime(file);
@@ -216,6 +226,11 @@ namespace Eldelin.Broker.Music
                 playlist.SetStorageTimestamps(file.CreationTime, file.ModificationTime);
                 playlist.SetTimestamp(null);
             }
+          }
+          catch (Exception ex)
+          {
+            Log.WriteWarning("[music/playlist/api] Failed to update playlist: " + ex);
+          }
         }
 
         /// <summary>

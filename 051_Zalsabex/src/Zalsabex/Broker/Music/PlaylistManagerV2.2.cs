@@ -56,6 +56,8 @@ namespace Zalsabex.Broker.Music
     /// </summary>
     public async void UpdateStorageBackendPlaylist(Playlist playlist, IStorageBackend backend, MediaFile file)
     {
+      try
+      {
       List<PlaylistItem> items;
       var readonly_override = false;
       var usermtime = GetUserModificationTime(file);
@@ -213,6 +215,11 @@ namespace Zalsabex.Broker.Music
 
       if (changed)
         playlist.SetTimestamp();
+      }
+      catch (Exception ex)
+      {
+        Log.WriteWarning("[music/playlist/api] Failed to update playlist: " + ex);
+      }
     }
 
     /// <summary>
