@@ -819,8 +819,7 @@ namespace Eldelin.Broker.Music
         /// <summary>
         /// Walks every entry, reports each id it references to op, and copies the entry unchanged
         /// to ks_to when ks_to is given. With a null ks_to it only visits. Entries with an unlisted
-        /// type byte, including the migration version key 0, are counted as skipped and are not
-        /// copied.
+        /// type byte are counted as skipped and are not copied.
         /// </summary>
         public static void Vacuum(VacuumOperation op, LevelDb.KeySpace ks_from, LevelDb.KeySpace ks_to)
         {
@@ -909,6 +908,11 @@ namespace Eldelin.Broker.Music
 
                         ks_to?.Put(key, value);
                     }
+                        break;
+                    case MIGRATION_VERSION:
+                    case FOLDERFAVORITEBAN_RECORD_V1:
+                    case PROFILE_TOTAL_PLAYTIME_RECORD_V1:
+                        ks_to?.Put(key, value);
                         break;
                     default:
                         skipped++;
