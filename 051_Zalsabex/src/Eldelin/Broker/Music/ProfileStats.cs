@@ -96,9 +96,9 @@ namespace Eldelin.Broker.Music
                 foreach (var play in _history.GetAllPlaysInDescendingDateOrderSyncOrFail())
                 {
                     // Plays come newest first, so stopping at the first play older than the cutoff
-                    // skips every remaining play. A play without a track also ends the scan.
+                    // skips every remaining play. A play without a track is skipped.
                     if (play.Track == null)
-                        break;
+                        continue;
 
                     if (play.Time < end)
                         break;

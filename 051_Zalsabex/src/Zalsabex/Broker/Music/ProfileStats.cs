@@ -150,9 +150,9 @@ namespace Zalsabex.Broker.Music
                 foreach (var play in _history.GetAllPlaysInDescendingDateOrderSyncOrFail())
                 {
                     // Plays are read newest first, so the first play older than the limit ends the
-                    // scan; a play without a track also ends it rather than being skipped.
+                    // scan; a play without a track is skipped.
                     if (play.Track == null)
-                        break;
+                        continue;
 
                     if (play.Time < seek_limit)
                         break;
