@@ -29,9 +29,9 @@ namespace Eldelin.Broker.Music
             {
                 var first2 = (first as LibraryAlbum);
                 LibraryBoost = 2;
-                // Leaves FavoriteBoost at its default when the album is a favourite in any
-                // profile; otherwise it becomes 1.
-                FavoriteBoost = first2.GetIsFavoriteAnyProfile () ? FavoriteBoost : 1;
+                // FavoriteBoost becomes 1 when the album is a favourite in any profile;
+                // otherwise it stays at its default.
+                FavoriteBoost = first2.GetIsFavoriteAnyProfile () ? 1 : FavoriteBoost;
                 // Decays from 2 toward 1 as the import ages: just imported gives 2, after 14 days
                 // 1 + e^-1 ≈ 1.37, after 28 days ≈ 1.14.
                 RecencyBoost = 1 + Math.Exp (-(DateTime.Now - first2.ImportDate).TotalDays / 14);
@@ -130,9 +130,9 @@ namespace Eldelin.Broker.Music
             if (library != null)
             {
                 ListeningTimeInSeconds = isComposer ? library.GetComposerSecondsPlayedTotal () : library.GetSecondsPlayedTotal ();
-                // Same rule as for albums: a favourite in any profile keeps the default
-                // FavoriteBoost, otherwise 1.
-                FavoriteBoost = library.GetIsFavoriteAnyProfile () ? FavoriteBoost : 1;
+                // Same rule as for albums: a favourite in any profile gets FavoriteBoost 1,
+                // otherwise it keeps the default.
+                FavoriteBoost = library.GetIsFavoriteAnyProfile () ? 1 : FavoriteBoost;
                 LibraryBoost = 2;
             }
             Performer = performer;
