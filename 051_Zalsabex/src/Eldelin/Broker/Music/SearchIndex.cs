@@ -84,14 +84,14 @@ namespace Eldelin.Broker.Music {
             public int MatchIndex { get; set; }
 
             /// <summary>
-            /// Key is left null; the native key pointer is freed with the results, so it cannot be
-            /// kept.
+            /// Key is copied into a managed string here; the native key pointer is freed with the
+            /// results, so it cannot be kept.
             /// </summary>
-            internal Result(SearchIndexNative.SearchResult sr)
+            internal unsafe Result(SearchIndexNative.SearchResult sr)
             {
                 Id = sr.id;
                 MatchIndex = sr.match_index;
-                Key = null;
+                Key = new string((sbyte*)sr.key, 0, sr.key_size, Encoding.UTF8);
             }
         }
 
