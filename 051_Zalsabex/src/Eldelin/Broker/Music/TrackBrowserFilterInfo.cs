@@ -84,8 +84,8 @@ namespace Eldelin.Broker.Music
 					eistgenres[tag] = eistgenres.TryGetValue(tag, out value) ? value + count : count;
 				}
 
-				// Genre objects are built only from the browse genre counts. Genres found by the
-				// local pass below add to eistgenres but never to genreObjects.
+				// Genre objects start from the browse genre counts. Genres found by the local
+				// pass below add to both eistgenres and genreObjects.
 				foreach (var p in eistgenres)
 				{
 					var tag = p.Key;
@@ -331,8 +331,9 @@ namespace Eldelin.Broker.Music
 					}
 				}
 
-				// A group is walked once for every filter in the list, so it can add to the
-				// favorite, played and complete-performance counts several times in one build.
+				// A group is walked once for every filter in the list, but it adds to the
+				// favorite and played counts only on the topfilter pass, and to the
+				// complete-performance counts only on the completeperformance pass.
 				// Each facet histogram, on the other hand, is filled only on the pass whose filter
 				// equals that facet's own variable.
 				foreach (var filter in allfilters)
@@ -384,19 +385,19 @@ namespace Eldelin.Broker.Music
 							worksSet.Add(w);
 						}
 
-						if (thisx.Any(t => t.GetIsFavorite(profileidguid)))
+						if (filter == topfilter && thisx.Any(t => t.GetIsFavorite(profileidguid)))
 						{
 							IsFavoriteCount++;
 						}
-						else
+						else if (filter == topfilter)
 						{
 							IsNotFavoriteCount++;
 						}
-						if (thisx.Any(t => t.GetLastPlay(profileidguid) != null))
+						if (filter == topfilter && thisx.Any(t => t.GetLastPlay(profileidguid) != null))
 						{
 							IsPlayedCount++;
 						}
-						else
+						else if (filter == topfilter)
 						{
 							IsNotPlayedCount++;
 						}
@@ -449,11 +450,11 @@ namespace Eldelin.Broker.Music
 								}
 							}
 						}
-						if (ok)
+						if (filter == completeperformance && ok)
 						{
 							IsCompletePerformanceCount++;
 						}
-						else
+						else if (filter == completeperformance)
 						{
 							IsNotCompletePerformanceCount++;
 						}
@@ -469,6 +470,8 @@ namespace Eldelin.Broker.Music
 							foreach (var tag in tags)
 							{
 								eistgenres[tag] = eistgenres.TryGetValue(tag, out count) ? (count + 1) : 1;
+								GenreLite genreObject = library.GetGenre(tag);
+								genreObjects[genreObject] = genreObjects.TryGetValue(genreObject, out count) ? (count + 1) : 1;
 							}
 						}
 						if (filter == labels)

@@ -64,8 +64,8 @@ public class TrackBrowserFilterInfo : SharedObject<TrackBrowserFilterInfo, Media
                 genres[genreString] = genres.TryGetValue(genreString, out var prevcount) ? prevcount + count : count;
             }
 
-            // Runs before the local tally below, so genreObjects holds only the browse service
-            // genre counts, not genres counted from library tracks.
+            // Runs before the local tally below, which adds the genres counted from library
+            // tracks to genreObjects too.
             foreach ((string genreString, int count) in genres) {
                 GenreLite genre = library.GetGenre(genreString);
                 genreObjects[genre] = count;
@@ -306,32 +306,30 @@ public class TrackBrowserFilterInfo : SharedObject<TrackBrowserFilterInfo, Media
                             }
                         }
 
-                        // Played, favourite and complete are counted under every accepting filter
-                        // in topfilters, not under one dedicated filter.
-                        if (isfavorite) {
-                            IsFavoriteCount += 1;
-                        }
-                        else {
-                            IsNotFavoriteCount += 1;
-                        }
-
-                        if (isplayed) {
-                            IsPlayedCount += 1;
-                        }
-                        else {
-                            IsNotPlayedCount += 1;
-                        }
-
-                        if (iscomplete) {
-                            IsCompletePerformanceCount += 1;
-                        }
-                        else {
-                            IsNotCompletePerformanceCount += 1;
-                        }
-
-                        // In-library counting uses the filter without complete-performance
-                        // criteria.
+                        // Played, favourite, complete and in-library counting use the filter
+                        // without complete-performance criteria, so each group counts once.
                         if (filter == isplayedfilter) {
+                            if (isfavorite) {
+                                IsFavoriteCount += 1;
+                            }
+                            else {
+                                IsNotFavoriteCount += 1;
+                            }
+
+                            if (isplayed) {
+                                IsPlayedCount += 1;
+                            }
+                            else {
+                                IsNotPlayedCount += 1;
+                            }
+
+                            if (iscomplete) {
+                                IsCompletePerformanceCount += 1;
+                            }
+                            else {
+                                IsNotCompletePerformanceCount += 1;
+                            }
+
                             IsInLibraryCount += 1;
                         }
 
@@ -340,6 +338,8 @@ public class TrackBrowserFilterInfo : SharedObject<TrackBrowserFilterInfo, Media
                         if (filter == genrefilter) {
                             foreach (var str in genreset) {
                                 genres[str] = genres.TryGetValue(str, out var prevcount) ? prevcount + 1 : 1;
+                                var genreobject = library.GetGenre(str);
+                                genreObjects[genreobject] = genreObjects.TryGetValue(genreobject, out prevcount) ? prevcount + 1 : 1;
                             }
                         }
 
