@@ -66,7 +66,7 @@ public sealed class TrackBrowserLibraryFilter : BrowserLibraryFilterBase<Library
 		var spec = _spec.Clone();
 		cb_spec( spec );
 
-		return new TrackBrowserLibraryFilter( _library, _profile, spec, _performer, _work );
+		return new TrackBrowserLibraryFilter( _library, _profile, spec, _performer, _work, _has_complete_performances );
 	}
 
 	public TrackBrowserSpec Spec => _spec;
@@ -166,16 +166,16 @@ public sealed class TrackBrowserLibraryFilter : BrowserLibraryFilterBase<Library
 			}
 		}
 
-		// The null-conditional applies only to the track, so a track with no performance is not
-		// protected here.
+		// A track with no performance fails the require test and is never matched by the
+		// exclude test.
 		if( filter.RequireIsCompletePerformance && _has_complete_performances ) {
-			if( track?.Performance.IsComplete != true ) {
+			if( track?.Performance?.IsComplete != true ) {
 				return false;
 			}
 		}
 
 		if( filter.ExcludeIsCompletePerformance && _has_complete_performances ) {
-			if( track?.Performance.IsComplete == true ) {
+			if( track?.Performance?.IsComplete == true ) {
 				return false;
 			}
 		}

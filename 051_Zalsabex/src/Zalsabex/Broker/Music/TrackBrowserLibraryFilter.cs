@@ -76,7 +76,7 @@ namespace Zalsabex.Broker.Music
             var spec = _spec.Clone();
             cb_spec(spec);
 
-            return new TrackBrowserLibraryFilter(_library, _profile, spec, _performer, _work);
+            return new TrackBrowserLibraryFilter(_library, _profile, spec, _performer, _work, _has_complete_performances);
         }
 
         public TrackBrowserSpec Spec => _spec;
@@ -179,10 +179,10 @@ namespace Zalsabex.Broker.Music
             // The complete-performance flags take effect only when the constructor was told
             // complete performances exist. Otherwise both flags are ignored and every track passes
             // this step.
-            if (filter.RequireIsCompletePerformance == true && _has_complete_performances && track?.Performance.IsComplete != true)
+            if (filter.RequireIsCompletePerformance == true && _has_complete_performances && track?.Performance?.IsComplete != true)
                 return false;
 
-            if (filter.ExcludeIsCompletePerformance == true && _has_complete_performances && track?.Performance.IsComplete == true)
+            if (filter.ExcludeIsCompletePerformance == true && _has_complete_performances && track?.Performance?.IsComplete == true)
                 return false;
 
             if (filter.RequireQualities.Count > 0 && !filter.RequireQualities.All(x => track.GetBrowserQuality() == x))
