@@ -80,7 +80,7 @@ namespace Eldelin.Broker.Music
     public async Task WorkAlbumsAsyncV2(Eldelin.Concurrency.ClientContext clientcx, Eldelin.Broker.Api.AlbumBrowserSpec spec,
         Eldelin.Broker.Api.WorkLite work, Eldelin.Broker.Api.Profile profile, ResultCallback<Eldelin.Broker.Api.WorkAlbumsBrowser> cb_result)
     {
-      var streaming_context = _library.State.Metadata.RecommendationContext;
+      var streaming_context = _library.State.Metadata.StreamingContext;
 
       var sortEnv = new SortEnv { Language = spec.UiLanguage, LanguagePreferences = spec.LanguagePreferences, Library = _library };
 
@@ -237,7 +237,7 @@ namespace Eldelin.Broker.Music
         var browser_spec = spec.ToBROWSE();
         var watch = Stopwatch.StartNew();
 
-        var streaming_browser_result = await _browse.PerformerTracksV2(performerId.ToString(), browser_spec, new Zalsabex.ServiceProxies.BrowseService.LibraryInfo { libraryItems = libraryItems },
+        var streaming_browser_result = await _browse.PerformerTracksV2(TinySooid.Get(performerId).ToString(), browser_spec, new Zalsabex.ServiceProxies.BrowseService.LibraryInfo { libraryItems = libraryItems },
             streaming_context.Collections, this.ContentPreferencesString);
 
         Log.WriteTrace($"[performer/tracks] Browser load from service took {watch.ElapsedMilliseconds}ms");

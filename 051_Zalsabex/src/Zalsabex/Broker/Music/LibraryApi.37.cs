@@ -23,7 +23,7 @@ namespace Zalsabex.Broker.Music {
 		{
 			Post(async delegate (ClientContext clientcx)
 				{
-					Context context = _library.State.Metadata.RecommendationContext;
+					Context context = _library.State.Metadata.StreamingContext;
 
 					SortEnv envTmp = new SortEnv
 					{
@@ -113,8 +113,6 @@ namespace Zalsabex.Broker.Music {
 		{
 			Post(async delegate (ClientContext clientcx)
 				{
-					// Tracks use the streaming context, whereas work albums use the recommendation
-					// context.
 					Context context = _library.State.Metadata.StreamingContext;
 
 					SortEnv envTmp = new SortEnv
