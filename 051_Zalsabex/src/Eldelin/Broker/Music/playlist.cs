@@ -700,6 +700,7 @@ namespace Eldelin.Broker.Music
 				{
 					clientcx.Post(() => cb_result_virtualitems(virtquery));
 				}
+				_pending_virtual_query_results.Clear();
 			}
 		}
 
@@ -1839,6 +1840,7 @@ namespace Eldelin.Broker.Music
 			_playlistid = playlist.PlaylistId;
 			_name = playlist.Name;
 			_description = playlist.Description;
+			_filterkey = KeyNameHelper.DefaultFilterKey(_name, true);
 			_sortkey = KeyNameHelper.DefaultSortKey(_name, false);
 			_timestamp = playlist.Timestamp;
 			_createtimestamp = playlist.CreateTimestamp ?? _timestamp;

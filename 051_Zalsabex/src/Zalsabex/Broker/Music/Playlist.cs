@@ -344,6 +344,7 @@ namespace Zalsabex.Broker.Music
             _playlistid = playlist.PlaylistId;
             _name = playlist.Name;
             _description = playlist.Description;
+            _filterkey = KeyNameHelper.DefaultFilterKey(_name, true);
             _sortkey = KeyNameHelper.DefaultSortKey(_name, false);
             _timestamp = playlist.Timestamp;
             _createtimestamp = playlist.CreateTimestamp ?? _timestamp;
