@@ -54,9 +54,9 @@ namespace Eldelin.Broker
       _inprogress.Add(() =>
                       {
                         // The queued report fires only if the dictionary still holds this exact
-                        // instance at flush time. If the node was removed first, the indexer
-                        // throws KeyNotFoundException here.
-                        if (_nodes[node.NodeId] == node)
+                        // instance at flush time. If the node was removed first, no report fires.
+                        T current;
+                        if (_nodes.TryGetValue(node.NodeId, out current) && current == node)
                         {
                           if (NodeAdded != null)
                           {
