@@ -562,9 +562,8 @@ namespace Eldelin.Broker.Qobuz
             else if (res.Status == Status.NotFound)
             {
 
-                // NotFound is turned into an empty successful list through the implicit conversion
-                // to Result.
-                return (new List<T>()) as IList<T>;
+                // NotFound is turned into an empty successful list.
+                return new Result<IList<T>>(new List<T>());
             }
             return new Result<IList<T>>(res.Status, res.ErrorText);
         }
@@ -806,10 +805,16 @@ namespace Eldelin.Broker.Qobuz
             try
             {
                 await this._serviceSem.WaitAsync();
-                var address = await this._proxy.GetPlaylistAsync(filekeysooid.StringData, CancellationToken.None);
-                // The semaphore is released by hand after the call. If GetPlaylistAsync throws,
-                // the catch block returns without releasing it.
-                this._serviceSem.Release();
+                Result<Zalsabex.Qobuz.Playlist> address;
+                try
+                {
+                    address = await this._proxy.GetPlaylistAsync(filekeysooid.StringData, CancellationToken.None);
+                }
+                finally
+                {
+                    // The semaphore is released after the call, whether or not it throws.
+                    this._serviceSem.Release();
+                }
                 if (address.IsFailure)
                 {
                     this._logger.WriteWarning($"Could not sync playlist with status ({address.Status}) {filekeysooid.StringData}");

@@ -727,8 +727,6 @@ namespace Zalsabex.Broker.KKBox
         {
             try
             {
-                // _serviceSem is released by hand on each path instead of in a finally block. An
-                // exception thrown between the wait and a release leaves the slot taken.
                 await _serviceSem.WaitAsync();
 
                 string category_str;
@@ -740,8 +738,15 @@ namespace Zalsabex.Broker.KKBox
                     return new Result<PlaylistSyncItem>( Status.NotFound );
                 }
 
-                var getresult = await _proxy.GetPlaylistAsync( playlistStringId, category_str, _state.KKBox.Territory, CancellationToken.None );
-                _serviceSem.Release();
+                Result<Zalsabex.KKBox.Playlist> getresult;
+                try
+                {
+                    getresult = await _proxy.GetPlaylistAsync( playlistStringId, category_str, _state.KKBox.Territory, CancellationToken.None );
+                }
+                finally
+                {
+                    _serviceSem.Release();
+                }
 
                 if ( getresult.IsFailure )
                 {

@@ -831,10 +831,15 @@ internal partial class QobuzStorageBackend : StreamingStorageBackend
         try
         {
             await _serviceSem.WaitAsync();
-            Result<Zalsabex.Qobuz.Playlist> result = await _proxy.GetPlaylistAsync(filekeysooid.StringData, CancellationToken.None);
-            // The release is not inside a finally here; on the success path it happens right after
-            // the fetch.
-            _serviceSem.Release();
+            Result<Zalsabex.Qobuz.Playlist> result;
+            try
+            {
+                result = await _proxy.GetPlaylistAsync(filekeysooid.StringData, CancellationToken.None);
+            }
+            finally
+            {
+                _serviceSem.Release();
+            }
             if (((Result)result).IsFailure)
             {
                 _logger.WriteWarning($"Could not sync playlist with status ({((Result)result).Status}) {filekeysooid.StringData}");
