@@ -326,6 +326,7 @@ namespace Eldelin.Broker.Tidal
         private abstract class ScanWorkItem : WorkItem
         {
             public Scan Scan { get; private set; }
+            private bool _retried;
 
             public ScanWorkItem(TidalStorageBackend backend, Scan scan)
                 : base(backend)
@@ -352,8 +353,9 @@ namespace Eldelin.Broker.Tidal
                     // retried once after 30 seconds if a token exists by then. Otherwise the scan
                     // fails. The item keeps its reference throughout, so the scan cannot finish
                     // while the retry is waiting.
-                    if (result.Status == Zalsabex.Tidal.TidalStatus.AccessTokenInvalid)
+                    if (result.Status == Zalsabex.Tidal.TidalStatus.AccessTokenInvalid && !_retried)
                     {
+                        _retried = true;
                         CallingThread.Current.AddOneShotTimer(30 * 1000, () => {
 
                             if (Backend.Module.HasAccessToken)
@@ -739,6 +741,13 @@ namespace Eldelin.Broker.Tidal
                 _created = created;
                 _modified = modified;
                 _cb_result = cb_result;
+            }
+
+            public override void Run(ResultCallback cb_result)
+            {
+                if (Scan.IsCanceled)
+                    _cb_result(Status.Canceled);
+                base.Run(cb_result);
             }
 
             protected override void Imp(ResultCallback cb_result)
@@ -1314,8 +1323,11 @@ namespace Eldelin.Broker.Tidal
             // limit is reached.
             item.Run((result)=> {
 
-                _scan = null;
-                _state.BackgroundWork.TidalLibrarySync.Update(isSyncing: false);
+                if (_scan?.Id == sid)
+                {
+                    _scan = null;
+                    _state.BackgroundWork.TidalLibrarySync.Update(isSyncing: false);
+                }
 
                 if (result.IsSuccess)
                 {
@@ -1730,11 +1742,15 @@ namespace Eldelin.Broker.Tidal
                     var scanwork = work as ScanWorkItem;
                     if (scanwork != null)
                     {
-                        // Scan work from a scan that has since been replaced is dropped unrun. A
-                        // canceled scan ignores DecRef, so dropping its items does not disturb any
-                        // reference count.
+                        // Scan work from a scan that has since been replaced is dropped; a canceled
+                        // one runs only to report Canceled. A canceled scan ignores DecRef, so
+                        // dropping its items does not disturb any reference count.
                         if (scanwork.Scan != _scan)
+                        {
+                            if (scanwork.Scan.IsCanceled)
+                                work.Run(result => { });
                             continue;
+                        }
                     }
 
                     work.Run(

@@ -341,6 +341,7 @@ namespace Zalsabex.Broker.Tidal
         abstract class ScanWorkItem : WorkItem
         {
             public Scan Scan { get; private set; }
+            bool _retried;
 
             /// <summary>
             /// Each work item holds one reference on its scan from construction. The Run
@@ -363,11 +364,12 @@ namespace Zalsabex.Broker.Tidal
                 }
                 base.Run((result) =>
                 {
-                    // An invalid token is retried after 30 seconds if the module has a token
+                    // An invalid token is retried once after 30 seconds if the module has a token
                     // again. Otherwise the scan fails. The retry reruns Imp without a second
                     // IncRef, so the single DecRef in the outcome branches stays balanced.
-                    if (result.Status == TidalStatus.AccessTokenInvalid)
+                    if (result.Status == TidalStatus.AccessTokenInvalid && !_retried)
                     {
+                        _retried = true;
                         Zalsabex.CallingThread.Current.AddOneShotTimer(30000,
                             () =>
                             {
@@ -750,6 +752,12 @@ namespace Zalsabex.Broker.Tidal
                 _playlistid = playlistid;
                 _modified = modified;
                 _cb_result = cb_result;
+            }
+            public override void Run(ResultCallback cb_result)
+            {
+                if (Scan.IsCanceled)
+                    _cb_result(Status.Canceled);
+                base.Run(cb_result);
             }
             protected override void Imp(ResultCallback cb_result)
             {
@@ -1956,8 +1964,11 @@ namespace Zalsabex.Broker.Tidal
             _scan.CachedLibrary = CachedLibrary.Clone();
             new ScanSinglePlaylistWorkItem(this, _scan, playlistSooid).Run(result =>
                 {
-                    _scan = null;
-                    _state.BackgroundWork.TidalLibrarySync.Update(false);
+                    if (_scan?.Id == scan_id)
+                    {
+                        _scan = null;
+                        _state.BackgroundWork.TidalLibrarySync.Update(false);
+                    }
                     if (result.IsSuccess)
                     {
                         Base.Log.WriteTrace("[tidal/storage] sync playlist {0} successful for scan {1}: {2}ms", playlistSooid, scan_id, sw.ElapsedMilliseconds);
@@ -2524,11 +2535,15 @@ namespace Zalsabex.Broker.Tidal
                     var scanitem = item as ScanWorkItem;
                     if (scanitem != null)
                     {
-                        // Scan work items left behind by a canceled or replaced scan are dropped
-                        // without running, so their callbacks never fire. Their constructor IncRef
-                        // is moot because the scan is already finished.
+                        // Scan work items left behind by a canceled or replaced scan are dropped; a
+                        // canceled one runs only to report Canceled. Their constructor IncRef is
+                        // moot because the scan is already finished.
                         if (scanitem.Scan != _scan)
+                        {
+                            if (scanitem.Scan.IsCanceled)
+                                item.Run(result => { });
                             continue;
+                        }
                     }
                     item.Run(result =>
                     {
