@@ -118,8 +118,11 @@ namespace Eldelin.Broker
                 {
                     try
                     {
-                        var tmp = _l2s[s.Value];
-                        return true;
+                        Sooid tmp;
+                        if (_l2s.TryGetValue(s.Value, out tmp))
+                        {
+                            return true;
+                        }
                     }
                     catch (KeyNotFoundException)
                     {
@@ -147,11 +150,14 @@ namespace Eldelin.Broker
 
             long tiny;
 
-            if (_s2l != null)
+            lock (_lock)
             {
-                if (_s2l.TryGetValue(s.Value, out tiny))
+                if (_s2l != null)
                 {
-                    return tiny;
+                    if (_s2l.TryGetValue(s.Value, out tiny))
+                    {
+                        return tiny;
+                    }
                 }
             }
 

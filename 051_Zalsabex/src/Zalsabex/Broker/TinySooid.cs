@@ -121,10 +121,12 @@ public sealed class TinySooidDb : IDisposable
    {
       if(!s.HasValue) return null;
       long lo;
-      // This read of _s2l happens without the lock.
-      if(_s2l != null && _s2l.TryGetValue(s.Value, out lo))
+      lock(_lock)
       {
-         return lo;
+         if(_s2l != null && _s2l.TryGetValue(s.Value, out lo))
+         {
+            return lo;
+         }
       }
       byte[] so = s.Value.ToByteArray();
       ByteBuffer b;
