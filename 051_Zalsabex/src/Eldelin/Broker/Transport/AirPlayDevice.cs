@@ -233,6 +233,22 @@ namespace Eldelin.Broker.Transport
                 return;
             }
 
+            if (_client != null)
+            {
+                var old_client = _client;
+                var was_connected = _isconnected;
+                _client = null;
+                try
+                {
+                    old_client.Disconnect();
+                    old_client.Dispose();
+                }
+                catch {}
+
+                if (was_connected)
+                    OnDisconnected();
+            }
+
             // Reset before the new attempt so the late-callback check below only compares against
             // this attempt.
             _isconnected = false;
