@@ -73,7 +73,7 @@ namespace Eldelin.Broker.Transport
 	 
 					// Only speakers already connected get the stored volume here; later
 					// connections get it in ev_connected.
-					d.Client.SetVolume( db, delegate( Result result ) { } );
+					d.Client.SetVolume( _ismuted ? -144 : db, delegate( Result result ) { } );
 				}
 			}
 			// Subscribed last, so the constructor's own volume push raises no Changed before setup
@@ -431,8 +431,36 @@ namespace Eldelin.Broker.Transport
 
 		private void UpdateMetadata(string title = null, string artist = null, string album = null, Eldelin.Broker.Api.Image image = null, int? length = null, int? seek = null)
 		{
+			string prev_title = _last_title, prev_artist = _last_artist, prev_album = _last_album;
+			Eldelin.Broker.Api.Image prev_image = _last_image;
+			int? prev_length = _last_length, prev_seek = _last_seek;
+			int prev_seq = _imgload_seq;
+			string n_title = prev_title, n_artist = prev_artist, n_album = prev_album;
+			Eldelin.Broker.Api.Image n_image = prev_image;
+			int? n_length = prev_length, n_seek = prev_seek;
+			int n_seq = prev_seq;
 			foreach (AirPlayDevice d in _device.Devices)
+			{
+				_last_title = prev_title; _last_artist = prev_artist; _last_album = prev_album;
+				_last_image = prev_image; _last_length = prev_length; _last_seek = prev_seek;
+				_imgload_seq = prev_seq;
 				this._UpdateMetadata(d, title, artist, album, image, length, seek);
+				if (_last_title != prev_title || _last_artist != prev_artist || _last_album != prev_album)
+				{
+					n_title = _last_title; n_artist = _last_artist; n_album = _last_album;
+				}
+				if (!ReferenceEquals(_last_image, prev_image))
+					n_image = _last_image;
+				if (_last_length != prev_length || _last_seek != prev_seek)
+				{
+					n_length = _last_length; n_seek = _last_seek;
+				}
+				if (_imgload_seq != prev_seq)
+					n_seq = _imgload_seq;
+			}
+			_last_title = n_title; _last_artist = n_artist; _last_album = n_album;
+			_last_image = n_image; _last_length = n_length; _last_seek = n_seek;
+			_imgload_seq = n_seq;
 		}
 
 		private void _UpdateMetadata(AirPlayDevice device, string title = null, string artist = null, string album = null, Eldelin.Broker.Api.Image image = null, int? length = null, int? seek = null)
@@ -452,8 +480,8 @@ namespace Eldelin.Broker.Transport
 			}
 			if (device.DeviceData.SupportedMetadata.Contains(AirPlayMetadata.Artwork) && !this._ImagesSame(_last_image, image))
 			{
-				// The cache is shared by all speakers in the group, so once the first speaker
-				// takes a change the others see no difference and are skipped.
+				// The cache is shared by all speakers in the group; UpdateMetadata gives each
+				// speaker the cache as it was before this status.
 				imgload_seq = ++_imgload_seq;
 				if (image == null)
 				{
@@ -634,6 +662,11 @@ namespace Eldelin.Broker.Transport
 				d.Disconnected -= ev_disconnected;
 				d.Changed -= ev_changed;
 			}
+			_device.Connected -= ev_connected;
+			_device.Disconnected -= ev_disconnected;
+			_device.Changed -= ev_changed;
+			_device.DACPServer.Query -= ev_query;
+			_device.DACPServer.Control -= ev_control;
 		}
 	}
 }
