@@ -138,8 +138,8 @@ namespace Eldelin.Broker.Transport {
           } else if (device_in_group.Client != null) {
             device_in_group.Client.Prepare_44100_16_2(res => { if (res.IsSuccess) { prepared_devices.Add(device_in_group); } finish(); });
           } else {
-            // When connect fails, finish() is never called for this device, so remaining cannot
-            // reach zero and the callback does not fire.
+            // When connect fails, finish() is still called for this device, so remaining can
+            // reach zero and the other devices can start.
             device_in_group.Connect(connect_result => {
               if (connect_result.IsSuccess)
                 device_in_group.Client.Prepare_44100_16_2(result => {
@@ -147,6 +147,8 @@ namespace Eldelin.Broker.Transport {
                     prepared_devices.Add(device_in_group);
                   finish();
                 });
+              else
+                finish();
             });
           }
         }
@@ -260,8 +262,10 @@ namespace Eldelin.Broker.Transport {
     /// </summary>
     protected override void EndStream() {
       lock (ason) {
-        if (_current_devices.Count == 0) //Nothing is playing
+        if (_current_devices.Count == 0) { //Nothing is playing
+          _start_seq += 1; // A prepare still pending must not start streaming
           return;
+        }
         // Bumping both sequences stops the sender thread and cancels any pending prepare or
         // delayed teardown.
         _stream_seq += 1;
