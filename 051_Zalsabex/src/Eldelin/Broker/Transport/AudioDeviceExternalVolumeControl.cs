@@ -40,12 +40,17 @@ namespace Eldelin.Broker.Transport
 
         /// <summary>
         /// Equality delegates to the wrapped control, so two wrappers around equal external
-        /// controls compare equal; GetHashCode is not overridden to match.
+        /// controls compare equal; GetHashCode is the wrapped control's.
         /// </summary>
         public override bool Equals(object other)
         {
             AudioDeviceExternalVolumeControl that = other as AudioDeviceExternalVolumeControl;
             return that != null && that._ext.Equals(this._ext);
+        }
+
+        public override int GetHashCode()
+        {
+            return _ext.GetHashCode();
         }
 
         /// <summary>

@@ -35,12 +35,20 @@ namespace Eldelin.Broker.Transport
 
         /// <summary>
         /// Only type and display name take part in equality; two controls differing just in device
-        /// type or unique id compare equal. GetHashCode is not overridden to match.
+        /// type or unique id compare equal. GetHashCode uses the same two fields.
         /// </summary>
         public override bool Equals(object other)
         {
             AudioDeviceVolumeControl that = other as AudioDeviceVolumeControl;
             return that != null && that._type == this._type && that._displayname == this._displayname;
+        }
+
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                return ((_type?.GetHashCode() ?? 0) * 31) + (_displayname?.GetHashCode() ?? 0);
+            }
         }
 
         /// <summary>

@@ -46,6 +46,11 @@ namespace Zalsabex.Broker.Transport
                 o._ext.Equals(_ext);
         }
 
+        public override int GetHashCode()
+        {
+            return _ext.GetHashCode();
+        }
+
         /// <summary>
         /// Output always starts with Type, and fields that are null are left out, so the device
         /// fields never appear here.

@@ -49,6 +49,14 @@ namespace Zalsabex.Broker.Transport
             return o != null && o._type == _type && o._displayname == _displayname;
         }
 
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                return ((_type?.GetHashCode() ?? 0) * 31) + (_displayname?.GetHashCode() ?? 0);
+            }
+        }
+
         /// <summary>
         /// Null fields are skipped, so a control made with only a type prints as
         /// VolumeControl[Type=...] with nothing else.
