@@ -64,8 +64,8 @@ namespace Eldelin.Broker.Transport
 				{
 					case CastReceiverChannel.CastVolumeStatus.ControlType.Attenuation:
 					case CastReceiverChannel.CastVolumeStatus.ControlType.Master:
-					case CastReceiverChannel.CastVolumeStatus.ControlType.Fixed:
 						return Eldelin.Broker.Api.VolumeControlType.Internal;
+					case CastReceiverChannel.CastVolumeStatus.ControlType.Fixed:
 					case CastReceiverChannel.CastVolumeStatus.ControlType.Unmuted:
 						return Eldelin.Broker.Api.VolumeControlType.Incapable;
 				}
@@ -199,9 +199,11 @@ namespace Eldelin.Broker.Transport
 
 			var currentVolume = _device.ReceiverStatus?.CastVolumeStatus?.Level;
 			var incrementAmount = _device.ReceiverStatus?.CastVolumeStatus?.StepInterval * inc;
-			// If the level or the step is unknown, the sum is null and the new volume falls back
-			// to 0.0, which means silence. Example: 0.5 with step 0.05 and inc 2 gives 0.6.
-			var newVolume = currentVolume + incrementAmount ?? 0.0;
+			// If the level or the step is unknown, nothing is sent and the volume stays as it is.
+			// Example: 0.5 with step 0.05 and inc 2 gives 0.6.
+			if (!currentVolume.HasValue || !incrementAmount.HasValue)
+				return;
+			var newVolume = currentVolume.Value + incrementAmount.Value;
 
 			if (newVolume < 0)
 				newVolume = 0;

@@ -165,8 +165,8 @@ namespace Zalsabex.Broker.Transport
 
         /// <summary>
         /// Steps by the receiver's own StepInterval rather than by whole percent. With level 0.5,
-        /// step 0.05 and inc 3, the result is 0.65. If status is missing, vol is null, skips both
-        /// clamps and is sent as 0.
+        /// step 0.05 and inc 3, the result is 0.65. If status is missing, vol is null and nothing
+        /// is sent.
         /// </summary>
         public void IncrementVolume(int inc)
         {
@@ -175,13 +175,16 @@ namespace Zalsabex.Broker.Transport
             }
             var vol = _device.ReceiverStatus?.CastVolumeStatus?.Level +
                       _device.ReceiverStatus?.CastVolumeStatus?.StepInterval * inc;
+            if (vol == null) {
+                return;
+            }
             if (vol < 0) {
                 vol = 0;
             } else if (vol > 1) {
                 vol = 1;
             }
 
-            _device.SetVolume(vol ?? 0);
+            _device.SetVolume(vol.Value);
         }
 
         public void SetMute(bool mute)
