@@ -497,6 +497,11 @@ namespace Eldelin.Broker.Transport
 										{
 											FLAC__stream_encoder_finish(_flacEncoder);
 											_isDone = true;
+											while (_httpOutputQueue.Count > 0)
+											{
+												var bytes = _httpOutputQueue.Dequeue();
+												httpBuffer.Append(bytes, 0, bytes.Length);
+											}
 											httpBuffer.SignalResponseEnd();
 										}
 									}
