@@ -243,9 +243,8 @@ public class ConvolutionItem : DspConfigItemImpBase<ConvolutionItem>, Eldelin.Br
             WriteBarrier(false);
             _Clear();
             Update(null, false);
-            // Unlike the other operations, the callback is called directly instead of being posted
-            // to the client context.
-            cb_result(Status.Success);
+            // As with the other operations, the callback is posted to the client context.
+            clientcx.Post(() => cb_result(Status.Success));
         });
     }
 

@@ -257,7 +257,7 @@ public class ConvolutionItem : DspConfigItemImpBase<ConvolutionItem>, Zalsabex.B
             WriteBarrier();
             _Clear();
             Update(null, false);
-            cb_result(Base.Status.Success);
+            clientcx.Post(() => cb_result(Base.Status.Success));
         });
     }
 
