@@ -43,10 +43,11 @@ namespace Eldelin.Broker.Transport
             int output_framecount;
 
             // A short read lowers the number of output frames produced.
-            if (_ReadFrames (underlyingbuf, 0, underlyingframecount, underlyingframe) == underlyingframecount)
+            int readframes = _ReadFrames (underlyingbuf, 0, underlyingframecount, underlyingframe);
+            if (readframes == underlyingframecount)
                 output_framecount = frames;
             else
-                output_framecount = (int)Math.Floor (frames * 44100.0 / _samplerate);
+                output_framecount = (int)Math.Floor (readframes * 44100.0 / _samplerate);
 
             if (output_framecount == 0)
             {
@@ -126,9 +127,10 @@ namespace Eldelin.Broker.Transport
 
                 output_dspbuf[o++] = _helper.TruncateAndDither24 (pcm);
 
+                _srcrspos = _srcrspos + _srcrsstride;
+
                 if (--output_frames == 0) break;
 
-                _srcrspos = _srcrspos + _srcrsstride;
                 s = (int)_srcrspos;
             }
         }
