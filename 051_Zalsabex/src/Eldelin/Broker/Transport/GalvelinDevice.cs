@@ -839,6 +839,7 @@ namespace Eldelin.Broker.Transport {
                     Dirty();
                     _edited_maxsampleratemultiplier = true;
                     _new_maxsampleratemultiplier = value;
+                    cb_result(Base.Status.Success);
                     return;
                 });
             }
@@ -867,6 +868,7 @@ namespace Eldelin.Broker.Transport {
                     Dirty();
                     _edited_maxbitspersample = true;
                     _new_maxbitspersample = value;
+                    cb_result(Base.Status.Success);
                     return;
                 });
             }

@@ -1345,6 +1345,7 @@ namespace Eldelin.Broker.Transport
                     Dirty();
                     _edited_maxsampleratemultiplier = true;
                     _new_maxsampleratemultiplier = value;
+                    cb_result(Status.Success);
                 });
             }
 
@@ -1398,6 +1399,7 @@ namespace Eldelin.Broker.Transport
                     Dirty();
                     _edited_maxbitspersample = true;
                     _new_maxbitspersample = value;
+                    cb_result(Status.Success);
                 });
             }
 

@@ -140,6 +140,7 @@ namespace Zalsabex.Broker.Transport
 					Dirty();
 					_edited_maxsampleratemultiplier = true;
 					_new_maxsampleratemultiplier = value;
+					cb_result(Status.Success);
 				});
 			}
 
@@ -176,6 +177,7 @@ namespace Zalsabex.Broker.Transport
 					Dirty();
 					_edited_maxbitspersample = true;
 					_new_maxbitspersample = value;
+					cb_result(Status.Success);
 				});
 			}
 

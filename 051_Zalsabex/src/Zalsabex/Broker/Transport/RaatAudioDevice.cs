@@ -1625,6 +1625,7 @@ namespace Zalsabex.Broker.Transport
                     Dirty();
                     _edited_maxsampleratemultiplier = true;
                     _new_maxsampleratemultiplier = value;
+                    cb_result(Status.Success);
                 });
             }
 
@@ -1685,6 +1686,7 @@ namespace Zalsabex.Broker.Transport
                     Dirty();
                     _edited_maxbitspersample = true;
                     _new_maxbitspersample = value;
+                    cb_result(Status.Success);
                 });
             }
 

@@ -942,6 +942,7 @@ public class SqueezeboxDevice : SharedObject<SqueezeboxDevice, TransportThread>,
                 Dirty();
                 _edited_maxsampleratemultiplier = true;
                 _new_maxsampleratemultiplier = value;
+                cb_result(Status.Success);
             });
 
         public override bool SupportsDsdStrategy => _device._supports_dsdstrategy;

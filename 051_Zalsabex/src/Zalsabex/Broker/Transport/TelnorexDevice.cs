@@ -404,6 +404,7 @@ namespace Zalsabex.Broker.Transport
 					this.Dirty();
 					_edited_maxsampleratemultiplier = true;
 					_new_maxsampleratemultiplier = value;
+					cb_result(Status.Success);
 				});
 			}
 

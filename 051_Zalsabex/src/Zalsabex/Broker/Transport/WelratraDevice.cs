@@ -329,6 +329,7 @@ namespace Zalsabex.Broker.Transport
 
                     _new_maxbitspersample = value;
 
+                    cb_result(Status.Success);
                 });
             }
 
