@@ -54,7 +54,7 @@ namespace Eldelin.Broker.Transport
             // and stays "not in standby".
             if(_device.InternalModel == "LSX")
             {
-                _device.RequestIsStandby(res => on_standby_poll(res));
+                _device.RequestIsStandby(res => _cx.Post(() => on_standby_poll(res)));
             }
         }
 
@@ -106,7 +106,11 @@ namespace Eldelin.Broker.Transport
             {
                 if(res.IsSuccess)
                 {
-                    _is_standby = true;
+                    _cx.Post(() =>
+                    {
+                        _is_standby = true;
+                        OnChanged();
+                    });
                 }
             });
         }
@@ -187,13 +191,16 @@ namespace Eldelin.Broker.Transport
 
                         // Updates the shared flag and notifies listeners on each poll, so the UI
                         // follows the wake-up as it happens.
-                        if (_is_standby != standby_res.Value)
+                        _cx.Post(() =>
                         {
-                            _is_standby = standby_res.Value;
-                            OnChanged();
-                        }
+                            if (_is_standby != standby_res.Value)
+                            {
+                                _is_standby = standby_res.Value;
+                                OnChanged();
+                            }
+                        });
 
-                        if (!_is_standby)
+                        if (!standby_res.Value)
                         {
                             cx.Post(on_success);
                             return;
@@ -207,7 +214,7 @@ namespace Eldelin.Broker.Transport
                             return;
                         }
 
-                        CallingThread.Current.AddOneShotTimer(400, () => _device.RequestIsStandby(res => on_standby_poll(res)));
+                        cx.AddOneShotTimer(400, () => _device.RequestIsStandby(res => on_standby_poll(res)));
                     }
                     on_standby_poll(standby_res);
                 });

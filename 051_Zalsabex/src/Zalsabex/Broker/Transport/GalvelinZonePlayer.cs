@@ -38,7 +38,9 @@ public sealed class GalvelinEndpointIntegration: UPNPEndpointIntegrationBase {
     // stays false.
     if (_device.InternalModel == "LSX") {
       _device.RequestIsStandby(delegate(Result<bool> res) {
-        on_standby_poll(res);
+        _cx.Post(delegate {
+          on_standby_poll(res);
+        });
       });
     }
   }
@@ -75,7 +77,10 @@ public sealed class GalvelinEndpointIntegration: UPNPEndpointIntegrationBase {
     // was.
     _device.RequestSetStandby(true, delegate(Result res) {
       if (res.IsSuccess) {
-        _is_standby = true;
+        _cx.Post(delegate {
+          _is_standby = true;
+          OnChanged();
+        });
       }
     });
   }
@@ -139,11 +144,13 @@ public sealed class GalvelinEndpointIntegration: UPNPEndpointIntegrationBase {
         }
         // OnChanged fires only when the cached standby state actually flips, so repeated polls
         // that say the same thing stay silent.
-        if (_is_standby != standby_res.Value) {
-          _is_standby = standby_res.Value;
-          OnChanged();
-        }
-        if (!_is_standby) {
+        _cx.Post(delegate {
+          if (_is_standby != standby_res.Value) {
+            _is_standby = standby_res.Value;
+            OnChanged();
+          }
+        });
+        if (!standby_res.Value) {
           cx.Post(delegate {
             cb_result(Status.Success);
           });
@@ -157,7 +164,7 @@ public sealed class GalvelinEndpointIntegration: UPNPEndpointIntegrationBase {
           });
           return;
         }
-        CallingThread.Current.AddOneShotTimer(400, delegate {
+        cx.AddOneShotTimer(400, delegate {
           _device.RequestIsStandby(delegate(Result<bool> res) {
             check_standby_res(res);
           });
