@@ -409,6 +409,8 @@ namespace Eldelin.Broker.Transport
         /// </summary>
         private static async void Scrobble(List<TrackScrobbleInfo> scrobbles)
         {
+            try
+            {
             // all same token
             var tokens = scrobbles.Select(x => x.ListenBrainzToken).Distinct().ToList();
 
@@ -497,6 +499,11 @@ namespace Eldelin.Broker.Transport
                         Debug.WriteWarning(@"ListenBrainz batch scrobble failed");
                     }
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                Debug.WriteWarning("ListenBrainz couldn't post batch: " + ex.ToString());
             }
         }
 

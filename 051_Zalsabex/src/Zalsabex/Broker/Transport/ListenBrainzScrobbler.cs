@@ -423,7 +423,16 @@ namespace Zalsabex.Broker.Transport
                         listens.Add(listen);
                     }
                     Log.WriteDebug($"ListenBrainz - Scrobbling {listens.Count} tracks");
-                    var result = await new WebServices(token).SubmitBatch(listens);
+                    SubmitResult result;
+                    try
+                    {
+                        result = await new WebServices(token).SubmitBatch(listens);
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.WriteWarning("ListenBrainz couldn't post batch: " + e.ToString());
+                        return;
+                    }
                     // Rate-limit state is kept only when the response carries one, so a response
                     // without it leaves the previous value in place.
                     if (result.RateLimit != null)
