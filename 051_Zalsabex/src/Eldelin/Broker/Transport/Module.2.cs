@@ -447,8 +447,8 @@ namespace Eldelin.Broker.Transport
                             }
 
                             // This uses the rebuilt dest_zone; if TryNewZone failed it is null
-                            // here.
-                            if (was_playing)
+                            // here and playback is not resumed.
+                            if (was_playing && dest_zone != null)
                             {
                                 dest_zone.PlayAfterTransfer();
                             }

@@ -609,7 +609,7 @@ public partial class Module
 
                 // Push a play request to the destination zone.
 
-                if (is_playing)
+                if (is_playing && to_zone != null)
                 {
                     to_zone.PlayAfterTransfer();
                 }
