@@ -233,6 +233,8 @@ namespace Eldelin.Broker.Transport
                     _audioinput_sessions.Remove(session.SessionId);
                 };
 
+                _audioinput_sessions[session.SessionId] = session;
+
                 tcs.SetResult(session);
             });
             return tcs.Task;

@@ -698,9 +698,9 @@ namespace Zalsabex.Broker.Transport
 				// An unknown zone id completes the task with NotFound rather than faulting it.
 				if (zone == null) { tcs.SetResult(Base.Status.NotFound); return; }
 				var session = new AudioInputSession((Zone)zone, display_name, icon_url, controls);
-				// The Ended handler removes the session from _audioinput_sessions, but the session
-				// is never added to that dictionary here.
+				// The Ended handler removes the session from _audioinput_sessions again.
 				session.Ended += (_, r) => _audioinput_sessions.Remove(session.SessionId);
+				_audioinput_sessions[session.SessionId] = session;
 				tcs.SetResult(session);
 			});
 			return tcs.Task;
