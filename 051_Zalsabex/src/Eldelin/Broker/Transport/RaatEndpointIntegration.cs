@@ -84,7 +84,7 @@ namespace Eldelin.Broker.Transport
             if (_device.Client.OutputInfo != null)
             {
                 var sub = _device.Client.OutputInfo.GetOptObject("alsa_device");
-                var local_branding = AudioDeviceMunge.GetBranding(
+                var local_branding = sub == null ? null : AudioDeviceMunge.GetBranding(
                     AudioDeviceMungeType.Local,
                     vendor: null,
                     sub.GetOptString("name"),
@@ -571,10 +571,11 @@ namespace Eldelin.Broker.Transport
         {
             if (_device.Client == null) return;
 
-            // This assumes a status has been received. It is read without a null check, and a
-            // format update that arrives first would reach it while it is still null.
+            // Nothing is sent until a status has been received. A format update that arrives
+            // first is kept and sent with the first status.
             var status = _last_status;
             var sformat = _last_format;
+            if (status == null) return;
 
             if (_device.Client.IsTransportSupported && _device.Client.IsTransportUpdateStatusSupported)
             {

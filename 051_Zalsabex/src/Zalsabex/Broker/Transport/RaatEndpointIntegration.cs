@@ -100,7 +100,7 @@ namespace Zalsabex.Broker.Transport
 			// the hardware's branding is used and the previous one is kept as the bridge branding.
 			if (_device.Client.OutputInfo != null) {
 				var alsa_device= _device.Client.OutputInfo.GetOptObject("alsa_device");
-				var bridge_branding= AudioDeviceMunge.GetBranding(AudioDeviceMungeType.Local, null, alsa_device.GetOptString("name"), alsa_device.GetOptString("longname"), alsa_device.GetOptString("usbid"));
+				var bridge_branding= alsa_device == null ? null : AudioDeviceMunge.GetBranding(AudioDeviceMungeType.Local, null, alsa_device.GetOptString("name"), alsa_device.GetOptString("longname"), alsa_device.GetOptString("usbid"));
 				// Hardware branding replaces the device branding only when it differs; otherwise
 				// _bridge_branding stays null.
 				if (bridge_branding != null && !bridge_branding.Equals(_branding)) {
@@ -636,9 +636,9 @@ namespace Zalsabex.Broker.Transport
 
 		void UpdateTransport() {
 			// UpdateTransport can be reached from UpdateStreamFormat before any status has
-			// arrived, so _last_status may still be null here; the dereferences below assume a
-			// status has been recorded first.
-			if (_device.Client == null) {
+			// arrived; nothing is sent until a status has been recorded, and the format goes out
+			// with it.
+			if (_device.Client == null || _last_status == null) {
 				return;
 			}
 
