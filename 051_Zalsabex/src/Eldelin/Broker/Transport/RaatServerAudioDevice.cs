@@ -148,6 +148,8 @@ namespace Eldelin.Broker.Transport
             {
                 ComputeSupportedFormats();
 
+                _supports_exclusive_mode = (_device.Type == "coreaudio" || _device.Type == "wasapi") && !_device.IsSystemOutput;
+
                 // Exclusive covers both the user option and types that are always exclusive, since
                 // DSD encapsulation and the MQA setting need exclusive access.
                 bool is_exclusive = ExclusiveMode || AlwaysExclusiveMode;      // wasapi & coreaudio have user visible option other have no controll over this
@@ -156,8 +158,6 @@ namespace Eldelin.Broker.Transport
                 // section or force_max_volume.
                 UpdateVolume();
                 CheckForUnsavedChanges();
-
-                _supports_exclusive_mode = (_device.Type == "coreaudio" || _device.Type == "wasapi") && !_device.IsSystemOutput;
 
                 _supports_event_driven_mode = _device.Type == "wasapi" && _supports_exclusive_mode && ExclusiveMode;
 
@@ -998,11 +998,14 @@ namespace Eldelin.Broker.Transport
                         }
                     }
                     // Nothing is sent when the config is unchanged, and in that case the callback
-                    // is not called.
+                    // is answered at once.
                     _device.SetConfig(_config.JsonEncode(), cb_result);
                 }
                 else
+                {
                     Log.WriteInfo("Skip CommitImp, no changes", _config.JsonEncode());
+                    cb_result(Status.Success);
+                }
             }
         }
 

@@ -1248,15 +1248,15 @@ namespace Zalsabex.Broker.Transport
                 // the limits below are derived from them.
                 ComputeSupportedFormats();
                 
+                // The system output never gets exclusive mode.
+                _supports_exclusive_mode = (_device.Type == "coreaudio" || _device.Type == "wasapi") && !_device.IsSystemOutput;
                 bool IS_EXCLUSIVE = this.ExclusiveMode || this.AlwaysExclusiveMode;
 
                 UpdateVolume();
 
                 CheckForUnsavedChanges();
 
-                // The system output never gets exclusive mode. Event-driven and integer modes also
-                // need exclusive mode to be turned on.
-                _supports_exclusive_mode = (_device.Type == "coreaudio" || _device.Type == "wasapi") && !_device.IsSystemOutput;
+                // Event-driven and integer modes also need exclusive mode to be turned on.
                 _supports_event_driven_mode = _device.Type == "wasapi" && _supports_exclusive_mode && ExclusiveMode;
                 _supports_integer_mode = _device.Type == "coreaudio" && _supports_exclusive_mode && ExclusiveMode;
                 _supports_dsd_native = _configinfo.GetOptList("supported_formats").Any<object>(x => x.GetInt("sample_rate") == 2822400);
@@ -2033,6 +2033,7 @@ namespace Zalsabex.Broker.Transport
                 else
                 {
                     Log.WriteInfo("Skip CommitImp, no changes", JSON.JsonEncode(_config));
+                    cb_result(Status.Success);
                 }
             }
         }
