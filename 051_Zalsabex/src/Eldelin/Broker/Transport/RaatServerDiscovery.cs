@@ -133,7 +133,8 @@ namespace Eldelin.Broker.Transport
 
                     foreach (var local in tcp_svc.LocalEndpoints)
                     {
-                        var host = new Uri(local).Host;
+                        if (!Uri.TryCreate(local, UriKind.Absolute, out var uri)) continue;
+                        var host = uri.Host;
                         if (!IPAddress.TryParse(host, out var addr)) continue;
 
                         // Matching either the current or the last machine id means this process's

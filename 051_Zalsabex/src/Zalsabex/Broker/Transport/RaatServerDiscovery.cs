@@ -146,12 +146,14 @@ namespace Zalsabex.Broker.Transport
 
                     foreach (var endpointstr in tcp_svc.LocalEndpoints)
                     {
-                        var host = new Uri(endpointstr).Host;
+                        if (!Uri.TryCreate(endpointstr, UriKind.Absolute, out var uri))
+                            continue;
+                        var host = uri.Host;
 
                         IPAddress ipaddr;
                         // Only endpoints whose host is a literal IP address are reported; a host
                         // name is skipped, so its server is not announced from that endpoint.
-                        if (!IPAddress.TryParse(new Uri(endpointstr).Host, out ipaddr))
+                        if (!IPAddress.TryParse(host, out ipaddr))
                             continue;
 
                         if (machine_id == MachineId.GetMachineId() || machine_id == MachineId.GetLastMachineId())
