@@ -388,6 +388,7 @@ namespace Eldelin.Broker.Transport {
 
             // Oldest packets beyond the limit are evicted; a buffer that is big enough is reused
             // for this packet, and one that is too small is released.
+            lock (_lock)
             while (_recent_seqs.Count > packets_required) {
                 var oldestseq = _recent_seqs.Dequeue();
                 Base.ByteBuffer existing;
