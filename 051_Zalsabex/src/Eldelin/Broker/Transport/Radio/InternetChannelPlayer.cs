@@ -49,6 +49,9 @@ internal class InternetChannelPlayer : IChannelPlayer {
             } else {
                 Log.WriteTrace("NotifyFinishedPlayingMedia, Attempting to restart channel after {0}ms delay, url {1}", retry_delay_ms, _url);
                 CallingThread.Current.AddOneShotTimer(retry_delay_ms, () => {
+                    if (_stopped) {
+                        return;
+                    }
                     var sid = TinySooid.Get(_media.MediaId);
                     _zone.LL_Play(_profileid, new AudioPlaybackInfo(_media.MediaId, Locations.Internet, "channel://" + Utils.UrlEncode(_url), null, sid, null), _media, new Dictionary<string, string> { { "item_type", "channel" } });
                     // Cleared after the restart, so a second error on this URL moves on to the
