@@ -300,6 +300,12 @@ namespace Eldelin.Broker.Transport
             try { sub.Cancel(); } catch { }
             var newsub = await SendRequest(()=>svc.Subscribe());
             sub = newsub;
+            if (svc == _avtransport)
+                _av_sub = newsub;
+            else if (svc == _renderingcontrol)
+                _render_sub = newsub;
+            else if (svc == _zonemanager)
+                _zone_sub = newsub;
             sub.PropertyValuesUpdated += ev;
             sub.SubscriptionStatusChanged += cb;
             var r = await tcs.Task;
@@ -423,14 +429,14 @@ namespace Eldelin.Broker.Transport
         private Task<ActionResult> SendRequest(Func<ActionResult> func)
         {
             var tcs = new TaskCompletionSource<ActionResult>();
-            _http_thread.Post(() => tcs.SetResult(func()));
+            _http_thread.Post(() => { try { tcs.SetResult(func()); } catch (Exception e) { tcs.SetException(e); } });
             return tcs.Task;
         }
 
         private Task<EventSubscription> SendRequest(Func<EventSubscription> func)
         {
             var tcs = new TaskCompletionSource<EventSubscription>();
-            _http_thread.Post(() => tcs.SetResult(func()));
+            _http_thread.Post(() => { try { tcs.SetResult(func()); } catch (Exception e) { tcs.SetException(e); } });
             return tcs.Task;
         }
 
@@ -637,7 +643,7 @@ namespace Eldelin.Broker.Transport
         }
         private ActionResult GetOutputFixed()
         {
-            var res = _renderingcontrol.DoAction("GetOutputfixed", "InstanceID", "0");
+            var res = _renderingcontrol.DoAction("GetOutputFixed", "InstanceID", "0");
             if (!res.Failed)
                 _last_activity = DateTime.UtcNow;
             _logger.WriteDebug("output fixed result");

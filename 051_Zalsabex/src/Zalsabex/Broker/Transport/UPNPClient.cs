@@ -801,7 +801,7 @@ namespace Zalsabex.Broker.Transport
     private ActionResult GetOutputFixed()
     {
       var res = _renderingcontrol.DoAction(
-        "GetOutputfixed",
+        "GetOutputFixed",
         "InstanceID", "0" );
 
       if( !res.Failed )
