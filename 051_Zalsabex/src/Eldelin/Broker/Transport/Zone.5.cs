@@ -865,10 +865,6 @@ namespace Eldelin.Broker.Transport
                         }
                     }
 
-                    // The counter is kept above every loaded id, even for items dropped for having
-                    // no tracks, so new ids never collide with stored ones; for example loading id
-                    // 41 makes the next id at least 42.
-                    _next_item_id = Math.Max(_next_item_id, rec.Item1) + 1;
                     // Items whose tracks all failed to load are dropped.
                     if (tracks.Count > 0)
                     {
@@ -878,6 +874,14 @@ namespace Eldelin.Broker.Transport
 
                 _state.TransportThread.Post(() =>
                 {
+                    // The counter is kept above every loaded id, even for items dropped for having
+                    // no tracks, so new ids never collide with stored ones; for example loading id
+                    // 41 makes the next id at least 42.
+                    foreach (var rec in recs)
+                    {
+                        _next_item_id = Math.Max(_next_item_id, rec.Item1) + 1;
+                    }
+
                     // The zone may be disposed while loading runs; in that case the callback is
                     // never invoked.
                     if (IsDisposed)

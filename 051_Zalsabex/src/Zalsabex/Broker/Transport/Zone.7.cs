@@ -239,10 +239,6 @@ namespace Zalsabex.Broker.Transport
 						}
 					}
 
-					// Keeps new item ids above every loaded id. Example: current 5, loaded id 9
-					// gives 10.
-					_next_item_id = Math.Max(_next_item_id, rec.Item1) + 1;
-
 					if (tracks.Count > 1)
 					{
 						var profileguid = tracks[0].ProfileId.ToProfileGuid();
@@ -260,6 +256,11 @@ namespace Zalsabex.Broker.Transport
 
 				_state.TransportThread.Post(() =>
 				{
+					// Keeps new item ids above every loaded id. Example: current 5, loaded id 9
+					// gives 10.
+					foreach (var rec in recs)
+						_next_item_id = Math.Max(_next_item_id, rec.Item1) + 1;
+
 					// The zone can be disposed while loading runs on the media thread, so the
 					// callback is dropped in that case.
 					if (IsDisposed)
