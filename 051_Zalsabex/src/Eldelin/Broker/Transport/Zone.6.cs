@@ -100,9 +100,8 @@ public class ZoneDisplayManager : SharedObject<ZoneDisplayManager, TransportThre
 	/// </summary>
 	internal static bool IsCrossLinkMatch(string serviceUniqueId, string transportUniqueId)
 	{
-		// Only the service-side ID is reduced to its key. The transport-side ID must already equal
-		// that bare segment, so "X:ABC123" matches "ABC123" but not "Y:ABC123".
-		return DeriveDisplayKey(serviceUniqueId) == transportUniqueId;
+		// Both IDs are reduced to their key, so "X:ABC123" matches both "ABC123" and "Y:ABC123".
+		return DeriveDisplayKey(serviceUniqueId) == DeriveDisplayKey(transportUniqueId);
 	}
 
 	internal void Register(IZoneDisplay backend)
