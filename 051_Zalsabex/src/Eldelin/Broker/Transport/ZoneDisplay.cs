@@ -216,10 +216,10 @@ namespace Eldelin.Broker.Transport
                         var removed_autos =
                             _config.GetList("removed_automatic_zone_ids");
                         var z = _associated_endpoint.Zone;
-                        var zone_id = Sooid.Encode(z.ZoneId);
+                        var zone_id = z != null ? Sooid.Encode(z.ZoneId) : null;
                         // A zone the user removed by hand is never re-added automatically, and one
                         // already listed is not added twice.
-                        if (!removed_autos.Any(x => (string) x == zone_id)
+                        if (z != null && !removed_autos.Any(x => (string) x == zone_id)
                             && !autos.Any(x => (string) x == zone_id))
                         {
                             Log.WriteTrace("auto-enabled for zone " + z);
