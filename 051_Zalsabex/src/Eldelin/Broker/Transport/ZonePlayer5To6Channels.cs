@@ -25,7 +25,7 @@ namespace Eldelin.Broker.Transport
         public int ReadFrames(byte[] buf, int off, int framecount, long stream_frame)
         {
             // allocate room for our input signal
-            var inbuf = new byte[_informat.BytesPerFrame * framecount];
+            var inbuf = new byte[off + _informat.BytesPerFrame * framecount];
             // call it
             var count = _Read(inbuf, off, framecount, stream_frame);
 
