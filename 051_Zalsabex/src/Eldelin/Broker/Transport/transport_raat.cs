@@ -141,7 +141,8 @@ namespace Eldelin.Broker.Transport
 
             _module.Dirty();
 
-            _raatservers.Add(server);
+            if (!_raatservers.Contains(server))
+                _raatservers.Add(server);
             _client_raatservers.Add(server);
         }
 
