@@ -571,6 +571,7 @@ namespace Eldelin.Broker.ZalsabexApi
         private void ev_disconnected(ApiClient client)
         {
             Log.WriteInfo("[roonapi] " + client + " disconnected");
+            Post(delegate { _clients.Remove(client); });
         }
 
 

@@ -666,6 +666,7 @@ namespace Zalsabex.Broker.ZalsabexApi
         private void ev_disconnected(Zalsabex.Broker.ZalsabexApi.ApiClient client)
         {
             Base.Log.WriteInfo("[roonapi] " + client?.ToString() + " disconnected");
+            Post(() => _clients.Remove(client));
             return;
         }
 
