@@ -326,7 +326,7 @@ namespace Eldelin.Broker.Zenvenex
             // the broker service, we need to check for already logged in state here
             Post(async (ClientContext clientcx) =>
             {
-                if (_transaction_finisher == null)
+                if (_transaction_finisher != null)
                 {
                     // if a transaction is already in progress, don't start another and return
                     // an empty finisher
@@ -417,7 +417,7 @@ namespace Eldelin.Broker.Zenvenex
             _poll_oauth_ctok = new System.Threading.CancellationTokenSource();
             Result <OauthTokenInfo> poll_res = await _roonoauthproxy.ZenvenexPollForAuth(_oauth_transaction_id!, _poll_oauth_ctok.Token);
 
-            if (!_stoppolling && poll_res.Status == Status.NetworkTimeout || poll_res.Status == Status.NetworkError)
+            if (!_stoppolling && (poll_res.Status == Status.NetworkTimeout || poll_res.Status == Status.NetworkError))
             {
                 return poll_res;
             }
