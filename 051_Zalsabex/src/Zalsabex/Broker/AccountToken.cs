@@ -93,6 +93,7 @@ namespace Zalsabex.Broker
 		    return false;
 
 		Volatile.Write(ref _value, null);
+		_revocations++;
 		return true;
 	    }
 	}
