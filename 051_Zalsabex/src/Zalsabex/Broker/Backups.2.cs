@@ -385,10 +385,13 @@ namespace Zalsabex.Broker {
                                     }
                                     else {
                                         store.PreBackup();
-                                        store.Validate();
                                     }
-                                    _state.ClientData.PreBackup();
+                                    var clientdataprebackup = false;
                                     try {
+                                        if (sqlite_plan == null)
+                                            store.Validate();
+                                        _state.ClientData.PreBackup();
+                                        clientdataprebackup = true;
                                         Log.WriteTrace("[broker/backups] [{0}] paused misc thread", _destinationid);
                                         var sleepatthispoint = Zalsabex.CommandLine.Get("slowbackup");
                                         if(sleepatthispoint != null && int.TryParse(sleepatthispoint, out var sleepatthispointvalue)) {
@@ -408,7 +411,8 @@ namespace Zalsabex.Broker {
                                         // non-SQLite store ran.
                                         if (sqlite_plan == null)
                                             store.PostBackup();
-                                        _state.ClientData.PostBackup();
+                                        if (clientdataprebackup)
+                                            _state.ClientData.PostBackup();
                                     }
                                 });
                             }
