@@ -195,8 +195,9 @@ namespace Zalsabex.Broker
 				if (ClearInterruptedMigration ())
 					return;
 
-				// Rebasing would save state, which is refused while the load failed or legacy
-				// configs still await their volume, since saving would drop them.
+				// Rebasing would save state, which is refused while the load failed, since saving
+				// would drop the stored destinations; legacy configs still awaiting their volume
+				// would miss the rebase, so it waits for them too.
 				if (!SafeToPersistFromCtor (load_ok, _legacy_configs.Count))
 				{
 					Log.WriteInfo ("[broker/backups] deferring backup schedule timezone migration (load_ok={0}, legacy={1})", load_ok, _legacy_configs.Count);
@@ -475,12 +476,17 @@ namespace Zalsabex.Broker
 			// list would throw here.
 			foreach (var dest in _destinations)
 				destinations.Add (((AutomaticBackupDestination) dest).ConfigToJSON ());
+			// Legacy configs still awaiting their volume are written back as they were loaded.
+			foreach (var cfg in _legacy_configs)
+				destinations.Add (cfg.Item1);
 
 			var regstatus = new JDictionary ();
 			destinations = new JList ();
 			regstatus ["destinations"] = destinations;
 			foreach (var dest in _destinations)
 				destinations.Add (((AutomaticBackupDestination)dest).StatusToJSON ());
+			foreach (var cfg in _legacy_configs)
+				destinations.Add (cfg.Item2);
 
 			_reg_config.Write (regconfig.ToString ());
 			_reg_status.Write (regstatus.ToString ());
