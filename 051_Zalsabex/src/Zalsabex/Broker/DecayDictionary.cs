@@ -32,8 +32,10 @@ namespace Zalsabex.Broker
 
         public void Add(K key, V value)
         {
-            // Add throws on a duplicate key even when the old entry has already expired; the
-            // indexer setter overwrites instead.
+            // Add throws on a duplicate live key; an expired entry under the same key is
+            // replaced. The indexer setter always overwrites.
+            if (!ContainsKey(key))
+                _dict.Remove(key);
             _dict.Add(key, new _ComposeTime<V>
             {
                 Value = value,
