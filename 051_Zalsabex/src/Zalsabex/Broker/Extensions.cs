@@ -379,7 +379,7 @@ namespace Zalsabex.Broker
             return new MusicDb.Instrumentation
             {
                 Summary = instrumentation.Summary.Select( x => ToMusicDb( x ) ).ToList(),
-                Details = instrumentation.Summary.Select( x => ToMusicDb( x ) ).ToList()
+                Details = instrumentation.Details.Select( x => ToMusicDb( x ) ).ToList()
             };
         }
         public static METAMSG.PerformerRelationshipType? ToMETAMSG( this Api.PerformerRelationshipType? type )
