@@ -37,11 +37,8 @@ namespace Zalsabex.Broker.FileBrowser
 
             try
             {
-                foreach (VolumeShare v in VolumeShare.GetAllVolumes())
-                    _Add(v);
-
-                // A bad or missing registry value only skips the restore; volumes already found by
-                // GetAllVolumes stay registered.
+                // A bad or missing registry value only skips the restore; volumes found by
+                // GetAllVolumes are still registered.
                 JList shares_jlist = null;
                 try
                 {
@@ -54,6 +51,9 @@ namespace Zalsabex.Broker.FileBrowser
                 {
                     Log.WriteException("[broker/filebrowser/drivelistshares] failed to load Core/browse_shares regkey", e);
                 }
+
+                foreach (VolumeShare v in VolumeShare.GetAllVolumes())
+                    _Add(v);
 
                 if (shares_jlist != null)
                 {
@@ -97,7 +97,9 @@ namespace Zalsabex.Broker.FileBrowser
             VolumeShare volume = null;
             foreach (VolumeShare v in _volumes)
             {
-                if (path.StartsWith(v.Config.NetworkLocation, StringComparison.Ordinal))
+                string loc = v.Config.NetworkLocation;
+                if (path.StartsWith(loc, StringComparison.Ordinal)
+                    && (path.Length == loc.Length || loc.EndsWith('\\') || path[loc.Length] == '\\'))
                 {
                     if (v.Config.NetworkLocation.Length > len)
                     {
