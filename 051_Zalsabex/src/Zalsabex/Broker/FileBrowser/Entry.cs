@@ -120,12 +120,19 @@ namespace Zalsabex.Broker.FileBrowser
 
             var tcs = new TaskCompletionSource<Result<Tuple<IFileSystemProvider, IFileSystemDir>>>();
             // Connecting runs on the entry's thread and completes the task afterwards; an
-            // exception from TryConnect leaves the task unfinished.
+            // exception from TryConnect faults the task.
             Post(
                 async () =>
                 {
-                    await _drive.Volume.TryConnect();
-                    tcs.SetResult(GetFastFSDir());
+                    try
+                    {
+                        await _drive.Volume.TryConnect();
+                        tcs.SetResult(GetFastFSDir());
+                    }
+                    catch (Exception ex)
+                    {
+                        tcs.TrySetException(ex);
+                    }
                 });
             return tcs.Task;
         }
