@@ -33,6 +33,7 @@ namespace Eldelin.Broker
 
         public void Init()
         {
+            Post(cx => _LoadLocation());
             // Starts a throttled refresh at startup; its result is ignored.
             _RefreshLocation(false,result => { });
         }

@@ -49,6 +49,7 @@ namespace Zalsabex.Broker
 
 	public void Init()
 	{
+	    Post(_ => _LoadLocation());
 	    _RefreshLocation(false, _ => { });
 	}
 
