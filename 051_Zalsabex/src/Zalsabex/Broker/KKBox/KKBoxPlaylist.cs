@@ -98,11 +98,11 @@ public class KKBoxPlaylist : SharedObject<KKBoxPlaylist, MediaThread>, Playlist,
         var usableImages = rawImages.Where(img => img != null && !string.IsNullOrWhiteSpace(img.Url)).ToList();
         Base.Log.WriteDebug(
             $"load KKBOX playlistId={playlist.PlaylistId} category={_playlistcategory} rawImageCount={rawImages.Count} usableImageCount={usableImages.Count} sampleRawUrl={rawImages.FirstOrDefault()?.Url ?? "<none>"} sampleUsableUrl={usableImages.FirstOrDefault()?.Url ?? "<none>"}");
-        if (rawImages.Count > 0)
+        if (usableImages.Count > 0)
         {
             // Only the first image is kept as artwork. With no images the shared empty list is
             // stored rather than null.
-            _images = rawImages
+            _images = usableImages
                 .Take(1)
                 .Select((x) => ImageCollection.GetApiImageFromUrl(x.Url))
                 .ToDataList();
@@ -405,6 +405,8 @@ public class KKBoxPlaylist : SharedObject<KKBoxPlaylist, MediaThread>, Playlist,
                 return PlaylistCategory.Genre;
             case "Mood":
                 return PlaylistCategory.Mood;
+            case "Radio":
+                return PlaylistCategory.Radio;
             case "Seed":
                 return PlaylistCategory.Seed;
             default:
