@@ -46,7 +46,7 @@ namespace Zalsabex.Broker.KKBox {
 		}
 
 		public static long ToKKBoxStationId(this string s, KKBoxPlaylist.PlaylistCategory playlistcategory) {
-			return TinySooid.Get( s.ToKKBoxPlaylistSooid(playlistcategory) );
+			return TinySooid.Get( s.ToKKBoxStationSooid(playlistcategory) );
 		}
 
 		public static long ToKKBoxUserId(this string s) {
