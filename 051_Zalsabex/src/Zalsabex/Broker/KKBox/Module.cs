@@ -1052,8 +1052,8 @@ namespace Zalsabex.Broker.KKBox
                             Type = disabled ? "core.kkbox.disabled" : "core.kkbox.enabled",
                             Properties =
                             {
-                                { "kkbox_region", Territory },
-                                { "kkbox_account_type", _accountdata.TokenInfo.AccountStatus },
+                                { "kkbox_region", _accountdata.TokenInfo?.Territory },
+                                { "kkbox_account_type", _accountdata.TokenInfo?.AccountStatus },
                             }
                         });
 
@@ -1262,8 +1262,8 @@ namespace Zalsabex.Broker.KKBox
                             Type = $"core.kkbox.set_stream_quality",
                             Properties =
                             {
-                                { "kkbox_region", Territory },
-                                { "kkbox_account_type", _accountdata.TokenInfo.AccountStatus },
+                                { "kkbox_region", _accountdata.TokenInfo?.Territory },
+                                { "kkbox_account_type", _accountdata.TokenInfo?.AccountStatus },
                                 { "kkbox_stream_quality", target.ToString().ToLowerInvariant() },
                             }
                         });
