@@ -544,6 +544,9 @@ namespace Zalsabex.Broker.Messaging
             /// </summary>
             public static Api.Rule? Parse(JDictionary? jd)
             {
+                if (jd == null)
+                    return null;
+
                 var r = new Api.Rule()
                 {
                     Op = jd.GetOptString("op"),
