@@ -170,6 +170,10 @@ namespace Zalsabex.Broker.Metadata
             {
                 _list.Add(new AlbumLiteVersions(new[] { a }));
             }
+
+            foreach (var a in _list)
+                a.Owner = this;
+
             return _list;
         }
 
