@@ -124,7 +124,7 @@ namespace Zalsabex.Broker.Metadata
             }
             return new StreamingRights
                 {
-                    allowStreaming = a.AllowStreaming,
+                    allowStreaming = isstreamable == false ? false : a.AllowStreaming,
                     streamingStartDate = a.StreamingStartDate?.ToUtcDateTime().ToString("o"),
                     streamingEndDate = a.StreamingEndDate?.ToUtcDateTime().ToString("o"),
                 };
