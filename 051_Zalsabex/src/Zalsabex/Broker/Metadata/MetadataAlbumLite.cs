@@ -125,7 +125,7 @@ namespace Zalsabex.Broker.Metadata
                 return self._roonalbumid;
             // The numeric id is resolved lazily from the stored sooid on first read and cached;
             // _Load resets the cache to null whenever the sooid is replaced.
-            _roonalbumid = TinySooid.Get (_roonalbumidsooid.Value);
+            self._roonalbumid = TinySooid.Get (self._roonalbumidsooid.Value);
             return self._roonalbumid;
         });
 
@@ -135,7 +135,7 @@ namespace Zalsabex.Broker.Metadata
                 return null;
             if (self._roonreleaseid.HasValue)
                 return self._roonreleaseid;
-            _roonreleaseid = TinySooid.Get (_roonreleaseidsooid.Value);
+            self._roonreleaseid = TinySooid.Get (self._roonreleaseidsooid.Value);
             return self._roonreleaseid;
         });
 
@@ -687,7 +687,11 @@ namespace Zalsabex.Broker.Metadata
         public int CompareTo(MetadataAlbumLite n)
         {
             // order by main performer first
-            var ncomparison = ((MainPerformers[0] as MetadataPerformerLite).CompareTo(n.MainPerformers[0] as MetadataPerformerLite));
+            var a = (MainPerformers.Count == 0) ? null : MainPerformers[0] as MetadataPerformerLite;
+            var b = (n.MainPerformers.Count == 0) ? null : n.MainPerformers[0] as MetadataPerformerLite;
+            var ncomparison = (a == null || b == null)
+                ? (a == null ? 0 : 1) - (b == null ? 0 : 1)
+                : a.CompareTo(b);
             if (ncomparison != 0)
                 return ncomparison;
 
@@ -748,10 +752,10 @@ namespace Zalsabex.Broker.Metadata
         public string GetPerformedByFilterKey(SortEnv sortEnv)
         {
             if (!LibraryUtils.ShouldLocalize (sortEnv, LocalizedPerformedBy))
-                return _performedby_filterkey;  // don't localize based on preference
+                return _PerformedByFilterKey;  // don't localize based on preference
 
             if (_performedby_filterkey_source == sortEnv.LanguagePreferencesKey)
-                return _performedby_filterkey;  // already computed for the current language
+                return _PerformedByFilterKey;  // already computed for the current language
 
             _performedby_filterkey_source = sortEnv.LanguagePreferencesKey;
             var pick = LocalizationPicker.PickLocalization (LocalizedPerformedBy, sortEnv.LanguagePreferences);

@@ -198,7 +198,7 @@ namespace Zalsabex.Broker.Metadata
                     if (self._roonperformerid.HasValue)
                         return self._roonperformerid;
 
-                    return _roonperformerid = TinySooid.Get(_roonperformeridsooid);
+                    return self._roonperformerid = TinySooid.Get(self._roonperformeridsooid);
                 });
             }
         }
