@@ -140,6 +140,7 @@ namespace Zalsabex.Broker.Metadata
                 return;
             }
 
+            WriteBarrier();
             _last_services_loggedin = sources;
 
             var list = new List<MediaSource>();
