@@ -284,7 +284,10 @@ namespace Zalsabex.Broker.Metadata
                 _alsoknownas = new CheapSet<string>(performer.alsoKnownAs);
             }
             else
+            {
                 _alsoknownas_sortkeys.Clear();
+                _alsoknownas.Clear();
+            }
 
             _birthdate = performer.birthDate?.ToNullDate();
             _deathdate = performer.deathDate?.ToNullDate();
