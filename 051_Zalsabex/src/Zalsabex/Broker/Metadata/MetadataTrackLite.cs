@@ -136,16 +136,15 @@ namespace Zalsabex.Broker.Metadata
 		}
 
 		/// <summary>
-		/// The id is converted from its Sooid only on first read and cached. _Load resets the cache
-		/// so that a reload converts the new value.
+		/// The id is converted from its Sooid when read, unless a cached value is present. _Load
+		/// resets the cache so that a reload converts the new value.
 		/// </summary>
 		public long? ZalsabexTrackId => Read(self => {
 			if (!self._roontrackidsooid.HasValue)
 				return null;
 			if (self._roontrackid.HasValue)
 				return self._roontrackid;
-			_roontrackid = TinySooid.Get(_roontrackidsooid.Value);
-			return self._roontrackid;
+			return (long?)TinySooid.Get(self._roontrackidsooid.Value);
 		});
 
 		/// <summary>
