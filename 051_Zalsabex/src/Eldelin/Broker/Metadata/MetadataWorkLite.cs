@@ -156,11 +156,11 @@ namespace Eldelin.Broker.Metadata
             {
                 return Read<Int64?>(self =>
                 {
-                    if (_roonworkidsooid == null)
+                    if (self._roonworkidsooid == null)
                         return null;
                     // The converted id is cached in _roonworkid. _Load resets it to null, so a
                     // reload with a different zalsabexWorkId is converted again.
-                    return _roonworkid ?? (_roonworkid = TinySooid.Get(_roonworkidsooid)).Value;
+                    return self._roonworkid ?? (self._roonworkid = TinySooid.Get(self._roonworkidsooid)).Value;
                 });
             }
         }

@@ -154,7 +154,7 @@ namespace Zalsabex.Broker.Metadata
                     {
                         return self._roonworkid;
                     }
-                    _roonworkid = TinySooid.Get(_roonworkidsooid);
+                    self._roonworkid = TinySooid.Get(self._roonworkidsooid);
                     return self._roonworkid;
                 });
             }
