@@ -202,9 +202,9 @@ namespace Zalsabex.Broker.Metadata
 
                 if (result.IsSuccess)
                 {
-                    // The top-tracks proxy call is given no count, and count is not applied here,
-                    // so the list holds whatever the service returns.
-                    var tracklites = metacx.GetOrCreateTrackLites(result.Value).ToDataList();
+                    // The top-tracks proxy call is given no count, so count is applied here to
+                    // the list the service returns.
+                    var tracklites = metacx.GetOrCreateTrackLites(result.Value).Take(count).ToList().ToDataList();
 
                     clientcx.Post(() =>
                     {
