@@ -104,8 +104,9 @@ namespace Zalsabex.Broker.Metadata
 
 		async Task<Result<IList<MetadataSearchResult<TrackLite>>>> SearchInternetRadio(string terms, int? count = null, Context metacx = null)
         {
-			// Default page size is 50 when no count is given. metacx must not be null here,
-			// because its Collections are read.
+			// Default page size is 50 when no count is given. When no context is given, the
+			// generic context is used.
+			metacx = metacx ?? this.GenericContext;
 			var result = await _searchproxy.InternetRadioSearch(terms, count.GetValueOrDefault(50), metacx.Collections, CancellationToken.None);
 
 			if (!result.IsSuccess)
