@@ -141,6 +141,7 @@ namespace Zalsabex.Broker.Mobile
 		/// </summary>
 		public static Page Build(Context cx, long albumid, BrowseSettings settings)
 		{
+			Action release = null;
 			return new Page("page.album", new Builder[1]
 			{
 				new Builder(async () =>
@@ -424,16 +425,17 @@ namespace Zalsabex.Broker.Mobile
 						}
 						finally
 						{
-							// Runs whenever this delegate returns or throws after a successful
-							// load.
-							result.Value?.Destroy();
+							// The nested builders still use the album after this delegate returns,
+							// so it is destroyed on this thread once the page is done.
+							CallingThread thread = CallingThread.Current;
+							release = () => thread.Post(() => result.Value?.Destroy());
 						}
 					}
 					// Only a NotFound status produces the not-found page; every other failure
 					// becomes an unexpected error carrying the result.
 					return (result.Status != Status.NotFound) ? new ErrorFragment("page.unexpected_error", null, MobileApiHelperExtensions.TinySooidToApi(albumid), null, result) : new NotFound("page.not_found", null, MobileApiHelperExtensions.TinySooidToApi(albumid));
 				})
-			});
+			}, () => Interlocked.Exchange(ref release, null)?.Invoke());
 		}
 
 		/// <summary>
