@@ -18,6 +18,7 @@ public static class ArtistPage
 
     public static Page Build(Context cx, long performerid, BrowseSettings settings)
     {
+        Action release = null;
         async Task<PageItem> build()
         {
             Log.WriteInfo($"GetPerformer {performerid}");
@@ -341,10 +342,10 @@ public static class ArtistPage
                 }
                 finally
                 {
-                    // The performer is destroyed when build returns, even though Builders created
-                    // above still capture it. Whether they run before this point depends on how
-                    // Page and Builder schedule them.
-                    performer?.Destroy();
+                    // The Builders created above still capture the performer and use it after
+                    // build returns, so it is destroyed on this thread once the page is done.
+                    var thread = CallingThread.Current;
+                    release = () => thread.Post(() => performer?.Destroy());
                 }
             }
             else if (performerr.Status == Status.NotFound)
@@ -360,7 +361,7 @@ public static class ArtistPage
         }
         return new Page("page.artist",[
             new Builder(build)
-        ]);
+        ], () => Interlocked.Exchange(ref release, null)?.Invoke());
     }
 
     /// <summary>
