@@ -52,8 +52,8 @@ namespace Zalsabex.Broker.Mobile
             if (!_stream.DurationSamples.HasValue) throw new InvalidOperationException("can't transcode an endless stream");
             double remainingDuration = (double)_stream.DurationSamples.Value / (double)_stream.Format.SampleRate;
             // The last segment gets only the leftover, e.g. 25 s at a 10 s target gives 10, 10 and
-            // 5. A remainder shorter than one sample still produces a segment.
-            for (int i = 0; remainingDuration > 0; )
+            // 5. A remainder that rounds to no whole sample produces no segment.
+            for (int i = 0; Math.Round(remainingDuration * _stream.Format.SampleRate) > 0; )
             {
                 Segments.Add(new HlsSegment(Log, i, Path.Combine(dir, $"{i:00000}.ogg"), $"{i:00000}.ogg", Math.Min(remainingDuration, targetDuration)));
                 remainingDuration -= targetDuration;

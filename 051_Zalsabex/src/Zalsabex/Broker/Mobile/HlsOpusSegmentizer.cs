@@ -79,7 +79,7 @@ namespace Zalsabex.Broker.Mobile
             double remainingDuration = (double)_stream.DurationSamples.Value / (double)_stream.Format.SampleRate;
             // Same planning as the FLAC path. Segments other than the last align to block
             // multiples, so the per-block countdown hits zero exactly.
-            for (int i = 0; remainingDuration > 0; )
+            for (int i = 0; Math.Round(remainingDuration * _stream.Format.SampleRate) > 0; )
             {
                 Segments.Add(new HlsSegment(Log, i, Path.Combine(dir, $"{i:00000}.opus"), $"{i:00000}.opus", Math.Min(remainingDuration, targetDuration)));
                 remainingDuration -= targetDuration;
