@@ -81,9 +81,8 @@ namespace Zalsabex.Broker.Mobile
                 void InitSegment(int idx)
                 {
                     var seg = Segments[idx];
-                    // Truncates to whole samples. The last segment's leftover duration may not be
-                    // an exact sample count.
-                    segmentRemaining = (int)(seg.Duration * _stream.Format.SampleRate);
+                    // Rounds to whole samples, as the product may fall just short of one.
+                    segmentRemaining = (int)Math.Round(seg.Duration * _stream.Format.SampleRate);
 
                     // The previous segment must be finalized before a new encoder is created.
                     // Otherwise the old handle would leak.

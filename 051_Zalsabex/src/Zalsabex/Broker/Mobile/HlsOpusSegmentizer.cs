@@ -99,7 +99,11 @@ namespace Zalsabex.Broker.Mobile
             _enc = ope_encoder_create_callbacks(ref callbacks, IntPtr.Zero, comments, SampleRate, _stream.Format.Channels, 0, out int error);
             ope_comments_destroy(comments);
 
-            // The error from encoder creation is overwritten without being checked.
+            if (_enc == IntPtr.Zero || error != 0)
+            {
+                throw new Exception($"ope_encoder_create_callbacks failed, err={error}");
+            }
+
             error = ope_encoder_music_setup(_enc, bitrate);
             if (error != 0)
             {
@@ -176,7 +180,7 @@ namespace Zalsabex.Broker.Mobile
                 var seg = Segments[idx];
                 // A countdown of -1 never reaches zero through subtraction, so segments only
                 // switch after a real initialisation.
-                segmentSamplesRemaining = (int)(seg.Duration * _stream.Format.SampleRate);
+                segmentSamplesRemaining = (int)Math.Round(seg.Duration * _stream.Format.SampleRate);
                 _files[idx] = File.Open(seg.Path, FileMode.Create, FileAccess.Write);
             }
 
