@@ -219,6 +219,7 @@ namespace Zalsabex.Broker.Mobile
             &&  type == "application/json")
             {
                 headers["X-ZalsabexMobile-Keypair-Id"] = _keypair.keypairId;
+                headers["Content-Encoding"] = "gzip";
 
                 if (data is byte[] db) {
                     data = _keypair.Encrypt(Compress(db, 0, db.Length));
@@ -240,9 +241,6 @@ namespace Zalsabex.Broker.Mobile
                     throw new ArgumentException("invalid type for data: " + data.GetType().FullName);
                 }
             }
-
-            // This header is set on every part, including parts that were not compressed.
-            headers["Content-Encoding"] = "gzip";
 
             _sink.Send(headers, data, logInfo);
         }
