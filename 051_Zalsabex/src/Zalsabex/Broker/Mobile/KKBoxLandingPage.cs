@@ -26,11 +26,11 @@ namespace Zalsabex.Broker.Mobile
         /// list, not a page size.
         /// </summary>
         private const int FeaturedPlaylistsViewMoreCount = 100;
-        private const int NewHitsPlaylistsViewMoreCount = 10;
+        private const int NewHitsPlaylistsViewMoreCount = 100;
         private const int SessionsPlaylistsViewMoreCount = 20;
         private const int GenrePlaylistsViewMoreCount = 100;
         private const int MoodPlaylistsViewMoreCount = 100;
-        private const int BecauseYouListenedViewMoreCount = 10;
+        private const int BecauseYouListenedViewMoreCount = 100;
         private const int DailyPicksViewMoreCount = 100;
         private const int FavoritePlaylistsViewMoreCount = 100;
         private const int FavoriteAlbumsViewMoreCount = 100;
