@@ -1320,14 +1320,12 @@ namespace Zalsabex.Broker.Mobile
         }
 
         /// <summary>
-        /// This sets SortAsComposer on the SortEnv that may be cached on the Context. Later callers
-        /// of GetSortEnv with the same settings therefore receive the flag already set to true.
+        /// This sorts with a copy of the SortEnv that may be cached on the Context, with
+        /// SortAsComposer set, so later callers of GetSortEnv with the same settings are unaffected.
         /// </summary>
         public static string ComposerSortKeyForMobile(this PerformerLite performer, Context cx, BrowseSettings settings)
         {
-            var sortenv = GetSortEnv(cx, settings);
-            sortenv.SortAsComposer = true;
-            return ((ISortablePerformer)performer).GetComposerSortKey(sortenv);
+            return ((ISortablePerformer)performer).GetComposerSortKey(GetSortEnv(cx, settings).WithSortAsComposer(true));
         }
 
         public static string AlbumFilterKeyForMobile(this AlbumLite album, Context cx, BrowseSettings settings)
@@ -1457,10 +1455,9 @@ namespace Zalsabex.Broker.Mobile
             ret.Add("artistId", performerextras.Performer.PerformerId.TinySooidToApi());
             ret.Add("biography", performerextras.Biography?.BiographyToApi());
             ret.Add("touchstones", performerextras.Touchstones?.AsJList());
-            // The lists are filled from the opposite sources: "albumIds" gets track ids and
-            // "trackIds" gets album ids.
-            ret.Add("albumIds", performerextras.Tracks?.Select(x => x.TrackIdForMobile().TinySooidToApi()).AsJList());
-            ret.Add("trackIds", performerextras.Albums?.Select(x => x.AlbumIdForMobile().TinySooidToApi()).AsJList());
+            // "albumIds" gets album ids and "trackIds" gets track ids.
+            ret.Add("albumIds", performerextras.Albums?.Select(x => x.AlbumIdForMobile().TinySooidToApi()).AsJList());
+            ret.Add("trackIds", performerextras.Tracks?.Select(x => x.TrackIdForMobile().TinySooidToApi()).AsJList());
             ret.Add("workIds", performerextras.Works?.Select(x => x.WorkId.TinySooidToApi()).AsJList());
             return ret;
         }
