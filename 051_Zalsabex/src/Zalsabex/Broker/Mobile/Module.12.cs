@@ -182,7 +182,7 @@ namespace Zalsabex.Broker.Mobile
             string port = _state.Server.HttpsPort.ToString();
             // The remote checker is asked to call back this URI on the server's own HTTPS port;
             // the guid ties the callback to this attempt.
-            string echoUri = $"https://{new_externalip}:{port}/mobile/1/api/portverify/{guid}";
+            string echoUri = $"https://{(address.AddressFamily == AddressFamily.InterNetworkV6 ? "[" + address + "]" : new_externalip)}:{port}/mobile/1/api/portverify/{guid}";
             JDictionary body = new JDictionary
             {
                 { "echo_uri", echoUri },
