@@ -300,7 +300,12 @@ namespace Zalsabex.Broker.Mobile {
 			}
 
 			var mapping_list_as_xml = new XmlDocument();
-			mapping_list_as_xml.Load(new System.IO.StringReader(mapping_list_as_text));
+			try {
+				mapping_list_as_xml.Load(new System.IO.StringReader(mapping_list_as_text));
+			} catch (XmlException exc) {
+				log_json.Add($"{DateTime.UtcNow} failed to parse port listing, message: {exc.Message}");
+				return (Status.InvalidRemoteData, log_json);
+			}
 			var ns_manager = new XmlNamespaceManager(mapping_list_as_xml.NameTable);
 			// Entries in the listing are namespaced, so XPath needs a prefix bound to the
 			// WANIPConnection namespace, or no node would match.
