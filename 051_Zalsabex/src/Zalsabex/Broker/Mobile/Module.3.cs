@@ -360,7 +360,7 @@ namespace Zalsabex.Broker.Mobile
         {
             var resp = await _state.Music.Library.LibraryApi.GetDownloadAlbumInfo(albumid.TinySooidFromApi(), quality);
 
-            if (resp.Status == Base.Status.NotFound)
+            if (resp.Status != Base.Status.Success)
             {
                 Log.WriteInfo($"dw album info({albumid},{quality}) --> error {resp.Status}");
                 tx.Response.Respond(HttpStatusCode.NotFound);
@@ -561,7 +561,7 @@ namespace Zalsabex.Broker.Mobile
                             RespondPlayback(tx, result.Value);
                         }
                     }
-                    else if (result.Status == Base.Status.NotFound)
+                    else
                     {
                         tx.Response.Respond(HttpStatusCode.NotFound);
                     }
