@@ -210,9 +210,9 @@ namespace Zalsabex.Broker.Mobile
 
 			var queryResult = await cx.Api.Library.GetAlbumQueryInfo(cx.Profile.ProfileId, criteria);
 
-			// If the query fails, nothing is written to the response here. Whatever the client
-			// gets back then depends on how the caller handles a response that was never set.
-			if(queryResult.IsSuccess)
+			// If the query fails, TryGetResult writes the error response and the handler returns
+			// without building a result.
+			if(TryGetResult(tx, queryResult, out _, "API_focus_albumbrowser->GetAlbumQueryInfo"))
 			{
 				// The query info is disposable, and the JSON must be built before disposal. That
 				// is why serialization and the response both happen inside the using block.
@@ -254,8 +254,8 @@ namespace Zalsabex.Broker.Mobile
 
 			var queryResult = await cx.Api.Library.GetAlbumQueryInfo(cx.Profile.ProfileId, criteria);
 
-			// Same rule as the other focus handlers: a failed query leaves the response unwritten.
-			if(queryResult.IsSuccess)
+			// If the query fails, TryGetResult writes the error response.
+			if(TryGetResult(tx, queryResult, out _, "API_focus_albumbrowser_artists->GetAlbumQueryInfo"))
 			{
 				using (var albumQueryInfo = queryResult.Value)
 				{
@@ -355,8 +355,8 @@ namespace Zalsabex.Broker.Mobile
 
 			var queryResult = await cx.Api.Library.GetAlbumQueryInfo(cx.Profile.ProfileId, criteria);
 
-			// Same rule as the other focus handlers: a failed query leaves the response unwritten.
-			if(queryResult.IsSuccess)
+			// If the query fails, TryGetResult writes the error response.
+			if(TryGetResult(tx, queryResult, out _, "API_focus_albumbrowser_labels->GetAlbumQueryInfo"))
 			{
 				using (var albumQueryInfo = queryResult.Value)
 				{
@@ -419,8 +419,8 @@ namespace Zalsabex.Broker.Mobile
 
 			var queryResult = await cx.Api.Library.GetTrackQueryInfo(cx.Profile.ProfileId, criteria);
 
-			// Same rule as the other focus handlers: a failed query leaves the response unwritten.
-			if(queryResult.IsSuccess)
+			// If the query fails, TryGetResult writes the error response.
+			if(TryGetResult(tx, queryResult, out _, "API_focus_trackbrowser->GetTrackQueryInfo"))
 			{
 				using(var trackQueryInfo = queryResult.Value)
 				{

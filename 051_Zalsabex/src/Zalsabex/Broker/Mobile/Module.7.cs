@@ -61,9 +61,8 @@ public partial class Module :
 
     var resultQueryInfo = await cx.Api.Library.GetTrackQueryInfo( cx.Profile.ProfileId, criteria );
 
-    // When the query-info lookup fails, nothing is written to tx.Response, so the request gets no
-    // explicit status from this method.
-    if( resultQueryInfo.IsSuccess )
+    // When the query-info lookup fails, TryGetResult writes the error response.
+    if( TryGetResult( tx, resultQueryInfo, out _, "API_focus_trackbrowser_artists->GetTrackQueryInfo" ) )
     {
       // queryInfo is disposed when this block ends, so every callback that reads it must finish
       // before then; each one is awaited inside the block.
@@ -163,7 +162,7 @@ public partial class Module :
 
     var resultQueryInfo = await cx.Api.Library.GetPerformerQueryInfo( cx.Profile.ProfileId, criteria );
 
-    if( resultQueryInfo.IsSuccess )
+    if( TryGetResult( tx, resultQueryInfo, out _, "API_focus_artistbrowser->GetPerformerQueryInfo" ) )
     {
       using( var queryInfo = resultQueryInfo.Value )
       {
@@ -208,7 +207,7 @@ public partial class Module :
 
     var resultQueryInfo = await cx.Api.Library.GetPerformerQueryInfo( cx.Profile.ProfileId, criteria );
 
-    if( resultQueryInfo.IsSuccess )
+    if( TryGetResult( tx, resultQueryInfo, out _, "API_focus_artistbrowser_countries->GetPerformerQueryInfo" ) )
     {
       using( var queryInfo = resultQueryInfo.Value )
       {
@@ -270,7 +269,7 @@ public partial class Module :
 
     var resultQueryInfo = await cx.Api.Library.GetPerformerQueryInfo( cx.Profile.ProfileId, criteria );
 
-    if( resultQueryInfo.IsSuccess )
+    if( TryGetResult( tx, resultQueryInfo, out _, "API_focus_composerbrowser->GetPerformerQueryInfo" ) )
     {
       using( var queryInfo = resultQueryInfo.Value )
       {
@@ -315,7 +314,7 @@ public partial class Module :
 
     var resultQueryInfo = await cx.Api.Library.GetPerformerQueryInfo( cx.Profile.ProfileId, criteria );
 
-    if( resultQueryInfo.IsSuccess )
+    if( TryGetResult( tx, resultQueryInfo, out _, "API_focus_composerbrowser_countries->GetPerformerQueryInfo" ) )
     {
       using( var queryInfo = resultQueryInfo.Value )
       {
@@ -374,7 +373,7 @@ public partial class Module :
 
     var resultQueryInfo = await cx.Api.Library.GetPerformerQueryInfo( cx.Profile.ProfileId, criteria );
 
-    if( resultQueryInfo.IsSuccess )
+    if( TryGetResult( tx, resultQueryInfo, out _, "API_focus_composerbrowser_birthplaces->GetPerformerQueryInfo" ) )
     {
       using( var queryInfo = resultQueryInfo.Value )
       {
@@ -433,7 +432,7 @@ public partial class Module :
 
     var resultQueryInfo = await cx.Api.Library.GetPerformerQueryInfo( cx.Profile.ProfileId, criteria );
 
-    if( resultQueryInfo.IsSuccess )
+    if( TryGetResult( tx, resultQueryInfo, out _, "API_focus_composerbrowser_deathplaces->GetPerformerQueryInfo" ) )
     {
       using( var queryInfo = resultQueryInfo.Value )
       {
@@ -490,7 +489,7 @@ public partial class Module :
 
     var resultQueryInfo = await cx.Api.Library.GetWorkQueryInfo( cx.Profile.ProfileId, criteria );
 
-    if( resultQueryInfo.IsSuccess )
+    if( TryGetResult( tx, resultQueryInfo, out _, "API_focus_compositionbrowser->GetWorkQueryInfo" ) )
     {
       using( var queryInfo = resultQueryInfo.Value )
       {
