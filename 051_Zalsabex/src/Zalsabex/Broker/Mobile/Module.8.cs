@@ -31,7 +31,7 @@ namespace Zalsabex.Broker.Mobile {
             }
 
             var queryInfoResult = await cx.Api.Library.GetWorkQueryInfo(cx.Profile.ProfileId, criteria);
-            // When the query info can't be obtained, no response is written in this method.
+            // When the query info can't be obtained, the reply is NotFound.
             if (queryInfoResult.IsSuccess)
             {
                 // The query info is disposable and is released once the histogram has been fetched
@@ -58,6 +58,8 @@ namespace Zalsabex.Broker.Mobile {
                     tx.Response.RespondJson(HttpStatusCode.OK, kp, json.ToOneLine());
                 }
             }
+            else
+                tx.Response.Respond(HttpStatusCode.NotFound);
         }
 
         async Task API_focus_compositionbrowser_forms(HttpTransaction tx, ServiceProxies.MelveTro.KeypairResponse kp, JDictionary body)
@@ -79,7 +81,7 @@ namespace Zalsabex.Broker.Mobile {
             }
 
             var queryInfoResult = await cx.Api.Library.GetWorkQueryInfo(cx.Profile.ProfileId, criteria);
-            if (queryInfoResult.IsSuccess)
+            if (TryGetResult(tx, queryInfoResult, out _, "API_focus_compositionbrowser_forms->GetWorkQueryInfo"))
             {
                 using (var queryInfo = queryInfoResult.Value)
                 {
@@ -119,7 +121,7 @@ namespace Zalsabex.Broker.Mobile {
             }
 
             var queryInfoResult = await cx.Api.Library.GetWorkQueryInfo(cx.Profile.ProfileId, criteria);
-            if (queryInfoResult.IsSuccess)
+            if (TryGetResult(tx, queryInfoResult, out _, "API_focus_compositionbrowser_composers->GetWorkQueryInfo"))
             {
                 using (var queryInfo = queryInfoResult.Value)
                 {
