@@ -234,9 +234,9 @@ namespace Zalsabex.Broker.Mobile
 
             var result = await _geoip.Lookup(remote_ip.ToString());
             if (result.IsSuccess)
-                return result.Value.State != null ? "{location.State} (location.Country} - {ipaddr}" : "{location.Country} - {ipaddr}";
+                return result.Value.State != null ? $"{result.Value.State} ({result.Value.Country}) - {remote_ip}" : $"{result.Value.Country} - {remote_ip}";
 
-            return "{ipaddr}";
+            return $"{remote_ip}";
         }
 
         private void CleanUpKeypairs()
