@@ -203,8 +203,14 @@ namespace Zalsabex.Broker.Mobile
             // strings; ids are converted without an existence check.
             var ids = body.GetList("trackIds").Select(x => ((string)x).TinySooidFromApi()).ToList();
             var cx = GetContext();
-            // The result of the batch lookup is used directly without a success check.
-            var restracks = (await cx.Api.Library.GetTrackLites(ids)).Value;
+            // A failed batch lookup is answered with 404.
+            var restracksResult = await cx.Api.Library.GetTrackLites(ids);
+            if (!restracksResult.IsSuccess)
+            {
+                tx.Response.Respond(HttpStatusCode.NotFound);
+                return;
+            }
+            var restracks = restracksResult.Value;
             var resTracks = restracks.Select(x => x.TrackLiteToApi(cx, settings)).AsJList();
 
             tx.Response.RespondJson(HttpStatusCode.OK, kp, new JDictionary {
@@ -578,7 +584,6 @@ namespace Zalsabex.Broker.Mobile
             {
                 tx.Response.Respond(HttpStatusCode.BadRequest);
             }
-            tx.Response.Respond(HttpStatusCode.NotFound);
         }
 
         // object/files/{locationId}/{fileKey}
@@ -622,7 +627,11 @@ namespace Zalsabex.Broker.Mobile
                 return;
             }
 
-            Zalsabex.Media.MediaFile.TryCreate(file.UserVisiblePath, out var fileObj);
+            if (Zalsabex.Media.MediaFile.TryCreate(file.UserVisiblePath, out var fileObj) != Zalsabex.Media.Status.Success)
+            {
+                tx.Response.Respond(HttpStatusCode.NotFound);
+                return;
+            }
             // The content type is derived from the file's user-visible path, e.g. by its
             // extension, not from the file's contents.
             tx.Response.Headers.ContentType = MimeTypes.GetMimeType(file.UserVisiblePath);
