@@ -512,10 +512,10 @@ namespace Zalsabex.Broker.Mobile {
 			_sink.Send (fragment._headers, fragment._data, fragment._logInfo);
 
 			if (fragment._logInfo != null) {
-				// The fragment type is the key, so a second fragment of the same type logged here
-				// throws on Add.
+				// The fragment type is the key, so a later fragment of the same type logged here
+				// replaces the earlier entry.
 				fragment._logInfo.Add ("resolvedAt", DateTime.UtcNow);
-				((JDictionary)_loginfo["fragments"]).Add (fragment._type, fragment._logInfo);
+				((JDictionary)_loginfo["fragments"])[fragment._type] = fragment._logInfo;
 			}
 
 			return Task.FromResult(true);
