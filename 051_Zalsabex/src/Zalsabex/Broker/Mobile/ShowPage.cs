@@ -19,6 +19,7 @@ namespace Zalsabex.Broker.Mobile
         /// </summary>
         public static Page Build(Context cx, long albumid, BrowseSettings settings)
         {
+            Action release = null;
             return new Page("page.show", new[]
             {
                 new Builder(async () =>
@@ -80,10 +81,11 @@ namespace Zalsabex.Broker.Mobile
                         }
                         finally
                         {
-                            // The album is destroyed here whether building the group succeeded or
-                            // threw. The null check guards the case where the value was never
-                            // populated.
-                            result.Value?.Destroy();
+                            // The nested builders still read the album after this returns, so it
+                            // is destroyed on this thread once the page is done. The null check
+                            // guards the case where the value was never populated.
+                            var thread = CallingThread.Current;
+                            release = () => thread.Post(() => result.Value?.Destroy());
                         }
                     }
                     else if (result.Status == Status.NotFound || result.Value == null || !result.Value.HasShowData)
@@ -95,7 +97,7 @@ namespace Zalsabex.Broker.Mobile
                         return new ErrorFragment("page.unexpected_error", null, albumid.TinySooidToApi(), null, result);
                     }
                 })
-            });
+            }, () => Interlocked.Exchange(ref release, null)?.Invoke());
         }
 
         /// <summary>
