@@ -443,26 +443,28 @@ public class AlbumBrowserFilterInfo : SharedObject<AlbumBrowserFilterInfo, Media
                             }
                         }
 
-                        // These totals run once per accepting filter, not once per album. When
-                        // facet clones were added, an album accepted by several filters is counted
-                        // more than once here.
-                        IsInLibraryCount += 1;
-                        if (libraryalbum.GetIsFavorite(per_user_key))
+                        // These totals run only for topfilter, so each album is counted at most
+                        // once even when facet clones also accept it.
+                        if (filter == topfilter)
                         {
-                            IsFavoriteCount += 1;
-                        }
-                        else
-                        {
-                            IsNotFavoriteCount += 1;
-                        }
+                            IsInLibraryCount += 1;
+                            if (libraryalbum.GetIsFavorite(per_user_key))
+                            {
+                                IsFavoriteCount += 1;
+                            }
+                            else
+                            {
+                                IsNotFavoriteCount += 1;
+                            }
 
-                        if (libraryalbum.GetLastPlay(per_user_key) != null)
-                        {
-                            IsPlayedCount += 1;
-                        }
-                        else
-                        {
-                            IsNotPlayedCount += 1;
+                            if (libraryalbum.GetLastPlay(per_user_key) != null)
+                            {
+                                IsPlayedCount += 1;
+                            }
+                            else
+                            {
+                                IsNotPlayedCount += 1;
+                            }
                         }
 
                         if (sourcesfilter == filter)
