@@ -38,7 +38,7 @@ namespace Zalsabex.Broker.Music
 				Title = track.Title,
 				AlbumTitle = track.Album?.Title,
 				WorkTitle = track.Performance?.Work?.Title,
-				AlbumPerformedBy = [ track.Album.PerformedBy ],
+				AlbumPerformedBy = track.Album != null ? [ track.Album.PerformedBy ] : [],
 				SecondaryPerformers = secondaryPerformers ?? [],
 				CatalogNumbers = catalogNumbers ?? [],
 				ClassicalComposers = classicalComposers ?? [],
@@ -332,6 +332,7 @@ namespace Zalsabex.Broker.Music
 					(PerformedBy == null && other.PerformedBy == null || (PerformedBy != null && other.PerformedBy != null && PerformedBy.SequenceEqual(other.PerformedBy))) &&
 					(MainPerformers == null && other.MainPerformers == null || (MainPerformers != null && other.MainPerformers != null && MainPerformers.SequenceEqual(other.MainPerformers))) &&
 					(ClassicalComposers == null && other.ClassicalComposers == null || (ClassicalComposers != null && other.ClassicalComposers != null && ClassicalComposers.SequenceEqual(other.ClassicalComposers))) &&
+					(CatalogNumbers == null && other.CatalogNumbers == null || (CatalogNumbers != null && other.CatalogNumbers != null && CatalogNumbers.SequenceEqual(other.CatalogNumbers))) &&
 					(Credits == null && other.Credits == null || (Credits != null && other.Credits != null && Credits.SequenceEqual(other.Credits))) &&
 					Popularity == other.Popularity &&
 					UndefinedBoost == other.UndefinedBoost &&
