@@ -42,6 +42,7 @@ namespace Zalsabex.Broker.Music
 			// locations can set this flag. An excluded item that is missing from the library does
 			// not set it, and neither do genres or similar albums.
 			var requiresMissingItems = false;
+			var excludedTagsMissing = false;
 			// The genre lists are read twice on purpose. The raw names go into
 			// RequireGenres/ExcludeGenres, and the same names resolved against the library go into
 			// the object lists. The writer merges them back without duplicates, so a round trip
@@ -65,7 +66,7 @@ namespace Zalsabex.Broker.Music
 
 				TextFilter = msg.TextFilter,
 				RequireTags = msg.RequireTagIds.FromQueryTagList(library, msg.RequireTags, ref requiresMissingItems),
-				ExcludeTags = msg.ExcludeTagIds.FromQueryTagList(library, msg.ExcludeTags, ref requiresMissingItems),
+				ExcludeTags = msg.ExcludeTagIds.FromQueryTagList(library, msg.ExcludeTags, ref excludedTagsMissing),
 				LabelsMode = msg.LabelsMode.FromQuery() ?? defaultModeForVersion,
 				RequireLabels = msg.RequireLabels,
 				ExcludeLabels = msg.ExcludeLabels,

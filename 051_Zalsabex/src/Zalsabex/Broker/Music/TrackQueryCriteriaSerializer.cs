@@ -36,10 +36,11 @@ namespace Zalsabex.Broker.Music
             // default.
             CriteriaMode emptySetMode = msg.Version == 1 ? CriteriaMode.Or : CriteriaMode.And;
 
-            // Only the Require* performer and location lists and both tag lists receive this flag
-            // by ref. Exclude performer and location lists never set it, so a missing excluded
-            // item does not mark the filter as needing absent items.
+            // Only the Require* performer, location and tag lists receive this flag by ref.
+            // Exclude lists never set it, so a missing excluded item does not mark the filter as
+            // needing absent items.
             bool requiresMissingItems = false;
+            bool excludedTagsMissing = false;
 
             // The flag is read into RequiresMissingItems as the last initializer. By then, all the
             // calls above that take it by ref have already run in order, so it reflects every one
@@ -74,7 +75,7 @@ namespace Zalsabex.Broker.Music
                 RequireLocations = msg.RequireLocations.FromQueryLocationList(library, ref requiresMissingItems),
                 ExcludeLocations = msg.ExcludeLocations.FromQueryLocationList(library),
                 RequireTags = msg.RequireTagIds.FromQueryTagList(library, msg.RequireTags, ref requiresMissingItems),
-                ExcludeTags = msg.ExcludeTagIds.FromQueryTagList(library, msg.ExcludeTags, ref requiresMissingItems),
+                ExcludeTags = msg.ExcludeTagIds.FromQueryTagList(library, msg.ExcludeTags, ref excludedTagsMissing),
                 LabelsMode = msg.LabelsMode.FromQuery() ?? emptySetMode,
                 RequireLabels = msg.RequireLabels,
                 ExcludeLabels = msg.ExcludeLabels,

@@ -30,9 +30,10 @@ namespace Zalsabex.Broker.Music
             // And, version 2 with Or, so older saved filters keep their meaning.
             var defaultMode = wc.Version == 1 ? CriteriaMode.And : CriteriaMode.Or;
 
-            // Passed by ref to the required composer and location lookups and to both tag lookups.
-            // The excluded composer and location lookups cannot change it.
+            // Passed by ref to the required composer, location and tag lookups. The excluded
+            // lookups cannot change it.
             var missing = false;
+            var excludedmissing = false;
 
             // An absent ordering or direction becomes enum value 0. RequiresMissingItems must stay
             // after every lookup that takes missing by ref, because initializer members are
@@ -76,7 +77,7 @@ namespace Zalsabex.Broker.Music
                 ExcludeInstrumentations = wc.ExcludeInstrumentations,
 
                 RequireTags = QueryExtensions.E.FromQueryTagList(wc.RequireTagIds, library, wc.RequireTags, ref missing),
-                ExcludeTags = QueryExtensions.E.FromQueryTagList(wc.ExcludeTagIds, library, wc.ExcludeTags, ref missing),
+                ExcludeTags = QueryExtensions.E.FromQueryTagList(wc.ExcludeTagIds, library, wc.ExcludeTags, ref excludedmissing),
 
                 RequireIsFavorite = QueryExtensions.E.FromQueryBoolean(wc.RequireIsFavorite),
                 ExcludeIsFavorite = QueryExtensions.E.FromQueryBoolean(wc.ExcludeIsFavorite),
