@@ -130,7 +130,7 @@ public class AlbumQueryInfo : SharedObject<AlbumQueryInfo,MediaThread>, BrokerAp
             }
             var histo = new HistogramHelper<BrokerApiProxy.PerformerLite>(_criteria.ProductionMode == BrokerApiProxy.CriteriaMode.Or ? _criteria.RequireProduction.Concat(_criteria.ExcludeProduction) : null);
             foreach (var a in rs) {
-                var perfs = a.Credits.Where(x => x.Type == BrokerApiProxy.CreditType.Producer && Zalsabex.Metadata.Credits.CreditUtil.IsNotableProductionRole(x.Role.Name)).Select(x => x.Performer).Concat(a.Tracks.SelectMany(x => x.Credits.Where(y => !y.Performer.IsNameOnly &&
+                var perfs = a.Credits.Where(x => !x.Performer.IsNameOnly && x.Type == BrokerApiProxy.CreditType.Producer && Zalsabex.Metadata.Credits.CreditUtil.IsNotableProductionRole(x.Role.Name)).Select(x => x.Performer).Concat(a.Tracks.SelectMany(x => x.Credits.Where(y => !y.Performer.IsNameOnly &&
                   y.Type == BrokerApiProxy.CreditType.Producer && Zalsabex.Metadata.Credits.CreditUtil.IsNotableProductionRole(y.Role.Name)).Select(z => z.Performer)));
                 // Distinct keeps one count per album for a producer credited on several tracks.
                 foreach (var p in perfs.Distinct()) {
@@ -188,6 +188,8 @@ public class AlbumQueryInfo : SharedObject<AlbumQueryInfo,MediaThread>, BrokerAp
                 var criteria2 = _criteria.Clone();
                 criteria2.RequireGenres.Clear();
                 criteria2.ExcludeGenres.Clear();
+                criteria2.RequireGenreObjects.Clear();
+                criteria2.ExcludeGenreObjects.Clear();
                 rs = _OneShotQuery(criteria2);
             }
             var histo = new HistogramHelper<BrokerApiProxy.GenreLite>(_criteria.GenresMode == BrokerApiProxy.CriteriaMode.Or ? _criteria.RequireGenreObjects.Concat(_criteria.ExcludeGenreObjects) : null);

@@ -366,6 +366,8 @@ public class PerformerQueryInfo: SharedObject<PerformerQueryInfo, MediaThread>, 
 				perffs = _criteria.Clone();
 				perffs.RequireGenres.Clear();
 				perffs.ExcludeGenres.Clear();
+				perffs.RequireGenreObjects.Clear();
+				perffs.ExcludeGenreObjects.Clear();
 			}
 
 			var	perfs = _OneShotQuery(perffs);

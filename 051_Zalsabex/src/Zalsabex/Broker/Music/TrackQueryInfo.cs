@@ -535,11 +535,11 @@ namespace Zalsabex.Broker.Music
 				}
 				else
 				{
-					// Only the plain genre-name filters are cleared here. Genre-object filters
-					// stay in the criteria, unlike the way _genres_query is built.
 					var searchcriteria = _criteria.Clone ();
 					searchcriteria.RequireGenres.Clear ();
 					searchcriteria.ExcludeGenres.Clear ();
+					searchcriteria.RequireGenreObjects.Clear ();
+					searchcriteria.ExcludeGenreObjects.Clear ();
 					tracks = _OneShotQuery (searchcriteria);
 				}
 
