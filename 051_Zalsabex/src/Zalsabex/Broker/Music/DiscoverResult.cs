@@ -223,7 +223,7 @@ namespace Zalsabex.Broker.Music
                     // Albums dated within a week by day of year go into the week set. Otherwise,
                     // albums dated in the current month go into the month set. An album is never
                     // in both.
-                    if (adt.DayOfYear - _currentdayofyear <= 7)
+                    if (Math.Abs(adt.DayOfYear - _currentdayofyear) <= 7)
                     {
                         _weekset.Add(album);
                     }
