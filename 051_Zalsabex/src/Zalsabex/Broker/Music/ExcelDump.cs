@@ -345,9 +345,8 @@ public static class ExcelDump
             Library = library
         };
 
-        // Rows come from the spec lists, not from the lookup tables, so associated items gathered
-        // above only appear when they are also in the spec; ids with no resolved item are left
-        // out.
+        // Rows come from the spec lists, then associated items gathered above are appended; ids
+        // with no resolved item are left out.
         var tracks = new List<ISortableTrack>();
         foreach (var iid in spec.Tracks.Where(x=>x is not null).Select(x => x.TrackId))
         {
@@ -374,6 +373,14 @@ public static class ExcelDump
         {
             if (performers_by_id.TryGetValue(iid, out var item))
                 performers.Add((ISortablePerformer)item);
+        }
+
+        if (!spec.DumpAll && spec.DumpAssociatedItems)
+        {
+            tracks.AddRange(tracks_by_id.Values.Cast<ISortableTrack>().Except(tracks).ToList());
+            works.AddRange(works_by_id.Values.Cast<ISortableWork>().Except(works).ToList());
+            albums.AddRange(albums_by_id.Values.Cast<ISortableAlbum>().Except(albums).ToList());
+            performers.AddRange(performers_by_id.Values.Cast<ISortablePerformer>().Except(performers).ToList());
         }
 
         // When order is kept, rows follow the spec order, including any duplicates it holds.
