@@ -185,6 +185,7 @@ namespace Zalsabex.Broker.Music
                     {
                         Log.WriteException("[music/genres] unusable genre update: ", err); return;
                     }
+                    Flush();
 
                     // The serialized blob gets sent to clients, so we go ahead and cache it
                     // on disk as soon as we get it.
@@ -214,9 +215,9 @@ namespace Zalsabex.Broker.Music
                     // If we've got a cached copy, load it before we even get online so that 
                     // we make do immediately.  This is important since it's the first place 
                     // we check and if we get blocked here we're screwed.
-                    var update = (GenresUpdate)PELRAVIAMessageHelper.DecodeBinaryMessage(File.ReadAllBytes(_file));
                     try
                     {
+                        var update = (GenresUpdate)PELRAVIAMessageHelper.DecodeBinaryMessage(File.ReadAllBytes(_file));
                         _Load(update);
 
                         // Tell the fetch gate the data is there.
