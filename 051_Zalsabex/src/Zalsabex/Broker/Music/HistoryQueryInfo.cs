@@ -218,8 +218,8 @@ public class VirtualHistoryPlayQuery
 		var tags = new Dictionary<LibraryTag, int>();
 		foreach (var play in SelectedItemsUnordered) {
 			var track = play.Track;
-			// A track whose Source is Library and that is also a LibraryTrack is counted twice
-			// toward the editable count, once here and once in the LibraryTrack branch below.
+			// A track whose Source is Library and that is also a LibraryTrack is counted once
+			// toward the editable count, here and not again in the LibraryTrack branch below.
 			if (track.Source == MediaSource.Library) {
 				_selection_contains_library_items = true;
 				_selection_editable_count++;
@@ -254,7 +254,9 @@ public class VirtualHistoryPlayQuery
 			}
 
 			if (track is LibraryTrack libtrack) {
-				_selection_editable_count++;
+				if (track.Source != MediaSource.Library) {
+					_selection_editable_count++;
+				}
 				// Favorite and banned state are per profile, looked up by this query's profile
 				// guid.
 				if (libtrack.GetIsFavorite(_profileguid)) {

@@ -242,7 +242,10 @@ namespace Zalsabex.Broker.Music
                 var library_track = track as LibraryTrack;
                 if ( library_track != null )
                 {
-                    _selection_editable_count++;
+                    if ( track.Source != MediaSource.Library )
+                    {
+                        _selection_editable_count++;
+                    }
                     // Favourite and banned state is per profile, keyed by the guid derived from
                     // the profile id.
                     if ( library_track.GetIsFavorite(_profileguid) )

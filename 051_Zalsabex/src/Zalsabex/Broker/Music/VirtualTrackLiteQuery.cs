@@ -134,7 +134,7 @@ namespace Zalsabex.Broker.Music
             var track = item as LibraryTrack;
             if (track != null)
             {
-               _selection_editable_count++;
+               if (item.Source != MediaSource.Library) _selection_editable_count++;
                if (track.GetIsFavorite(_profileguid)) _selection_is_favorite_count ++;
                if (track.GetIsBanned(_profileguid)) _selection_is_banned_count ++;
 
