@@ -468,8 +468,7 @@ namespace Zalsabex.Broker.Music
         private void _FinishedIdentification(bool skip_spinq = false)
         {
             // Every dispatched identification has to reach this exactly once, or the parallelism
-            // slot stays taken. The Halted branch does not call it, but halting stops the spin
-            // anyway.
+            // slot stays taken. The Halted branch does not call it; it releases its slot itself.
             _identifications_in_progress--;
             _progress.Credit(1);
             // The batch is flushed before spinning so that, when this was the last running
@@ -914,8 +913,9 @@ namespace Zalsabex.Broker.Music
                             _unloadalbums.Clear();
                             _firsttime_queue.Clear();
                             _retry_queue.Clear();
-                            // The slot for this identification is never released. That does not
-                            // matter while halted, since the spin stops at the halt check.
+                            // The slot for this identification is released here so the
+                            // parallelism count is still correct once the halt is cleared.
+                            _identifications_in_progress--;
                             _halted = true;
                             _UpdateStatus();
                             break;
