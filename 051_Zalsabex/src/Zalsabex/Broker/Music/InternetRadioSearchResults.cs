@@ -54,7 +54,7 @@ namespace Zalsabex.Broker.Music
 
             // Library hit ids are parsed as long track ids. Hits that no longer resolve to a
             // library track are dropped.
-            var foundOnStreamingAndLocal = _library_results.Tracks.Hits.Select(x => _library.GetTrackById(Int64.Parse(x.DocumentId))).Where(x => x != null);
+            var foundOnStreamingAndLocal = _library_results?.Tracks.Hits.Select(x => _library.GetTrackById(Int64.Parse(x.DocumentId))).Where(x => x != null) ?? Enumerable.Empty<TrackLite>();
             // Streaming tracks come before library hits, so the streaming tracks seed the sets and
             // library tracks attach to them by shared source id.
             var searchResults = _meta_tracks.Concat (foundOnStreamingAndLocal);
@@ -165,7 +165,15 @@ namespace Zalsabex.Broker.Music
             }
 
             //now wait for the library search task
-            _library_results = await librarysearchtask;
+            try
+            {
+                _library_results = await librarysearchtask;
+            }
+            catch (Exception e)
+            {
+                _library_results = null;
+                Eldelin.Debug.WriteError("library search failed: " + e);
+            }
 
             //make track sets using meta track and library search results, rescore and send
             var new_versions = await ComputeResults();
@@ -253,13 +261,13 @@ namespace Zalsabex.Broker.Music
                 LibraryBoost = 2;
                 if (((LibraryTrack) tracksResultWithPerformance).GetIsFavoriteAnyProfile())
                 {
-                    FavoriteBoost = FavoriteBoost;
+                    FavoriteBoost = 1;
                 }
                 else
                 {
                     // A library track that is not a favourite in any profile gets a FavoriteBoost
-                    // of 1.
-                    FavoriteBoost = 1;
+                    // of 0.
+                    FavoriteBoost = 0;
                 }
             }
             
