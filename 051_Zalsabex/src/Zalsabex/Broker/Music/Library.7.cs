@@ -207,7 +207,7 @@ namespace Zalsabex.Broker.Music
 					// Try it as a single disc
 					contiguity_helper = new ContiguousTrackHelper(false);
 					foreach (var track in tracks) {
-						contiguity_helper.Add(1, track.ClumpingData.MediaNumberFromFilename ?? track.ClumpingData.TrackNumberFromFilename);
+						contiguity_helper.Add(1, track.ClumpingData.TrackNumberFromFilename);
 					}
 
 					if (contiguity_helper.IsContiguous) {
