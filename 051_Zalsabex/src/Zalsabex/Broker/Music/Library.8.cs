@@ -277,10 +277,9 @@ namespace Zalsabex.Broker.Music
                         break;
                     case TrackNumberingStrategy.TrackNumberOnlyFromFilename:
                         medianum = 1;
-                        // The disc number parsed from the filename is used first here as the track
-                        // number. A name whose parser gives 1 and 07 therefore becomes track 1,
-                        // not 7.
-                        tracknum = tags.MediaNumberFromFilename ?? tags.TrackNumberFromFilename ?? 0;
+                        // The track number parsed from the filename is used here. A name whose
+                        // parser gives 1 and 07 therefore becomes track 7.
+                        tracknum = tags.TrackNumberFromFilename ?? 0;
                         break;
                     case TrackNumberingStrategy.BestEffort:
                         medianum = tags.MediaNumber ?? tags.MediaNumberFromFilename ?? 1;
