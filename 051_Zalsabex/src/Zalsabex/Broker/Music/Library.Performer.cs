@@ -975,7 +975,7 @@ internal void RemapGenres(LibraryMutationEnv env)
 #line 4676
 // The list of names still to map is preferred. Otherwise the names of the current local genres are
 // remapped.
-string[] local_genres_to_remap = _unmapped_localgenres ?? _localgenres.Select(x => x.Name).ToArray();
+string[] local_genres_to_remap = _unmapped_localgenres is { Length: > 0 } ? _unmapped_localgenres : _localgenres.Select(x => x.Name).ToArray();
 
 
 #line 4679
@@ -1799,7 +1799,7 @@ return;
 
 #line 5196
 var dupes = new HashSet<LibraryAlbum>();
-foreach(var bucket in candidates.Values.Where((x) => x.Count > 1))
+foreach(var bucket in candidates.Values)
 {
   
 #line 5198
@@ -1886,7 +1886,7 @@ if(dupe)
 {
   
 #line 5231
-// Claimed albums are taken out of handleclones. The albums left there in a shared bucket get their
+// Claimed albums are taken out of handleclones. The albums left there in any bucket get their
 // marks cleared below.
 dupes.Add(clone);
 handleclones.Remove(clone);
