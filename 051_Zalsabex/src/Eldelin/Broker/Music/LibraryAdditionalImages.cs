@@ -275,9 +275,10 @@ namespace Eldelin.Broker.Music
                 else if (r.Status == Status.NotFound)
                 {
                     Debug.WriteTrace("[additionalimages] notfound cover for {0} in {1}ms", metaalbum.AlbumId, sw.ElapsedMilliseconds);
-                    // Clearing the failure timestamp records a definite not-found rather than a
-                    // failure, unlike the other-error branch below.
+                    // The not-found flag and the cleared failure timestamp record a definite
+                    // not-found rather than a failure, unlike the other-error branch below.
                     userdata.CoverId = null;
+                    userdata.CoverNotFound = true;
                     userdata.CoverFailureTimestamp = null;
                 }
                 else if (r.Status == Status.NetworkError)
@@ -304,7 +305,7 @@ namespace Eldelin.Broker.Music
             }
             catch (Exception ex)
             {
-                Debug.WriteWarning("[additionalimages] unexpected error downloading album cover for {0}: {1}", metaalbum.AlbumId, ex);
+                Debug.WriteWarning("[additionalimages] unexpected error downloading album cover for {0}: {1}", metaalbum?.AlbumId, ex);
             }
             finally
             {

@@ -300,6 +300,7 @@ namespace Zalsabex.Broker.Music
 						Debug.WriteTrace("[additionalimages] notfound cover for {0} in {1}ms", metaalbum.AlbumId, sw.ElapsedMilliseconds);
 						_backoff.Reset();
 						userdata.CoverId = null;
+						userdata.CoverNotFound = true;
 						userdata.CoverFailureTimestamp = null;
 					}
 					else if (download_result.Status == Base.Status.NetworkError)
@@ -325,7 +326,7 @@ namespace Zalsabex.Broker.Music
 				}
 				catch (Exception e)
 				{
-					Debug.WriteWarning("[additionalimages] unexpected error downloading album cover for {0}: {1}", metaalbum.AlbumId, e);
+					Debug.WriteWarning("[additionalimages] unexpected error downloading album cover for {0}: {1}", metaalbum?.AlbumId, e);
 				}
 				finally
 				{
