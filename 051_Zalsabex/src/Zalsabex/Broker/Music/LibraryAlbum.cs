@@ -39,7 +39,9 @@ namespace Zalsabex.Broker.Music
         private StreamChannelLayout _albumchannellayout;
         private int? _mqasamplerate;
         private string _filterkey;
+        private string _localized_filterkey;
         private string _performedby_filterkey;
+        private string _localized_performedby_filterkey;
         private string _filterkey_source;
         private string _performedby_filterkey_source;
         private string _sortkey;
@@ -269,6 +271,8 @@ namespace Zalsabex.Broker.Music
             // GetLocalizedSortKey call recomputes it from the new localized title.
             _localized_sortkey = null;
             _localized_sortkey_source = null;
+            _filterkey_source = null;
+            _performedby_filterkey_source = null;
 
             if (_performedby != album.PerformedBy)
             {
@@ -767,6 +771,7 @@ namespace Zalsabex.Broker.Music
             // when this is null.
             _mainimage = _usermainimage;
             _flags &= ~LibraryAlbumFlags.IsLocalMetadata;
+            _flags &= ~LibraryAlbumFlags.IsExportSupported;
             _max_media_number = 0;
             HashSet<int> media_numbers = new HashSet<int>();
             Dictionary<int, string> discfoldertitles = new Dictionary<int, string>();
@@ -953,8 +958,8 @@ namespace Zalsabex.Broker.Music
                     }
                 }
 
-                // The album supports export as soon as any one track does. The flag is not cleared
-                // here.
+                // The album supports export as soon as any one track does. The flag was cleared
+                // above.
                 if (track.IsExportSupported)
                 {
                     _flags |= LibraryAlbumFlags.IsExportSupported;
@@ -1588,9 +1593,9 @@ namespace Zalsabex.Broker.Music
         }
 
         /// <summary>
-        /// The performer, track and tag sets are duplicated, so editing the copy does not touch the
-        /// original. The other fields, including the dictionaries, are shared, and they are
-        /// replaced rather than edited.
+        /// The performer, track, tag, duplicate, aux-file and metadata-image sets are duplicated,
+        /// so editing the copy does not touch the original. The other fields, including the
+        /// dictionaries, are shared, and they are replaced rather than edited.
         /// </summary>
         protected override LibraryAlbum Copy()
         {
@@ -1598,6 +1603,9 @@ namespace Zalsabex.Broker.Music
             copy._mainperformers = _mainperformers.DeepCopy();
             copy._tracks = _tracks.DeepCopy();
             copy._tags = _tags.Copy();
+            copy._duplicates = _duplicates.Copy();
+            copy._auxfiles = _auxfiles.Copy();
+            copy._metaimages = _metaimages.Copy();
             return copy;
         }
 
@@ -2519,9 +2527,8 @@ namespace Zalsabex.Broker.Music
         
         public string GetFilterKey(SortEnv sortEnv)
         {
-            // The localized filter key is cached per language preferences key. It overwrites
-            // _filterkey, so the non-localized branch returns whatever the last computation
-            // produced.
+            // The localized filter key is cached per language preferences key. It is kept apart
+            // from _filterkey, so the non-localized branch returns the plain key.
             if (LibraryUtils.ShouldLocalize(sortEnv, LocalizedTitle))
             {
                 if (_filterkey_source != sortEnv.LanguagePreferencesKey)
@@ -2533,14 +2540,14 @@ namespace Zalsabex.Broker.Music
                     // filter in either script matches.
                     if (nativetitle != localizedtitle)
                     {
-                        _filterkey = KeyNameHelper.CombinedFilterKey(localizedtitle, nativetitle);
+                        _localized_filterkey = KeyNameHelper.CombinedFilterKey(localizedtitle, nativetitle);
                     }
                     else
                     {
-                        _filterkey = KeyNameHelper.DefaultFilterKey(localizedtitle, true);
+                        _localized_filterkey = KeyNameHelper.DefaultFilterKey(localizedtitle, true);
                     }
                 }
-                return _filterkey;
+                return _localized_filterkey;
             }
             else
             {
@@ -2559,17 +2566,17 @@ namespace Zalsabex.Broker.Music
                     string nativedisplayartist = LocalizationPicker.GetNativeLocalization(LocalizedPerformedBy)?.SortKey;
                     if (nativedisplayartist != localizeddisplayartist)
                     {
-                        _performedby_filterkey = KeyNameHelper.CombinedFilterKey(localizeddisplayartist, nativedisplayartist);
+                        _localized_performedby_filterkey = KeyNameHelper.CombinedFilterKey(localizeddisplayartist, nativedisplayartist);
                     }
                     else
                     {
-                        _performedby_filterkey = KeyNameHelper.DefaultFilterKey(localizeddisplayartist, true);
+                        _localized_performedby_filterkey = KeyNameHelper.DefaultFilterKey(localizeddisplayartist, true);
                     }
                     // Escaped brackets from the sort-key text are turned back into literal
                     // brackets.
-                    _performedby_filterkey = _performedby_filterkey.Replace(@"\[", "[").Replace(@"\]", "]");
+                    _localized_performedby_filterkey = _localized_performedby_filterkey.Replace(@"\[", "[").Replace(@"\]", "]");
                 }
-                return _performedby_filterkey;
+                return _localized_performedby_filterkey;
             }
             else
             {
