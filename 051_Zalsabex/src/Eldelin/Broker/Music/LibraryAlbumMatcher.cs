@@ -1360,9 +1360,8 @@ namespace Eldelin.Broker.Music
 
             if( _excludemainimagesizes.Length > 0 )
             {
-                // Excluding image sizes also rejects albums whose main image is missing or has no
-                // size.
-                if( album.MainImage == null || album.MainImage.Size == null ||
+                // Albums whose main image is missing or has no size pass the exclusion.
+                if( album.MainImage != null && album.MainImage.Size != null &&
                     _Contains( _excludemainimagesizes, album.MainImage.Size.Value ) )
                 {
                     return false;

@@ -730,15 +730,15 @@ namespace Zalsabex.Broker.Music {
          if (_criteria.RequireContiguousTracks && !album.AreTracksContiguous(rtd)) return false;
          if (_criteria.ExcludeContiguousTracks && album.AreTracksContiguous(rtd)) return false;
          if (_requiremainimagesizes.Length != 0) {
-            // An album without a main image, or with an image of unknown size, fails both the
-            // required and the excluded size filter.
+            // An album without a main image, or with an image of unknown size, fails the required
+            // size filter and passes the excluded one.
             if (album.MainImage == null || album.MainImage.Size == null || !_Contains(_requiremainimagesizes, album.MainImage.Size.Value)) { 
                return false; 
             }
 
          }
          if (_excludemainimagesizes.Length != 0) {
-            if (album.MainImage == null || album.MainImage.Size == null || _Contains(_excludemainimagesizes, album.MainImage.Size.Value)) { 
+            if (album.MainImage != null && album.MainImage.Size != null && _Contains(_excludemainimagesizes, album.MainImage.Size.Value)) { 
                return false; 
             }
          }
