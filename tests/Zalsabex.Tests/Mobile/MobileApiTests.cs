@@ -253,5 +253,23 @@ namespace Zalsabex.Tests.Mobile
                 Assert.Empty(audio.Content.ReadAsByteArrayAsync().Result);
             }
         }
+
+        /// <summary>
+        /// The HLS playlist of a lossy quality gives its target duration in whole seconds, as the
+        /// playlist syntax requires.
+        /// </summary>
+        [Fact]
+        public void Playback_HlsPlaylistsTargetDurationIsWholeSeconds()
+        {
+            var client = _mobile.Client;
+            string id = null;
+            for (var until = DateTime.UtcNow.AddSeconds(30); id == null && DateTime.UtcNow < until; Thread.Sleep(500))
+                id = Parts(client.Post("/pages/search", "{\"q\":\"Small Tones\",\"browseSettings\":{\"uiLanguage\":\"en\"}}"))
+                    .FirstOrDefault(p => p.Type == "object.track" && p.Json.GetString("title") == "Second Wind").Json?.GetString("playbackTrackId");
+
+            var info = client.Send(HttpMethod.Get, "/mobile/1/api/playback/info/" + id + "?quality=lossy");
+            string playlist = (JSON.JsonDecode(info.Content.ReadAsStringAsync().Result) as JDictionary).GetString("hlsPlaylist");
+            Assert.Matches(@"(?m)^#EXT-X-TARGETDURATION:\d+$", playlist);
+        }
     }
 }
