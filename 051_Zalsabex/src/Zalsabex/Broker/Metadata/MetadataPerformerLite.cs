@@ -198,7 +198,7 @@ namespace Zalsabex.Broker.Metadata
                     if (self._roonperformerid.HasValue)
                         return self._roonperformerid;
 
-                    return _roonperformerid = TinySooid.Get(_roonperformeridsooid);
+                    return self._roonperformerid = TinySooid.Get(self._roonperformeridsooid);
                 });
             }
         }
@@ -284,7 +284,10 @@ namespace Zalsabex.Broker.Metadata
                 _alsoknownas = new CheapSet<string>(performer.alsoKnownAs);
             }
             else
+            {
                 _alsoknownas_sortkeys.Clear();
+                _alsoknownas.Clear();
+            }
 
             _birthdate = performer.birthDate?.ToNullDate();
             _deathdate = performer.deathDate?.ToNullDate();

@@ -52,8 +52,8 @@ namespace Zalsabex.Broker.Mobile
             if (!_stream.DurationSamples.HasValue) throw new InvalidOperationException("can't transcode an endless stream");
             double remainingDuration = (double)_stream.DurationSamples.Value / (double)_stream.Format.SampleRate;
             // The last segment gets only the leftover, e.g. 25 s at a 10 s target gives 10, 10 and
-            // 5. A remainder shorter than one sample still produces a segment.
-            for (int i = 0; remainingDuration > 0; )
+            // 5. A remainder that rounds to no whole sample produces no segment.
+            for (int i = 0; Math.Round(remainingDuration * _stream.Format.SampleRate) > 0; )
             {
                 Segments.Add(new HlsSegment(Log, i, Path.Combine(dir, $"{i:00000}.ogg"), $"{i:00000}.ogg", Math.Min(remainingDuration, targetDuration)));
                 remainingDuration -= targetDuration;
@@ -81,9 +81,8 @@ namespace Zalsabex.Broker.Mobile
                 void InitSegment(int idx)
                 {
                     var seg = Segments[idx];
-                    // Truncates to whole samples. The last segment's leftover duration may not be
-                    // an exact sample count.
-                    segmentRemaining = (int)(seg.Duration * _stream.Format.SampleRate);
+                    // Rounds to whole samples, as the product may fall just short of one.
+                    segmentRemaining = (int)Math.Round(seg.Duration * _stream.Format.SampleRate);
 
                     // The previous segment must be finalized before a new encoder is created.
                     // Otherwise the old handle would leak.

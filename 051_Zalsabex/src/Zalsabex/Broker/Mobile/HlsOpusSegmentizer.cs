@@ -79,7 +79,7 @@ namespace Zalsabex.Broker.Mobile
             double remainingDuration = (double)_stream.DurationSamples.Value / (double)_stream.Format.SampleRate;
             // Same planning as the FLAC path. Segments other than the last align to block
             // multiples, so the per-block countdown hits zero exactly.
-            for (int i = 0; remainingDuration > 0; )
+            for (int i = 0; Math.Round(remainingDuration * _stream.Format.SampleRate) > 0; )
             {
                 Segments.Add(new HlsSegment(Log, i, Path.Combine(dir, $"{i:00000}.opus"), $"{i:00000}.opus", Math.Min(remainingDuration, targetDuration)));
                 remainingDuration -= targetDuration;
@@ -99,7 +99,11 @@ namespace Zalsabex.Broker.Mobile
             _enc = ope_encoder_create_callbacks(ref callbacks, IntPtr.Zero, comments, SampleRate, _stream.Format.Channels, 0, out int error);
             ope_comments_destroy(comments);
 
-            // The error from encoder creation is overwritten without being checked.
+            if (_enc == IntPtr.Zero || error != 0)
+            {
+                throw new Exception($"ope_encoder_create_callbacks failed, err={error}");
+            }
+
             error = ope_encoder_music_setup(_enc, bitrate);
             if (error != 0)
             {
@@ -176,7 +180,7 @@ namespace Zalsabex.Broker.Mobile
                 var seg = Segments[idx];
                 // A countdown of -1 never reaches zero through subtraction, so segments only
                 // switch after a real initialisation.
-                segmentSamplesRemaining = (int)(seg.Duration * _stream.Format.SampleRate);
+                segmentSamplesRemaining = (int)Math.Round(seg.Duration * _stream.Format.SampleRate);
                 _files[idx] = File.Open(seg.Path, FileMode.Create, FileAccess.Write);
             }
 
