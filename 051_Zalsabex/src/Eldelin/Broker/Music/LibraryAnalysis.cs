@@ -736,7 +736,7 @@ namespace Eldelin.Broker.Music
                                             // maps to 0 (black) and a sample of 0 maps to 1 (255).
                                             // Values that push scaled above 255 are logged before
                                             // the byte cast.
-                                            var amplitude = (data[x * height + y] + range) / range;
+                                            var amplitude = range == 0 ? 0 : (data[x * height + y] - min) / range;
                                             var scaled = amplitude * byte.MaxValue;
                                             if (scaled > byte.MaxValue) Debug.WriteInfo($"{amplitude} => {scaled}");
                                             // Rows are written bottom-up, so y = 0 (the lowest

@@ -1277,9 +1277,9 @@ namespace Zalsabex.Broker.Music
                                                     // This maps a value to a 0..1 scale using the range
                                                     // width. Example: with min -80 and max 0, diff is
                                                     // 80, so -80 maps to 0 and 0 maps to 1. When min
-                                                    // equals max, diff is 0 and the division gives NaN
-                                                    // or infinity.
-                                                    var value = (spectrogram_values[x * spectrogram_height + y] + diff) / diff;
+                                                    // equals max, diff is 0 and every value maps to
+                                                    // 0.
+                                                    var value = diff == 0 ? 0 : (spectrogram_values[x * spectrogram_height + y] - min) / diff;
 
                                                     var val_byte = value * 255;
                                                     if (val_byte > 255)
