@@ -88,9 +88,9 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
             foreach (TItem x in items) {
                 AlbumLite album = _cb_album(x);
 
-                // Albums already linked to a library album are always skipped, whatever the
-                // removal flags say.
-                if (album.LibraryAlbumId != null) {
+                // Albums already linked to a library album are skipped when the removal flag is
+                // set.
+                if (remove_library_items && album.LibraryAlbumId != null) {
                     continue;
                 }
 
