@@ -343,6 +343,8 @@ namespace Zalsabex.Broker.Music
         {
             ClientContext.Post(async (clientcx) =>
             {
+                try
+                {
                 var timing = new DropsTiming();
                 timing.EntryReceived = DateTime.UtcNow;
 
@@ -422,7 +424,7 @@ namespace Zalsabex.Broker.Music
                         var popular_tasks = DropsHelpers.GetPopularDropsByArtists(_drops, resolvedIds.ToList(), rules: RecommendationHubConstants.PopularDropsRules.NoPreRelease, timingState: timing);
                         dropCounts = DropsHelpers.RequestDropCounts(_drops, resolvedIds.ToList(), timingState: timing);
                         // Affinity is joined here because the code below reads affinity.Result.
-                        await Task.WhenAll(popular_tasks, affinity, dropCounts);
+                        try { await Task.WhenAll(popular_tasks, affinity, dropCounts); } catch (Exception) { }
 
                         if( affinity.IsFaulted )
                         {
@@ -477,7 +479,11 @@ namespace Zalsabex.Broker.Music
 
                     var drop_counts_task = await dropCounts;
                     if( drop_counts_task.IsFailure )
+                    {
                         Log.WriteError("Error reading drop counts: " + drop_counts_task.ToString());
+                        clientcx.Post(()=>cb_result(new Result<ArtistDrops>(new ArtistDrops())));
+                        return;
+                    }
                     timing.DropCountReceived = DateTime.UtcNow;
 
                     if (popular_albums != null && (candidateAlbumMbids == null || candidateAlbumMbids.Count == 0))
@@ -528,11 +534,11 @@ namespace Zalsabex.Broker.Music
                     if (!result)
                     {
                         Log.WriteInfo($"[artist drops] no drops found for this artist '{performerId}'.");
-                        cb_result(new Result<ArtistDrops>(new ArtistDrops()));
+                        clientcx.Post(() => cb_result(new Result<ArtistDrops>(new ArtistDrops())));
                     }
                     else
                     {
-                        cb_result(drops!);
+                        clientcx.Post(() => cb_result(drops!));
                     }
 
                     // The timing marks are stamped and sent after the callback has run.
@@ -569,6 +575,12 @@ namespace Zalsabex.Broker.Music
                 {
                     // This branch also covers performers that are unknown or have no references.
                     Log.WriteInfo($"[artist drops] no scoped identifiers found for this artist '{performerId}'.");
+                    clientcx.Post(()=>cb_result(new Result<ArtistDrops>(new ArtistDrops())));
+                }
+                }
+                catch (Exception ex)
+                {
+                    Log.WriteException($"[artist drops] error building drops for '{performerId}'.", ex);
                     clientcx.Post(()=>cb_result(new Result<ArtistDrops>(new ArtistDrops())));
                 }
             });
