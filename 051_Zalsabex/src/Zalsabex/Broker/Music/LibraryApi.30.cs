@@ -236,10 +236,10 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 			return;
 		}
 
-		if (_library.State.Metadata.RecommendationContext.Collections.Count > 0)
+		if (_library.State.Metadata.RecommendationContext.Collections.Count > 0 && album.MainPerformers.Any())
 		{
-			// First() throws if the album has no main performers. The async void method then ends
-			// without calling cb_result.
+			// An album with no main performers gets NotFound, so First() always has an element
+			// here.
 			// The performer's latest releases, as the discover service lists them.
 			var result =
 				await _library.State.Metadata.Discover_PerformerNewReleases(_library.State.Metadata.RecommendationContext, profileid,
