@@ -98,6 +98,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
                 var it = kvp.Value;
 
                 var permittedDeletes = new List<DeletePreview>();
+                var permittedTrackIds = new List<long>();
                 foreach (var delete in it)
                 {
                     var trackIds = new List<long>();
@@ -111,7 +112,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
                         if (track.FileKey != 0)
                         {
                             files.Add(TinySooid.Get(track.FileKey));
-                            trackids_to_delete.Add(track.TrackId);
+                            permittedTrackIds.Add(track.TrackId);
                             // One entry is added per file, so a preview that resolves to several
                             // tracks shows up once per file and yields several DeleteResults.
                             permittedDeletes.Add(delete);
@@ -133,14 +134,14 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 
                     // Only files whose delete returned Ok reach FakeDelete; files with any other
                     // status are left alone.
-                    if (result == Storage.DeleteStatus.Ok) fileskept.Add(files[i]);
+                    if (result == Storage.DeleteStatus.Ok) { fileskept.Add(files[i]); trackids_to_delete.Add(permittedTrackIds[i]); }
                     ++i;
                 }
 
                 _storagemanager.FakeDelete(backend.UniqueId, fileskept);
             }
 
-            // Scheduled only when at least one file was sent for deletion.
+            // Scheduled only when at least one file was deleted.
             if (trackids_to_delete.Count > 0)
                 CallingThread.Current.AddOneShotTimer(50, delegate
             {

@@ -407,6 +407,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 					IStorageBackend backend = kv.Key;
 					List<DeletePreview> previews = kv.Value;
 					List<DeletePreview> delete_previews = new List<DeletePreview>();
+					List<long> delete_trackids = new List<long>();
 					foreach (DeletePreview preview in previews)
 					{
 						List<long> mediaids = new List<long>();
@@ -427,7 +428,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 							if (libtrack2.FileKey != 0)
 							{
 								files_to_delete.Add(TinySooid.Get(libtrack2.FileKey));
-								trackids_to_delete.Add(libtrack2.TrackId);
+								delete_trackids.Add(libtrack2.TrackId);
 								// The preview is added once per file, so an album preview appears
 								// once for each of its tracks; delete_previews stays index-aligned
 								// with files_to_delete.
@@ -456,6 +457,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 						{
 							backend_successful_deletions.Add(files_to_delete[di]);
 							backend_albums_deleted.Add(delete_previews[di]);
+							trackids_to_delete.Add(delete_trackids[di]);
 						}
 
 						di++;
