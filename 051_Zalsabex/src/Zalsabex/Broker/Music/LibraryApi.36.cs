@@ -363,6 +363,7 @@ namespace Zalsabex.Broker.Music
                 var collections = LibraryItem.EmptyArray;
                 if (w != null)
                 {
+                    groupkey = new MusicWorkAlbumsGroupKeyComputation(w, spec.DisableEquivalenceBasedDuplicateHandling);
                     var filter = new AlbumBrowserLibraryFilter(_library, profile, new AlbumBrowserSpec(), w,
                         groupKeyComputation: groupkey,
                         browserSpecificEnv: sortenv);
