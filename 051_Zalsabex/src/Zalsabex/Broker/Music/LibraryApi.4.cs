@@ -459,9 +459,9 @@ namespace Zalsabex.Broker.Music
 
 				var virtquery=new VirtualFolderItemQuery(_library, profileid, criteria, query, queryparams);
 
-				// The count is written inline rather than through TraceQueryCount, so a throw from
-				// query.Count is not caught here.
-				Log.WriteTrace("[music/query] query returned {0} {1}(s)", query.Count, typeof(Zalsabex.Broker.Api.FolderItem).ToString());
+				// The count is written through TraceQueryCount, so a throw from query.Count is
+				// logged there and does not stop the answer.
+				TraceQueryCount(query);
 				clientcx.Post(new Action(() => cb_result(virtquery)));
 			});
 		}
