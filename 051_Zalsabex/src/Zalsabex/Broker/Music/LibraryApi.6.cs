@@ -446,7 +446,8 @@ namespace Zalsabex.Broker.Music
                                 var pid = album_cache.GetAlbumIdForTrackId(sid);
                                 if (pid == null && unknown.Contains(sid) == true)
                                     pid = track.Album?.AlbumId;
-                                sidbyid[sid] = pid.Value;
+                                if (pid != null)
+                                    sidbyid[sid] = pid.Value;
                             }
                         }
                         finish();
