@@ -456,6 +456,11 @@ namespace Zalsabex.Broker.Music
         // Items are resolved by the playlist itself, so no batched metadata lookup happens here.
         playlist.GetItemsForPlayback(null, res =>
         {
+          if (!res.IsSuccess)
+          {
+            clientcx.Post(() => cb_result(Base.Status.UnexpectedError));
+            return;
+          }
           var tracklist = res.Value.Select(x => x.Track).ToList();
           SoundiizDump.DumpTracks(_library, tracklist, csv =>
           {
