@@ -72,7 +72,7 @@ public partial class LibraryApi
                 if (result.IsSuccess)
                 {
                     var ret = result.Value;
-                    ret.Albums = ret.Albums.Where(a => this.IsRecommendable(profileid, a)).ToDataList();
+                    ret.Albums = _library.MapToLibrary(ret.Albums).Where(a => this.IsRecommendable(profileid, a)).ToDataList();
                     clientcx.Post(() => cb_result(ret));
                 }
                 else
