@@ -427,6 +427,10 @@ namespace Zalsabex.Broker.Music
             {
                 return new Result<InstantSearchResult>(Status.Canceled);
             }
+            if (!searchTask.IsSuccess)
+            {
+                return new Result<InstantSearchResult>(searchTask.Status, searchTask.ErrorText);
+            }
 
             context.InflateDependencies(searchTask.Value.Deps);
             var autocompleteResults = BuildAutocompleteResults(searchTask,
