@@ -36,8 +36,8 @@ namespace Zalsabex.Broker.Music
             // Forms with no references are always excluded.
             if (!form.HasReferences)
                 return false;
-            // The filter text is not lowercased here; it must arrive lowercased to match.
-            if (_req.TextFilter != null && !form.FilterKey.ContainsInnerStringMustBeLowercase(_req.TextFilter))
+            // The filter text is lowercased here, as the helper asks.
+            if (_req.TextFilter != null && !form.FilterKey.ContainsInnerStringMustBeLowercase(_req.TextFilter.ToLowerInvariant()))
                 return false;
             return true;
         }

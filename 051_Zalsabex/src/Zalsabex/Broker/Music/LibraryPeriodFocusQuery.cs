@@ -36,9 +36,9 @@ namespace Zalsabex.Broker.Music
             // Periods with no references are never listed, whatever the text filter says.
             if (!period.HasReferences)
                 return false;
-            // The filter is matched against the sort key as given, with no case folding here, so
-            // callers must pass it already lowercased.
-            if (_req.TextFilter != null && !period.SortKey.ContainsInnerStringMustBeLowercase(_req.TextFilter))
+            // The filter is lowercased here, as the helper asks, before it is matched against the
+            // sort key.
+            if (_req.TextFilter != null && !period.SortKey.ContainsInnerStringMustBeLowercase(_req.TextFilter.ToLowerInvariant()))
                 return false;
             return true;
         }

@@ -44,8 +44,8 @@ namespace Zalsabex.Broker.Music
 			}
 			
 			// A null filter matches everything. The helper's name asks for a lowercase filter, and
-			// the filter is passed through as stored.
-			if ( _criteria.TextFilter!=null &&!UnicodeSubstringHelper.ContainsInnerStringMustBeLowercase(place.SortKey,_criteria.TextFilter) ) {
+			// the filter is lowercased before it is passed.
+			if ( _criteria.TextFilter!=null &&!UnicodeSubstringHelper.ContainsInnerStringMustBeLowercase(place.SortKey,_criteria.TextFilter.ToLowerInvariant()) ) {
 				return false;
 			}
 

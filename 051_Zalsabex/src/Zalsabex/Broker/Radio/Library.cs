@@ -677,7 +677,7 @@ namespace Zalsabex.Broker.Radio
             }
 
             if (_criteria.TextFilter != null 
-             && !Eldelin.UnicodeSubstringHelper.ContainsInnerStringMustBeLowercase(channel.SortKey, _criteria.TextFilter))
+             && !Eldelin.UnicodeSubstringHelper.ContainsInnerStringMustBeLowercase(channel.SortKey, _criteria.TextFilter.ToLowerInvariant()))
             {
                 return false;
             }
