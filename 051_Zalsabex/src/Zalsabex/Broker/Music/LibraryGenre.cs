@@ -422,8 +422,8 @@ public class LibraryGenre : LibraryObject<LibraryGenre>, GenreLite, ITextSearchN
 
     internal bool HasAncestor(LibraryGenre anc)
     {
-        // The root itself is never compared, since the loop stops at the genre without a parent.
-        for (var genre = this; genre.Parent != null; genre = genre.Parent)
+        // Every genre up to and including the root is compared.
+        for (var genre = this; genre != null; genre = genre.Parent)
         {
             if (genre == anc)
             {
