@@ -204,13 +204,13 @@ namespace Zalsabex.Broker.Music
                     return false;
             }
 
-            // Both branches handle the bounds the same way: plays before the minimum or after the
-            // maximum are dropped, so the invert flag has no effect on what passes.
+            // With the invert flag and both bounds set, plays inside the range are dropped; a
+            // single bound is handled the same way in both branches.
             if (_criteria.InvertPlayDateRange)
             {
                 if (_criteria.MinPlayDate.HasValue && _criteria.MaxPlayDate.HasValue)
                 {
-                    if (node.Time < _criteria.MinPlayDate.Value || node.Time > _criteria.MaxPlayDate.Value)
+                    if (node.Time >= _criteria.MinPlayDate.Value && node.Time <= _criteria.MaxPlayDate.Value)
                         return false;
                 }
                 else if (_criteria.MinPlayDate.HasValue)
