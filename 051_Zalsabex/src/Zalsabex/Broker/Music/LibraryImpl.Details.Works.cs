@@ -446,7 +446,7 @@ namespace Zalsabex.Broker.Music
                             _streaming_pending_work.Add( workcb );
                             if( _streaming_pending_work.Count == 1 )
                             {
-                                _library.State.Metadata.GetWork( WorkId,
+                                _library.State.Metadata.GetWork( _librarywork.SourceIds.FirstOrDefault(),
                                     GetWorkMode.Basic,
                                     _library.State.Metadata.StreamingContext,
                                     (Result<Broker_Work> result) =>
