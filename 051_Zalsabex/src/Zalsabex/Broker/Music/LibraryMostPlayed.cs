@@ -86,7 +86,7 @@ namespace Zalsabex.Broker.Music
                 }
                 else if (ip < np)
                 {
-                    throw new InvalidOperationException();
+                    return true;
                 }
             }
 
