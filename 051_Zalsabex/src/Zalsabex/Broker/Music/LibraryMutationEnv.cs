@@ -701,8 +701,9 @@ namespace Zalsabex.Broker.Music
                     Library.QueryManager.NotifyBeginUpdate( tag );
                     // Tag details exist for each profile, so each profile's detail view is
                     // notified separately.
-                    foreach (var account in Library.State.Accounts.Account.Profiles)
-                        Library.QueryManager.NotifyBeginUpdate( tag.GetDetails( Library, account ) );
+                    if (Library.State.Accounts.Account != null)
+                        foreach (var account in Library.State.Accounts.Account.Profiles)
+                            Library.QueryManager.NotifyBeginUpdate( tag.GetDetails( Library, account ) );
                 }
                 Library.Index.RemoveTag( tag, di );
             }
@@ -2494,11 +2495,10 @@ namespace Zalsabex.Broker.Music
                         Library.QueryManager.NotifyBeginUpdate( item );
 
                         var tagitem = item as LibraryTag;
-                        if (tagitem != null)
+                        if (tagitem != null && Library.State.Accounts.Account != null)
                         {
-                            // Each tag's per-profile details are notified too. This reads
-                            // Library.State.Accounts.Account directly, unlike GetProfile, which
-                            // checks for a null account.
+                            // Each tag's per-profile details are notified too. Like GetProfile,
+                            // this skips the details when no account is signed in.
                             foreach (var account in Library.State.Accounts.Account.Profiles)
                                 Library.QueryManager.NotifyBeginUpdate( tagitem.GetDetails( Library, account ) );
                         }
