@@ -279,7 +279,7 @@ namespace Zalsabex.Broker.Music
         {
             // This catches changes to tracks only (in particular member changes)
             if(_refs.Total>0)
-                if(track.Album.MainPerformers.Contains(_libraryperformer))
+                if(track.Album?.MainPerformers.Contains(_libraryperformer) == true)
                    _dirty = true;
         }
 
