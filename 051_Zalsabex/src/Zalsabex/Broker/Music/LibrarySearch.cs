@@ -681,6 +681,8 @@ namespace Zalsabex.Broker.Music
             string[] tagDocumentRemoves;
 
             // Exclude documents that have already been removed from the add set
+            lock (_album_documents_adds) lock (_album_documents_removes)
+            {
             albumDocumentAdds = _album_documents_adds
                 .Except(_album_documents_removes)
                 .ToArray();
@@ -698,8 +700,11 @@ namespace Zalsabex.Broker.Music
             _album_documents_adds.TrimExcess(reclaimThreshold);
             _album_documents_removes.Clear();
             _album_documents_removes.TrimExcess(reclaimThreshold);
+            }
 
             // Exclude documents that have already been removed from the add set
+            lock (_track_documents_adds) lock (_track_documents_removes)
+            {
             trackDocumentAdds = _track_documents_adds
                 .Except(_track_documents_removes)
                 .ToArray();
@@ -713,7 +718,10 @@ namespace Zalsabex.Broker.Music
             _track_documents_adds.TrimExcess(reclaimThreshold);
             _track_documents_removes.Clear();
             _track_documents_removes.TrimExcess(reclaimThreshold);
+            }
 
+            lock (_work_documents_adds) lock (_work_documents_removes)
+            {
             workDocumentAdds = _work_documents_adds
                 .Except(_work_documents_removes)
                 .ToArray();
@@ -727,8 +735,11 @@ namespace Zalsabex.Broker.Music
             _work_documents_adds.TrimExcess(reclaimThreshold);
             _work_documents_removes.Clear();
             _work_documents_removes.TrimExcess(reclaimThreshold);
+            }
 
             // Exclude documents that have already been removed from the add set
+            lock (_performer_documents_adds) lock (_performer_documents_removes)
+            {
             performerDocumentAdds = _performer_documents_adds
                 .Except(_performer_documents_removes)
                 .ToArray();
@@ -742,7 +753,10 @@ namespace Zalsabex.Broker.Music
             _performer_documents_adds.TrimExcess(reclaimThreshold);
             _performer_documents_removes.Clear();
             _performer_documents_removes.TrimExcess(reclaimThreshold);
+            }
 
+            lock (_genre_documents_adds) lock (_genre_documents_removes)
+            {
             genreDocumentAdds = _genre_documents_adds
                 .Except(_genre_documents_removes)
                 .ToArray();
@@ -756,7 +770,10 @@ namespace Zalsabex.Broker.Music
             _genre_documents_adds.TrimExcess(reclaimThreshold);
             _genre_documents_removes.Clear();
             _genre_documents_removes.TrimExcess(reclaimThreshold);
+            }
 
+            lock (_label_documents_adds) lock (_label_documents_removes)
+            {
             labelDocumentAdds = _label_documents_adds
                 .Except(_label_documents_removes)
                 .ToArray();
@@ -770,7 +787,10 @@ namespace Zalsabex.Broker.Music
             _label_documents_adds.TrimExcess(reclaimThreshold);
             _label_documents_removes.Clear();
             _label_documents_removes.TrimExcess(reclaimThreshold);
+            }
 
+            lock (_tag_documents_adds) lock (_tag_documents_removes)
+            {
             tagDocumentAdds = _tag_documents_adds
                 .Except(_tag_documents_removes)
                 .ToArray();
@@ -784,6 +804,7 @@ namespace Zalsabex.Broker.Music
             _tag_documents_adds.TrimExcess(reclaimThreshold);
             _tag_documents_removes.Clear();
             _tag_documents_removes.TrimExcess(reclaimThreshold);
+            }
 
             var totalAddedCount = albumDocumentAdds.Length + trackDocumentAdds.Length + workDocumentAdds.Length + performerDocumentAdds.Length + genreDocumentAdds.Length + labelDocumentAdds.Length + tagDocumentAdds.Length;
             var totalRemovedCount = albumDocumentRemoves.Length + trackDocumentRemoves.Length + workDocumentRemoves.Length + performerDocumentRemoves.Length + genreDocumentRemoves.Length + labelDocumentRemoves.Length + tagDocumentRemoves.Length;
@@ -930,7 +951,7 @@ namespace Zalsabex.Broker.Music
                     {
                         tcs.TrySetResult(t.Result);
                     }
-                }, cancellationToken);
+                }, CancellationToken.None);
             });
 
             return tcs.Task;
