@@ -66,8 +66,10 @@ namespace Zalsabex.Broker.Music
 
         public override void AccumulateImages(Library library, Zalsabex.Broker.Api.Profile profile, HashSet<Zalsabex.Broker.Api.Image> images, HashSet<LibraryTag> visited)
         {
-            // Reads _playlist without a null check, so it assumes Refresh has already found the
-            // playlist.
+            // Adds nothing when the playlist was never found or has been deleted.
+            if (!IsAvailable)
+                return;
+
             foreach (PlaylistItem item in _playlist.Items)
                 if (item.Track != null && item.Track.Album.Image != null)
                     images.Add(item.Track.Album.Image);
@@ -95,6 +97,8 @@ namespace Zalsabex.Broker.Music
 
         public override bool AcceptsWork(List<LibraryTag> visited, LibraryWork work)
         {
+            if (!IsAvailable)
+                return false;
             foreach (PlaylistItem item in _playlist.Items)
             {
                 Zalsabex.Broker.Api.TrackLite track = item.Track;
@@ -108,6 +112,8 @@ namespace Zalsabex.Broker.Music
 
         public override bool AcceptsTrack(List<LibraryTag> visited, LibraryTrack mtrack)
         {
+            if (!IsAvailable)
+                return false;
             foreach (PlaylistItem item in _playlist.Items)
             {
                 Zalsabex.Broker.Api.TrackLite track = item.Track;
@@ -120,6 +126,8 @@ namespace Zalsabex.Broker.Music
 
         public override bool AcceptsAlbum(List<LibraryTag> visited, LibraryAlbum album)
         {
+            if (!IsAvailable)
+                return false;
             foreach (PlaylistItem item in _playlist.Items)
             {
                 Zalsabex.Broker.Api.TrackLite track = item.Track;
@@ -132,6 +140,8 @@ namespace Zalsabex.Broker.Music
 
         public override bool AcceptsPerformer(List<LibraryTag> visited, LibraryPerformer performer)
         {
+            if (!IsAvailable)
+                return false;
             // Only performing roles count (performer, conductor, ensemble, soloist); a composer
             // credit alone does not make a performer match.
             foreach (PlaylistItem item in _playlist.Items)
@@ -150,6 +160,8 @@ namespace Zalsabex.Broker.Music
 
         public override bool AcceptsComposer(List<LibraryTag> visited, LibraryPerformer performer)
         {
+            if (!IsAvailable)
+                return false;
             // A composer matches through either an explicit Composer credit on the track or the
             // composers of the performed work.
             foreach (PlaylistItem item in _playlist.Items)
