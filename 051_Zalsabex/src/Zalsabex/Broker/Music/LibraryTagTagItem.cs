@@ -74,6 +74,9 @@ namespace Zalsabex.Broker.Music
         {
             // The shared visited set is handed down so the target tag can recognise tags it has
             // already walked.
+            if (!IsAvailable)
+                return;
+
             _librarytag.AccumulateImages(library, profile, images, visited);
         }
 
@@ -107,7 +110,7 @@ namespace Zalsabex.Broker.Music
 
             // Details are fetched for this profile at creation time and not refreshed later by
             // this method.
-            RealizedLibraryTagTagItem item = new RealizedLibraryTagTagItem(this, _librarytag, _librarytag.GetDetails(library, profile), profile);
+            RealizedLibraryTagTagItem item = new RealizedLibraryTagTagItem(this, _librarytag, _librarytag?.GetDetails(library, profile), profile);
 
             _realized.Add(item);
             return item;
@@ -118,7 +121,7 @@ namespace Zalsabex.Broker.Music
             // Each Accepts method checks and records the target in visited before recursing. This
             // stops cycles: if tag A links to B and B links back to A, the walk ends with false
             // instead of recursing forever.
-            if (visited.Contains(_librarytag))
+            if (_librarytag == null || visited.Contains(_librarytag))
                 return false;
 
             visited.Add(_librarytag);
@@ -127,7 +130,7 @@ namespace Zalsabex.Broker.Music
 
         public override bool AcceptsTrack(List<LibraryTag> visited, LibraryTrack track)
         {
-            if (visited.Contains(_librarytag))
+            if (_librarytag == null || visited.Contains(_librarytag))
                 return false;
 
             visited.Add(_librarytag);
@@ -136,7 +139,7 @@ namespace Zalsabex.Broker.Music
 
         public override bool AcceptsAlbum(List<LibraryTag> visited, LibraryAlbum album)
         {
-            if (visited.Contains(_librarytag))
+            if (_librarytag == null || visited.Contains(_librarytag))
                 return false;
 
             visited.Add(_librarytag);
@@ -145,7 +148,7 @@ namespace Zalsabex.Broker.Music
 
         public override bool AcceptsPerformer(List<LibraryTag> visited, LibraryPerformer performer)
         {
-            if (visited.Contains(_librarytag))
+            if (_librarytag == null || visited.Contains(_librarytag))
                 return false;
 
             visited.Add(_librarytag);
@@ -154,7 +157,7 @@ namespace Zalsabex.Broker.Music
 
         public override bool AcceptsComposer(List<LibraryTag> visited, LibraryPerformer performer)
         {
-            if (visited.Contains(_librarytag))
+            if (_librarytag == null || visited.Contains(_librarytag))
                 return false;
 
             visited.Add(_librarytag);
