@@ -58,11 +58,11 @@ namespace Zalsabex.Broker.Music
             }
             else
             {
-                // With no performance given and none on the track, the previous
-                // _performancedetails is left as it was, so an update can keep a stale performance
-                // from an earlier track.
+                // With no performance given and none on the track, _performancedetails is cleared.
                 if (track.Performance != null)
                     _performancedetails = new LibraryPerformanceDetails(library, track.Performance, true);
+                else
+                    _performancedetails = null;
             }
         }
 
