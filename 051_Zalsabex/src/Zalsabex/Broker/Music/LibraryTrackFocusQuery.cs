@@ -277,6 +277,18 @@ namespace Zalsabex.Broker.Music
                     // Length is compared in whole seconds by integer division. For example, 185999
                     // ms becomes 185.
                     return FocusUtil.NumericIndexOfHelper<LibraryTrack>(nodes, value, _asc, track => track.LengthMs/1000);
+                case TrackOrdering.Year:
+                    return null;
+                case TrackOrdering.HighestBitrate:
+                    return null;
+                case TrackOrdering.MinRating:
+                    return null;
+                case TrackOrdering.TrackMainPerformer:
+                    return null;
+                case TrackOrdering.TrackComposer:
+                    return null;
+                case TrackOrdering.ComposersAndMainPerformers:
+                    return null;
                 default:
                     throw new InvalidOperationException();
             }
