@@ -431,7 +431,7 @@ namespace Eldelin.Broker.Music
 			// filter, so the top-N set matches what this query can show.
 			var countable = _criteria.IncludeHidden || _criteria.RequireHidden;
 
-			if (!_criteria.IncludeHidden && track.IsHidden)
+			if (!countable && track.IsHidden)
 			{
 				return false;
 			}

@@ -550,10 +550,10 @@ internal class LibraryTrackMatcher
         }
 
         // IncludeHidden admits hidden tracks alongside visible ones. RequireHidden keeps only
-        // hidden tracks. With RequireHidden alone, hidden tracks are still rejected by the check
+        // hidden tracks. With RequireHidden alone, hidden tracks are still admitted by the check
         // just below.
         var include_hidden = _criteria.IncludeHidden || _criteria.RequireHidden;
-        if (!_criteria.IncludeHidden && track.IsHidden)
+        if (!include_hidden && track.IsHidden)
         {
             return false;
         }
