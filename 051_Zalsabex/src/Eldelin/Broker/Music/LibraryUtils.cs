@@ -1061,7 +1061,7 @@ namespace Eldelin.Broker.Music
                 // cb_text fires exactly once, when the last outstanding lookup and the final guard
                 // call have all reported; failed lookups still count down, so their links simply
                 // stay unresolved.
-                if (--remain == 0)
+                if (System.Threading.Interlocked.Decrement(ref remain) == 0)
                     cb_text(TransformLinks(text, selfid, linksooid => sooidtolong[linksooid]));
             }
 
@@ -1128,23 +1128,23 @@ namespace Eldelin.Broker.Music
 
             if (albumsooids.Count > 0)
             {
+                System.Threading.Interlocked.Increment(ref remain);
                 library.State.Metadata.GetAlbumLites(albumsooids, library.State.Metadata.StreamingContext, library.LibraryApi.ContentPreferencesString, _Callback_AlbumLites);
-                ++remain;
             }
             if (tracksooids.Count > 0)
             {
+                System.Threading.Interlocked.Increment(ref remain);
                 library.State.Metadata.GetTrackLites(tracksooids, library.State.Metadata.StreamingContext, library.LibraryApi.ContentPreferencesString, _Callback_TrackLites);
-                ++remain;
             }
             if (workssooids.Count > 0)
             {
+                System.Threading.Interlocked.Increment(ref remain);
                 library.State.Metadata.GetWorkLites(workssooids, library.State.Metadata.StreamingContext, _Callback_WorkLites);
-                ++remain;
             }
             if (performersooids.Count > 0)
             {
+                System.Threading.Interlocked.Increment(ref remain);
                 library.State.Metadata.GetPerformerLites(performersooids, library.State.Metadata.StreamingContext, _Callback_PerformerLites);
-                ++remain;
             }
 
             _Callback();

@@ -5,6 +5,7 @@ using System.Linq.Expressions;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Runtime.InteropServices;
+using System.Threading;
 using Base;
 using Eldelin;
 using Eldelin.Msg.Common;
@@ -902,18 +903,19 @@ namespace Zalsabex.Broker.Music {
 			}
 
 			// The counter starts at 1 for the call at the end of the method. Each lookup adds 1
-			// after it is issued, so the callback cannot fire before every lookup has been
+			// before it is issued, so the callback cannot fire before every lookup has been
 			// counted, even if a lookup completes synchronously.
 			int remain = 1;
 
 			void onekilled() {
-				if (--remain == 0) {
+				if (Interlocked.Decrement(ref remain) == 0) {
 					string newText = TransformLinks(text, selfid, linksooid => sooidtolong[linksooid]);
 					cb_text(newText);
 				}
 			}
 
 			if (album_sooids.Count > 0) {
+				Interlocked.Increment(ref remain);
 				library.State.Metadata.GetAlbumLites(album_sooids, library.State.Metadata.StreamingContext, library.LibraryApi.ContentPreferencesString, result => {
 					// A failed lookup still counts down, so one failure leaves those links
 					// unresolved but never stops the callback.
@@ -929,10 +931,10 @@ namespace Zalsabex.Broker.Music {
 					}
 					onekilled();
 				});
-				remain++;
 			}
 
 			if (track_sooids.Count > 0) {
+				Interlocked.Increment(ref remain);
 				library.State.Metadata.GetTrackLites(track_sooids, library.State.Metadata.StreamingContext, library.LibraryApi.ContentPreferencesString, result => {
 					if (result.IsSuccess) {
 						foreach (var v in result.Value) {
@@ -946,10 +948,10 @@ namespace Zalsabex.Broker.Music {
 					}
 					onekilled();
 				});
-				remain++;
 			}
 
 			if (work_sooids.Count > 0) {
+				Interlocked.Increment(ref remain);
 				library.State.Metadata.GetWorkLites(work_sooids, library.State.Metadata.StreamingContext, result => {
 					if (result.IsSuccess) {
 						foreach (var v in result.Value) {
@@ -963,10 +965,10 @@ namespace Zalsabex.Broker.Music {
 					}
 					onekilled();
 				});
-				remain++;
 			}
 
 			if (performer_sooids.Count > 0) {
+				Interlocked.Increment(ref remain);
 				library.State.Metadata.GetPerformerLites(performer_sooids, library.State.Metadata.StreamingContext, result => {
 					if (result.IsSuccess) {
 						foreach (var v in result.Value) {
@@ -980,7 +982,6 @@ namespace Zalsabex.Broker.Music {
 					}
 					onekilled();
 				});
-				remain++;
 			}
 
 			onekilled();
