@@ -76,7 +76,7 @@ namespace Zalsabex.Broker.Music
                 publisher = _publisher;
                 return;
             }
-            if( Copyrights.Count > 0 ) {
+            if( Copyrights != null && Copyrights.Count > 0 ) {
                 // Takes the first entry whose Regions contains the country, matched exactly and
                 // case-sensitively.
                 var copyright = Copyrights.FirstOrDefault( x => x.Regions.Contains( country ) );
