@@ -114,10 +114,12 @@ namespace Eldelin.Broker.Music
                     return;
                 }
 
-                // When the backend is unavailable, the status is not settled and cb_done is not
-                // called.
+                // When the backend is unavailable, the status is settled and cb_done is called.
                 if (!_backend.IsAvailable)
                 {
+                    _backend.Library.Env.UpdateImportStatus(null, _items_in_status, null, null);
+                    _items_in_status = 0;
+                    cb_done();
                     return;
                 }
 

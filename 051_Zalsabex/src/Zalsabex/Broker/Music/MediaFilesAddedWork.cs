@@ -109,13 +109,18 @@ namespace Zalsabex.Broker.Music
         {
             _GetGroup(group =>
             {
-                // A canceled or unavailable work returns without calling cb_done; Cancel has
-                // already settled the status counter.
+                // A canceled work returns without calling cb_done; Cancel has already settled the
+                // status counter. An unavailable backend clears the counter and completes the work.
                 if (_iscanceled)
                     return;
 
                 if (!_backend.IsAvailable)
+                {
+                    _backend.Library.Env.UpdateImportStatus(importeditems: _items_in_status);
+                    _items_in_status = 0;
+                    cb_done();
                     return;
+                }
 
                 // An empty group, which includes a failed move to permanent storage, still clears
                 // the counter and completes the work.
