@@ -27,10 +27,8 @@ namespace Zalsabex.Broker.Music
 			Sooid? profileId = GetProfileId(mutation.profileId);
 			Profile profile = GetProfile(mutation.profileId);
 
-			// Bans are applied only when the mutation resolves to a profile id, while favorites
-			// are attempted even when it does not; in that case the profileId!.Value dereferences
-			// below throw once a target object is found.
-			if (mutation.marker == "favorite" || (mutation.marker == "banned" && profileId != null)) {
+			// Favorites and bans are applied only when the mutation resolves to a profile id.
+			if ((mutation.marker == "favorite" || mutation.marker == "banned") && profileId != null) {
 				FavoriteBanState state;
 				// A Remove clears the object to None whether it was a favorite or a ban. Any other
 				// operation on these markers is rejected with an exception.
@@ -413,8 +411,8 @@ namespace Zalsabex.Broker.Music
 
 		/// <summary>
 		/// Because this is async void, the caller cannot await it, and any exception, such as one
-		/// from Guid.Parse or a null profile, escapes the sync flow. The same applies to the
-		/// ban-folder method.
+		/// from Guid.Parse, escapes the sync flow. The same applies to the ban-folder method. A
+		/// mutation whose profile id does not resolve is skipped, as for favorite markers.
 		/// </summary>
 		private async void SyncFavoriteFolderMutation(FavoriteFolderMutation mutation)
 		{
@@ -430,7 +428,7 @@ namespace Zalsabex.Broker.Music
 			}
 			var folder = res.Value;
 			// A result that is not a LibraryFolder is skipped without any log entry.
-			if (folder is LibraryFolder)
+			if (folder is LibraryFolder && profileId != null)
 			{
 				Log.WriteTrace("        folder found and processed");
 				_library.LibraryApi.SetFolderFavoriteBanState(profileId!.Value, folder as LibraryFolder, (mutation.isFavorite ? FavoriteBanState.Favorite : FavoriteBanState.None));
@@ -450,7 +448,7 @@ namespace Zalsabex.Broker.Music
 				return;
 			}
 			var folder = res.Value;
-			if (folder is LibraryFolder)
+			if (folder is LibraryFolder && profileId != null)
 			{
 				Log.WriteTrace("        folder found and processed");
 				_library.LibraryApi.SetFolderFavoriteBanState(profileId!.Value, folder as LibraryFolder, (mutation.isBanned ? FavoriteBanState.Ban : FavoriteBanState.None));
