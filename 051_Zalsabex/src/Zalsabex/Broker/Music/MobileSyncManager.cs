@@ -220,8 +220,7 @@ namespace Zalsabex.Broker.Music
             if(Directory.Exists(MobileSyncDir))
             {
                 // The glob is a prefix match, so files of other ids that begin with this Id are
-                // also returned. The idpart check below throws on those, and the exception aborts
-                // the whole Sync with unexpectedError.
+                // also returned. The idpart check below skips those.
                 foreach(string file in Directory.GetFiles(MobileSyncDir, "mobilesync_" + token.Id + "*.dat"))
                 {
                     string filename=Path.GetFileName(file);
@@ -245,11 +244,11 @@ namespace Zalsabex.Broker.Music
 
                     if(idpart != token.Id)
                     {
-                        throw new InvalidOperationException($"'{idpart}' != {token.Id} filename={filename}");
+                        continue;
                     }
 
-                    // A name matching neither regex also lands here, since seqPart stays null.
-                    // Such a file is deleted only if its idpart matched.
+                    // A name without a seq# leaves seqPart null and is deleted; a name matching
+                    // neither regex has no idpart and was skipped above.
                     if(null == seqPart)
                     {
                         // don't know sequence number, delete
