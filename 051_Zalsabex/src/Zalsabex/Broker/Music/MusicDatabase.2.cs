@@ -845,7 +845,10 @@ public partial class MusicDatabase : System.IDisposable
 			case MergedRead.NoBlob:
 				throw _NoBlobRow(recordtype, tail);
 			case MergedRead.Unloadable:
-				_WarnNoBlobUnloadable(recordtype, tail, unloadable!);
+				if (unloadable != null)
+				{
+					_WarnNoBlobUnloadable(recordtype, tail, unloadable);
+				}
 				return false;
 			default:
 				if (message == null)
