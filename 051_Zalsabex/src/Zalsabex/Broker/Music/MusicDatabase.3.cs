@@ -540,7 +540,7 @@ namespace Zalsabex.Broker.Music
                 _albumcache.Put(overlay.AlbumId, overlay);
                 changed.Add(overlay.AlbumId);
 
-                if (oldalbum.MetadataAlbumId != null)
+                if (oldalbum?.MetadataAlbumId != null)
                 {
                     if (overlay.MetadataAlbumId != null || overlay.ClearBaseMetadataAlbumId == true)
                     {
