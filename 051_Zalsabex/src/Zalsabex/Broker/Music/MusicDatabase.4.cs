@@ -249,6 +249,11 @@ namespace Zalsabex.Broker.Music
                 }
 
                 _performancecache.Put(metadata.PerformanceId, metadata);
+                // The local performances that point at this metadata performance are rebuilt.
+                foreach (var id in GetInvalidationList(metadata.PerformanceId))
+                {
+                    invalidatedids.Add(id);
+                }
                 newsources = metadata.SourcePerformanceIds;
 
                 foreach (Sooid oldsource in oldsources.Except(newsources))
@@ -955,7 +960,7 @@ namespace Zalsabex.Broker.Music
                     // upgrade lite data
                     TrackData td = _GenerateTrack(trackid, false);
                     // _GenerateTrack returns null when the id cannot be mapped or the local track
-                    // record is gone; this is the only upgrade path that checks for it, since
+                    // record is gone; this path and the performance path check for it, since
                     // album, performer, work and lyrics regeneration throw or dereference
                     // directly.
                     if (td == null)
@@ -1217,7 +1222,18 @@ namespace Zalsabex.Broker.Music
                     OnUpgrading();
 
                     // upgrade lite data
-                    value = _GeneratePerformance(performanceid, false).ToByteBuffer();
+                    var pd = _GeneratePerformance(performanceid, false);
+                    if (pd == null)
+                    {
+                        Eldelin.Debug.WriteWarning(
+                            "[music/db] dropping cached performance {0}: its source performance is gone",
+                            performanceid);
+                        _Delete(key);
+                        data = null;
+                        return false;
+                    }
+
+                    value = pd.ToByteBuffer();
                     data = new PerformanceLiteData(value);
                     _PutCommitted(key, value);
                     return true;
@@ -1233,7 +1249,7 @@ namespace Zalsabex.Broker.Music
         }
 
         /// <summary>
-        /// Returns null rather than throwing, so the upgrade path below would dereference null if
+        /// Returns null rather than throwing, so the upgrade path above checks for null in case
         /// the performance is gone.
         /// </summary>
         private PerformanceData _GeneratePerformance(long performanceid, bool cache = true)
