@@ -383,8 +383,9 @@ namespace Zalsabex.Broker.Music {
 
             foreach (string url in url_images) {
                 var p = new EasyHttp.Params { Url = url };
-                // Requests run one at a time because each is awaited. An exception from GetAsync
-                // itself escapes this async void method, and then cb_done never runs.
+                // Requests run one at a time because each is awaited. A request that throws is
+                // logged and counted as a failure, so cb_done still runs.
+                try {
                 using (var hres = await EasyHttp.GetAsync(p)) {
                     if (hres.StatusCode == 200) {
                         ByteBuffer bb;
@@ -406,6 +407,10 @@ namespace Zalsabex.Broker.Music {
                     // Any status other than 200, including redirects that were not followed,
                     // counts as a failure, and the response body is logged.
                     Log.WriteWarning($"[music/storage] failed to fetch image url '{url}' ({hres.StatusCode}): {await hres.GetStringAsync()}");
+                    finish();
+                }
+                } catch (Exception ex) {
+                    Log.WriteWarning("[music/storage] failed to fetch image url '" + url + "': " + ex.Message);
                     finish();
                 }
             }
