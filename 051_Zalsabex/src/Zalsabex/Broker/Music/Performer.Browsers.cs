@@ -51,7 +51,7 @@ namespace Zalsabex.Broker.Music {
 
 				int count;
 				if (_streamingfilterinfo.isCompletePerformance.TryGetValue(true, out count)) {
-					if (count > 0) has_complete_performances = true;
+					if (count > 0) _has_complete_performances = true;
 				}
 			}
 
