@@ -128,12 +128,12 @@ public class PerformerWorksBrowser : SharedObject<PerformerWorksBrowser, MediaTh
 
         if (_streamingbrowser != null)
         {
-            Action<BrowserGroup, HashSet<LibraryWork>> addgroup = (childset, libraryworks) =>
+            // Copy of the library set so that works matched by streaming items can be removed
+            // from it without changing the stored set.
+            var leftover = _libraryworks.ToSet();
+            var ret = new List<WorkBrowserItem>();
+            Action<BrowserGroup, HashSet<LibraryWork>> addgroup = (childset, set) =>
             {
-                // Copy of the library set so that works matched by streaming items can be removed
-                // from it without changing the stored set.
-                var set = libraryworks.ToSet();
-                var ret = new List<WorkBrowserItem>();
 
                 foreach (Zalsabex.ServiceProxies.BrowseService.WorkBrowserItem item in childset.items)
                 {
@@ -147,18 +147,16 @@ public class PerformerWorksBrowser : SharedObject<PerformerWorksBrowser, MediaTh
                     }
                     ret.Add(new WorkBrowserItem(item, work, null, GetPrimarySortKey));
                 }
-                // Library works that had no streaming match are appended, then everything is
-                // sorted together.
-                ret.AddRange(set.Select(x => new WorkBrowserItem(x, GetPrimarySortKey)));
-                ret.Sort(ordering);
-                // Replace runs once per group, so with several groups the list seems to hold only
-                // the last group's items.
-                _items.Replace(ret);
             };
             foreach (var childset in _streamingbrowser.groups)
             {
-                addgroup(childset, _libraryworks);
+                addgroup(childset, leftover);
             }
+            // Library works that had no streaming match are appended, then everything is
+            // sorted together.
+            ret.AddRange(leftover.Select(x => new WorkBrowserItem(x, GetPrimarySortKey)));
+            ret.Sort(ordering);
+            _items.Replace(ret);
         }
         else
         {
