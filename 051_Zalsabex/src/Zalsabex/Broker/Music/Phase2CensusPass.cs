@@ -1006,7 +1006,7 @@ namespace Zalsabex.Broker.Music
             // checkpoint.
             _checkpoints.Clear();
             _pending_mismatch_marker_only = false;
-            if (final_state == Phase2PassState.Mismatch)
+            if (final_state == Phase2PassState.Mismatch || final_state == Phase2PassState.Done)
             {
                 _ids = null;
                 _next = 0;
