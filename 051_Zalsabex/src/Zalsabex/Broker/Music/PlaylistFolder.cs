@@ -225,7 +225,7 @@ public class PlaylistFolder :
             {
                 { "playlist_folder_id", _playlistfolderid },
                 { "playlist_folder_name", _name },
-                { "playlist_folder_parent", _parent.Name },
+                { "playlist_folder_parent", _parent?.Name },
                 { "playlist_count", _playlists.Count },
             }
         });
