@@ -817,9 +817,9 @@ namespace Zalsabex.Broker.Music
 				// the same name when overwrite is requested.
 				if(!_HandleNameDuplicate(profile, global::Zalsabex.Broker.Api.PlaylistType.User, name, overwrite_on_duplicate_name))
 				{
-					// cb_result is called without a null check on the duplicate path, although it
-					// defaults to null.
-					clientcx.Post(() => cb_result(Status.Duplicate));
+					// cb_result defaults to null, so it is checked on the duplicate path too.
+					if(cb_result != null)
+						clientcx.Post(() => cb_result(Status.Duplicate));
 					return;
 				}
 
@@ -840,7 +840,8 @@ namespace Zalsabex.Broker.Music
 					// the meantime is still detected.
 					if(!_HandleNameDuplicate(profile, global::Zalsabex.Broker.Api.PlaylistType.User, name, overwrite_on_duplicate_name))
 					{
-						clientcx.Post(() => cb_result(Status.Duplicate));
+						if(cb_result != null)
+							clientcx.Post(() => cb_result(Status.Duplicate));
 						return;
 					}
 
