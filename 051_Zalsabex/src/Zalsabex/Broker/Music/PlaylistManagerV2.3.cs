@@ -173,7 +173,7 @@ namespace Zalsabex.Broker.Music {
     // The insert is queued at the old list's length, after all the old tracks. The removal below
     // is expressed against the old ids followed by the new tail, so the insert must be queued
     // first.
-    playlist.SyncQueue.QueueInsert (_state, oldItemsList.Count, newSids, sidsNew);
+    playlist.SyncQueue.QueueInsert (_state, oldItemsList.Count, sidsToUseForInsert, sidsNew);
     playlist.SyncQueue.QueueRemove (_state, sidsToUseForInsert, newSids, indicesToRemove);
    }
   }
