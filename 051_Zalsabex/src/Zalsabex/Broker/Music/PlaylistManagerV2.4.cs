@@ -44,8 +44,9 @@ namespace Zalsabex.Broker.Music
 				// Captured before the remove/insert so the sync queue gets the track order as it
 				// was before the move, next to the order after it.
 				var affected_track_ids = localplaylist.Items
-					.Where(x => x.TrackId.HasValue)
-					.Select(x => TinySooid.Get(x.TrackId.GetValueOrDefault()))
+					.Select(x => x.TrackId ?? x.FileKey)
+					.Where(x => x.HasValue)
+					.Select(x => TinySooid.Get(x.Value))
 					.ToList();
 
 				// The item is taken out first and its old index read from the removed copy;
@@ -400,6 +401,20 @@ namespace Zalsabex.Broker.Music
 			_allplaylistfolders.Remove(folder);
 		}
 
+		private bool _IsSameOrDescendant(PlaylistFolder folder, PlaylistFolder ancestor)
+		{
+			while(folder != null)
+			{
+				if(folder.PlaylistFolderId == ancestor.PlaylistFolderId)
+					return true;
+				PlaylistFolder parent = null;
+				if(folder.Parent == null || !_playlistfolders.TryGetValue(folder.Parent.PlaylistFolderId, out parent))
+					return false;
+				folder = parent;
+			}
+			return false;
+		}
+
 		public void GetRootPlaylistFolder(Base.ResultCallback<Zalsabex.Broker.Api.PlaylistFolder> cb_result)
 		{
 			Post(clientcx =>
@@ -491,6 +506,12 @@ namespace Zalsabex.Broker.Music
 					PlaylistFolder destination;
 					if(_playlistfolders.TryGetValue(destinationid, out destination))
 					{
+						if(_IsSameOrDescendant(destination, tomove))
+						{
+							clientcx.Post(() => cb_result.Invoke(new Result<Zalsabex.Broker.Api.PlaylistFolder>(Base.Status.InvalidOperation)));
+							return;
+						}
+
 						// The sum of the destination's depth and the subtree's own depth must stay
 						// below the limit. For example, with a limit of 5, a destination at depth
 						// 2 and a subtree 3 deep gives 5, and the move is refused.
@@ -592,8 +613,8 @@ namespace Zalsabex.Broker.Music
 		/// <summary>
 		/// Runs on the caller's thread without Post, unlike the other entry points. Type 40 ids are
 		/// playlists and type 10 ids are folders. Old items go back to the root first, then new
-		/// ones move into folderid. Folder moves go through MoveFolder, which is asynchronous, with
-		/// its result ignored.
+		/// ones move into folderid. Moves go through MovePlaylist and MoveFolder, which are
+		/// asynchronous, with their results ignored.
 		/// </summary>
 		public void SetFolderItems(Sooid folderid, IEnumerable<Sooid> oldIds, IEnumerable<Sooid> newIds)
 		{
@@ -602,10 +623,8 @@ namespace Zalsabex.Broker.Music
 				{
 					Playlist localplaylist;
 					if(_playlists.TryGetValue(item, out localplaylist))
-					{
-						localplaylist.SetPlaylistFolderId(RootFolderId);
-						localplaylist.SetTimestamp();
-				}	}
+						MovePlaylist(localplaylist, RootFolderId, res => {});
+				}
 				else if(item.Type == 10)
 					MoveFolder(item, RootFolderId, res => {});
 
@@ -614,10 +633,8 @@ namespace Zalsabex.Broker.Music
 				{
 					Playlist localplaylist;
 					if(_playlists.TryGetValue(item, out localplaylist))
-					{
-						localplaylist.SetPlaylistFolderId(folderid);
-						localplaylist.SetTimestamp();
-				}	}
+						MovePlaylist(localplaylist, folderid, res => {});
+				}
 				else if(item.Type == 10)
 					MoveFolder(item, folderid, res => {});
 		}
