@@ -99,10 +99,12 @@ namespace Zalsabex.Broker.Music {
 			Base.ResultCallback<global::Zalsabex.Broker.Api.Playlist> cb_result, bool overwrite_on_duplicate_name) {
 
 			// When the name exists and overwrite is not allowed, the caller gets Status.Duplicate
-			// and nothing is created. This overload always posts to cb_result on the duplicate
-			// path, even where the success path checks cb_result for null.
+			// and nothing is created. As on the success path, cb_result is posted to on the
+			// duplicate path only when it is not null.
 			if (!this._HandleNameDuplicate(profile, PlaylistType.User, name, overwrite_on_duplicate_name)) {
-				this._client.Post(() => { cb_result((Result<global::Zalsabex.Broker.Api.Playlist>) Status.Duplicate); });
+				if (cb_result != null) {
+					this._client.Post(() => { cb_result((Result<global::Zalsabex.Broker.Api.Playlist>) Status.Duplicate); });
+				}
 				return;
 			}
 
@@ -120,7 +122,9 @@ namespace Zalsabex.Broker.Music {
 			// with the same name created in the meantime is still caught.
 			Base.Callback<IList<PlaylistItem>> callback = items => {
 				if (!this._HandleNameDuplicate(profile, PlaylistType.User, name, overwrite_on_duplicate_name)) {
-					this._client.Post(() => { cb_result((Result<global::Zalsabex.Broker.Api.Playlist>) Status.Duplicate); });
+					if (cb_result != null) {
+						this._client.Post(() => { cb_result((Result<global::Zalsabex.Broker.Api.Playlist>) Status.Duplicate); });
+					}
 					return;
 				}
 
@@ -139,7 +143,9 @@ namespace Zalsabex.Broker.Music {
 			
 
 			if (!this._HandleNameDuplicate(profile, PlaylistType.User, name, overwrite_on_duplicate_name)) {
-				this._client.Post(() => { cb_result((Result<global::Zalsabex.Broker.Api.Playlist>) Status.Duplicate); });
+				if (cb_result != null) {
+					this._client.Post(() => { cb_result((Result<global::Zalsabex.Broker.Api.Playlist>) Status.Duplicate); });
+				}
 				return;
 			}
 
