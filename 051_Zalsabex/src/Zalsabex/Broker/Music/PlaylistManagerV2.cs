@@ -453,7 +453,7 @@ public partial class PlaylistManagerV2 : SharedObject<PlaylistManagerV2, MediaTh
 			{
 				playlist.AddProfileHit(profileHit.ProfileId, profileHit.HitCount);
 			}
-			if (loadstatus.IsLibraryLoading && onchanged != null)
+			if (onchanged != null)
 			{
 				loadstatus.Changed -= onchanged;
 			}
