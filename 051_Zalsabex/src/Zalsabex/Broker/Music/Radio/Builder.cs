@@ -177,10 +177,10 @@ namespace Zalsabex.Broker.Music.Radio
 
             if(_is_classical_count > 0) {
                 var val = _is_classical_sum / _is_classical_count;
-                // The average lies in [-1, 1], so after scaling by 0.1 it never exceeds 1, and
-                // this branch is never taken as written.
+                // The average lies in [-1, 1]; it is scaled by 0.1 and written only when
+                // positive.
                 val *= 0.1;
-                if(val > 1) {
+                if(val > 0) {
                     _acc.Acc("classical", val, true);
                 }
             }
