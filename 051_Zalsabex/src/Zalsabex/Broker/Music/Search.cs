@@ -60,7 +60,8 @@ namespace Zalsabex.Broker.Music
                 return PerformerId == other.PerformerId &&
                     Name == other.Name &&
                     ((AlsoKnownAs == null && other.AlsoKnownAs == null) || (AlsoKnownAs != null && other.AlsoKnownAs != null && AlsoKnownAs.SequenceEqual(other.AlsoKnownAs))) &&
-                PerformerPopularity == other.PerformerPopularity;
+                PerformerPopularity == other.PerformerPopularity &&
+                ComposerPopularity == other.ComposerPopularity;
             }
             return false;
 		}
@@ -162,7 +163,10 @@ namespace Zalsabex.Broker.Music
                     WorkTitle == other.WorkTitle &&
                     ((AlbumPerformedBy == null && other.AlbumPerformedBy == null) || (AlbumPerformedBy != null && other.AlbumPerformedBy != null && AlbumPerformedBy.SequenceEqual(other.AlbumPerformedBy))) &&
                     ((SecondaryPerformers == null && other.SecondaryPerformers == null) || (SecondaryPerformers != null && other.SecondaryPerformers != null && SecondaryPerformers.SequenceEqual(other.SecondaryPerformers))) &&
-                    Popularity == other.Popularity;
+                    ((ClassicalComposers == null && other.ClassicalComposers == null) || (ClassicalComposers != null && other.ClassicalComposers != null && ClassicalComposers.SequenceEqual(other.ClassicalComposers))) &&
+                    Popularity == other.Popularity &&
+                    UnidentifiedBoost == other.UnidentifiedBoost &&
+                    FavoriteBoost == other.FavoriteBoost;
             }
             return false;
 		}
