@@ -28,10 +28,10 @@ namespace Zalsabex.Broker.Music
         public bool Equals(TagItemKey other)
         {
             // Matching either TinyItemId or ItemId is enough for equality, while the file key,
-            // backend and genre must match exactly. Because of the OR, this equality is not
-            // transitive.
+            // backend and genre must match exactly. An id that is null on both sides matches only
+            // when the other id matches too. Because of the OR, this equality is not transitive.
             return Type==other.Type
-                 && (TinyItemId==other.TinyItemId || ItemId==other.ItemId) && FileKey==other.FileKey && StorageBackendId==other.StorageBackendId
+                 && ((TinyItemId==other.TinyItemId && ItemId==other.ItemId) || (TinyItemId!=null && TinyItemId==other.TinyItemId) || (ItemId!=null && ItemId==other.ItemId)) && FileKey==other.FileKey && StorageBackendId==other.StorageBackendId
                  && GenreId==other.GenreId;
         }
 
@@ -47,10 +47,9 @@ namespace Zalsabex.Broker.Music
 
         public override int GetHashCode()
         {
-            // The hash uses TinyItemId when present and ItemId otherwise. Two keys that are equal
-            // only through ItemId, where one has a TinyItemId and the other does not, can hash
-            // differently. Dictionary lookups may then miss them.
-            return Type.GetHashCode() ^ (TinyItemId?.GetHashCode()??ItemId?.GetHashCode()??0) ^ (GenreId?.GetHashCode()??0) ^ (FileKey?.GetHashCode()??0) ^ (StorageBackendId?.GetHashCode()??0);
+            // The hash leaves out TinyItemId and ItemId, since equality can hold through either
+            // one, so keys that are equal always hash the same.
+            return Type.GetHashCode() ^ (GenreId?.GetHashCode()??0) ^ (FileKey?.GetHashCode()??0) ^ (StorageBackendId?.GetHashCode()??0);
         }
 
         public override string ToString()
