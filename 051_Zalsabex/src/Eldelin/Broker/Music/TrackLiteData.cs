@@ -467,15 +467,15 @@ public class TrackLiteData
 				primaryInvalidationKeys.Add(hash);
 			}
 
-			// Album artist contributes only when it is not a various-artists string, while album
-			// title and track artist contribute only when they are one.
+			// Album artist, album title and track artist contribute only when they are not a
+			// various-artists string.
 			if (ClumpingData.AlbumMainPerformer != null && !Munge.IsVariousArtistsString(ClumpingData.AlbumMainPerformer))
 				primaryInvalidationKeys.Add(SHA1Hash.Compute(System.Text.Encoding.UTF8.GetBytes(KeyNameHelper.DefaultMergeKey(ClumpingData.AlbumMainPerformer, null))));
 
-			if (ClumpingData.AlbumTitle != null && Munge.IsVariousArtistsString(ClumpingData.AlbumTitle))
+			if (ClumpingData.AlbumTitle != null && !Munge.IsVariousArtistsString(ClumpingData.AlbumTitle))
 				primaryInvalidationKeys.Add(SHA1Hash.Compute(System.Text.Encoding.UTF8.GetBytes(KeyNameHelper.DefaultMergeKey(ClumpingData.AlbumTitle, null))));
 
-			if (ClumpingData.TrackMainPerformer != null && Munge.IsVariousArtistsString(ClumpingData.TrackMainPerformer))
+			if (ClumpingData.TrackMainPerformer != null && !Munge.IsVariousArtistsString(ClumpingData.TrackMainPerformer))
 				primaryInvalidationKeys.Add(SHA1Hash.Compute(System.Text.Encoding.UTF8.GetBytes(KeyNameHelper.DefaultMergeKey(ClumpingData.TrackMainPerformer, null))));
 		}
 

@@ -552,11 +552,11 @@ namespace Zalsabex.Broker.Music {
           // produce the same key.
           primaryKeys.Add(SHA1Hash.Compute(System.Text.Encoding.UTF8.GetBytes(KeyNameHelper.DefaultMergeKey(clumpingData.AlbumMainPerformer, null))));
           }
-        if (clumpingData.AlbumTitle != null && Munge.IsVariousArtistsString(clumpingData.AlbumTitle))
+        if (clumpingData.AlbumTitle != null && Munge.IsVariousArtistsString(clumpingData.AlbumTitle) == false)
           {
           primaryKeys.Add(SHA1Hash.Compute(System.Text.Encoding.UTF8.GetBytes(KeyNameHelper.DefaultMergeKey(clumpingData.AlbumTitle, null))));
           }
-        if (clumpingData.TrackMainPerformer != null && Munge.IsVariousArtistsString(clumpingData.TrackMainPerformer))
+        if (clumpingData.TrackMainPerformer != null && Munge.IsVariousArtistsString(clumpingData.TrackMainPerformer) == false)
           {
           primaryKeys.Add(SHA1Hash.Compute(System.Text.Encoding.UTF8.GetBytes(KeyNameHelper.DefaultMergeKey(clumpingData.TrackMainPerformer, null))));
           }
