@@ -262,6 +262,7 @@ namespace Zalsabex.Broker.Music
                 OrderComposersByLastFirstName = _criteria.Ordering.OrderComposersByLastFirstName,
                 OrderByLastFirstName = _criteria.Ordering.OrderByLastFirstName,
                 LanguagePreferences = _criteria.LanguagePreferences,
+                AlbumDatePreference = _criteria.Ordering.AlbumDatePreference,
             };
 
             // Any ordering without a case here leaves Sections as it was.
@@ -310,8 +311,8 @@ namespace Zalsabex.Broker.Music
                     Sections = BuildSections(
                         album =>
                         {
-                            // This cast throws for any item that is not a LibraryAlbum.
-                            var date = ((LibraryAlbum)album).GetDate(_criteria.Ordering.AlbumDatePreference);
+                            // Library and metadata albums alike are dated through ISortableAlbum.
+                            var date = ((ISortableAlbum)album).GetDate(env);
                             return date.HasValue ? date.Year.ToString() : "";
                         }, 
                       longstring => longstring.Substring(0, Math.Min(longstring.Length, 4)));
