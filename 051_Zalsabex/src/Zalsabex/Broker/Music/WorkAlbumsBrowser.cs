@@ -150,8 +150,9 @@ public class WorkAlbumsBrowser : SharedObject<WorkAlbumsBrowser, MediaThread>, A
 
         if (_streamingbrowser != null)
         {
-            foreach (var group in _streamingbrowser.groups)
-                MergeGroup(group, _libraryalbums);
+            // The rows of every group are merged as one list, so no group replaces another's rows
+            // and each library album that no row claims is appended once.
+            MergeGroup(_streamingbrowser.groups.SelectMany(x => x.items), _libraryalbums);
         }
         else
         {
@@ -193,7 +194,7 @@ public class WorkAlbumsBrowser : SharedObject<WorkAlbumsBrowser, MediaThread>, A
 
         OnChanged();
 
-        void MergeGroup(Zalsabex.ServiceProxies.BrowseService.BrowserGroup group, IEnumerable<LibraryAlbum> libraryalbums)
+        void MergeGroup(IEnumerable<object> items, IEnumerable<LibraryAlbum> libraryalbums)
         {
             var libraryset = libraryalbums.ToSet();
             var list = new List<AlbumBrowserItem>();
@@ -201,7 +202,7 @@ public class WorkAlbumsBrowser : SharedObject<WorkAlbumsBrowser, MediaThread>, A
 
             HashSet<long> visitedsourceids = new HashSet<long>();
 
-            foreach (Zalsabex.ServiceProxies.BrowseService.AlbumBrowserItem album in group.items)
+            foreach (Zalsabex.ServiceProxies.BrowseService.AlbumBrowserItem album in items)
             {
                 AlbumLite reused = null;
 
