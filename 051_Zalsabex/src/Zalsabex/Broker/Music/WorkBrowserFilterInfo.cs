@@ -54,9 +54,8 @@ namespace Zalsabex.Broker.Music
 						topfilters.Add(instrumentationsfilter = topfilter.CloneWith(f => { f.Filter.RequireInstrumentations.Clear(); f.Filter.ExcludeInstrumentations.Clear(); }));
 					}
 				}
-				// Each filter pass counts only its own criterion, but catalogue systems, library
-				// and favourite totals are counted on every pass, so they grow when extra Multi
-				// filters are added.
+				// Each filter pass counts only its own criterion; catalogue systems, library
+				// and favourite totals are counted on the top filter pass only.
 				foreach (var filter in topfilters) {
 					foreach (var value in libraryunfiltered.Where(x => filter.Accepts(x))) {
 						if (filter == periodsfilter && value.Period != null) {
@@ -70,6 +69,7 @@ namespace Zalsabex.Broker.Music
 								instrumentations[str] = instrumentations.TryGetValue(str, out var cur) ? cur + 1 : 1;
 							}
 						}
+						if (filter != topfilter) continue;
 						if (value.CatalogNumbers.Length > 0) {
 							foreach (var cn in value.CatalogNumbers) {
 								var system = cn.SystemName;
