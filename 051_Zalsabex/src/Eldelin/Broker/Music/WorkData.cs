@@ -359,6 +359,7 @@ namespace Eldelin.Broker.Music
                 || CompositionStartDate.HasValue
                 || CompositionEndDate.HasValue
                 || CatalogNumbers.Length > 0
+                || null != Form
                 || null != Instrumentation
                 || IsIdentified
                 || LengthSeconds.HasValue;

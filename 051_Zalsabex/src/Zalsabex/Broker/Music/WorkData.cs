@@ -254,7 +254,7 @@ namespace Zalsabex.Broker.Music
 		{
 			// Has classical data when any one of these fields is set; this gates both the merge
 			// rank and the optional block in the binary form.
-			return !(Type == null && Period == null && !CompositionStartDate.HasValue && !CompositionEndDate.HasValue && CatalogNumbers.Length == 0 && Instrumentation == null && !IsIdentified && !LengthSeconds.HasValue);
+			return !(Type == null && Period == null && !CompositionStartDate.HasValue && !CompositionEndDate.HasValue && CatalogNumbers.Length == 0 && Form == null && Instrumentation == null && !IsIdentified && !LengthSeconds.HasValue);
 		}
 
 		/// <summary>
