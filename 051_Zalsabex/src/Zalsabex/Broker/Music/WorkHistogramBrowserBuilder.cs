@@ -66,7 +66,7 @@ namespace Zalsabex.Broker.Music
 
 			// The id and the work each matched a different item here, so their counts are combined
 			// into the work's item and both keys are pointed at it.
-			if (wwip != null && bwip != null)
+			if (wwip != null && bwip != null && wwip != bwip)
 			{
 				wwip.Count += bwip.Count + count;
 				if (work != null)
