@@ -165,7 +165,7 @@ namespace Zalsabex.Broker.Music
             {
                 // The browse item stays in the value set; Finish relies on Distinct, and it still
                 // lists the old bb as a separate row.
-                lb.Count += bb.Count + count;
+                lb.Count += (lb != bb ? bb.Count : 0) + count;
 
 				if(performer    != null) { _libraryperformers    [performer    ] = lb; lb.LibraryPerformer     = performer; }
 				if(performerid  != null) { _browseperformers     [performerid  ] = lb; lb.PerformerId          = performerid; }
