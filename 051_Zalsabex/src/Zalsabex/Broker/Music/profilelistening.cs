@@ -95,10 +95,10 @@ public class ProfileListening : SharedObject<ProfileListening, MediaThread>, A.P
 			foreach(LibraryPlay prev in _history.GetAllPlaysInDescendingDateOrderSyncOrFail())
 			{
 				// Plays come newest first, so the first one too old ends the scan. A play without
-				// a track also stops the scan.
-				if(prev.Track == null) break;
-				if(prev.Time       < groupweekfirstday) break;
-				if(prev.Time        > groupweeklastday) continue;
+				// a track is skipped.
+				if(prev.Track == null) continue;
+				if(prev.Time + _timeadj       < groupweekfirstday) break;
+				if(prev.Time + _timeadj        > groupweeklastday) continue;
 
 				A.AlbumLite trackalbum  = _library.GetAlbumById(prev.Track.Album.AlbumId, shallow: true) ?? prev.Track.Album;
 
@@ -207,10 +207,10 @@ public class ProfileListening : SharedObject<ProfileListening, MediaThread>, A.P
 			DT t        = prev.Time + _timeadj;
 
 			if(_debug)  Log.WriteDebug($"Got play time for track history: {t}");
-			// Descending order lets both bounds stop the loop; later plays cannot fall back into
-			// range.
+			// Descending order lets the lower bound stop the loop; plays past the upper bound are
+			// skipped.
 			if(t        < oldestday) break;
-			if(t        > todaystart) break;
+			if(t        > todaystart) continue;
 
 			// Rounding absorbs fractional days. Days 0..6 form week 0, so with numdays up to 28
 			// the week index stays within 0..3.
