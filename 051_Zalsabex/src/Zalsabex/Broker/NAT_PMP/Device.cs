@@ -176,9 +176,9 @@ namespace Zalsabex.Broker.NAT_PMP
             }
             else if(opCode == OpCode.MapTcp)
             {
-                int privatePort = IPAddress.NetworkToHostOrder(b.ReadDNSShort(ref pos));
-                int publicPort  = IPAddress.NetworkToHostOrder(b.ReadDNSShort(ref pos));
-                int lifetime    = IPAddress.NetworkToHostOrder(b.ReadDNSLong(ref pos));
+                int privatePort = (UInt16)b.ReadDNSShort(ref pos);
+                int publicPort  = (UInt16)b.ReadDNSShort(ref pos);
+                int lifetime    = b.ReadDNSLong(ref pos);
 
                 lock (_lock)
                 {
@@ -219,7 +219,7 @@ namespace Zalsabex.Broker.NAT_PMP
             double allowf = delta * (1.0 - 0.125);
             long alloww   = time - _server_time;
 
-            if(allowf - alloww > 2)
+            if(_local_time != default(DateTime) && allowf - alloww > 2)
                 OnGatewayRestart();
 
             _local_time  = now;
