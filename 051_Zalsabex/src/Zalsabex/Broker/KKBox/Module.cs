@@ -1243,6 +1243,12 @@ namespace Zalsabex.Broker.KKBox
 
             SharedObject<Module, MediaThread>.Post(clientcx =>
             {
+                if (_accountdata == null)
+                {
+                    clientcx.Post(() => cb_result(Status.NotLoggedIn));
+                    return;
+                }
+
                 // Compares in the API enum because that is what the client sends. An unchanged
                 // value still answers Success without saving or reporting.
                 if (target != _desired_stream_format.ToApi())

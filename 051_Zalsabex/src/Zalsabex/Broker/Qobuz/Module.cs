@@ -1259,6 +1259,12 @@ namespace Zalsabex.Broker.Qobuz
 
             Post(clientcx =>
             {
+                if (_accountdata == null)
+                {
+                    clientcx.Post(() => cb_result(Status.NotLoggedIn));
+                    return;
+                }
+
                 // An equal value skips the save and the analytics event. A different one is
                 // clamped first, so the value stored can differ from the one asked for.
                 if (qobuz_target != _desired_stream_format)
