@@ -195,7 +195,7 @@ namespace Zalsabex.Broker.Radio
 
     public String Band => Read(self => self._band);
 
-    public Boolean IsInLibrary => Read(self => !_isdeleted);
+    public Boolean IsInLibrary => Read(self => self._isinlibrary);
 
     Api.Broker Api.Channel.Broker => Modules.Core.Api;
 
