@@ -428,7 +428,7 @@ namespace Zalsabex.Broker.Radio
             _weakchannels[c.ChannelId] = c;
             c.UpdateLibraryStatus(this);
 
-            _querymanager.NotifyBeginUpdate(channel);
+            _querymanager.NotifyBeginUpdate(c);
             return c;
         }
 
@@ -544,6 +544,8 @@ namespace Zalsabex.Broker.Radio
                 // Only custom channels are reported to the transport as deleted.
                 State.Transport.NotifyChannelsDeleted(deleted.Where(x => x is CustomChannel).Select(x => x.ChannelId).ToList());
             }
+
+            cb_done?.Invoke();
         }
         
         public void ImportChannel(Sooid channelid, Callback<bool> cb_done)
@@ -723,13 +725,13 @@ namespace Zalsabex.Broker.Radio
             }
 
             /// <summary>
-            /// Name ordering has no branch here, so it sorts by channel id. None sorts by SortKey.
+            /// Name and None both sort by SortKey.
             /// </summary>
             public int Compare(Channel x, Channel y)
             {
                 int ret = 0;
 
-                if (_ordering == Api.ChannelOrdering.None)
+                if (_ordering == Api.ChannelOrdering.None || _ordering == Api.ChannelOrdering.Name)
                 {
                     ret = String.Compare(x.SortKey, y.SortKey);
                     if (!_asc)
