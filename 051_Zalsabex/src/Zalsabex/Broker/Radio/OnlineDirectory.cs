@@ -152,7 +152,7 @@ namespace Zalsabex.Broker.Radio
       WriteBarrier();
 
       _inlibrary = inlibrary;
-      _importdate = inlibrary ? null : importDate;
+      _importdate = inlibrary ? (DateTime?)importDate : null;
       OnChanged();
     }
 
