@@ -126,7 +126,7 @@ public class RadioDatabase : IDisposable
     }
 
     /// <summary>
-    /// Decodes only LOCAL_CHANNEL_DATA keys and throws for every other tag. Flush calls this for
+    /// Decodes only LOCAL_CHANNEL_DATA keys and prints every other key as hex. Flush calls this for
     /// each pending key when tracing is on.
     /// </summary>
     private string _PrettyPrintKey(byte[] r)
@@ -136,7 +136,7 @@ public class RadioDatabase : IDisposable
         {
             return $"LOCAL_CHANNEL_DATA[{BinaryHelper.ReadSooid(r, ref at)}]";
         }
-        throw new InvalidOperationException();
+        return Convert.ToHexStringLower(r);
     }
 
     public void PutDirectoryChannel(Sooid channelid, Station channel)
