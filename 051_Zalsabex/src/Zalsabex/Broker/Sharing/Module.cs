@@ -119,8 +119,8 @@ namespace Zalsabex.Broker.Sharing
         {
             Post((clientcx) => {
                 Log.WriteDebug("translatesharelink, start, path: {0}, query: {1}", path, query);
-                // Only paths ending in album, track or artist are handled; any other path never
-                // invokes cb_result, so the caller gets no answer at all.
+                // Only paths ending in album, track or artist are resolved; any other path is
+                // answered with NotFound.
                 if (path.EndsWith("album", StringComparison.Ordinal))
                 {
                     _state.Metadata.ResolveSharedAlbumLink(query, _state.Music.Library.LibraryApi.ContentPreferencesString, album_res => {
@@ -370,6 +370,10 @@ namespace Zalsabex.Broker.Sharing
                             clientcx.Post(() => cb_result(artist_res.Status));
                         }
                     });
+                }
+                else
+                {
+                    clientcx.Post(() => cb_result(Status.NotFound));
                 }
             });
         }
