@@ -722,12 +722,15 @@ namespace Zalsabex.Broker.Streaming
                     _metaSem.Release();
                     if (task.Result.IsSuccess)
                     {
-                        _cachedlibrary.FavoriteAlbums[albumsooid] = new CachedAlbum
+                        lock (_lock)
                         {
-                            AlbumId = albumsooid,
-                            Created = addedTime,
-                            TrackIds = task.Result.Value.Select((m) => new Sooid(m.trackId)).ToList(),
-                        };
+                            _cachedlibrary.FavoriteAlbums[albumsooid] = new CachedAlbum
+                            {
+                                AlbumId = albumsooid,
+                                Created = addedTime,
+                                TrackIds = task.Result.Value.Select((m) => new Sooid(m.trackId)).ToList(),
+                            };
+                        }
                     }
                     return task;
                 }).Unwrap());
@@ -891,17 +894,19 @@ namespace Zalsabex.Broker.Streaming
                 Eldelin.Debug.WriteInfo("---------------------------------");
             }
 
+                CancellationTokenSource syncCancelSource;
+                CancellationToken cancelToken;
                 lock (_lock)
                 {
                     _logger.WriteTrace("sync force={0}, isplaylistonly = {1}", force, isplaylistonly);
                     // Without force, a running sync wins and this request is dropped with false.
-                    if (!force && _syncTask != null)
+                    if (!force && (_syncTask != null || _syncCancelSource != null))
                     {
                         _logger.WriteTrace("sync requested, but another sync task is in progress. Ignoring request");
                         return false;
                     }
 
-                    if (_syncTask != null)
+                    if (_syncTask != null || _syncCancelSource != null)
                     {
                         // a running sync is replaced; stay playlist-only only if it was playlist-only too and the library has been scanned before
                         isplaylistonly = _last_sync_isplaylistonly && isplaylistonly && _cachedlibrary.LastScanned != null && _cachedlibrary.LastScanned != DateTime.MinValue;
@@ -910,10 +915,10 @@ namespace Zalsabex.Broker.Streaming
                     _last_sync_isplaylistonly = isplaylistonly;
 
                     _sync_status.Update(true);
-                }
 
-                _syncCancelSource = new CancellationTokenSource();
-                var cancelToken = _syncCancelSource.Token;
+                    _syncCancelSource = syncCancelSource = new CancellationTokenSource();
+                    cancelToken = syncCancelSource.Token;
+                }
 
 
             var sync_type = "incremental";
@@ -1240,7 +1245,14 @@ namespace Zalsabex.Broker.Streaming
                 reporter.Report(outcome);
                 _sync_status.UpdateLastSyncTime(DateTime.Now);
                 _sync_status.Update(false);
-                _SyncCleanup();
+                lock (_lock)
+                {
+                    // A sync that was replaced leaves the replacing sync's state alone.
+                    if (_syncCancelSource == syncCancelSource)
+                    {
+                        _SyncCleanup();
+                    }
+                }
             }
 
             return true;
