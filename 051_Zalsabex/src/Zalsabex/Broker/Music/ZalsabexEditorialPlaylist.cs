@@ -198,12 +198,12 @@ namespace Zalsabex.Broker.Music
 
                         // The count from the service can differ from the real track list. When it
                         // does, the real count replaces it and listeners are told through Changed.
-                        if (_itemcount != query1.Count)
+                        if (_itemcount != items.Count())
                         {
                             // WriteBarrier comes before any write to a field, because readers on
                             // other threads go through Read.
                             WriteBarrier();
-                            _itemcount = query1.Count;
+                            _itemcount = items.Count();
                             OnChanged();
                         }
 

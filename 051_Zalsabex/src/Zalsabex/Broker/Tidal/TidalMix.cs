@@ -102,16 +102,17 @@ namespace Zalsabex.Broker.Tidal
                                 int? count = _itemcount;
                                 // Count and duration are written and announced only when they
                                 // change, so repeated queries do not raise needless change events.
-                                if (query.Count != count)
+                                int total = library_items.Count();
+                                if (total != count)
                                 {
                                     WriteBarrier();
-                                    _itemcount = query.Count;
+                                    _itemcount = total;
                                     OnChanged();
                                 }
 
-                                // The total is taken over the filtered query, so a text filter
-                                // also shrinks the stored duration.
-                                int duration = query.Select(x => x.Track.LengthSeconds).Sum();
+                                // The total is taken over the whole mix, so a text filter
+                                // does not shrink the stored duration.
+                                int duration = library_items.Select(x => x.Track.LengthSeconds).Sum();
                                 if (_duration != duration)
                                 {
                                     WriteBarrier();

@@ -212,10 +212,10 @@ public class TidalPlaylist : SharedObject<TidalPlaylist, MediaThread>, Playlist,
             var ret = new Query<TidalPlaylistItem, PlaylistItem, MediaThread>(query, clientcx.OwnerToken);
             // The reported track count can differ from the loaded list; the loaded count wins and
             // listeners are notified.
-            if (_itemcount != ret.Count)
+            if (_itemcount != items.Count())
             {
               WriteBarrier(false);
-              _itemcount = ret.Count;
+              _itemcount = items.Count();
               OnChanged();
             }
             _module.QueryManager.Manage(ret);
