@@ -76,6 +76,7 @@ public class TidalPlaylist : SharedObject<TidalPlaylist, MediaThread>, Playlist,
   {
     _playlistid = TidalUtils.ToTidalPlaylistSooid(playlist.PlaylistId);
     _name = playlist.Title;
+    _filterkey = KeyNameHelper.DefaultFilterKey(_name, true);
     _sortkey = KeyNameHelper.DefaultSortKey(_name, false);
     _itemcount = playlist.NumberOfTracks;
     _description = playlist.Description;
