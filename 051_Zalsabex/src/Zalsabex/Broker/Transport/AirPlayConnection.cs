@@ -177,9 +177,12 @@ namespace Zalsabex.Broker.Transport
                 }
             }
 
-            // Read outside the lock, so a connect that finishes in between is taken as success and
-            // a disconnect in between opens a new client; both outcomes are valid.
-            if (_isconnected)
+            // Read again under the lock, so a connect that finishes in between is taken as success and
+            // a disconnect in between opens a new client; both outcomes are valid. A client that
+            // EndSession has marked does not count as connected.
+            bool connected;
+            lock (_lock) connected = _isconnected && !ReferenceEquals(_client, _ended);
+            if (connected)
             {
                 cb_result(Status.Success);
                 return;
@@ -420,7 +423,11 @@ namespace Zalsabex.Broker.Transport
             {
                 // Disposal follows disconnect even if Disconnect throws; the catch swallows
                 // failures from both.
-                if (disconnect) client.Disconnect();
+                if (disconnect)
+                {
+                    try { client.Disconnect(); }
+                    catch { }
+                }
                 client.Dispose();
             }
             catch
