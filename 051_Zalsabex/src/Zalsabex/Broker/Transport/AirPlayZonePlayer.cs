@@ -433,7 +433,7 @@ namespace Zalsabex.Broker.Transport
                 {
                     // The receiver says no to both stream protocols: kept out rather than retried.
                     onRefused(result.Status);
-                    round.Failed();
+                    round.Refused();
                 }
                 else if (result.Status == AirPlayStatus.RefusesAirPlay1)
                 {
