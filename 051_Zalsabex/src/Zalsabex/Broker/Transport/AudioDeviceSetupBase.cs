@@ -291,7 +291,7 @@ namespace Zalsabex.Broker.Transport
 		// volume control, you have to release all the other
 		// volume controls.
 
-		bool VolumeControlHasUnsavedChanges => !OriginalVolumeControl.Equals( EffectiveVolumeControl );
+		bool VolumeControlHasUnsavedChanges => !object.Equals( OriginalVolumeControl, EffectiveVolumeControl );
 
 		/// <summary>
 		/// A stored external control takes precedence over the device's internal control when
@@ -714,7 +714,6 @@ namespace Zalsabex.Broker.Transport
 		/// </summary>
 		public void UpdateVolumeLimits()
 		{
-			Dirty();
 			if( _endpoint != null )
 			{
 				_supports_volume_limits    = _endpoint.SupportsVolumeLimits && SupportsVolumeControl && EffectiveVolumeControl != null && EffectiveVolumeControl.Type != "fixed";
