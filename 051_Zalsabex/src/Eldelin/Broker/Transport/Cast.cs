@@ -199,6 +199,14 @@ namespace Eldelin.Broker.Transport
             }
 
             _isdisposed = true;
+            _discovery.DeviceSeen -= ev_device_seen;
+            _state.NetworkReachability.ReachabilityChanged -= ev_networkchanged;
+            foreach (var device in _devices.Values)
+            {
+                device.DisconnectedEvent -= DeviceOnDisconnectedEvent;
+                device.Dispose();
+            }
+            _devices.Clear();
         }
     }
 }
