@@ -1314,6 +1314,7 @@ namespace Eldelin.Broker.Transport
                     Dirty();
 
                     _new_resyncdelay = delay;
+                    clientcx.Post(() => cb_result(Status.Success));
                 });
             }
 

@@ -950,10 +950,15 @@ namespace Zalsabex.Broker.Transport
 			public override double ResyncDelay => Read(self => self._new_resyncdelay ?? self._orig_resyncdelay);
 			public override void SetResyncDelay(double delay, ResultCallback cb_result)
 			{
-				Post(() =>
+				Post(clientcx =>
 				{
 					Dirty();
 					_new_resyncdelay = delay;
+
+					clientcx.Post(() =>
+					{
+						cb_result(Status.Success);
+					});
 				});
 			}
 

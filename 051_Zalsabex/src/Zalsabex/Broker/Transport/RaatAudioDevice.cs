@@ -1595,6 +1595,7 @@ namespace Zalsabex.Broker.Transport
                 {
                     Dirty();
                     _new_resyncdelay = delay;
+                    clientcx.Post(() => cb_result(Status.Success));
                 });
             }
 

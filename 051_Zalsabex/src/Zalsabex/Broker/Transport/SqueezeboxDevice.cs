@@ -923,6 +923,7 @@ public class SqueezeboxDevice : SharedObject<SqueezeboxDevice, TransportThread>,
             {
                 Dirty();
                 _new_resyncdelay = delay;
+                clientcx.Post(() => cb_result(Status.Success));
             });
 
         public override bool SupportsMaxSampleRateMultiplier => _device._supports_maxsampleratemultiplier;
