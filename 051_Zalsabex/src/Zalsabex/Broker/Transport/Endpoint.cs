@@ -463,9 +463,9 @@ namespace Zalsabex.Broker.Transport
           ((SourceControl)x).ev_threadexit();
         }
 
-        // A non-null _epintegration is assumed to come with a _device here, since Setup creates
-        // controls only when both are present.
-        if (_epintegration != null)
+        // Integration-provided state is read only when both _epintegration and _device are present,
+        // which matches IsAvailable.
+        if (_epintegration != null && _device != null)
         {
           if (_volumecontrol != null)
           {
@@ -551,28 +551,27 @@ namespace Zalsabex.Broker.Transport
             _volume_hard_limit_min = _volume_hard_limit_max = null;
             _volume_soft_limit = null;
           }
-          // Limits are checked against the integer MinVolume and MaxVolume, which truncate the
-          // control's double range. A limit that falls outside the device's current range is
-          // deleted from settings as well as from memory.
-          if (_volume_hard_limit_min < MinVolume)
+          // Limits are checked against the control's double range. A limit that falls outside the
+          // device's current range is deleted from settings as well as from memory.
+          if (_volume_hard_limit_min < MinVolumeDouble)
           {
             _volume_hard_limit_min = null;
             _setting_volume_hard_limit_min.Delete();
             WriteWarning("invalidating out of range hard limit min");
           }
-          if (_volume_hard_limit_min > MaxVolume)
+          if (_volume_hard_limit_min > MaxVolumeDouble)
           {
             _volume_hard_limit_min = null;
             _setting_volume_hard_limit_min.Delete();
             WriteWarning("invalidating out of range hard limit min");
           }
-          if (_volume_hard_limit_max < MinVolume)
+          if (_volume_hard_limit_max < MinVolumeDouble)
           {
             _volume_hard_limit_max = null;
             _setting_volume_hard_limit_max.Delete();
             WriteWarning("invalidating out of range hard limit max");
           }
-          if (_volume_hard_limit_max > MaxVolume)
+          if (_volume_hard_limit_max > MaxVolumeDouble)
           {
             _volume_hard_limit_max = null;
             _setting_volume_hard_limit_max.Delete();
@@ -1073,6 +1072,10 @@ namespace Zalsabex.Broker.Transport
         // success.
         if (_volumecontrol != null)
         {
+          if (_volumecontrol.Type != VolumeControlType.Incremental)
+          {
+            volume = Math.Min(Math.Max(volume, VolumeHardLimitMin), VolumeHardLimitMax);
+          }
           VolumeLog.WriteDebug($"[Endpoint] [{_device?.Name}] SetVolumeDouble volume={volume}");
           _volumecontrol.SetVolume(volume);
           _SetFakeVolume(volume);
@@ -1313,11 +1316,15 @@ namespace Zalsabex.Broker.Transport
     }
 
     /// <summary>
-    /// Assumes _zone is set. Callers reach this from SetZone with a zone and from user limit
-    /// changes.
+    /// Nothing is reported while not in a zone. Callers reach this from SetZone with a zone and
+    /// from user limit changes.
     /// </summary>
     void AnalyticsReportVolumeLimits(bool user)
     {
+      if (_zone == null)
+      {
+        return;
+      }
       var values = _zone.GetAnalyticsZoneProperties(this);
       if (_volume_hard_limit_min.HasValue)
       {
