@@ -89,9 +89,9 @@ public sealed class GalvelinEndpointIntegration: UPNPEndpointIntegrationBase {
     if (_device.InternalModel != "LSX") {
       return;
     }
-    // When the device is awake, the toggle wakes it again through SelectSource and ignores the
-    // result. Standby is entered only when the cached state already says standby.
-    if (!_is_standby) {
+    // When the device is in standby, the toggle wakes it through SelectSource and ignores the
+    // result. Otherwise standby is entered.
+    if (_is_standby) {
       this.SelectSource(delegate(Result x) {
       });
       return;
