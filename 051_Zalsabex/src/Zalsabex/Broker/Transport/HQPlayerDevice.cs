@@ -194,7 +194,7 @@ namespace Zalsabex.Broker.Transport
       }
 
       /// <summary>
-      /// Holds at most one pending connect request; it is cleared after its single invocation.
+      /// Holds at most one pending connect request; it is cleared just before its single invocation.
       /// </summary>
       ResultCallback                _connect_cb;
 
@@ -218,8 +218,9 @@ namespace Zalsabex.Broker.Transport
          if (_connect_cb != null)
          {
             Debug.WriteInfo($"[hqplayer] Invoking connect callback with {status}");
-            _connect_cb(status);
+            var cb = _connect_cb;
             _connect_cb = null;
+            cb(status);
          }
       }
 
@@ -355,10 +356,13 @@ namespace Zalsabex.Broker.Transport
 
       public new void Remove(ResultCallback cb_result)
       {
-         // cb_result is never invoked here; the removal itself runs on this object's thread.
+         // The removal runs on this object's thread; cb_result is answered on the caller's context.
          Post(delegate (ClientContext clientcx)
          {
             _hqplayer.RemoveDevice(this);
+            clientcx.Post(delegate {
+               cb_result(Status.Success);
+            });
          });
       }
 
@@ -569,6 +573,9 @@ namespace Zalsabex.Broker.Transport
             {
                Dirty();
                _new_resyncdelay = delay;
+               clientcx.Post(delegate {
+                  cb_result(Status.Success);
+               });
             });
          }
 
