@@ -27,10 +27,9 @@ public sealed class HQPlayerEndpointIntegration : EndpointIntegration, IDisposab
 
     private void ev_connected(HQPlayerDevice device)
     {
-        // Playback is stopped and there is a half-second pause before querying, so the state read
-        // reflects a stopped player.
+        // Playback is stopped on connect, so the player matches the Stopped state that the zone
+        // player takes on the same event.
         _device.Client.Stop();
-        System.Threading.Thread.Sleep(500);
         device.Client.GetState(result =>
         {
             if (result.IsSuccess)
