@@ -79,7 +79,7 @@ public sealed class HQPlayerZonePlayer : ZonePlayerBase
     private void _DeadReckoningOnStreamTime()
     {
         DateTime now = DateTime.UtcNow;
-        if (_lastStatusStopped && _IsPlaying)
+        if (!_lastStatusStopped && _IsPlaying)
         {
             // _outputDelay is in microseconds, so 1e-06 scales it to seconds; with a 250000 us
             // delay, reckoning starts only once 0.25 s have passed since the stopped-to-playing
@@ -474,8 +474,8 @@ public sealed class HQPlayerZonePlayer : ZonePlayerBase
                 {
                     return;
                 }
-                // Stays true until the full state arrives after Play; the HTTP handler waits on it
-                // before ending outdated requests.
+                // Stays true until the full state arrives after Play or a stop cancels the chain;
+                // the HTTP handler waits on it before ending outdated requests.
                 _current_stream_pending = true;
                 _current_stream_path = "/" + Guid.NewGuid().ToString("n") + "/stream.raw";
                 _device.Client.PlaylistAdd("http://" + localaddr + ":" + _http.BoundPort + _current_stream_path, queued: false,
@@ -521,6 +521,7 @@ public sealed class HQPlayerZonePlayer : ZonePlayerBase
         // Invalidates any start chain still waiting on a callback, even when the state is already
         // stopped.
         _start_seq++;
+        _current_stream_pending = false;
         if (_zpstate == _State.Stopped)
         {
             return;
@@ -535,6 +536,7 @@ public sealed class HQPlayerZonePlayer : ZonePlayerBase
     {
         var stop_seq = ++_stop_seq;
         _start_seq++;
+        _current_stream_pending = false;
         if (_zpstate == _State.Stopped)
         {
             return;
