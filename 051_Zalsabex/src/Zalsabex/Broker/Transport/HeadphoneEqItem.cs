@@ -311,7 +311,7 @@ public sealed class HeadphoneEqItem : DspConfigItemImpBase<HeadphoneEqItem>, Zal
         {
             // Only presets with a parametric equalizer can be exported. Any other preset gets
             // InvalidOperation.
-            if (_selected_preset!.ParametricEqualizer == null)
+            if (_selected_preset?.ParametricEqualizer == null)
             {
                 Log.WriteWarning("[ohd_presets] attempting to export a non-parametric eq preset, this is not allowed");
                 clientcx.Post(() => cb_result.Invoke(Status.InvalidOperation));
@@ -530,7 +530,7 @@ public sealed class HeadphoneEqItem : DspConfigItemImpBase<HeadphoneEqItem>, Zal
             // A catalog entry with the same id as the stored selection is only offered as
             // UpdatedPreset when IsPresetUpdated reports a difference. The applied
             // _selected_preset is not replaced here.
-            if (updated_preset != null && _selected_preset!.IsPresetUpdated(updated_preset))
+            if (updated_preset != null && _selected_preset != null && _selected_preset.IsPresetUpdated(updated_preset))
             {
                 Log.WriteTrace("updated values found for preset: " + updated_preset.PresetId);
                 SetUpdatedPreset(updated_preset);
