@@ -33,8 +33,8 @@ namespace Zalsabex.Broker.Transport.LegacyAirPlay
 			{
 				if (connectedDevice.IsConnected && !connectedDevice.DisableVolume)
 				{
-					// Maps 0..100 linearly onto -30..0 dB, e.g. 25 gives -22.5 dB.
-					var db = (double)_volume * 0.3 - 30;
+					// Maps 0..100 linearly onto -30..0 dB, e.g. 25 gives -22.5 dB; muted sends -144 dB.
+					var db = _ismuted ? -144.0 : (double)_volume * 0.3 - 30;
 					VolumeLog.WriteDebug($"[AirPlayEndpointIntegration] initial device connected [{connectedDevice?.DeviceData?.DisplayName}]: zalsabex volume={_volume} airplay volume={db}db");
 					connectedDevice.Client.SetVolume(db, result => { });
 				}
