@@ -308,11 +308,13 @@ namespace Eldelin.Broker.Transport {
         if (_current_devices.Count == 0)
           return;
         _ispaused = false;
-        // The prepare callback runs without taking ason, unlike the one in StartStream.
+        // The prepare callback takes ason, as the one in StartStream does.
         _Prepare(devices => {
           if (devices.Count == 0)
             return;
-          _Locked_StartStream(devices);
+          lock (ason) {
+            _Locked_StartStream(devices);
+          }
         });
       }
     }

@@ -360,7 +360,10 @@ namespace Zalsabex.Broker.Transport.LegacyAirPlay
 			lock (_lock)
 			{
 				if (_current_devices.Count == 0)
+				{
+					++_start_seq;
 					return;
+				}
 
 				// Both bumps stop the streaming thread, pending prepares and the delayed
 				// end-of-stream teardown.
@@ -420,7 +423,10 @@ namespace Zalsabex.Broker.Transport.LegacyAirPlay
 				{
 					if (devices.Count == 0)
 						return;
-					_Locked_StartStream(devices);
+					lock (_lock)
+					{
+						_Locked_StartStream(devices);
+					}
 				});
 			}
 		}
