@@ -230,7 +230,7 @@ namespace Zalsabex.Broker.Transport
                         if (res.IsSuccess) {
                             PlayTrack (zone, profileid, parameters, res.Value, cb_result);
                         }
-                        else {
+                        else if (cb_result != null) {
                             clientcx.Post (() => {
                                 cb_result (new PlayFeedback { Action = PlayAction.None });
                             });
@@ -242,7 +242,7 @@ namespace Zalsabex.Broker.Transport
                         if (res.IsSuccess) {
                             PlayAlbum (zone, profileid, parameters, res.Value, opt.AlbumFavoritesOnly, opt.IncludeHidden, cb_result);
                         }
-                        else {
+                        else if (cb_result != null) {
                             clientcx.Post (() => {
                                 cb_result (new PlayFeedback { Action = PlayAction.None });
                             });
@@ -254,7 +254,7 @@ namespace Zalsabex.Broker.Transport
                         if (res.IsSuccess) {
                             PlayPlaylist (zone, profileid, parameters, res.Value, opt.FromPlaylistItem, cb_result);
                         }
-                        else {
+                        else if (cb_result != null) {
                             clientcx.Post (() => {
                                 cb_result (new PlayFeedback { Action = PlayAction.None });
                             });
@@ -266,7 +266,7 @@ namespace Zalsabex.Broker.Transport
                         if (res.IsSuccess) {
                             PlayMix (zone, profileid, parameters, res.Value, opt.MixFromIndex, cb_result);
                         }
-                        else {
+                        else if (cb_result != null) {
                             clientcx.Post (() => {
                                 cb_result (new PlayFeedback { Action = PlayAction.None });
                             });
@@ -278,7 +278,7 @@ namespace Zalsabex.Broker.Transport
                         if (res.IsSuccess) {
                             PlayWork (zone, profileid, parameters, res.Value, opt.IncludeHidden, opt.PerformancesIncludeAll, cb_result);
                         }
-                        else {
+                        else if (cb_result != null) {
                             clientcx.Post (() => {
                                 cb_result (new PlayFeedback { Action = PlayAction.None });
                             });
@@ -290,7 +290,7 @@ namespace Zalsabex.Broker.Transport
                         if (res.IsSuccess) {
                             PlayPerformer (zone, profileid, parameters, res.Value, opt.IncludeHidden, cb_result);
                         }
-                        else {
+                        else if (cb_result != null) {
                             clientcx.Post (() => {
                                 cb_result (new PlayFeedback { Action = PlayAction.None });
                             });
@@ -312,7 +312,7 @@ namespace Zalsabex.Broker.Transport
                             // AudioStream is used.
                             PlayChannel (zone, profileid, res.Value, cb_result);
                         }
-                        else {
+                        else if (cb_result != null) {
                             clientcx.Post (() => {
                                 cb_result (new PlayFeedback { Action = PlayAction.ChannelCannotPlay, ItemCount = 0 });
                             });
@@ -321,8 +321,7 @@ namespace Zalsabex.Broker.Transport
                 }
                 else {
                     Base.Log.WriteWarning($"PlaySooid: unknown sooid type {type} not supported");
-                    // Unlike the branches above, this call is not guarded for a null cb_result.
-                    clientcx.Post (() => { cb_result (new PlayFeedback { Action = PlayAction.None }); });
+                    if (cb_result != null) clientcx.Post (() => { cb_result (new PlayFeedback { Action = PlayAction.None }); });
                 }
             });
         }
