@@ -40,10 +40,9 @@ namespace Zalsabex.Broker.Transport
 						TransportAutoSwimMode.Work,
 						cb_result );
 					}, onFail: ()=> {
-						// When the zone check fails this reports Autoswim without the null check
-						// used on the failure branch below, so callers of this path must pass a
-						// callback.
-						cb_result.Invoke( new PlayFeedback() { Action = PlayAction.Autoswim });
+						// When the zone check fails this reports Autoswim, with the same null check
+						// used on the failure branch below.
+						cb_result?.Invoke( new PlayFeedback() { Action = PlayAction.Autoswim });
 					});
 				} else {
 					cb_result?.Invoke( res.Cast( () => new PlayFeedback() { Action = PlayAction.Autoswim }) );
@@ -73,7 +72,7 @@ namespace Zalsabex.Broker.Transport
 						TransportAutoSwimMode.Track,
 						cb_result );
 					}, onFail: ()=> {
-						cb_result.Invoke( new PlayFeedback() { Action = PlayAction.Autoswim });
+						cb_result?.Invoke( new PlayFeedback() { Action = PlayAction.Autoswim });
 					});
 				} else {
 					cb_result?.Invoke( new Result<PlayFeedback>( res ) );
@@ -211,7 +210,7 @@ namespace Zalsabex.Broker.Transport
 					// When restrictions exist, only the restricted tracks are looked up, not the
 					// work's full track list.
 					if( spec.WorkTracksForRestriction != null ) {
-						_state.Music.GetTracks( spec.WorkRestrictions.ToList(), spec.WorkPerformer, null, true, cb_work );
+						_state.Music.GetTracks( spec.WorkTracksForRestriction.ToList(), spec.WorkPerformer, null, true, cb_work );
 					} else {
 						_state.Music.GetTracks( _state.Music.GetTracksFromWork( spec.Work, spec.WorkTracks ), spec.WorkPerformer, null, true, cb_work );
 					}
