@@ -86,9 +86,10 @@ namespace Zalsabex.Broker.Transport
                     cb_result);
                 }
                 else {
-                    // On a failed fetch only a warning is written here, and cb_result is not
-                    // called on this path.
+                    // On a failed fetch a warning is written and cb_result reports that nothing was
+                    // played.
                     Debug.WriteWarning ("Failed to get playlist items: " + result);
+                    if (cb_result != null) cb_result (new PlayFeedback { Action = PlayAction.None });
                 }
             }));
         }

@@ -250,8 +250,8 @@ namespace Zalsabex.Broker.Transport
 
             ReportPlay( zone, profileid, AnalyticsIds.Mix, parameters, 1, mix: mix );
 
-            // If the mix fetch fails, only a warning is written, and neither _PlayTracksTaken nor
-            // cb_result is invoked.
+            // If the mix fetch fails, a warning is written and cb_result reports that nothing was
+            // played.
             mix.GetItems( result => {
                               if( result.IsSuccess ) {
                                   // An out-of-range from_index is only logged. The loop below then
@@ -267,8 +267,10 @@ namespace Zalsabex.Broker.Transport
                                       tracks.AddRange(result.Value[i].Tracks );
                                   Dictionary<string, string> analyticsprops = new Dictionary<string, string>( ) { { ViewProps.ItemType, AnalyticsIds.Mix } };
                                   _PlayTracksTaken( zone, profileid, parameters, tracks.Select(x => new TrackPlaybackSpec(x){ AnalyticsProps = analyticsprops } ), TransportAutoSwimMode.Mix, clickPlaySource, cb_result );
-                              } else
+                              } else {
                                   Debug.WriteWarning( "Failed to get mix items: " + result);
+                                  if( cb_result != null ) cb_result( new PlayFeedback( ) { Action = PlayAction.None } );
+                              }
                           } );
         }
 
