@@ -90,6 +90,7 @@ namespace Zalsabex.Broker.Transport
 			var pngUrl = data.TryGetProperty("line_art_96x64_png", out var png) ? png.GetString() : null;
 			ProductId = je.GetProperty("id").GetString();
 			Name = data.GetProperty("name").GetString();
+			Type = data.TryGetProperty("type", out var type) ? type.GetString() : null;
 			SubType = data.TryGetProperty("subtype", out var subType) ? subType.GetString() : null;
 			Blurb = data.TryGetProperty("blurb", out var blurb) ? blurb.GetString() : null;
 			// Line art is built only when baseurl is a well-formed absolute URI, unlike the vendor
