@@ -145,9 +145,9 @@ public class PEQParametricEqualizer : PEQFilterImpBase<PEQParametricEqualizer>, 
                 _data[kv.Key] = kv.Value;
             }
 
-            // Unlike ResetToDefault, this does not call Update, so the audio chain is not rebuilt
-            // here.
+            // Like ResetToDefault, this calls Update, so the audio chain is rebuilt here.
             ParametricEqualizerCommon.Init(_data, ref _spec, false);
+            Update();
 
             OnChanged();
             clientcx.Post(() => cb_result(Status.Success));
