@@ -97,12 +97,15 @@ namespace Zalsabex.Broker.Transport {
                                 ev_error (readbuf, len);
                             }
 
-                            // The next receive starts only after the reply is parsed, so readbuf
-                            // is not overwritten mid-parse.
-                            _ReadLoop (sock, readbuf);
                         }
+
+                        // The next receive starts only after the reply is parsed, so readbuf
+                        // is not overwritten mid-parse.
+                        _ReadLoop (sock, readbuf);
                     } catch (System.IO.IOException) {
+                        _ReadLoop (sock, readbuf);
                     } catch (System.Net.Sockets.SocketException) {
+                        _ReadLoop (sock, readbuf);
                     } catch (System.ObjectDisposedException) {
                     } catch (Exception e) {
                         Base.Log.WriteException ("RaatClockSource::_ReadLoop", e);
