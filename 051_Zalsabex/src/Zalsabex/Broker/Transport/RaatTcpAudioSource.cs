@@ -88,18 +88,25 @@ namespace Zalsabex.Broker.Transport {
                     Debug.WriteDebug ("[raat/tcpaudiosource] connecting to {0}", _ep);
                     _state = State.Connecting;
                     // A connect starts only when something is queued.
+                    Socket sock = _sock;
                     _sock.BeginConnect (_ep, ar => {
                         try {
-                            _sock.EndConnect (ar);
+                            sock.EndConnect (ar);
 
                             lock (_lock) {
+                                if (_sock != sock)
+                                    return;
                                 _state = State.Connected;
                                 Debug.WriteDebug ("[raat/tcpaudiosource] connected");
                                 _Spin ();
                             }
                         } catch (Exception e) {
-                            Debug.WriteError ("[raat/tcpaudiosource] connect failed: " + e.Message);
-                            OnError ();
+                            lock (_lock) {
+                                if (_sock != sock)
+                                    return;
+                                Debug.WriteError ("[raat/tcpaudiosource] connect failed: " + e.Message);
+                                OnError ();
+                            }
                         }
                     }, null);
                 } else if (_state == State.Connected) {
@@ -117,10 +124,13 @@ namespace Zalsabex.Broker.Transport {
 
                         // A partial send resumes from _off: 2,889 bytes with 2,000 written leaves
                         // 889 from offset 2,000.
+                        Socket sock = _sock;
                         _sock.BeginSend (_bb.Data, _off, towrite, SocketFlags.None, ar => {
                             lock (_lock) {
+                                if (_sock != sock)
+                                    return;
                                 try {
-                                    int wrote = _sock.EndSend (ar);
+                                    int wrote = sock.EndSend (ar);
 
                                     // Zero bytes written is treated as a failed connection.
                                     if (wrote <= 0)
