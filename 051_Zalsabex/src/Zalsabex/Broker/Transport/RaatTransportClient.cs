@@ -714,8 +714,8 @@ namespace Zalsabex.Broker.Transport
                     controls.Volume = volume.GetDouble("value");
                     controls.VolumeStep = volume.GetOptDouble("step");
 
-                    controls.MinVolumeDb = volume.GetOptDouble("value");
-                    controls.MaxVolumeDb = volume.GetOptDouble("value");
+                    controls.MinVolumeDb = volume.GetOptDouble("min_db");
+                    controls.MaxVolumeDb = volume.GetOptDouble("max_db");
 
                     controls.IsMuted = volume.GetBool("mute");
 
