@@ -239,6 +239,7 @@ namespace Zalsabex.Broker.Transport
                                 ClockPort = clock_port;
                                 AudioPort = audio_port;
                                 WireCodec = wire_codec;
+                                AudioSource?.Dispose();
                                 if (wire_codec != null)
                                 {
                                     AudioSource = new RaatFlacAudioSource(Client.HasChannelMappingSupport);
@@ -391,14 +392,14 @@ namespace Zalsabex.Broker.Transport
                 bool first_response = true;
                 // Replies to older CreateStream or EnsurePrepared calls see a different sequence
                 // and are ignored.
-                _stream_seq = ++_current_stream_seq;
+                int seq = _stream_seq = ++_current_stream_seq;
                 // Set then Reset wakes threads blocked in WaitForReady for the previous stream,
                 // then arms the event for this stream's Ready.
                 _ready_mre.Set(); // Trigger all nonblocking waiters to wake up and fail out because their stream id is bogus
                 _ready_mre.Reset(); // Reset for the next stream
                 Client.Stream(stream_id, next_seqnumber, nak_port, buffer_size, ready_threshold, (response, nsamples) =>
                 {
-                    if (_stream_seq != _current_stream_seq)
+                    if (seq != _current_stream_seq)
                     {
                         return;
                     }
@@ -2162,7 +2163,10 @@ namespace Zalsabex.Broker.Transport
                                     // own rate. Endpoints with different formats then resume at
                                     // matching positions.
                                     ep.StartStreamSample += ep.Stream.Format.NsToSamples(playback_time);
-                                    ep.Stop();
+                                    if (ep.State == DeviceState.Playing || ep.State == DeviceState.Buffering || ep.State == DeviceState.Ready)
+                                    {
+                                        ep.Stop();
+                                    }
                                 }
                             }
                         }
@@ -2287,9 +2291,9 @@ namespace Zalsabex.Broker.Transport
                                                 }
                                             }
                                         }
-                                        ep.LastWriteNs += ep.NsPerPacket;
                                         ep.StreamSample += byteCount;
                                     }
+                                    ep.LastWriteNs += ep.NsPerPacket;
                                     // Only a short read on the clock master ends the stream for
                                     // everyone. Other endpoints keep sending zero-filled packets
                                     // until the master's last sample has been played.
