@@ -116,17 +116,18 @@ namespace Zalsabex.Broker.Transport
 					return;
 				}
 
-				// A null filter clears both the ID and the reference. These filter changes are not
+				// A null filter clears both the ID and the reference. These filter changes are
 				// written to kdc.
+				WriteBarrier();
 				if (filterid == null)
 				{
-					_filterid = null;
+					kdc["filter"] = _filterid = null;
 					_filter = null;
 					Update(null, false);
 				}
 				else
 				{
-					_filterid = filterid;
+					kdc["filter"] = _filterid = filterid;
 					// If the passed filter is not a RadianceFilter, _filter becomes null while
 					// _filterid keeps the new ID.
 					_filter = filter as RadianceFilter;
