@@ -60,21 +60,20 @@ namespace Zalsabex.Broker.Transport
         }
 
         /// <summary>
-        /// Hash and equality use different fields: equal plans can hash differently, so these plans
-        /// are not reliable as dictionary or set keys.
+        /// Hash and equality use the same fields, so equal plans hash alike and can serve as
+        /// dictionary or set keys.
         /// </summary>
         public override int GetHashCode()
         {
-            return OriginalFormat.GetHashCode() ^
-                   SRCFilterType.GetHashCode();
+            return HashCode.Combine(InitialSRCFormat,
+                   SRCFilterType);
         }
 
         public override bool Equals(object o)
         {
-            // The cast throws for a non-SRCPlan argument, and a null InitialSRCFormat on the other
-            // plan throws as well.
+            // The cast throws for a non-SRCPlan argument.
             var other = (SRCPlan)o;
-            return other.InitialSRCFormat.Equals(InitialSRCFormat) &&
+            return Equals(other.InitialSRCFormat, InitialSRCFormat) &&
                    other.SRCFilterType == SRCFilterType;
         }
     }
