@@ -300,7 +300,8 @@ namespace Zalsabex.Broker.Transport
             };
             Predicate<int> isSupportedRate = (int rate) => supportedFormats.Any((StreamFormat x) => x.SampleRate == rate);
             // Maps a rate to its counterpart in the other family, e.g. 44100 to 48000, 88200 to
-            // 96000, 96000 to 88200. Rates that are multiples of neither 44100 nor 48000 throw.
+            // 96000, 96000 to 88200. Rates that are multiples of neither 44100 nor 48000 map to
+            // themselves.
             Func<int, int> getNext441k48k = delegate (int r)
             {
                 if (r % 44100 == 0)
@@ -308,7 +309,7 @@ namespace Zalsabex.Broker.Transport
                     return r * 480 / 441;
                 }
 
-                return (r % 48000 == 0) ? (r * 441 / 480) : throw new InvalidOperationException();
+                return (r % 48000 == 0) ? (r * 441 / 480) : r;
             };
             if (DspConfig.MQACoreDecoderSupported && !ignoremqa)
             {
