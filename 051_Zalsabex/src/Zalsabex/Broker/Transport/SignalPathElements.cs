@@ -184,7 +184,7 @@ namespace Zalsabex.Broker.Transport
 
         public override Zalsabex.Broker.Api.SignalPathQuality Quality { get { return _quality; } }
         public override String ToString() { return String.Format("DsdToPcm FromSampleRate={0} ToSampleRate={1} Quality={2}", FromSampleRate, ToSampleRate, Quality); }
-        public override int GetHashCode() { return Quality.GetHashCode() ^ FromSampleRate.GetHashCode() ^ ToSampleRate.GetHashCode(); }
+        public override int GetHashCode() { return FromSampleRate.GetHashCode() ^ ToSampleRate.GetHashCode(); }
         public override bool Equals(object o)
         {
             var o1 = o as DsdToPcmSignalPathElement;
@@ -292,7 +292,7 @@ namespace Zalsabex.Broker.Transport
         public override Zalsabex.Broker.Api.SignalPathQuality Quality { get { return _quality; } }
         public override String ToString() { return String.Format("SampleRateConversion FromSampleRate={0} ToSampleRate={1} Algorithm={2} Quality={3}", FromSampleRate, ToSampleRate, Algorithm, Quality); }
 
-        public override int GetHashCode() { return Quality.GetHashCode() ^ FromSampleRate.GetHashCode() ^ ToSampleRate.GetHashCode(); }
+        public override int GetHashCode() { return Algorithm.GetHashCode() ^ FromSampleRate.GetHashCode() ^ ToSampleRate.GetHashCode(); }
         public override bool Equals(object o)
         {
             var o1 = o as SampleRateConversionSignalPathElement;
@@ -543,10 +543,10 @@ namespace Zalsabex.Broker.Transport
             return (SourceSignalPathElement)MemberwiseClone();
         }
         /// <summary>
-        /// Null nullable fields hash as 0 and a null AudioInputMedia adds 0. Format must be
+        /// Null nullable fields hash as 0. Format must be
         /// non-null here, or the call throws.
         /// </summary>
-        public override int GetHashCode() { return Quality.GetHashCode() ^ Format.GetHashCode() ^ SampleRate.GetValueOrDefault().GetHashCode() ^ BitsPerSample.GetValueOrDefault().GetHashCode() ^ Channels.GetValueOrDefault().GetHashCode() ^ IsDts.GetHashCode() ^ MQASampleRate.GetValueOrDefault().GetHashCode() ^ (AudioInputMedia?.GetHashCode() ?? 0); }
+        public override int GetHashCode() { return Quality.GetHashCode() ^ Format.GetHashCode() ^ SampleRate.GetValueOrDefault().GetHashCode() ^ BitsPerSample.GetValueOrDefault().GetHashCode() ^ Channels.GetValueOrDefault().GetHashCode() ^ IsDts.GetHashCode() ^ MQASampleRate.GetValueOrDefault().GetHashCode(); }
         public override bool Equals(object o)
         {
             var o1 = o as SourceSignalPathElement;
