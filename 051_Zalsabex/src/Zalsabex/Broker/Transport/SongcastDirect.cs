@@ -242,7 +242,10 @@ namespace Zalsabex.Broker.Transport
                 return;
 
 			// songcast will fail if this is done while in standby
-            _SetStandby(false);
+            _SetStandby(false, delegate
+            {
+            if (_isdisposed)
+                return;
 
             if (_device.MasterSourceIndex == null)
             {
@@ -250,8 +253,7 @@ namespace Zalsabex.Broker.Transport
                 return;
             }
 
-            // Leaving standby is requested but not awaited, so the source change is sent without
-            // waiting for that call to complete.
+            // The source change is sent only after the standby call has completed.
             _product.BeginSetSourceIndex((uint)_device.MasterSourceIndex.Value, delegate (IntPtr ar) 
             {
                 try
@@ -270,6 +272,7 @@ namespace Zalsabex.Broker.Transport
                         cb_result(Status.UnexpectedError);
                     });
                 }
+            });
             });
         }
 
