@@ -980,6 +980,7 @@ namespace Zalsabex.Broker.Transport
         {
           Dirty();
           _new_resyncdelay = delay;
+          clientcx.Post( () => { cb_result( Status.Success ); } );
         } );
       }
 
