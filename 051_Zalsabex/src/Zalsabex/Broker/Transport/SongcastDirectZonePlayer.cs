@@ -1541,8 +1541,8 @@ namespace Zalsabex.Broker.Transport
 						// Dispose runs before notifying the player, so a second failure on the
 						// other I/O path returns early and the player is told once.
 						Dispose();
-						_zp.OnClientFailure(this);
 					}
+					_zp.OnClientFailure(this);
 
 				}
 				catch (Exception e)
@@ -1569,6 +1569,7 @@ namespace Zalsabex.Broker.Transport
 
 					// give five seconds for disconnect to get sent
 					_isdisposed = true;
+					Monitor.PulseAll(_lock);
 					CallingThread.Current.AddOneShotTimer(5000, () =>
 					{
 						try
