@@ -66,9 +66,9 @@ namespace Zalsabex.Broker.Transport
             _rules_threadsafe = _speaker_rules.Select(x => (SpeakerSetupRule) x).ToArray();
 
             // Delay is relative to the farthest speaker, which gets 0 ms. Sound covers 34.32 cm
-            // per ms, so speakers at 100 cm and 443.2 cm get 10 ms and 0 ms. This throws if there
-            // are no rules.
-            var min_delay = _speaker_rules.Min(x => -(x.DistanceCm / 34.32));
+            // per ms, so speakers at 100 cm and 443.2 cm get 10 ms and 0 ms. With no rules the
+            // reference is 0.
+            var min_delay = _speaker_rules.Select(x => -(x.DistanceCm / 34.32)).DefaultIfEmpty(0).Min();
             foreach( SpeakerSetupRule rule in _speaker_rules )
                 rule.SetComputedDelayMs( -(rule.DistanceCm / 34.32) - min_delay );
 
@@ -114,9 +114,9 @@ namespace Zalsabex.Broker.Transport
             // Rule channel numbers are matched by position in the layout's channel order, counted
             // whether or not that channel is present in the stream.
             int cur_rzt_chan              = 0;
-            // Same reference as in Compute: the farthest speaker gets zero delay. This throws if
-            // there are no rules.
-            double min_speaker_delay_ms   = _rules_threadsafe.Min(rule => -(rule.DistanceCm / 34.32));
+            // Same reference as in Compute: the farthest speaker gets zero delay. With no rules
+            // the reference is 0.
+            double min_speaker_delay_ms   = _rules_threadsafe.Select(rule => -(rule.DistanceCm / 34.32)).DefaultIfEmpty(0).Min();
             foreach( StreamChannelLayout channel in channels.GetChannelsInOrder() )
             {
                 int? stream_idx = stream.Format.ChannelToIndex( channel );
@@ -135,10 +135,10 @@ namespace Zalsabex.Broker.Transport
                             if( spkr_rule.DistanceCm != 0 )
                             {
                                 has_delay = true;
-                                // Only speakers with a non-zero distance get a delay entry; the
-                                // conversion to frames depends on the stream's own rate.
-                                delay_frames[stream_idx.Value] = (int) stream.Format.MsToSamples( -(spkr_rule.DistanceCm / 34.32) - min_speaker_delay_ms );
                             }
+                            // Every speaker with a rule gets a delay entry relative to the farthest;
+                            // the conversion to frames depends on the stream's own rate.
+                            delay_frames[stream_idx.Value] = (int) stream.Format.MsToSamples( -(spkr_rule.DistanceCm / 34.32) - min_speaker_delay_ms );
                         }
                     }
                 }
