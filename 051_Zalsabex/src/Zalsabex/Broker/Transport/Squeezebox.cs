@@ -106,6 +106,11 @@ namespace Zalsabex.Broker.Transport
 				catch (Exception ex)
 				{
 					Base.Log.WriteException("enabling squeezebox", ex);
+					if (_server != null)
+					{
+						_server.Dispose();
+						_server = null;
+					}
 				}
 			}
 
