@@ -703,6 +703,7 @@ namespace Eldelin.Broker.Transport
                 _module._AddRaatEndpoint(this, EndpointType.ZalsabexReady);
 
                 OnChanged();
+                clientcx.Post(() => cb_result(Status.Success));
             });
         }
 

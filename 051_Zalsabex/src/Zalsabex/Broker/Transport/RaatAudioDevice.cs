@@ -749,6 +749,7 @@ namespace Zalsabex.Broker.Transport
                 _module._AddRaatEndpoint(this, Zalsabex.Broker.Api.EndpointType.Raat);
 
                 OnChanged();
+                clientcx.Post(() => cb_result(Status.Success));
             });
         }
 

@@ -397,6 +397,7 @@ public class SqueezeboxDevice : SharedObject<SqueezeboxDevice, TransportThread>,
       _squeezebox._module._AddSqueezeboxEndpoint(this);
 
       OnChanged();
+      clientcx.Post(() => cb_result(Status.Success));
       });
   }
 
@@ -424,6 +425,7 @@ public class SqueezeboxDevice : SharedObject<SqueezeboxDevice, TransportThread>,
       _squeezebox._module._RemoveSqueezeboxEndpoint(this);
 
       OnChanged();
+      clientcx.Post(() => cb_result(Status.Success));
       });
   }
 
@@ -1083,7 +1085,10 @@ public class SqueezeboxDevice : SharedObject<SqueezeboxDevice, TransportThread>,
         protected override void AbortImp(ResultCallback cb_result)
         {
             if (_device._display == null)
+            {
+                cb_result(Status.Success);
                 return;
+            }
 
             _device._display.SetBrightness(_orig_brightness);
             _device._display.SetNowPlayingDisplay(_orig_nowplayingdisplay);
@@ -1091,6 +1096,8 @@ public class SqueezeboxDevice : SharedObject<SqueezeboxDevice, TransportThread>,
             _device._display.SetInactiveDisplay(_orig_inactivedisplay);
             _device._display.SetTimeZone(_orig_timezone);
             _device._display.SetUse24HourClock(_orig_use24hourclock);
+
+            cb_result(Status.Success);
         }
 
         /// <summary>
@@ -1130,8 +1137,17 @@ public class SqueezeboxDevice : SharedObject<SqueezeboxDevice, TransportThread>,
                 _device._useflaccompression = _new_useflaccompression.Value;
 
 
-            // Display values are not written again here because each setter already sent them to
-            // the display.
+            // Display values are written again here, since restored defaults were not sent to the
+            // display by any setter.
+            if (_device._display != null)
+            {
+                _device._display.SetBrightness(_device._brightnessvalue);
+                _device._display.SetNowPlayingDisplay(_device._nowplayingdisplayvalue);
+                _device._display.SetNowPlayingDisplay2(_device._nowplayingdisplay2value);
+                _device._display.SetInactiveDisplay(_device._inactivedisplayvalue);
+                _device._display.SetTimeZone(_device._timezonevalue);
+                _device._display.SetUse24HourClock(_device._use24hourclock);
+            }
             _device._SettingsChanged();
 
             cb_result(Status.Success);
