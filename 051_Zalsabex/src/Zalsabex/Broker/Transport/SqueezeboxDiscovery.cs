@@ -504,9 +504,9 @@ namespace Zalsabex.Broker.Transport
 			return b[off + 0] << 24 | b[off + 1] << 16 | b[off + 2] << 8 | b[off + 3];
 		}
 
-		public static int GetInt64(byte[] b, int off)
+		public static long GetInt64(byte[] b, int off)
 		{
-			return b[off + 0] << 24 | b[off + 1] << 16 | b[off + 2] << 8 | b[off + 3] | b[off + 4] << 24 | b[off + 5] << 16 | b[off + 6] << 8 | b[off + 3];
+			return (long)GetUInt32(b, off) << 32 | GetUInt32(b, off + 4);
 		}
 
 		public static string GetUuid(byte[] b, int off=0)
