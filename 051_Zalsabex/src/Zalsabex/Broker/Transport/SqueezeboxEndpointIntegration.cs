@@ -301,7 +301,7 @@ namespace Zalsabex.Broker.Transport
 			case SqueezeboxControl.RepeatOff: OnTransportControl("loop_off"); break;
 			case SqueezeboxControl.RepeatOne: OnTransportControl("loop_one"); break;
 			case SqueezeboxControl.RepeatAll: OnTransportControl("loop_on"); break;
-			case SqueezeboxControl.PlayPause: break;
+			case SqueezeboxControl.PlayPause: OnTransportControl("playpause"); break;
 			}
 		}
 
