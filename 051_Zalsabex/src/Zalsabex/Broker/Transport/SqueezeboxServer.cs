@@ -512,7 +512,7 @@ namespace Zalsabex.Broker.Transport
 								}							
 							}
 
-							else if(what == "mode")
+							else if(what == "mode" && client != null)
 							{
 								switch(rest[0] as string)
 								{
@@ -532,7 +532,7 @@ namespace Zalsabex.Broker.Transport
 								}
 							}
 
-							else if(what == "pause")
+							else if(what == "pause" && client != null)
 							{
 								client.OnControl(SqueezeboxControl.Pause);
 
@@ -547,7 +547,7 @@ namespace Zalsabex.Broker.Transport
 								}
 							}
 
-							else if(what == "button")
+							else if(what == "button" && client != null)
 							{
 								switch(rest[0] as string)
 								{
@@ -635,7 +635,7 @@ namespace Zalsabex.Broker.Transport
 				}
 				else
 				{
-					if(conn == null)
+					if(conn == null && !_comet.TryGetValue(clientid, out conn))
 					{
 						conn = new CometConnection {
 							ClientId = clientid
