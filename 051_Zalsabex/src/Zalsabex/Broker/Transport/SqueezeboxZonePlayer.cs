@@ -455,6 +455,7 @@ namespace Zalsabex.Broker.Transport
                                     buffer.Offset = 0;
                                     buffer.Count = 0;
                                     buffer.IsLastBuffer = true;
+                                    buffer.Complete();
                                     return;
                                 }
                                 // All devices' responders share one lock, so only one responder
@@ -575,6 +576,7 @@ namespace Zalsabex.Broker.Transport
                                     buffer.Offset = 0;
                                     buffer.Count = 0;
                                     buffer.IsLastBuffer = true;
+                                    buffer.Complete();
                                     return;
                                 }
 
@@ -721,6 +723,8 @@ namespace Zalsabex.Broker.Transport
         protected override void Dispose(bool disposing)
         {
             _syncTimer.DisposeAndCancel();
+            foreach (var device in _devices)
+                device.Client.Stat -= ev_stat;
         }
     }
 }
