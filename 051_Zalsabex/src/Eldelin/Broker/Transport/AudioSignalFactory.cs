@@ -102,7 +102,15 @@ namespace Eldelin.Broker.Transport
                                 {
                                     // Detection runs over a 2.0 window on top of the buffered
                                     // signal; the same value is used for media decoder sources.
-                                    ret.Signal = new FormatDetectAudioSignal(signal, 2.0);
+                                    try
+                                    {
+                                        ret.Signal = new FormatDetectAudioSignal(signal, 2.0);
+                                    }
+                                    catch
+                                    {
+                                        signal.Dispose();
+                                        throw;
+                                    }
                                 }
                                 else
                                 {
@@ -153,7 +161,15 @@ namespace Eldelin.Broker.Transport
                                 // everything else is handed back as decoded.
                                 if(AudioSignalFactory.assq(signal.FileFormat))
                                 {
-                                    ret.Signal = new FormatDetectAudioSignal(signal, 2.0);
+                                    try
+                                    {
+                                        ret.Signal = new FormatDetectAudioSignal(signal, 2.0);
+                                    }
+                                    catch
+                                    {
+                                        signal.Dispose();
+                                        throw;
+                                    }
                                 }
                                 else
                                 {

@@ -94,7 +94,16 @@ namespace Zalsabex.Broker.Transport
 								// The detector is given 2.0 as its window argument; formats that
 								// allow detection are wrapped, all others are passed through
 								// unchanged.
-								FormatDetectAudioSignal signal = new FormatDetectAudioSignal(audioSignal, 2.0);
+								FormatDetectAudioSignal signal;
+								try
+								{
+									signal = new FormatDetectAudioSignal(audioSignal, 2.0);
+								}
+								catch
+								{
+									((IDisposable)audioSignal).Dispose();
+									throw;
+								}
 								audioSignalCreateResult.Signal = signal;
 							}
 							else
@@ -134,7 +143,16 @@ namespace Zalsabex.Broker.Transport
 							audioSignalCreateResult.Format = mediaDecoderAudioSignal.FileFormat.ToString();
 							if (FileFormatAllowsDetector(mediaDecoderAudioSignal.FileFormat))
 							{
-								FormatDetectAudioSignal signal2 = new FormatDetectAudioSignal(mediaDecoderAudioSignal, 2.0);
+								FormatDetectAudioSignal signal2;
+								try
+								{
+									signal2 = new FormatDetectAudioSignal(mediaDecoderAudioSignal, 2.0);
+								}
+								catch
+								{
+									((IDisposable)mediaDecoderAudioSignal).Dispose();
+									throw;
+								}
 								audioSignalCreateResult.Signal = signal2;
 							}
 							else
