@@ -322,7 +322,12 @@ namespace Zalsabex.Broker.Transport {
 		}
 
 		private void ev_machinenamechanged (Settings a) {
-			_UpdatePairing ();
+			Post (() => {
+				if (_epstate == null) {
+					return;
+				}
+				_UpdatePairing ();
+			});
 		}
 
 		#endregion
@@ -483,6 +488,7 @@ namespace Zalsabex.Broker.Transport {
 				Post (clientcx => {
 					Dirty ();
 					_new_resyncdelay = delay;
+					clientcx.Post (() => cb_result (Status.Success));
 				});
 			}
 
@@ -799,9 +805,9 @@ namespace Zalsabex.Broker.Transport {
 				}
 			}
 
-			// The removal id starts with "valbedor/" while _UpdatePushNeighborhood registers type
-			// "valbedorendpoint".
-			DeviceMap.Instance.ChangeNeighborhood (null, null, null, null, "valbedor/" + ValbedorEndpointId.ToString());
+			// The removal id matches the type "valbedorendpoint" that _UpdatePushNeighborhood
+			// registers.
+			DeviceMap.Instance.ChangeNeighborhood (null, null, null, null, "valbedorendpoint/" + ValbedorEndpointId.ToString());
 		}
 
 		/// <summary>
