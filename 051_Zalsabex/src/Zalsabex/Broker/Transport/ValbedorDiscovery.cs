@@ -196,7 +196,7 @@ namespace Zalsabex.Broker.Transport
             var model = qresp.GetResponse("model") ?? "Unknown";
 
 
-            if (_valbedorconnections.Any(x => (x.Address == addr) && (x.ManagementPort == managementport)))
+            if (_valbedorconnections.Any(x => Equals(x.Address, addr) && (x.ManagementPort == managementport)))
             {
                 return; // We already know this device
             }
