@@ -361,7 +361,7 @@ namespace Eldelin.Broker.Transport
             // Volume changes reach the device at most once per 125 ms. The local value and the
             // Changed event update at once, but a call that comes too soon is deferred to a
             // one-shot timer instead of being sent.
-            if (delta > minimum_delay)
+            if (delta > minimum_delay && !_timer_pending)
             {
                 _device.Client.SetVolume(volume);
                 _last_volume_set = now;

@@ -352,7 +352,7 @@ namespace Zalsabex.Broker.Transport
 				OnChanged();
 			}
 
-			if (since > delay) {
+			if (since > delay && !_timer_pending) {
 				_device.Client.SetVolume(volume);
 				_last_volume_set= now;
 			}

@@ -241,7 +241,7 @@ namespace Zalsabex.Broker.Transport
             }
 
             // The first call always sends, because the last send time starts at DateTime.MinValue.
-            if (since > throttle_window)
+            if (since > throttle_window && !_timer_pending)
             {
                 _device.Management.SetVolume(volume);
                 _last_volume_set = now;
