@@ -524,9 +524,6 @@ namespace Zalsabex.Broker.Transport
 			if (this._zone._loop == LoopMode.Loop)
 			{
 				var session = this._session;
-				// This call changes the shared _spec in place, applying the current explicit and
-				// library settings.
-				this.PrepareSpec(this._spec);
 				var load_id = this.SetLoading();
 				this._zone._state.Music.CreateSwimSession( this._zone.ZoneId, this._profileid, this.PrepareSpec(this._spec), null, ( Result<ISwimSession> sessionresult ) => {
 					try
@@ -645,9 +642,12 @@ namespace Zalsabex.Broker.Transport
 					// We need to do this before we replace them with new equivalents becuase the session will GetNextItem back to the first missing entry
 					this._RemoveItems(this._items.Select(x => x), false);
 					// An empty or failed reply marks the swim finished, which in loop mode
-					// restarts it before the session is cleared.
+					// restarts it; otherwise the session is cleared.
 					this._SwimFinished(result);
-					this.ClearSession();
+					if (this._zone._loop != LoopMode.Loop)
+					{
+						this.ClearSession();
+					}
 					this._isrecomputing = false;
 				}
 			});
@@ -696,7 +696,10 @@ namespace Zalsabex.Broker.Transport
 							{
 								this.Dirty();
 								this._SwimFinished(result);
-								this.ClearSession();
+								if (this._zone._loop != LoopMode.Loop)
+								{
+									this.ClearSession();
+								}
 								this._isrecomputing = false;
 							}
 						}
@@ -717,13 +720,14 @@ namespace Zalsabex.Broker.Transport
 		}
 
 		/// <summary>
-		/// The spec is changed in place and also returned. FilterExplicit always follows the zone
+		/// A shallow copy of the spec is changed and returned. FilterExplicit always follows the zone
 		/// setting, while LimitToLibrary can only be turned on here, never off.
 		/// </summary>
 		internal SwimMediaSpec PrepareSpec( SwimMediaSpec spec )
 		{
 			if (spec != null)
 			{
+				spec = spec.ShallowClone();
 				spec.FilterExplicit = this._explicit_filter;
 				spec.LimitToLibrary = spec.LimitToLibrary || this._library_only;
 			}
@@ -800,7 +804,6 @@ namespace Zalsabex.Broker.Transport
 					if (this._session != null && this._spec != null)
 					{
 						var session = this._session;
-						this.PrepareSpec(this._spec);
 						var load_id = this.SetLoading();
 						
 						//
@@ -939,7 +942,7 @@ namespace Zalsabex.Broker.Transport
 
 				((TransportItem)item).IsThumbsUp = value;
 				var computedkeys =  item.Tracks.Select(x => ((TrackBase)x.Track).TrackId).ToList();
-				this._session.ThumbsUp(computedkeys, value);
+				this._session?.ThumbsUp(computedkeys, value);
 			});
 		}
 		
@@ -1002,7 +1005,7 @@ namespace Zalsabex.Broker.Transport
 				else
 				{
 					var computedkeys =  item.Tracks.Select(x => ((TrackBase)x.Track).TrackId).ToList();
-					this._session.ThumbsDown(computedkeys);
+					this._session?.ThumbsDown(computedkeys);
 					this._zone._Next();
 				}
 			});
