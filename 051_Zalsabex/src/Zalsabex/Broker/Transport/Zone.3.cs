@@ -730,7 +730,7 @@ namespace Zalsabex.Broker.Transport
 
 				// Emit per-track accounting for the skipped-from track.
 				{
-					_Advance(true, overrideSeek: preStopSeek, overrideLastObservedSeek: preStopLastObservedSeek, overrideLastObservedSeekCaptured: true);
+					_Advance(true, next: true, overrideSeek: preStopSeek, overrideLastObservedSeek: preStopLastObservedSeek, overrideLastObservedSeekCaptured: true);
 				}
 
 				if (wasplaying)
