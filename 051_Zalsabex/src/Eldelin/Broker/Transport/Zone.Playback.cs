@@ -146,8 +146,8 @@ namespace Eldelin.Broker.Transport
                     // suspended track is not counted as zero.
                     var seconds = _ll_suspended_current is not null ? _ll_suspended_accountingseconds : _ll_accountingseconds;
                     // Crossing the play threshold forces a record even when the caller did not ask
-                    // for one. This assumes every transport track has a known length.
-                    if (PlayRecording.ShouldRecordPlay(_ll_current.LengthSeconds!.Value, seconds))
+                    // for one. An unknown length counts as 0, leaving only the seconds rule.
+                    if (PlayRecording.ShouldRecordPlay(_ll_current.LengthSeconds ?? 0, seconds))
                     {
                         mark = true;
                     }

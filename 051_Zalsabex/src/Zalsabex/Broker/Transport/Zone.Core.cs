@@ -267,7 +267,7 @@ namespace Zalsabex.Broker.Transport
 						}
 						// Crossing the play threshold forces a new record even if the caller did
 						// not pass mark.
-						if (PlayRecording.ShouldRecordPlay(_ll_current.LengthSeconds.Value, secondsPlayed))
+						if (PlayRecording.ShouldRecordPlay(_ll_current.LengthSeconds ?? 0, secondsPlayed))
 						{
 							mark = true;
 						}
