@@ -236,7 +236,9 @@ namespace Zalsabex.Broker.Transport
                 _module.Config.TryLoadVolumeLeveling(_zoneid, out _volumeleveling);
                 _module.Config.TryLoadCrossFade(_zoneid, out _crossfade);
                 _module.Config.TryLoadZoneIconKey(_zoneid, out _iconkey);
-                _module.Config.TryLoadSleepTimerDurationMinutes(_zoneid, out _sleep_timer_duration_minutes);
+                double sleep_timer_duration_minutes;
+                if (_module.Config.TryLoadSleepTimerDurationMinutes(_zoneid, out sleep_timer_duration_minutes))
+                    _sleep_timer_duration_minutes = sleep_timer_duration_minutes;
                 // Defaults apply only when no stored value exists: -5 for the default adjustment
                 // and -23 for the target level.
                 if (!_module.Config.TryLoadVolumeLevelingDefaultAdjustment(_zoneid, out _volumeleveling_default_adjustment))
