@@ -1358,7 +1358,6 @@ namespace Zalsabex.Broker.Transport {
                             cb_playfeedback(new PlayFeedback(PlayFeedbackType.StartPaused));
                             _ispaused=true;
 
-                            result.Value.IncRef();
                             PlayOnUnpauseTrack = result.Value;
                         } else {
                             _pause_pending=false;
