@@ -27,8 +27,8 @@ namespace Zalsabex.Broker.Transport
             pcm_framecount = _Read(_dsdbuf, 0, pcm_framecount * 2, stream_frame * 16) / 2;
             if(_format.Channels==1) {
                 for(int i = 0; i<pcm_framecount; i++) {
-                    buf[off + i * 3 + 0] = _dsdbuf[i * 2 + 0];
-                    buf[off + i * 3 + 1] = _dsdbuf[i * 2 + 1];
+                    buf[off + i * 3 + 0] = _dsdbuf[i * 2 + 1];
+                    buf[off + i * 3 + 1] = _dsdbuf[i * 2 + 0];
                     buf[off + i * 3 + 2] = _flipper ? (byte)0x05 : (byte)0xfa;
                     _flipper = !_flipper;
                 }
