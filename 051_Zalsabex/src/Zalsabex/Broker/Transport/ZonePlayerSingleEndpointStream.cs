@@ -90,9 +90,10 @@ public class ZonePlayerSingleEndpointStream : Zalsabex.Audio.ProxyStream, IZoneP
         {
             if (stream.Format.BitsPerSample == 1)
             {
-                // With DSD processing allowed, DSD becomes float directly and adds no DSD-to-PCM
-                // element.
-                if (dspconfig.SampleRateConversion.AllowDSDProcessing)
+                // With DSD processing allowed and a planned output rate of at least 2822400 Hz, DSD
+                // becomes float directly and adds no DSD-to-PCM element.
+                if (dspconfig.SampleRateConversion.AllowDSDProcessing &&
+                    dspconfig.SampleRateConversion.GetSRCPlan(stream.Format, true).OutputFormat.SampleRate >= 2822400)
                 {
                     stream = new Zalsabex.Audio.DSDToFloatStream(env, stream);
                 }
