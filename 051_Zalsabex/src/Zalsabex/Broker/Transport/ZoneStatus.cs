@@ -90,7 +90,7 @@ namespace Zalsabex.Broker.Transport
             return
                 Loop.GetHashCode() ^ Shuffle.GetHashCode() ^
                 State.GetHashCode() ^ Mode.GetHashCode() ^
-                NowPlaying.GetHashCode() ^ Seek.GetHashCode() ^
+                (NowPlaying==null ? 0 : NowPlaying.GetHashCode()) ^ Seek.GetHashCode() ^
                 IsPlayAllowed.GetHashCode() ^ IsPauseAllowed.GetHashCode() ^
                 IsNextAllowed.GetHashCode() ^ IsPreviousAllowed.GetHashCode() ^
                 IsSeekAllowed.GetHashCode();
