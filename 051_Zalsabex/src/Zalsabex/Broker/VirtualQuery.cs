@@ -171,7 +171,7 @@ public abstract class VirtualQuery<CONCRETE, API_LITE, API_BASE, THREAD> : Share
 			}
 			if(changed) { OnComputeSelection(); OnChanged(); }
 			_lastselectedelement = null;
-			cb_result(Status.Success);
+			clientcx.Post(() => { cb_result(Status.Success); });
 		});
 	}
 
@@ -182,6 +182,7 @@ public abstract class VirtualQuery<CONCRETE, API_LITE, API_BASE, THREAD> : Share
 	/// that one element changes and the walk stops.
 	/// </summary>
 	private void _SelectRange(Element e1, Element e2, bool val) {
+		if(e1 == null) e1 = e2;
 		bool inbetween = false;
 		foreach(Element e in _query) {
 			if(inbetween) e.FastSetSelected(val);
