@@ -109,6 +109,10 @@ namespace Eldelin.Broker.Web {
 					Respond(tx, HttpStatusCode.NotFound);
 					return;
 				}
+				if (System.IO.Path.IsPathRooted(t)) {
+					Respond(tx, HttpStatusCode.BadRequest);
+					return;
+				}
 
 				filename = System.IO.Path.Combine(filename, t);
 			}

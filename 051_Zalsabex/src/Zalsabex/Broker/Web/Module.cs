@@ -136,6 +136,11 @@ namespace Zalsabex.Broker.Web
                     this.Respond(tx, HttpStatusCode.NotFound);
                     return;
                 }
+                if (Path.IsPathRooted(elem))
+                {
+                    this.Respond(tx, HttpStatusCode.BadRequest);
+                    return;
+                }
                 fullpath = Path.Combine(fullpath, elem);
             }
 
