@@ -56,6 +56,7 @@ namespace Eldelin.Broker.Music
             // The work must already be loaded; a performance whose work id is unknown throws here,
             // before any index or field has been touched.
             var new_work = env.Library.GetWorkById(performance.WorkId, false, false);
+            var old_performanceid = _performanceid;
             if (new_work == null) {
                 throw new Exception(string.Format("missing work {0} ({1}). can't load performance",
                                                   performance.WorkId, TinySooid.Get(performance.WorkId)));
@@ -89,7 +90,7 @@ namespace Eldelin.Broker.Music
 
             // update external references
             if (_workid != 0)
-                env.Library.RemoveWorkDependency(_workid, _performanceid);
+                env.Library.RemoveWorkDependency(_workid, old_performanceid);
             _workid = performance.WorkId;
             if (_workid != 0)
                 env.Library.AddWorkDependency(_workid, _performanceid);

@@ -61,6 +61,7 @@ namespace Zalsabex.Broker.Music
         void _Load(LibraryMutationEnv env, PerformanceLiteData performance)
         {
             var work = env.Library.GetWorkById(performance.WorkId);
+            var oldperformanceid = _performanceid;
             if (work == null)
             {
                 throw new Exception(
@@ -105,7 +106,7 @@ namespace Zalsabex.Broker.Music
 
             if (_workid != 0)
             {
-                env.Library.RemoveWorkDependency(_workid, _performanceid);
+                env.Library.RemoveWorkDependency(_workid, oldperformanceid);
             }
 
             _workid = performance.WorkId;
