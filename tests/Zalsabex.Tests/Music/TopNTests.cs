@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using Zalsabex.Broker.Music;
 using Xunit;
@@ -41,6 +43,32 @@ namespace Zalsabex.Tests.Music
             vote.Add("y");
             vote.Add("x");
             Assert.Null(vote.Value);
+        }
+    }
+
+    public class LibraryMostPlayedTests
+    {
+        sealed class Played : ILibraryNormalizedPlayCount
+        {
+            public int Count;
+            public bool IsHidden { get; set; }
+            public int GetNormalizedPlayCount(Guid profileid) => Count;
+        }
+
+        /// <summary>
+        /// A hidden item is left out of the collection, so its play-count bucket is absent; asked
+        /// whether it is in the top 2 with one item ranked ahead of it and one behind, it is.
+        /// </summary>
+        [Fact]
+        public void AnItemWithoutABucketIsInTheTopNWhenFewerThanNRankAhead()
+        {
+            var mostplayed = new LibraryMostPlayed<Played>(Guid.Empty, false, Comparer<Played>.Create((a, b) => a.Count.CompareTo(b.Count)));
+            mostplayed.AddAll(new[] { new Played { Count = 9 }, new Played { Count = 1 } });
+            var hidden = new Played { Count = 5, IsHidden = true };
+            mostplayed.Add(hidden);
+
+            Assert.True(mostplayed.IsInTopN(hidden, 2));
+            Assert.False(mostplayed.IsInTopN(hidden, 1));
         }
     }
 }
