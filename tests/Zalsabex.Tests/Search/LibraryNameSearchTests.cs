@@ -1,4 +1,7 @@
+using System;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Music;
 using Xunit;
@@ -25,6 +28,25 @@ namespace Zalsabex.Tests.Search
 
             Assert.Equal(new[] { "The Beatles", "Beatles Revival Band" }, ranked);
             Assert.Empty(TextSearch<LibraryLabel, object>.Search(labels, null, "beatles stones"));
+        }
+    }
+
+    public class LibrarySearchCancelTests
+    {
+        /// <summary>
+        /// A search whose token is cancelled (a newer keystroke) still ends: its task completes
+        /// instead of waiting forever.
+        /// </summary>
+        [Fact]
+        public async Task ACancelledSearchStillCompletes()
+        {
+            using var search = new LibrarySearch(null);
+            using var cts = new CancellationTokenSource();
+            cts.Cancel();
+
+            var task = search.SearchLibrary2("beatles", 10, new Zalsabex.Broker.Api.SearchTrace(), cts.Token);
+
+            Assert.Same(task, await Task.WhenAny(task, Task.Delay(TimeSpan.FromSeconds(10))));
         }
     }
 }
