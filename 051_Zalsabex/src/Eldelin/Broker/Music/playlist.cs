@@ -1790,7 +1790,7 @@ namespace Eldelin.Broker.Music
 			_mtime = mtime;
 			_usermtime = usermtime;
 			// _items is still empty at this point, so this always yields 0. Any items are assigned
-			// below.
+			// below, and counted then.
 			_missing_fk_items = _items.Count(x => x.Track == null && x.StorageBackendId != null && x.FileKey != null);
 			_syncdata = syncinfo;
 			_profile = profile;
@@ -1814,6 +1814,7 @@ namespace Eldelin.Broker.Music
 			else if (items != null)
 			{
 				_items = items.ToList();
+				_missing_fk_items = _items.Count(x => x.Track == null && x.StorageBackendId != null && x.FileKey != null);
 				Log.WriteDebug($"creating new playlist {_name} with {_items.Count} items");
 			}
 			else

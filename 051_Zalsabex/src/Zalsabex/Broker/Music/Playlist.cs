@@ -260,8 +260,8 @@ namespace Zalsabex.Broker.Music
             _ctime = ctime;
             _mtime = mtime;
             _usermtime = usermtime;
-            // This count runs before _items is assigned below, so it always gives 0 here; in this
-            // constructor the real count is never computed.
+            // This count runs before _items is assigned below, so it always gives 0 here; the
+            // real count is taken once the items are assigned.
             _missing_fk_items = _items.Count(x => x.Track is null && x.StorageBackendId.HasValue && x.FileKey.HasValue);
             _syncdata = syncinfo;
             _profile  = profile;
@@ -290,6 +290,7 @@ namespace Zalsabex.Broker.Music
             else if (items != null)
             {
                 _items = items.ToList();
+                _missing_fk_items = _items.Count(x => x.Track is null && x.StorageBackendId.HasValue && x.FileKey.HasValue);
                 Log.WriteDebug($"creating new playlist {_name} with {_items.Count} items");
             }
             else
