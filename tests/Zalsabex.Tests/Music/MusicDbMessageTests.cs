@@ -38,5 +38,17 @@ namespace Zalsabex.Tests.Music
             var e = Assert.Throws<FormatException>(() => NewTrack().Validate("LocalTrack"));
             Assert.Contains("LocalTrack/LengthMs", e.Message);
         }
+
+        // Lyrics a user typed in are kept as an overlay; without an author or publisher they give
+        // no copyright, and the lyrics are still served.
+        [Fact]
+        public void LyricsOverlay_WithoutAuthorOrPublisher_GivesNoCopyright()
+        {
+            var lyrics = new Zalsabex.Broker.Music.LyricsData(null, null, new LyricsOverlay { LyricsId = new Sooid(1, "l1"), Text = "la la" });
+
+            lyrics.GetCopyright("US", out var author, out var publisher);
+
+            Assert.Equal(("la la", (string)null, (string)null), (lyrics.Text, author, publisher));
+        }
     }
 }
