@@ -370,12 +370,12 @@ namespace Eldelin.Broker.Qobuz
 
                     var c = await this._proxy.GetUserPlaylistsZalsabexAsync(null, null, null, sync_tracks_limit, limit, cancelToken);
                     cancelToken.ThrowIfCancellationRequested();
-                    // A failed page ends paging without failing the sync. Playlists gathered so
-                    // far are still used, and those not yet paged are left out of the rebuilt
-                    // maps.
+                    // A failed page fails the sync, so the playlist maps are not rebuilt from a
+                    // partial listing.
                     if (c.IsFailure)
                     {
-                        break;
+                        this._logger.WriteWarning($"got error while attempting to list Qobuz user playlists: {c}");
+                        return new Result<CachedLibrary>(c);
                     }
 
                     var playlists_to_get = c.Value;

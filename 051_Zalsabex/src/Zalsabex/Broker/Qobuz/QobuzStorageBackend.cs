@@ -374,7 +374,8 @@ internal partial class QobuzStorageBackend : StreamingStorageBackend
                 cancelToken.ThrowIfCancellationRequested();
                 if (((Result)status).IsFailure)
                 {
-                    break;
+                    _logger.WriteWarning($"got error while attempting to list Qobuz user playlists: {status}");
+                    return new Result<CachedLibrary>((Result)status);
                 }
                 Zalsabex.Qobuz.PartialList<PlaylistLite> all_playlists = status.Value;
                 if (all_playlists.Items.Count == 0)
