@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Net;
+using System.Threading.Tasks;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Mobile;
 using Xunit;
@@ -42,6 +44,24 @@ namespace Zalsabex.Tests.Mobile
             Assert.Equal(0, healthy.Streak);
 
             Assert.Equal(TailscaleStatus.Unhealthy, TailscaleHealth.Debounce(TailscaleStatus.Unhealthy, 0, immediate: true).Surface);
+        }
+
+        /// <summary>
+        /// The other way to a reachable port: a NAT-PMP gateway's answer to a TCP mapping of the
+        /// port (both ports and the lifetime in network order) completes the mapping with its
+        /// lifetime.
+        /// </summary>
+        [Fact]
+        public async Task NatPmpMappingAnswer_CompletesTheMappingWithItsLifetime()
+        {
+            var gateway = new Zalsabex.Broker.NAT_PMP.Device(null, IPAddress.Loopback);
+            var mapping = gateway.MapPort(9330);
+            byte[] answer = { 0, 128 + 2, 0, 0, 0, 0, 0, 100, 0x24, 0x72, 0x24, 0x72, 0, 0, 0x1C, 0x20 };
+
+            gateway.OnData(null, answer, answer.Length);
+
+            Assert.Same(mapping, await Task.WhenAny(mapping, Task.Delay(5000)));
+            Assert.Equal(7200, (await mapping).Value);
         }
     }
 }
