@@ -206,16 +206,16 @@ namespace Eldelin.Broker
 				}
 				return;
 			}
-			// ForEach stops at the first null inline item, so a null in the middle hides the items
-			// after it, unlike the enumerator and the indexer.
-			if (this._len > 0 && this._item0 != null) { cb_item(this._item0); } else { return; }
-			if (this._len > 1 && this._item1 != null) { cb_item(this._item1); } else { return; }
-			if (this._len > 2 && this._item2 != null) { cb_item(this._item2); } else { return; }
-			if (this._len > 3 && this._item3 != null) { cb_item(this._item3); } else { return; }
-			if (this._len > 4 && this._item4 != null) { cb_item(this._item4); } else { return; }
-			if (this._len > 5 && this._item5 != null) { cb_item(this._item5); } else { return; }
-			if (this._len > 6 && this._item6 != null) { cb_item(this._item6); } else { return; }
-			if (this._len > 7 && this._item7 != null) { cb_item(this._item7); } else { return; }
+			// ForEach passes every inline item up to the length, nulls included, as the enumerator
+			// and the indexer do.
+			if (this._len > 0) { cb_item(this._item0); } else { return; }
+			if (this._len > 1) { cb_item(this._item1); } else { return; }
+			if (this._len > 2) { cb_item(this._item2); } else { return; }
+			if (this._len > 3) { cb_item(this._item3); } else { return; }
+			if (this._len > 4) { cb_item(this._item4); } else { return; }
+			if (this._len > 5) { cb_item(this._item5); } else { return; }
+			if (this._len > 6) { cb_item(this._item6); } else { return; }
+			if (this._len > 7) { cb_item(this._item7); } else { return; }
 
 		}
 
@@ -585,11 +585,11 @@ namespace Eldelin.Broker
 				}
 				return;
 			}
-			// As in ShortList, this stops at the first null slot.
-			if (this._len > 0 && this._item0 != null) { cb_item(this._item0); } else { return; }
-			if (this._len > 1 && this._item1 != null) { cb_item(this._item1); } else { return; }
-			if (this._len > 2 && this._item2 != null) { cb_item(this._item2); } else { return; }
-			if (this._len > 3 && this._item3 != null) { cb_item(this._item3); } else { return; }
+			// As in ShortList, this passes every slot up to the length.
+			if (this._len > 0) { cb_item(this._item0); } else { return; }
+			if (this._len > 1) { cb_item(this._item1); } else { return; }
+			if (this._len > 2) { cb_item(this._item2); } else { return; }
+			if (this._len > 3) { cb_item(this._item3); } else { return; }
 		}
 
 		IEnumerator IEnumerable.GetEnumerator()

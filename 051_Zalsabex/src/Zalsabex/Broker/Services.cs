@@ -452,14 +452,14 @@ namespace Zalsabex.Broker
             else
             {
                 // Fill in the members.
-                if (_len <= 0 || _item0 == null) return; else cb_item(_item0);
-                if (_len <= 1 || _item1 == null) return; else cb_item(_item1);
-                if (_len <= 2 || _item2 == null) return; else cb_item(_item2);
-                if (_len <= 3 || _item3 == null) return; else cb_item(_item3);
-                if (_len <= 4 || _item4 == null) return; else cb_item(_item4);
-                if (_len <= 5 || _item5 == null) return; else cb_item(_item5);
-                if (_len <= 6 || _item6 == null) return; else cb_item(_item6);
-                if (_len <= 7 || _item7 == null) return; else cb_item(_item7);
+                if (_len <= 0) return; else cb_item(_item0);
+                if (_len <= 1) return; else cb_item(_item1);
+                if (_len <= 2) return; else cb_item(_item2);
+                if (_len <= 3) return; else cb_item(_item3);
+                if (_len <= 4) return; else cb_item(_item4);
+                if (_len <= 5) return; else cb_item(_item5);
+                if (_len <= 6) return; else cb_item(_item6);
+                if (_len <= 7) return; else cb_item(_item7);
             }
         }
 
@@ -754,10 +754,10 @@ namespace Zalsabex.Broker
             else
             {
                 // Fill in the members.
-                if (_len <= 0 || _item0 == null) return; else cb_item(_item0);
-                if (_len <= 1 || _item1 == null) return; else cb_item(_item1);
-                if (_len <= 2 || _item2 == null) return; else cb_item(_item2);
-                if (_len <= 3 || _item3 == null) return; else cb_item(_item3);
+                if (_len <= 0) return; else cb_item(_item0);
+                if (_len <= 1) return; else cb_item(_item1);
+                if (_len <= 2) return; else cb_item(_item2);
+                if (_len <= 3) return; else cb_item(_item3);
             }
         }
 
