@@ -2187,6 +2187,7 @@ namespace Zalsabex.Broker.Tidal
                     Debug.WriteInfo("[tidal/storage] Syncing {0} adds", items_to_add.Count);
                     for (int i = 0; i < items_to_add.Count; i++)
                     {
+                        _existing_files[items_to_add[i].ItemId] = items_to_add[i];
                         libsummary.RecordAddedItem();
                     }
                     foreach (var items_to_add_range in items_to_add.Partition(50))
