@@ -94,10 +94,6 @@ namespace Eldelin.Broker.Transport {
             _localip         = root.LocalIP;
             _isenabled       = _galvelin._module.Config.LoadGalvelinIsEnabled(EndpointId);
             Client = new UPNPClient(this, avtransport, renderingcontrol, zonemanager, UPNPQuirks.Galvelin, "galvelin");
-            
-            // This runs before _displayname and _serial's dependents are final, so the first push
-            // sends a null name. Later endpoint changes push it again.
-            _UpdatePushNeighborhood();
 
             _commonconfig = new AudioDeviceCommonConfig( galvelin._module, this );
 
@@ -140,7 +136,7 @@ namespace Eldelin.Broker.Transport {
             _displayname = TransportUtil.MakeDisplayName(zonename,
                                                             _product?.FriendlyName,
                                                             _model);
-
+            _UpdatePushNeighborhood();
         }
         void _SettingsChanged()
         {

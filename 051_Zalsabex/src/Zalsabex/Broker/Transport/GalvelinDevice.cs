@@ -291,7 +291,6 @@ namespace Zalsabex.Broker.Transport
 
 			_isenabled = _galvelin._module.Config.LoadGalvelinIsEnabled(EndpointId);
 			Client = new UPNPClient(this, avtransport, renderingcontrol, zonemanager, UPNPQuirks.Galvelin, "galvelin");
-			_UpdatePushNeighborhood();
 
 			// defined late here in device so we can call supported formats.
 			_commonconfig = new AudioDeviceCommonConfig(galvelin._module,this);
@@ -325,6 +324,7 @@ namespace Zalsabex.Broker.Transport
 			// the common denominator for this family of devices
 			_galvelin._module.DeviceDb.Autodetect(AutodetectData, out _product);
 			_displayname = TransportUtil.MakeDisplayName(zonename, null != _product ? _product.FriendlyName : null, _model);
+			_UpdatePushNeighborhood();
 		}
 
 		/// <summary>
