@@ -493,10 +493,11 @@ namespace Eldelin.Broker.Transport
                         ListenBrainzScrobbler._rate_limit_state[token] = response.RateLimit;
                     }
 
-                    // A failed batch is logged and dropped; it is not re-queued.
+                    // A failed batch is logged and queued again, so it is sent with the next flush.
                     if (!response.Success)
                     {
                         Debug.WriteWarning(@"ListenBrainz batch scrobble failed");
+                        ListenBrainzScrobbler._pending_scrobbles.AddRange(batch);
                     }
                 }
             }

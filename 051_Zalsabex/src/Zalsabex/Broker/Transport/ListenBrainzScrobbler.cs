@@ -431,14 +431,19 @@ namespace Zalsabex.Broker.Transport
                     catch (Exception e)
                     {
                         Debug.WriteWarning("ListenBrainz couldn't post batch: " + e.ToString());
-                        return;
+                        // Kept pending so the listens are sent with the next flush.
+                        _pending_scrobbles.AddRange(batch);
+                        continue;
                     }
                     // Rate-limit state is kept only when the response carries one, so a response
                     // without it leaves the previous value in place.
                     if (result.RateLimit != null)
                         _rate_limit_state[token] = result.RateLimit;
                     if (!result.Success)
+                    {
                         Debug.WriteWarning("ListenBrainz batch scrobble failed");
+                        _pending_scrobbles.AddRange(batch);
+                    }
                 }
             }
         }
