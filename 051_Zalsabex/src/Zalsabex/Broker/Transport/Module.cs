@@ -627,11 +627,10 @@ namespace Zalsabex.Broker.Transport
 		{
 			Post(/*[TransportThread]*/ clientcx =>
 			{
-				// The state checks and the WAV submission run on the client context, not the
-				// transport thread. The result then goes back through the transport thread before
-				// reaching the callback, so it arrives in order with other transport-posted
-				// replies.
-				clientcx.Post(/*[code thread]*/ () =>
+				// The state checks and the WAV submission run on the transport thread. The result
+				// then goes back through the transport thread before reaching the callback, so it
+				// arrives in order with other transport-posted replies.
+				base.Post(/*[TransportThread]*/ () =>
 					{
 						Status status = Status.Success;
 						if (_measurement == null)
