@@ -970,7 +970,8 @@ namespace Eldelin.Broker.Transport
                 // A reset keeps the user's product choice; everything else returns to defaults.
                 string overriden_product_id = _config.EnsureJDictionary("external_config").GetOptString("product_override");
                 _config = _device.GetDefaultConfig(_deviceinfo, _configinfo, (Product)_product ?? _device._product);
-                _config.EnsureJDictionary("external_config")["product_override"] = overriden_product_id;
+                if (overriden_product_id != null)
+                    _config.EnsureJDictionary("external_config")["product_override"] = overriden_product_id;
 
                 Update();
 
@@ -1613,6 +1614,7 @@ namespace Eldelin.Broker.Transport
                 // Completed later by SetEndpoint when the endpoint appears, or by cancel; success
                 // is not reported from the EnableDevice callback.
                 _pending_enable = r => clientcx.Post(() => cb_result(r));
+                var pending = _pending_enable;
 
                 // Without a config the host is first asked for the device's capabilities, and a
                 // default config is built from them and stored before enabling.
@@ -1626,6 +1628,7 @@ namespace Eldelin.Broker.Transport
                             WriteBarrier();
                             _error_message = (string)result_config_info.Status;
                             Update();
+                            if (_pending_enable == pending) _pending_enable = null;
                             clientcx.Post(() => cb_result(new Result<Api.Endpoint>(result_config_info)));
 
                             return;
@@ -1639,6 +1642,7 @@ namespace Eldelin.Broker.Transport
                             if (!result_set_config.IsSuccess)
                             {
                                 // handle failure
+                                if (_pending_enable == pending) _pending_enable = null;
                                 clientcx.Post(() => cb_result(new Result<Api.Endpoint>(result_set_config)));
 
                                 return;
@@ -1657,6 +1661,7 @@ namespace Eldelin.Broker.Transport
                                     // that caller gets the result, so nothing is reported here.
                                     if (result.Status != Status.Canceled)
                                     {
+                                        if (_pending_enable == pending) _pending_enable = null;
                                         clientcx.Post(() => cb_result(new Result<Api.Endpoint>(result)));
 
                                         Update();
@@ -1683,6 +1688,7 @@ namespace Eldelin.Broker.Transport
                             if (result.Status != Status.Canceled)
                             {
                                 // handle failure
+                                if (_pending_enable == pending) _pending_enable = null;
                                 clientcx.Post(() => cb_result(new Result<Api.Endpoint>(result)));
 
                                 // weird state will this become displayable?

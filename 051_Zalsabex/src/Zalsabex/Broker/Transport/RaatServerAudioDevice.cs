@@ -2000,7 +2000,10 @@ namespace Zalsabex.Broker.Transport
             {
                 var product_override = _config.EnsureJDictionary("external_config").GetOptString("product_override");
                 _config = _device.GetDefaultConfig(_deviceinfo, _configinfo, (Product)_product ?? _device._product);
-                _config.EnsureJDictionary("external_config")["product_override"] = product_override;
+                if (product_override != null)
+                {
+                    _config.EnsureJDictionary("external_config")["product_override"] = product_override;
+                }
                 Update();
                 cb_result(Status.Success);
             }
@@ -2169,8 +2172,9 @@ namespace Zalsabex.Broker.Transport
                 _enable_subid = ++__next_enable_subid;
 
                 // The callback is resolved later by SetEndpoint when the endpoint appears, or is
-                // canceled by _Disable or a newer Enable.
+                // canceled by _Disable or a newer Enable; a failure below answers and clears it.
                 _pending_enable = r => clientcx.Post(() => cb_result(r));
+                var pending = _pending_enable;
 
                 // An enabled device needs a config before the server can run it. A default one is
                 // built from a fresh probe and saved first.
@@ -2219,6 +2223,10 @@ namespace Zalsabex.Broker.Transport
                         }
                         else if (result.Status != Status.Canceled)
                         {
+                            if (_pending_enable == pending)
+                            {
+                                _pending_enable = null;
+                            }
                             clientcx.Post(() => cb_result(new Result<Api.Endpoint>(result)));
                             Update();
                         }
@@ -2238,6 +2246,10 @@ namespace Zalsabex.Broker.Transport
                     WriteBarrier();
                     // The status text is stored as the error so that Update() reports "Failed".
                     _error_message = (string)r.Status;
+                    if (_pending_enable == pending)
+                    {
+                        _pending_enable = null;
+                    }
                     Update();
 
                     clientcx.Post(() => cb_result(new Result<Api.Endpoint>(r)));
