@@ -1,6 +1,8 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Zalsabex.Audio;
+using Zalsabex.Broker.Transport;
 using Xunit;
 
 namespace Zalsabex.Tests.Transport
@@ -103,6 +105,18 @@ namespace Zalsabex.Tests.Transport
                 var x = Assert.Throws<BufferedReadException>(() => signal.Read(new byte[4], 0, 1));
                 Assert.IsType<MissingCodecException>(x.InnerException);
             });
+        }
+
+        /// <summary>
+        /// Grouped endpoints are grouped by their SRC plan: two plans without a conversion (no
+        /// filter type set) hash and compare as one key.
+        /// </summary>
+        [Fact]
+        public void SrcPlansWithoutConversion_GroupAsOneKey()
+        {
+            var format = new StreamFormat(2, 16, 44100);
+            var plans = new[] { new SRCPlan { OriginalFormat = format, InitialSRCFormat = format }, new SRCPlan { OriginalFormat = format, InitialSRCFormat = format } };
+            Assert.Single(plans.ToLookup(x => x));
         }
     }
 }
