@@ -3,7 +3,10 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
+using Zalsabex.Broker.Transport;
 using Xunit;
 
 namespace Zalsabex.Tests.Process
@@ -81,6 +84,37 @@ namespace Zalsabex.Tests.Process
                 }
                 try { Directory.Delete(dataroot, true); } catch (IOException) { }
             }
+        }
+
+        /// <summary>
+        /// The broker's RAAT clock source keeps listening after a datagram too short to be a
+        /// reply, so a later sync with a device that answers every query succeeds.
+        /// </summary>
+        [Fact]
+        public async Task ClockSource_SyncsAfterAShortDatagram()
+        {
+            using var clock = new RaatClockSource();
+            using var device = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            device.Send(new byte[] { 1, 2, 3 }, 3, new IPEndPoint(IPAddress.Loopback, clock.LocalPort));
+            await Task.Delay(200);
+            using var stop = new CancellationTokenSource();
+            _ = Task.Run(async () =>
+            {
+                while (!stop.IsCancellationRequested)
+                {
+                    var query = await device.ReceiveAsync(stop.Token);
+                    var reply = new byte[28];
+                    Encoding.ASCII.GetBytes("RAATCLKR").CopyTo(reply, 0);
+                    Array.Copy(query.Buffer, 8, reply, 8, 4);
+                    await device.SendAsync(reply, reply.Length, query.RemoteEndPoint);
+                }
+            });
+
+            var synced = new TaskCompletionSource<ClockSyncResult>();
+            clock.Sync((IPEndPoint)device.Client.LocalEndPoint, r => synced.TrySetResult(r));
+            var result = await synced.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            stop.Cancel();
+            Assert.True(result.IsSuccess);
         }
     }
 }
