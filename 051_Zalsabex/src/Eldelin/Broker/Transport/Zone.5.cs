@@ -651,7 +651,6 @@ namespace Eldelin.Broker.Transport
                     if (session != _audioinput_active_session)
                     {
                         Log.WriteWarning("session lost control while convenience switching");
-                        DeactivateAudioInputSession();
                         return;
                     }
 

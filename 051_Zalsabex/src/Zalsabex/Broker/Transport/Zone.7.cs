@@ -61,7 +61,6 @@ namespace Zalsabex.Broker.Transport
 				if (session != _audioinput_active_session)
 				{
 					Log.WriteWarning("session lost control while convenience switching");
-					this.DeactivateAudioInputSession();
 					return;
 				}
 				LL_Play(
