@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Threading;
 using Base;
 using Xunit;
@@ -34,7 +36,7 @@ namespace Zalsabex.Tests.Transport
         {
             readonly string _music = Path.Combine(Path.GetTempPath(), "squeeze-" + Guid.NewGuid().ToString("N"));
             internal readonly ServerProcess Server;
-            internal readonly string SlimprotoPort;
+            internal readonly string SlimprotoPort, CometdPort;
 
             public Host()
             {
@@ -42,7 +44,9 @@ namespace Zalsabex.Tests.Transport
                     "-squeezebox_isenabled_" + OutputId(NullMac) + "=1", "-squeezebox_isenabled_" + OutputId(PacedMac) + "=1");
                 try
                 {
-                    SlimprotoPort = Server.WaitForLog(@"listening for slimproto clients on port (\d+)").Groups[1].Value;
+                    var ports = Server.WaitForLog(@"listening for slimproto clients on port (\d+), http clients on port (\d+)");
+                    SlimprotoPort = ports.Groups[1].Value;
+                    CometdPort = ports.Groups[2].Value;
                     Server.WaitForLog(@"\[transport\] enabling transport");
                     string staging = _music + "-staging";
                     Directory.CreateDirectory(staging);
@@ -126,6 +130,21 @@ namespace Zalsabex.Tests.Transport
             {
                 End(squeezelite);
             }
+        }
+
+        /// <summary>
+        /// A controller's pause (cometd, as Squeezebox apps send it) for a player that is not
+        /// connected is answered, as a request for a connected one is.
+        /// </summary>
+        [Fact]
+        public void CometdPause_ForAPlayerNotConnected_IsAnswered()
+        {
+            using var http = new HttpClient { Timeout = TimeSpan.FromSeconds(20) };
+            var request = "[{\"channel\":\"/slim/request\",\"id\":\"1\",\"data\":{\"response\":\"/0000abcd/slim/request\",\"request\":[\"02:fc:00:00:00:09\",[\"pause\"]]}}]";
+            var response = http.PostAsync($"http://127.0.0.1:{_host.CometdPort}/cometd", new StringContent(request)).Result;
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            var answer = (JList)JSON.JsonDecode(response.Content.ReadAsStringAsync().Result);
+            Assert.True(((JDictionary)answer.Single()).GetBool("successful"));
         }
 
         [Fact]
