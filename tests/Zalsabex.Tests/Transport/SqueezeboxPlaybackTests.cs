@@ -7,6 +7,8 @@ using System.Net.Http;
 using System.Threading;
 using Base;
 using Xunit;
+using Zalsabex.Audio;
+using Zalsabex.Broker.Transport;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Tests.Music;
 using Zalsabex.Tests.Platform;
@@ -201,6 +203,32 @@ namespace Zalsabex.Tests.Transport
             {
                 End(squeezelite);
             }
+        }
+    }
+
+    /// <summary>
+    /// DoP, as the Squeezebox zone player packs DSD for a player set to take it so: a mono frame
+    /// carries its two DSD bytes as a channel of a stereo frame does, the earlier one above.
+    /// </summary>
+    public class DopEncapsulationTests
+    {
+        static byte[] PackOneFrame(int channels, byte[] dsd)
+        {
+            var dop = new ZonePlayerDopEncapsulation(new StreamFormat(channels, 1, 2822400), (buf, off, frames, _) =>
+            {
+                Array.Copy(dsd, 0, buf, off, frames * channels);
+                return frames;
+            });
+            var pcm = new byte[3 * channels];
+            Assert.Equal(1, dop.ReadFrames(pcm, 0, 1, 0));
+            return pcm;
+        }
+
+        [Fact]
+        public void MonoFrame_CarriesItsDsdBytes_AsAStereoChannelDoes()
+        {
+            var stereo = PackOneFrame(2, new byte[] { 0x11, 0x33, 0x22, 0x44 });
+            Assert.Equal(stereo.Take(3), PackOneFrame(1, new byte[] { 0x11, 0x22 }));
         }
     }
 }
