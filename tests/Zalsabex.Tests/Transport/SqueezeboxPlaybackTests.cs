@@ -2,9 +2,13 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Threading;
 using Base;
 using Xunit;
+using Zalsabex.Audio;
+using Zalsabex.Broker.Transport;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Tests.Music;
 using Zalsabex.Tests.Platform;
@@ -34,7 +38,7 @@ namespace Zalsabex.Tests.Transport
         {
             readonly string _music = Path.Combine(Path.GetTempPath(), "squeeze-" + Guid.NewGuid().ToString("N"));
             internal readonly ServerProcess Server;
-            internal readonly string SlimprotoPort;
+            internal readonly string SlimprotoPort, CometdPort;
 
             public Host()
             {
@@ -42,7 +46,9 @@ namespace Zalsabex.Tests.Transport
                     "-squeezebox_isenabled_" + OutputId(NullMac) + "=1", "-squeezebox_isenabled_" + OutputId(PacedMac) + "=1");
                 try
                 {
-                    SlimprotoPort = Server.WaitForLog(@"listening for slimproto clients on port (\d+)").Groups[1].Value;
+                    var ports = Server.WaitForLog(@"listening for slimproto clients on port (\d+), http clients on port (\d+)");
+                    SlimprotoPort = ports.Groups[1].Value;
+                    CometdPort = ports.Groups[2].Value;
                     Server.WaitForLog(@"\[transport\] enabling transport");
                     string staging = _music + "-staging";
                     Directory.CreateDirectory(staging);
@@ -128,6 +134,21 @@ namespace Zalsabex.Tests.Transport
             }
         }
 
+        /// <summary>
+        /// A controller's pause (cometd, as Squeezebox apps send it) for a player that is not
+        /// connected is answered, as a request for a connected one is.
+        /// </summary>
+        [Fact]
+        public void CometdPause_ForAPlayerNotConnected_IsAnswered()
+        {
+            using var http = new HttpClient { Timeout = TimeSpan.FromSeconds(20) };
+            var request = "[{\"channel\":\"/slim/request\",\"id\":\"1\",\"data\":{\"response\":\"/0000abcd/slim/request\",\"request\":[\"02:fc:00:00:00:09\",[\"pause\"]]}}]";
+            var response = http.PostAsync($"http://127.0.0.1:{_host.CometdPort}/cometd", new StringContent(request)).Result;
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            var answer = (JList)JSON.JsonDecode(response.Content.ReadAsStringAsync().Result);
+            Assert.True(((JDictionary)answer.Single()).GetBool("successful"));
+        }
+
         [Fact]
         public void LibraryTrack_PlaysInTheZone_AndPauseSeekNextChangeIt()
         {
@@ -182,6 +203,32 @@ namespace Zalsabex.Tests.Transport
             {
                 End(squeezelite);
             }
+        }
+    }
+
+    /// <summary>
+    /// DoP, as the Squeezebox zone player packs DSD for a player set to take it so: a mono frame
+    /// carries its two DSD bytes as a channel of a stereo frame does, the earlier one above.
+    /// </summary>
+    public class DopEncapsulationTests
+    {
+        static byte[] PackOneFrame(int channels, byte[] dsd)
+        {
+            var dop = new ZonePlayerDopEncapsulation(new StreamFormat(channels, 1, 2822400), (buf, off, frames, _) =>
+            {
+                Array.Copy(dsd, 0, buf, off, frames * channels);
+                return frames;
+            });
+            var pcm = new byte[3 * channels];
+            Assert.Equal(1, dop.ReadFrames(pcm, 0, 1, 0));
+            return pcm;
+        }
+
+        [Fact]
+        public void MonoFrame_CarriesItsDsdBytes_AsAStereoChannelDoes()
+        {
+            var stereo = PackOneFrame(2, new byte[] { 0x11, 0x33, 0x22, 0x44 });
+            Assert.Equal(stereo.Take(3), PackOneFrame(1, new byte[] { 0x11, 0x22 }));
         }
     }
 }

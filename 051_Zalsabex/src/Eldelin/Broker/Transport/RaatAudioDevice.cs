@@ -703,6 +703,7 @@ namespace Eldelin.Broker.Transport
                 _module._AddRaatEndpoint(this, EndpointType.ZalsabexReady);
 
                 OnChanged();
+                clientcx.Post(() => cb_result(Status.Success));
             });
         }
 
@@ -1314,6 +1315,7 @@ namespace Eldelin.Broker.Transport
                     Dirty();
 
                     _new_resyncdelay = delay;
+                    clientcx.Post(() => cb_result(Status.Success));
                 });
             }
 
