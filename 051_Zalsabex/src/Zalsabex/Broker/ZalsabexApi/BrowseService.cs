@@ -510,8 +510,9 @@ namespace Zalsabex.Broker.ZalsabexApi
                             if (result.Value.Type == Eldelin.Broker.ULoadType.List) {
                                 // Replaces the top list with a freshly loaded one at the same
                                 // level, which gets a new list id.
+                                var load_item = session.Current.LoadItem;
                                 session.Pop(1);
-                                session.Push(session.Current.LoadItem, result.Value.List, uargs);
+                                session.Push(load_item, result.Value.List, uargs);
                                 rcx.Complete("Success", new JDictionary  {
                                     {"action", "list"},
                                     {"list", session.Current.ToJson()}
