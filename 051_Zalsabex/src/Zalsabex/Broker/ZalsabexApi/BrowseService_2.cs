@@ -479,8 +479,9 @@ public class BrowseService_2 : ApiService
                         // following Push would then add a second copy instead of replacing. A top
                         // list with a non-null LoadItem was pushed by the item path, so at least
                         // two lists exist here.
+                        var load_item = session.Current.LoadItem;
                         session.Pop(1);
-                        session.Push(session.Current.LoadItem, result.Value.List, uargs);
+                        session.Push(load_item, result.Value.List, uargs);
                         rcx.Complete("Success", new JDictionary
                         {
                             { "action", "list" },
