@@ -55,16 +55,13 @@ namespace Zalsabex.Broker.ZalsabexApi
         {
             string json = JSON.JsonEncode(EndpointToJson(ep), true, false);
             string previous_json;
-            if (_last_endpoint_data.TryGetValue(ep, out previous_json))
+            // An object with no stored snapshot yet counts as changed, and the snapshot is
+            // recorded so later calls compare against it.
+            if (!_last_endpoint_data.TryGetValue(ep, out previous_json) || previous_json != json)
             {
-                if (previous_json != json)
-                {
-                    _last_endpoint_data[ep] = json;
-                    return true;
-                }
+                _last_endpoint_data[ep] = json;
+                return true;
             }
-            // First sighting only records a baseline and reports false, so an object is reported
-            // as changed only once a later snapshot differs from the stored one.
             _last_endpoint_data[ep] = json;
             return false;
         }
@@ -73,13 +70,10 @@ namespace Zalsabex.Broker.ZalsabexApi
         {
             string json = JSON.JsonEncode(ZoneToJson(ep), true, false);
             string previous_json;
-            if (_last_zone_data.TryGetValue(ep, out previous_json))
+            if (!_last_zone_data.TryGetValue(ep, out previous_json) || previous_json != json)
             {
-                if (previous_json != json)
-                {
-                    _last_zone_data[ep] = json;
-                    return true;
-                }
+                _last_zone_data[ep] = json;
+                return true;
             }
             _last_zone_data[ep] = json;
             return false;
@@ -130,7 +124,7 @@ namespace Zalsabex.Broker.ZalsabexApi
                     // Outputs whose zone has gone null are also reported as removed, because
                     // EndpointToJson reads the zone id and would fail on them.
                     var removed_endpoints = _subscribed_endpoints.Except(_broker.Transport.Endpoints).Union(_subscribed_endpoints.Where(x => x.Zone == null), EndpointIdComparer.Instance).ToList();
-                    var added_endpoints = _broker.Transport.Endpoints.Except(_subscribed_endpoints).ToList();
+                    var added_endpoints = _broker.Transport.Endpoints.Except(_subscribed_endpoints).Where(x => x.Zone != null).ToList();
                     // Zones that are being added or removed in this pass are taken out of the
                     // changed list, so one zone never shows up in two categories of the same
                     // message.
@@ -451,7 +445,7 @@ namespace Zalsabex.Broker.ZalsabexApi
         JList GetOutputsList()
         {
             var ret = new JList();
-            foreach (var ep in _broker.Transport.Endpoints)
+            foreach (var ep in _broker.Transport.Endpoints.Where(x => x.Zone != null))
                 ret.Add(EndpointToJson(ep));
             return ret;
         }

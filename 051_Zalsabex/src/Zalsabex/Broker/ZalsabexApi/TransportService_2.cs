@@ -49,8 +49,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 		private bool _timer_pending;
 
 		/// <summary>
-		/// The last JSON sent for each zone. A zone's first encoding only records this baseline, so
-		/// it is never reported as changed.
+		/// The last JSON sent for each zone. A zone with no stored encoding yet counts as changed.
 		/// </summary>
 		private Dictionary<Zone, string> _last_zone_data = new Dictionary<Zone, string>();
 
@@ -123,13 +122,14 @@ namespace Zalsabex.Broker.ZalsabexApi
 		}
 
 		/// <summary>
-		/// Returns true only when a stored encoding exists and differs from the new one. The new
-		/// encoding is stored either way, so a second call with no change in between returns false.
+		/// Returns true when no encoding is stored yet or the stored one differs from the new one.
+		/// The new encoding is stored either way, so a second call with no change in between
+		/// returns false.
 		/// </summary>
 		private bool _ActuallyChanged(Endpoint ep)
 		{
 			string value = JSON.JsonEncode(EndpointToJson(ep), true, false);
-			if (_last_endpoint_data.TryGetValue(ep, out var current) && current != value)
+			if (!_last_endpoint_data.TryGetValue(ep, out var current) || current != value)
 			{
 				_last_endpoint_data[ep] = value;
 				return true;
@@ -146,7 +146,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 		private bool _ActuallyChanged(Zone zone)
 		{
 			string value = JSON.JsonEncode(ZoneToJson(zone, for_diff: true), true, false);
-			if (_last_zone_data.TryGetValue(zone, out var current) && current != value)
+			if (!_last_zone_data.TryGetValue(zone, out var current) || current != value)
 			{
 				_last_zone_data[zone] = value;
 				return true;
@@ -158,7 +158,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 		private bool _ActuallyChanged_Seek(Zone zone)
 		{
 			string value = JSON.JsonEncode(ZoneSeekToJson(zone), true, false);
-			if (_last_zone_seek_data.TryGetValue(zone, out var current) && current != value)
+			if (!_last_zone_seek_data.TryGetValue(zone, out var current) || current != value)
 			{
 				_last_zone_seek_data[zone] = value;
 				return true;
@@ -170,7 +170,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 		private bool _ActuallyChanged_Waveform(Zone zone)
 		{
 			string value = JSON.JsonEncode(ZoneWaveformToJson(zone), true, false);
-			if (_last_zone_waveform_data.TryGetValue(zone, out var current) && current != value)
+			if (!_last_zone_waveform_data.TryGetValue(zone, out var current) || current != value)
 			{
 				_last_zone_waveform_data[zone] = value;
 				return true;
@@ -232,7 +232,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 							where x.Zone == null
 							select x, EndpointIdComparer.Instance)
 						.ToList();
-					List<Endpoint> list4 = _broker.Transport.Endpoints.Except(_subscribed_endpoints).ToList();
+					List<Endpoint> list4 = _broker.Transport.Endpoints.Except(_subscribed_endpoints).Where(x => x.Zone != null).ToList();
 					// Changed, seek and waveform sets leave out zones that are being added or
 					// removed. Each _ActuallyChanged call also refreshes the cached encoding as a
 					// side effect.
@@ -822,7 +822,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 		private JList GetOutputsList()
 		{
 			JList jList = new JList();
-			foreach (Endpoint endpoint in _broker.Transport.Endpoints)
+			foreach (Endpoint endpoint in _broker.Transport.Endpoints.Where(x => x.Zone != null))
 			{
 				jList.Add(EndpointToJson(endpoint));
 			}

@@ -281,15 +281,14 @@ namespace Zalsabex.Broker.ZalsabexApi
         }
 
         /// <summary>
-        /// Compares the encoded JSON with the last one sent for this endpoint. The first call for
-        /// an endpoint only records a baseline and returns false, so an endpoint is never reported
-        /// as changed the first time it is seen.
+        /// Compares the encoded JSON with the last one sent for this endpoint. An endpoint with no
+        /// stored encoding yet counts as changed, and its encoding is recorded for later calls.
         /// </summary>
         bool _ActuallyChanged(Endpoint ep)
         {
             var epdata = JSON.JsonEncode(EndpointToJson(ep));
             string t;
-            if (_last_endpoint_data.TryGetValue(ep, out t) && t != epdata)
+            if (!_last_endpoint_data.TryGetValue(ep, out t) || t != epdata)
             {
                 _last_endpoint_data[ep] = epdata;
                 return true;
@@ -308,7 +307,7 @@ namespace Zalsabex.Broker.ZalsabexApi
         {
             var zone_data = JSON.JsonEncode(ZoneToJson(zone, true));
             string t;
-            if (_last_zone_data.TryGetValue(zone, out t) && t != zone_data)
+            if (!_last_zone_data.TryGetValue(zone, out t) || t != zone_data)
             {
                 _last_zone_data[zone] = zone_data;
                 return true;
@@ -326,7 +325,7 @@ namespace Zalsabex.Broker.ZalsabexApi
         {
             var zone_data = JSON.JsonEncode(ZoneSeekToJson(zone));
             string t;
-            if (_last_zone_seek_data.TryGetValue(zone, out t) && t != zone_data)
+            if (!_last_zone_seek_data.TryGetValue(zone, out t) || t != zone_data)
             {
                 _last_zone_seek_data[zone] = zone_data;
                 return true;
@@ -340,7 +339,7 @@ namespace Zalsabex.Broker.ZalsabexApi
         {
             var zone_data = JSON.JsonEncode(ZoneWaveformToJson(zone));
             string t;
-            if (_last_zone_waveform_data.TryGetValue(zone, out t) && t != zone_data)
+            if (!_last_zone_waveform_data.TryGetValue(zone, out t) || t != zone_data)
             {
                 _last_zone_waveform_data[zone] = zone_data;
                 return true;
@@ -407,7 +406,7 @@ namespace Zalsabex.Broker.ZalsabexApi
                     // EndpointToJson reads ep.Zone and cannot encode them.
                     var removed_endpoints = _subscribed_endpoints.Except(_broker.Transport.Endpoints).
                                                 Union(_subscribed_endpoints.Where(x=> x.Zone == null), EndpointIdComparer.Instance).ToList();
-                    var added_endpoints = _broker.Transport.Endpoints.Except(_subscribed_endpoints).ToList();
+                    var added_endpoints = _broker.Transport.Endpoints.Except(_subscribed_endpoints).Where(x => x.Zone != null).ToList();
 
                     // The _ActuallyChanged filters run while the list is built, so they update the
                     // stored baselines even for zones that are later sent in another form.
@@ -1017,7 +1016,7 @@ namespace Zalsabex.Broker.ZalsabexApi
         JList GetOutputsList()
         {
             var outputslist = new JList();
-            foreach (var ep in _broker.Transport.Endpoints)
+            foreach (var ep in _broker.Transport.Endpoints.Where(x => x.Zone != null))
             {
                 outputslist.Add(EndpointToJson(ep));
             }
