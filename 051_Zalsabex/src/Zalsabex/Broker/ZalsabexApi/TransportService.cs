@@ -29,6 +29,8 @@ namespace Zalsabex.Broker.ZalsabexApi
                     z.Changed += ev_zone_changed;
                 foreach (Api.Endpoint ep in _broker.Transport.Endpoints)
                     ep.Changed += ev_endpoint_changed;
+                _subscribed_zones.Replace(_broker.Transport.Zones);
+                _subscribed_endpoints.Replace(_broker.Transport.Endpoints);
             };
 
             _zone_subscriptions.Deactivated += delegate {

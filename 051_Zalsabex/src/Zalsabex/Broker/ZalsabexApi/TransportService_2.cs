@@ -1597,9 +1597,13 @@ namespace Zalsabex.Broker.ZalsabexApi
 			}
 			else
 			{
-				// No reply is sent on this path. A queue_item_id that is not an integer makes
-				// long.Parse throw.
+				// The reply waits for the next update pass. A queue_item_id that is not an integer
+				// makes long.Parse throw.
 				zone.Queue.PlayFromHere(long.Parse(request.GetString("queue_item_id")));
+				Delay(delegate
+				{
+					rcx.Complete("Success");
+				});
 			}
 		}
 
@@ -1616,6 +1620,8 @@ namespace Zalsabex.Broker.ZalsabexApi
 			{
 				endpoint.Changed += new System.Action<Endpoint>(ev_endpoint_changed);
 			}
+			_subscribed_zones.Replace(_broker.Transport.Zones);
+			_subscribed_endpoints.Replace(_broker.Transport.Endpoints);
 		}
 
 		/// <summary>
