@@ -19,9 +19,12 @@ namespace Zalsabex.Broker.ZalsabexApi
         {
             _broker = broker;
 
-            // Handlers get attached on the first activation and removed on the last deactivation,
-            // so nothing listens while nobody is subscribed.
-            _zone_subscriptions.Activated += delegate {
+            // Handlers get attached on the first activation of zone or output subscriptions and
+            // removed on the last deactivation, so nothing listens while nobody is subscribed.
+            int refcnt = 0;
+            Action activated = delegate {
+                if (++refcnt != 1)
+                    return;
                 Log.WriteInfo("[roonapi/transport] activating zone subscriptions");
                 _broker.Transport.Zones.Changed += ev_zones_endpoints_changed;
                 _broker.Transport.Endpoints.Changed += ev_zones_endpoints_changed;
@@ -33,7 +36,9 @@ namespace Zalsabex.Broker.ZalsabexApi
                 _subscribed_endpoints.Replace(_broker.Transport.Endpoints);
             };
 
-            _zone_subscriptions.Deactivated += delegate {
+            Action deactivated = delegate {
+                if (--refcnt != 0)
+                    return;
                 Log.WriteInfo("[roonapi/transport] deactivating zone subscriptions");
                 _broker.Transport.Zones.Changed -= ev_zones_endpoints_changed;
                 _broker.Transport.Endpoints.Changed -= ev_zones_endpoints_changed;
@@ -47,6 +52,11 @@ namespace Zalsabex.Broker.ZalsabexApi
                 _subscribed_zones.Clear();
                 _subscribed_endpoints.Clear();
             };
+
+            _zone_subscriptions.Activated += activated;
+            _zone_subscriptions.Deactivated += deactivated;
+            _output_subscriptions.Activated += activated;
+            _output_subscriptions.Deactivated += deactivated;
         }
 
         /// <summary>

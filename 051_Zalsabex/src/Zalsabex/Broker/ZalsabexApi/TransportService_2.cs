@@ -1555,6 +1555,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 			rcx.Client.Disconnected += delegate
 			{
 				_queue_subs.Remove(sub);
+				sub.Unsubscribe();
 			};
 			_queue_subs.Add(sub);
 			sub.Update(_broker);

@@ -258,6 +258,9 @@ namespace Zalsabex.Broker.ZalsabexApi
             {
                 ep.Changed += ev_endpoint_changed;
             }
+
+            _subscribed_zones.Replace(_broker.Transport.Zones);
+            _subscribed_endpoints.Replace(_broker.Transport.Endpoints);
         }
 
         void _DeactivateZoneSubscriptions()
@@ -393,7 +396,7 @@ namespace Zalsabex.Broker.ZalsabexApi
         {
             bool updated = false;
 
-            if (_zone_subscriptions.IsSubscribed)
+            if (_zone_subscriptions.IsSubscribed || _output_subscriptions.IsSubscribed)
             {
                 if (_lists_dirty || _dirty_endpoints.Count > 0 || _dirty_zones.Count > 0)
                 {
@@ -1822,6 +1825,7 @@ namespace Zalsabex.Broker.ZalsabexApi
             rcx.Client.Disconnected += () =>
             {
                 _queue_subs.Remove(sub);
+                sub.Unsubscribe();
             };
 
             _queue_subs.Add(sub);
@@ -1860,6 +1864,7 @@ namespace Zalsabex.Broker.ZalsabexApi
             }
 
             zone.Queue.PlayFromHere(long.Parse(request.GetString("queue_item_id")));
+            Delay(() => { rcx.Complete("Success"); });
         }
 
         enum PlaybackMethod { PlayNow, AddNext, AddToQueue, ShufflePlay, ZalsabexRadio }
