@@ -216,7 +216,7 @@ namespace Zalsabex.Broker.ZalsabexApi
                 // display's service display rather than as a new display, and only the first match
                 // is used.
                 if(Transport.ZoneDisplayManager.IsCrossLinkMatch(cc.UniqueId, e.Backend.UniqueId)) {
-                    _state.Transport.RegisterZoneDisplayServiceDisplay(cc, key);
+                    _state.Transport.RegisterZoneDisplayServiceDisplay(cc, e.Backend.UniqueId);
                     return;
                 }
             }
