@@ -32,9 +32,14 @@ namespace Zalsabex.Broker.Zenvenex
                 // With no account there is nothing to refresh, so the caller is answered at once
                 // and nothing is queued.
                 if (_accountdata == null) { old_cb_result(Base.Status.NotLoggedIn); return; }
-                // A disabled account returns here without calling the callback, so the caller is
-                // never answered.
-                if (_accountdata.IsDisabled) { return; }
+                // A disabled account is not refreshed; the caller is answered at once and nothing
+                // is queued.
+                if (_accountdata.IsDisabled)
+                {
+                    if (update_status) { _TransitionStatus(_LoginStatus.Disabled, null, true); }
+                    old_cb_result(Base.Status.NotLoggedIn);
+                    return;
+                }
                 _refresh_token_result_cbs.Add(old_cb_result);
                 // Only the first caller starts a refresh. Later callers queue their callback here
                 // and get the same result when the in-flight refresh finishes, so overlapping
