@@ -681,6 +681,22 @@ namespace Zalsabex
                                             case "Volume":
                                                 HandleResult("Volume", doc, reader.GetAttribute("result"));
                                                 break;
+
+                                            case "Mode":
+                                                HandleResult("Mode", doc, reader.GetAttribute("result"));
+                                                break;
+
+                                            case "Filter":
+                                                HandleResult("Filter", doc, reader.GetAttribute("result"));
+                                                break;
+
+                                            case "Shaper":
+                                                HandleResult("Shaper", doc, reader.GetAttribute("result"));
+                                                break;
+
+                                            case "Rate":
+                                                HandleResult("Rate", doc, reader.GetAttribute("result"));
+                                                break;
                                         }
                                     }
                                     else if (reader.NodeType == XmlNodeType.EndElement)
@@ -968,7 +984,7 @@ namespace Zalsabex
                     {
                         if (result.IsSuccess)
                             OnStateFull(result.Value);
-                    }, true, quiet);
+                    }, quiet, quiet);
                 }
 
 
@@ -1058,19 +1074,22 @@ namespace Zalsabex
 
                 /// <summary>
                 /// Queues the null request that stops playback and clears the playlist, then sleeps
-                /// 300 ms so it has a chance to be written. The sleep happens while holding _lock,
-                /// which blocks other callers for that time.
+                /// 300 ms so it has a chance to be written. The sleep happens after _lock is
+                /// released, so the write thread can send meanwhile.
                 /// </summary>
                 public void CleanUp()
                 {
+                    bool queued = false;
                     lock (_lock)
                     {
                         if (_clientstate == ClientState.Connected)
                         {
                             this._writethread.QueueRequest(null);
-                            System.Threading.Thread.Sleep(300);
+                            queued = true;
                         }
                     }
+                    if (queued)
+                        System.Threading.Thread.Sleep(300);
                 }
 
                 /// <summary>
@@ -1199,9 +1218,9 @@ namespace Zalsabex
                 public void PlaylistAdd(string uri, bool queued, ResultCallback cb_result = null, bool quiet = false)
                 {
                     // Once authenticated, the uri is sent encrypted as secure_uri with a fresh
-                    // nonce, and plain uri is used only otherwise. This relies on _authenticator
-                    // being set, so the call requires an established connection.
-                    if (_authenticator.Authenticated())
+                    // nonce, and plain uri is used only otherwise. Without an authenticator the
+                    // plain form is queued, which fails the callback when not connected.
+                    if (_authenticator != null && _authenticator.Authenticated())
                     {
                         // The nonce is taken when the call is made, not when the request is
                         // written, and the same nonce is used both to encrypt and in the nonce
@@ -1442,9 +1461,8 @@ namespace Zalsabex
 
                 public void SetMode(double value, ResultCallback cb_result = null, bool quiet = false)
                 {
-                    // The reply is awaited under the name "Mode", but the parser has no case for
-                    // Mode, Filter, Shaper or Rate. The write thread therefore waits until the
-                    // pending name is cleared by a state change.
+                    // The reply is awaited under the name "Mode". The parser matches Mode,
+                    // Filter, Shaper and Rate replies by their element names.
                     SendRequest("Mode", cb_result, xw =>
                     {
                         xw.WriteStartDocument();
