@@ -292,6 +292,8 @@ namespace Zalsabex.MultiNAT
 					return "Unexpected uPnP Control Response - See Log";
 				case MapError.UnexpectedError:
 					return "Unexpected Error - See Log";
+				case MapError.CGNATDetected:
+					return "Carrier Grade NAT (CGNAT) Detected";
 				case MapError.NoNATDetected:
 					return "No NAT Detected";
 				case MapError.PartialNetworkTrace:
@@ -327,6 +329,8 @@ namespace Zalsabex.MultiNAT
 				case MapError.UnexpectedUPnPControlResponse:
 				case MapError.UnexpectedError:
 					return "Unexpected Error during Port Forwarding";
+				case MapError.CGNATDetected:
+					return "Carrier Grade NAT (CGNAT) Detected. Port Forwarding is not possible on this Network";
 				case MapError.NoNATDetected:
 					return "No NAT Detected";
 				case MapError.PartialNetworkTrace:
