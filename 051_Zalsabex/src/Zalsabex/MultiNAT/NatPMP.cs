@@ -17,14 +17,16 @@ namespace Zalsabex.MultiNAT
 		private readonly IPAddress _gateway_address;
 		private UdpClient _udp_Client;
 		private MultiNatLogger _logger;
+		private readonly byte[] _pcp_nonce = new byte[12];
 
 		public NatPMP(IPAddress gatewayAddress, MultiNatLogger logger)
 		{
 			_gateway_address = gatewayAddress;
 			_logger = logger;
 			_udp_Client = new UdpClient();
+			Random.Shared.NextBytes(_pcp_nonce);
 			// This socket timeout applies only to synchronous receives. The async calls below are
-			// bounded by WaitAsync instead.
+			// bounded by a cancellation timeout instead.
 			_udp_Client.Client.ReceiveTimeout = 2000;   // 2-second timeout
 		}
 
@@ -39,12 +41,11 @@ namespace Zalsabex.MultiNAT
 			try
 			{
 				// NAT-PMP probe: request with OP = EXTERNAL ADDRESS REQUEST (0).
-				var probeData = new byte[1];
+				var probeData = new byte[2];
 				await _udp_Client.SendAsync(probeData, probeData.Length, new IPEndPoint(_gateway_address, NAT_PMP_PORT));
 
-				// If the wait times out, the pending receive is not cancelled. A late reply may
-				// then be taken by the next ReceiveAsync on this socket.
-				var response = await _udp_Client.ReceiveAsync().WaitAsync(TimeSpan.FromMilliseconds(1500));
+				// If the wait times out, the pending receive is cancelled.
+				var response = await ReceiveWithTimeout(1500);
 				if (response.Buffer.Length >= 3 && response.Buffer[0] == 0)
 				{
 					protocols = NatProtocols.NatPmp;
@@ -62,7 +63,7 @@ namespace Zalsabex.MultiNAT
 				var probeData = new byte[] { PCP_VERSION, 0 };
 				await _udp_Client.SendAsync(probeData, probeData.Length, new IPEndPoint(_gateway_address, NAT_PMP_PORT));
 
-				var response = await _udp_Client.ReceiveAsync().WaitAsync(TimeSpan.FromMilliseconds(1500));
+				var response = await ReceiveWithTimeout(1500);
 				// Both probes go to port 5351, so the first byte of the reply is what tells a PCP
 				// answer (version 2) from a NAT-PMP answer (version 0).
 				if (response.Buffer.Length >= 4 && response.Buffer[0] == PCP_VERSION)
@@ -110,7 +111,7 @@ namespace Zalsabex.MultiNAT
 				WriteUInt32BE(request, 8, lifetimeSeconds);
 
 				await _udp_Client.SendAsync(request, request.Length, new IPEndPoint(_gateway_address, NAT_PMP_PORT));
-				var response = await _udp_Client.ReceiveAsync().WaitAsync(TimeSpan.FromMilliseconds(3000));
+				var response = await ReceiveWithTimeout(3000);
 				if (response.Buffer.Length >= 12)
 				{
 					byte version = response.Buffer[0];
@@ -158,7 +159,7 @@ namespace Zalsabex.MultiNAT
 				var request = new byte[] { 0, 0, 0, 0 };
 				await _udp_Client.SendAsync(request, request.Length, new IPEndPoint(_gateway_address, NAT_PMP_PORT));
 
-				var response = await _udp_Client.ReceiveAsync().WaitAsync(TimeSpan.FromMilliseconds(1500));
+				var response = await ReceiveWithTimeout(1500);
 				if (response.Buffer.Length >= 12)
 				{
 					byte version = response.Buffer[0];
@@ -208,7 +209,7 @@ namespace Zalsabex.MultiNAT
 			_logger?.WriteInfo($"PCP OpenPort: {protocol} {internalPort}->{externalPort} via {_gateway_address}");
 			try
 			{
-				var request = new byte[24];
+				var request = new byte[60];
 
 				request[0] = PCP_VERSION;
 				request[1] = 1; // Opcode MAP, request (R=0)
@@ -216,18 +217,22 @@ namespace Zalsabex.MultiNAT
 				Array.Copy(BitConverter.GetBytes(IPAddress.HostToNetworkOrder((int)lifetimeSeconds)), 0, request, 4, 4);
 				if (localIp != null)
 				{
-					Array.Copy(localIp.GetAddressBytes(), 0, request, 8, 4);
+					Array.Copy(localIp.MapToIPv6().GetAddressBytes(), 0, request, 8, 16);
 				}
 
+				// MAP payload: nonce, protocol, ports and suggested external address.
+				Array.Copy(_pcp_nonce, 0, request, 24, 12);
 				// The IANA protocol number goes here: 6 for TCP, 17 for UDP.
-				request[23] = protocol == ProtocolType.Tcp ? (byte)6 : (byte)17;
-				Array.Copy(BitConverter.GetBytes(IPAddress.HostToNetworkOrder((short)internalPort)), 0, request, 12, 2);
-				Array.Copy(BitConverter.GetBytes(IPAddress.HostToNetworkOrder((short)externalPort)), 0, request, 14, 2);
+				request[36] = protocol == ProtocolType.Tcp ? (byte)6 : (byte)17;
+				Array.Copy(BitConverter.GetBytes(IPAddress.HostToNetworkOrder((short)internalPort)), 0, request, 40, 2);
+				Array.Copy(BitConverter.GetBytes(IPAddress.HostToNetworkOrder((short)externalPort)), 0, request, 42, 2);
+				request[54] = 0xFF;
+				request[55] = 0xFF; // no preferred external IPv4 address
 
 				await _udp_Client.SendAsync(request, request.Length, new IPEndPoint(_gateway_address, NAT_PMP_PORT));
-				var response = await _udp_Client.ReceiveAsync().WaitAsync(TimeSpan.FromMilliseconds(3000));
+				var response = await ReceiveWithTimeout(3000);
 
-				return response.Buffer.Length >= 24 && response.Buffer[1] == 1 && BitConverter.ToUInt16(response.Buffer, 8) == 0;
+				return response.Buffer.Length >= 24 && response.Buffer[1] == 0x81 && response.Buffer[3] == 0;
 			}
 			catch (Exception)
 			{
@@ -245,6 +250,12 @@ namespace Zalsabex.MultiNAT
 		}
 
 		// Helpers
+		private async Task<UdpReceiveResult> ReceiveWithTimeout(int milliseconds)
+		{
+			using var cts = new CancellationTokenSource(milliseconds);
+			return await _udp_Client.ReceiveAsync(cts.Token);
+		}
+
 		private static void WriteUInt16BE(byte[] buffer, int offset, ushort value)
 		{
 			// For example, 0x1F90 (port 8080) is written as the bytes 1F 90.
