@@ -196,7 +196,7 @@ public sealed class MacUpdateInstaller : UpdateInstallerBase
         script.AppendLine($"mv '{bundlepath}'/update.tmp '{bundlepath}'/update || exit 8");
         script.AppendLine($"");
 
-        var scriptpath = Path.Combine(workdir, "update.sh");
+        var scriptpath = Path.Combine(Path.GetDirectoryName(pathOnDisk)!, "update.sh");
         File.WriteAllText(scriptpath, script.ToString());
 
         Log.WriteDebug("[base/updater] bp = " + bp);
