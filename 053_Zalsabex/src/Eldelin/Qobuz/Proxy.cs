@@ -1088,12 +1088,16 @@ namespace Eldelin.Qobuz {
 			{
 				var md5 = new StringBuilder(endpoint.Replace("/", ""));
 
+				Values.Remove("request_ts");
+				Values.Remove("request_sig");
+
 				foreach (var kvp in Values) {
 					var v = kvp.Value;
 					if (v == null) { continue; }
 
 					md5.Append(kvp.Key);
-					md5.Append(v);
+					var lv = v as IList;
+					md5.Append(lv != null ? string.Join(",", lv.Cast<object>().Where(x => x != null)) : v.ToString());
 				}
 
 				var ts = QobuzUtils.ToUnixTimeSeconds(DateTime.UtcNow);
@@ -1175,8 +1179,10 @@ namespace Eldelin.Qobuz {
 				if (http_result.StatusCode == 400)
 					return Status.InvalidRequest;
 
-				if (http_result.StatusCode == 401)
+				if (http_result.StatusCode == 401) {
+					OnNotLoggedIn();
 					return Status.Unauthorized;
+				}
 		
 				if (http_result.StatusCode == 402)
 					return Status.InvalidRequest;

@@ -140,10 +140,10 @@ namespace Zalsabex.Qobuz
                     if (kp.Value != null)
                     {
                         str.Append(kp.Key);
-                        // Values are appended through their own ToString, with no URL encoding.
-                        // The signature is therefore over raw values, while the query string
-                        // carries encoded ones.
-                        str.Append(kp.Value);
+                        // Values are appended with no URL encoding, a list as its items joined by
+                        // commas as ToString writes it. The signature is therefore over raw
+                        // values, while the query string carries encoded ones.
+                        str.Append(kp.Value is IList lv ? string.Join(",", lv.Cast<object>().Where(x => x != null)) : kp.Value);
 
                     }
                 }
@@ -381,7 +381,11 @@ namespace Zalsabex.Qobuz
                     // 400 and 402 both map to InvalidRequest, so callers cannot tell the two apart
                     // from the status.
                     if (http_result.StatusCode == 400) return Status.InvalidRequest;
-                    if (http_result.StatusCode == 401) return Status.Unauthorized;
+                    if (http_result.StatusCode == 401)
+                    {
+                        OnNotLoggedIn();
+                        return Status.Unauthorized;
+                    }
                     if (http_result.StatusCode == 402) return Status.InvalidRequest;
                     if (http_result.StatusCode == 404) return Status.NotFound;
                     // 999 is the one non-standard code mapped to NetworkError.
