@@ -135,6 +135,8 @@ namespace Zalsabex.Qobuz
                 
                 // Values is a SortedDictionary, so the hashed order matches the order in which
                 // ToString writes the query string. Any new parameter changes the signature.
+                Values.Remove("request_ts");
+                Values.Remove("request_sig");
                 foreach(var kp in Values)
                 {
                     if (kp.Value != null)
