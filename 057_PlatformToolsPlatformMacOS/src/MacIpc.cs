@@ -40,6 +40,14 @@ namespace PlatformTools.Platform.MacOS
                     NSDistributedNotificationCenter.DefaultCenter.AddObserver(this, new ObjCRuntime.Selector("notificationReceived:"), ipc_id, "", NSNotificationSuspensionBehavior.DeliverImmediately);
                 }
             }
+            protected override void Dispose(bool disposing)
+            {
+                if (Handle != IntPtr.Zero) {
+                    NSDistributedNotificationCenter.DefaultCenter.RemoveObserver(this);
+                }
+                base.Dispose(disposing);
+            }
+
             [Export("notificationReceived:")]
             public void NotificationReceived(Foundation.NSNotification note)
             {
