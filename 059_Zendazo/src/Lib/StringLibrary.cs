@@ -408,7 +408,7 @@ namespace Zendazo.Lib
         {
             double value = 0;
             len = 0;
-            while (i < x.Length && (x[i] == '.' || _IsDigit(x[i])))
+            while (i < x.Length && _IsDigit(x[i]))
             {
                 // Digits accumulate in base ten, so "042" gives 42.
                 value = value * 10 + (x[i] - '0');
@@ -435,11 +435,11 @@ namespace Zendazo.Lib
             if (x != null && y == null)
                 return -1;
 
-            // Both indices are bounded by the shorter length, even after they drift apart on
+            // Each index is bounded by its own string's length, even after they drift apart on
             // numbers of unequal width.
-            int minlen = Math.Min(x.Length, y.Length);
+            int i = 0, j = 0;
 
-            for (int i = 0, j = 0; i < minlen && j < minlen; i++, j++)
+            for (; i < x.Length && j < y.Length; i++, j++)
             {
                 bool numX = _IsDigit(x[i]), numY = _IsDigit(y[j]);
 
@@ -486,14 +486,15 @@ namespace Zendazo.Lib
                 }
             }
 
-            // When the shared part ties, the longer string sorts after.
-            if (x.Length > minlen)
+            // When the shared part ties, the string with characters left sorts after.
+            if (i < x.Length)
                 return 1;
 
-            if (y.Length > minlen)
+            if (j < y.Length)
                 return -1;
 
-            throw new InvalidOperationException(string.Format("compare[2] '{0}' '{1}'", x, y));
+            // Equal numbers written with more digits make the longer string sort after.
+            return x.Length != y.Length ? x.Length - y.Length : string.CompareOrdinal(x, y);
         }
     }
 }
