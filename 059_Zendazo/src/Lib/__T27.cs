@@ -196,7 +196,7 @@ namespace Zendazo.Lib
 
         public IEnumerable<int> constmethod_range(int i, int j, int k)
         {
-            if (i < j) for(int x = i; x < j;x += k)
+            if (i < j && k > 0) for(int x = i; x < j;x += k)
             {
               yield return x;
             }
