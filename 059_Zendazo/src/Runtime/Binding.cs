@@ -282,7 +282,7 @@ namespace Zendazo.Runtime
                 if (del != null)
                     return del(this, obj);
 
-                var group = extype.GetMethodGroup(name);
+                var group = isconstcontext ? extype.GetConstMethodGroup(name) : extype.GetMethodGroup(name);
                 if (group != null)
                     return MakeDynamic(new BoundFunction(this, obj, name, isconstcontext, group));
 
