@@ -350,9 +350,13 @@ namespace Zendazo.Runtime
         public static string ToString(double s)
         {
             // Whole numbers print without a decimal point, so 3.0 becomes "3"; other values go
-            // through decimal, so 0.1 prints as "0.1" rather than a long binary expansion. The int
-            // cast assumes the whole value fits in int range, and the decimal cast throws for NaN,
-            // infinity or magnitudes beyond decimal's range.
+            // through decimal, so 0.1 prints as "0.1" rather than a long binary expansion. Whole
+            // values outside int range print all their digits, and NaN and infinity print by their
+            // invariant names.
+            if (double.IsNaN(s) || double.IsInfinity(s))
+                return s.ToString(System.Globalization.NumberFormatInfo.InvariantInfo);
+            if (System.Math.Truncate(s) == s && (s < int.MinValue || s > int.MaxValue))
+                return s.ToString("F0", System.Globalization.NumberFormatInfo.InvariantInfo);
             return System.Math.Truncate(s) == s ? ((int)s).ToString(System.Globalization.NumberFormatInfo.InvariantInfo) : ((decimal)s).ToString(System.Globalization.NumberFormatInfo.InvariantInfo);
         }
 

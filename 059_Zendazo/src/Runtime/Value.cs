@@ -399,7 +399,10 @@ namespace Zendazo.Runtime
         {
             // Formatting through decimal avoids exponent notation and keeps at most 15 significant
             // digits. For example, 1e20 prints "100000000000000000000" and 0.1 prints "0.1". NaN,
-            // infinities and values beyond decimal's range throw OverflowException.
+            // infinities and values beyond decimal's range print by their invariant names or all
+            // their digits.
+            if (double.IsNaN(_d) || System.Math.Abs(_d) >= (double)decimal.MaxValue)
+                return _d.ToString("F0", System.Globalization.CultureInfo.InvariantCulture);
             return ((decimal)_d).ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
 
