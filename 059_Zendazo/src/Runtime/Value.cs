@@ -90,6 +90,8 @@ namespace Zendazo.Runtime
         public static Value MakeDynamic(object o)
         {
             if (o == null) return UndefinedValue;
+            if (o is int) return Value.Make((int)o);
+            if (o is uint) return Value.Make((long)(uint)o);
             if (o is short) return Value.Make((short)o);
             if (o is ushort) return Value.Make((ushort)o);
             if (o is long) return Value.Make((long)o);
