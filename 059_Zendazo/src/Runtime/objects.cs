@@ -285,7 +285,7 @@ namespace Zendazo.Runtime
       get
       {
         // Wrappers are built on the first indexer read if no subscriber has built them yet.
-        if (!_didinit)
+        if (!_didinit || _wrappers.Count != _datasource.Count)
         {
           Update();
         }
