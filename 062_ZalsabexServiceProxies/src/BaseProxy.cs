@@ -77,7 +77,7 @@ namespace Zalsabex.ServiceProxies
                 ?? _defaultbaseurl + _protocolversion.ToString();			 // otherwise, return default base url;
 
             // is there an environment to override base url?
-            if (!string.IsNullOrWhiteSpace(_get_environment()) && _get_overridebaseurl == null && _cmdlinebaseurl == null)
+            if (!string.IsNullOrWhiteSpace(_get_environment()) && _get_overridebaseurl?.Invoke() == null && _cmdlinebaseurl == null)
             {
                 try
                 {
@@ -611,6 +611,7 @@ namespace Zalsabex.ServiceProxies
                         // hit that carried an etag.
                         var result = new Result<T>(MessagePackSerializer.Deserialize<T>(data!.Data));
                         data.Release();
+                        data = null;
                         return result;
                     }
 
