@@ -202,9 +202,9 @@ namespace Zalsabex
         static public void AddPrivateBinPathsToPATH()
         {
             var path = Environment.GetEnvironmentVariable("PATH");
-            // Appends with ';' as separator.
-            path = (path == null) ? "" : path + ";";
-            path += string.Join(";", PrivateBinPaths);
+            // Appends with the platform path separator.
+            path = (path == null) ? "" : path + Path.PathSeparator;
+            path += string.Join(Path.PathSeparator.ToString(), PrivateBinPaths);
             Environment.SetEnvironmentVariable("PATH", path);
         }
 
