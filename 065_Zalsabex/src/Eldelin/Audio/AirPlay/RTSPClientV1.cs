@@ -57,6 +57,12 @@ namespace Eldelin.Audio.AirPlay
             if (_disconnected)
                 return;
             _disconnected = true;
+            try { _netstream?.Close(); }
+            catch { }
+            try { _tcp.Close(); }
+            catch { }
+            _netstream = null;
+            _tcp = new TcpClient();
             if (Disconnected != null)
                 Disconnected(this);
         }
