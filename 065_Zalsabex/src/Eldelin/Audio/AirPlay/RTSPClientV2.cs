@@ -114,6 +114,18 @@ namespace Eldelin.Audio.AirPlay
 
             _cx.Post (() =>
             {
+                if (_netstream != null && _disconnected)
+                {
+                    try { _tcp.Close (); } catch {}
+                    try { _netstream.Close (); } catch {}
+                    _netstream = null;
+                    _tcp = new TcpClient ();
+                    _parsecount = 0;
+                    _ctextcount = 0;
+                    if (_enc_ctx != null)
+                        _enc_ctx.Dispose ();
+                    _enc_ctx = null;
+                }
 				_disconnected = false;
 
                 if (_netstream != null)
