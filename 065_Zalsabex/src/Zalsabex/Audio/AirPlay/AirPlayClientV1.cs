@@ -425,6 +425,10 @@ namespace Zalsabex.Audio.AirPlay
 		// PIN-based pairing session
 		public void PinConnect (ResultCallback cb_result)
 		{
+			// A client built without a stored key pair pairs with a new one
+			if (_pubkey == null || _privkey == null)
+				Ed25519.KeyPairFromSeed (out _pubkey, out _privkey, RandomNumberGenerator.GetBytes (32));
+
 			PairPinStart (start_result =>
 			{
 					// pair-setup
