@@ -496,6 +496,7 @@ namespace Zalsabex.Audio.AirPlay.Legacy
                     {
                         this.RequiresPassword = true;
                     }
+                    this.RequiresOneTimePairing = false;
                     if ((StatusFlags & AirPlayStatusFlags.OneTimePairingRequired) != 0)
                     {
                         this.RequiresPassword = true;

@@ -465,6 +465,7 @@ namespace Zalsabex.Audio.AirPlay
                     {
                         RequiresPassword = true;
                     }
+                    RequiresOneTimePairing = false;
                     if( (StatusFlags & AirPlayStatusFlags.OneTimePairingRequired) != 0 )
                     {
                         RequiresPassword = true;
