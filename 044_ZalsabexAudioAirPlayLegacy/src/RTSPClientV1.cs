@@ -99,9 +99,9 @@ namespace Zalsabex.Audio.AirPlay.Legacy
                 _disconnected = false;
                 
                 // An existing stream counts as connected, so a second Connect is a no-op. This
-                // success is reported directly on the _cx thread, unlike the posted results below.
+                // success is posted to the caller's context, like the results below.
                 if (_netstream != null) {
-                    cb_result(Base.Status.Success);
+                    cx.Post(() => cb_result(Base.Status.Success));
                     return;
                 }
 

@@ -79,7 +79,7 @@ namespace Eldelin.Audio.AirPlay
 				// if we already have a socket, don't try to open it again
 				if (_netstream != null)
 				{
-					cb_result(Status.Success);
+					cx.Post(() => cb_result(Status.Success));
 					return;
 				}
 

@@ -130,7 +130,7 @@ namespace Eldelin.Audio.AirPlay
 
                 if (_netstream != null)
                 {
-                    cb_result (Status.Success);
+                    source_cx.Post (() => cb_result (Status.Success));
                     return;
                 }
                 try {

@@ -68,11 +68,18 @@ namespace Zalsabex.Audio.AirPlay
             var cx = CallingThread.Current;
 			_cx.Post(() =>
 			{
+                if (_disconnected && _netstream != null)
+                {
+                    try { _netstream.Close(); } catch { }
+                    try { _tcp.Close(); } catch { }
+                    _netstream = null;
+                    _tcp = new TcpClient();
+                }
                 _disconnected = false;
 
 				if (_netstream != null)
 				{
-					cb_result(Status.Success);
+					cx.Post(() => cb_result(Status.Success));
 					return;
 				}
 
