@@ -38,13 +38,14 @@ public class ImportLocal: Import {
                     tx.Commit();
                 }
             } catch( Exception x ) {
-                // The status is chosen from the inner exception only, so a failure thrown directly
-                // rather than wrapped leaves _error unchanged and is only logged.
-                if( x.InnerException is System.UnauthorizedAccessException ) {
+                // The status is chosen from the inner exception, or from the exception itself when
+                // it was thrown directly rather than wrapped.
+                Exception cause = x.InnerException ?? x;
+                if( cause is System.UnauthorizedAccessException ) {
                     _error = Status.Unauthorized;
-                } else if( x.InnerException is System.IO.IOException ) {
+                } else if( cause is System.IO.IOException ) {
                     _error = Status.QuotaExceeded;
-                } else if( x.InnerException is TransactionFailedException ) {
+                } else if( cause is TransactionFailedException ) {
                     _error = Status.NotAvailable;
                 }
                 Debug.WriteError( "[import] error: " + x );
