@@ -172,8 +172,8 @@ namespace Eldelin{
         }
 
         /// <summary>
-        /// A failure in one top-level folder is logged and the remaining folders still move, so a
-        /// partial move is possible.
+        /// A failure in one top-level folder is logged and the remaining folders still move; the
+        /// first failure is then thrown, so a partial move never counts as done.
         /// </summary>
         private static void _moveDirectory(string fromPath, string toPath) {
             if (!Directory.Exists(fromPath)) {
@@ -181,6 +181,7 @@ namespace Eldelin{
             }
 
             var dirs = Directory.GetDirectories(fromPath);
+            Exception failed = null;
             foreach (var dir in dirs) {
                 var dirname = Path.GetFileName(dir);
                 // Skip Application Directory so we won't break "Run as Administrator" if user doesn't have permission
@@ -190,8 +191,12 @@ namespace Eldelin{
                         _mergeIntoDirectory(Path.Combine(fromPath, dirname), Path.Combine(toPath, dirname));
                     } catch (Exception e) {
                         Base.Log.WriteWarning($"{e}");
+                        failed = failed ?? e;
                     }
                 }
+            }
+            if (failed != null) {
+                throw failed;
             }
         }
 
@@ -334,6 +339,7 @@ namespace Eldelin{
 
             Zalsabex.AppLock.MultiProcessLock? mutex = null;
             var needtostartserveronquit = false;
+            MigrateState? resumestate = null;
 
             try {
                 while (__state != MigrateState.Finished) {
@@ -344,6 +350,10 @@ namespace Eldelin{
                             Base.Log.WriteDebug("");
                             Base.Log.WriteDebug("[Migrate] MigrateState.NotStarted");
                             __state = _readMigrationLogs(__migration_logs_path);
+                            if (__state == MigrateState.BackingUpDatabases || __state == MigrateState.Migrating) {
+                                resumestate = __state;
+                                __state = MigrateState.CheckingIfDatabasesExist;
+                            }
                             break;
 
                         case MigrateState.CheckingIfDatabasesExist:
@@ -354,7 +364,7 @@ namespace Eldelin{
                             var velneniaexists = Directory.Exists(Path.Combine(__velnenia, "Database")) || Directory.Exists(Path.Combine(__velnenia, "Settings"));
 
 
-                            if (velneniaexists) {
+                            if (velneniaexists || resumestate.HasValue) {
                                 // The decrement happens before the test, so this gives 19 tries of
                                 // about 500 ms each.
                                 var loop = 20;  // about 10 seconds
@@ -394,6 +404,11 @@ namespace Eldelin{
                                     // server is not allowed.
                                     Base.Utils.Exit(10);
                                 }
+                            }
+
+                            if (resumestate.HasValue) {
+                                __state = resumestate.Value;
+                                break;
                             }
 
                             if (roonexists && velneniaexists) {
