@@ -18,6 +18,7 @@ namespace Zalsabex.Client
 	{
         private bool _did_init;
         private Image _image;
+        private readonly object _lock = new object();
 
 		public SplashScreen()
 		{
@@ -64,7 +65,13 @@ namespace Zalsabex.Client
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			e.Graphics.Clear(Color.FromArgb(0, 0, 0, 0));
-			e.Graphics.DrawImage(_image, new Rectangle(0, 0, Size.Width, Size.Height));
+			lock (_lock)
+			{
+				if (_image != null)
+				{
+					e.Graphics.DrawImage(_image, new Rectangle(0, 0, Size.Width, Size.Height));
+				}
+			}
 			// TopMost is dropped after the first paint, so the splash shows above other windows at
 			// start but does not stay pinned there.
 			if (TopMost == true)
@@ -91,6 +98,8 @@ namespace Zalsabex.Client
 
 	    private void Init()
 		{
+		    lock (_lock)
+		    {
 		    _did_init = true;
 		    if(_image != null) {
 				TopMost = true;
@@ -99,10 +108,18 @@ namespace Zalsabex.Client
             {
                 BeginInvoke(new MethodInvoker(Close));
             }
+		    }
 	    }
 
         public void Close()
         {
+            lock (_lock)
+            {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new MethodInvoker(Close));
+                return;
+            }
             if(_image != null)
             {
                 _image.Dispose();
@@ -111,6 +128,7 @@ namespace Zalsabex.Client
             // base.Close runs only once Init has run, because before that the form may have no
             // handle or message loop to close.
             if(_did_init) base.Close();
+            }
         }
 
 	    /// <summary>
@@ -118,6 +136,11 @@ namespace Zalsabex.Client
 	    /// </summary>
 	    public new void Dispose()
 		{
+		    if (InvokeRequired)
+		    {
+		        BeginInvoke(new MethodInvoker(Dispose));
+		        return;
+		    }
 		    Close();
 			base.Dispose();
 		}
