@@ -223,6 +223,7 @@ namespace Zalsabex
             //"Application", "Logs" should not be moved
 
             // Move all subdirectories from this src directory to the destination, forced merge needed because we are moving into non-empty directory
+            Exception failed = null;
             foreach (var folderFullPath in Directory.GetDirectories(fromPath))
             {
                 // skip special folders
@@ -238,7 +239,11 @@ namespace Zalsabex
                     _mergeIntoDirectory(Path.Combine(fromPath, folderName), Path.Combine(toPath, folderName));
                 } catch (Exception e) { 
                     Base.Log.WriteWarning($"{e}");
+                    failed = failed ?? e;
                 }
+            }
+            if (failed != null) {
+                throw failed;
             }
         }
 
@@ -444,6 +449,7 @@ namespace Zalsabex
             }
             AppLock.MultiProcessLock? lck = null;
             bool needToRestartVelneNia = false;
+            MigrateState resumeState = MigrateState.CheckingIfDatabasesExist;
             try {
                 // Each state sets the next one, and the loop ends only at Finished. An exception
                 // leaves the log in place, so the next start resumes.
@@ -453,7 +459,8 @@ namespace Zalsabex
                         case MigrateState.NotStarted:
                             Base.Log.WriteDebug("");
                             Base.Log.WriteDebug("[Migrate] MigrateState.NotStarted");
-                            __state = _readMigrationLogs(__migration_logs_path);
+                            resumeState = _readMigrationLogs(__migration_logs_path);
+                            __state = resumeState == MigrateState.Finished ? MigrateState.Finished : MigrateState.CheckingIfDatabasesExist;
                             break;
                         case MigrateState.CheckingIfDatabasesExist:
                             Base.Log.WriteDebug("");
@@ -461,7 +468,7 @@ namespace Zalsabex
                    
                             var roondbexists = Directory.Exists(Path.Combine(__zalsabex, "Database")) || Directory.Exists(Path.Combine(__zalsabex, "Settings"));
                             var velneniadbexists = Directory.Exists(Path.Combine(__velnenia, "Database")) || Directory.Exists(Path.Combine(__velnenia, "Settings"));
-                            if (velneniadbexists)
+                            if (velneniadbexists || resumeState != MigrateState.CheckingIfDatabasesExist)
                             {
                                 // The pre-decrement gives 19 attempts, about 10 seconds at 500 ms
                                 // each.
@@ -470,8 +477,8 @@ namespace Zalsabex
 
                                 // Check if VelneNia is running, and stop it if it is, enter a loop here because we have to wait for VelneNia to exit before we can open the VelneNia Database
                                 Base.Log.WriteDebug("Checking if VelneNia is running");
-                                // Runs only when the server folder has data, because the lock is
-                                // needed before that data can be moved.
+                                // Runs when the server folder has data or a run is resumed, because
+                                // the lock is needed before that data can be moved.
                                 while (--tries != 0)
                                 {
                                     var r = AppLock.GetAppLock(AppLock.AppLockType.VelneNia);
@@ -512,6 +519,12 @@ namespace Zalsabex
                                     // Exits the process while the log still says where to resume.
                                     AppEnvironment.Exit(10);
                                 }
+                            }
+
+                            if (resumeState != MigrateState.CheckingIfDatabasesExist)
+                            {
+                                __state = resumeState;
+                                break;
                             }
 
                             // When both folders hold data, the one whose account file was written
