@@ -143,7 +143,7 @@ namespace Eldelin.Media.FTMSIB
       {
         // With no measured rate yet, it falls back to the mean of min and max bandwidth. It is
         // meant to be a blocks/second rate, with bandwidth in kbit/s.
-        bws = _fileInfoHelper.blockSize * 8.0 / 1024.0 / ((_fileInfoHelper.minBandwidth + _fileInfoHelper.maxBandwidth) / 2);
+        bws = ((_fileInfoHelper.minBandwidth + _fileInfoHelper.maxBandwidth) / 2) / (_fileInfoHelper.blockSize * 8.0 / 1024.0);
       }
 
       return (block - _lastBlockRead) / bws;
@@ -159,7 +159,10 @@ namespace Eldelin.Media.FTMSIB
       ++_blocksRead;
       // Priority decays by one per block, so a stream nobody reassigns becomes less important over
       // time and its bandwidth share shrinks.
-      _currentPriorityLevel++;
+      if (_currentPriorityLevel < uint.MaxValue)
+      {
+        _currentPriorityLevel++;
+      }
       var prevTs = _lastTimeStamp;
       _lastTimeStamp = _sw.ElapsedMilliseconds;
       _blocksPerSecond = _blocksRead * 1000.0 / (_lastTimeStamp - _respTimeStamp);
@@ -480,8 +483,8 @@ namespace Eldelin.Media.FTMSIB
               Log.WriteWarning($"shortid: {_fileInfoHelper.shortID}, statuscode: {status}, waiting to resend request");
               // This blocks the request thread for Retry-After seconds. A missing or non-numeric
               // header throws and lands in the catch below as Timeout.
-              Thread.Sleep(int.Parse(t.Headers["Retry-After"]) * 1000);
               _kkbox_err = true;
+              Thread.Sleep(int.Parse(t.Headers["Retry-After"]) * 1000);
               _errorCode = HttpRequestError.Timeout;
             }
             else
