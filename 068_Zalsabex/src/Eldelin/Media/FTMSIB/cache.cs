@@ -208,6 +208,8 @@ namespace Eldelin.Media.FTMSIB
                         // lock. The blocking Dispose runs later through the interlock helper,
                         // outside this lock.
                         _cache.Remove(cacheuri);
+                        foreach (var alias in _cache.Where(x => x.Value == fc).Select(x => x.Key).ToList())
+                            _cache.Remove(alias);
                         fc.SignalDispose();
 
                         _interlockHelper.Execute(null, () =>
@@ -299,8 +301,8 @@ namespace Eldelin.Media.FTMSIB
             lock (_sync)
             {
                 int i = 1;
-                // This expects every cached Uri to have an entry in _status.
-                foreach ((var cache, var status) in _cache.Values.Select(x => (x, _status[x.uri])))
+                // Cached Uris that have no entry in _status yet are skipped.
+                foreach ((var cache, var status) in _cache.Values.Where(x => _status.ContainsKey(x.uri)).Select(x => (x, _status[x.uri])))
                 {
                     (var dwstatus, var acctimeout, var openfiles) = status;
                     var filecacheactive = dwstatus != FileCache.DownloadStatus.UnrecoverableError
@@ -336,7 +338,9 @@ namespace Eldelin.Media.FTMSIB
 
             foreach (var cache in _cache.Values)
             {
-                var (dwstatus, accessTimeOut, openfiles) = _status[cache.uri];
+                if (!_status.TryGetValue(cache.uri, out var st))
+                    continue;
+                var (dwstatus, accessTimeOut, openfiles) = st;
                 var filecacheactive = dwstatus != FileCache.DownloadStatus.UnrecoverableError &&
                                       dwstatus != FileCache.DownloadStatus.AllBlocksDownloaded;
                 // Only files that are open, not failed, not fully downloaded and prioritised in
@@ -443,7 +447,9 @@ namespace Eldelin.Media.FTMSIB
                     // with no bandwidth.
                     bwtable[cache.uri] = 0;
                     var accesstimeout = acctimeouts.Contains(cache.ShortID);
-                    (var dwstatus, _, var openfiles) = _status[cache.uri];
+                    if (!_status.TryGetValue(cache.uri, out var st))
+                        continue;
+                    (var dwstatus, _, var openfiles) = st;
                     _status[cache.uri] = new Tuple<FileCache.DownloadStatus, bool, int>(dwstatus, accesstimeout, openfiles);
                 }
 
