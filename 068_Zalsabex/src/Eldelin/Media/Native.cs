@@ -71,7 +71,7 @@ namespace Eldelin.Media
             IntPtr userdata, out long out_length);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         public delegate IoStatus MediaFileEofDelegate(
-            IntPtr userdata, out bool iseof);
+            IntPtr userdata, [MarshalAs(UnmanagedType.U1)] out bool iseof);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         public delegate IoStatus MediaFileCloseDelegate(IntPtr userdata);
         [DllImport(DLL, CallingConvention=CallingConvention.Cdecl)]
@@ -82,6 +82,7 @@ namespace Eldelin.Media
             MediaFileEofDelegate eof, MediaFileCloseDelegate close,
             IntPtr userdata, out IntPtr mediafile);
         [DllImport(DLL, CallingConvention=CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.U1)]
         public static extern bool raltadex_mediafile_is_seekable(IntPtr mediafile);
         [DllImport(DLL, CallingConvention=CallingConvention.Cdecl)]
         public static extern int raltadex_mediafile_get_total_bytes_read(IntPtr mediafile);
