@@ -92,7 +92,7 @@ namespace Eldelin.Media {
             // The GCHandle keeps this object rooted so the Close delegate and its view outlive any
             // managed references while native code holds the pointer.
             _gchandle = GCHandle.Alloc(this);
-            _view = _file.CreateViewAccessor();
+            _view = _file.CreateViewAccessor(0, 0, MemoryMappedFileAccess.Read);
             // The delegate is kept in a field so it is not collected while native code can still
             // call it.
             _close = new Native.MediaFileCloseDelegate(Close);
