@@ -92,15 +92,15 @@ public class MediaDecoderStream : AudioStream
 
     /// <summary>
     /// Only records the target. The decoder is torn down and reopened lazily at the start of the
-    /// next ReadImp. Seeking to the current position clears nothing already pending, but it returns
-    /// early.
+    /// next ReadImp. Seeking to the current position returns early only when no seek is already
+    /// pending.
     /// </summary>
     public void Seek( long whichframe )
     {
         if( _isdisposed )
             throw new ObjectDisposedException( "InProcessDecoderAudioSignal" );
 
-        if( _position == whichframe )
+        if( _position == whichframe && !_seekposition.HasValue )
             return;
 
         // Needed if _seekposition already set
@@ -282,8 +282,11 @@ public class MediaDecoderStream : AudioStream
     /// </summary>
     public override void DisposeImp()
     {
-        if( _decoder != null && !_read_in_progress )
-            _Locked_KillDecoder();
+        lock( _lock ) {
+            _isdisposed = true;
+            if( _decoder != null && !_read_in_progress )
+                _Locked_KillDecoder();
+        }
     }
 
     private int[]? _pcmbuf;
