@@ -73,7 +73,7 @@ namespace Eldelin.Media.FTMSIB
       _reqId = reqId;
       _fileInfoHelper = fih;
       _requestedFirstBlock = block;
-      _requestedOffset = block * fih.blockSize;
+      _requestedOffset = (long)block * fih.blockSize;
       _bytesCb = bytesCb;
       _fileInfoCb = fileInfoCb;
       blocksNotified.Add(block);

@@ -102,9 +102,9 @@ namespace Zalsabex.Media.FTMSIB {
             // Index of the last block: when the length divides evenly, the last full block.
             // Example: 64 KiB at 32 KiB blocks gives block 1; 65 KiB gives block 2.
             _lastBlock=(uint)(length/_p.blockSize+(length%_p.blockSize>0 ? 0 : -1));
-            // Zero when the length divides evenly, and in that case this value is never used,
-            // because GetBlockSize(_lastBlock) only reaches it for a partial tail.
-            _lastBlockSize=(uint)(length%_p.blockSize);
+            // A full block when the length divides evenly, because GetBlockSize(_lastBlock)
+            // returns this value for the last block.
+            _lastBlockSize=(uint)(length%_p.blockSize>0 || length==0 ? length%_p.blockSize : _p.blockSize);
             _lengthSet.Set();
         }
 
@@ -154,9 +154,8 @@ namespace Zalsabex.Media.FTMSIB {
                     long reqStartOffset=-1;
                     long reqCount=0;
                     lock(_sync) {
-                        // Computed as uint before widening, so the offset wraps for files past 4
-                        // GiB.
-                        reqStartOffset=i*_p.blockSize;
+                        // Widened to long before multiplying, so offsets past 4 GiB are exact.
+                        reqStartOffset=(long)i*_p.blockSize;
 
                         // Extends the request over consecutive blocks that are neither retrieved
                         // nor pending, stopping at the first gap or at the end of the file; at
