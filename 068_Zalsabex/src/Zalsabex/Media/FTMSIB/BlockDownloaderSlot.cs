@@ -149,7 +149,7 @@ public class BlockDownloaderSlot
 
 	/// <summary>
 	/// Tries up to _fetchHeadRetryCount times to obtain a Content-Length; a response without one
-	/// counts as no attempt and the loop repeats without decrementing.
+	/// counts as a used attempt.
 	/// </summary>
 	private bool _DoHeadRequest(Stopwatch sw)
 	{
@@ -190,6 +190,8 @@ public class BlockDownloaderSlot
 						this.headRespTimeMs = (int) sw.ElapsedMilliseconds;
 						_fileInfoCb(resp.ContentLength, resp.ContentType);
 						_fileInfoReported = true;
+					} else {
+						retryCount--;
 					}
 
 					resp.Close();
@@ -395,7 +397,7 @@ public class BlockDownloaderSlot
 				// the buffer to its end completes one whole block.
 				long skippedBlock = (offset + offsetFromStart) / _blockSize;
 				int skippingBlockOffset = (int) ((offset + offsetFromStart) % _blockSize);
-				int skippingBlockCount = (int) (_blockSize - (offset + offsetFromStart) % _blockSize);
+				int skippingBlockCount = (int) Math.Min(_blockSize - (offset + offsetFromStart) % _blockSize, requestOffset - offset - offsetFromStart);
 				int ret = reader.Read(skipBuf, skippingBlockOffset, skippingBlockCount);
 
 				eos = ret == 0;
