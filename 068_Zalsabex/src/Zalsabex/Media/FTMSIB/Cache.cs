@@ -276,6 +276,12 @@ public class Cache : IStreamingMediaCache, IDisposable
                     Log.WriteInfo($"FTMSI-B FileCache removed {_cache[uri].ShortID}");
                     var fc = _cache[uri];
                     _cache.Remove(uri);
+                    // Redirected URLs map to the same FileCache, so every key pointing at it goes.
+                    foreach (var key in new List<Uri>(_cache.Keys))
+                    {
+                        if (_cache[key] == fc)
+                            _cache.Remove(key);
+                    }
 
                     // Marked for disposal at once while still locked; the actual Dispose is
                     // deferred so it does not run under _sync.
@@ -383,9 +389,9 @@ public class Cache : IStreamingMediaCache, IDisposable
 			int id = 1;
 			foreach(var cache in _cache.Values) 
 			{
-                // Throws KeyNotFoundException when a cache has no status entry yet, which happens
-                // before its first callback.
-                var val = _status[cache.uri];
+                // A cache has no status entry yet before its first callback; it is skipped.
+                if (!_status.TryGetValue(cache.uri, out var val))
+                    continue;
 				FileCache.DownloadStatus dwstatus = val.Item1;
                 bool accessTimeOut = val.Item2;
                 int openFiles = val.Item3;
@@ -429,7 +435,8 @@ public class Cache : IStreamingMediaCache, IDisposable
 
         foreach (var cache in _cache.Values)
         {
-            var val = _status[cache.uri];
+            if (!_status.TryGetValue(cache.uri, out var val))
+                continue;
 
             FileCache.DownloadStatus dwstatus = val.Item1;
             int openFiles = val.Item3;
@@ -556,7 +563,8 @@ public class Cache : IStreamingMediaCache, IDisposable
             foreach (var cache in _cache.Values)
             {
                 bool accessTimeOut = activeCaches.Contains(cache.ShortID);
-                var status = _status[cache.uri];
+                if (!_status.TryGetValue(cache.uri, out var status))
+                    continue;
                 var dwstatus = status.Item1;
                 int openFiles = status.Item3;
                 _status[cache.uri] = new Tuple<FileCache.DownloadStatus, bool, int>(dwstatus, accessTimeOut, openFiles);
@@ -582,9 +590,8 @@ public class Cache : IStreamingMediaCache, IDisposable
             {
                 // Caches with no priority in any domain get a fixed 1/16 of the per-domain limit
                 // while open and active, whatever the other files use.
-                if (!_HasDomainPriority(cache))
+                if (!_HasDomainPriority(cache) && _status.TryGetValue(cache.uri, out var status))
                 {
-                    var status = _status[cache.uri];
                     var dwstatus = status.Item1;
                     var bw = _bwLimitPerDomain / 16;
 
