@@ -22,10 +22,10 @@ namespace Zalsabex.Media.FTMSIB {
 		}
 		public void SetLength(long length) {
 			_length=length;
-			// Same layout rule as the downloader: the last block index, and a tail size of 0 when
+			// Same layout rule as the downloader: the last block index, and a full-size tail when
 			// the length divides evenly.
 			_lastBlock=(uint)(length/blockSize+(length%blockSize>0 ? 0 : -1));
-			_lastBlockSize=(uint)(length%blockSize);
+			_lastBlockSize=(uint)(length%blockSize>0 ? length%blockSize : blockSize);
 			_lengthSet.Set();
 		}
 
