@@ -35,7 +35,7 @@ namespace Eldelin.Media.FTMSIB
     private HttpRequestError _errorCode;
     private bool _kkbox_err;
     private Thread _requestThread;
-    private CancellationTokenSource _cancellationTokenSource;
+    private CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
     public HashSet<uint> blocksNotified = new HashSet<uint>();
 
     public uint RequestedBlock { get { return _requestedFirstBlock; } }
@@ -97,8 +97,6 @@ namespace Eldelin.Media.FTMSIB
         Log.WriteDebug($"FTMSI-B-OE {_fileInfoHelper.shortID} rid:{_reqId} interrupt requested; reason: {reason}");
 
         _interrupted = true;
-        // The token source is created on the request thread, so this can run before it exists if
-        // Interrupt is called right after construction.
         _cancellationTokenSource.Cancel();
       }
     }
@@ -373,8 +371,6 @@ namespace Eldelin.Media.FTMSIB
       {
         _sw.Start();
         _lastTimeStamp = _sw.ElapsedMilliseconds;
-
-        _cancellationTokenSource = new CancellationTokenSource();
 
         Dictionary<string, string> headers = null;
         // On retry, no-cache asks intermediaries for fresh content after a mismatch.

@@ -36,7 +36,7 @@ namespace Zalsabex.Media.FTMSIB {
         bool            _kkbox_err;
         
         System.Threading.Thread           _requestThread;
-        System.Threading.CancellationTokenSource _cancellationTokenSource;
+        System.Threading.CancellationTokenSource _cancellationTokenSource = new System.Threading.CancellationTokenSource();
         System.Diagnostics.Stopwatch      _sw = new System.Diagnostics.Stopwatch();
         
         public HashSet<uint> blocksNotified = new HashSet<uint>();
@@ -99,7 +99,7 @@ namespace Zalsabex.Media.FTMSIB {
             var speed =  _blocksPerSecond;
 
             if(speed <= 0) {
-                speed = _fileInfoHelper.blockSize * 8.0 / 1024 / ((_fileInfoHelper.minBandwidth + _fileInfoHelper.maxBandwidth) / 2);
+                speed = ((_fileInfoHelper.minBandwidth + _fileInfoHelper.maxBandwidth) / 2) / (_fileInfoHelper.blockSize * 8.0 / 1024);
             }
             
             return (block - _lastBlockRead) / speed;
@@ -111,7 +111,9 @@ namespace Zalsabex.Media.FTMSIB {
 
             _blocksRead ++;
 
-            _currentPriorityLevel ++;
+            if(_currentPriorityLevel < uint.MaxValue) {
+                _currentPriorityLevel ++;
+            }
             
             _lastTimeStamp = _sw.ElapsedMilliseconds;
             _blocksPerSecond = (_blocksRead * 1000.0) / (double)(_lastTimeStamp - _respTimeStamp);
@@ -287,7 +289,6 @@ namespace Zalsabex.Media.FTMSIB {
             try {
                 _sw.Start();
                 _lastTimeStamp = _sw.ElapsedMilliseconds;
-                _cancellationTokenSource = new System.Threading.CancellationTokenSource();
 
                 Dictionary<string,string> p = null;
 
@@ -374,8 +375,8 @@ namespace Zalsabex.Media.FTMSIB {
                     }
                 } else if(_fileInfoHelper.shortID.StartsWith("kk", StringComparison.Ordinal) && statusCode == 429) {
                     Base.Log.WriteWarning($"shortid: {_fileInfoHelper.shortID}, statuscode: {statusCode}, waiting to resend request");
-                    System.Threading.Thread.Sleep(int.Parse(httpResp.Headers["Retry-After"])*1000);
                     _kkbox_err = true;
+                    System.Threading.Thread.Sleep(int.Parse(httpResp.Headers["Retry-After"])*1000);
                     _errorCode = HttpRequestError.Timeout;
                 } else {
                     Base.Log.WriteWarning($"FTMSI-B-OE {_fileInfoHelper.shortID} rid:{_reqId} error response: {statusCode}");
