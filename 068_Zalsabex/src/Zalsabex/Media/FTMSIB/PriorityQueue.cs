@@ -16,8 +16,10 @@ public class PriorityQueue<TElem, TPriority>
 
 	public void Clear()
 	{
-		// Runs without the lock, unlike Enqueue and TryDequeue.
-		_pq.Clear();
+		// Takes the same lock as Enqueue and TryDequeue.
+		lock(_sync) {
+			_pq.Clear();
+		}
 	}
 
 	public void Enqueue(TElem e, TPriority p)
