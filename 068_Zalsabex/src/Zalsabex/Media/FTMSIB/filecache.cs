@@ -536,7 +536,7 @@ namespace Zalsabex.Media.FTMSIB
                         {
                             // Block i always sits at offset blockSize * i, the same offset
                             // _OnBlockReceived writes to.
-                            _fs.Seek(_p.blockSize * i, SeekOrigin.Begin);
+                            _fs.Seek((long)_p.blockSize * i, SeekOrigin.Begin);
                             _fs.ReadExactly(buf, 0, bs);
                         }
                         catch (Exception)
@@ -603,7 +603,7 @@ namespace Zalsabex.Media.FTMSIB
                 // fill cache
                 try
                 {
-                    _fs.Seek(_p.blockSize * i, SeekOrigin.Begin);
+                    _fs.Seek((long)_p.blockSize * i, SeekOrigin.Begin);
                     // Only buf.Length bytes are written, so encryption is expected to keep the
                     // length unchanged.
                     _fs.Write(_blockEncrypter.Encrypt(buf), 0, buf.Length);
