@@ -95,7 +95,7 @@ namespace Zalsabex.Media
 			// The GCHandle keeps this instance reachable while native code holds _close, which is
 			// an instance-method delegate. Close frees it.
 			_gchandle = GCHandle.Alloc(this, GCHandleType.Normal);
-			_view = _file.CreateViewAccessor();
+			_view = _file.CreateViewAccessor(0, 0, MemoryMappedFileAccess.Read);
 			// Stored in a field so the delegate is not collected while native code may still call
 			// it.
 			_close = Close;
