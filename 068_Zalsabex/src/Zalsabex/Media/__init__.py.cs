@@ -753,7 +753,7 @@ namespace Zalsabex.Media
 			lock(_lock)
 			{
 				_cachingfailed = true;
-				Monitor.Pulse(_lock);
+				Monitor.PulseAll(_lock);
 			}
 		}
 
@@ -819,6 +819,8 @@ namespace Zalsabex.Media
 					if (r == 0)
 					{
 						// done
+						if (file_len == -1)
+							file_len = totalread;
 						if (totalread != file_len)
 						{
 							Log.WriteWarning($"{LogPrefix} real len was {totalread}, was expecting {file_len}");
@@ -952,6 +954,8 @@ namespace Zalsabex.Media
 					// disposed.
 					while(_length == -1)
 					{
+						if(_cachingfailed)
+							throw new IOException("streaming media failed due to network");
 						Monitor.Wait(_lock);
 						if(_cachingfailed)
 							throw new IOException("streaming media failed due to network");
@@ -1041,6 +1045,7 @@ namespace Zalsabex.Media
 			try
 			{
 				Stream rs;
+				long length = Length;
 
 				lock(_imm_lock)
 				{
@@ -1055,7 +1060,7 @@ namespace Zalsabex.Media
 
 					if(this._imm_request == null)
 					{
-						Log.WriteTrace($"{LogPrefix} starting immediate read at off={file_off} length={Length}");
+						Log.WriteTrace($"{LogPrefix} starting immediate read at off={file_off} length={length}");
 						this._imm_request = (HttpWebRequest)WebRequest.Create(_url);
 						_imm_request.ReadWriteTimeout = 10000;
 						// The range runs from this offset to the end of the file.
@@ -1065,9 +1070,7 @@ namespace Zalsabex.Media
 					}
 
 					rs = _imm_stream;
-				}
 
-				{
 					int imm_alreadyread = 0;
 					while(count > 0)
 					{
