@@ -18,9 +18,14 @@ namespace ObjC {
             UInt64     arg1,
             IntPtr     arg2        );
 
+        [DllImport ("/usr/lib/libobjc.dylib", EntryPoint="objc_msgSend")]
+        static extern IntPtr IntPtr_objc_msgSend(IntPtr receiver, IntPtr selector);
+
+        static IntPtr activityToken;
+
         /// <summary>
         /// Does nothing before 10.9. Throws if the handles or the returned token are zero; the
-        /// token is not kept.
+        /// token is retained and kept.
         /// </summary>
         public static void Disable() {
 			if (OSInfo.VersionAtLeast(10,9)) {
@@ -38,6 +43,7 @@ namespace ObjC {
 					if (token == new IntPtr(0)) {
 						throw new Exception("invalid activity token");
 					}
+					activityToken = IntPtr_objc_msgSend(token, Selector.GetHandle("retain"));
 				}
 			}
 		}
