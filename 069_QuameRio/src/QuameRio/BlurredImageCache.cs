@@ -209,8 +209,10 @@ namespace QuameRio
                     // entries can point at missing files.
                     try { File.Delete(GetPath(cachedimage.Key)); }
                     catch { }
-                    batch.Delete(MakeDatabaseImageKey(imagekey));
+                    var imagedbkey = MakeDatabaseImageKey(imagekey);
+                    batch.Delete(imagedbkey);
                     batch.Delete(key);
+                    _cache.Remove(Encoding.UTF8.GetString(imagedbkey, 0, imagedbkey.Length));
                 }
                 _db.Write(batch);
                 // Only the tracked total is reduced. The summed "consumed" value is not used to
