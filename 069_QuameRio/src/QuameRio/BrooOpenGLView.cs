@@ -1053,7 +1053,7 @@ namespace QuameRio
 						var vis = Window.Screen.VisibleFrame;
 						// Keeps the bottom edge within the screen's visible area.
 						if (frame.Bottom > vis.Bottom)
-							frame.Height -= vis.Bottom - frame.Bottom;
+							frame.Height -= frame.Bottom - vis.Bottom;
 						Window.SetFrame(frame, true, false);
 						return;
 					}
@@ -1323,7 +1323,7 @@ namespace QuameRio
 			bool controlcommand = false;
 			bool shift = (NSApplication.SharedApplication.CurrentEvent.ModifierFlags & NSEventModifierMask.ShiftKeyMask) == NSEventModifierMask.ShiftKeyMask;
             bool repeat = false; // theEvent.ARepeat  not available
-			foreach (var c in str)
+			foreach (var c in System.Text.RegularExpressions.Regex.Matches(str, @"[\uD800-\uDBFF][\uDC00-\uDFFF]|[\s\S]"))
            	    this.SendKey(new KeyEvent(controlcommand, c.ToString(), repeat) { IsShifted = shift });
 		}
 
