@@ -50,7 +50,7 @@ namespace QuameRio
             if (((int)theEvent.ModifierFlags & 1L << 20) == 1L << 20)
             {
                 // Command key has been pressed.
-                var ch = theEvent.CharactersIgnoringModifiers.ToCharArray()[0];
+                var ch = string.IsNullOrEmpty(theEvent.CharactersIgnoringModifiers) ? '\0' : theEvent.CharactersIgnoringModifiers[0];
 
                 // Only lowercase 'q' and 'w' are matched, and the comparison ignores the other
                 // modifiers held with Command.
