@@ -130,6 +130,9 @@ public class CanvasWidget : Widget
             else
             {
                 RenNodeHelper.SetTexture(_op, null);
+                _texture?.Dispose();
+                _texture = null;
+                _shownseq = seq;
             }
 
             // Layout adds or removes the render node and sizes its rectangle, so it must run after
