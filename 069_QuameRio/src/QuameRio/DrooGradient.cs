@@ -40,12 +40,12 @@ public class DrooGradient
     {
         var c = _loadcontext.ParseColor(color, true);
 
-        // Convert each stop's sRGB components to linear values.
-        var cr = ColorUtils.SrgbToLinear(c.Rd);
-        var cg = ColorUtils.SrgbToLinear(c.Gd);
-        var cb = ColorUtils.SrgbToLinear(c.Bd);
+        // Cairo expects each stop's sRGB components as they are.
+        var cr = c.Rd;
+        var cg = c.Gd;
+        var cb = c.Bd;
 
-        // Alpha is passed through unconverted. Only the colour channels are linearised.
+        // Alpha is passed through unconverted. The colour channels are passed through unconverted too.
         cairo_pattern_add_color_stop_rgba(Handle, offset, cr, cg, cb, c.Ad);
     }
 
