@@ -103,7 +103,7 @@ public partial class DrooSurface // Helpers
 {
     public void Circle(double x, double y, double r)
     {
-        _c.Arc(x, y, r, 0, 360);
+        _c.Arc(x, y, r, 0, 2 * Math.PI);
     }
 }
 
