@@ -214,6 +214,17 @@ public class DropDown : WrapperContainer
                 _items.AddRange(items);
                 _items.AddRange(explicit_items);
             }
+            else
+            {
+                // No data source: generated data items are disposed, explicit items stay in order.
+                List<DropDownItemBase> explicit_items = _items.Where(item => item.Explicit == true).ToList();
+                foreach (DropDownItemBase item in _items.Where(item => item.Explicit == false).ToList())
+                {
+                    item.Dispose();
+                }
+                _items.Clear();
+                _items.AddRange(explicit_items);
+            }
 
             _needsdatasync = false;
             gotnewitems = true;
