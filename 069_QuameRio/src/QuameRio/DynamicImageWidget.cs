@@ -507,7 +507,7 @@ namespace QuameRio
 										return;
 									}
 									if(result?.Image == null) { _imageStateProp.Set(this, LoadState.Failed); }
-									else { _imageStateProp.Set(this, LoadState.Loaded); _dynImageProp.Set(this, result.Image); if(result.IsQuickAndDirty) { Load(ImageLoadOptions.Default); } }
+									else { _imageStateProp.Set(this, LoadState.Loaded); if(_dynImageProp.Value != null && !ReferenceEquals(_dynImageProp.Value, result.Image)) { _engine.DynamicImageLoader.ReleaseImmediate(_dynImageProp.Value); } _dynImageProp.Set(this, result.Image); if(result.IsQuickAndDirty) { Load(ImageLoadOptions.Default); } }
 									ImageStateChanged();
 								}, opts);
 							}
@@ -589,6 +589,7 @@ namespace QuameRio
 							{
 								_noneimgname = name;
 								_noneimgspec = Drawable.Parse(_loadcontext, _noneimgname);
+								_noneimg = DrawNode.CreateHelper(this, _noneimgspec, this.State, _noneimg, Nodes.Self);
 								RequestLayout();
 								RunImageAction(_imageStateProp.Value.ToString(), null);
 							}
@@ -1210,9 +1211,9 @@ namespace QuameRio
 			{
 				if(_noneimgspec != null)
 				{
-					double nw = Mezz.Resolve(_noneimgspec.IntrinsicSize.Width + p.TotalWidth, mw, this.Engine);
-					double nh = Mezz.Resolve(_noneimgspec.IntrinsicSize.Height + p.TotalHeight, mh, this.Engine);
-					SetMeasureSize(Mezz.Resolve(p.TotalWidth, mw, this.Engine), Mezz.Resolve(p.TotalHeight, mh, this.Engine));
+					var nw = Mezz.Resolve(_noneimgspec.IntrinsicSize.Width + p.TotalWidth, mw, this.Engine);
+					var nh = Mezz.Resolve(_noneimgspec.IntrinsicSize.Height + p.TotalHeight, mh, this.Engine);
+					SetMeasureSize(nw, nh);
 				}
 				else
 				{
