@@ -145,7 +145,7 @@ namespace QuameRio
                     }
                 }
             }
-            for (int i = 0; i < _data.Count; i++)
+            for (int i = 0; i < (_data?.Count ?? 0); i++)
             {
                 // An ArgumentException while indexing the data source ends the scan early. Items
                 // not reached keep their old cell in its row, so that cell is disposed below.
@@ -199,18 +199,17 @@ namespace QuameRio
                 }
             }
             int rowCount = 0;
-            int rowCellCount = 0;
             Row currentRow = null;
             CellTemplate previousTemplate = null;
             var currentCells = new List<Cell>();
-            for (int i = 0; i < _data.Count; i++)
+            for (int i = 0; i < (_data?.Count ?? 0); i++)
             {
                 object item = _data[i];
                 string key = GetKey(item);
                 string section = GetSection(item);
-                // Items with an unknown key produce no cell, so cell indexes no longer line up
-                // with data indexes after a skipped item. The empty key is skipped without a
-                // warning.
+                // Items with an unknown key produce no cell; cell indexes still use the data
+                // index, so later cells keep lining up with their items. The empty key is
+                // skipped without a warning.
                 if (!_templates.TryGetValue(key, out var template))
                 {
                     if (key != "")
@@ -238,19 +237,19 @@ namespace QuameRio
                             currentRow.Cells = currentCells.ToArray();
                             currentCells.Clear();
                         }
-                        // rowCellCount is never reset per row, so CellIndex counts placed items
-                        // across the whole list, not the position within a row.
+                        // CellIndex is the item's data index across the whole list, not the
+                        // position within a row.
                         row = new Row(this, rowCount++);
                         rows.Add(row);
                     }
                     Cell cell;
                     if (itemAndCellFromOldList.TryGetValue(item, out cell))
                     {
-                        cell.Reuse(row, rowCellCount++);
+                        cell.Reuse(row, i);
                     }
                     else
                     {
-                        cell = new Cell(this, template, section, row, rowCellCount++, item);
+                        cell = new Cell(this, template, section, row, i, item);
                     }
 
                     // Non-virtualized templates are realized up front, so their widgets exist
@@ -963,8 +962,8 @@ namespace QuameRio
                 topy = engine.GridFitClosest(topy + CalculateRowPaddingAboveRowAtIndex(rowCount));
                 foreach (Cell cell in row.Cells)
                 {
-                    // Cached by CellIndex, which counts placed items; the array is sized by data
-                    // count, so index and size only agree when no item was skipped.
+                    // Cached by CellIndex, which is the data index; the array is sized by data
+                    // count.
                     _offsetForItemAtIndex[cell.CellIndex] = innermostTopRowCellYPosition;
                     if (cell.IsRealized)
                     {
