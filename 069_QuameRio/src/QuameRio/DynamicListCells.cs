@@ -155,7 +155,7 @@ namespace QuameRio
                 }
                 // Checked after peg so Virtualized uses the updated peg value.
                 bool virtualizedDirty = _virtualizedprop.IfDirtyDoClean();
-                if (virtualizedDirty)
+                if (virtualizedDirty || pegDirty)
                 {
                     Virtualized = !Peg.HasValue && _virtualizedprop.Value;
                 }
