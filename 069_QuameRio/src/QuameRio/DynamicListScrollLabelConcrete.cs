@@ -59,18 +59,21 @@ namespace QuameRio
             object lastobj = selection.LastObject;
             if (lastobj == null)
             {
-                SelectionClick(selection, transformed, type);
+                selection.Toggle(transformed, type);
+                selection.LastObject = transformed;
                 return;
             }
             // Clicking the same object again is a plain toggle.
             if(transformed == lastobj)
             {
-                SelectionClick(selection, transformed, type);
+                selection.Toggle(transformed, type);
+                selection.LastObject = transformed;
                 return;
             }
             if(transformed.GetType() != lastobj.GetType()){
                 selection.Clear();
-                SelectionClick(selection, transformed, type);
+                selection.Toggle(transformed, type);
+                selection.LastObject = transformed;
                 return;
             }
             selection.LastObject = transformed;
