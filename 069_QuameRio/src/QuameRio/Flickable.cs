@@ -192,6 +192,8 @@ namespace QuameRio
     public override void ScrollTo(float x, float y)
     {
       kill_any_animation_in_progress();
+      _x.state = _y.state = State.Normal;
+      _x.stopped = _y.stopped = true;
       _x.currpos = x;
       _y.currpos = y;
       OnChanged();
@@ -468,6 +470,12 @@ namespace QuameRio
       if (_y.currpos>_y.maxpos || _y.currpos<_y.minpos)
         InitBounceBack(_y, time, _y.currpos);
 
+      // An axis that never passed the lock threshold is not stepped, so it counts as stopped.
+      if (!_x.isscrolling)
+        _x.stopped = true;
+      if (!_y.isscrolling)
+        _y.stopped = true;
+
       // If we're not doing anything overall, finish
       if (_x.state == State.Normal && _x.stopped && _y.state == State.Normal && _y.stopped) {
         _x.userscroll = false;
@@ -569,12 +577,12 @@ namespace QuameRio
 
           do
           {
-            double ar = a-d.minpos;
+            double ar = d.minpos-a;
             double frictioncoef = 1-ar/d.bouncelimit;
             cmpvel *= frictioncoef;
             a += (float)cmpvel;
             d.slowdata.Add((float)a);
-          } while (!(cmpvel<1));
+          } while (!(cmpvel>-1));
 
           d.state = State.BounceSlow;
           // Runs the new state now so this frame draws the overscroll position, not the curve
