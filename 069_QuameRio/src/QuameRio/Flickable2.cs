@@ -463,6 +463,8 @@ namespace QuameRio {
             // Negative coordinates are raised to 0 here regardless of the configured minimum, and
             // no range clamp is applied at the top end.
             _currpos.set(Math.Max(0, x), Math.Max(0, y));
+            _targetpos.set(_currpos.x, _currpos.y);
+            _targetposPrev.set(_currpos.x, _currpos.y);
             WriteDebug("{0:X} ScrollTo cp {1}", GetHashCode(), _currpos);
 
             OnChanged();
