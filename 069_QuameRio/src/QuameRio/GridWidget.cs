@@ -189,9 +189,8 @@ namespace QuameRio
 				return 0;
 
 			// This is the number of rows times the pitch, minus the trailing space, plus padding.
-			// count / wrap is a float division, so a partial last row adds only a fraction of a
-			// pitch.
-			return Engine.GridFitUp((count / (float)_cellwrapcount) * (_cellothersize + _cellspace) - _cellspace + _GetWrappingSide(padding));
+			// The row count is rounded up, so a partial last row adds a full pitch.
+			return Engine.GridFitUp((float)Math.Ceiling(count / (float)_cellwrapcount) * (_cellothersize + _cellspace) - _cellspace + _GetWrappingSide(padding));
 		}
 		[ZendazoProperty("scrollhandle", Type=typeof(string))]
 		public object __handleprop
@@ -1150,9 +1149,8 @@ namespace QuameRio
 		// While clean is true no end of the range has been seen yet, so items are skipped.
 		bool clean = true;
 		int i = 0;
-		// This tests the raw clicked object, not the converted one, so with a selectionobject
-		// expression set this may not match what Toggle and Add receive.
-		bool isin = selection.Contains(o);
+		// This tests the converted clicked object, the same value that Toggle and Add receive.
+		bool isin = selection.Contains(clickobject);
 
 		// The range runs in data order from whichever of the two end objects comes first to the
 		// other one, inclusive. After the first end is met, the other end is swapped into
