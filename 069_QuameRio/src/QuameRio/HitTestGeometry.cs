@@ -126,6 +126,11 @@ namespace QuameRio
         /// </summary>
         internal static RectangleF ExtendWithChild(RectangleF bounds, RectangleF childScreenBounds)
         {
+            if (childScreenBounds.IsEmpty)
+            {
+                return bounds;
+            }
+
             return RectangleF.Union(bounds, childScreenBounds);
         }
 
