@@ -591,9 +591,8 @@ namespace QuameRio {
 
 			if (_bgcolorprop.IfDirtyDoClean()) {
 				var n = _bgcolorprop.Value;
-				// A blank color falls back to the default white, or to black for text color. Value
-				// must not be null here, because Trim is called on it.
-				if (string.IsNullOrEmpty(n.Trim())) n = "#ffffff";
+				// A blank or null color falls back to the default white, or to black for text color.
+				if (string.IsNullOrWhiteSpace(n)) n = "#ffffff";
 				if (n != _bgcolor) {
 					_bgcolor = n;
 					textchanged = true;
@@ -602,7 +601,7 @@ namespace QuameRio {
 
 			if (_textcolorprop.IfDirtyDoClean()) {
 				var n = _textcolorprop.Value;
-				if (string.IsNullOrEmpty(n.Trim())) n = "#000000";
+				if (string.IsNullOrWhiteSpace(n)) n = "#000000";
 				if (n != _textcolor) {
 					_textcolor = n;
 					textchanged = true;
