@@ -1576,7 +1576,7 @@ namespace  QuameRio
                 
                 int i=0;
                 
-                var inselection=selection.Contains(o);
+                var inselection=selection.Contains(toadd);
                 
                 while(i<_data.Count)
                 {
