@@ -314,7 +314,10 @@ public partial class OpenGlWindow : NSApplicationDelegate, Window, IWebViewSurfa
 			Show();
 			BringToFront();
 		}
-		if (OpenFiles (files)) {
+		if (_dd_is_ok == null) {
+            SaveOrHandleStartupURLs (files);
+            ObjC.Runtime.NSApp.ReplyToOpenOrPrint (NSApplicationDelegateReply.Success);
+		} else if (OpenFiles (files)) {
             ObjC.Runtime.NSApp.ReplyToOpenOrPrint (NSApplicationDelegateReply.Success);
 		} else {
             ObjC.Runtime.NSApp.ReplyToOpenOrPrint (NSApplicationDelegateReply.Failure);

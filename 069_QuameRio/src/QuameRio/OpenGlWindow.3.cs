@@ -25,9 +25,7 @@ namespace QuameRio
       }
       
       if(start_path!=null) {
-        // NSUrl.FromString expects URL text, so a plain path with spaces or other characters
-        // needing escapes may not be recognised as the start folder.
-        panel.DirectoryUrl=NSUrl.FromString(start_path);
+        panel.DirectoryUrl=NSUrl.FromFilename(start_path);
       }
       
       // RunModal blocks this thread until the panel closes; the callback then gets the first
@@ -702,7 +700,11 @@ namespace QuameRio
         BringToFront();
       }
       
-      if(OpenFiles(filenamestrings)) {
+      if(_dd_is_ok==null) {
+        SaveOrHandleStartupURLs(filenamestrings);
+        NSApp.ReplyToOpenOrPrint(NSApplicationDelegateReply.Success);
+      }
+      else if(OpenFiles(filenamestrings)) {
         NSApp.ReplyToOpenOrPrint(NSApplicationDelegateReply.Success);
       }
       else {

@@ -31,7 +31,7 @@ namespace QuameRio
 				panel.Title = title_text;
 
 			if (start_path != null)
-				panel.DirectoryUrl = NSUrl.FromString(start_path);
+				panel.DirectoryUrl = NSUrl.FromFilename(start_path);
 
 			if (panel.RunModal() == 1 && panel.Urls.Length > 0)
 				dismissed(panel.Urls[0].Path);
@@ -829,7 +829,12 @@ namespace QuameRio
 			}
 
 			// Can be called when launched indirectly by clicking a file
-            if (OpenFiles(urls))
+            if (_dd_is_ok == null)
+            {
+                SaveOrHandleStartupURLs(urls);
+                Runtime.NSApp.ReplyToOpenOrPrint(NSApplicationDelegateReply.Success);
+            }
+            else if (OpenFiles(urls))
                 Runtime.NSApp.ReplyToOpenOrPrint(NSApplicationDelegateReply.Success);
             else
                 Runtime.NSApp.ReplyToOpenOrPrint(NSApplicationDelegateReply.Failure);
