@@ -470,8 +470,8 @@ namespace QuameRio
 		{
 			// A grid change alters which index starts each page. Re-jumping to the current first
 			// item keeps it visible.
-			_pagesize = Math.Max(_rows * _cols, 1);
 			var idx = ComputeIndexOfPage(_pageoffset, _scrolloffset.Value, _pagesize);
+			_pagesize = Math.Max(_rows * _cols, 1);
 			_ani.Stop();
 			method_jump_to_index(idx);
 		}
@@ -845,7 +845,7 @@ namespace QuameRio
 			var dc = true;
 			var i = 0;
 			// Every item in the range gets the inverse of the clicked item's current state.
-			var newstate = selection.Contains(o);
+			var newstate = selection.Contains(no);
 			// Items are walked in data order. The range starts at whichever end, last or new,
 			// appears first, and stops at the other end. Swapping makes lo always mark the closing
 			// end.
