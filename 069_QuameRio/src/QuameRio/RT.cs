@@ -60,6 +60,8 @@ public static class RT {
 	static void _Mark(string name) {
 		// With no open section there is no timer to read. The mark is written without a time, and
 		// the buffered report goes to the log.
+		if (__sb==null) __sb = new StringBuilder();
+		if (__timers==null) __timers = new Stack<_Timer>();
 		if (__timers.Count>0) {
 			var timer = __timers.Peek();
 			for (int i=0; i<__timers.Count; i++)
