@@ -419,14 +419,15 @@ namespace QuameRio
 
         /// <summary>
         /// Recycles this node's vertexes and disposes the whole subtree. It does not detach from
-        /// the parent or clear VertexBufferAllocations, so a second call would recycle the same
-        /// allocations again.
+        /// the parent, but it clears VertexBufferAllocations, so a second call recycles nothing
+        /// again.
         /// </summary>
         public void Dispose()
         {
             if (VertexBufferAllocations != null)
             {
                 _deviceTarget.RecycleVertexAllocations(VertexBufferAllocations);
+                VertexBufferAllocations = null;
             }
 
             if (Children != null)
