@@ -216,21 +216,22 @@ namespace QuameRio
 			float widgetx, widgety;
 			GetRealLocation(out widgetx, out widgety);
 			float newval;
+			Padding barpadding = _bar != null ? _bar.Drawable.Padding : Padding.ZeroPadding;
 			if (_vertical)
 			{
 				// The usable track is the widget length less the handle and bar padding; the
 				// handle centre maps over it to an offset between 0 and range minus view size.
 				// Example: height 200, handle 40, padding 0, range 1000, view 200; a pointer at 80
 				// minus the half-handle 20 gives 60, and 60/160*800 = 300.
-				float tmph = Size.Height - _handle_h - _bar.Drawable.Padding.TotalHeight;
-				y -= widgety + _bar.Drawable.Padding.Top + (_handle_h / 2);
+				float tmph = Size.Height - _handle_h - barpadding.TotalHeight;
+				y -= widgety + barpadding.Top + (_handle_h / 2);
 				y = Math.Min(Math.Max(0, y), tmph);
 				newval = Engine.GridFitClosest((y / tmph) * (_scrollrange - _scrollviewsize));
 			}
 			else
 			{
-				float tmpw = Size.Width - _handle_w - _bar.Drawable.Padding.TotalWidth;
-				x -= widgetx + _bar.Drawable.Padding.Left + (_handle_w / 2);
+				float tmpw = Size.Width - _handle_w - barpadding.TotalWidth;
+				x -= widgetx + barpadding.Left + (_handle_w / 2);
 				x = Math.Min(Math.Max(0, x), tmpw);
 				newval = Engine.GridFitClosest((x / tmpw) * (_scrollrange - _scrollviewsize));
 			}
@@ -282,7 +283,7 @@ namespace QuameRio
 				else
 				{
 					_ytouchoff = 0;
-					float x = ev.X - Location.X;
+					float x = ev.X - widgetx + Location.X;
 					if (x >= _handle_x && x < (_handle_x + _handle_w))
 						_xtouchoff = _handle_x + _handle_w / 2 - x + 1;
 					else
@@ -353,7 +354,7 @@ namespace QuameRio
 				handlepadding = Padding.ZeroPadding;
 			if (_scrollrange == 0)
 			{
-				_handle.Hide();
+				if (_handle != null) _handle.Hide();
 				return;
 			}
 
@@ -364,7 +365,7 @@ namespace QuameRio
 				percentage = 0; // hide the handle
 			if (percentage == 0)
 			{
-				_handle.Hide();
+				if (_handle != null) _handle.Hide();
 				return;
 			}
 
@@ -382,7 +383,7 @@ namespace QuameRio
 				// Handle length scales with the view fraction of the free track, plus its own
 				// intrinsic size and padding as a minimum. Example: height 200, intrinsic 10, no
 				// padding, fraction 0.2: 0.2*190+10 = 48.
-				float handleh = Engine.GridFitClosest(percentage * (Size.Height - (_handle.Drawable.IntrinsicSize.Height + barpadding.TotalHeight + handlepadding.TotalHeight)) + handlepadding.TotalHeight + _handle.Drawable.IntrinsicSize.Height);
+				float handleh = Engine.GridFitClosest(percentage * (Size.Height - ((_handle != null ? _handle.Drawable.IntrinsicSize.Height : 0) + barpadding.TotalHeight + handlepadding.TotalHeight)) + handlepadding.TotalHeight + (_handle != null ? _handle.Drawable.IntrinsicSize.Height : 0));
                 
 				float barh = Engine.GridFitClosest(Size.Height - barpadding.TotalHeight) - handleh;
 				float bary = barpadding.Top;
@@ -411,7 +412,7 @@ namespace QuameRio
 			}
 			else
 			{
-				float handlew = Engine.GridFitClosest(percentage * (Size.Width - (_handle.Drawable.IntrinsicSize.Width + barpadding.TotalWidth + handlepadding.TotalWidth)) + handlepadding.TotalWidth + _handle.Drawable.IntrinsicSize.Width);
+				float handlew = Engine.GridFitClosest(percentage * (Size.Width - ((_handle != null ? _handle.Drawable.IntrinsicSize.Width : 0) + barpadding.TotalWidth + handlepadding.TotalWidth)) + handlepadding.TotalWidth + (_handle != null ? _handle.Drawable.IntrinsicSize.Width : 0));
                 
 				float barw = Engine.GridFitClosest(Size.Width - barpadding.TotalWidth) - handlew;
 				float barx = barpadding.Left;
