@@ -755,7 +755,7 @@ namespace QuameRio
 				// a scroll offset of 1000.
 				pos = Math.Min(Math.Max(0, pos), handletrack);
 
-				float newscroll = (float)(pos / (double)handletrack * (ScrollableTotalItemCount - ScrollableViewItemCount));
+				float newscroll = handletrack > 0 ? (float)(pos / (double)handletrack * (ScrollableTotalItemCount - ScrollableViewItemCount)) : 0;
 
 				if (newscroll >= ScrollableTotalItemCount - ScrollableViewItemCount)
 					newscroll = ScrollableTotalItemCount - ScrollableViewItemCount;

@@ -317,9 +317,8 @@ namespace QuameRio
 
 					// Maps the handle offset within its free travel to a content offset. Example:
 					// range 200, off 50, content 1000 and view 400 give 50/200*600 = 150. If range
-					// is zero (the handle fills the track), the division does not give a finite
-					// number.
-					float newpos = off / range * (ScrollableTotalItemCount - ScrollableViewItemCount);
+					// is zero (the handle fills the track), the offset is taken as 0.
+					float newpos = range > 0 ? off / range * (ScrollableTotalItemCount - ScrollableViewItemCount) : 0;
 					if (newpos >= ScrollableTotalItemCount - ScrollableViewItemCount)
 						newpos = ScrollableTotalItemCount - ScrollableViewItemCount;
 					if (newpos < 0)
