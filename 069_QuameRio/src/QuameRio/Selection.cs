@@ -18,19 +18,18 @@ namespace QuameRio
 	{
 		LoadContext _loadcontext;
 		/// <summary>
-		/// Keyed by hash code, so in by-reference mode two distinct objects with equal identity
-		/// hashes collide and one replaces the other.
+		/// Keyed by the object itself, compared by reference in by-reference mode and by Equals
+		/// otherwise.
 		/// </summary>
-		Dictionary<int,object> _selection = new Dictionary<int,object>();
+		Dictionary<object,object> _selection;
 		object _lastobj = null;
 		string _type;
-		bool _byref;
 
 		[ZendazoConstructor]
 		public Selection(LoadContext loadcontext,bool byref=true)
 		{
 			_loadcontext=loadcontext;
-			_byref=byref;
+			_selection = new Dictionary<object,object>(byref ? (IEqualityComparer<object>)new ReferenceEqualityComparer<object>() : EqualityComparer<object>.Default);
 		}
 
 		public object LastObject
@@ -58,10 +57,7 @@ namespace QuameRio
 			// empties the selection.
 			if (o == null)
 				return;
-			if (_byref)
-				_selection[RuntimeHelpers.GetHashCode(o)] = o;
-			else
-				_selection[o.GetHashCode()] = o;
+			_selection[o] = o;
 			_loadcontext.BrooContext.NotifyChanged(this);
 			// Type is set after notifying, so listeners see the old type during the change
 			// notification.
@@ -72,19 +68,14 @@ namespace QuameRio
 		{
 			if (o==null)
 				return false;
-			if (_byref)
-				return _selection.ContainsKey(RuntimeHelpers.GetHashCode(o));
-			return _selection.ContainsKey(o.GetHashCode());
+			return _selection.ContainsKey(o);
 		}
 
 		public void Remove(object o)
 		{
 			if (o==null)
 				return;
-			if (_byref)
-				_selection.Remove(RuntimeHelpers.GetHashCode(o));
-			else
-				_selection.Remove(o.GetHashCode());
+			_selection.Remove(o);
 			_loadcontext.BrooContext.NotifyChanged(this);
 		}
 
