@@ -87,6 +87,9 @@ public class Shader_AlphaMask : StockShader, IComparable
 
         var mask = (Shader_AlphaMask)obj;
 
+        if (mask.Id != Id)
+            return false;
+
         if (mask.ModelView != ModelView)
             return false;
 
