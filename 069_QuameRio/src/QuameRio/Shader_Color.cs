@@ -65,6 +65,7 @@ namespace QuameRio
 
             var other = (Shader_Color)obj;
 
+            if (other.Id != Id) return false;
             if (other.ModelView != ModelView) return false;
 
             return true;
