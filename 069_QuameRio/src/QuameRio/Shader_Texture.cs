@@ -68,6 +68,7 @@ namespace QuameRio
 
             var other = (Shader_Texture)obj;
 
+            if (other.Id != Id) return false;
             if (other.ModelView != ModelView) return false;
 
             return true;
@@ -75,8 +76,7 @@ namespace QuameRio
 
         public override int GetHashCode()
         {
-            // Equals ignores Id, but equal ModelViews across variants only mean a collision, not a
-            // contract break.
+            // Includes Id so the effects and plain variants hash apart.
             return this.Id ^ ModelView.GetHashCode();
         }
     }

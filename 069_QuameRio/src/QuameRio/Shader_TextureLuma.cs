@@ -134,6 +134,7 @@ namespace QuameRio
 
             var other = (Shader_TextureLuma)obj;
 
+            if (other.Id != Id) return false;
             if (other.ModelView != ModelView) return false;
             if (other.Luma != Luma) return false;
 

@@ -143,6 +143,9 @@ public class Shader_TextureLumaMasked : StockShader, IComparable
 
         var texture = (Shader_TextureLumaMasked)obj;
 
+        if (texture.Id != Id)
+            return false;
+
         if (texture.ModelView != ModelView)
             return false;
 

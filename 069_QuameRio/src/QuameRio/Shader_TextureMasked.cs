@@ -97,6 +97,9 @@ public class Shader_TextureMasked : StockShader, IComparable
 
         var texture = (Shader_TextureMasked)obj;
 
+        if (texture.Id != Id)
+            return false;
+
         if (texture.ModelView != ModelView)
             return false;
 
