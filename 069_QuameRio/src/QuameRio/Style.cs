@@ -144,6 +144,10 @@ namespace QuameRio
                 s.ScrollBarBar = this.ScrollBarBar;
             if (this.ScrollBarHandle != null)
                 s.ScrollBarHandle = this.ScrollBarHandle;
+            if (this.ScrollBarHandleMouseOver != null)
+                s.ScrollBarHandleMouseOver = this.ScrollBarHandleMouseOver;
+            if (this.ScrollBarHandleMouseDown != null)
+                s.ScrollBarHandleMouseDown = this.ScrollBarHandleMouseDown;
         }
 
         /// <summary>
