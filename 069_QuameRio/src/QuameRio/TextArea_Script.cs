@@ -155,6 +155,7 @@ namespace QuameRio
 			int i = 0;
 
 			if (_needsdatasync) {
+				_needsdatasync = false;
 				i = 0;
 				if (_childdata != null) {
 					// A matching count keeps the items and replaces them in place; otherwise all
@@ -186,6 +187,15 @@ namespace QuameRio
 						// call.
 						item.ctx.Data = _childdata [i];
 					}
+				}
+				else if (_prevchilddatalength > 0) {
+					while (_prevchilddatalength-- > 0) {
+						_items [_childdataindex].Dispose ();
+						_items.RemoveAt (_childdataindex);
+					}
+					_prevchilddatalength = 0;
+					CheckPropsHas ();
+					_NotifyChanged ();
 				}
 			}
 
