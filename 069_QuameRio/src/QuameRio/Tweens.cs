@@ -379,7 +379,8 @@ namespace QuameRio {
                         return time * time * (1.5 * time - 0.5) / 2;
                     }
                     time--;
-                    return time * time * time + 1;
+                    time *= 2;
+                    return (time * time * time + 2) / 2;
                 case TweenType.Out:
                     time--;
                     time *= 2;
