@@ -391,7 +391,7 @@ namespace QuameRio
 			int i = 0;
 			// The clicked item's state before the click decides the whole range. If it was
 			// selected, the range is removed; otherwise it is added.
-			var criteria = selection.Contains(o);
+			var criteria = selection.Contains(cso);
 			while (i < _data.Count)
 			{
 				// Data items pass through the same conversion as the clicked object, so the
