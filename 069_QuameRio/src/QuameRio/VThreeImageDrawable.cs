@@ -92,6 +92,7 @@ namespace QuameRio
       private readonly RenNode _op1;
       private readonly RenNode _op2;
       private readonly RenNode _op3;
+      private readonly System.Drawing.Color _color;
       /// <summary>
       /// Render nodes skip hit testing when the drawable is marked transparent.
       /// </summary>
@@ -102,7 +103,7 @@ namespace QuameRio
       {
         _spec = spec;
         // Falls back to white when no color was set.
-        var c = spec.color == System.Drawing.Color.Empty
+        _color = spec.color == System.Drawing.Color.Empty
           ? ColorCache.White
           : spec.color;
 
@@ -150,7 +151,7 @@ namespace QuameRio
           var height = engine.GridFitClosest(_spec.t.Size.Height);
           minY += height;
 
-          RenNodeHelper.SetIcon(_op1, _spec.t, _spec.color);
+          RenNodeHelper.SetIcon(_op1, _spec.t, _color);
           RenNodeHelper.SetRectangle(_op1, x, y, z, w, height);
           _op1.MarkDirtyGeometry(true);
         }
@@ -162,12 +163,12 @@ namespace QuameRio
           // gets a negative height.
           maxY -= height;
 
-          RenNodeHelper.SetIcon(_op3, _spec.b, _spec.color);
+          RenNodeHelper.SetIcon(_op3, _spec.b, _color);
           RenNodeHelper.SetRectangle(_op3, x, maxY, z, w, height);
           _op3.MarkDirtyGeometry(true);
         }
 
-        RenNodeHelper.SetIcon(_op2, _spec.m, _spec.color);
+        RenNodeHelper.SetIcon(_op2, _spec.m, _color);
         RenNodeHelper.SetRectangle(_op2, x, minY, z, w, maxY - minY);
         _op2.MarkDirtyGeometry(true);
       }
