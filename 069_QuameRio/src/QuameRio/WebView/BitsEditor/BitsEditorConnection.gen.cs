@@ -337,9 +337,15 @@ namespace QuameRio.WebView.BitsEditor
             {
                 // No remote at all: a fresh empty state with the next revision.
                 _paths = null;
-                // Every state field goes back to its default, notices and answers included, and
-                // _paths is cleared so the next remote snapshot forces a structural rebuild.
-                Commit(_ => new BitsEditorState { Revision = ++_revision });
+                // Every state field goes back to its default, notices and answers included, except
+                // the presets, which are read once and carried forward; _paths is cleared so the
+                // next remote snapshot forces a structural rebuild.
+                Commit(previous => new BitsEditorState
+                {
+                    Revision = ++_revision,
+                    Presets = previous.Presets,
+                    PresetErrors = previous.PresetErrors,
+                });
                 return;
             }
             BitsScopeSnapshot? appliance = _appliance?.Read();
