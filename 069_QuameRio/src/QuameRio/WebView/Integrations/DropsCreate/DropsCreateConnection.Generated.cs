@@ -124,7 +124,7 @@ export interface DropsGapTrack extends ZalsabexStateNode {
   readonly title: string;
   readonly albumTitle: string;
   readonly imageUrl: string;
-  readonly mediaTrackId: string;
+  readonly mediaTrackId: string | null;
 }
 export interface DropsCreateIntentReport {
   zalsabexTrackId: string;
