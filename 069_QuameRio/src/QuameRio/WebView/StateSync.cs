@@ -127,17 +127,20 @@ public sealed class StateSync
         {
             ["$t"] = TypeTag(node),
         };
+        // Registered before the children, so a cycle back to this node is caught by the
+        // ContainsKey check above.
+        msg.add[id.ToString()] = d;
 
-        if (node is IStateCollection col)
+        if (ItemsOf(node) is IEnumerable col)
         {
-            var oldCol = oldNode as IStateCollection;
+            var oldCol = oldNode == null ? null : ItemsOf(oldNode);
             // Records may compare equal by value, so matching uses references; two equal records
             // stay two separate nodes.
             var oldItems = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             Dictionary<object, object>? oldByKey = null;
             if (oldCol != null)
             {
-                foreach (var oi in oldCol.Items)
+                foreach (var oi in oldCol)
                 {
                     if (oi == null || !IsNode(oi)) continue;
                     oldItems[Identity(oi)] = oi;
@@ -148,7 +151,7 @@ public sealed class StateSync
             }
 
             var refs = new List<object?>();
-            foreach (var item in col.Items)
+            foreach (var item in col)
             {
                 // Scalars and nulls go in the array inline, not as refs.
                 if (item == null || !IsNode(item)) { refs.Add(item); continue; }
@@ -185,9 +188,6 @@ public sealed class StateSync
             }
         }
 
-        // Added after the children, so a cycle back to this node is not caught by the ContainsKey
-        // check above.
-        msg.add[id.ToString()] = d;
         return id;
     }
 
@@ -203,9 +203,9 @@ public sealed class StateSync
         // with no id are still walked.
         if (HasId(identity, out long id) && !into.Add(id)) return;
 
-        if (node is IStateCollection col)
+        if (ItemsOf(node) is IEnumerable col)
         {
-            foreach (var item in col.Items)
+            foreach (var item in col)
                 CollectReachableIds(item, into);
         }
         else
@@ -220,6 +220,9 @@ public sealed class StateSync
 
     private static object Ref(long id) => new Dictionary<string, object?> { ["$ref"] = id };
 
+    private static IEnumerable? ItemsOf(object node) =>
+        node is IStateCollection c ? c.Items : node is IEnumerable e && node is not string ? e : null;
+
     private static object Identity(object node) =>
         node is IStateCollection c ? c.Identity : node;
 
@@ -227,8 +230,8 @@ public sealed class StateSync
     {
         if (v == null) return false;
         if (v is IStateCollection) return true;
-        // Anything that is not a scalar is treated as a node, including arrays and other non-state
-        // reference types.
+        // Anything that is not a scalar is treated as a node, including arrays and lists (encoded
+        // by their items) and other non-state reference types.
         return !IsScalarType(v.GetType());
     }
 
@@ -244,7 +247,7 @@ public sealed class StateSync
     {
         var t = node.GetType();
         // Assumes the collection's first generic argument is its element type.
-        if (t.IsGenericType && typeof(IStateCollection).IsAssignableFrom(t))
+        if (t.IsGenericType && ItemsOf(node) != null)
         {
             var elem = t.GetGenericArguments()[0];
             return elem.Name + "[]"; // $t: "Song[]" — element type + collection flag
