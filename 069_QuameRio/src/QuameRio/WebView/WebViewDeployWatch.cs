@@ -122,7 +122,7 @@ internal static class WebViewDeployProbe
         string? stamp = null;
         try
         {
-            stamp = await Ask(url, known).ConfigureAwait(false);
+            stamp = await Ask(url, known);
         }
         catch (Exception ex)
         {
