@@ -606,16 +606,14 @@ namespace QuameRio
 		/// </summary>
 		void update_really_visible()
 		{
-			// A detached non-window widget is forced hidden here. It still falls through to the
-			// checks below, and can be shown again once it has a visible parent.
+			// A detached non-window widget is forced hidden here. It skips the checks below, and
+			// can be shown again once it has a visible parent.
 			if (Parent == null && !(this is WindowWidget)) {
 				if (!ReallyVisible)
 					return;
 				ReallyVisible = false;
 				_engine.ForceUpdate = true;
-			}
-
-			if (!Visible || HideOverride) {
+			} else if (!Visible || HideOverride) {
 				// Desired visibility is false
 				if (!ReallyVisible)
 					return;
