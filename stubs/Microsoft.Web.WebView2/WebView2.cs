@@ -29,6 +29,7 @@ namespace Microsoft.Web.WebView2.Core
     public enum CoreWebView2WebResourceContext
     {
         All = 0,
+        Document = 1,
     }
 
     public enum CoreWebView2CapturePreviewImageFormat
@@ -115,6 +116,8 @@ namespace Microsoft.Web.WebView2.Core
     public class CoreWebView2WebResourceRequestedEventArgs : EventArgs
     {
         public CoreWebView2WebResourceRequest Request { get; }
+
+        public CoreWebView2WebResourceContext ResourceContext { get; }
 
         public CoreWebView2WebResourceResponse Response { get; set; }
 

@@ -237,6 +237,7 @@ class WinWebViewHost
                 // The window's own document (the inline loadHtml path) can
                 // arrive over the retained base prefix.
                 if (inst.ServeHtml != null && !string.IsNullOrEmpty(inst.ServeBaseUrl)
+                    && e.ResourceContext == CoreWebView2WebResourceContext.Document
                     && uri.StartsWith(inst.ServeBaseUrl, StringComparison.OrdinalIgnoreCase))
                 {
                     var body = System.Text.Encoding.UTF8.GetBytes(inst.ServeHtml);

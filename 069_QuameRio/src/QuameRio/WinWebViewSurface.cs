@@ -420,14 +420,14 @@ namespace QuameRio
 					if (decision != ExternalNavigationPolicy.Cancel)
 						OpenExternally(e.Uri);
 				};
-				// An in-memory document served with a base URL: requests under that base are answered with the cached HTML.
+				// An in-memory document served with a base URL: document requests under that base are answered with the cached HTML.
 				core.WebResourceRequested += (s, e) =>
 				{
-					if (inst.ServeHtml == null || string.IsNullOrEmpty(inst.ServeBaseUrl))
+					if (inst.ServeHtml == null || string.IsNullOrEmpty(inst.ServeBaseUrl)
+						|| e.ResourceContext != CoreWebView2WebResourceContext.Document)
 						return;
 					var reqUri = e.Request?.Uri;
-					// The match is a case-insensitive prefix, so every request under the base,
-					// subresources included, gets the same cached HTML.
+					// The match is a case-insensitive prefix; subresources under the base load as usual.
 					if (reqUri == null || !reqUri.StartsWith(inst.ServeBaseUrl, StringComparison.OrdinalIgnoreCase))
 						return;
 					var htmlBytes = System.Text.Encoding.UTF8.GetBytes(inst.ServeHtml);
@@ -566,7 +566,7 @@ namespace QuameRio
 		}
 
 		/// <summary>
-		/// Serves HTML either from the raw document (null base URL) or at the given base URL, whose requests the WebResourceRequested handler answers with the cached HTML. The filter is removed when no document is served at a base URL.
+		/// Serves HTML either from the raw document (null base URL) or at the given base URL, whose document requests the WebResourceRequested handler answers with the cached HTML. The filter is removed when no document is served at a base URL.
 		/// </summary>
 		private static void ServeHtmlAt(WinWebViewInstance inst, string html, string baseUrl)
 		{
