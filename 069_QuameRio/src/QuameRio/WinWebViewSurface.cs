@@ -667,12 +667,19 @@ namespace QuameRio
 				else if (above == null || other.ZendazoZ < above.ZendazoZ)
 					above = other;
 			}
-			// Index of above plus one places this control just behind the nearest higher capsule;
-			// the Min keeps the index within the collection.
+			// The target index allows for this control leaving its own slot first, placing it just
+			// behind the nearest higher capsule; the Min keeps the index within the collection.
+			var mineIndex = _form.Controls.GetChildIndex(mine);
 			if (above != null)
-				_form.Controls.SetChildIndex(mine, Math.Min(_form.Controls.Count - 1, _form.Controls.GetChildIndex(above) + 1));
+			{
+				var aboveIndex = _form.Controls.GetChildIndex(above);
+				_form.Controls.SetChildIndex(mine, Math.Min(_form.Controls.Count - 1, mineIndex < aboveIndex ? aboveIndex : aboveIndex + 1));
+			}
 			else if (below != null)
-				_form.Controls.SetChildIndex(mine, _form.Controls.GetChildIndex(below));
+			{
+				var belowIndex = _form.Controls.GetChildIndex(below);
+				_form.Controls.SetChildIndex(mine, mineIndex < belowIndex ? belowIndex - 1 : belowIndex);
+			}
 			else
 				mine.BringToFront();
 		}
