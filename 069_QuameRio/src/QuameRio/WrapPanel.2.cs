@@ -293,8 +293,8 @@ public class WrapPanel : RawContainer
 		{
 			_l.Add(Tuple.Create(w, childpadding));
 			_w += w.MeasuredWidth + childpadding.TotalWidth;
-			// Row height is the tallest measured child; margins add to width but not to height.
-			_h = Math.Max(_h, w.MeasuredHeight);
+			// Row height is the tallest measured child including its vertical margins.
+			_h = Math.Max(_h, w.MeasuredHeight + childpadding.TotalHeight);
 		}
 
 		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
@@ -400,17 +400,17 @@ public class WrapPanel : RawContainer
 						{
 							fillhorzchildren += 1;
 						}
-					}
-					if (childprops.SizeProp.Value.Height.Value == LayoutSize.Fill)
-					{
-						rowneedsvertfill = true;
+						if (childprops.SizeProp.Value.Height.Value == LayoutSize.Fill)
+						{
+							rowneedsvertfill = true;
+						}
 					}
 				}
 
 				// All extra width is split evenly among the row's fill children. With 300
 				// available, a row width of 240 and two fill children, each grows by
 				// GridFitDown(30) = 30. Rounding down keeps the row from overflowing.
-				float filleachhorz = mw.Span - row.Width;
+				float filleachhorz = mw.Span - fullp.TotalWidth - row.Width;
 				if (filleachhorz != 0 || rowneedsvertfill)
 				{
 					foreach (var i in row)
@@ -789,10 +789,10 @@ public class WrapPanel : RawContainer
 			return;
 		}
 
-		selection.LastObject = o;
+		selection.LastObject = newobject;
 		int i = 0;
 		bool removing = true;
-		bool r = selection.Contains(o);
+		bool r = selection.Contains(newobject);
 		while (i < _data.Count)
 		{
 			var d = ConvertSelectionObject(_data[i++]);
