@@ -257,7 +257,7 @@ public class VBricksWidget : RawContainer
 
 		// Columns that fit with spacing between them but not after the last: span 330, width 100,
 		// spacing 10 gives floor(340/110) = 3. At least one column.
-		var cols = new float[Math.Max(1, (int)Math.Floor((w.Span + _cellspacing.Width) / (_cellwidth + _cellspacing.Width)))];
+		var cols = new float[Math.Max(1, (int)Math.Floor((w.Span - pad.Left - pad.Right + _cellspacing.Width) / (_cellwidth + _cellspacing.Width)))];
 
 		int c = 0;
 		int f = 0;
@@ -305,7 +305,7 @@ public class VBricksWidget : RawContainer
 		int j = 0;
 		if (_cellwidth != 0)
 		{
-			var which_c_gets_i_col = new float[Math.Max(1, (int)Math.Floor((w + _cellspacing.Width) / (_cellwidth + _cellspacing.Width)))];
+			var which_c_gets_i_col = new float[Math.Max(1, (int)Math.Floor((w - pad.Left - pad.Right + _cellspacing.Width) / (_cellwidth + _cellspacing.Width)))];
 			int which_i_gets_r_col = 0;
 			int f = 0;
 			float left = x + pad.Left;
@@ -415,7 +415,7 @@ public class VBricksWidget : RawContainer
 		var a = selection.LastObject;
 
 		// With no anchor, or clicking the anchor again, a range click acts as a plain toggle.
-		if (a == null || b == a)
+		if (a == null || object.Equals(b, a))
 		{
 			selection.Toggle(b, type);
 			selection.LastObject = b;
@@ -427,7 +427,7 @@ public class VBricksWidget : RawContainer
 		int i = 0;
 		// Whether the clicked item was already selected decides if the whole range is removed or
 		// added.
-		bool oninit = selection.Contains(o);
+		bool oninit = selection.Contains(b);
 		while (i < _data.Count)
 		{
 			var val = ConvertSelectionObject(_data[i++]);
@@ -435,7 +435,7 @@ public class VBricksWidget : RawContainer
 			{
 				// Whichever end is met first opens the range; ends are swapped so the loop stops
 				// at the other end, whatever the click order.
-				if (val == a)
+				if (object.Equals(val, a))
 				{
 					lokingforfirst = false;
 					if (oninit)
@@ -446,7 +446,7 @@ public class VBricksWidget : RawContainer
 					a = b;
 					b = t;
 				}
-				else if (val == b)
+				else if (object.Equals(val, b))
 				{
 					lokingforfirst = false;
 					if (oninit)
@@ -461,7 +461,7 @@ public class VBricksWidget : RawContainer
 					selection.Remove(val);
 				else
 					selection.Add(val, type);
-				if (val == a)
+				if (object.Equals(val, a))
 					break;
 			}
 		}

@@ -302,7 +302,7 @@ public class VGridWidget : RawContainer
 		var b = ConvertSelectionObject(o);
 		var a = selection.LastObject;
 
-		if (a == null || b == a)
+		if (a == null || object.Equals(b, a))
 		{
 			selection.Toggle(b, type);
 			selection.LastObject = b;
@@ -318,7 +318,7 @@ public class VGridWidget : RawContainer
 			var val = ConvertSelectionObject(_data[i++]);
 			if (lokingforfirst)
 			{
-				if (val == a)
+				if (object.Equals(val, a))
 				{
 					lokingforfirst = false;
 					if (oninit)
@@ -330,7 +330,7 @@ public class VGridWidget : RawContainer
 					a = b;
 					b = t;
 				}
-				else if (val == b)
+				else if (object.Equals(val, b))
 				{
 					lokingforfirst = false;
 					if (oninit)
@@ -345,7 +345,7 @@ public class VGridWidget : RawContainer
 					selection.Remove(val);
 				else
 					selection.Add(val, type);
-				if (val == a)
+				if (object.Equals(val, a))
 					break;
 			}
 		}
