@@ -312,7 +312,7 @@ public class VGridWidget : RawContainer
 
 		bool lokingforfirst = true;
 		int i = 0;
-		bool oninit = selection.Contains(o);
+		bool oninit = selection.Contains(b);
 		while (i < _data.Count)
 		{
 			var val = ConvertSelectionObject(_data[i++]);
