@@ -117,6 +117,9 @@ namespace Zendazo.Api
 			var tail = Volatile.Read(ref _tail);
 			var slot = _slots[tail];
 
+			if (width <= 0 || height <= 0)
+				return;
+
 			var n = width * height * 4;
 			if (n > slot.PixelBufferSize)
 			{
@@ -193,7 +196,9 @@ namespace Zendazo.Api
 
 					// Guards the size computed next from a header half-updated by the producer,
 					// which could overrun the slot buffer.
-					if (IsDimensionTorn(slot.Width, slot.Height, slot.PixelBufferSize))
+					var copyWidth = slot.Width;
+					var copyHeight = slot.Height;
+					if (IsDimensionTorn(copyWidth, copyHeight, slot.PixelBufferSize))
 					{
 						Thread.SpinWait(100);
 						continue;
@@ -203,14 +208,12 @@ namespace Zendazo.Api
 					// written atomically, so a producer that overwrote this slot mid-read will
 					// expose a consistent-looking (but wrong-dimension) header. We do the
 					// memcpy first, read the timestamp last, and reject the frame if it changed.
-					var n = slot.Width * slot.Height * 4;
+					var n = copyWidth * copyHeight * 4;
 					// Published so shutdown will not free the slot this copy is reading.
 					_workerCurrentSlot = head;
 					var pixelsCopy = new byte[n];
 					Marshal.Copy(slot.Pixels, pixelsCopy, 0, n);
 					_workerCurrentSlot = -1;
-					var copyWidth = slot.Width;
-					var copyHeight = slot.Height;
 
 					Thread.MemoryBarrier();
 					var afterTs = Interlocked.Read(ref slot.Timestamp);
