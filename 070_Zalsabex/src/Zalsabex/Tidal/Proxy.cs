@@ -309,11 +309,13 @@ namespace Zalsabex.Tidal
 				host_params.Headers.Add("If-None-Match", cachedtag);
 			}
 
+			bool delivered = false;
 			var old_cb_result = cb_result;
 			// The callback is wrapped so every outcome is logged once, with the URL passed through
 			// LogRedaction, before the caller sees it.
 			cb_result = r =>
 			{
+				delivered = true;
 				if (r.IsSuccess)
 				{
 					WriteTrace("{0} {1} => {2}", request.Method, LogRedaction.UrlForLog(request.Url), r.Status);
@@ -426,17 +428,17 @@ namespace Zalsabex.Tidal
 			}
 			catch(OperationCanceledException)
 			{
-				cb_result(Status.NetworkTimeout);
+				if (!delivered) cb_result(Status.NetworkTimeout);
 			}
 			catch (IOException e)
 			{
 				Log.WriteWarning("Error in web request {0}: NetworkError ({1})", LogRedaction.UrlForLog(request.Url), e.Message);
-				cb_result(Status.NetworkError);
+				if (!delivered) cb_result(Status.NetworkError);
 			}
 			catch (Exception e)
 			{
 				Log.WriteWarning("Error in web request {0}: UnexpectedError ({1}\n{2})", LogRedaction.UrlForLog(request.Url), e.Message, e.StackTrace);
-				cb_result(Status.UnexpectedError);
+				if (!delivered) cb_result(Status.UnexpectedError);
 			}
 		}
 
@@ -922,7 +924,7 @@ namespace Zalsabex.Tidal
 						ret.AddRange(result.Value.Items);
 						// Example: a TotalCount of 120 takes pages at offsets 0, 50 and 100, and
 						// the page at 100 returns 20 items, giving 100 + 20 >= 120.
-						if(result.Value.Offset + result.Value.Items.Count >= result.Value.TotalCount)
+						if(result.Value.Offset + result.Value.Items.Count >= result.Value.TotalCount || result.Value.Items.Count == 0)
 						{
 							cb_result(new ValueTuple<IList<T>, string>(ret, result.Value.OriginalJson.GetOptString("ETag")));
 						}
@@ -1066,9 +1068,8 @@ namespace Zalsabex.Tidal
 				if (result.IsSuccess)
 				{
 					ret.AddRange(result.Value.Items);
-					// Unlike the artist albums loop, there is no empty-page exit. Paging relies
-					// entirely on TotalCount being reached.
-					if (result.Value.Offset + result.Value.Items.Count >= result.Value.TotalCount) { cb_result(ret); }
+					// As in the artist albums loop, an empty page also stops paging.
+					if (result.Value.Offset + result.Value.Items.Count >= result.Value.TotalCount || result.Value.Items.Count == 0) { cb_result(ret); }
 					else
 					{
 						offset = result.Value.Offset + result.Value.Items.Count;
@@ -1415,7 +1416,7 @@ namespace Zalsabex.Tidal
 					 "deviceType", "BROWSER",
 					 "platform", "WEB",
 					 "timeOffset", timeOffset,
-					 "countryCode", this.LoginResult.CountryCode),
+					 "countryCode", this.LoginResult?.CountryCode),
 				 UserFeed.Parse,
 				 result =>
 				 {
@@ -1435,7 +1436,7 @@ namespace Zalsabex.Tidal
 								 "deviceType", "BROWSER",
 								 "platform", "WEB",
 								 "timeOffset", timeOffset,
-								 "countryCode", this.LoginResult.CountryCode),
+								 "countryCode", this.LoginResult?.CountryCode),
 							 UserFeed.Parse,
 							 result2 =>
 							 {
