@@ -80,7 +80,17 @@ namespace Zalsabex.BitsManagement.Contracts
             var path = request.GetString("path");
             // An absent "subtree" means only the exact path.
             var subtree = request.GetOptBool("subtree") ?? false;
-            var cleared = bits.ClearOverride(path, subtree);
+            if (BitsEditorGate.IsProtectedPath(path))
+            {
+                Log.WriteDebug("[roonapi/bits] clear_override rejected: '{0}' is protected", path);
+                complete("ProtectedPath", null);
+                return;
+            }
+            // A subtree reset clears the overrides under the path one by one and leaves the protected ones.
+            var root = path.TrimEnd('.');
+            var cleared = !subtree ? bits.ClearOverride(path)
+                : BitsRuntime.OverriddenPaths().Where(p => (root.Length == 0 || p == root || p.StartsWith(root + ".", StringComparison.Ordinal))
+                    && !BitsEditorGate.IsProtectedPath(p)).SelectMany(p => bits.ClearOverride(p)).ToList();
             // Nothing cleared means no change notice, so listeners are not woken for a no-op.
             if (cleared.Count > 0)
                 overridesChanged();
