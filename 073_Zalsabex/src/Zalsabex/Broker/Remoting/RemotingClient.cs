@@ -671,13 +671,16 @@ namespace Zalsabex.Broker.Remoting
 
 		public void CallMethod(long objectid,int methodid,byte[] args)
 		{
-			using(MemoryStream ms = new MemoryStream())
+			_cx.Post(() =>
 			{
-				RemotingUtils.WriteFlexLong(objectid, ms);
-				_WriteMethodId(methodid,ms);
-				ms.Write(args,0,args.Length);
-				SendRequest(3,ms.ToArray(),null);
-			}
+				using(MemoryStream ms = new MemoryStream())
+				{
+					RemotingUtils.WriteFlexLong(objectid, ms);
+					_WriteMethodId(methodid,ms);
+					ms.Write(args,0,args.Length);
+					SendRequest(3,ms.ToArray(),null);
+				}
+			});
 		}
 
 		public void CallMethod(long objectid, int methodid, byte[] args, ResultCallback<byte[]> cb_result)
