@@ -602,12 +602,14 @@ namespace Zalsabex.Broker.Remoting
 
 		public void CallMethod(long objectid, int methodid, byte[] args)
 		{
-			using (var mem = new MemoryStream()) {
-				RemotingUtils.WriteFlexLong(objectid, mem);
-				_WriteMethodId(methodid, mem);
-				mem.Write(args, 0, args.Length);
-				SendRequest((int)ServerCmd.CALLMETHOD, mem.ToArray());
-			}
+			_cx.Post(() => {
+				using (var mem = new MemoryStream()) {
+					RemotingUtils.WriteFlexLong(objectid, mem);
+					_WriteMethodId(methodid, mem);
+					mem.Write(args, 0, args.Length);
+					SendRequest((int)ServerCmd.CALLMETHOD, mem.ToArray());
+				}
+			});
 		}
 
 		public void CallMethod(long objectid, int methodid, byte[] args, ResultCallback<byte[]> cb_result)
