@@ -484,10 +484,14 @@ namespace Zalsabex.Broker.Remoting
 			byte[] buf = guid.ToByteArray();
 			ms.Write(buf, 0, 16);
 		}
-		private static byte[] __guidbuf = new byte[16];
+		[ThreadStatic] private static byte[] __guidbuf;
 
 		public static Guid ReadGuid(byte[] r, ref int pos)
 		{
+			if (__guidbuf == null)
+			{
+				__guidbuf = new byte[16];
+			}
 			Array.Copy(r, pos, __guidbuf, 0, 16);
 			pos = pos + 16;
 			return new Guid(__guidbuf);
