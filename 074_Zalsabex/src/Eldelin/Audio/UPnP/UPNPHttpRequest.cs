@@ -193,7 +193,18 @@ namespace Eldelin.Audio.UPnP
 		List<KeyValuePair<string, string>> _request_headers = new List<KeyValuePair<string, string>>();
 		public void AppendRequestHeader(HttpRequestHeader key, string val)
 		{
-			this._request_headers.Add(new KeyValuePair<string, string>(key.ToString(), val));
+			this._request_headers.Add(new KeyValuePair<string, string>(_HeaderName(key), val));
+		}
+		private static string _HeaderName(HttpRequestHeader key)
+		{
+			string name = key.ToString();
+			StringBuilder sb = new StringBuilder();
+			for (int i = 0; i < name.Length; i++)
+			{
+				if (i > 0 && char.IsUpper(name[i])) { sb.Append('-'); }
+				sb.Append(name[i]);
+			}
+			return sb.ToString();
 		}
 
 		List<KeyValuePair<string, string>> _response_headers = new List<KeyValuePair<string, string>>();
