@@ -356,7 +356,7 @@ namespace Eldelin.Audio.UPnP
 								try { this._timer.Dispose(); }
 								catch { }
 							}
-							this._timer = new Timer(this._ReSubscribeCallback, null, timeout * 1000, Timeout.Infinite);
+							this._timer = new Timer(this._ReSubscribeCallback, null, timeout * 1000 / 2, Timeout.Infinite);
 						}
 						_ParseEventMessage(body);
 					}
@@ -880,7 +880,7 @@ namespace Eldelin.Audio.UPnP
 				return;
 			}
 			TransportState = result["TransportState"];
-			TransportStatus = result["TransportStatue"];
+			TransportStatus = result["TransportStatus"];
 			CurrentSpeed = result["CurrentSpeed"];
 		}
 		public override string ToString()
