@@ -13,7 +13,7 @@ namespace Zalsabex.Audio.UPnP
   public static class ServiceTypes
   {
     public const string ConnectionManager = "urn:schemas-upnp-org:service:ConnectionManager";
-    public const string AVTransport = "urn:schemas-upnp-org:service:AvTransport";
+    public const string AVTransport = "urn:schemas-upnp-org:service:AVTransport";
     public const string RenderingControl = "urn:schemas-upnp-org:service:RenderingControl";
     public const string ZoneGroupTopology = "urn:schemas-upnp-org:service:ZoneGroupTopology";
     /// <summary>
