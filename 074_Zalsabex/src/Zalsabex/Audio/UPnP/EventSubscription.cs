@@ -396,7 +396,7 @@ namespace Zalsabex.Audio.UPnP
                                 }
                             }
 
-                            _timer = new Timer(_ReSubscribeCallback, null, timeout_seconds * 1000, Timeout.Infinite);
+                            _timer = new Timer(_ReSubscribeCallback, null, timeout_seconds * 500, Timeout.Infinite);
                         }
 
                         _ParseEventMessage(str);
