@@ -54,7 +54,7 @@ namespace Zalsabex.Audio.UPnP
 			ProcessDiscovery(headers);
 
 			try {
-				_ParseDeviceDescription(new XmlTextReader(new System.IO.StringReader(devicedescription)), usn);
+				_ParseDeviceDescription(new XmlTextReader(new System.IO.StringReader(devicedescription)) { XmlResolver = null }, usn);
 			}
 			catch (Exception e) {
 				throw new InvalidDeviceInfoException($"Failed to parse device description for loc: {loc}, usn: {usn}, devicedescription: {devicedescription}{Environment.NewLine}  {e}", e);
