@@ -37,6 +37,12 @@ namespace Zalsabex.Audio.UPnP
 
 			var new_sub = await subscribe();
 
+			if (new_sub == null)
+			{
+				try_publish(started_from, null);
+				return new ActionResult(true, "resubscribe failed");
+			}
+
 			if (!try_publish(started_from, new_sub))
 			{
 				log?.Invoke("try renew superseded, discarding subscription: " + service.ServiceId);
@@ -60,6 +66,7 @@ namespace Zalsabex.Audio.UPnP
 			log?.Invoke($"try renew end, service reset: {service.ServiceId}, subscribed: {success}");
 
 			if (!success) {
+				try_publish(new_sub, null);
 				try {
 					new_sub.PropertyValuesUpdated -= on_properties;
 				} catch {}
