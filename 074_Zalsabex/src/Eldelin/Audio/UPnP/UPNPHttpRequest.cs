@@ -137,6 +137,7 @@ namespace Eldelin.Audio.UPnP
 					{
 						string key = header[0].Trim();
 						string val = header[1].Trim();
+						_response_headers.Add(new KeyValuePair<string, string>(key, val));
 
 						if (0 == string.Compare(key, "content-length", true))
 						{

@@ -149,6 +149,7 @@ namespace Zalsabex.Audio.UPnP
                     {
                         string key = nv[0].Trim();
                         string val = nv[1].Trim();
+                        _response_headers.Add(new KeyValuePair<string, string>(key, val));
                         if (String.Compare(key, "content-length",StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             ContentLength = long.Parse(val, CultureInfo.InvariantCulture);
@@ -216,7 +217,9 @@ namespace Zalsabex.Audio.UPnP
 
         public void AppendRequestHeader(HttpRequestHeader key, string val)
         {
-            _request_headers.Add(new KeyValuePair<string, string>(key.ToString(), val));
+            WebHeaderCollection names = new WebHeaderCollection();
+            names.Add(key, string.Empty);
+            _request_headers.Add(new KeyValuePair<string, string>(names.GetKey(0), val));
         }
 
         public IList<KeyValuePair<string, string>> ResponseHeaders
