@@ -160,7 +160,7 @@ public class MetadataServicesProxy : BaseProxy
 
     public Task<Result<MetadataPerformerSearchApiResult>> PerformerSearchInternal(string name, int count = 25)
     {
-        var w = $"performersearch?format=json&count={count}&name={Uri.EscapeDataString(name)}";
+        var w = $"internal/performersearch?format=json&count={count}&name={Uri.EscapeDataString(name)}";
         return Get<MetadataPerformerSearchApiResult>(w, CancellationToken.None);
     }
 
