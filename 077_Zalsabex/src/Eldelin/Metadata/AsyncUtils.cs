@@ -36,9 +36,12 @@ namespace Eldelin.Metadata {
     
     public static IEnumerable Sleep(Int32 delay_seconds, IAsyncState state) {
       state.BeganAsyncOperation();
-      new Timer((_) => {
+      Timer timer = null;
+      timer = new Timer((_) => {
+        timer.Dispose();
         state.EndedAsyncOperation();
-      }).Change(delay_seconds * 1000, Timeout.Infinite);
+      });
+      timer.Change(delay_seconds * 1000, Timeout.Infinite);
       yield return null;
     }
   }
