@@ -445,10 +445,12 @@ namespace Zalsabex.Metadata {
             if ((flags & CatalogParseFlags.AllowAlpha) != 0)
             {
                 // it's O.k. to have "Op. 36a"
+                if (char.IsDigit(str[start]))
+                    return true;
                 if (start + 1 >= str.Length)
                     return false;
-                // This accepts a letter at the start position, or a digit in the next position,
-                // and needs at least two characters left.
+                // Otherwise this accepts a letter at the start position, or a digit in the next
+                // position, and needs at least two characters left.
                 return char.IsLetter(str[start]) || char.IsDigit(str[start + 1]);
             }
             else if ((flags & CatalogParseFlags.AllowRoman) != 0)
