@@ -536,7 +536,7 @@ namespace Eldelin
                             OnProtocolViolation(new InvalidDataException("invalid message length " + _header_length));
                             return;
                         }
-                        _bodybuf = new byte[(int)_header_length - 8];
+                        _bodybuf = new byte[Math.Min((int)_header_length - 8, _readbuf.Length)];
                         _bodyfill = 0;
                         _readstate = ParseState.ReadingBody;
                     }
@@ -547,6 +547,10 @@ namespace Eldelin
                     int copyable = Math.Min(_readcount, remain_in_message);
                     if (copyable > 0)
                     {
+                        if (_bodyfill + copyable > _bodybuf.Length)
+                        {
+                            Array.Resize(ref _bodybuf, (int)Math.Min((long)_header_length - 8, Math.Max((long)_bodybuf.Length * 2, _bodyfill + copyable)));
+                        }
                         Buffer.BlockCopy(_readbuf, _readoff, _bodybuf, _bodyfill, copyable);
                         _bodyfill += copyable;
                         _readcount -= copyable;
