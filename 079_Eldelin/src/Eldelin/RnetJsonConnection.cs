@@ -524,6 +524,7 @@ namespace Eldelin
             }
 
             var cx = new RnetJsonRequestContext(this, rid);
+            _pending_requests.Add(cx);
             _server.OnRequest(cx, jsonobj);
         }
 
