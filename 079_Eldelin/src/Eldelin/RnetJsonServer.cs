@@ -145,6 +145,9 @@ public class RnetJsonServer : IDisposable {
 
     internal void OnConnectionDestroyed(RnetJsonConnection conn) {
         _cx.Post(() => {
+            lock(L) {
+                _connections.Remove(conn);
+            }
             ConnectionDestroyed?.Invoke(conn);
         }); 
     }
