@@ -1026,15 +1026,13 @@ namespace Eldelin.SOOD
 					// The buffer is reused for the next read as soon as _start runs, so the
 					// callback must finish with the bytes before that happens.
 					byte[] _local_buffer = _buffer;
-					if (bytes != 0)
+					if (_cb2 != null)
 					{
-						if (_cb2 != null)
-						{
+						if (bytes != 0)
 							_cb2(_sock, (IPEndPoint)endpoint, _local_buffer, bytes);
-							// Keep reading from the socket
-							_start();
-							return;
-						}
+						// Keep reading from the socket
+						_start();
+						return;
 					}
 				}
 				catch (Exception e)
@@ -1047,7 +1045,7 @@ namespace Eldelin.SOOD
 					Connection.Log.WriteDebug("UDP Exception in EndReceiveFrom: {0}", e.ToString());
 				}
 
-				// Error path, or no data
+				// Error path
 				if (_cb2 != null)
 				{
 					_cb2(_sock, null, null, 0);
@@ -1403,7 +1401,8 @@ namespace Eldelin.SOOD
 				_ShutdownInterface(iface);
 
 			// shut down the singlecast fallback
-			_ShutdownInterface(_unicast);
+			if (_unicast != null)
+				_ShutdownInterface(_unicast);
 		}
 
 		/// <summary>
