@@ -48,15 +48,16 @@ namespace Eldelin
 
             for(int startatouter = 0; startatouter < outerstring.Length; ++startatouter) { 
                 bool doesmatch = true;
+                int skip = 0;
                 for(int i = 0; i < innerstring.Length; ++i) {
-                    if(i + startatouter >= outerstring.Length) {
+                    if(i + startatouter + skip >= outerstring.Length) {
                         // run off the end; fail
                         doesmatch = false;
                         break;
                     }
                     char kl = innerstring[i];
                     char kln = ((i == innerstring.Length-1) ? '\0' : innerstring[i + 1]); // null if one character away from end
-                    char jl = _char_ToLower(outerstring[i + startatouter]);
+                    char jl = _char_ToLower(outerstring[i + startatouter + skip]);
                     if(jl < 128) {
                         // fast path for ascii characters
                         if(jl == kl) {
@@ -70,11 +71,18 @@ namespace Eldelin
                     // see https://en.wikipedia.org/wiki/List_of_Unicode_characters#Latin_script_and_its_extensions
                     // for unicode character ranges.
 
+                    if(char.ToLowerInvariant(jl) == kl) {
+                        // the same character
+                        continue;
+                    }
+
                     if(jl >= 0x300 && jl < 0x400) {
                         // This is a combining range, but combining characters are different in .NET because
                         // multiple unicode code values are used to represent combining diacritics - in the windows
                         // implementation of CompareInfo.IndexOf() above combining characters sort just after the main
                         // character.
+                        --i;
+                        ++skip;
                         continue;
                     }
 
@@ -95,6 +103,7 @@ namespace Eldelin
                             if(kln == 'e') {
                                 // extra character
                                 ++i;
+                                --skip;
                                 continue;
                             } else {
                                 doesmatch = false;
@@ -133,6 +142,7 @@ namespace Eldelin
                         if(jl == 'Ĳ' || jl == 'ĳ') {
                             if(kln == 'j') {
                                 ++i;
+                                --skip;
                                 continue;
                             }
                             doesmatch = false;
@@ -168,12 +178,15 @@ namespace Eldelin
                             if(kln == 'u') {
                                 // extra character
                                 ++i;
+                                --skip;
                                 continue;
                             } else {
                                 doesmatch = false;
                                 break;
                             }
                         }
+                        doesmatch = false;
+                        break;
                     } else if(kl == 'n') {
                         if(!(
                             (jl >= 'Ń' && jl <= 'ŋ')
@@ -188,6 +201,7 @@ namespace Eldelin
                             if(kln == 'e') {
                                 // extra character
                                 ++i;
+                                --skip;
                                 continue;
                             } else {
                                 doesmatch = false;
@@ -216,6 +230,7 @@ namespace Eldelin
                         if(jl == 'ß' && kln == 's') {
                             // extra character
                             ++i;
+                            --skip;
                             continue;
                         } 
                         if(!(
@@ -280,6 +295,11 @@ namespace Eldelin
                         }
                     } else if(kl == 'p' || kl == 'q' || kl == 'v' || kl == 'x' || kl == 'f') {
                         // no interpretation
+                        doesmatch = false;
+                        break;
+                    } else {
+                        doesmatch = false;
+                        break;
                     }
                 }
                 if(doesmatch) {  // override report of failing match, only return false if we really reach the end of the innerstring
