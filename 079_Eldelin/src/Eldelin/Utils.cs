@@ -379,7 +379,7 @@ public static class Utils
                 // token. The backslash itself stays in the output.
                 if (s[index] == '\\')
                 {
-                    index += 2;
+                    index = Math.Min(index + 2, s.Length);
                 }
                 else
                 {
