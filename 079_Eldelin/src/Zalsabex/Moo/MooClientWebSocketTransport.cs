@@ -26,6 +26,8 @@ namespace Zalsabex.Moo
 			var sseg = new ArraySegment<byte>( mem.GetBuffer(), 0, (int) mem.Length );
 			// One complete binary frame per message; cancelled when the transport is disposed.
 			await _sock.SendAsync( sseg, WebSocketMessageType.Binary, true, _cts.Token );
+			lock ( _lock )
+				_last_active = DateTime.UtcNow;
 		}
 
 		public async Task<MooMessage> ReceiveMessageAsync()
@@ -43,6 +45,8 @@ namespace Zalsabex.Moo
 			do
 			{
 				res = await _sock.ReceiveAsync( seg, _cts.Token );
+				lock ( _lock )
+					_last_active = DateTime.UtcNow;
 				// A close frame marks the transport closed and yields null, which the connection
 				// treats as a clean shutdown.
 				if ( res.CloseStatus.HasValue )
