@@ -123,7 +123,10 @@ namespace Zalsabex.Moo
 					case "REQUEST":
 						{
 							var cx = new RequestContext( this, m.RequestId );
-							_cxs.Add( cx );
+							lock ( _lock )
+							{
+								_cxs.Add( cx );
+							}
 							OnRequestReceived( cx, m );
 							break;
 						}
@@ -185,7 +188,10 @@ namespace Zalsabex.Moo
 				request.RequestId	= rid;
 
 				// Registered before sending so a fast reply always finds its callback.
-				_outstanding[ rid ] = cb_response;
+				if ( _isdisconnected && !_isdisposed )
+					Post(() => cb_response( null ));
+				else
+					_outstanding[ rid ] = cb_response;
 			}
 
 			Send( request );
