@@ -29,10 +29,10 @@ public static class StorageErrors
     // fall into its primary case.
     switch (sqlite.SqliteErrorCode & 0xFF)
     {
-      case raw.SQLITE_PERM or raw.SQLITE_READONLY or raw.SQLITE_FULL:
+      case raw.SQLITE_PERM or raw.SQLITE_READONLY or raw.SQLITE_CANTOPEN:
         return SqliteFailure.StorageUnavailable;
 
-      case raw.SQLITE_IOERR or raw.SQLITE_CANTOPEN:
+      case raw.SQLITE_IOERR or raw.SQLITE_FULL:
         return SqliteFailure.CheckTheDisk;
 
       default:
