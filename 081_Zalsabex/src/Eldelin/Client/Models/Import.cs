@@ -250,6 +250,8 @@ namespace Eldelin.Client.Models
                     }
                     else {
                         Debug.WriteWarning("failed to find import duplicates: " + PP.ToPrettyString(result));
+                        _inprogress = false;
+                        _SpinQueue();
                     }
                 });
             });
@@ -288,6 +290,7 @@ namespace Eldelin.Client.Models
                     try {
                         if (result.IsFailure) {
                             Debug.WriteError("[import] error: " + result.Status);
+                            cx.Post(() => cb_done());
                             return;
                         }
 
@@ -318,6 +321,9 @@ namespace Eldelin.Client.Models
                                     // cb_done runs before _Enqueue so that _inprogress is already
                                     // false when _Enqueue spins the queue and the group can start
                                     // again.
+                                    if (_error == Status.Success) {
+                                        _error = Status.NotAvailable;
+                                    }
                                     cb_done();
                                     foreach (var mf in group) {
                                         _filestatus.Update(mf.Path, FileStatus.NotImporting);
