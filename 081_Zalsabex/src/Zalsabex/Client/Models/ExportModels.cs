@@ -626,9 +626,15 @@ namespace Zalsabex.Client.Models
             var checkpathres = await fs.Exists(pldir, filename, cancelToken);
             if (checkpathres.IsSuccess)
             {
-                var move_to = String.Format("{0} {1}.m3u", ExportUtils.CleanPathComponent(Name), DateTime.Now.ToString("u"));
+                var move_to = String.Format("{0} {1}.m3u", ExportUtils.CleanPathComponent(Name), ExportUtils.CleanPathComponent(DateTime.Now.ToString("u")));
                 Log.WriteInfo("[export] moving old playlist file {0} -> {1}", filename, move_to);
-                await fs.Move(pldir, filename, pldir, move_to, cancelToken);
+                var moveres = await fs.Move(pldir, filename, pldir, move_to, cancelToken);
+                if (moveres.IsFailure)
+                {
+                    Status = Base.Status.NotAvailable;
+                    Log.WriteError("[export] failed to move old playlist {0} to {1} in dir {2}: {3}", filename, move_to, pldir, moveres);
+                    return;
+                }
             }
             else if (checkpathres.Status != Base.Status.NotFound)
             {
