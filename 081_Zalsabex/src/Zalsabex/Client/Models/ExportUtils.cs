@@ -392,7 +392,7 @@ namespace Zalsabex.Client.Models
                 {
                     // Playlists are pointed at the refreshed track objects, including any added
                     // from playlist contents.
-                    kv.Value.Tracks = tracks2.Select(id => tracksById[id]).ToList();
+                    kv.Value.Tracks = tracks2.Where(id => tracksById.ContainsKey(id)).Select(id => tracksById[id]).ToList();
                 }
             }
             AddItems(playlistsById.Values);
