@@ -759,6 +759,12 @@ public abstract class RootDesktop : RootBase
 
 	    playlist.GetItemsForPlayback(null, pres =>
 	    {
+		if (pres.IsFailure)
+		{
+		    spin();
+		    return;
+		}
+
 		var tracks = pres.Value.Select(x => x.Track).ToList();
 
                 var dumpspec = new DumpToExcelSpec();

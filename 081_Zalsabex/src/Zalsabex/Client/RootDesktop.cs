@@ -491,6 +491,12 @@ namespace Zalsabex.Client
                     Playlist pl = workqueue.Dequeue();
                     pl.GetItemsForPlayback(null, delegate(Result<IList<PlaylistItem>> res)
                     {
+                        if (!res.IsSuccess)
+                        {
+                            laststatus = res.Status;
+                            spin();
+                            return;
+                        }
                         List<TrackLite> tracks = res.Value.Select((PlaylistItem x) => x.Track).ToList<TrackLite>();
                         dump_playlist(pl, tracks);
                     });
