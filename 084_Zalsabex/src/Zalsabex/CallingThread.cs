@@ -71,17 +71,21 @@ namespace Zalsabex
         public void Send(Action t, string name = null, string stacktrace = null)
         {
             // Without a context the action runs on a pool thread and this thread blocks until it
-            // ends; if t throws, mre is never set and the wait never returns.
+            // ends; if t throws, the exception is rethrown on this thread.
             if (_cx == null)
             {
                 using(var mre = new ManualResetEvent(false))
                 {
+                    Exception err = null;
                     ThreadUtil.QueueUserWorkItem((o) => 
                     {
-                        t();
-                        mre.Set();
+                        try { t(); }
+                        catch (Exception ex) { err = ex; }
+                        finally { mre.Set(); }
                     }, name, stacktrace);
                     mre.WaitOne();
+                    if (err != null)
+                        System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(err).Throw();
                 }
             }
             else
@@ -263,7 +267,8 @@ namespace Zalsabex
 
                 _roottimer.Add(t);
                 _Locked_TrackTimerForContext(_cx, t);
-                t.Change(due, Timeout.InfiniteTimeSpan);
+                if (_roottimer.Contains(t))
+                    t.Change(due, Timeout.InfiniteTimeSpan);
 
                 return t;
             }
@@ -345,7 +350,8 @@ namespace Zalsabex
                 _roottimer.Add(t);
                 _Locked_TrackTimerForContext(_cx, t);
                 // The first tick comes after one full period, not at once.
-                t.Change(period, period);
+                if (_roottimer.Contains(t))
+                    t.Change(period, period);
 
                 return t;
             }
