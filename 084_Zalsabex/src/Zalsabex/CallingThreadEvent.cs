@@ -74,9 +74,9 @@ namespace Zalsabex
             public override int GetHashCode()
             {
                 var t = _h;
-                // Throws when the handler was added on a thread with no synchronization context,
-                // since _cx is null.
-                return t.GetHashCode() ^ _cx.GetHashCode();
+                // When the handler was added on a thread with no synchronization context, _cx is
+                // null and only the handler contributes.
+                return t.GetHashCode() ^ (_cx == null ? 0 : _cx.GetHashCode());
             }
         }
 
