@@ -182,9 +182,9 @@ namespace Zalsabex.ServiceProxies.AudioAnalysisService
             channelLayout = j.GetString("channelLayout");
             frameCount = j.GetInt("frameCount");
 
-            bitRate = j.GetInt("bitRate");
-            // Only this field is read as optional, so a reply without it leaves it null, while the
-            // other keys use the required getters.
+            bitRate = j.GetOptInt("bitRate");
+            // This field and bitRate are read as optional, so a reply without them leaves them
+            // null, while the other keys use the required getters.
             mqaOriginalSampleRate = j.GetOptInt("mqaOriginalSampleRate");
 
             isDts = j.GetBool("isDts");
