@@ -119,20 +119,20 @@ namespace Eldelin.KKBox
         // Search Tracks
 
         public void SearchTracks(string query, string territory, int? offset, int? limit, ResultCallback<PartialList<Track>> cb_result)
-        { GET_PartialList("search", null, Params("q", Utils.UrlEncode(query), "type", "track", "territory", territory, "offset", offset, "limit", limit), PartialList<Track>.Parse(Track.Parse, null, "tracks"), cb_result); }
+        { GET_PartialList("search", null, Params("q", query, "type", "track", "territory", territory, "offset", offset, "limit", limit), PartialList<Track>.Parse(Track.Parse, null, "tracks"), cb_result); }
 
         // Search Albums
 
         public void SearchAlbums(string query, string territory, int? offset, int? limit, ResultCallback<PartialList<Album>> cb_result)
-        { GET_PartialList("search", null, Params("q", Utils.UrlEncode(query), "type", "album", "territory", territory, "offset", offset, "limit", limit), PartialList<Album>.Parse(Album.Parse, null, "albums"), cb_result); }
+        { GET_PartialList("search", null, Params("q", query, "type", "album", "territory", territory, "offset", offset, "limit", limit), PartialList<Album>.Parse(Album.Parse, null, "albums"), cb_result); }
 
         // Search Artists
         public void SearchArtists(string query, string territory, int? offset, int? limit, ResultCallback<PartialList<Artist>> cb_result)
-        { GET_PartialList("search", null, Params("q", Utils.UrlEncode(query), "type", "artist", "territory", territory, "offset", offset, "limit", limit), PartialList<Artist>.Parse(Artist.Parse, null, "artists"), cb_result); }
+        { GET_PartialList("search", null, Params("q", query, "type", "artist", "territory", territory, "offset", offset, "limit", limit), PartialList<Artist>.Parse(Artist.Parse, null, "artists"), cb_result); }
 
         // Search Playlists
         public void SearchPlaylists(string query, string territory, int? offset, int? limit, ResultCallback<PartialList<Playlist>> cb_result)
-        { GET_PartialList("search", null, Params("q", Utils.UrlEncode(query), "type", "playlist", "territory", territory, "offset", offset, "limit", limit), PartialList<Playlist>.Parse(Playlist.Parse, null, "playlists"), cb_result); }
+        { GET_PartialList("search", null, Params("q", query, "type", "playlist", "territory", territory, "offset", offset, "limit", limit), PartialList<Playlist>.Parse(Playlist.Parse, null, "playlists"), cb_result); }
 
         // Recommendations
         // Daily recommended tracks is depricated. Use GetRecommendedTracksFromListened instead.
@@ -705,6 +705,8 @@ namespace Eldelin.KKBox
                 // Removing slashes means "me/playlists" and "meplaylists" sign the same way. Only
                 // the query values and the timestamp tell two such requests apart.
                 var str = new StringBuilder(endpoint.Replace("/", ""));
+                Values.Remove("request_ts");
+                Values.Remove("request_sig");
 
                 foreach (var pair in Values)
                 {
@@ -1068,7 +1070,7 @@ namespace Eldelin.KKBox
 
             if (result.IsSuccess)
             {
-                if (result.Value == null)
+                if (result.Value != null)
                 { return parse_json != null ? HandleJsonResponse(url, null, parse_json, result.Value.Content) : new Result<T>(result); }
                 return new Result<T>(Status.Success);
             }
