@@ -286,46 +286,50 @@ namespace Eldelin.KKBox
                 GetAll<Track>((offset, count, cb) => GetPrivatePlaylistTracks(playlistid, territory, offset, 500, cb), cb_result);
             }
 
-            if (playlisttype == "Shared")
+            else if (playlisttype == "Shared")
             {
                 GetAll<Track>((offset, count, cb) => GetSharedPlaylistTracks(playlistid, territory, offset, 500, cb), cb_result);
             }
 
-            if (playlisttype == "NewHits")
+            else if (playlisttype == "NewHits")
             {
                 GetAll<Track>((offset, count, cb) => GetNewHitsPlaylistTracks(playlistid, territory, offset, 500, cb), cb_result);
             }
 
-            if (playlisttype == "Session")
+            else if (playlisttype == "Session")
             {
                 GetAll<Track>((offset, count, cb) => GetSessionPlaylistTracks(playlistid, territory, offset, 500, cb), cb_result);
             }
 
-            if (playlisttype == "Featured")
+            else if (playlisttype == "Featured")
             {
                 GetAll<Track>((offset, count, cb) => GetFeaturedPlaylistTracks(playlistid, territory, offset, 500, cb), cb_result);
             }
 
-            if (playlisttype == "Genre")
+            else if (playlisttype == "Genre")
             {
                 // Station and category tracks are fetched with a null user_token, so the app-wide
                 // AccessToken is used.
                 GetAll<Track>((offset, count, cb) => GetGenreStationTracks(null, playlistid, territory, offset, count, cb), cb_result);
             }
 
-            if (playlisttype == "Mood")
+            else if (playlisttype == "Mood")
             {
                 GetAll<Track>((offset, count, cb) => GetMoodStationTracks(null, playlistid, territory, offset, count, cb), cb_result);
             }
 
-            if (playlisttype == "Radio")
+            else if (playlisttype == "Radio")
             {
                 GetAll<Track>((offset, count, cb) => GetRadioCategoryTracks(null, playlistid, territory, offset, count, cb), cb_result);
             }
             //This is a special "Recommendation of the day" list based on your KKBOX radio listening and your history.
-            if (playlisttype == "Seed")
+            else if (playlisttype == "Seed")
             {
                 GetAll<Track>((offset, count, cb) => GetRecommendedTracksFromSeed(null, playlistid, territory, offset, count, cb), cb_result);
+            }
+            else
+            {
+                cb_result(new Result<IList<Track>>(Status.InvalidRequest, "[kkbox/proxy] Unrecognized playlist type: " + (playlisttype ?? "NULL")));
             }
         }
 
@@ -870,8 +874,8 @@ namespace Eldelin.KKBox
                 var errtext = await http_result.GetStringAsync();
                 Log.WriteWarning("[kkbox/http] error result from http request: {0}", errtext);
                 // Status codes are mapped as follows: 400 and 402 become InvalidRequest, 401 and
-                // 403 become Unauthorized, 404 becomes NotFound, and 500 and 503 also become
-                // Unauthorized. 999 becomes NetworkError, and anything else becomes
+                // 403 become Unauthorized, 404 becomes NotFound, and 500 and 503 become
+                // UnexpectedError. 999 becomes NetworkError, and anything else becomes
                 // UnexpectedError with the code in its message.
                 switch (http_result.StatusCode)
                 {
@@ -881,7 +885,7 @@ namespace Eldelin.KKBox
                     case 402: return Status.InvalidRequest;
                     case 404: return new Result<Response>(Status.NotFound, errtext);
                     case 500:
-                    case 503: return new Result<Response>(Status.Unauthorized, errtext);
+                    case 503: return new Result<Response>(Status.UnexpectedError, errtext);
                     case 999:
                         return new Result<Response>(Status.NetworkError, string.Format("got http status code: {0}", http_result.StatusCode));
                     default:

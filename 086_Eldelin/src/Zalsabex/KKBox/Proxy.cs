@@ -341,7 +341,7 @@ namespace Zalsabex.KKBox
                     } else if (http_result.StatusCode == 404) {
                         return new Result<Response>(Status.NotFound, response_content);
                     } else if (http_result.StatusCode == 500 || http_result.StatusCode == 503) {
-                        return new Result<Response>(Status.Unauthorized, response_content);
+                        return new Result<Response>(Status.UnexpectedError, response_content);
                     } else if (http_result.StatusCode == 999) {
                         return new Result<Response>(Status.NetworkError, $"got http status code: {http_result.StatusCode}");
                     }
@@ -1172,37 +1172,41 @@ namespace Zalsabex.KKBox
                 // requests.
                 GetAll<Track>((offset, count, cb) => GetPrivatePlaylistTracks(playlistid, territory, offset, 500, cb), cb_result);
             }
-            if (playlisttype == "Shared")
+            else if (playlisttype == "Shared")
             {
                 GetAll<Track>((offset, count, cb) => GetSharedPlaylistTracks(playlistid, territory, offset, 500, cb), cb_result);
             }
-            if (playlisttype == "NewHits")
+            else if (playlisttype == "NewHits")
             {
                 GetAll<Track>((offset, count, cb) => GetNewHitsPlaylistTracks(playlistid, territory, offset, 500, cb), cb_result);
             }
-            if (playlisttype == "Session")
+            else if (playlisttype == "Session")
             {
                 GetAll<Track>((offset, count, cb) => GetSessionPlaylistTracks(playlistid, territory, offset, 500, cb), cb_result);
             }
-            if (playlisttype == "Featured")
+            else if (playlisttype == "Featured")
             {
                 GetAll<Track>((offset, count, cb) => GetFeaturedPlaylistTracks(playlistid, territory, offset, 500, cb), cb_result);
             }
-            if (playlisttype == "Genre")
+            else if (playlisttype == "Genre")
             {
                 GetAll<Track>((offset, count, cb) => GetGenreStationTracks(null, playlistid, territory, offset, count, cb), cb_result);
             }
-            if (playlisttype == "Mood")
+            else if (playlisttype == "Mood")
             {
                 GetAll<Track>((offset, count, cb) => GetMoodStationTracks(null, playlistid, territory, offset, count, cb), cb_result);
             }
-            if (playlisttype == "Radio")
+            else if (playlisttype == "Radio")
             {
                 GetAll<Track>((offset, count, cb) => GetRadioCategoryTracks(null, playlistid, territory, offset, count, cb), cb_result);
             }
-            if (playlisttype == "Seed")
+            else if (playlisttype == "Seed")
             {
                 GetAll<Track>((offset, count, cb) => GetRecommendedTracksFromSeed(null, playlistid, territory, offset, count, cb), cb_result);
+            }
+            else
+            {
+                cb_result(new Result<IList<Track>>(Status.InvalidRequest, "[kkbox/proxy] Unrecognized playlist type: " + (playlisttype ?? "NULL")));
             }
         }
             
