@@ -231,13 +231,16 @@ namespace Zalsabex.Client
                             Updater.ClearOldVersions(Path.GetDirectoryName(path_rs), updates.PendingVersion.MachineValue);
                             Log.WriteTrace("[applicationcommon/updater] removing " + path_rs + " and replacing with " + path_rs + "_new");
                             // File.Move fails if the target exists, so the current executable is
-                            // deleted first; a failure here propagates out of the handler because
-                            // this block has no catch.
+                            // deleted first; a failure here is logged by the catch below.
                             if (File.Exists(path_rs))
                                 File.Delete(path_rs);
                             File.Move(path_rs + "_new", path_rs);
                         }
                     }
+                }
+                catch (Exception e)
+                {
+                    Log.WriteWarning("failed to replace executable for Zalsabex Server: " + e.Message);
                 }
                 finally
                 {
