@@ -64,6 +64,8 @@ namespace Zalsabex.FileSystem.Platform.MacOS
 					return new Result(Status.Unauthorized, "The user name or password is incorrect.");
 				else if (output.EndsWith("No route to host"))
 					return new Result(Status.NotAvailable, "Host is unreachable");
+				else if (output.EndsWith("Permission denied"))
+					return new Result(Status.Unauthorized, "The server refused this account: check the user name and password, and that the account has access to this share.");
 			}
 
 			return new Result(Status.UnexpectedError, "Error connecting to network share: " + rc);
