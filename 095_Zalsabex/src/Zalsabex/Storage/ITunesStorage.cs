@@ -166,10 +166,13 @@ namespace Zalsabex.Storage {
 
 							_TrackForKey( filekey, out tn, out embeddedimage );
 
-							// An embedded-image key adds nothing here on its own. Image entries
-							// are only added alongside their audio track when its tags list
+							// An embedded-image key adds its image entry on its own. Image entries
+							// are also added alongside their audio track when its tags list
 							// "imagefilekeys".
-							if( !embeddedimage ) {
+							if( embeddedimage ) {
+								MediaFile image_file = _GetMediaFileForEmbeddedImage( tn, null );
+								if( image_file != null ) ret.Add( image_file );
+							} else {
 								MediaFile normal_file = _GetMediaFile( tn );
 								if( normal_file == null ) continue;
 
