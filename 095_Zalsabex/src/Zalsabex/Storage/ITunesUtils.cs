@@ -77,6 +77,7 @@ namespace Zalsabex.Storage
                 using(SafeMemoryMappedViewHandle handle = mmva.SafeMemoryMappedViewHandle)
                 {
                     byte *mmptr = null;
+                    bool scanfailed = false;
                     try
                     {
                         handle.AcquirePointer(ref mmptr);
@@ -204,6 +205,11 @@ namespace Zalsabex.Storage
                             }
                         }
                     }
+                    catch
+                    {
+                        scanfailed = true;
+                        throw;
+                    }
                     finally
                     {
                         // The pointer is released only if AcquirePointer got as far as setting it.
@@ -217,7 +223,10 @@ namespace Zalsabex.Storage
                         }
                         // Runs on normal completion, on an early return from a callback and on a
                         // corrupt-data break alike.
-                        donecb(false);
+                        if(!scanfailed)
+                        {
+                            donecb(false);
+                        }
                     }
                 }
             }
@@ -354,11 +363,11 @@ namespace Zalsabex.Storage
 
         private static unsafe TrackInfo _GetTrackInfo(byte *mmptr, IntPtr p_data, int datalen)
         {
-            // The pooled buffer may be longer than datalen, and this decode covers the whole
-            // buffer, so bytes past the chunk can end up in the string.
+            // The pooled buffer may be longer than datalen, so only the first datalen bytes are
+            // decoded.
             var buffer = ByteBuffer.Get(datalen);
             Marshal.Copy(p_data, buffer.Data, 0, datalen);
-            var smallxml = System.Text.Encoding.UTF8.GetString(buffer.Data);
+            var smallxml = System.Text.Encoding.UTF8.GetString(buffer.Data, 0, datalen);
             buffer.Release();
 
             // track id
