@@ -18,15 +18,15 @@ class WorkArgs : IWorkArgs
 			return false;
 		}
 
-		// two null fields count as equal, but a null field on this side against a non-null one on
-		// the other throws instead of returning false.
-		return (Client == null && wa.Client == null || Client.Equals(wa.Client))
-			&& (ExistingFiles == null && wa.ExistingFiles == null || ExistingFiles.Equals(wa.ExistingFiles))
+		// two null fields count as equal, and a null field on one side against a non-null one on
+		// the other counts as unequal.
+		return (Client == null ? wa.Client == null : Client.Equals(wa.Client))
+			&& (ExistingFiles == null ? wa.ExistingFiles == null : ExistingFiles.Equals(wa.ExistingFiles))
 			&& UpdateStatus.Equals(wa.UpdateStatus)
-			&& (Tracks == null && wa.Tracks == null || Tracks.Equals(wa.Tracks))
-			&& (Playlists == null && wa.Playlists == null || Playlists.Equals(wa.Playlists))
-			&& (TrackKeys == null && wa.TrackKeys == null || TrackKeys.Equals(wa.TrackKeys))
-			&& (PlaylistKeys == null && wa.PlaylistKeys == null || PlaylistKeys.Equals(wa.PlaylistKeys));
+			&& (Tracks == null ? wa.Tracks == null : Tracks.Equals(wa.Tracks))
+			&& (Playlists == null ? wa.Playlists == null : Playlists.Equals(wa.Playlists))
+			&& (TrackKeys == null ? wa.TrackKeys == null : TrackKeys.Equals(wa.TrackKeys))
+			&& (PlaylistKeys == null ? wa.PlaylistKeys == null : PlaylistKeys.Equals(wa.PlaylistKeys));
 	}
 
 	public override int GetHashCode()
