@@ -61,7 +61,7 @@ public static class FileSignature {
 			offset = 0;
 			n = 0;
 			s.Seek(0,SeekOrigin.Begin);
-			do {
+			while (n != size) {
 				// Read may return fewer bytes than asked, so it loops until the whole region is
 				// filled. A zero return means the stream ended early, and then no signature is
 				// made.
@@ -69,7 +69,7 @@ public static class FileSignature {
 				if (r == 0)	// To cope with the impossible
 					return null;
 				n += r;
-			} while (n != size);
+			}
 			offset = (int)size;
 		} else {
 			b = ByteBuffer.Get(c * 3 + 8);
