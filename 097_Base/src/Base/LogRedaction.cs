@@ -30,9 +30,14 @@ namespace Base
             if (scheme_end < 0)
                 return url;
             int authority = scheme_end + 3;
-            int query = QueryStart(url, authority, url.Length);
-            // Query and fragment are dropped before userinfo is removed, so an '@' inside the
-            // query can't cut into the host.
+            int slash = url.IndexOf('/', authority);
+            if (slash < 0)
+                slash = url.Length;
+            int at = url.AsSpan(authority, slash - authority).LastIndexOf('@');
+            int query = QueryStart(url, at < 0 ? authority : authority + at + 1, url.Length);
+            // The query is looked for only past any userinfo, so a '?' or '#' in a password can't
+            // cut it short. Query and fragment are dropped before userinfo is removed, so an '@'
+            // in a query after the path can't cut into the host.
             string base_url = WithoutUserInfo(query < 0 ? url : url.Substring(0, query), authority);
             // Only http(s) paths are scanned for opaque segments.
             if (!IsHttpScheme(base_url.AsSpan(0, scheme_end)))
@@ -99,7 +104,12 @@ namespace Base
                 return Redacted;
             if (name.Equals("location", StringComparison.OrdinalIgnoreCase) ||
                 name.Equals("content-location", StringComparison.OrdinalIgnoreCase))
-                return UrlForLog(value);
+            {
+                // A relative reference has no "://", which UrlForLog leaves whole, so its query is
+                // dropped here.
+                int relative_query = value.Contains("://", StringComparison.Ordinal) ? -1 : QueryStart(value, 0, value.Length);
+                return UrlForLog(relative_query < 0 ? value : value.Substring(0, relative_query));
+            }
             return value;
         }
 
