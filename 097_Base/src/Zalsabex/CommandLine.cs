@@ -198,14 +198,14 @@ public static class CommandLine {
         return ret.ToArray();
     }
 
-    // Whitespace separates arguments and quotes group them, so an argv
+    // Whitespace separates arguments, quotes group them and backslash escapes, so an argv
     // element holding any of these cannot be embedded bare in a command line.
-    static readonly char[] QuoteChars = new char[] {' ', '\t', '\'', '"'};
+    static readonly char[] QuoteChars = new char[] {' ', '\t', '\'', '"', '\\'};
 
     /// <summary>
     /// Command-line assembly, the inverse of Split: arguments at and after
     /// index offset joined with single spaces, any argument holding a space,
-    /// tab or quote wrapped in single quotes with interior single quotes
+    /// tab, quote or backslash wrapped in single quotes with interior single quotes
     /// escaped as '\''.
     /// </summary>
     public static string Join(IList<string> args, int offset) {
@@ -214,8 +214,8 @@ public static class CommandLine {
             if(ret.Length > 0)
                 ret.Append(' ');
             var arg = args[offset];
-            // For example, "it's x" becomes 'it'\''s x'; arguments without a space, tab or quote
-            // pass through unquoted.
+            // For example, "it's x" becomes 'it'\''s x'; arguments without a space, tab, quote or
+            // backslash pass through unquoted.
             ret.Append(arg.IndexOfAny(QuoteChars) < 0
                 ? arg
                 : "'"+arg.Replace("'", "'\\''")+"'");
