@@ -330,9 +330,9 @@ public static class Extensions
                 case int:
                     return (int) got;
                 case long:
-                    // Unchecked: a long outside int range wraps instead of failing, so 4294967297
-                    // comes back as 1 rather than null.
-                    return (int) (long) got;
+                    // checked makes a long outside int range throw OverflowException, which the
+                    // catch turns into null, so 4294967297 comes back as null.
+                    return checked((int) (long) got);
                 case double:
                     // checked makes an out-of-range double throw OverflowException, which the
                     // catch turns into null; the cast truncates toward zero, so 3.9 gives 3 and
@@ -393,9 +393,9 @@ public static class Extensions
             case int:
                 return (int) v;
             case long:
-                // These casts are unchecked, so out-of-range longs wrap. Out-of-range doubles give
-                // an unspecified value instead of throwing.
-                return (int) (long) v;
+                // checked makes an out-of-range long throw OverflowException. The double cast is
+                // unchecked, so an out-of-range double gives an unspecified value instead of throwing.
+                return checked((int) (long) v);
             case double:
                 return (int) (double) v;
             default:
