@@ -506,6 +506,8 @@ namespace Zalsabex.Storage
                 }
             }
 
+            _timer.Dispose();
+
             if (_fscache != null)
             {
                 _fscache.Dispose();
@@ -1133,10 +1135,9 @@ namespace Zalsabex.Storage
                 diagnostics.EnumerationFailures++;
                 _LogScanFailure(diagnostics, "enumerate", scandirpath, ex);
                 _QueueScanRetry(updatestatus, scandirpath, recurse, diagnostics);
-                fsentries = new List<DirectoryEntry>();
+                return;
             }
-            // A root with no entries triggers the empty-directory callback, which also happens
-            // when enumeration failed.
+            // A root with no entries triggers the empty-directory callback.
             if (fsentries == null || fsentries.Count == 0)
             {
                 if (scandirpath == LocationOnDisk)
@@ -1841,8 +1842,8 @@ namespace Zalsabex.Storage
 
         private void _RemovePlaylistFile(Sooid key, List<Sooid> delevents)
         {
-            // The track-to-playlist links are dropped, but the playlist's own track set is left in
-            // place.
+            // The track-to-playlist links are dropped, and the playlist's own track set is
+            // forgotten.
             if (_playlist_to_tracks.TryGetValue(key, out var tracks))
             {
                 // don't modify tracks
@@ -1851,6 +1852,7 @@ namespace Zalsabex.Storage
                     if (_track_to_playlists.TryGetValue(track, out var playlists))
                         playlists.Remove(key);
                 }
+                _playlist_to_tracks.Remove(key);
             }
         }
 
@@ -1905,6 +1907,7 @@ namespace Zalsabex.Storage
                     playlists.Remove(key);
                 }
             }
+            _playlist_to_tracks[key] = new HashSet<string>(pinfo.Tracks);
 
             string path;
             if (!key.IsString)
@@ -2527,8 +2530,9 @@ namespace Zalsabex.Storage
                         try
                         {
                             // Removing the parent directory succeeds only if it is empty;
-                            // otherwise the failure is ignored.
-                            LongPathDirectory.Delete(LongPath.GetDirectoryName(path));  // this fails if there's other stuff in there
+                            // otherwise the failure is ignored. The storage root is kept.
+                            if (LongPath.GetDirectoryName(path).TrimEnd(Path.DirectorySeparatorChar) != LocationOnDisk.TrimEnd(Path.DirectorySeparatorChar))
+                                LongPathDirectory.Delete(LongPath.GetDirectoryName(path));  // this fails if there's other stuff in there
                         }
                         catch
                         {
