@@ -432,6 +432,9 @@ class ITunesCache : IDisposable
                         _WriteSooid(writer, n.Key);
                         writer.Write(n.OriginalPath ?? "");
                         writer.Write(n.Seq);
+                        writer.Write(n.IsPodcast);
+                        writer.Write(n.IsAudioBook);
+                        writer.Write(n.IsOtherNonmusic);
                     }
                 }
 
@@ -494,7 +497,10 @@ class ITunesCache : IDisposable
                     var p = reader.ReadString();
                     var s = reader.ReadUInt32();
                     var track_node = new TrackNode(k, p, s) {
-                        ITunesCache = this
+                        ITunesCache = this,
+                        IsPodcast = reader.ReadBoolean(),
+                        IsAudioBook = reader.ReadBoolean(),
+                        IsOtherNonmusic = reader.ReadBoolean()
                     };
                     _tracks[track_node.Key] = track_node;
                 }

@@ -247,6 +247,9 @@ internal class ITunesCache : IDisposable
 									bw.Write((byte)0);
 								}
 								bw.Write(x.Seq);
+								bw.Write(x.IsPodcast);
+								bw.Write(x.IsAudioBook);
+								bw.Write(x.IsOtherNonmusic);
 							}
 						}
 					}
@@ -361,7 +364,12 @@ internal class ITunesCache : IDisposable
 								splaycount = null;
 							}
 
-							TrackNode tn = new TrackNode(skey, spath, screatetime, smodtime, situnesimportdate, scomposer, sgrouping, splaycount, ssig, sseq);
+							TrackNode tn = new TrackNode(skey, spath, screatetime, smodtime, situnesimportdate, scomposer, sgrouping, splaycount, ssig, sseq)
+							{
+								IsPodcast = br.ReadBoolean(),
+								IsAudioBook = br.ReadBoolean(),
+								IsOtherNonmusic = br.ReadBoolean()
+							};
 							_tracks[tn.Key] = tn;
 						}
 					}
