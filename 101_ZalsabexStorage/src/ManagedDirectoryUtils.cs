@@ -27,9 +27,9 @@ namespace Zalsabex.Storage
             char sep = Path.DirectorySeparatorChar;
             string dir = rootdir + sep + CleanPath(artist) + sep + CleanPath(album);
             string filename = MakeTrackFileName(title, tracknum, medianum, mediacount);
-            // The whole path is decomposed to Unicode FormD, so precomposed and decomposed tag
+            // The path below the root is decomposed to Unicode FormD, so precomposed and decomposed tag
             // text yield the same path.
-            return (dir + sep + filename + ext).Normalize(NormalizationForm.FormD);
+            return rootdir + (dir.Substring(rootdir.Length) + sep + filename + ext).Normalize(NormalizationForm.FormD);
         }
 
         public static string MakeTrackFileName(string title, int tracknum,
