@@ -436,13 +436,13 @@ namespace Zalsabex.Storage.DirectoryITunes {
 									var bytebuf = ByteBuffer.Get(datalen);
 									Marshal.Copy(id_pos, bytebuf.Data, 0, datalen);
 
-									string filetime = Encoding.UTF8.GetString(bytebuf.Data);
+									string filetime = Encoding.UTF8.GetString(bytebuf.Data, 0, datalen);
 									int libraryidlen = (int)idpos - (int)id_idx;
 
 									var fileidbuf = ByteBuffer.Get(libraryidlen);																
 									Marshal.Copy(id_idx, fileidbuf.Data, 0, libraryidlen);
 
-									string fileid = Encoding.UTF8.GetString(fileidbuf.Data);
+									string fileid = Encoding.UTF8.GetString(fileidbuf.Data, 0, libraryidlen);
 
 									// idcb decides whether this export is worth scanning.
 									// Returning true means the cached data is current or newer.
@@ -599,7 +599,7 @@ namespace Zalsabex.Storage.DirectoryITunes {
 			var bytebuf = ByteBuffer.Get(datalen);
 			Marshal.Copy(p_data, bytebuf.Data, 0, datalen);
 
-			var data = Encoding.UTF8.GetString(bytebuf.Data);
+			var data = Encoding.UTF8.GetString(bytebuf.Data, 0, datalen);
 
 			bytebuf.Release();
 
