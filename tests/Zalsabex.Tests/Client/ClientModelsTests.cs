@@ -130,6 +130,31 @@ namespace Zalsabex.Tests.Client
             });
         }
 
+        // Two folders each hold a disc 1: the albumizer keeps disc 1 for the folder that comes
+        // first by name, "Disc 01 - Side A" before "Disc 1 - Side B", and moves the other to disc 2.
+        [Fact]
+        public void Albumizer_RemovingDuplicates_KeepsDiscOneForTheFirstFolderByName()
+        {
+            Api.ExtendedTrackInfo InFolder(long id, string folder) => Answers.Create<Api.ExtendedTrackInfo>(
+                ("Track", Answers.Create<Api.TrackLite>(("TrackId", id), ("MediaNumber", 1), ("TrackNumber", 1))),
+                ("FileTagsMulti", new List<Tuple<string, string>>()), ("UserVisiblePath", folder + "/01.flac"));
+            var infos = new List<Api.ExtendedTrackInfo> { InFolder(1, "/music/Disc 1 - Side B"), InFolder(2, "/music/Disc 01 - Side A") };
+            var library = Answers.Create<Api.Library>(("GetExtendedTrackInfo", (Func<object[], object>)(a =>
+            {
+                ((ResultCallback<IList<Api.ExtendedTrackInfo>>)a[2])(new Result<IList<Api.ExtendedTrackInfo>>(infos));
+                return null;
+            })));
+            WithRoot(library, Answers.Create<Api.Profile>(), () =>
+            {
+                var session = new AlbumizerSession();
+                session.AddTracks(null, new List<Api.TrackBase>(), status => Assert.Equal((string)Status.Success, status));
+
+                session.AutoRemoveDuplicates();
+
+                Assert.Equal(new long[] { 2, 1 }, session.Discs.OrderBy(d => d.MediaNumber).SelectMany(d => d.Tracks).Select(t => t.Info.Track.TrackId));
+            });
+        }
+
         // A classical album's credits: its composer, the best known one credited there, is shown.
         [Fact]
         public void AlbumCredits_ClassicalAlbum_ShowsItsWellKnownComposer()
