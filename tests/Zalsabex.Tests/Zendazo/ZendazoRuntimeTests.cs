@@ -310,5 +310,15 @@ namespace Zalsabex.Tests.ZendazoRuntime
             Assert.True(Interpreter.Binary(BinaryOp.Eq, Value.Make("1"), Value.Make(1)).GetBoolean());
             Assert.True(Interpreter.Binary(BinaryOp.Lt, Value.Make("9"), Value.Make(10)).GetBoolean());
         }
+
+        /// <summary>
+        /// A number that is none (0 / 0) joins a string by its name.
+        /// </summary>
+        [Fact]
+        public void Join_NotANumber_GivesItsName()
+        {
+            var ratio = Interpreter.Binary(BinaryOp.Div, Value.Make(0), Value.Make(0));
+            Assert.Equal("ratio NaN", Interpreter.Binary(BinaryOp.Add, Value.Make("ratio "), ratio).GetString());
+        }
     }
 }
