@@ -492,6 +492,12 @@ namespace Eldelin.Audio.AirPlay
                         Org.BouncyCastle.Crypto.Modes.GcmBlockCipher gcm = new Org.BouncyCastle.Crypto.Modes.GcmBlockCipher( new Org.BouncyCastle.Crypto.Engines.AesEngine() );
                         var param = new Org.BouncyCastle.Crypto.Parameters.AeadParameters( new Org.BouncyCastle.Crypto.Parameters.KeyParameter( key ), 128, iv );
                         gcm.Init( true, param );
+                        if (_pubkey == null || _privkey == null)
+                        {
+                            var seed = new byte[32];
+                            RandomNumberGenerator.Create().GetBytes(seed);
+                            Chaos.NaCl.Ed25519.KeyPairFromSeed(out _pubkey, out _privkey, seed);
+                        }
                         var input = new byte[32];
                         Buffer.BlockCopy(_pubkey, 0, input, 0, 32);
                         var output = new byte[gcm.GetOutputSize( input.Length )];
