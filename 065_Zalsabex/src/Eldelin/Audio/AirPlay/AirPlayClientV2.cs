@@ -1818,6 +1818,12 @@ namespace Eldelin.Audio.AirPlay
                 cb_result(Status.InvalidOperation);
                 return;
             }
+            if (_pubkey == null || _privkey == null)
+            {
+                var seed = new byte[32];
+                _rng.GetBytes(seed);
+                Chaos.NaCl.Ed25519.KeyPairFromSeed(out _pubkey, out _privkey, seed);
+            }
             var password = System.Text.Encoding.ASCII.GetBytes(_password);
             req.Data = bplist;
 
@@ -2122,7 +2128,8 @@ namespace Eldelin.Audio.AirPlay
                 res = await PairVerify();
             if (res.Status == Status.Unauthorized)
                 res = await PinConnect();
-            OnPaired("legacy");
+            if (res.IsSuccess)
+                OnPaired("legacy");
 
             return res;
         }
