@@ -81,5 +81,30 @@ namespace Zalsabex.Tests.Client.QuameRioBinding
             engine.Update();
             Assert.False(view.Checked);
         }
+
+        /// <summary>
+        /// A script empties a dynamic list by setting its data back to null: the engine's update
+        /// takes the change instead of throwing while it rebuilds the rows.
+        /// </summary>
+        [Fact]
+        public void DynamicList_DataSetBackToNull_IsTakenOnTheEnginesUpdate()
+        {
+            var b = new Zalsabex.Tests.ZendazoRuntime.Broox();
+            b.Dir("_global", "scope", b.Scope());
+            b.Dir("_global", "code", b.Code(a => { }));
+            var cx = new BrooContext(b.Build(), Array.Empty<string>(), typeof(QuameRioBindingTests).Assembly);
+
+            var engine = new Engine(null, DispatchProxy.Create<Window, TestWindow>());
+            var lc = new LoadContext(engine, null, cx);
+            var window = new WindowWidget(engine, lc) { Hidden = true };
+            var list = new DynamicList(engine, lc, cx.GlobalScope);
+            window.AddChild(list, default(Padding), null, default(NullSize));
+            window.Visible = true;
+            list._datasourceeq = new ZendazoDataSourceWithType("album", new ListDataSource<string> { "Kind of Blue" });
+            engine.Update();
+
+            list._datasourceeq = null;
+            Assert.Null(Record.Exception(() => engine.Update()));
+        }
     }
 }
