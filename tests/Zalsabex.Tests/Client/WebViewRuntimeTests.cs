@@ -121,5 +121,21 @@ namespace Zalsabex.Tests.Client
             surface.ExecuteJs("window.zalsabex.__invoke('ping', null);");
             Assert.Equal("pong", (string)JObject.Parse(Assert.Single(surface.Sent))["method"]);
         }
+
+        sealed class Shelf { public List<string> Tags { get; } = new List<string> { "rock", "jazz" }; }
+
+        /// <summary>
+        /// A list-valued state property reaches the page as an array node holding its items.
+        /// </summary>
+        [Fact]
+        public void StateSync_ShipsAListPropertyAsAnArrayOfItsItems()
+        {
+            var msg = new StateSync().FullSnapshot(new Shelf());
+            var root = (Dictionary<string, object>)msg.add[msg.root.ToString()];
+            var tagsRef = (Dictionary<string, object>)root["tags"];
+            var tags = (Dictionary<string, object>)msg.add[tagsRef["$ref"].ToString()];
+            Assert.Equal("String[]", tags["$t"]);
+            Assert.Equal(new object[] { "rock", "jazz" }, (IEnumerable<object>)tags["items"]);
+        }
     }
 }
