@@ -65,5 +65,18 @@ namespace Zalsabex.Tests.Client
             // The elastic curve has no in-out form; it is refused by name, not when sampled.
             Assert.Throws<ArgumentException>(() => Tween.Get("elastic_in_out"));
         }
+
+        /// <summary>
+        /// back_ease_in's second half starts where its first half ends, at 0.5, so the curve does
+        /// not jump at half time.
+        /// </summary>
+        [Fact]
+        public void BackEaseIn_MeetsItselfAtHalfTime()
+        {
+            var tween = Tween.Get("back_ease_in");
+            Assert.Equal(0.5, tween.GetPos(0.5), 6);
+            Assert.Equal(0.9375, tween.GetPos(0.75), 6);
+            Assert.Equal(1, tween.GetPos(1), 6);
+        }
     }
 }
