@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
 using Xunit;
 
@@ -28,6 +29,19 @@ namespace Zalsabex.Tests.Search
 
             Assert.Equal(new[] { "The Beatles", "Beatles Revival Band" }, ranked);
             Assert.Empty(TextSearch<LibraryLabel, object>.Search(labels, null, "beatles stones"));
+        }
+
+        /// <summary>
+        /// The label list's text filter: a letter outside ASCII in a name matches itself, not any
+        /// other letter, so "Øresund" finds the label and "xresund" does not.
+        /// </summary>
+        [Fact]
+        public void LabelFilter_MatchesALetterOutsideAsciiOnlyByItself()
+        {
+            var label = new LibraryLabel(new LibraryMutationEnv(null), "Øresund") { RefCount = 1 };
+
+            Assert.True(new LibraryLabelFocusQuery(null, default, new LabelQueryCriteria { TextFilter = "Øresund" }).Accepts(label));
+            Assert.False(new LibraryLabelFocusQuery(null, default, new LabelQueryCriteria { TextFilter = "xresund" }).Accepts(label));
         }
     }
 
