@@ -651,9 +651,11 @@ public class Transaction : IDisposable
 
         // first, grab from the DB
         foreach (var it in _db.LoadPrefixedBy(KeySpaceUtils.PrefixKey(_prefix, prefix))) {
-            if (_pending_deletes.Count > 0 && _pending_deletes.Contains(it.Key))
+            // The pending sets hold keys without the transaction prefix.
+            var bare = KeySpaceUtils.StripPrefix(_prefix, it.Key);
+            if (_pending_deletes.Count > 0 && _pending_deletes.Contains(bare))
                 it.Value.Release();
-            else if (_pending_writes.Count > 0 && _pending_writes.ContainsKey(it.Key))
+            else if (_pending_writes.Count > 0 && _pending_writes.ContainsKey(bare))
                 it.Value.Release();
             else
                 yield return it;
