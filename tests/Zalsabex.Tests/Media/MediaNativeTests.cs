@@ -224,6 +224,19 @@ namespace Zalsabex.Tests.Media
         }
 
         [Fact]
+        public void DeletingTheLastFileOfTheFolderKeepsTheFolder()
+        {
+            File.WriteAllText(Path.Combine(_dir, "only.flac"), "x");
+            if (AppEnvironment.AppName == null)
+                AppEnvironment.SetApplicationName("ZalsabexTests", "Zalsabex Tests");
+            using var storage = new Zalsabex.Storage.DirectoryStorage(new Zalsabex.Storage.DirectoryStorageConfig { UniqueId = Guid.NewGuid(), DisplayName = "music", LocationOnDisk = _dir },
+                null, _ => { }, new Zalsabex.Storage.DirectoryWatcher(_dir, true), () => { });
+
+            Assert.Equal(new[] { Zalsabex.Storage.DeleteStatus.Deleted }, storage.Delete(new[] { Zalsabex.Storage.StorageUtils.MakeNormalFileKey("only.flac") }));
+            Assert.True(Directory.Exists(_dir));
+        }
+
+        [Fact]
         public void FileThatIsNoAudioIsUnsupported()
         {
             var path = Path.Combine(_dir, "notes.mp3");
