@@ -90,6 +90,8 @@ namespace Zendazo.Runtime
         public static Value MakeDynamic(object o)
         {
             if (o == null) return UndefinedValue;
+            if (o is int) return Value.Make((int)o);
+            if (o is uint) return Value.Make((long)(uint)o);
             if (o is short) return Value.Make((short)o);
             if (o is ushort) return Value.Make((ushort)o);
             if (o is long) return Value.Make((long)o);
@@ -399,7 +401,10 @@ namespace Zendazo.Runtime
         {
             // Formatting through decimal avoids exponent notation and keeps at most 15 significant
             // digits. For example, 1e20 prints "100000000000000000000" and 0.1 prints "0.1". NaN,
-            // infinities and values beyond decimal's range throw OverflowException.
+            // infinities and values beyond decimal's range print by their invariant names or all
+            // their digits.
+            if (double.IsNaN(_d) || System.Math.Abs(_d) >= (double)decimal.MaxValue)
+                return _d.ToString("F0", System.Globalization.CultureInfo.InvariantCulture);
             return ((decimal)_d).ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
 

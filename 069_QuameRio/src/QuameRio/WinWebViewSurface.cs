@@ -420,14 +420,14 @@ namespace QuameRio
 					if (decision != ExternalNavigationPolicy.Cancel)
 						OpenExternally(e.Uri);
 				};
-				// An in-memory document served with a base URL: requests under that base are answered with the cached HTML.
+				// An in-memory document served with a base URL: document requests under that base are answered with the cached HTML.
 				core.WebResourceRequested += (s, e) =>
 				{
-					if (inst.ServeHtml == null || string.IsNullOrEmpty(inst.ServeBaseUrl))
+					if (inst.ServeHtml == null || string.IsNullOrEmpty(inst.ServeBaseUrl)
+						|| e.ResourceContext != CoreWebView2WebResourceContext.Document)
 						return;
 					var reqUri = e.Request?.Uri;
-					// The match is a case-insensitive prefix, so every request under the base,
-					// subresources included, gets the same cached HTML.
+					// The match is a case-insensitive prefix; subresources under the base load as usual.
 					if (reqUri == null || !reqUri.StartsWith(inst.ServeBaseUrl, StringComparison.OrdinalIgnoreCase))
 						return;
 					var htmlBytes = System.Text.Encoding.UTF8.GetBytes(inst.ServeHtml);
@@ -566,7 +566,7 @@ namespace QuameRio
 		}
 
 		/// <summary>
-		/// Serves HTML either from the raw document (null base URL) or at the given base URL, whose requests the WebResourceRequested handler answers with the cached HTML. The filter is removed when no document is served at a base URL.
+		/// Serves HTML either from the raw document (null base URL) or at the given base URL, whose document requests the WebResourceRequested handler answers with the cached HTML. The filter is removed when no document is served at a base URL.
 		/// </summary>
 		private static void ServeHtmlAt(WinWebViewInstance inst, string html, string baseUrl)
 		{
@@ -667,12 +667,19 @@ namespace QuameRio
 				else if (above == null || other.ZendazoZ < above.ZendazoZ)
 					above = other;
 			}
-			// Index of above plus one places this control just behind the nearest higher capsule;
-			// the Min keeps the index within the collection.
+			// The target index allows for this control leaving its own slot first, placing it just
+			// behind the nearest higher capsule; the Min keeps the index within the collection.
+			var mineIndex = _form.Controls.GetChildIndex(mine);
 			if (above != null)
-				_form.Controls.SetChildIndex(mine, Math.Min(_form.Controls.Count - 1, _form.Controls.GetChildIndex(above) + 1));
+			{
+				var aboveIndex = _form.Controls.GetChildIndex(above);
+				_form.Controls.SetChildIndex(mine, Math.Min(_form.Controls.Count - 1, mineIndex < aboveIndex ? aboveIndex : aboveIndex + 1));
+			}
 			else if (below != null)
-				_form.Controls.SetChildIndex(mine, _form.Controls.GetChildIndex(below));
+			{
+				var belowIndex = _form.Controls.GetChildIndex(below);
+				_form.Controls.SetChildIndex(mine, mineIndex < belowIndex ? belowIndex - 1 : belowIndex);
+			}
 			else
 				mine.BringToFront();
 		}

@@ -119,20 +119,20 @@ namespace Eldelin.KKBox
         // Search Tracks
 
         public void SearchTracks(string query, string territory, int? offset, int? limit, ResultCallback<PartialList<Track>> cb_result)
-        { GET_PartialList("search", null, Params("q", Utils.UrlEncode(query), "type", "track", "territory", territory, "offset", offset, "limit", limit), PartialList<Track>.Parse(Track.Parse, null, "tracks"), cb_result); }
+        { GET_PartialList("search", null, Params("q", query, "type", "track", "territory", territory, "offset", offset, "limit", limit), PartialList<Track>.Parse(Track.Parse, null, "tracks"), cb_result); }
 
         // Search Albums
 
         public void SearchAlbums(string query, string territory, int? offset, int? limit, ResultCallback<PartialList<Album>> cb_result)
-        { GET_PartialList("search", null, Params("q", Utils.UrlEncode(query), "type", "album", "territory", territory, "offset", offset, "limit", limit), PartialList<Album>.Parse(Album.Parse, null, "albums"), cb_result); }
+        { GET_PartialList("search", null, Params("q", query, "type", "album", "territory", territory, "offset", offset, "limit", limit), PartialList<Album>.Parse(Album.Parse, null, "albums"), cb_result); }
 
         // Search Artists
         public void SearchArtists(string query, string territory, int? offset, int? limit, ResultCallback<PartialList<Artist>> cb_result)
-        { GET_PartialList("search", null, Params("q", Utils.UrlEncode(query), "type", "artist", "territory", territory, "offset", offset, "limit", limit), PartialList<Artist>.Parse(Artist.Parse, null, "artists"), cb_result); }
+        { GET_PartialList("search", null, Params("q", query, "type", "artist", "territory", territory, "offset", offset, "limit", limit), PartialList<Artist>.Parse(Artist.Parse, null, "artists"), cb_result); }
 
         // Search Playlists
         public void SearchPlaylists(string query, string territory, int? offset, int? limit, ResultCallback<PartialList<Playlist>> cb_result)
-        { GET_PartialList("search", null, Params("q", Utils.UrlEncode(query), "type", "playlist", "territory", territory, "offset", offset, "limit", limit), PartialList<Playlist>.Parse(Playlist.Parse, null, "playlists"), cb_result); }
+        { GET_PartialList("search", null, Params("q", query, "type", "playlist", "territory", territory, "offset", offset, "limit", limit), PartialList<Playlist>.Parse(Playlist.Parse, null, "playlists"), cb_result); }
 
         // Recommendations
         // Daily recommended tracks is depricated. Use GetRecommendedTracksFromListened instead.
@@ -286,46 +286,50 @@ namespace Eldelin.KKBox
                 GetAll<Track>((offset, count, cb) => GetPrivatePlaylistTracks(playlistid, territory, offset, 500, cb), cb_result);
             }
 
-            if (playlisttype == "Shared")
+            else if (playlisttype == "Shared")
             {
                 GetAll<Track>((offset, count, cb) => GetSharedPlaylistTracks(playlistid, territory, offset, 500, cb), cb_result);
             }
 
-            if (playlisttype == "NewHits")
+            else if (playlisttype == "NewHits")
             {
                 GetAll<Track>((offset, count, cb) => GetNewHitsPlaylistTracks(playlistid, territory, offset, 500, cb), cb_result);
             }
 
-            if (playlisttype == "Session")
+            else if (playlisttype == "Session")
             {
                 GetAll<Track>((offset, count, cb) => GetSessionPlaylistTracks(playlistid, territory, offset, 500, cb), cb_result);
             }
 
-            if (playlisttype == "Featured")
+            else if (playlisttype == "Featured")
             {
                 GetAll<Track>((offset, count, cb) => GetFeaturedPlaylistTracks(playlistid, territory, offset, 500, cb), cb_result);
             }
 
-            if (playlisttype == "Genre")
+            else if (playlisttype == "Genre")
             {
                 // Station and category tracks are fetched with a null user_token, so the app-wide
                 // AccessToken is used.
                 GetAll<Track>((offset, count, cb) => GetGenreStationTracks(null, playlistid, territory, offset, count, cb), cb_result);
             }
 
-            if (playlisttype == "Mood")
+            else if (playlisttype == "Mood")
             {
                 GetAll<Track>((offset, count, cb) => GetMoodStationTracks(null, playlistid, territory, offset, count, cb), cb_result);
             }
 
-            if (playlisttype == "Radio")
+            else if (playlisttype == "Radio")
             {
                 GetAll<Track>((offset, count, cb) => GetRadioCategoryTracks(null, playlistid, territory, offset, count, cb), cb_result);
             }
             //This is a special "Recommendation of the day" list based on your KKBOX radio listening and your history.
-            if (playlisttype == "Seed")
+            else if (playlisttype == "Seed")
             {
                 GetAll<Track>((offset, count, cb) => GetRecommendedTracksFromSeed(null, playlistid, territory, offset, count, cb), cb_result);
+            }
+            else
+            {
+                cb_result(new Result<IList<Track>>(Status.InvalidRequest, "[kkbox/proxy] Unrecognized playlist type: " + (playlisttype ?? "NULL")));
             }
         }
 
@@ -705,6 +709,8 @@ namespace Eldelin.KKBox
                 // Removing slashes means "me/playlists" and "meplaylists" sign the same way. Only
                 // the query values and the timestamp tell two such requests apart.
                 var str = new StringBuilder(endpoint.Replace("/", ""));
+                Values.Remove("request_ts");
+                Values.Remove("request_sig");
 
                 foreach (var pair in Values)
                 {
@@ -868,8 +874,8 @@ namespace Eldelin.KKBox
                 var errtext = await http_result.GetStringAsync();
                 Log.WriteWarning("[kkbox/http] error result from http request: {0}", errtext);
                 // Status codes are mapped as follows: 400 and 402 become InvalidRequest, 401 and
-                // 403 become Unauthorized, 404 becomes NotFound, and 500 and 503 also become
-                // Unauthorized. 999 becomes NetworkError, and anything else becomes
+                // 403 become Unauthorized, 404 becomes NotFound, and 500 and 503 become
+                // UnexpectedError. 999 becomes NetworkError, and anything else becomes
                 // UnexpectedError with the code in its message.
                 switch (http_result.StatusCode)
                 {
@@ -879,7 +885,7 @@ namespace Eldelin.KKBox
                     case 402: return Status.InvalidRequest;
                     case 404: return new Result<Response>(Status.NotFound, errtext);
                     case 500:
-                    case 503: return new Result<Response>(Status.Unauthorized, errtext);
+                    case 503: return new Result<Response>(Status.UnexpectedError, errtext);
                     case 999:
                         return new Result<Response>(Status.NetworkError, string.Format("got http status code: {0}", http_result.StatusCode));
                     default:
@@ -1068,7 +1074,7 @@ namespace Eldelin.KKBox
 
             if (result.IsSuccess)
             {
-                if (result.Value == null)
+                if (result.Value != null)
                 { return parse_json != null ? HandleJsonResponse(url, null, parse_json, result.Value.Content) : new Result<T>(result); }
                 return new Result<T>(Status.Success);
             }

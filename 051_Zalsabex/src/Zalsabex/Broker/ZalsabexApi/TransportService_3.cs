@@ -258,6 +258,9 @@ namespace Zalsabex.Broker.ZalsabexApi
             {
                 ep.Changed += ev_endpoint_changed;
             }
+
+            _subscribed_zones.Replace(_broker.Transport.Zones);
+            _subscribed_endpoints.Replace(_broker.Transport.Endpoints);
         }
 
         void _DeactivateZoneSubscriptions()
@@ -281,15 +284,14 @@ namespace Zalsabex.Broker.ZalsabexApi
         }
 
         /// <summary>
-        /// Compares the encoded JSON with the last one sent for this endpoint. The first call for
-        /// an endpoint only records a baseline and returns false, so an endpoint is never reported
-        /// as changed the first time it is seen.
+        /// Compares the encoded JSON with the last one sent for this endpoint. An endpoint with no
+        /// stored encoding yet counts as changed, and its encoding is recorded for later calls.
         /// </summary>
         bool _ActuallyChanged(Endpoint ep)
         {
             var epdata = JSON.JsonEncode(EndpointToJson(ep));
             string t;
-            if (_last_endpoint_data.TryGetValue(ep, out t) && t != epdata)
+            if (!_last_endpoint_data.TryGetValue(ep, out t) || t != epdata)
             {
                 _last_endpoint_data[ep] = epdata;
                 return true;
@@ -308,7 +310,7 @@ namespace Zalsabex.Broker.ZalsabexApi
         {
             var zone_data = JSON.JsonEncode(ZoneToJson(zone, true));
             string t;
-            if (_last_zone_data.TryGetValue(zone, out t) && t != zone_data)
+            if (!_last_zone_data.TryGetValue(zone, out t) || t != zone_data)
             {
                 _last_zone_data[zone] = zone_data;
                 return true;
@@ -326,7 +328,7 @@ namespace Zalsabex.Broker.ZalsabexApi
         {
             var zone_data = JSON.JsonEncode(ZoneSeekToJson(zone));
             string t;
-            if (_last_zone_seek_data.TryGetValue(zone, out t) && t != zone_data)
+            if (!_last_zone_seek_data.TryGetValue(zone, out t) || t != zone_data)
             {
                 _last_zone_seek_data[zone] = zone_data;
                 return true;
@@ -340,7 +342,7 @@ namespace Zalsabex.Broker.ZalsabexApi
         {
             var zone_data = JSON.JsonEncode(ZoneWaveformToJson(zone));
             string t;
-            if (_last_zone_waveform_data.TryGetValue(zone, out t) && t != zone_data)
+            if (!_last_zone_waveform_data.TryGetValue(zone, out t) || t != zone_data)
             {
                 _last_zone_waveform_data[zone] = zone_data;
                 return true;
@@ -394,7 +396,7 @@ namespace Zalsabex.Broker.ZalsabexApi
         {
             bool updated = false;
 
-            if (_zone_subscriptions.IsSubscribed)
+            if (_zone_subscriptions.IsSubscribed || _output_subscriptions.IsSubscribed)
             {
                 if (_lists_dirty || _dirty_endpoints.Count > 0 || _dirty_zones.Count > 0)
                 {
@@ -407,7 +409,7 @@ namespace Zalsabex.Broker.ZalsabexApi
                     // EndpointToJson reads ep.Zone and cannot encode them.
                     var removed_endpoints = _subscribed_endpoints.Except(_broker.Transport.Endpoints).
                                                 Union(_subscribed_endpoints.Where(x=> x.Zone == null), EndpointIdComparer.Instance).ToList();
-                    var added_endpoints = _broker.Transport.Endpoints.Except(_subscribed_endpoints).ToList();
+                    var added_endpoints = _broker.Transport.Endpoints.Except(_subscribed_endpoints).Where(x => x.Zone != null).ToList();
 
                     // The _ActuallyChanged filters run while the list is built, so they update the
                     // stored baselines even for zones that are later sent in another form.
@@ -1017,7 +1019,7 @@ namespace Zalsabex.Broker.ZalsabexApi
         JList GetOutputsList()
         {
             var outputslist = new JList();
-            foreach (var ep in _broker.Transport.Endpoints)
+            foreach (var ep in _broker.Transport.Endpoints.Where(x => x.Zone != null))
             {
                 outputslist.Add(EndpointToJson(ep));
             }
@@ -1823,6 +1825,7 @@ namespace Zalsabex.Broker.ZalsabexApi
             rcx.Client.Disconnected += () =>
             {
                 _queue_subs.Remove(sub);
+                sub.Unsubscribe();
             };
 
             _queue_subs.Add(sub);
@@ -1861,6 +1864,7 @@ namespace Zalsabex.Broker.ZalsabexApi
             }
 
             zone.Queue.PlayFromHere(long.Parse(request.GetString("queue_item_id")));
+            Delay(() => { rcx.Complete("Success"); });
         }
 
         enum PlaybackMethod { PlayNow, AddNext, AddToQueue, ShufflePlay, ZalsabexRadio }

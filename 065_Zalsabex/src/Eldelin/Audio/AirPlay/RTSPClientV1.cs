@@ -57,6 +57,12 @@ namespace Eldelin.Audio.AirPlay
             if (_disconnected)
                 return;
             _disconnected = true;
+            try { _netstream?.Close(); }
+            catch { }
+            try { _tcp.Close(); }
+            catch { }
+            _netstream = null;
+            _tcp = new TcpClient();
             if (Disconnected != null)
                 Disconnected(this);
         }
@@ -73,7 +79,7 @@ namespace Eldelin.Audio.AirPlay
 				// if we already have a socket, don't try to open it again
 				if (_netstream != null)
 				{
-					cb_result(Status.Success);
+					cx.Post(() => cb_result(Status.Success));
 					return;
 				}
 

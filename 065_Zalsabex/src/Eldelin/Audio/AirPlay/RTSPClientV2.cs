@@ -114,11 +114,23 @@ namespace Eldelin.Audio.AirPlay
 
             _cx.Post (() =>
             {
+                if (_netstream != null && _disconnected)
+                {
+                    try { _tcp.Close (); } catch {}
+                    try { _netstream.Close (); } catch {}
+                    _netstream = null;
+                    _tcp = new TcpClient ();
+                    _parsecount = 0;
+                    _ctextcount = 0;
+                    if (_enc_ctx != null)
+                        _enc_ctx.Dispose ();
+                    _enc_ctx = null;
+                }
 				_disconnected = false;
 
                 if (_netstream != null)
                 {
-                    cb_result (Status.Success);
+                    source_cx.Post (() => cb_result (Status.Success));
                     return;
                 }
                 try {

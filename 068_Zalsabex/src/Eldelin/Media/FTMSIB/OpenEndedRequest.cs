@@ -35,7 +35,7 @@ namespace Eldelin.Media.FTMSIB
     private HttpRequestError _errorCode;
     private bool _kkbox_err;
     private Thread _requestThread;
-    private CancellationTokenSource _cancellationTokenSource;
+    private CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
     public HashSet<uint> blocksNotified = new HashSet<uint>();
 
     public uint RequestedBlock { get { return _requestedFirstBlock; } }
@@ -73,7 +73,7 @@ namespace Eldelin.Media.FTMSIB
       _reqId = reqId;
       _fileInfoHelper = fih;
       _requestedFirstBlock = block;
-      _requestedOffset = block * fih.blockSize;
+      _requestedOffset = (long)block * fih.blockSize;
       _bytesCb = bytesCb;
       _fileInfoCb = fileInfoCb;
       blocksNotified.Add(block);
@@ -97,8 +97,6 @@ namespace Eldelin.Media.FTMSIB
         Log.WriteDebug($"FTMSI-B-OE {_fileInfoHelper.shortID} rid:{_reqId} interrupt requested; reason: {reason}");
 
         _interrupted = true;
-        // The token source is created on the request thread, so this can run before it exists if
-        // Interrupt is called right after construction.
         _cancellationTokenSource.Cancel();
       }
     }
@@ -143,7 +141,7 @@ namespace Eldelin.Media.FTMSIB
       {
         // With no measured rate yet, it falls back to the mean of min and max bandwidth. It is
         // meant to be a blocks/second rate, with bandwidth in kbit/s.
-        bws = _fileInfoHelper.blockSize * 8.0 / 1024.0 / ((_fileInfoHelper.minBandwidth + _fileInfoHelper.maxBandwidth) / 2);
+        bws = ((_fileInfoHelper.minBandwidth + _fileInfoHelper.maxBandwidth) / 2) / (_fileInfoHelper.blockSize * 8.0 / 1024.0);
       }
 
       return (block - _lastBlockRead) / bws;
@@ -159,7 +157,10 @@ namespace Eldelin.Media.FTMSIB
       ++_blocksRead;
       // Priority decays by one per block, so a stream nobody reassigns becomes less important over
       // time and its bandwidth share shrinks.
-      _currentPriorityLevel++;
+      if (_currentPriorityLevel < uint.MaxValue)
+      {
+        _currentPriorityLevel++;
+      }
       var prevTs = _lastTimeStamp;
       _lastTimeStamp = _sw.ElapsedMilliseconds;
       _blocksPerSecond = _blocksRead * 1000.0 / (_lastTimeStamp - _respTimeStamp);
@@ -371,8 +372,6 @@ namespace Eldelin.Media.FTMSIB
         _sw.Start();
         _lastTimeStamp = _sw.ElapsedMilliseconds;
 
-        _cancellationTokenSource = new CancellationTokenSource();
-
         Dictionary<string, string> headers = null;
         // On retry, no-cache asks intermediaries for fresh content after a mismatch.
         if (_fileInfoHelper.inRetry)
@@ -480,8 +479,8 @@ namespace Eldelin.Media.FTMSIB
               Log.WriteWarning($"shortid: {_fileInfoHelper.shortID}, statuscode: {status}, waiting to resend request");
               // This blocks the request thread for Retry-After seconds. A missing or non-numeric
               // header throws and lands in the catch below as Timeout.
-              Thread.Sleep(int.Parse(t.Headers["Retry-After"]) * 1000);
               _kkbox_err = true;
+              Thread.Sleep(int.Parse(t.Headers["Retry-After"]) * 1000);
               _errorCode = HttpRequestError.Timeout;
             }
             else
