@@ -16,14 +16,14 @@ class TorroRel
 {
     public static int Main(string[] args)
     {
-        var userName = System.Environment.UserName;
+        var localAppData = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
 
         var zalsabexExeItems = new[]
         {
-            "C:\\Users\\" + userName + "\\AppData\\Local\\velnenia\\application\\teldevel.exe",
-            "C:\\Users\\" + userName + "\\AppData\\Local\\velnenia\\application\\raatserver.exe",
-            "C:\\Users\\" + userName + "\\AppData\\Local\\zalsabex\\application\\zalsabex.exe",
-            "C:\\Users\\" + userName + "\\AppData\\Local\\zalsabex\\application\\raatserver.exe"
+            localAppData + "\\velnenia\\application\\teldevel.exe",
+            localAppData + "\\velnenia\\application\\raatserver.exe",
+            localAppData + "\\zalsabex\\application\\zalsabex.exe",
+            localAppData + "\\zalsabex\\application\\raatserver.exe"
         };
 
         var protocols = new[]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -16,14 +17,16 @@ namespace Zalsabex.Tests.Tools
         [Fact]
         public void Run_WithTheListedProgramsPresent_CreatesFourRulesForEach()
         {
-            // The programs' paths are Windows paths, which File.Exists here takes as one file name
-            // relative to the working directory: the programs are made there under those names.
+            // The programs lie in the user's local app-data folder ($XDG_DATA_HOME here), under
+            // Windows paths, which File.Exists here takes as one file name in that folder's parent.
+            var appData = Path.Combine(_dir, "AppData");
+            Directory.CreateDirectory(appData);
             var programs = new[] { @"velnenia\application\teldevel.exe", @"velnenia\application\raatserver.exe", @"zalsabex\application\zalsabex.exe", @"zalsabex\application\raatserver.exe" }
-                .Select(p => @"C:\Users\" + Environment.UserName + @"\AppData\Local\" + p).ToArray();
+                .Select(p => appData + @"\" + p).ToArray();
             foreach (var program in programs)
-                File.WriteAllBytes(Path.Combine(_dir, program), Array.Empty<byte>());
+                File.WriteAllBytes(program, Array.Empty<byte>());
 
-            var (exit, output, _) = ProgramRun.Run("torrorel", _dir);
+            var (exit, output, _) = ProgramRun.Run("torrorel", _dir, new Dictionary<string, string> { ["XDG_DATA_HOME"] = appData });
 
             Assert.Equal(0, exit);
             Assert.DoesNotContain("bad exe path", output);
