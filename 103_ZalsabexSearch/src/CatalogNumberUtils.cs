@@ -27,9 +27,9 @@ public static class CatalogNumberUtils
             var match = false;
             foreach (var catalogNumber in catalogNumbers)
             {
-                // The test includes End, and End is one past the match, so the character at End is
-                // consumed and dropped along with the match.
-                if (catalogNumber.Range.IsInRangeIncl(i))
+                // The test excludes End, because End is one past the match, so the character at End
+                // is kept.
+                if (catalogNumber.Range.Start <= i && i < catalogNumber.Range.End)
                 {
                     match = true;
 
@@ -38,10 +38,10 @@ public static class CatalogNumberUtils
                     var replaced = catalogNumber.SystemName.ToLowerInvariant() + "_" + catalogNumber.Number.ToLowerInvariant();
                     sb.Append(replaced);
 
-                    // Jumps to End, and the loop's ++i then moves past it; with "bwv 346 x" the
-                    // match is 0..7, output "bwv_346" and resumes at "x", losing the space at
-                    // index 7.
-                    i = catalogNumber.Range.End;
+                    // Jumps to the last character of the match, and the loop's ++i then moves to
+                    // End; with "bwv 346 x" the match is 0..7, output "bwv_346" and resumes at
+                    // the space at index 7.
+                    i = catalogNumber.Range.End - 1;
                 }
             }
             if (!match)
