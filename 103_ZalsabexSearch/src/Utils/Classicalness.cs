@@ -164,7 +164,7 @@ public partial class Classicalness
             if (!stopWordsList.Contains(item))
             {
                 var rawItem = _cleanUpItem.Replace(item, string.Empty);
-                var pattern = @$"\b{Regex.Escape(rawItem)}\b";
+                var pattern = rawItem.Length == 0 ? "(?!)" : @$"\b{Regex.Escape(rawItem)}\b";
 
 
                 var regex = new Regex(pattern, RegexOptions.IgnoreCase);
