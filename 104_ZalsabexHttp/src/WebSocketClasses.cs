@@ -90,7 +90,7 @@ namespace Zalsabex.Http
             string proto;
 
             if (request.Headers.TryGetValue("Sec-WebSocket-Protocol", out proto))
-                r += "Sec-WebSocket-Protocol: " + proto + HttpNewLine;
+                r += "Sec-WebSocket-Protocol: " + proto.Split(',')[0].Trim() + HttpNewLine;
 
             r += HttpNewLine;
 
@@ -493,8 +493,16 @@ namespace Zalsabex.Http
             }
             else
             {
-                _Close();
-                _pendingSendClose = EncodeFrame(_pendingRecFrame);
+                ushort? code = null;
+                string reason = null;
+
+                if (_pendingRecFrame.payloadLen >= 2)
+                {
+                    code = NetworkByteOrder.DecodeUShort(_pendingRecFrame.payloadData, 0);
+                    reason = Encoding.UTF8.GetString(_pendingRecFrame.payloadData, 2, _pendingRecFrame.payloadLen - 2);
+                }
+
+                _Close(code, reason);
             }
         }
 
