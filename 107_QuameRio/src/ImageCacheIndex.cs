@@ -76,6 +76,14 @@ namespace QuameRio
             {
                 Log.WriteWarning("[zendazo/imagecache] clearing cache due to corruption");
 
+                // The open handle is released first so the database files can be deleted.
+                if (_db != null)
+                {
+                    var dispose = _db;
+                    _db = null;
+                    try { dispose.Dispose(); } catch { }
+                }
+
                 // Each delete is attempted on its own, so one failure does not stop the rest of
                 // the cleanup.
                 try { Directory.Delete(_dir, true); } catch { }
