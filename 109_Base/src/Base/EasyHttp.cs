@@ -27,7 +27,18 @@ public abstract partial class EasyHttp : IDisposable
     /// blocked. While it is set, the default backing API cannot be switched
     /// away from <see cref="BackingApi.HttpClient"/>.
     /// </summary>
-    public static Func<IPAddress, bool> BlockedDestination { get; set; }
+    public static Func<IPAddress, bool> BlockedDestination {
+        get => _blocked_destination;
+        set {
+            lock (_lock) {
+                if (value != null && DefaultBackingApi != BackingApi.HttpClient)
+                    throw new InvalidOperationException(
+                        "an egress guard (BlockedDestination) requires the HttpClient backend");
+                _blocked_destination = value;
+            }
+        }
+    }
+    private static Func<IPAddress, bool> _blocked_destination;
 
     public static IList<IUrlRewriter> UrlRewriters { get; set; } = new List<IUrlRewriter>();
     public static IDnsProvider DnsProvider { get; set; }
@@ -75,15 +86,15 @@ public abstract partial class EasyHttp : IDisposable
 	/// <param name="new_type"> the new default backing API for HTTP requests in Easy <see cref="EasyHttp"/>.</param>
 	public static void SetDefaultBackingApi(BackingApi new_type)
 	{
-		// The guard check runs before the lock, so a guarded process can never reach the switch
-		// below; only the HttpClient backend is built with the guard in mind here.
-		if (new_type != BackingApi.HttpClient && BlockedDestination != null)
-			throw new InvalidOperationException(
-				"cannot leave the HttpClient backend while an egress guard (BlockedDestination) is installed");
 		// Swapping and disposing under the lock keeps two concurrent switches from each disposing
 		// the other's new instance. Requests already running on the old instance may be cancelled
 		// by its disposal.
 		lock (_lock) {
+			// The guard check runs under the lock, so a guarded process can never reach the switch
+			// below; only the HttpClient backend is built with the guard in mind here.
+			if (new_type != BackingApi.HttpClient && BlockedDestination != null)
+				throw new InvalidOperationException(
+					"cannot leave the HttpClient backend while an egress guard (BlockedDestination) is installed");
 			// Setting the current value again is a no op, so the live instance is not recreated.
 			if (DefaultBackingApi == new_type )
 				return;
