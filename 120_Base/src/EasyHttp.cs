@@ -297,7 +297,8 @@ namespace Base
 						Log.WriteDebug("[easyhttp] [{0}] {1} to {2} returned after {3} ms, status code: {4}, request body size: {5}", request_id, req.Method, url, timer.ElapsedMilliseconds, result.StatusCode, GetReadableByteSize(req.ContentLength));
 
 					var redirect_codes = new int[] { 307, 308, 301, 302 };
-					// Redirects are followed with the same method and content. The depth passed in
+					// Redirects are followed with the same method and content, except that 301 and 302
+					// turn a POST into a GET without a body. The depth passed in
 					// is checked before it is incremented, so at most six hops follow one call.
 					if ( DisableAutoRedirect && Array.IndexOf(redirect_codes, result.StatusCode) >= 0 && result.Headers["Location"] != null && nestedrequestcount <= _NestedRequestLimit )
 					{
@@ -318,6 +319,11 @@ namespace Base
 										&& !string.Equals(h.Key, "Proxy-Authorization", StringComparison.OrdinalIgnoreCase)
 										&& !string.Equals(h.Key, "Cookie", StringComparison.OrdinalIgnoreCase))
 									.ToDictionary(h => h.Key, h => h.Value, p.Headers.Comparer);
+						}
+						if ( (result.StatusCode == 301 || result.StatusCode == 302) && method == HttpMethod.Post )
+						{
+							method = HttpMethod.Get;
+							redirect_params.Content = null;
 						}
 						nestedrequestcount++;
 						if ( p.Trace )

@@ -368,8 +368,9 @@ namespace Base
                         {
                             if (Key != null && Value != null)
                             {
-                                // Content-Type and Content-Length go onto the content headers, and
-                                // every other content header goes onto the request.
+                                // Content-Type and Content-Length go onto the content headers. Every
+                                // other header goes onto the request, or onto the content headers
+                                // when the request headers do not accept its name.
                                 var LowerKey = Key.ToLower();
                                 if (LowerKey == "content-type")
                                 {
@@ -381,9 +382,9 @@ namespace Base
                                     // generic catch, which returns the 999 result.
                                     pcontent.Headers.ContentLength = Convert.ToInt64(Value);
                                 }
-                                else
+                                else if (!request.Headers.TryAddWithoutValidation(Key, Value))
                                 {
-                                    request.Headers.TryAddWithoutValidation(Key, Value);
+                                    pcontent.Headers.TryAddWithoutValidation(Key, Value);
                                 }
                             }
                         }
@@ -782,6 +783,12 @@ namespace Base
                             next = new Uri(rewritten);
                     }
                     var next_request = Clone(request, next);
+                    // 301 and 302 turn a POST into a GET without a body, as the automatic redirect does.
+                    if ((response.StatusCode == HttpStatusCode.Moved || response.StatusCode == HttpStatusCode.Found) && request.Method == HttpMethod.Post)
+                    {
+                        next_request.Method = HttpMethod.Get;
+                        next_request.Content = null;
+                    }
                     // Failure notifications in QueryAsyncInternal read this value, so errors are
                     // reported against the last hop attempted rather than the first URL.
                     if (request.Options.TryGetValue(UrlStateKey, out var us)) us.Url = next.AbsoluteUri; // per-request redirect state

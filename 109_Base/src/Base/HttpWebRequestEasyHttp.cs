@@ -379,6 +379,12 @@ namespace Base {
 							if (IPAddress.TryParse(newloc.Host, out _))
 								params_nest.OverrideHost = (overrideHost ?? uri.Authority);
 
+							// 301 and 302 turn a POST into a GET without a body, as the automatic redirect does.
+							if ((result.StatusCode == 301 || result.StatusCode == 302) && method == HttpMethod.Post) {
+								method = HttpMethod.Get;
+								params_nest.Content = default;
+							}
+
 							nestedrequestcount++;
 							if (p.Trace) {
 								Log.WriteDebug("[easyhttp] [{3}] redirect detected, status code: {0}, redirect url: {1}, depth: {2}",
