@@ -43,7 +43,7 @@ namespace Base {
 
         public static Classification Classify( Exception e) {
             // A user/logic cancellation is neither a server health nor an app bug.
-            if( e is OperationCanceledException)
+            if( e is OperationCanceledException && !(e.InnerException is TimeoutException))
                 return NotWorthy;
 
             string failure_type;
@@ -109,7 +109,8 @@ namespace Base {
                 if( classified == null)
                     return NotWorthy;
                 failure_type = classified;
-            } else if( e is TimeoutException) {
+            } else if( e is TimeoutException ||
+                       (e is OperationCanceledException && e.InnerException is TimeoutException)) {
                 failure_type = "timeout";
             } else if( e is HttpRequestException) {
                 // GetBaseException returns the innermost exception, where a socket error code
