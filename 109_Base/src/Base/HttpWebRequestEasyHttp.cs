@@ -375,6 +375,15 @@ namespace Base {
 							// UrlQueryString is dropped.
 							params_nest.UrlQueryString = default;
 
+							// Credentials and custom headers are only carried to the same host and port;
+							// a relative Location resolves against the uri, whose host may be the resolved IP.
+							var startloc = new Uri(url);
+							if (!(string.Equals(newloc.Host, startloc.Host, StringComparison.OrdinalIgnoreCase) || string.Equals(newloc.Host, uri.Host, StringComparison.OrdinalIgnoreCase)) || newloc.Port != startloc.Port) {
+								params_nest.Authorization = default;
+								params_nest.Headers = default;
+								auth = null;
+							}
+
                             // If the new location's host name is an IP address, force adding the Host header, so the intended host is respected
 							if (IPAddress.TryParse(newloc.Host, out _))
 								params_nest.OverrideHost = (overrideHost ?? uri.Authority);
