@@ -99,6 +99,7 @@ namespace Zalsabex {
 					Log.WriteWarning( "Error in web request {0}: NetworkError ({1})", url, ex.Message );
 					cb_result( new Result<T>( Status.NetworkError, ex.Message ) );
 				}
+				if( wex.Response!=null ) wex.Response.Close();
 			}
 			else {
 				Log.WriteWarning( "Error in web request {0}: UnexpectedError ({1})", url, ex );
@@ -256,6 +257,7 @@ namespace Zalsabex {
 							// place of an empty body.
 							if( cache!=null && wex.Response!=null && ((HttpWebResponse)wex.Response).StatusCode==HttpStatusCode.NotModified ) {
 								// Return cached record
+								wex.Response.Close();
 								cx.Post( () => cb_result( cached_content ) );
 							}
 							else {						
@@ -318,10 +320,13 @@ namespace Zalsabex {
 											return;
 										}
 
-										// Nine is the length of "boundary="; everything after it,
-										// including any later parameters or quotes, becomes the
+										// Nine is the length of "boundary="; the text after it up to
+										// any later parameter, without surrounding quotes, becomes the
 										// boundary.
 										var boundary = response.ContentType.Substring( index + 9 );
+										var semi = boundary.IndexOf( ';' );
+										if( semi != -1 ) boundary = boundary.Substring( 0, semi );
+										boundary = boundary.Trim().Trim( '"' );
 										HandleMultipartResponses( cx, to, boundary, cb_result );
 									}
 									else {
@@ -426,7 +431,7 @@ namespace Zalsabex {
 			var boundarySequence = Encoding.UTF8.GetBytes( "--"+boundary );
 			int bidx,boundarylen = boundarySequence.Length;
 
-			var last_start = 0;
+			var last_start = -1;
 
 			var data_len = data.Length;
 			var end_index = 0;
@@ -441,11 +446,11 @@ namespace Zalsabex {
 							bidx++, end_index++ );
 
 				// Bytes between two markers become one part; nothing before the first marker is
-				// kept, since last_start stays 0 until a marker moves it.
+				// kept, since last_start stays -1 until a marker moves it.
 				if( bidx == boundarylen ) {
 					// We have a match, make a new part of the string from last_start to current.
 					// Unless we haven't yet found a start.
-					if( last_start != match_start ) {
+					if( last_start >= 0 && last_start != match_start ) {
 						// We have a match!
 						var count = match_start - last_start;
 						var match = ByteBuffer.Get(count);
@@ -532,8 +537,9 @@ namespace Zalsabex {
 			var items = query.Split( _querydelimiter );
 			foreach( var item in items ) {
 				var ofs = item.IndexOf( '=' );
-				// A later duplicate key overwrites an earlier one; an item without '=' makes
-				// IndexOf return -1, and Substring(0,-1) throws.
+				// A later duplicate key overwrites an earlier one; an item without '=' is
+				// skipped.
+				if( ofs < 0 ) continue;
 				ret[item.Substring(0,ofs)] = item.Substring( ofs+1 );
 			}
 
