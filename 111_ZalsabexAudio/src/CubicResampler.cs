@@ -60,9 +60,9 @@ public class CubicResampler : IAudioSignal
         {
             var t = (float)(_srcrspos - Math.Floor(_srcrspos));
             var i = (int)(_srcrspos);
-            var y3 = y0;
-            y0 = y1;
-            y1 = y2;
+            var y3 = i16[i - 1] * K;
+            y0 = i16[i] * K;
+            y1 = i16[i + 1] * K;
             y2 = i16[i + 2] * K;
             // Catmull-Rom coefficients through y3, y0, y1, y2, evaluated at fraction t past y0.
             var _a0 = (3.0f * (y0 - y1) - y3 + y2) / 2.0f;
@@ -95,9 +95,9 @@ public class CubicResampler : IAudioSignal
         {
             var t = (float)(_srcrspos - Math.Floor(_srcrspos));
             var i = (int)(_srcrspos);
-            var l3 = l0;
-            l0 = l1;
-            l1 = l2;
+            var l3 = i16[(i - 1) * 2] * K;
+            l0 = i16[i * 2] * K;
+            l1 = i16[(i + 1) * 2] * K;
             l2 = i16[(i + 2) * 2] * K;
             var _a0 = (3.0f * (l0 - l1) - l3 + l2) / 2.0f;
             var _a1 = 2.0f*l1 + l3 - (5.0f*l0 + l2) / 2.0f;
@@ -109,9 +109,9 @@ public class CubicResampler : IAudioSignal
             *outbuf++ = (byte) (o & 0xFF);
             *outbuf++ = (byte) ((o >> 8) & 0xFF);
             *outbuf++ = (byte) ((o >> 16) & 0xFF);
-            var r3 = r0;
-            r0 = r1;
-            r1 = r2;
+            var r3 = i16[(i - 1) * 2 + 1] * K;
+            r0 = i16[i * 2 + 1] * K;
+            r1 = i16[(i + 1) * 2 + 1] * K;
             r2 = i16[(i + 2) * 2 + 1] * K;
             _a0 = (3.0f * (r0 - r1) - r3 + r2) / 2.0f;
             _a1 = 2.0f*r1 + r3 - (5.0f*r0 + r2) / 2.0f;
@@ -143,8 +143,8 @@ public class CubicResampler : IAudioSignal
 
     public unsafe int Read(byte[] buffer, int offset, int frames)
     {
-        // Source frames needed for the requested output, rounded up.
-        var srcnoframes = (int)Math.Ceiling(frames * _srcrsstride);
+        // Source frames the position moves past for the requested output.
+        var srcnoframes = (int)Math.Floor(_srcrspos - Math.Floor(_srcrspos) + frames * _srcrsstride);
 
         var scale = _mono ? 2 : 4;
         var toskip = scale * 4;
@@ -171,8 +171,8 @@ public class CubicResampler : IAudioSignal
                     frames = (int)Math.Floor(srcnoframes / _srcrsstride);
                 }
                 
-                // Saves the buffer's last four frames as history for the next call.
-                Buffer.BlockCopy(srcbuf, srcbuf.Length - toskip, _lastsamples, 0, toskip);
+                // Saves the last four frames read as history for the next call.
+                Buffer.BlockCopy(srcbuf, srcnoframes * scale, _lastsamples, 0, toskip);
                 
                 var src = srcbuf_fixed_ptr + scale;
                 if(_mono)
