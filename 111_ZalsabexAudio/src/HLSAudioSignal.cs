@@ -74,6 +74,9 @@ namespace Zalsabex.Audio {
                 }
             });
             if (!mre.WaitOne(15000, false)) {
+                // stop the worker's reads before the caller tears down the decoder
+                try { _stream.Close(); } catch { }
+                mre.WaitOne();
                 throw new RemoteLoadTimeoutException("HLS: timed out while starting stream");
             }
             try { mre.Close(); } catch { }
@@ -662,6 +665,11 @@ namespace Zalsabex.Audio {
                 if (update_playlist) {
                     _UpdatePlaylist();
                     while (_media_uris.Count == 0 && !_isdisposed) {
+                        if (!_is_live_stream) {
+                            // VOD playlist fully consumed: end of stream
+                            _Dispose();
+                            return;
+                        }
                         _sleep(TimeSpan.FromSeconds(3));
                         if (_isdisposed) return;
                         _UpdatePlaylist();
@@ -699,7 +707,8 @@ namespace Zalsabex.Audio {
                     Format = detectedFormat;
                     Log.WriteDebug("    MP4 codec format: {0}", Format);
 
-                    _stream = new MP4Stream(_stream, initBoxes, aacConfig, flacConfig);
+                    _stream = new MP4Stream(_stream, initBoxes, aacConfig, _flacHeaderEmitted ? null : flacConfig);
+                    if (flacConfig != null) _flacHeaderEmitted = true;
                 } else {
                     var mime_type = GetMediaType(_res.ContentType, next.AbsoluteUri);
                     if (mime_type == null) throw new Exception("missing or unsupported Content-Type: '" + _res.ContentType + "'");
@@ -875,6 +884,7 @@ namespace Zalsabex.Audio {
             // MP4 media fragment support (buffered approach)
             Uri _initSegmentUri;          // MP4 initialization segment URL from #EXT-X-MAP
             List<MP4Box> _initSegmentBoxes;  // Cached initialization segment boxes
+            bool _flacHeaderEmitted;  // FLAC stream header already emitted by an earlier segment
 
             internal int _failed_reloads;
             internal const int FailedReloadsBeforeEnd = 3; // consecutive reload failures before the stream ends
@@ -1163,8 +1173,10 @@ namespace Zalsabex.Audio {
 
                 // If it's a container box, parse nested boxes recursively
                 if (ContainerBoxTypes.Contains(type)) {
-                    var dataStream = new System.IO.MemoryStream(data);
-                    var children = ReadBoxes(dataStream, data.Length);
+                    // ISO 'meta' is a full box: skip its version/flags before the children
+                    int skip = (type == "meta" && data.Length >= 4 && ReadBigEndianUInt32(data, 0) == 0) ? 4 : 0;
+                    var dataStream = new System.IO.MemoryStream(data, skip, data.Length - skip);
+                    var children = ReadBoxes(dataStream, data.Length - skip);
                     dataStream.Close();
                     return new MP4Box(type, size + (rawSize32 == 1 ? 16 : 8), children);
                 }
