@@ -420,7 +420,10 @@ namespace Zalsabex.Audio
                     throw new ObjectDisposedException("InProcessDecoderAudioSignal");
                 }
                 if (_position == whichframe)
+                {
+                    _seekposition = null;
                     return;
+                }
                 _seekposition = whichframe;
             }
         }
