@@ -77,6 +77,9 @@ public class PolyphaseResamplerAudioSignal : IAudioSignal
         // requested output frame, not the rounded one.
         _inputsignal.Seek((long)(whichframe * (double)_input_rate / _output_rate));
         _position = whichframe;
+        _eof = false;
+        _output_block_off = 0;
+        _output_block_count = 0;
     }
     
     public int Read(byte[] buf, int off, int frames)
@@ -109,7 +112,7 @@ public class PolyphaseResamplerAudioSignal : IAudioSignal
                         var cnt = _inputsignal.Read(_input_block_byte, 0, BLOCK_SIZE);
                         if(cnt == 0)
                         {
-                            // _eof stays set, so every later Read returns 0.
+                            // _eof stays set until Seek, so later Reads return 0.
                             _eof = true;
                             break;
                         }
