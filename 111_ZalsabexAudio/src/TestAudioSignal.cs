@@ -45,6 +45,10 @@ public class TestAudioSignal : IAudioSignal
         foreach (var param in split_url.Query.TrimStart('?').Split('&'))
         {
             var k_and_v = param.Split('=');
+            if (k_and_v.Length < 2)
+            {
+                continue;
+            }
             var key = k_and_v[0];
             var val = k_and_v[1];
 
@@ -167,10 +171,11 @@ public class TestAudioSignal : IAudioSignal
         {
             fixed (byte* buf_ptr = buffer)
             {
-                var i32 = (int*)(buf_ptr + offset);
-                for (var i = 0; i < frames; i++)
+                var dst = buf_ptr + offset;
+                var byte_count = frames * _format.Channels * (_format.BitsPerSample / 8);
+                for (var i = 0; i < byte_count; i++)
                 {
-                    i32[i] = 0;
+                    dst[i] = 0;
                 }
             }
         }
