@@ -381,9 +381,9 @@ namespace Zalsabex.Audio.Telnorex
 
             var owner_id = (uint)((readbuf[2]<<24) | (readbuf[3]<<16) | (readbuf[4]<<8) | readbuf[5]);
             var stream_id = (uint)((readbuf[6]<<24) | (readbuf[7]<<16) | (readbuf[8]<<8) | readbuf[9]);
-            long high_received = (readbuf[10]<<24) | (readbuf[11]<<16) | (readbuf[12]<<8) | readbuf[13] | (readbuf[14]<<24) | (readbuf[15]<<16) | (readbuf[16]<<8) | readbuf[17];
-            long high_playable = (readbuf[18]<<24) | (readbuf[19]<<16) | (readbuf[20]<<8) | readbuf[21] | (readbuf[22]<<24) | (readbuf[23]<<16) | (readbuf[24]<<8) | readbuf[25];
-            long current_playing = (readbuf[26]<<24) | (readbuf[27]<<16) | (readbuf[28]<<8) | readbuf[29] | (readbuf[30]<<24) | (readbuf[31]<<16) | (readbuf[32]<<8) | readbuf[33];
+            long high_received = ((long)readbuf[10]<<56) | ((long)readbuf[11]<<48) | ((long)readbuf[12]<<40) | ((long)readbuf[13]<<32) | ((long)readbuf[14]<<24) | ((long)readbuf[15]<<16) | ((long)readbuf[16]<<8) | readbuf[17];
+            long high_playable = ((long)readbuf[18]<<56) | ((long)readbuf[19]<<48) | ((long)readbuf[20]<<40) | ((long)readbuf[21]<<32) | ((long)readbuf[22]<<24) | ((long)readbuf[23]<<16) | ((long)readbuf[24]<<8) | readbuf[25];
+            long current_playing = ((long)readbuf[26]<<56) | ((long)readbuf[27]<<48) | ((long)readbuf[28]<<40) | ((long)readbuf[29]<<32) | ((long)readbuf[30]<<24) | ((long)readbuf[31]<<16) | ((long)readbuf[32]<<8) | readbuf[33];
             int packet_lost = (readbuf[34]<<8) | readbuf[35];
             // Each missing range takes 4 bytes after the header. The length check below rejects
             // datagrams whose declared ranges would run past the data read.
