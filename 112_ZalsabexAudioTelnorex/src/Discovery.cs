@@ -191,6 +191,8 @@ public class Discovery : IDisposable
 
 	private void ev_announce(byte[] readbuf, int read, IPEndPoint clientep)
 	{
+		// Work on a copy holding only the bytes of this datagram.
+		Array.Resize(ref readbuf, read);
 		// Discarded reads only force an IndexOutOfRangeException on a short packet, which ev_read
 		// catches and logs.
 		_ = readbuf[2];
