@@ -218,6 +218,10 @@ namespace Zalsabex {
 
 					// release the old entry's size; the new size is added below
 					_consumedsize -= oldreq.Data.Length;
+					var delbatch = new LevelDb.WriteBatch();
+					delbatch.Delete(MakeUrlKey(url));
+					delbatch.Delete(MakeLastUsedKey(oldreq.LastUsed, url));
+					_db.Write(delbatch);
 					EnsureCapacity(content.Length);
 					_consumedsize += req.Data.Length;
 					if (_trace) {
