@@ -103,12 +103,12 @@ namespace Eldelin.Audio
             double s = AudioStreamUtil.DbGainToLinearGain(-3);
             for (int i = 0; i < rv; i++)
             {
-                // Frequency rises linearly with position from from_hz to to_hz.
-                var p = ((((double)_position / (double)_nsamples)) * (_to_hz - _from_hz)) + _from_hz;
-                // Uses π rather than 2π: with a linearly rising frequency the phase is the
-                // integral, which halves the slope term. At constant frequency this would give
-                // half the pitch.
-                buf.FloatBuffer[i] = Math.Sin(p * ((double)_position / (double)_format.SampleRate) * Math.PI) * s;
+                // Instantaneous frequency rises linearly with position from from_hz to to_hz;
+                // p is the mean frequency so far.
+                var p = ((((double)_position / (double)_nsamples) / 2) * (_to_hz - _from_hz)) + _from_hz;
+                // With a linearly rising frequency the phase is the integral, which halves the
+                // slope term in p above.
+                buf.FloatBuffer[i] = Math.Sin(p * ((double)_position / (double)_format.SampleRate) * 2 * Math.PI) * s;
                 _position++;
             }
             return rv;
