@@ -549,10 +549,10 @@ namespace Eldelin.Audio
             int outoff = outputoff * _nchannels;
             for (int f=0; f<samples; ++f)
             {
-                // Uses f/2, so the gain index advances once per frame only when there are 2
-                // channels. Gain arrays must hold samples/2 entries.
-                var gA = gaina[f/2];
-                var gB = gainb[f/2];
+                // One gain per frame, applied to all of its channels. Gain arrays must hold one
+                // entry per frame.
+                var gA = gaina[f/_nchannels];
+                var gB = gainb[f/_nchannels];
                 var sampleA = inputa[aoff + f];
                 var sampleB = inputb[boff + f];
                 long lTmp1 = DspUtil.Int32x32To64(gA, sampleA);
@@ -727,8 +727,8 @@ namespace Eldelin.Audio
         }
 
         /// <summary>
-        /// offset means different things per format. For 24-bit it counts frames, and for 16-bit
-        /// and 32-bit it counts bytes.
+        /// offset counts bytes for every format; for 24-bit it is turned into the frame offset that
+        /// Repack24To32 takes.
         /// </summary>
         public void UnpackTo32(byte[] buffer, int offset, int frames, int[] output, int outoffset, bool msbShift = true)
         {
@@ -738,7 +738,7 @@ namespace Eldelin.Audio
                 Repack16To32(buffer, offset, frames, output, outoffset, msbShift);
                 break;
             case 24:
-                Repack24To32(buffer, offset, frames, output, outoffset, msbShift);
+                Repack24To32(buffer, offset / _bytesperframe, frames, output, outoffset, msbShift);
                 break;
             case 32:
                 Repack32To32(buffer, offset, frames, output, outoffset);
@@ -756,7 +756,7 @@ namespace Eldelin.Audio
                 Repack16To32(buffer, offset, frames, output, 0, msbShift);
                 break;
             case 24:
-                Repack24To32(buffer, offset, frames, output, 0, msbShift);
+                Repack24To32(buffer, offset / _bytesperframe, frames, output, 0, msbShift);
                 break;
             case 32:
                 Repack32To32(buffer, offset, frames, output, 0);

@@ -497,10 +497,10 @@ namespace Zalsabex.Audio
             {
                 for (int i = 0 ; i < samples ; i++)
                 {
-                    // One gain is used per two samples, so for stereo each gain entry applies to
+                    // One gain is used per frame, so each gain entry applies to all channels of
                     // one frame. The gains are 2^23 fixed point, as Crossfade.Compute builds them.
-                    int ga = gaina[i / 2];
-                    int gb = gainb[i / 2];
+                    int ga = gaina[i / _nchannels];
+                    int gb = gainb[i / _nchannels];
                     int aa = inputa[frameoffa + i];
                     int ab = inputb[frameoffb + i];
                     long b;
@@ -648,7 +648,7 @@ namespace Zalsabex.Audio
             {
             case 16: Repack16To32(buffer, offset, frames, output, outoffset, msbShift);
                 break;
-            case 24: Repack24To32(buffer, offset, frames, output, outoffset, msbShift);
+            case 24: Repack24To32(buffer, offset / _bytesperframe, frames, output, outoffset, msbShift);
                 break;
             case 32: Repack32To32(buffer, offset, frames, output, outoffset);
                 break;
@@ -662,7 +662,7 @@ namespace Zalsabex.Audio
             {
             case 16: Repack16To32(buffer, offset, frames, output, 0, msbShift);
                 break;
-            case 24: Repack24To32(buffer, offset, frames, output, 0, msbShift);
+            case 24: Repack24To32(buffer, offset / _bytesperframe, frames, output, 0, msbShift);
                 break;
             case 32: Repack32To32(buffer, offset, frames, output, 0);
                 break;
