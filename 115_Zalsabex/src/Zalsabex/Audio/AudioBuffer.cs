@@ -101,8 +101,10 @@ namespace Zalsabex.Audio {
                         VolumeLeveling.Regions.Add(r);
                     }
                 }
-                if (copyattrs.MQBData != null)
-                    MQBData = copyattrs.MQBData;
+                if (copyattrs.MQBData != null) {
+                    MQBData = MQBUtils.Alloc(nsamples);
+                    MQBUtils.Copy(copyattrs.MQBData, 0, MQBData, 0, nsamples);
+                }
             }
         }
 
