@@ -149,8 +149,9 @@ namespace Zalsabex.Audio {
                             if (_isdisposed)
                                 return;
                             _isdisposed = true;
-                            foreach (var source_stream in _source_streams_owned) {
+                            foreach (var source_stream in _source_streams)
                                 source_stream.Message -= ev_source_stream_message;
+                            foreach (var source_stream in _source_streams_owned) {
                                 source_stream.Dispose();
                             }
                             Env.RemoveStream(this);
