@@ -161,18 +161,22 @@ namespace Zalsabex.Audio
                             var readnsamples = stream.Read(_current, format.SampleRate / 5);
                             if (readnsamples == 0) {
                                 // signal every other consumer that they have reached EOF
-                                foreach (var x in _multiplexer._consumers) {
-                                    // EOF is set on every consumer, including this one. Consumers
-                                    // still holding queued chunks drain them before stopping.
-                                    x._iseof = true;
+                                lock (_multiplexer._lock) {
+                                    foreach (var x in _multiplexer._consumers) {
+                                        // EOF is set on every consumer, including this one. Consumers
+                                        // still holding queued chunks drain them before stopping.
+                                        x._iseof = true;
+                                    }
                                 }
                                 _current = null;
                                 break;
                             }
                             _current.SampleCount = readnsamples;
-                            foreach (var x in _multiplexer._consumers) {
-                                if (x!=this) {
-                                    x._bufs.Enqueue(_current);
+                            lock (_multiplexer._lock) {
+                                foreach (var x in _multiplexer._consumers) {
+                                    if (x!=this) {
+                                        x._bufs.Enqueue(_current);
+                                    }
                                 }
                             }
                         }
@@ -225,7 +229,7 @@ namespace Zalsabex.Audio
                         if (buf.MQBData == null) {
                             // Allocated for the whole request, so later chunks within this same
                             // read can append at offset done.
-                            buf.MQBData = MQBUtils.Alloc(nsamples);
+                            buf.MQBData = MQBUtils.Alloc(done + nsamples);
                         }
 
                         MQBUtils.Copy(
