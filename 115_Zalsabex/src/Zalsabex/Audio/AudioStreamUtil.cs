@@ -253,7 +253,7 @@ namespace Zalsabex.Audio {
                     } else if (section == "Numerator") {
                         // Parsing uses the invariant culture so '.' is always the decimal point;
                         // lines that fail to parse are silently skipped.
-                        if (double.TryParse(line, NumberStyles.Number, CultureInfo.InvariantCulture, out double d)) {
+                        if (double.TryParse(line, NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out double d)) {
                             coefs.Add(d);
                         }
                     }
