@@ -152,7 +152,7 @@ namespace Zalsabex.Audio {
                         System.Array.Copy(_floatbufs[c], frp[c], _floatbufs[c], 0, _fills[c]-frp[c]);
                         o = _fills[c] - frp[c];
                     }
-                    var s = Math.Min(frp[c], avail);
+                    var s = Math.Min(frp[c], avail - frr[c]);
                     for (int i = 0; i < s; i++) {
                         _floatbufs[c][o + i] = _buffer.FloatBuffer[(frr[c] + i) * ch + c];
                     }
@@ -164,13 +164,13 @@ namespace Zalsabex.Audio {
                 // 1-bit data is handled a byte at a time, each byte carrying eight samples per
                 // channel.
                 int nn = n / 8;
-                int av = _buffer.SampleCount / 8;
+                int av = avail / 8;
                 for (int i = 0; i < nn; i++) {
                     for (int c = 0; c < ch; c++) {
                         if (i < _fills[c]) {
                             buf.ByteBuffer[i * ch + c] = _intbufs[c][i];
                             frp[c]++;
-                        } else if ((i - _fills[c]) < avail) {
+                        } else if ((i - _fills[c]) < av) {
                             buf.ByteBuffer[i * ch + c] = _buffer.ByteBuffer[(i - _fills[c]) * ch + c];
                             frr[c]++;
                         } else {
@@ -184,7 +184,7 @@ namespace Zalsabex.Audio {
                         System.Array.Copy(_intbufs[c], frp[c], _intbufs[c], 0, _fills[c]-frp[c]);
                         o = _fills[c] - frp[c];
                     }
-                    var s = Math.Min(frp[c], av);
+                    var s = Math.Min(frp[c], av - frr[c]);
                     for (int i = 0; i < s; i++) {
                         _intbufs[c][o + i] = _buffer.ByteBuffer[(frr[c] + i) * ch + c];
                     }
@@ -218,7 +218,7 @@ namespace Zalsabex.Audio {
                         System.Buffer.BlockCopy(_intbufs[c], frp[c] * bytes, _intbufs[c], 0, (_fills[c]-frp[c]) * bytes);
                         o = _fills[c] - frp[c];
                     }
-                    var s = Math.Min(frp[c], avail);
+                    var s = Math.Min(frp[c], avail - frr[c]);
                     for (int i = 0; i < s; i++) {
                         for (int j = 0; j < bytes; j++) {
                             _intbufs[c][((o + i)) * bytes + j] = _buffer.ByteBuffer[((frr[c] + i) * ch + c) * bytes + j];
