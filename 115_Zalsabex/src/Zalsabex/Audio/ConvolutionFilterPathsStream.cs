@@ -222,17 +222,15 @@ namespace Zalsabex.Audio
 							// input through.
 							if (this._mix != 1.0) {
 								if (this._mixdelay_half) {
-									// Dry samples are shifted by half the filter length, first
-									// taken from the end of the previous block, then from the
-									// start of this one.
-									var half_path_length = path.Spec.ImpulseResponse.Length / 2;
+									// Dry samples are shifted by half the filter length (at most
+									// one block), first taken from the end of the previous block,
+									// then from the start of this one.
+									var half_path_length = Math.Min(path.Spec.ImpulseResponse.Length / 2, this._block_size);
 									// mix with a 50% chance of being incorrect latencywise
 									fixed (double* buf_hlzero_mix = path.LastInputBuffer.FloatBuffer) {
-										for (var i = 0; i < half_path_length; ++i) {
-											output_fbuf[i] = (buf_hlzero_mix[this._block_size - half_path_length + i] * (1 - this._mix)) + (output_fbuf[i] * this._mix);
-										}
-										for (var i = 0; i < half_path_length; ++i) {
-											output_fbuf[half_path_length + i] = (input_fbuf[i] * (1 - this._mix)) + (output_fbuf[half_path_length + i] * this._mix);
+										for (var i = 0; i < this._output_fill; ++i) {
+											var dry = i < half_path_length ? buf_hlzero_mix[this._block_size - half_path_length + i] : input_fbuf[i - half_path_length];
+											output_fbuf[i] = (dry * (1 - this._mix)) + (output_fbuf[i] * this._mix);
 										}
 									}
 								} else {
