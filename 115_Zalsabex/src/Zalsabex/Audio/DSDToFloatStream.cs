@@ -103,14 +103,14 @@ namespace Zalsabex.Audio
                         {
                             if (buf.VolumeLeveling == null)
                                 buf.VolumeLeveling = new VolumeLeveling();
-                            long frames = _output_block_count;
+                            long frames = n;
                             long offset = _output_block_off;
                             foreach (var region in _buffer.VolumeLeveling.Regions)
                             {
                                 long reg_off = region.OffsetSamples;
                                 long reg_count = region.CountSamples;
 
-                                // Keeps regions that touch the current block, including one ending
+                                // Keeps regions that touch the slice being copied, including one ending
                                 // exactly at its start.
                                 if ((reg_off + reg_count) >= offset && reg_off < (offset + frames))
                                 {
