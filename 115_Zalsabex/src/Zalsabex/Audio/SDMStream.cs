@@ -181,15 +181,16 @@ public class SDMStream : AudioStream
 
 				var n = Math.Min(nsamples, _output_block_count - _output_block_off);
 
-				buf.Init(_format, n);
+				if (buf_out_off == 0)
+					buf.Init(_format, nsamples);
 				
 				if (_buffer.VolumeLeveling != null)
 				{
 					if (buf.VolumeLeveling == null)
 						buf.VolumeLeveling = new VolumeLeveling();
 
-					var blocks_offset_ns = _format.SamplesToNs(_output_block_count);
-					var iblock_size_ns = _format.SamplesToNs(_output_block_off);
+					var blocks_offset_ns = _format.SamplesToNs(_output_block_off);
+					var iblock_size_ns = _format.SamplesToNs(n);
 					foreach (var region in _buffer.VolumeLeveling.Regions)
 					{
 						var region_offset_ns = _backing.Format.SamplesToNs(region.OffsetSamples);
@@ -199,15 +200,15 @@ public class SDMStream : AudioStream
 						{
 							if (region_offset_ns < blocks_offset_ns)
 							{
-								region_offset_ns = blocks_offset_ns;
 								region_size_ns -= (blocks_offset_ns - region_offset_ns);
+								region_offset_ns = blocks_offset_ns;
 							}
 
 							if (region_offset_ns + region_size_ns > blocks_offset_ns + iblock_size_ns)
 								region_size_ns = (blocks_offset_ns + iblock_size_ns) - region_offset_ns;
 
 							var new_region = region;
-							new_region.OffsetSamples = (int)_format.NsToSamples(region_offset_ns);
+							new_region.OffsetSamples = (int)_format.NsToSamples(region_offset_ns - blocks_offset_ns) + buf_out_off;
 							new_region.CountSamples = (int)_format.NsToSamples(region_size_ns);
 							buf.VolumeLeveling.Regions.Add(new_region);
 						}
