@@ -173,7 +173,7 @@ namespace Zalsabex.Audio
                 frametime *= 8;
 
             double t = (double)frametime / (double)this.SampleRate;
-            return $"{t:1.2}s ({frametime} frames @ {this.SampleRate}hz)";
+            return $"{t:0.00}s ({frametime} frames @ {this.SampleRate}hz)";
         }
 
         public int BytesPerFrame
