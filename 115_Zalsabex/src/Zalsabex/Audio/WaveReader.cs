@@ -65,6 +65,8 @@ class WaveReader : IDisposable
                 seendata = true;
                 framecount = chunk_size;
                 dataoffset = (Int32)_backing.Position;
+                if (!seenfmt)
+                    _backing.Seek((long)chunk_size + (chunk_size & 1), SeekOrigin.Current);
             }
             else if (chunk_id == FMT)
             {
@@ -91,7 +93,14 @@ class WaveReader : IDisposable
 
                 seenfmt = true;
             }
+            else
+            {
+                _Skip((long)chunk_size + (chunk_size & 1), "Couldn't skip unknown subchunk content");
+            }
         }
+
+        if (_backing.Position != dataoffset)
+            _backing.Seek(dataoffset, SeekOrigin.Begin);
 
         _format = new StreamFormat(fmt_channels, fmt_samplewidth, fmt_samplerate, StreamChannelLayout.Unknown, false);
         if (_format.BytesPerFrame <= 0)
