@@ -169,7 +169,7 @@ namespace Eldelin.Msg.Metadata
 		public object Clone()
 		{
 			global::Eldelin.Msg.Metadata.GenreData genreData = new global::Eldelin.Msg.Metadata.GenreData();
-			genreData.Genre = (global::Eldelin.Msg.Metadata.Genre)Genre.Clone();
+			genreData.Genre = (_Genre != null) ? (global::Eldelin.Msg.Metadata.Genre)_Genre.Clone() : null;
 			foreach (global::Eldelin.Msg.Metadata.GenreLite ancestorGenre in _AncestorGenres)
 			{
 				genreData.AncestorGenres.Add((global::Eldelin.Msg.Metadata.GenreLite)ancestorGenre.Clone());
