@@ -205,7 +205,7 @@ public class BasicTrackMetadata : IBinaryMessage, IReportsUnknownFields
     public object Clone()
     {
         var o = new BasicTrackMetadata();
-        o.Album = (BasicAlbumMetadata)Album.Clone();
+        o.Album = Album == null ? null : (BasicAlbumMetadata)Album.Clone();
         o.Title = Title;
         for (var e = _TrackPerformers.GetEnumerator(); e.MoveNext(); )
             o.TrackPerformers.Add((BasicPerformerMetadata)e.Current.Clone());
@@ -301,6 +301,7 @@ public class BasicTrackMetadata : IBinaryMessage, IReportsUnknownFields
         _TrackNumber = 0;
         _MediaNumber = 0;
         _Length = 0;
+        _setFlag0 = 0u;
     }
 
 }
