@@ -208,7 +208,10 @@ namespace Eldelin.Msg.Metadata
 		public object Clone()
 		{
 			global::Eldelin.Msg.Metadata.WorkData workData = new global::Eldelin.Msg.Metadata.WorkData();
-			workData.Work = (global::Eldelin.Msg.Metadata.Work)Work.Clone();
+			if (_Work != null)
+			{
+				workData.Work = (global::Eldelin.Msg.Metadata.Work)Work.Clone();
+			}
 			foreach (global::Eldelin.Msg.Metadata.Performance performance in _Performances)
 			{
 				workData.Performances.Add((global::Eldelin.Msg.Metadata.Performance)performance.Clone());
