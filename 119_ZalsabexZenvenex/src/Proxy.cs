@@ -165,7 +165,7 @@ namespace Zalsabex.Zenvenex
 
             try
             {
-                var http_result = await EasyHttp.QueryAsync(request.Method, p, CancellationToken.None);
+                var http_result = await EasyHttp.QueryAsync(request.Method, p, canceltoken);
 
                 if (http_result.StatusCode >= 200 && http_result.StatusCode < 300)
                 {
@@ -387,7 +387,7 @@ namespace Zalsabex.Zenvenex
                 catch (Exception ex)
                 {
                     Log.WriteWarning("[zenvenex/http] {0} failed (json): {1}", req.Url, ex);
-                    return Status.InvalidRemoteData;
+                    return new Result<Response>(old_result);
                 }
             }
 
