@@ -83,7 +83,7 @@ public class Show
 			AvailabilityType = o.GetOptInt("availabilityType"),
 			PerformanceDate = o.GetOptString("performanceDate"),
 			ReleaseDate = o.GetOptString("releaseDate"),
-			ContainerType = (ContainerType)o.GetOptInt("containerType")!.Value,
+			ContainerType = (ContainerType?)o.GetOptInt("containerType"),
 			DateCreated = o.GetOptString("dateCreated"),
 			ArtistId = o.GetOptInt("artistID"),
 			Notes = o.GetOptList("notes")?.Select(Note.Parse)?.ToArray()
