@@ -51,7 +51,7 @@ public static class ZenvenexExtensions
 
         // The value is taken as UTC whatever its Kind, with no local conversion. For example,
         // 1970-01-02 00:00:00 gives 86400.
-        var dateTimeOffset = new DateTimeOffset(dateTime.Value, TimeSpan.Zero);
+        var dateTimeOffset = new DateTimeOffset(DateTime.SpecifyKind(dateTime.Value, DateTimeKind.Utc), TimeSpan.Zero);
         return dateTimeOffset.ToUnixTimeSeconds();
     }
 }
