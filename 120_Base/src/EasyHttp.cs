@@ -306,7 +306,7 @@ namespace Base
 						// cross-origin branch builds a new Headers dictionary, leaving the
 						// caller's untouched.
 						var redirect_params = p.ShallowCopy();
-						redirect_params.Url = result.Headers["Location"];
+						redirect_params.Url = Uri.TryCreate(new Uri(url), result.Headers["Location"], out var location_uri) ? location_uri.AbsoluteUri : result.Headers["Location"];
 						var redirect_auth = auth;
 						if ( !IsSameOrigin(url, redirect_params.Url) )
 						{
