@@ -299,8 +299,8 @@ public static class Bits
    // Refused before the pin is delivered, so the value never resolves and never reaches a subscriber or a log.
    if(_IsCommandLineRefused(name)) { _RejectPin(name); continue; }
    var value=_DecodeCommandLineValue(kv.Value);
-   if(__trace) Log.WriteDebug("BIT {0} {1}/{2}", name, kv.Value.GetType(), kv.Value);
-   if(__trace) Log.WriteDebug("BIT {0} {1}/{2}, before JsonDecode: {3}/{4}", name, value?.GetType(), value, kv.Value.GetType(), kv.Value);
+   if(__trace) Log.WriteDebug("BIT {0} {1}/{2}", name, kv.Value?.GetType(), kv.Value);
+   if(__trace) Log.WriteDebug("BIT {0} {1}/{2}, before JsonDecode: {3}/{4}", name, value?.GetType(), value, kv.Value?.GetType(), kv.Value);
    System.Collections.Generic.List<string> changed;
    lock(_lock) {
     _commandline_values[name]=value;
