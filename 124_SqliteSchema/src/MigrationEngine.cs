@@ -410,7 +410,11 @@ public class MigrationEngine
             while (columnReader.Read())
             {
                 // Column 2 of index_info is the column name. It is NULL for an expression column
-                // or rowid entry, which GetString would not accept.
+                // or rowid entry, which has no name to record and is skipped.
+                if (columnReader.IsDBNull(2))
+                {
+                    continue;
+                }
                 columns.Add(columnReader.GetString(2)); // Column name
             }
             index.OnColumns(columns.ToArray());
