@@ -69,13 +69,13 @@ namespace Eldelin.Songkick
         }
 
         /// <summary>
-        /// The coordinates are formatted with the current culture, so a culture with a decimal
-        /// comma yields "geo:51,5,-0,1" instead of "geo:51.5,-0.1".
+        /// The coordinates are formatted with the invariant culture, so they always use a decimal
+        /// point, as in "geo:51.5,-0.1".
         /// </summary>
         public void SearchLocations(double latitude, double longitude, ResultCallback<PartialList<Location>> cbResult, int page = 1)
         {
             _PerformRequest("search/locations.json",
-                            new object[] {"page", page, "location", string.Format("geo:{0},{1}", latitude, longitude)},
+                            new object[] {"page", page, "location", string.Format(System.Globalization.CultureInfo.InvariantCulture, "geo:{0},{1}", latitude, longitude)},
                             delegate(Result<JDictionary> result) { _HandleResponse(result, x => PartialList<Location>.FromJSONObj(x, "location", Location.FromJSONObj), cbResult); });
         }
 
@@ -127,7 +127,7 @@ namespace Eldelin.Songkick
             // back to the calling thread.
             var cx = CallingThread.Current;
             // Every exit path must call ResumeRequest with this context before invoking the
-            // callback. A retry hands that duty to the nested call, which pauses again.
+            // callback. A retry resumes this context before the nested call pauses again.
             var currentContext = Pebble.PauseRequest();
 
             try
@@ -237,7 +237,7 @@ namespace Eldelin.Songkick
                         }
                         else
                         {
-                            cx.Post(delegate { _PerformRequest(tries - 1, endpoint, objparams, cb_result); });
+                            cx.Post(delegate { Pebble.ResumeRequest(currentContext); _PerformRequest(tries - 1, endpoint, objparams, cb_result); });
                         }
                     }
                     catch (WebException e)
@@ -254,7 +254,7 @@ namespace Eldelin.Songkick
                         }
                         else
                         {
-                            cx.Post(delegate { _PerformRequest(tries - 1, endpoint, objparams, cb_result); });
+                            cx.Post(delegate { Pebble.ResumeRequest(currentContext); _PerformRequest(tries - 1, endpoint, objparams, cb_result); });
                         }
                     }
                     catch (Exception e)
