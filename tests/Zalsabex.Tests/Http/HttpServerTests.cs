@@ -120,6 +120,21 @@ namespace Zalsabex.Tests.Http
             Assert.Equal(WebSocketCloseStatus.NormalClosure, ws.CloseStatus);
         }
 
+        [Fact]
+        public async Task WebSocketAnswersOneOfTheOfferedProtocols()
+        {
+            using var server = StartServer(tx => tx.Response.WebSocketUpgrade(read => read.Complete(), write => { }, close => close.Complete(), null, null));
+
+            using var ws = new ClientWebSocket();
+            ws.Options.AddSubProtocol("chat");
+            ws.Options.AddSubProtocol("json");
+            using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+            await ws.ConnectAsync(new Uri("ws://127.0.0.1:" + server.BoundPort + "/api"), cts.Token);
+
+            Assert.Equal("chat", ws.SubProtocol);
+            await ws.CloseAsync(WebSocketCloseStatus.NormalClosure, "bye", cts.Token);
+        }
+
         // Three requests on one connection: a chunked body the handler reads (with a chunk
         // extension and a trailer), a Content-Length body the handler never reads (the server
         // must skip it to find the next request), then a request that closes the connection.
