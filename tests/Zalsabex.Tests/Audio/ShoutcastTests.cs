@@ -60,5 +60,47 @@ namespace Zalsabex.Tests.Audio
             Assert.Equal("abcdefghij", Encoding.ASCII.GetString(got.ToArray()));
             Assert.Equal(new[] { "First song" }, titles);
         }
+
+        // A VOD playlist (#EXT-X-ENDLIST) ends once its segments are read; the reload finds
+        // nothing new and the stream reports its end instead of waiting for more.
+        [Fact]
+        public async Task HlsVodPlaylist_EndsAfterItsLastSegment()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var server = Task.Run(async () =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        using var conn = await listener.AcceptTcpClientAsync();
+                        var s = conn.GetStream();
+                        var head = new StringBuilder();
+                        for (int b; !head.ToString().EndsWith("\r\n\r\n") && (b = s.ReadByte()) >= 0; )
+                            head.Append((char)b);
+                        bool list = head.ToString().StartsWith("GET /list.m3u8");
+                        var body = Encoding.ASCII.GetBytes(list
+                            ? "#EXTM3U\n#EXT-X-PLAYLIST-TYPE:VOD\n#EXTINF:1.0,\nseg1.mp3\n#EXT-X-ENDLIST\n"
+                            : "abcdefghij");
+                        s.Write(Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nContent-Type: {(list ? "application/vnd.apple.mpegurl" : "audio/mpeg")}\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n"));
+                        s.Write(body);
+                    }
+                }
+                catch (System.Exception) { } // the listener was stopped
+            });
+
+            var got = new MemoryStream();
+            using (var hls = new HLSAudioSignal.HLSStream(new System.Uri($"http://127.0.0.1:{port}/list.m3u8"), _ => throw new IOException("waited for more segments")))
+            {
+                hls.CopyTo(got);
+            }
+            listener.Stop();
+            await server;
+
+            Assert.Equal("abcdefghij", Encoding.ASCII.GetString(got.ToArray()));
+        }
+
     }
 }
