@@ -102,5 +102,26 @@ namespace Zalsabex.Tests.Audio
             Assert.Equal("abcdefghij", Encoding.ASCII.GetString(got.ToArray()));
         }
 
+        // Init segments often carry moov/udta/meta, and meta is a full box: its version and flags
+        // come before the children.
+        [Fact]
+        public void Mp4InitSegment_MetaFullBox_ParsesItsChildren()
+        {
+            static byte[] Box(string type, params byte[][] parts)
+            {
+                var ms = new MemoryStream();
+                int len = 8;
+                foreach (var p in parts) len += p.Length;
+                ms.Write(new[] { (byte)(len >> 24), (byte)(len >> 16), (byte)(len >> 8), (byte)len });
+                ms.Write(Encoding.ASCII.GetBytes(type));
+                foreach (var p in parts) ms.Write(p);
+                return ms.ToArray();
+            }
+            var init = Box("moov", Box("udta", Box("meta", new byte[4], Box("hdlr", new byte[25]))));
+
+            var boxes = HLSAudioSignal.MP4BoxReader.ReadBoxes(new MemoryStream(init));
+
+            Assert.NotNull(HLSAudioSignal.MP4BoxReader.FindBoxPath(boxes, "moov", "udta", "meta", "hdlr"));
+        }
     }
 }
