@@ -231,5 +231,18 @@ namespace Zalsabex.Tests.Proxies
                 ServiceProxies.RecommendationService.Proxy.OverrideBaseUrl = null;
             }
         }
+
+        [Fact]
+        public void ZenvenexShow_WithoutContainerType_Parses()
+        {
+            var json = global::Base.JSON.JsonDecode(
+                "{\"containerID\":42,\"tracks\":[{\"trackID\":7,\"songTitle\":\"Intro\"}],\"isInSubscriptionProgram\":true}");
+
+            var show = global::Zalsabex.Zenvenex.Show.Parse(json);
+
+            Assert.Equal(42, show.ShowId);
+            Assert.Equal(7, show.Tracks.Single().TrackId);
+            Assert.Null(show.ContainerType);
+        }
     }
 }
