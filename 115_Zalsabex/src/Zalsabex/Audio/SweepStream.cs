@@ -32,8 +32,8 @@ namespace Zalsabex.Audio
             for (int i = 0; i < n; ++i)
             {
                 double hz = ((_to_hz - _from_hz) * (_position / (double)_nsamples)) + 2.0 * _from_hz;
-                // Uses pi rather than 2*pi, so hz holds twice the start frequency plus the ramp; unlike SineStream,
-                // the phase is not accumulated.
+                // Uses pi rather than 2*pi, so hz holds twice the start frequency plus the ramp;
+                // unlike SineStream, the phase is not accumulated.
                 buf.FloatBuffer[i] = Math.Sin(hz * (_position / (double)_format.SampleRate) * Math.PI) * gain;
                 _position++;
             }
