@@ -1,4 +1,4 @@
-// Droo: a binding to the cairo 2D graphics library with the members 069_QuameRio's DrooSurface,
+// Cairo: a binding to the cairo 2D graphics library with the members 069_QuameRio's DrooSurface,
 // DrooGradient and CanvasWidget call. No registry serves the binding these files were written
 // against, so this is a small replacement bound to the system's cairo (Debian's libcairo2). The
 // files name cairo by its Windows file name, libcairo-2.dll, in their own imports too; the
@@ -9,7 +9,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Runtime.Loader;
 
-namespace Droo
+namespace Cairo
 {
 	public enum Format { Argb32 = 0, Rgb24 = 1, A8 = 2, A1 = 3, Rgb16565 = 4, Rgb30 = 5 }
 
@@ -30,16 +30,16 @@ namespace Droo
 
 	public enum Content { Color = 0x1000, Alpha = 0x2000, ColorAlpha = 0x3000 }
 
-	public struct DrooPoint
+	public struct CairoPoint
 	{
-		public DrooPoint(double x, double y) { X = x; Y = y; }
+		public CairoPoint(double x, double y) { X = x; Y = y; }
 		public double X { get; set; }
 		public double Y { get; set; }
 	}
 
-	public struct DrooRectangle
+	public struct CairoRectangle
 	{
-		public DrooRectangle(double x, double y, double width, double height)
+		public CairoRectangle(double x, double y, double width, double height)
 		{
 			X = x; Y = y; Width = width; Height = height;
 		}

@@ -1,4 +1,4 @@
-using Droo;
+using Cairo;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,7 @@
-using Droo;
+using Cairo;
 using System.Runtime.InteropServices;
 using Zendazo;
-using Path = Droo.Path;
+using Path = Cairo.Path;
 
 namespace QuameRio;
 
@@ -38,7 +38,7 @@ public partial class DrooSurface : ScriptObject
         // inside the clip with the current source. Save/Restore gives the caller back its own
         // operator.
         _c.Save();
-        _c.Operator = Droo.Operator.Source;
+        _c.Operator = Cairo.Operator.Source;
         _c.Paint();
         _c.Restore();
     }
@@ -82,7 +82,7 @@ public partial class DrooSurface : ScriptObject
         // surface.
         _scaledw = (int)Math.Round(w * scale, MidpointRounding.AwayFromZero);
         _scaledh = (int)Math.Round(h * scale, MidpointRounding.AwayFromZero);
-        _surface = new Droo.ImageSurface(Droo.Format.Argb32, _scaledw, _scaledh);
+        _surface = new Cairo.ImageSurface(Cairo.Format.Argb32, _scaledw, _scaledh);
         // This is a fresh context: source, clip, transform, dash and line settings from before the
         // resize do not carry over.
         _c = new Context(_surface);
@@ -91,7 +91,7 @@ public partial class DrooSurface : ScriptObject
 
     public event Action<DrooSurface> SurfaceChanged;
 
-    public Droo.ImageSurface Surface => _surface;
+    public Cairo.ImageSurface Surface => _surface;
 
     public float Width => _w;
     public float Height => _h;
@@ -110,13 +110,13 @@ public partial class DrooSurface // Helpers
 public partial class DrooSurface // Drawing attributes
 {
     public Antialias Antialias { get => _c.Antialias; set => _c.Antialias = value; }
-    public DrooPoint CurrentPoint 
+    public CairoPoint CurrentPoint 
     {
         get
         {
             // The point is in user space. Cairo reports (0,0) when there is no current point.
             NativeMethods.cairo_get_current_point(_c.Handle, out var x, out var y);
-            return new DrooPoint(x, y);
+            return new CairoPoint(x, y);
         }
     }
     public FillRule FillRule 
@@ -124,11 +124,11 @@ public partial class DrooSurface // Drawing attributes
         get => NativeMethods.cairo_get_fill_rule(_c.Handle); 
         set => NativeMethods.cairo_set_fill_rule(_c.Handle, value);
     }
-    public Droo.LineCap LineCap { get => _c.LineCap; set => _c.LineCap = value; }
-    public Droo.LineJoin LineJoin { get => _c.LineJoin; set => _c.LineJoin = value; }
+    public Cairo.LineCap LineCap { get => _c.LineCap; set => _c.LineCap = value; }
+    public Cairo.LineJoin LineJoin { get => _c.LineJoin; set => _c.LineJoin = value; }
     public double LineThickness { get => _c.LineWidth; set => _c.LineWidth = value; }
     public double MiterLimit { get => _c.MiterLimit; set => _c.MiterLimit = value;  }
-    public Droo.Operator Operator { get => _c.Operator; set => _c.Operator = value; }
+    public Cairo.Operator Operator { get => _c.Operator; set => _c.Operator = value; }
     public double Tolerance { get => _c.Tolerance; set => _c.Tolerance = value; }
     public Matrix Matrix { get => _c.Matrix; set => _c.Matrix = value; }
 }
@@ -164,12 +164,12 @@ public partial class DrooSurface // Path & Drawing operators
     {
         _c.ClipPreserve();
     }
-    public DrooRectangle ClipExtents()
+    public CairoRectangle ClipExtents()
     {
         // Cairo returns two corners, turned here into origin plus size. E.g. x1=10 and x2=50 give
         // x=10, width 40.
         cairo_clip_extents(_c.Handle, out double x1, out double y1, out double x2, out double y2);
-        return new DrooRectangle(x1, y1, x2 - x1, y2 - y1);
+        return new CairoRectangle(x1, y1, x2 - x1, y2 - y1);
     }
 
     public void ClosePath()
@@ -190,31 +190,31 @@ public partial class DrooSurface // Path & Drawing operators
         _c.CurveTo(x1, y1, x2, y2, x3, y3);
     }
 
-    public DrooPoint DeviceToUser(double x, double y)
+    public CairoPoint DeviceToUser(double x, double y)
     {
         // The current matrix includes the scale factor. At scale 2 with IdentityMatrix, device
         // (20,20) becomes user (10,10).
         _c.DeviceToUser(ref x, ref y);
-        return new DrooPoint(x, y);
+        return new CairoPoint(x, y);
     }
     
-    public DrooPoint UserToDevice(double x, double y)
+    public CairoPoint UserToDevice(double x, double y)
     {
         _c.UserToDevice(ref x, ref y);
-        return new DrooPoint(x, y);
+        return new CairoPoint(x, y);
     }
 
-    public DrooPoint DeviceToUserDistance(double dx, double dy)
+    public CairoPoint DeviceToUserDistance(double dx, double dy)
     {
         // The distance variants apply only the linear part of the matrix, so translation has no
         // effect on them.
         _c.DeviceToUserDistance(ref dx, ref dy);
-        return new DrooPoint(dx, dy);
+        return new CairoPoint(dx, dy);
     }
-    public DrooPoint UserToDeviceDistance(double dx, double dy)
+    public CairoPoint UserToDeviceDistance(double dx, double dy)
     {
         _c.UserToDeviceDistance(ref dx, ref dy);
-        return new DrooPoint(dx, dy);
+        return new CairoPoint(dx, dy);
     }
 
     // Drawing operators
@@ -227,11 +227,11 @@ public partial class DrooSurface // Path & Drawing operators
     [DllImport(LIBCAIRO_DLL, CallingConvention = CallingConvention.Cdecl)]
     private static extern void cairo_fill_extents(IntPtr cr, out double x1, out double y1, out double x2, out double y2);
 
-    public DrooRectangle FillExtents()
+    public CairoRectangle FillExtents()
     {
         // Same corner-to-size conversion as ClipExtents.
         cairo_fill_extents(_c.Handle, out double x1, out double y1, out double x2, out double y2);
-        return new DrooRectangle(x1, y1, x2 - x1, y2 - y1);
+        return new CairoRectangle(x1, y1, x2 - x1, y2 - y1);
     }
 
     public void FillPreserve()
@@ -369,7 +369,7 @@ public partial class DrooSurface // Path & Drawing operators
     public unsafe void SetSource(object img)
     {
         // Any other type, or a string not starting with '#', leaves the current source unchanged.
-        if (img is Droo.Pattern p) _c.SetSource(p);
+        if (img is Cairo.Pattern p) _c.SetSource(p);
         else if (img is DrooGradient g) cairo_set_source(_c.Handle, g.Handle);
         else if (img is string s && s.StartsWith('#'))
         {
@@ -381,8 +381,8 @@ public partial class DrooSurface // Path & Drawing operators
             // The source pattern holds its own reference to the surface, so disposing this wrapper
             // at scope end does not clear the source. Any channel count other than 4 is read as
             // Rgb24.
-            using var surface = new Droo.ImageSurface(bmp.Buffer.Data,
-                bmp.Channels == 4 ? Droo.Format.Argb32 : Droo.Format.Rgb24,
+            using var surface = new Cairo.ImageSurface(bmp.Buffer.Data,
+                bmp.Channels == 4 ? Cairo.Format.Argb32 : Cairo.Format.Rgb24,
                 bmp.Width, bmp.Height, bmp.Stride);
             _c.SetSource(surface);
         } 
@@ -402,8 +402,8 @@ public partial class DrooSurface // Path & Drawing operators
                         8192, 8192); // arbitrary max
 
                     // Uses the same channel-count rule as the Bitmap case.
-                    using var decodedSurface = new Droo.ImageSurface(decoded.Buffer.Data,
-                        decoded.Channels == 4 ? Droo.Format.Argb32 : Droo.Format.Rgb24,
+                    using var decodedSurface = new Cairo.ImageSurface(decoded.Buffer.Data,
+                        decoded.Channels == 4 ? Cairo.Format.Argb32 : Cairo.Format.Rgb24,
                         decoded.Width, decoded.Height, decoded.Stride);
                     _c.SetSource(decodedSurface);
                 }
@@ -427,21 +427,21 @@ public partial class DrooSurface // Path & Drawing operators
     [DllImport(LIBCAIRO_DLL, CallingConvention = CallingConvention.Cdecl)]
     private static extern void cairo_stroke_extents(IntPtr cr, out double x1, out double y1, out double x2, out double y2);
 
-    public DrooRectangle StrokeExtents()
+    public CairoRectangle StrokeExtents()
     {
         // Same corner-to-size conversion as ClipExtents.
         cairo_stroke_extents(_c.Handle, out double x1, out double y1, out double x2, out double y2);
-        return new DrooRectangle(x1, y1, x2 - x1, y2 - y1);
+        return new CairoRectangle(x1, y1, x2 - x1, y2 - y1);
     }
 
     [DllImport(LIBCAIRO_DLL, CallingConvention = CallingConvention.Cdecl)]
     private static extern void cairo_path_extents(IntPtr cr, out double x1, out double y1, out double x2, out double y2);
 
-    public DrooRectangle PathExtents()
+    public CairoRectangle PathExtents()
     {
         // Same corner-to-size conversion as ClipExtents.
         cairo_path_extents(_c.Handle, out double x1, out double y1, out double x2, out double y2);
-        return new DrooRectangle(x1, y1, x2 - x1, y2 - y1);
+        return new CairoRectangle(x1, y1, x2 - x1, y2 - y1);
     }
 
     public void StrokePreserve()

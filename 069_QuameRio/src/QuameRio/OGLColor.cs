@@ -6,7 +6,7 @@ using ColorUtil = global::ColorUtils;
 public static class OGLColor {
 
 	/// <summary>
-	/// The components from 0-255 as fractions 0-1, the form Droo's colour calls take.
+	/// The components from 0-255 as fractions 0-1, the form cairo's colour calls take.
 	/// </summary>
 	extension(Color c) {
 		public double Rd => c.R/255.0;
