@@ -1,4 +1,0 @@
-namespace Zalsabex.Broker.Music {
-    public partial class Library {
-    }
-}
