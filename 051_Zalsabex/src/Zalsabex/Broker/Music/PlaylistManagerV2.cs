@@ -37,7 +37,7 @@ public partial class PlaylistManagerV2 : SharedObject<PlaylistManagerV2, MediaTh
 
 	private readonly SharedList<API::Playlist> _localplaylists = new SharedList<API::Playlist>();
 
-	// The folder ids and folder tables, as the older PlaylistManagerV2.6.cs (kept out) declares
+	// The folder ids and folder tables, as the older PlaylistManagerV2.OlderApi.cs (kept out) declares
 	// them.
 	private static readonly char[] _newline_separators = new char[] { '\n' };
 
