@@ -9,7 +9,7 @@ namespace Zalsabex.BitsManagement.Contracts.Declarations {
         public string Path { get { return "zalsabex.debug"; } }
         /// <summary>Enable keeping stack traces for malloc/new allocations (-d6352)</summary>
         public bool Bytebuffer { get { return BitsRuntime.GetBool("zalsabex.debug.bytebuffer", false); } }
-        /// <summary>Enable issue 10774/10775: thread-pool job duration tracking and periodic overcommit diagnostics (-d6108)</summary>
+        /// <summary>Enable thread-pool job duration tracking and periodic overcommit diagnostics (-d6108)</summary>
         public bool Threadpool { get { return BitsRuntime.GetBool("zalsabex.debug.threadpool", false); } }
         /// <summary>Set by --ddebug_messaging / ConfigType.FromFile(false)|null / forced on in non-production prefs (env=Development/Staging/1).</summary>
         public bool Messaging { get { return BitsRuntime.GetBool("zalsabex.debug.messaging", false); } }

@@ -344,7 +344,7 @@ namespace QuameRio
         }
 
         // ============================================================
-        // Document-start scripts (#157)
+        // Document-start scripts
         //
         // WKWebView installs these as WKUserScripts at AtDocumentStart: they run before
         // any of the page's own script, and a reload re-establishes them.

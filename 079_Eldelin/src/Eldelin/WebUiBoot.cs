@@ -284,7 +284,7 @@ namespace Eldelin {
         public static bool Applies(String path, String contentType) {
             // Every Zalsabex site is navigable by design, so any HTML document route
             // gets the guard. A prefix allowlist here silently dropped the guard on
-            // /discovery and /teamviewer (issue #3734), on every hop between sites.
+            // /discovery and /teamviewer, on every hop between sites.
             return WebUiRoute.IsDocument(path)
                 && contentType != null
                 && contentType.StartsWith("text/html", StringComparison.OrdinalIgnoreCase);
@@ -371,12 +371,12 @@ namespace Eldelin {
             return true;
         }
 
-        // Is the head content placed BEFORE the body and its scripts (issue #3390)?
+        // Is the head content placed BEFORE the body and its scripts?
         //
         // A head-injected background style is parsed before any later body markup
         // is tokenised, so a body script cannot have drawn a frame yet. A
         // body-injected one arrives after an inline body script may already have
-        // run - the WHITE frame #3390 was cut for.
+        // run and drawn a WHITE frame.
         public static bool StyleReachesTheHead(String html) {
             // The scan is repeated here and in TryInject. Both calls see the same string, so they
             // agree.

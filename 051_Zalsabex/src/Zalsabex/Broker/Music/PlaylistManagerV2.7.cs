@@ -133,7 +133,7 @@ public partial class PlaylistManagerV2
             else
             {
                 Log.WriteTrace($"[playlistcollection] failed to resolve track {trackid}");
-                // #441625 - metadata always says we have this track id in their db, even if it can't resolve the track later on
+                // metadata always says we have this track id in their db, even if it can't resolve the track later on
                 // so, we put this dummy entry into the playlist so it doesn't break. problably in all scenarios, this is a bug in metadata where streaming tracks get "leaked" into our cache
 
                 // only if we're streaming though - because the storagebackendid backmeans streaming is the source of the playlist

@@ -325,7 +325,7 @@ namespace Zalsabex.Broker.Transport
             /// </summary>
             private FLAC__StreamEncoderWriteCallback _flacEncoderWriteCallback;
             private uint _flacBlockSize;
-            private bool _encoderFresh; // true when a new encoder has accepted no PCM yet (its first blocks hold the STREAMINFO-bearing FLAC header HttpAudioEndpoint sniffs to parse the stream format) — a request must respond without discarding it, per #284
+            private bool _encoderFresh; // true when a new encoder has accepted no PCM yet (its first blocks hold the STREAMINFO-bearing FLAC header HttpAudioEndpoint sniffs to parse the stream format) — a request must respond without discarding it
             private CancellationTokenSource _cts = new CancellationTokenSource();
             private readonly Queue<byte[]> _httpOutputQueue;
 
@@ -448,10 +448,9 @@ namespace Zalsabex.Broker.Transport
                 // Recycle the already-active encoder if it has fed PCM without winning a
                 // response: a retry's GET can win Claim() before the hello preamble is
                 // written, and burning a fresh encoder then hands the old FLAC STREAMINFO
-                // caveat to a connection that never saw it (#363). A brand-new encoder's
+                // caveat to a connection that never saw it. A brand-new encoder's
                 // backlog is kept — under the latest-wins preamble replacement it may begin
-                // with the STREAMINFO header required to parse the stream format per
-                // #284's invariant.
+                // with the STREAMINFO header required to parse the stream format.
                 lock (_lock) {
                     // An encoder that has already accepted PCM is rebuilt, so this response starts
                     // with a FLAC header. An encoder that is still fresh keeps its queued header

@@ -19,7 +19,7 @@ internal static class EndpointLostReason
     /// </summary>
     internal static bool IsRelease(string reason) => reason != null && ReleaseReasons.Contains(reason);
 
-    /// Play's stop-feedback logic (#16028020) branches on StoppedLostEndpoint feedback
+    /// Play's stop-feedback logic branches on StoppedLostEndpoint feedback
     /// to decide the stream-end reason. A silent room-switch release
     /// reclassifies StoppedLostEndpoint to StoppedEndpointReleased, which that logic maps to
     /// EndReason::Standby — wrong for a room switch, which must stay

@@ -7,11 +7,11 @@ namespace QuameRio.WebView.BitsEditor;
 /// else text), unit, default, the clamp range the UI reports an out-of-range edit
 /// against (not client-enforced), and restart metadata.
 ///
-/// <para><b>The dual surface (Phase 2).</b> Presentation always paints exactly ONE
+/// <para><b>The dual surface.</b> Presentation always paints exactly ONE
 /// surface — never both: REMOTE (<see cref="RemoteDeclared"/> true, or a non-platform
 /// layer recorded) when the bit reaches the client through the remote stack, else
 /// APPLIANCE (<see cref="ApplianceDeclared"/>). A remote-declared bit with NO remote
-/// layer is the divergence tint (·data/specs/bits-editor/PLAN.md §3.3). The APPLIANCE
+/// layer is the divergence tint. The APPLIANCE
 /// fields are the form's own OVERLAY (<c>user.InitData.json</c>), no longer the sole
 /// editable surface; <see cref="Divergent"/> and the APPLIANCE
 /// <see cref="Overridden"/>/<see cref="RestartPending"/> badges stay appliance-side.
