@@ -474,8 +474,7 @@ namespace Zalsabex {
         }
 
         string GetExtraArgs() {
-            var extraargs = "";
-            return extraargs;
+            return "";
         }
 
         /// An app update writes <name>_new files next to the live ones;

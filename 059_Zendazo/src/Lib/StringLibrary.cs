@@ -454,8 +454,7 @@ namespace Zendazo.Lib
                     {
                         // Only the sign is meaningful, because the magnitude is the gap between
                         // code units.
-                        var sum = x[i] - y[j];
-                        return sum;
+                        return x[i] - y[j];
                     }
                 }
                 else

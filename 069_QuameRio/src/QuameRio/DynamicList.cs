@@ -584,8 +584,7 @@ namespace QuameRio
             var cspacing = cell.Template.GridCellSpacing;
             var actualw = cell.RealizedCell.Margin.TotalWidth + cell.RealizedCell.Widget.MeasuredWidth;
             var columns = cell.Template.GridColumns;
-            var rw = (actualw * columns) + cspacing.Width * (columns - 1);
-            return rw;
+            return (actualw * columns) + cspacing.Width * (columns - 1);
         }
 
         /// <summary>
@@ -1752,24 +1751,21 @@ namespace QuameRio
         public bool method_template_is_above_screen(string key)
         {
             float keyOffsetBottom = method_offset_of_template_bottom_edge(key);
-            bool retval = keyOffsetBottom < ScrollOffset;
-            return retval;
+            return keyOffsetBottom < ScrollOffset;
         }
         
         public float method_offset_of_template(string key)
         {
             IndexAndOffsetAndHeightOfFirstCellPassingFilter((c) => c.Template.Key == key, null,out var index, out float offset, out float height);
             float peg_displace = PeggedHeightAtOffset(offset);
-            float retval = offset - peg_displace;
-            return retval;
+            return offset - peg_displace;
         }
         
         public float method_offset_of_template_bottom_edge(string key)
         {
             IndexAndOffsetAndHeightOfFirstCellPassingFilter((c) => c.Template.Key == key, null,out var index, out float offset, out float height);
             float peg_displace = PeggedHeightAtOffset(offset);
-            float retval = offset - peg_displace + height;
-            return retval;
+            return offset - peg_displace + height;
         }
 
         /// <summary>

@@ -368,8 +368,7 @@ namespace Eldelin
         {
             lock (L)
             {
-                int ret = (_freerids.Count != 0) ? _freerids.Dequeue() : ++_ridgen;
-                return ret;
+                return (_freerids.Count != 0) ? _freerids.Dequeue() : ++_ridgen;
             }
         }
 

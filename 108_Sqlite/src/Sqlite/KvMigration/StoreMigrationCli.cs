@@ -424,8 +424,7 @@ Under 26 the store can already be published beside a live LevelDB, so the caller
                         return Stop(e.IsStorageUnavailable ? MigrateExit.Other : MigrateExit.Locked, e.Message);
                     }
                 }
-                var result = Migrate(o, guard);
-                return result;
+                return Migrate(o, guard);
             }
             catch (Exception e)
             {

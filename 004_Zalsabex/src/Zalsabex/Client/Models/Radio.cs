@@ -215,8 +215,7 @@ namespace Zalsabex.Client.Models
 		{
 			if( o is Sooid )
 			{
-				Sooid id = ( Sooid )o;
-				return id;
+				return ( Sooid )o;
 			}
 			else if( o is string )
 			{

@@ -74,8 +74,7 @@ namespace Zalsabex.Broker.Mobile
                         toAbort = new Abort();
                     }
 
-                    var ret = toAbort;
-                    return ret;
+                    return toAbort;
                 } ) }, null );
         }
 

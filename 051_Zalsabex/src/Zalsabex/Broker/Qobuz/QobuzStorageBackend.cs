@@ -672,8 +672,7 @@ internal partial class QobuzStorageBackend : StreamingStorageBackend
 
     public override string GetDisplayPathOrUrlSync(Sooid filekey)
     {
-        string path = null;
-        return path;
+        return null;
     }
 
     public override void GetLocalPath(Sooid filekey, Callback<string> cb_path)
@@ -683,8 +682,7 @@ internal partial class QobuzStorageBackend : StreamingStorageBackend
 
     public override string GetLocalPathSync(Sooid filekey)
     {
-        string path = null;
-        return path;
+        return null;
     }
 
     public override DeletePreviewStatus PreviewDelete(Sooid filekey, out IDictionary<string, string> out_data)

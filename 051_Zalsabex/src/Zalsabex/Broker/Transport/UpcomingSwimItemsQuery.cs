@@ -21,8 +21,7 @@ namespace Zalsabex.Broker.Transport
         public System.Collections.Generic.List<TransportItem> Perform()
         {
             // Returns a new list, so callers can change it without changing UpcomingItems.
-            System.Collections.Generic.List<TransportItem> list = new System.Collections.Generic.List<TransportItem>(_swim.UpcomingItems);
-            return list;
+            return new System.Collections.Generic.List<TransportItem>(_swim.UpcomingItems);
         }
 
         public bool Accepts(TransportItem item)

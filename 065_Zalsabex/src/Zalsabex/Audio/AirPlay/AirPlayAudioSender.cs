@@ -20,8 +20,7 @@ internal sealed class AirPlayAudioSender : IDisposable {
   }
 
   public int EncodeAlac(byte[] pcm_data, int pcm_size) {
-    int encoded = Native.applealac_encoder_encode(_alac_encoder, pcm_data, pcm_size, _alacbuf);
-    return encoded;
+    return Native.applealac_encoder_encode(_alac_encoder, pcm_data, pcm_size, _alacbuf);
   }
 
   public byte[] Packet(bool marker, ushort seq, uint rtpTime, int ssrc, AudioPacketEncryptionType encryptionType, byte[] sessionKey, byte[] pcm) {
