@@ -79,7 +79,7 @@ namespace Zalsabex.Metadata
                     if (IsAvailable)
                     {
                         IsAvailable = false;
-                        int backofftimeout = (int)(5 * (_failcount - (maxfailcount - 1)));
+                        int backofftimeout = (int)(BackoffBaseTime * (_failcount - (maxfailcount - 1)));
                         _backofftimer.Change(backofftimeout * 1000, Timeout.Infinite);
                     }
                     throw new ServiceUnavailableException();

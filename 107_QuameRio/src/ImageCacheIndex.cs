@@ -41,7 +41,7 @@ namespace QuameRio
         /// <summary>
         /// Same byte as SIZE_KEY; a one-byte key sorts apart from every prefixed url key.
         /// </summary>
-        static readonly byte[] SizeKey = new byte[] { 4 };
+        static readonly byte[] SizeKey = new byte[] { SIZE_KEY };
         const byte URL_KEY = 1, LASTUSED_KEY = 2, INLINE_KEY = 3, SIZE_KEY = 4;
         /// <summary>
         /// Inline values begin with an 8-byte big-endian last-used tick count, followed by the
@@ -298,10 +298,10 @@ namespace QuameRio
                 var dbkey = this.MakeInlineKey(key);
                 // Value is the tick header plus the data, and its full length counts toward the
                 // consumed size.
-                var value = new byte[8 + data.Length];
+                var value = new byte[InlineHeaderLength + data.Length];
                 var now = DateTime.UtcNow.Ticks;
                 BinaryPrimitives.WriteInt64BigEndian(value, now);
-                data.CopyTo(value.AsSpan(8));
+                data.CopyTo(value.AsSpan(InlineHeaderLength));
 
                 using var wb = new LevelDb.WriteBatch();
 
@@ -342,10 +342,10 @@ namespace QuameRio
                 try
                 {
                     // Values too short to hold the header are treated as absent.
-                    if (value.Length < 8)
+                    if (value.Length < InlineHeaderLength)
                         return null;
 
-                    return value.Data.AsSpan(8, value.Length - 8).ToArray();
+                    return value.Data.AsSpan(InlineHeaderLength, value.Length - InlineHeaderLength).ToArray();
                 }
                 finally
                 {
@@ -370,7 +370,7 @@ namespace QuameRio
                 {
                     // A value shorter than the header has no readable timestamp and is left
                     // untouched.
-                    if (current.Length < 8)
+                    if (current.Length < InlineHeaderLength)
                         return;
 
                     value = current.Data.AsSpan(0, current.Length).ToArray();

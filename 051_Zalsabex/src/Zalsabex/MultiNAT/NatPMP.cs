@@ -45,7 +45,7 @@ namespace Zalsabex.MultiNAT
 				await _udp_Client.SendAsync(probeData, probeData.Length, new IPEndPoint(_gateway_address, NAT_PMP_PORT));
 
 				// If the wait times out, the pending receive is cancelled.
-				var response = await ReceiveWithTimeout(1500);
+				var response = await ReceiveWithTimeout(RECV_TIMEOUT);
 				if (response.Buffer.Length >= 3 && response.Buffer[0] == 0)
 				{
 					protocols = NatProtocols.NatPmp;
@@ -63,7 +63,7 @@ namespace Zalsabex.MultiNAT
 				var probeData = new byte[] { PCP_VERSION, 0 };
 				await _udp_Client.SendAsync(probeData, probeData.Length, new IPEndPoint(_gateway_address, NAT_PMP_PORT));
 
-				var response = await ReceiveWithTimeout(1500);
+				var response = await ReceiveWithTimeout(RECV_TIMEOUT);
 				// Both probes go to port 5351, so the first byte of the reply is what tells a PCP
 				// answer (version 2) from a NAT-PMP answer (version 0).
 				if (response.Buffer.Length >= 4 && response.Buffer[0] == PCP_VERSION)
@@ -159,7 +159,7 @@ namespace Zalsabex.MultiNAT
 				var request = new byte[] { 0, 0, 0, 0 };
 				await _udp_Client.SendAsync(request, request.Length, new IPEndPoint(_gateway_address, NAT_PMP_PORT));
 
-				var response = await ReceiveWithTimeout(1500);
+				var response = await ReceiveWithTimeout(RECV_TIMEOUT);
 				if (response.Buffer.Length >= 12)
 				{
 					byte version = response.Buffer[0];

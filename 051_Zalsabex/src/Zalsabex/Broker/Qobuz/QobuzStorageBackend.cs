@@ -32,7 +32,7 @@ internal partial class QobuzStorageBackend : StreamingStorageBackend
 
     private readonly object _lock = new();
 
-    public override int CurrentSyncVersion => 6;
+    public override int CurrentSyncVersion => _current_sync_version;
 
     protected override bool HasAuthoritativeFullResyncCompletenessGate => true;
 

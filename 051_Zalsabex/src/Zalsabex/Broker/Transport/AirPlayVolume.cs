@@ -18,7 +18,7 @@ namespace Zalsabex.Broker.Transport
 			{
 				return ToDb(zalsabexVolume);
 			}
-			return -144.0;
+			return MuteDb;
 		}
 
 		public static int? FromDb(double db)

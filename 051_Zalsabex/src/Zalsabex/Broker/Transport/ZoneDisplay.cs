@@ -1429,7 +1429,7 @@ namespace Zalsabex.Broker.Transport
             return IsPresumedLost(inFlightAgeMs, inFlightMaxAgeMs);
         }
 
-        internal static bool IsPresumedLost(long inFlightAgeMs, long inFlightMaxAgeMs = 30000L)
+        internal static bool IsPresumedLost(long inFlightAgeMs, long inFlightMaxAgeMs = KInFlightActivateMaxAgeMs)
         {
             return inFlightAgeMs >= inFlightMaxAgeMs;
         }
@@ -1466,7 +1466,7 @@ namespace Zalsabex.Broker.Transport
 
                 // Duplicate requests wait on the in-flight one through _joined instead of reaching
                 // the backend again.
-                if (!ShouldForwardActivate(_backend.ActiveZoneId, _activating_zone_id, Monotonic.NowMs - _activating_since_ms, 30000L, zone.ZoneId))
+                if (!ShouldForwardActivate(_backend.ActiveZoneId, _activating_zone_id, Monotonic.NowMs - _activating_since_ms, KInFlightActivateMaxAgeMs, zone.ZoneId))
                 {
                     if (_backend.ActiveZoneId == zone.ZoneId)
                     {
