@@ -256,26 +256,26 @@ namespace Zalsabex.Broker.Transport
         {
             if (_config.RequiresFloatStream(format) && format.BitsPerSample == 1)
             {
-                StreamFormat streamFormat = format.Clone();
-                streamFormat.SampleRate = 352800;
-                streamFormat.BitsPerSample = 64;
-                streamFormat.IsFloat = true;
-                SRCPlan sRCPlan = GetSRCPlan_Stage2(streamFormat, has_volume_leveling_or_xfade);
+                StreamFormat pcmFormat = format.Clone();
+                pcmFormat.SampleRate = 352800;
+                pcmFormat.BitsPerSample = 64;
+                pcmFormat.IsFloat = true;
+                SRCPlan pcmPlan = GetSRCPlan_Stage2(pcmFormat, has_volume_leveling_or_xfade);
                 if (_config.SampleRateConversion.AllowDSDProcessing)
                 {
-                    SRCPlan sRCPlan2 = GetSRCPlan_Stage2(format.GetFloatFormat(), has_volume_leveling_or_xfade);
-                    if (sRCPlan2.OutputFormat.BitsPerSample == 1 && sRCPlan.OutputFormat.BitsPerSample != 1)
+                    SRCPlan nativeRatePlan = GetSRCPlan_Stage2(format.GetFloatFormat(), has_volume_leveling_or_xfade);
+                    if (nativeRatePlan.OutputFormat.BitsPerSample == 1 && pcmPlan.OutputFormat.BitsPerSample != 1)
                     {
-                        return sRCPlan2;
+                        return nativeRatePlan;
                     }
 
-                    if (sRCPlan2.OutputFormat.Equals(sRCPlan.OutputFormat))
+                    if (nativeRatePlan.OutputFormat.Equals(pcmPlan.OutputFormat))
                     {
-                        return sRCPlan2;
+                        return nativeRatePlan;
                     }
                 }
 
-                return sRCPlan;
+                return pcmPlan;
             }
 
             return GetSRCPlan_Stage2(format, has_volume_leveling_or_xfade);
@@ -291,7 +291,7 @@ namespace Zalsabex.Broker.Transport
         {
             IList<StreamFormat> supportedFormats = _config.Device.SupportedFormats;
             bool allowDSDProcessing = _config.SampleRateConversion.AllowDSDProcessing;
-            SRCPlan sRCPlan = new SRCPlan
+            SRCPlan plan = new SRCPlan
             {
                 SRCFilterType = _src_filter_type,
                 OriginalFormat = format,
@@ -313,65 +313,65 @@ namespace Zalsabex.Broker.Transport
             };
             if (DspConfig.MQACoreDecoderSupported && !ignoremqa)
             {
-                bool flag = format.Subtype == null;
-                bool flag2 = format.Subtype == StreamSubtype.MQA;
+                bool hasNoSubtype = format.Subtype == null;
+                bool isMqa = format.Subtype == StreamSubtype.MQA;
                 int coreDecodeOutputRate = AudioFileStreamWrapper.CoreDecodeOutputRate(format.SampleRate);
                 // Core decoding needs an accepted input rate, a device format at the decoded rate
                 // with at least 24 bits, the option enabled, a PCM stream and exactly two
                 // channels.
-                bool flag3 = AudioFileStreamWrapper.IsAcceptedInputRate(format.SampleRate) && supportedFormats.Any((StreamFormat x) => x.SampleRate == coreDecodeOutputRate && x.BitsPerSample >= 24) && _config.Device.CommonConfig.EnableMQACoreDecoder && flag && format.Channels == 2;
-                bool flag4 = has_volume_leveling_or_xfade || _config.HasMQACompatibleDSP;
+                bool coreDecode = AudioFileStreamWrapper.IsAcceptedInputRate(format.SampleRate) && supportedFormats.Any((StreamFormat x) => x.SampleRate == coreDecodeOutputRate && x.BitsPerSample >= 24) && _config.Device.CommonConfig.EnableMQACoreDecoder && hasNoSubtype && format.Channels == 2;
+                bool hasLevelingOrMqaDsp = has_volume_leveling_or_xfade || _config.HasMQACompatibleDSP;
                 bool hasMQAIncompatibleDSP = _config.HasMQAIncompatibleDSP;
                 MQACapabilities effectiveMQACapabilities = _config.Device.CommonConfig.EffectiveMQACapabilities;
                 // With declared capabilities other than Renderer, core decoding is dropped unless
                 // volume leveling, crossfade or MQA-compatible DSP is present.
-                if (effectiveMQACapabilities != MQACapabilities.None && effectiveMQACapabilities != MQACapabilities.Renderer && !flag4)
+                if (effectiveMQACapabilities != MQACapabilities.None && effectiveMQACapabilities != MQACapabilities.Renderer && !hasLevelingOrMqaDsp)
                 {
-                    flag3 = false;
+                    coreDecode = false;
                 }
 
-                // flag5 marks a device with an MQA renderer. num means the stream reaches that
-                // renderer unchanged.
-                bool flag5 = effectiveMQACapabilities == MQACapabilities.Renderer || effectiveMQACapabilities == MQACapabilities.CoreDecoderAndRenderer;
-                bool num = (flag || flag2) && flag5;
-                bool flag6 = flag && flag5 && !hasMQAIncompatibleDSP;
-                bool flag7 = (flag && flag6 && flag4) || (format.Subtype == StreamSubtype.MQA && flag5);
+                // A stream with no subtype, or an MQA one, reaches a device with an MQA renderer
+                // unchanged.
+                bool hasMqaRenderer = effectiveMQACapabilities == MQACapabilities.Renderer || effectiveMQACapabilities == MQACapabilities.CoreDecoderAndRenderer;
+                bool reachesRendererUnchanged = (hasNoSubtype || isMqa) && hasMqaRenderer;
+                bool outputMqb = hasNoSubtype && hasMqaRenderer && !hasMQAIncompatibleDSP;
+                bool embedMqb = (hasNoSubtype && outputMqb && hasLevelingOrMqaDsp) || (format.Subtype == StreamSubtype.MQA && hasMqaRenderer);
                 // A core-decoder-only device still decodes when the plan without MQA would
                 // upsample past the decoded rate. The recursive call passes ignoremqa so it cannot
                 // recurse again.
-                if ((!flag3 && effectiveMQACapabilities == MQACapabilities.CoreDecoder) && flag && !flag3)
+                if ((!coreDecode && effectiveMQACapabilities == MQACapabilities.CoreDecoder) && hasNoSubtype && !coreDecode)
                 {
-                    StreamFormat streamFormat = format.Clone();
-                    streamFormat.SampleRate = coreDecodeOutputRate;
-                    if (GetSRCPlan_Stage2(streamFormat, has_volume_leveling_or_xfade, ignoremqa: true).InitialSRCFormat.SampleRate > streamFormat.SampleRate)
+                    StreamFormat decodedFormat = format.Clone();
+                    decodedFormat.SampleRate = coreDecodeOutputRate;
+                    if (GetSRCPlan_Stage2(decodedFormat, has_volume_leveling_or_xfade, ignoremqa: true).InitialSRCFormat.SampleRate > decodedFormat.SampleRate)
                     {
-                        flag3 = true;
+                        coreDecode = true;
                     }
                 }
 
-                if (flag3)
+                if (coreDecode)
                 {
-                    sRCPlan.MQACoreDecode = true;
-                    sRCPlan.MQAOutputMQB = flag6;
-                    sRCPlan.InitialSRCFormat = format.Clone();
-                    sRCPlan.InitialSRCFormat.SampleRate = coreDecodeOutputRate;
-                    sRCPlan.InitialSRCFormat.BitsPerSample = 64;
-                    sRCPlan.InitialSRCFormat.IsFloat = true;
+                    plan.MQACoreDecode = true;
+                    plan.MQAOutputMQB = outputMqb;
+                    plan.InitialSRCFormat = format.Clone();
+                    plan.InitialSRCFormat.SampleRate = coreDecodeOutputRate;
+                    plan.InitialSRCFormat.BitsPerSample = 64;
+                    plan.InitialSRCFormat.IsFloat = true;
                     // From here on, planning continues from the decoded float format, not the
                     // original stream.
-                    format = sRCPlan.InitialSRCFormat;
+                    format = plan.InitialSRCFormat;
                 }
 
-                if (format.Subtype == StreamSubtype.MQA || (format.Subtype == null && flag3))
+                if (format.Subtype == StreamSubtype.MQA || (format.Subtype == null && coreDecode))
                 {
-                    sRCPlan.MQAEmbedMQB = flag7;
+                    plan.MQAEmbedMQB = embedMqb;
                 }
 
                 // For a renderer device, a PCM or MQA stream gets no further conversion, so the
                 // stream reaching the renderer is not resampled.
-                if (num)
+                if (reachesRendererUnchanged)
                 {
-                    return sRCPlan;
+                    return plan;
                 }
             }
 
@@ -385,35 +385,35 @@ namespace Zalsabex.Broker.Transport
                     // This picks the highest PCM rate up to 768000. Max throws if the device has
                     // no such format. The branch returns even when the rate already matches, so
                     // the compatibility steps are skipped.
-                    int num10 = supportedFormats.Where((StreamFormat x) => x.BitsPerSample != 1 && x.SampleRate <= 768000).Max((StreamFormat x) => x.SampleRate);
-                    if (num10 != format.SampleRate)
+                    int maxRate = supportedFormats.Where((StreamFormat x) => x.BitsPerSample != 1 && x.SampleRate <= 768000).Max((StreamFormat x) => x.SampleRate);
+                    if (maxRate != format.SampleRate)
                     {
-                        sRCPlan.InitialSRCFormat = format.Clone();
-                        sRCPlan.InitialSRCFormat.SampleRate = num10;
-                        sRCPlan.InitialSRCFormat.BitsPerSample = 64;
-                        sRCPlan.InitialSRCFormat.IsFloat = true;
+                        plan.InitialSRCFormat = format.Clone();
+                        plan.InitialSRCFormat.SampleRate = maxRate;
+                        plan.InitialSRCFormat.BitsPerSample = 64;
+                        plan.InitialSRCFormat.IsFloat = true;
                     }
 
-                    return sRCPlan;
+                    return plan;
                 }
                 else if (sample_rate_conversion_mode == "power_of_2_upsampling")
                 {
-                    int num2 = format.SampleRate;
+                    int upsampledRate = format.SampleRate;
                     // Doubles while the doubled rate is supported and within 768000, e.g. 44100
                     // with 88200 and 176400 supported gives 176400. If no step is possible, the
                     // search below still runs.
-                    while (num2 * 2 <= 768000 && isSupportedRate(num2 * 2))
+                    while (upsampledRate * 2 <= 768000 && isSupportedRate(upsampledRate * 2))
                     {
-                        num2 *= 2;
+                        upsampledRate *= 2;
                     }
 
-                    if (num2 != format.SampleRate)
+                    if (upsampledRate != format.SampleRate)
                     {
-                        sRCPlan.InitialSRCFormat = format.Clone();
-                        sRCPlan.InitialSRCFormat.SampleRate = num2;
-                        sRCPlan.InitialSRCFormat.BitsPerSample = 64;
-                        sRCPlan.InitialSRCFormat.IsFloat = true;
-                        return sRCPlan;
+                        plan.InitialSRCFormat = format.Clone();
+                        plan.InitialSRCFormat.SampleRate = upsampledRate;
+                        plan.InitialSRCFormat.BitsPerSample = 64;
+                        plan.InitialSRCFormat.IsFloat = true;
+                        return plan;
                     }
                 }
                 else if (sample_rate_conversion_mode == "dsd")
@@ -425,34 +425,34 @@ namespace Zalsabex.Broker.Transport
                     {
                         if (!allowDSDProcessing || format.SampleRate <= 768000)
                         {
-                            sRCPlan.InitialSRCFormat = format.Clone();
-                            sRCPlan.InitialSRCFormat.SampleRate = 352800;
-                            sRCPlan.InitialSRCFormat.BitsPerSample = 64;
-                            sRCPlan.InitialSRCFormat.IsFloat = true;
+                            plan.InitialSRCFormat = format.Clone();
+                            plan.InitialSRCFormat.SampleRate = 352800;
+                            plan.InitialSRCFormat.BitsPerSample = 64;
+                            plan.InitialSRCFormat.IsFloat = true;
                         }
 
-                        sRCPlan.SDMFormat = format.Clone();
-                        sRCPlan.SDMFormat.SampleRate = _dsd_output_rate;
-                        sRCPlan.SDMFormat.BitsPerSample = 1;
-                        sRCPlan.SDMFormat.IsFloat = false;
-                        sRCPlan.DSDModulator = _dsd_modulator;
-                        sRCPlan.DSDOutputGainAdjustment = _dsd_output_gain_adjustment;
-                        sRCPlan.ParallelDSDModulator = _parallel_dsd_modulator;
-                        return sRCPlan;
+                        plan.SDMFormat = format.Clone();
+                        plan.SDMFormat.SampleRate = _dsd_output_rate;
+                        plan.SDMFormat.BitsPerSample = 1;
+                        plan.SDMFormat.IsFloat = false;
+                        plan.DSDModulator = _dsd_modulator;
+                        plan.DSDOutputGainAdjustment = _dsd_output_gain_adjustment;
+                        plan.ParallelDSDModulator = _parallel_dsd_modulator;
+                        return plan;
                     }
 
                     // Float input already at the DSD output rate (the native-rate candidate from
                     // stage 1) is only remodulated.
                     if (format.IsFloat && allowDSDProcessing)
                     {
-                        sRCPlan.SDMFormat = format.Clone();
-                        sRCPlan.SDMFormat.SampleRate = _dsd_output_rate;
-                        sRCPlan.SDMFormat.BitsPerSample = 1;
-                        sRCPlan.SDMFormat.IsFloat = false;
-                        sRCPlan.DSDModulator = _dsd_modulator;
-                        sRCPlan.DSDOutputGainAdjustment = _dsd_output_gain_adjustment;
-                        sRCPlan.ParallelDSDModulator = _parallel_dsd_modulator;
-                        return sRCPlan;
+                        plan.SDMFormat = format.Clone();
+                        plan.SDMFormat.SampleRate = _dsd_output_rate;
+                        plan.SDMFormat.BitsPerSample = 1;
+                        plan.SDMFormat.IsFloat = false;
+                        plan.DSDModulator = _dsd_modulator;
+                        plan.DSDOutputGainAdjustment = _dsd_output_gain_adjustment;
+                        plan.ParallelDSDModulator = _parallel_dsd_modulator;
+                        return plan;
                     }
                 }
                 else if (sample_rate_conversion_mode == "custom")
@@ -460,55 +460,55 @@ namespace Zalsabex.Broker.Transport
                     // A missing rule or a null output rate falls through to the compatibility
                     // steps.
                     SampleRateConversionRule sampleRateConversionRule = _src_rules_snapshot.FirstOrDefault((SampleRateConversionRule x) => x.InputSampleRate == format.SampleRate);
-                    if (sampleRateConversionRule?.OutputSampleRate is int num3)
+                    if (sampleRateConversionRule?.OutputSampleRate is int ruleOutputRate)
                     {
-                        if (num3 != format.SampleRate)
+                        if (ruleOutputRate != format.SampleRate)
                         {
                             // A target of 2822400 or more is a DSD rate and goes through the same
                             // PCM-then-modulator path as dsd mode.
-                            if (num3 >= 2822400)
+                            if (ruleOutputRate >= 2822400)
                             {
                                 if (!allowDSDProcessing || format.SampleRate <= 768000)
                                 {
-                                    sRCPlan.InitialSRCFormat = format.Clone();
-                                    sRCPlan.InitialSRCFormat.SampleRate = 352800;
-                                    sRCPlan.InitialSRCFormat.BitsPerSample = 64;
-                                    sRCPlan.InitialSRCFormat.IsFloat = true;
+                                    plan.InitialSRCFormat = format.Clone();
+                                    plan.InitialSRCFormat.SampleRate = 352800;
+                                    plan.InitialSRCFormat.BitsPerSample = 64;
+                                    plan.InitialSRCFormat.IsFloat = true;
                                 }
 
-                                sRCPlan.SDMFormat = format.Clone();
-                                sRCPlan.SDMFormat.SampleRate = num3;
-                                sRCPlan.SDMFormat.BitsPerSample = 1;
-                                sRCPlan.SDMFormat.IsFloat = false;
-                                sRCPlan.DSDModulator = _dsd_modulator;
-                                sRCPlan.DSDOutputGainAdjustment = _dsd_output_gain_adjustment;
-                                sRCPlan.ParallelDSDModulator = _parallel_dsd_modulator;
-                                return sRCPlan;
+                                plan.SDMFormat = format.Clone();
+                                plan.SDMFormat.SampleRate = ruleOutputRate;
+                                plan.SDMFormat.BitsPerSample = 1;
+                                plan.SDMFormat.IsFloat = false;
+                                plan.DSDModulator = _dsd_modulator;
+                                plan.DSDOutputGainAdjustment = _dsd_output_gain_adjustment;
+                                plan.ParallelDSDModulator = _parallel_dsd_modulator;
+                                return plan;
                             }
 
-                            sRCPlan.InitialSRCFormat = format.Clone();
-                            sRCPlan.InitialSRCFormat.SampleRate = num3;
-                            sRCPlan.InitialSRCFormat.BitsPerSample = 64;
-                            sRCPlan.InitialSRCFormat.IsFloat = true;
-                            return sRCPlan;
+                            plan.InitialSRCFormat = format.Clone();
+                            plan.InitialSRCFormat.SampleRate = ruleOutputRate;
+                            plan.InitialSRCFormat.BitsPerSample = 64;
+                            plan.InitialSRCFormat.IsFloat = true;
+                            return plan;
                         }
 
                         // Same rate with float DSD-rate input: modulate again without resampling.
-                        if (allowDSDProcessing && format.IsFloat && num3 >= 2822400)
+                        if (allowDSDProcessing && format.IsFloat && ruleOutputRate >= 2822400)
                         {
-                            sRCPlan.SDMFormat = format.Clone();
-                            sRCPlan.SDMFormat.SampleRate = num3;
-                            sRCPlan.SDMFormat.BitsPerSample = 1;
-                            sRCPlan.SDMFormat.IsFloat = false;
-                            sRCPlan.DSDModulator = _dsd_modulator;
-                            sRCPlan.DSDOutputGainAdjustment = _dsd_output_gain_adjustment;
-                            sRCPlan.ParallelDSDModulator = _parallel_dsd_modulator;
-                            return sRCPlan;
+                            plan.SDMFormat = format.Clone();
+                            plan.SDMFormat.SampleRate = ruleOutputRate;
+                            plan.SDMFormat.BitsPerSample = 1;
+                            plan.SDMFormat.IsFloat = false;
+                            plan.DSDModulator = _dsd_modulator;
+                            plan.DSDOutputGainAdjustment = _dsd_output_gain_adjustment;
+                            plan.ParallelDSDModulator = _parallel_dsd_modulator;
+                            return plan;
                         }
 
                         // A rule that maps a rate to itself leaves the stream unconverted and
                         // skips compatibility.
-                        return sRCPlan;
+                        return plan;
                     }
                 }
             }
@@ -528,7 +528,7 @@ namespace Zalsabex.Broker.Transport
                     format.BitsPerSample = 64;
                     format.IsFloat = true;
                     format.SampleRate = 352800;
-                    sRCPlan.InitialSRCFormat = format;
+                    plan.InitialSRCFormat = format;
                 }
             }
 
@@ -538,49 +538,49 @@ namespace Zalsabex.Broker.Transport
             if (!isSupportedRate(format.SampleRate))
             {
                 int i = format.SampleRate;
-                int num4 = 1;
-                int? num5 = null;
+                int divisor = 1;
+                int? foundRate = null;
                 while (i >= 44100)
                 {
                     if (isSupportedRate(i))
                     {
-                        num5 = i;
+                        foundRate = i;
                         break;
                     }
 
-                    int num6 = getNext441k48k(i);
-                    if (isSupportedRate(num6))
+                    int counterpartRate = getNext441k48k(i);
+                    if (isSupportedRate(counterpartRate))
                     {
-                        num5 = num6;
+                        foundRate = counterpartRate;
                         break;
                     }
 
                     i /= 2;
-                    num4 *= 2;
+                    divisor *= 2;
                 }
 
-                if (num5.HasValue)
+                if (foundRate.HasValue)
                 {
-                    sRCPlan.InitialSRCFormat = format.Clone();
-                    sRCPlan.InitialSRCFormat.SampleRate = num5.Value;
-                    sRCPlan.InitialSRCFormat.BitsPerSample = 64;
-                    sRCPlan.InitialSRCFormat.IsFloat = true;
-                    sRCPlan.IsCompatibilitySRC = true;
+                    plan.InitialSRCFormat = format.Clone();
+                    plan.InitialSRCFormat.SampleRate = foundRate.Value;
+                    plan.InitialSRCFormat.BitsPerSample = 64;
+                    plan.InitialSRCFormat.IsFloat = true;
+                    plan.IsCompatibilitySRC = true;
                     // If the compatibility target is itself a DSD rate, the stream is modulated to
                     // 1 bit at that rate.
-                    if (num5.Value >= 2822400)
+                    if (foundRate.Value >= 2822400)
                     {
-                        sRCPlan.SDMFormat = format.Clone();
-                        sRCPlan.SDMFormat.SampleRate = num5.Value;
-                        sRCPlan.SDMFormat.BitsPerSample = 1;
-                        sRCPlan.SDMFormat.IsFloat = false;
-                        sRCPlan.DSDModulator = _dsd_modulator;
-                        sRCPlan.DSDOutputGainAdjustment = _dsd_output_gain_adjustment;
-                        sRCPlan.ParallelDSDModulator = _parallel_dsd_modulator;
-                        return sRCPlan;
+                        plan.SDMFormat = format.Clone();
+                        plan.SDMFormat.SampleRate = foundRate.Value;
+                        plan.SDMFormat.BitsPerSample = 1;
+                        plan.SDMFormat.IsFloat = false;
+                        plan.DSDModulator = _dsd_modulator;
+                        plan.DSDOutputGainAdjustment = _dsd_output_gain_adjustment;
+                        plan.ParallelDSDModulator = _parallel_dsd_modulator;
+                        return plan;
                     }
 
-                    return sRCPlan;
+                    return plan;
                 }
             }
 
@@ -589,62 +589,62 @@ namespace Zalsabex.Broker.Transport
             if (!isSupportedRate(format.SampleRate))
             {
                 int j = format.SampleRate;
-                int num7 = 1;
-                int? num8 = null;
+                int multiplier = 1;
+                int? foundRate = null;
                 while (j <= 768000)
                 {
                     if (isSupportedRate(j))
                     {
-                        num8 = j;
+                        foundRate = j;
                         break;
                     }
 
-                    int num9 = getNext441k48k(j);
-                    if (isSupportedRate(num9))
+                    int counterpartRate = getNext441k48k(j);
+                    if (isSupportedRate(counterpartRate))
                     {
-                        num8 = num9;
+                        foundRate = counterpartRate;
                         break;
                     }
 
                     j *= 2;
-                    num7 *= 2;
+                    multiplier *= 2;
                 }
 
-                if (num8.HasValue)
+                if (foundRate.HasValue)
                 {
-                    sRCPlan.InitialSRCFormat = format.Clone();
-                    sRCPlan.InitialSRCFormat.SampleRate = num8.Value;
-                    sRCPlan.InitialSRCFormat.BitsPerSample = 64;
-                    sRCPlan.InitialSRCFormat.IsFloat = true;
-                    sRCPlan.IsCompatibilitySRC = true;
-                    if (num8.Value >= 2822400)
+                    plan.InitialSRCFormat = format.Clone();
+                    plan.InitialSRCFormat.SampleRate = foundRate.Value;
+                    plan.InitialSRCFormat.BitsPerSample = 64;
+                    plan.InitialSRCFormat.IsFloat = true;
+                    plan.IsCompatibilitySRC = true;
+                    if (foundRate.Value >= 2822400)
                     {
-                        sRCPlan.SDMFormat = format.Clone();
-                        sRCPlan.SDMFormat.SampleRate = num8.Value;
-                        sRCPlan.SDMFormat.BitsPerSample = 1;
-                        sRCPlan.SDMFormat.IsFloat = false;
-                        sRCPlan.DSDModulator = _dsd_modulator;
-                        sRCPlan.DSDOutputGainAdjustment = _dsd_output_gain_adjustment;
-                        sRCPlan.ParallelDSDModulator = _parallel_dsd_modulator;
-                        return sRCPlan;
+                        plan.SDMFormat = format.Clone();
+                        plan.SDMFormat.SampleRate = foundRate.Value;
+                        plan.SDMFormat.BitsPerSample = 1;
+                        plan.SDMFormat.IsFloat = false;
+                        plan.DSDModulator = _dsd_modulator;
+                        plan.DSDOutputGainAdjustment = _dsd_output_gain_adjustment;
+                        plan.ParallelDSDModulator = _parallel_dsd_modulator;
+                        return plan;
                     }
 
-                    return sRCPlan;
+                    return plan;
                 }
             }
 
             // Float input at a DSD rate that no earlier step handled is modulated at its own rate.
             if (allowDSDProcessing && format.IsFloat && format.SampleRate >= 2822400)
             {
-                sRCPlan.SDMFormat = format.Clone();
-                sRCPlan.SDMFormat.BitsPerSample = 1;
-                sRCPlan.SDMFormat.IsFloat = false;
-                sRCPlan.DSDModulator = _dsd_modulator;
-                sRCPlan.DSDOutputGainAdjustment = _dsd_output_gain_adjustment;
-                sRCPlan.ParallelDSDModulator = _parallel_dsd_modulator;
+                plan.SDMFormat = format.Clone();
+                plan.SDMFormat.BitsPerSample = 1;
+                plan.SDMFormat.IsFloat = false;
+                plan.DSDModulator = _dsd_modulator;
+                plan.DSDOutputGainAdjustment = _dsd_output_gain_adjustment;
+                plan.ParallelDSDModulator = _parallel_dsd_modulator;
             }
 
-            return sRCPlan;
+            return plan;
         }
 
         /// <summary>
