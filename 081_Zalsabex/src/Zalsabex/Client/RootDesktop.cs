@@ -343,8 +343,8 @@ namespace Zalsabex.Client
             {
                 if (res.IsSuccess)
                 {
-                    string text2 = string.Format("LibraryAlbums-{0}{1}", DateTime.Now.Ticks, base.fix_excel_extension(res.Value.FileExtension));
-                    string arg = Path.Combine(Zalsabex.AppEnvironment.GetDesktopDirectory(), text2);
+                    string fileName = string.Format("LibraryAlbums-{0}{1}", DateTime.Now.Ticks, base.fix_excel_extension(res.Value.FileExtension));
+                    string arg = Path.Combine(Zalsabex.AppEnvironment.GetDesktopDirectory(), fileName);
                     dumpxls(arg, res.Value.Data, delegate(string p)
                     {
                         cb(p, (p == null) ? Status.UnexpectedError : Status.Success);
@@ -372,8 +372,8 @@ namespace Zalsabex.Client
             {
                 if (res.IsSuccess)
                 {
-                    string text2 = string.Format("LibraryTracks-{0}{1}", DateTime.Now.Ticks, base.fix_excel_extension(res.Value.FileExtension));
-                    string arg = Path.Combine(Zalsabex.AppEnvironment.GetDesktopDirectory(), text2);
+                    string fileName = string.Format("LibraryTracks-{0}{1}", DateTime.Now.Ticks, base.fix_excel_extension(res.Value.FileExtension));
+                    string arg = Path.Combine(Zalsabex.AppEnvironment.GetDesktopDirectory(), fileName);
                     dumpxls(arg, res.Value.Data, delegate(string p)
                     {
                         cb(p, (p == null) ? Status.UnexpectedError : Status.Success);
@@ -401,8 +401,8 @@ namespace Zalsabex.Client
             {
                 if (res.IsSuccess)
                 {
-                    string text2 = string.Format("LibraryPerformers-{0}{1}", DateTime.Now.Ticks, base.fix_excel_extension(res.Value.FileExtension));
-                    string arg = Path.Combine(Zalsabex.AppEnvironment.GetDesktopDirectory(), text2);
+                    string fileName = string.Format("LibraryPerformers-{0}{1}", DateTime.Now.Ticks, base.fix_excel_extension(res.Value.FileExtension));
+                    string arg = Path.Combine(Zalsabex.AppEnvironment.GetDesktopDirectory(), fileName);
                     dumpxls(arg, res.Value.Data, delegate(string p)
                     {
                         cb(p, (p == null) ? Status.UnexpectedError : Status.Success);
@@ -430,8 +430,8 @@ namespace Zalsabex.Client
             {
                 if (res.IsSuccess)
                 {
-                    string text2 = string.Format("LibraryWorks-{0}{1}", DateTime.Now.Ticks, base.fix_excel_extension(res.Value.FileExtension));
-                    string arg = Path.Combine(Zalsabex.AppEnvironment.GetDesktopDirectory(), text2);
+                    string fileName = string.Format("LibraryWorks-{0}{1}", DateTime.Now.Ticks, base.fix_excel_extension(res.Value.FileExtension));
+                    string arg = Path.Combine(Zalsabex.AppEnvironment.GetDesktopDirectory(), fileName);
                     dumpxls(arg, res.Value.Data, delegate(string p)
                     {
                         cb(p, (p == null) ? Status.UnexpectedError : Status.Success);
@@ -510,17 +510,17 @@ namespace Zalsabex.Client
 
         private string makepathunique(string dir, string filename, string extension)
         {
-            int num = 2;
+            int copyNumber = 2;
             string path = Path.Combine(dir, filename + extension);
             for (; ; )
             {
-                string text = Path.Combine(dir, path);
-                if (!File.Exists(text))
+                string fullPath = Path.Combine(dir, path);
+                if (!File.Exists(fullPath))
                 {
                     break;
                 }
-                path = Path.Combine(dir, filename + " (" + num.ToString() + ")" + extension);
-                num++;
+                path = Path.Combine(dir, filename + " (" + copyNumber.ToString() + ")" + extension);
+                copyNumber++;
             }
             return path;
         }
@@ -804,31 +804,31 @@ namespace Zalsabex.Client
 
         public ValueTuple<char, QuameRio.PointF, QuameRio.SizeF> GetRestorePosition()
         {
-            char item = ' ';
-            QuameRio.PointF item2 = new QuameRio.PointF(0f, 0f);
-            QuameRio.SizeF item3 = new QuameRio.SizeF(0f, 0f);
-            bool flag = true;
+            char restoreMode = ' ';
+            QuameRio.PointF position = new QuameRio.PointF(0f, 0f);
+            QuameRio.SizeF size = new QuameRio.SizeF(0f, 0f);
+            bool useDefault = true;
             if (this._proppos.Exists)
             {
                 try
                 {
-                    string text = this._proppos.String;
-                    if (text[0] == 'F')
+                    string saved = this._proppos.String;
+                    if (saved[0] == 'F')
                     {
-                        item = text[0];
-                        text = text.Substring(1);
+                        restoreMode = saved[0];
+                        saved = saved.Substring(1);
                     }
-                    else if (text[0] == 'M')
+                    else if (saved[0] == 'M')
                     {
-                        item = text[0];
-                        text = text.Substring(1);
+                        restoreMode = saved[0];
+                        saved = saved.Substring(1);
                     }
-                    string[] separator = text.Split(text.Contains('|') ? _pipe : _comma);
-                    item2 = new QuameRio.PointF(Convert.ToSingle(separator[0]), Convert.ToSingle(separator[1]));
-                    item3 = new QuameRio.SizeF(Convert.ToSingle(separator[2]), Convert.ToSingle(separator[3]));
-                    if (item == 'F' || item == 'M' || base.Window.IsRectangleOnDesktop(item2, item3))
+                    string[] parts = saved.Split(saved.Contains('|') ? _pipe : _comma);
+                    position = new QuameRio.PointF(Convert.ToSingle(parts[0]), Convert.ToSingle(parts[1]));
+                    size = new QuameRio.SizeF(Convert.ToSingle(parts[2]), Convert.ToSingle(parts[3]));
+                    if (restoreMode == 'F' || restoreMode == 'M' || base.Window.IsRectangleOnDesktop(position, size))
                     {
-                        flag = false;
+                        useDefault = false;
                     }
                 }
                 catch (Exception arg)
@@ -840,16 +840,16 @@ namespace Zalsabex.Client
                     this._proppos.Delete();
                 }
             }
-            if (flag)
+            if (useDefault)
             {
                 Log.WriteDebug("[windowpos] get restore pos failed, returning default pos");
                 ValueTuple<char, QuameRio.PointF, QuameRio.SizeF> defaultRestorePosition = this.DefaultRestorePosition;
-                item = defaultRestorePosition.Item1;
-                item2 = defaultRestorePosition.Item2;
-                item3 = defaultRestorePosition.Item3;
+                restoreMode = defaultRestorePosition.Item1;
+                position = defaultRestorePosition.Item2;
+                size = defaultRestorePosition.Item3;
             }
-            Log.WriteDebug(string.Format("[windowpos] get restore pos: mode={0}, p={1}, s={2}", item, item2, item3));
-            return new ValueTuple<char, QuameRio.PointF, QuameRio.SizeF>(item, item2, item3);
+            Log.WriteDebug(string.Format("[windowpos] get restore pos: mode={0}, p={1}, s={2}", restoreMode, position, size));
+            return new ValueTuple<char, QuameRio.PointF, QuameRio.SizeF>(restoreMode, position, size);
         }
 
         private bool ev_IsOkToClose(bool isshutdown)
@@ -976,51 +976,51 @@ namespace Zalsabex.Client
                 base.Window.BringToFront();
             }
             bool result = false;
-            int num = DropPrefix.CommonLength(paths_or_urls);
-            List<string> list = new List<string>();
-            List<string> list2 = new List<string>();
+            int commonPrefixLength = DropPrefix.CommonLength(paths_or_urls);
+            List<string> files = new List<string>();
+            List<string> directories = new List<string>();
             for (int i = 0; i < paths_or_urls.Length; i++)
             {
-                string text = paths_or_urls[i];
+                string pathOrUrl = paths_or_urls[i];
                 Log.WriteInfo("[dragdrop] DROPPED {0}", new object[]
                 {
-                    AppUrlLogRedaction.ForLog(text)
+                    AppUrlLogRedaction.ForLog(pathOrUrl)
                 });
-                if (Directory.Exists(text))
+                if (Directory.Exists(pathOrUrl))
                 {
-                    list2.Add(text);
+                    directories.Add(pathOrUrl);
                     result = true;
                 }
-                else if (File.Exists(text))
+                else if (File.Exists(pathOrUrl))
                 {
-                    list.Add(text);
+                    files.Add(pathOrUrl);
                     result = true;
                 }
-                else if (text.ToLowerInvariant().StartsWith("http://", StringComparison.Ordinal))
+                else if (pathOrUrl.ToLowerInvariant().StartsWith("http://", StringComparison.Ordinal))
                 {
-                    list.Add(text);
+                    files.Add(pathOrUrl);
                     result = true;
                 }
-                else if (text.ToLowerInvariant().StartsWith("zalsabex://", StringComparison.Ordinal))
+                else if (pathOrUrl.ToLowerInvariant().StartsWith("zalsabex://", StringComparison.Ordinal))
                 {
-                    base._ParseBackToAppUrl(text);
+                    base._ParseBackToAppUrl(pathOrUrl);
                     result = true;
                 }
-                else if (text.ToLowerInvariant().StartsWith("https://", StringComparison.Ordinal))
+                else if (pathOrUrl.ToLowerInvariant().StartsWith("https://", StringComparison.Ordinal))
                 {
-                    list.Add(text);
+                    files.Add(pathOrUrl);
                     result = true;
                 }
             }
             base.Window.HideTextInput();
             base.Window.HidePasswordInput();
-            if (list.Count > 0 && this.property_new_files_callback != null)
+            if (files.Count > 0 && this.property_new_files_callback != null)
             {
-                this.property_new_files_callback(list, num);
+                this.property_new_files_callback(files, commonPrefixLength);
             }
-            if (list2.Count > 0 && this.property_new_directory_callback != null)
+            if (directories.Count > 0 && this.property_new_directory_callback != null)
             {
-                this.property_new_directory_callback(list2, num);
+                this.property_new_directory_callback(directories, commonPrefixLength);
             }
             return result;
         }

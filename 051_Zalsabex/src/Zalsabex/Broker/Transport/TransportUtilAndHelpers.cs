@@ -363,12 +363,12 @@ namespace Zalsabex.Broker.Transport
 			// Defaults to 10080 minutes, which is one week. NaN and negative values fall back to
 			// that default, and the result is capped at 52560000 minutes, about 100 years, so the
 			// subtraction from the current time cannot overflow DateTime.
-			double num = Bits.Get("zalsabex.broker.transport.smart_shuffle_window_minutes").GetDouble(10080.0);
-			if (double.IsNaN(num) || num < 0.0)
+			double windowMinutes = Bits.Get("zalsabex.broker.transport.smart_shuffle_window_minutes").GetDouble(10080.0);
+			if (double.IsNaN(windowMinutes) || windowMinutes < 0.0)
 			{
-				num = 10080.0;
+				windowMinutes = 10080.0;
 			}
-			return TimeSpan.FromMinutes(Math.Min(num, 52560000.0));
+			return TimeSpan.FromMinutes(Math.Min(windowMinutes, 52560000.0));
 		}
 
 		/// <summary>
@@ -389,12 +389,12 @@ namespace Zalsabex.Broker.Transport
 			Random shared = Random.Shared;
 			TimeSpan recencyspan = _RecencyWindow();
 			DateTime recencycutoff = RealTime.UtcNow - recencyspan;
-			long[] array = new long[items.Count];
-			long[] array2 = new long[items.Count];
+			long[] artistKeys = new long[items.Count];
+			long[] albumKeys = new long[items.Count];
 			Dictionary<string, long> ids = new Dictionary<string, long>();
-			List<int> list = new List<int>(items.Count);
-			List<int> list2 = new List<int>();
-			int num = 0;
+			List<int> freshIndices = new List<int>(items.Count);
+			List<int> recentIndices = new List<int>();
+			int multiTrackCount = 0;
 			for (int i = 0; i < items.Count; i++)
 			{
 				TransportItem transportItem = items[i];
@@ -405,38 +405,38 @@ namespace Zalsabex.Broker.Transport
 				AlbumLite albumLite = transportTrack?.Track?.Album;
 				if (transportItem.Tracks.Count > 1)
 				{
-					num++;
+					multiTrackCount++;
 				}
-				array[i] = ((albumLite == null) ? 0L : _ArtistKey(albumLite.PerformedBySortKey, ids));
-				array2[i] = ((albumLite != null) ? albumLite.AlbumId : 0);
+				artistKeys[i] = ((albumLite == null) ? 0L : _ArtistKey(albumLite.PerformedBySortKey, ids));
+				albumKeys[i] = ((albumLite != null) ? albumLite.AlbumId : 0);
 				// The recency of an item is the latest play time of any of its tracks. Items never
 				// played count as fresh.
 				DateTime? dateTime = _LastPlayed(transportItem);
 				if (dateTime.HasValue && dateTime.Value >= recencycutoff)
 				{
-					list2.Add(i);
+					recentIndices.Add(i);
 				}
 				else
 				{
-					list.Add(i);
+					freshIndices.Add(i);
 				}
 			}
-			List<int> list3 = new List<int>(items.Count);
+			List<int> spreadOrder = new List<int>(items.Count);
 			// Fresh items are appended before recent ones, so no recent item is placed ahead of a
 			// fresh one.
-			_AppendSpread(list, array, array2, shared, list3);
-			_AppendSpread(list2, array, array2, shared, list3);
-			List<TransportItem> list4 = new List<TransportItem>(items.Count);
-			foreach (int item in list3)
+			_AppendSpread(freshIndices, artistKeys, albumKeys, shared, spreadOrder);
+			_AppendSpread(recentIndices, artistKeys, albumKeys, shared, spreadOrder);
+			List<TransportItem> reordered = new List<TransportItem>(items.Count);
+			foreach (int index in spreadOrder)
 			{
-				list4.Add(items[item]);
+				reordered.Add(items[index]);
 			}
-			items.Replace(list4);
-			(int, int, int) tuple = _PartitionPositions(list2, list3);
-			int item2 = tuple.Item1;
-			int item3 = tuple.Item2;
-			int item4 = tuple.Item3;
-			log.WriteTrace("[transport/shuffle] n={0} fresh={1} recent={2} artists={3} albums={4} artistpairs={5} artistexpected={6} albumpairs={7} albumexpected={8} recentfirst={9} freshlast={10} stragglers={11} multitrack={12} windowmin={13} ms={14}", items.Count, list.Count, list2.Count, ids.Count, _DistinctCount(array2), _AdjacentPairs(array, list3), _Fixed2(_ExpectedAdjacentPairs(array, list3)), _AdjacentPairs(array2, list3), _Fixed2(_ExpectedAdjacentPairs(array2, list3)), item2, item3, item4, num, _Fixed2(recencyspan.TotalMinutes), stopwatch.ElapsedMilliseconds);
+			items.Replace(reordered);
+			(int, int, int) tuple = _PartitionPositions(recentIndices, spreadOrder);
+			int recentFirst = tuple.Item1;
+			int freshLast = tuple.Item2;
+			int stragglers = tuple.Item3;
+			log.WriteTrace("[transport/shuffle] n={0} fresh={1} recent={2} artists={3} albums={4} artistpairs={5} artistexpected={6} albumpairs={7} albumexpected={8} recentfirst={9} freshlast={10} stragglers={11} multitrack={12} windowmin={13} ms={14}", items.Count, freshIndices.Count, recentIndices.Count, ids.Count, _DistinctCount(albumKeys), _AdjacentPairs(artistKeys, spreadOrder), _Fixed2(_ExpectedAdjacentPairs(artistKeys, spreadOrder)), _AdjacentPairs(albumKeys, spreadOrder), _Fixed2(_ExpectedAdjacentPairs(albumKeys, spreadOrder)), recentFirst, freshLast, stragglers, multiTrackCount, _Fixed2(recencyspan.TotalMinutes), stopwatch.ElapsedMilliseconds);
 		}
 
 		/// <summary>
@@ -449,42 +449,42 @@ namespace Zalsabex.Broker.Transport
 			{
 				return (-1, order.Count - 1, 0);
 			}
-			HashSet<int> hashSet = new HashSet<int>(recent);
-			int num = -1;
-			int item = -1;
-			int num2 = 0;
+			HashSet<int> recentSet = new HashSet<int>(recent);
+			int firstRecent = -1;
+			int lastFresh = -1;
+			int stragglerCount = 0;
 			for (int i = 0; i < order.Count; i++)
 			{
-				if (hashSet.Contains(order[i]))
+				if (recentSet.Contains(order[i]))
 				{
-					if (num < 0)
+					if (firstRecent < 0)
 					{
-						num = i;
+						firstRecent = i;
 					}
 				}
 				else
 				{
-					item = i;
-					if (num >= 0)
+					lastFresh = i;
+					if (firstRecent >= 0)
 					{
-						num2++;
+						stragglerCount++;
 					}
 				}
 			}
-			return (num, item, num2);
+			return (firstRecent, lastFresh, stragglerCount);
 		}
 
 		private static int _AdjacentPairs(long[] keys, List<int> order)
 		{
-			int num = 0;
+			int pairs = 0;
 			for (int i = 1; i < order.Count; i++)
 			{
 				if (keys[order[i]] == keys[order[i - 1]])
 				{
-					num++;
+					pairs++;
 				}
 			}
-			return num;
+			return pairs;
 		}
 
 		/// <summary>
@@ -498,18 +498,18 @@ namespace Zalsabex.Broker.Transport
 			{
 				return 0.0;
 			}
-			Dictionary<long, int> dictionary = new Dictionary<long, int>();
+			Dictionary<long, int> keyCounts = new Dictionary<long, int>();
 			foreach (int item in order)
 			{
-				dictionary.TryGetValue(keys[item], out var item2);
-				dictionary[keys[item]] = item2 + 1;
+				keyCounts.TryGetValue(keys[item], out var count);
+				keyCounts[keys[item]] = count + 1;
 			}
-			double num = 0.0;
-			foreach (int value in dictionary.Values)
+			double sum = 0.0;
+			foreach (int value in keyCounts.Values)
 			{
-				num += (double)value * (double)(value - 1);
+				sum += (double)value * (double)(value - 1);
 			}
-			return num / (double)order.Count;
+			return sum / (double)order.Count;
 		}
 
 		private static int _DistinctCount(long[] keys)

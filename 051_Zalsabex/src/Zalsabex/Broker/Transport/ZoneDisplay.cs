@@ -858,25 +858,25 @@ namespace Zalsabex.Broker.Transport
         /// </summary>
         internal static void RemoveAutomaticZoneId(JDictionary config, Sooid zoneId, IEnumerable<Sooid> zoneEndpointIds)
         {
-            JList list = config.GetList("automatic_zone_ids");
-            JList list2 = config.GetList("removed_automatic_zone_ids");
+            JList automaticIds = config.GetList("automatic_zone_ids");
+            JList removedIds = config.GetList("removed_automatic_zone_ids");
             string zone_id = Sooid.Encode(zoneId);
-            List<string> list3;
-            if (!list.Any((object x) => (string)x == zone_id))
+            List<string> idsToRemove;
+            if (!automaticIds.Any((object x) => (string)x == zone_id))
             {
-                list3 = new List<string> { zone_id };
+                idsToRemove = new List<string> { zone_id };
             }
             else
             {
-                list3 = WithLinkedOwnZones(config, zoneId, zoneEndpointIds);
+                idsToRemove = WithLinkedOwnZones(config, zoneId, zoneEndpointIds);
             }
 
-            foreach (string id in list3)
+            foreach (string id in idsToRemove)
             {
-                list.RemoveAll((object x) => (string)x == id);
+                automaticIds.RemoveAll((object x) => (string)x == id);
                 // An id that was already removed moves under this group only if it was recorded
                 // under another group.
-                if (list2.Any((object x) => (string)x == id))
+                if (removedIds.Any((object x) => (string)x == id))
                 {
                     if (DropFromGroupRecords(config, id) && id != zone_id)
                     {
@@ -885,7 +885,7 @@ namespace Zalsabex.Broker.Transport
                 }
                 else
                 {
-                    list2.Add(id);
+                    removedIds.Add(id);
                     if (id != zone_id)
                     {
                         RecordUnderGroup(config, zone_id, id);
@@ -929,32 +929,32 @@ namespace Zalsabex.Broker.Transport
         /// </summary>
         internal static void AddAutomaticZoneId(JDictionary config, Sooid zoneId)
         {
-            JList list = config.GetList("automatic_zone_ids");
-            JList list2 = config.GetList("removed_automatic_zone_ids");
+            JList automaticIds = config.GetList("automatic_zone_ids");
+            JList removedIds = config.GetList("removed_automatic_zone_ids");
             string id = Sooid.Encode(zoneId);
-            JDictionary jDictionary = config.GetOptObject("removed_with_group") as JDictionary;
-            List<string> list3 = new List<string> { id };
-            JList jList = jDictionary?.GetOptObject(id) as JList;
-            if (jList != null)
+            JDictionary removedWithGroup = config.GetOptObject("removed_with_group") as JDictionary;
+            List<string> idsToRestore = new List<string> { id };
+            JList recordedIds = removedWithGroup?.GetOptObject(id) as JList;
+            if (recordedIds != null)
             {
-                list3.AddRange(jList.OfType<string>());
+                idsToRestore.AddRange(recordedIds.OfType<string>());
             }
 
-            foreach (string id2 in list3)
+            foreach (string restoreId in idsToRestore)
             {
-                if (!list.Any((object x) => (string)x == id2))
+                if (!automaticIds.Any((object x) => (string)x == restoreId))
                 {
-                    list.Add(id2);
+                    automaticIds.Add(restoreId);
                 }
 
-                list2.RemoveAll((object x) => (string)x == id2);
-                if (jDictionary != null)
+                removedIds.RemoveAll((object x) => (string)x == restoreId);
+                if (removedWithGroup != null)
                 {
-                    jDictionary.Remove(id2);
-                    JList[] array = jDictionary.Values.OfType<JList>().ToArray();
-                    foreach (JList list4 in array)
+                    removedWithGroup.Remove(restoreId);
+                    JList[] groupRecords = removedWithGroup.Values.OfType<JList>().ToArray();
+                    foreach (JList groupRecord in groupRecords)
                     {
-                        list4.RemoveAll((object x) => (string)x == id2);
+                        groupRecord.RemoveAll((object x) => (string)x == restoreId);
                     }
                 }
             }

@@ -192,11 +192,11 @@ namespace Zalsabex.Broker.ZalsabexApi
 				_sub_sw.Restart();
 				if (_UpdateSubscriptions())
 				{
-					long num = 500 - _sub_sw.ElapsedMilliseconds;
-					if (num > 0)
+					long remainingMs = 500 - _sub_sw.ElapsedMilliseconds;
+					if (remainingMs > 0)
 					{
 						_timer_pending = true;
-						Zalsabex.CallingThread.Current.AddOneShotTimer(num, delegate
+						Zalsabex.CallingThread.Current.AddOneShotTimer(remainingMs, delegate
 						{
 							_timer_pending = false;
 						});
@@ -222,92 +222,91 @@ namespace Zalsabex.Broker.ZalsabexApi
 			{
 				if (_lists_dirty || _dirty_endpoints.Count > 0 || _dirty_zones.Count > 0)
 				{
-					// list and list2 are the zones removed and added since the last pass. list3
-					// and list4 are the same for endpoints.
-					List<Zone> list = _subscribed_zones.Except(_broker.Transport.Zones).ToList();
-					List<Zone> list2 = _broker.Transport.Zones.Except(_subscribed_zones).ToList();
+					// Zones and endpoints removed and added since the last pass.
+					List<Zone> removedZones = _subscribed_zones.Except(_broker.Transport.Zones).ToList();
+					List<Zone> addedZones = _broker.Transport.Zones.Except(_subscribed_zones).ToList();
 					// Endpoints that now have no zone are treated as removed, because
 					// EndpointToJson needs ep.Zone.
-					List<Endpoint> list3 = _subscribed_endpoints.Except(_broker.Transport.Endpoints).Union(from x in _subscribed_endpoints
+					List<Endpoint> removedEndpoints = _subscribed_endpoints.Except(_broker.Transport.Endpoints).Union(from x in _subscribed_endpoints
 							where x.Zone == null
 							select x, EndpointIdComparer.Instance)
 						.ToList();
-					List<Endpoint> list4 = _broker.Transport.Endpoints.Except(_subscribed_endpoints).Where(x => x.Zone != null).ToList();
+					List<Endpoint> addedEndpoints = _broker.Transport.Endpoints.Except(_subscribed_endpoints).Where(x => x.Zone != null).ToList();
 					// Changed, seek and waveform sets leave out zones that are being added or
 					// removed. Each _ActuallyChanged call also refreshes the cached encoding as a
 					// side effect.
-					List<Zone> list5 = _dirty_zones.Except(list2, ZoneIdComparer.Instance).Except(list, ZoneIdComparer.Instance).Where(x => _ActuallyChanged(x))
+					List<Zone> changedZones = _dirty_zones.Except(addedZones, ZoneIdComparer.Instance).Except(removedZones, ZoneIdComparer.Instance).Where(x => _ActuallyChanged(x))
 						.ToList();
-					List<Endpoint> list6 = (from x in _dirty_endpoints.Except(list4).Except(list3)
+					List<Endpoint> changedEndpoints = (from x in _dirty_endpoints.Except(addedEndpoints).Except(removedEndpoints)
 							where x.Zone != null
 							select x).Where(x => _ActuallyChanged(x))
 						.ToList();
-					List<Zone> list7 = _dirty_zones.Except(list2, ZoneIdComparer.Instance).Except(list, ZoneIdComparer.Instance).Where(x => _ActuallyChanged_Seek(x))
+					List<Zone> seekChangedZones = _dirty_zones.Except(addedZones, ZoneIdComparer.Instance).Except(removedZones, ZoneIdComparer.Instance).Where(x => _ActuallyChanged_Seek(x))
 						.ToList();
-					List<Zone> list8 = _dirty_zones.Except(list2, ZoneIdComparer.Instance).Except(list, ZoneIdComparer.Instance).Where(x => _ActuallyChanged_Waveform(x))
+					List<Zone> waveformChangedZones = _dirty_zones.Except(addedZones, ZoneIdComparer.Instance).Except(removedZones, ZoneIdComparer.Instance).Where(x => _ActuallyChanged_Waveform(x))
 						.ToList();
 					// A zone object that was replaced by one with the same ZoneId is reported as
 					// changed rather than as removed plus added. Its Changed handler moves to the
-					// new object, and the baseline is refreshed before the zone goes into list5.
-					foreach (Zone added_zone in list2.ToList())
+					// new object, and the baseline is refreshed before the zone goes into changedZones.
+					foreach (Zone added_zone in addedZones.ToList())
 					{
-						Zone zone = list.FirstOrDefault((Zone x) => x.ZoneId == added_zone.ZoneId);
+						Zone zone = removedZones.FirstOrDefault((Zone x) => x.ZoneId == added_zone.ZoneId);
 						if (zone != null)
 						{
-							list.Remove(zone);
-							list2.Remove(added_zone);
+							removedZones.Remove(zone);
+							addedZones.Remove(added_zone);
 							zone.Changed -= new System.Action<Zone>(ev_zone_changed);
 							added_zone.Changed += new System.Action<Zone>(ev_zone_changed);
 							_ActuallyChanged(added_zone);
-							list5.Add(added_zone);
+							changedZones.Add(added_zone);
 						}
 					}
-					foreach (Endpoint added_endpoint in list4.ToList())
+					foreach (Endpoint added_endpoint in addedEndpoints.ToList())
 					{
-						Endpoint endpoint2 = list3.FirstOrDefault((Endpoint x) => x.EndpointId == added_endpoint.EndpointId);
-						if (endpoint2 != null)
+						Endpoint replacedEndpoint = removedEndpoints.FirstOrDefault((Endpoint x) => x.EndpointId == added_endpoint.EndpointId);
+						if (replacedEndpoint != null)
 						{
-							list3.Remove(endpoint2);
-							list4.Remove(added_endpoint);
-							endpoint2.Changed -= new System.Action<Endpoint>(ev_endpoint_changed);
+							removedEndpoints.Remove(replacedEndpoint);
+							addedEndpoints.Remove(added_endpoint);
+							replacedEndpoint.Changed -= new System.Action<Endpoint>(ev_endpoint_changed);
 							added_endpoint.Changed += new System.Action<Endpoint>(ev_endpoint_changed);
 							_ActuallyChanged(added_endpoint);
-							list6.Add(added_endpoint);
+							changedEndpoints.Add(added_endpoint);
 						}
 					}
 					// Seek-only changes travel in the same "Changed" message. The third argument
 					// is false when only seek data changed.
-					if (list2.Count + list.Count + list5.Count + list7.Count > 0)
+					if (addedZones.Count + removedZones.Count + changedZones.Count + seekChangedZones.Count > 0)
 					{
 						JDictionary changes = new JDictionary();
-						if (list2.Count > 0)
+						if (addedZones.Count > 0)
 						{
-							changes["zones_added"] = new JList(list2.Select((Zone x) => ZoneToJson(x)));
+							changes["zones_added"] = new JList(addedZones.Select((Zone x) => ZoneToJson(x)));
 						}
-						if (list5.Count > 0)
+						if (changedZones.Count > 0)
 						{
-							changes["zones_changed"] = new JList(list5.Select((Zone x) => ZoneToJson(x)));
+							changes["zones_changed"] = new JList(changedZones.Select((Zone x) => ZoneToJson(x)));
 						}
-						if (list7.Count > 0)
+						if (seekChangedZones.Count > 0)
 						{
-							changes["zones_seek_changed"] = new JList(list7.Select((Zone x) => ZoneSeekToJson(x)));
+							changes["zones_seek_changed"] = new JList(seekChangedZones.Select((Zone x) => ZoneSeekToJson(x)));
 						}
-						if (list.Count > 0)
+						if (removedZones.Count > 0)
 						{
-							changes["zones_removed"] = new JList(list.Select((Zone x) => Sooid.Encode(x.ZoneId)));
+							changes["zones_removed"] = new JList(removedZones.Select((Zone x) => Sooid.Encode(x.ZoneId)));
 						}
 						result = true;
 						foreach (ApiRequestContext subscriber in _zone_subscriptions.Subscribers)
 						{
 							// All zone subscribers receive the same changes object.
-							subscriber.Continue("Changed", changes, list2.Count + list.Count + list5.Count > 0);
+							subscriber.Continue("Changed", changes, addedZones.Count + removedZones.Count + changedZones.Count > 0);
 						}
 					}
 					// Waveform updates go one zone at a time, and only to clients with the
 					// display_zone entitlement.
-					foreach (Zone item in list8)
+					foreach (Zone waveformZone in waveformChangedZones)
 					{
-						JDictionary jDictionary = ZoneWaveformToJson(item);
+						JDictionary jDictionary = ZoneWaveformToJson(waveformZone);
 						foreach (ApiRequestContext subscriber2 in _zone_subscriptions.Subscribers)
 						{
 							if (subscriber2.Client.Entitlements.Contains("display_zone"))
@@ -320,24 +319,24 @@ namespace Zalsabex.Broker.ZalsabexApi
 					// Lyrics are checked for every dirty zone, including zones whose other data
 					// did not change. UpdateLyrics itself skips zones whose current track id is
 					// unchanged.
-					foreach (Zone item2 in _dirty_zones)
+					foreach (Zone dirtyZone in _dirty_zones)
 					{
-						UpdateLyrics(item2, _zone_subscriptions.Subscribers);
+						UpdateLyrics(dirtyZone, _zone_subscriptions.Subscribers);
 					}
-					if (list3.Count + list4.Count + list6.Count > 0)
+					if (removedEndpoints.Count + addedEndpoints.Count + changedEndpoints.Count > 0)
 					{
 						JDictionary outputChanges = new JDictionary();
-						if (list4.Count > 0)
+						if (addedEndpoints.Count > 0)
 						{
-							outputChanges["outputs_added"] = new JList(list4.Select((Endpoint x) => EndpointToJson(x)));
+							outputChanges["outputs_added"] = new JList(addedEndpoints.Select((Endpoint x) => EndpointToJson(x)));
 						}
-						if (list6.Count > 0)
+						if (changedEndpoints.Count > 0)
 						{
-							outputChanges["outputs_changed"] = new JList(list6.Select((Endpoint x) => EndpointToJson(x)));
+							outputChanges["outputs_changed"] = new JList(changedEndpoints.Select((Endpoint x) => EndpointToJson(x)));
 						}
-						if (list3.Count > 0)
+						if (removedEndpoints.Count > 0)
 						{
-							outputChanges["outputs_removed"] = new JList(list3.Select((Endpoint x) => Sooid.Encode(x.EndpointId)));
+							outputChanges["outputs_removed"] = new JList(removedEndpoints.Select((Endpoint x) => Sooid.Encode(x.EndpointId)));
 						}
 						result = true;
 						foreach (ApiRequestContext subscriber3 in _output_subscriptions.Subscribers)
@@ -345,23 +344,23 @@ namespace Zalsabex.Broker.ZalsabexApi
 							subscriber3.Continue("Changed", outputChanges, log: true);
 						}
 					}
-					// Handler moves happen after sending, and list and list2 no longer hold zones
-					// that were matched by id above.
-					foreach (Zone item3 in list)
+					// Handler moves happen after sending, and removedZones and addedZones no longer hold
+					// zones that were matched by id above.
+					foreach (Zone removedZone in removedZones)
 					{
-						item3.Changed -= new System.Action<Zone>(ev_zone_changed);
+						removedZone.Changed -= new System.Action<Zone>(ev_zone_changed);
 					}
-					foreach (Zone item4 in list2)
+					foreach (Zone addedZone in addedZones)
 					{
-						item4.Changed += new System.Action<Zone>(ev_zone_changed);
+						addedZone.Changed += new System.Action<Zone>(ev_zone_changed);
 					}
-					foreach (Endpoint item5 in list3)
+					foreach (Endpoint removedEndpoint in removedEndpoints)
 					{
-						item5.Changed -= new System.Action<Endpoint>(ev_endpoint_changed);
+						removedEndpoint.Changed -= new System.Action<Endpoint>(ev_endpoint_changed);
 					}
-					foreach (Endpoint item6 in list4)
+					foreach (Endpoint addedEndpoint in addedEndpoints)
 					{
-						item6.Changed += new System.Action<Endpoint>(ev_endpoint_changed);
+						addedEndpoint.Changed += new System.Action<Endpoint>(ev_endpoint_changed);
 					}
 					// The subscribed snapshots are rebuilt from the broker lists, so the next pass
 					// diffs against the current state.
@@ -380,11 +379,11 @@ namespace Zalsabex.Broker.ZalsabexApi
 			}
 			// The list is copied before running the actions, so an action that calls Delay
 			// schedules for the next pass rather than changing the list during iteration.
-			List<System.Action> list9 = _delay_actions.ToList();
+			List<System.Action> delayedActions = _delay_actions.ToList();
 			_delay_actions.Clear();
-			foreach (System.Action item7 in list9)
+			foreach (System.Action delayedAction in delayedActions)
 			{
-				item7();
+				delayedAction();
 			}
 			return result;
 		}
