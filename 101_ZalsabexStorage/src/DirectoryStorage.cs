@@ -1279,10 +1279,10 @@ namespace Zalsabex.Storage
                             /* check modification times of existing files */
                             bool croundmod = ((fn.CreationTime % TimeSpan.TicksPerSecond == 0) || (entry.CreationTimeUtc % TimeSpan.TicksPerSecond == 0));
                             bool mroundmod = ((fn.ModificationTime % TimeSpan.TicksPerSecond == 0) || (entry.LastWriteTimeUtc % TimeSpan.TicksPerSecond == 0));
-                            long cmpctouc = croundmod ? (long)(fn.CreationTime / TimeSpan.TicksPerSecond) : fn.CreationTime;
-                            long cmpctnuc = croundmod ? (long)(entry.CreationTimeUtc / TimeSpan.TicksPerSecond) : entry.CreationTimeUtc;
-                            long cmpmtouc = mroundmod ? (long)(fn.ModificationTime / TimeSpan.TicksPerSecond) : fn.ModificationTime;
-                            long cmpmtnuc = mroundmod ? (long)(entry.LastWriteTimeUtc / TimeSpan.TicksPerSecond) : entry.LastWriteTimeUtc;
+                            long cmpctouc = croundmod ? fn.CreationTime / TimeSpan.TicksPerSecond : fn.CreationTime;
+                            long cmpctnuc = croundmod ? entry.CreationTimeUtc / TimeSpan.TicksPerSecond : entry.CreationTimeUtc;
+                            long cmpmtouc = mroundmod ? fn.ModificationTime / TimeSpan.TicksPerSecond : fn.ModificationTime;
+                            long cmpmtnuc = mroundmod ? entry.LastWriteTimeUtc / TimeSpan.TicksPerSecond : entry.LastWriteTimeUtc;
 
                             // After rounding to seconds, if either value is a multiple of ten
                             // seconds, both sides are divided by ten again. A source that keeps
@@ -1294,13 +1294,13 @@ namespace Zalsabex.Storage
                                 bool oldmcz = ((cmpmtouc % 10) == 0) || ((cmpmtnuc % 10) == 0);
 
                                 if (oldccz)
-                                    cmpctouc = (long)(cmpctouc / 10);
+                                    cmpctouc = cmpctouc / 10;
                                 if (oldccz)
-                                    cmpctnuc = (long)(cmpctnuc / 10);
+                                    cmpctnuc = cmpctnuc / 10;
                                 if (oldmcz)
-                                    cmpmtouc = (long)(cmpmtouc / 10);
+                                    cmpmtouc = cmpmtouc / 10;
                                 if(oldmcz)
-                                    cmpmtnuc = (long)(cmpmtnuc / 10);
+                                    cmpmtnuc = cmpmtnuc / 10;
                             }
 
                             _logger.WriteDebug("check for modified file, cround: {0}, mround: {1}, path: {2} path matches? {3}",

@@ -380,7 +380,7 @@ public class AESHLSStream : Stream {
                         ms.Write(tmp, 0, rr);
                     }
                     var cd = ms.ToArray();
-                    int copyLen = Math.Min((int)cd.Length, _buffer.Length);
+                    int copyLen = Math.Min(cd.Length, _buffer.Length);
                     Array.Copy(cd, 0, _buffer, 0, copyLen);
                     lock (_lock) {
                         _buffer_len = copyLen;

@@ -22,8 +22,8 @@ namespace Zalsabex.Client
         var offset = Zalsabex.RealTime.Now - Zalsabex.RealTime.UtcNow;
         var offsetMinutes = Math.Round ((float)offset.Seconds / 60) * 60;  // not sure why corrections to minutes are erratic e.g. -26, should always corrected by 60
         return secondsaftermidnight - (
-          (int)offset.Hours * 3600 +
-          (int)offset.Minutes * 60 +
+          offset.Hours * 3600 +
+          offset.Minutes * 60 +
           (int)offsetMinutes
           );
       }
@@ -55,8 +55,8 @@ namespace Zalsabex.Client
         var offset = Zalsabex.RealTime.Now - Zalsabex.RealTime.UtcNow;
         var offsetMinutes = Math.Round ((float)offset.Seconds / 60) * 60;  // not sure why corrections to minutes are erratic e.g. -26, should always corrected by 60
         return secondsaftermidnight - (
-          (int)offset.Hours * 3600 +
-          (int)offset.Minutes * 60 +
+          offset.Hours * 3600 +
+          offset.Minutes * 60 +
           (int)offsetMinutes
           );
       }
@@ -133,8 +133,8 @@ namespace Zalsabex.Client
       var offset = Zalsabex.RealTime.Now - Zalsabex.RealTime.UtcNow;
       var offsetMinutes = Math.Round ((float)offset.Seconds / 60) * 60;  // corrections to minutes are erratic e.g. -26, but should always corrected by 60
       var secondsaftermidnight = dest.SecondsAfterMidnightUtc + (
-        (int)offset.Hours * 3600 +
-        (int)offset.Minutes * 60 +
+        offset.Hours * 3600 +
+        offset.Minutes * 60 +
         (int)offsetMinutes
       );
       if (secondsaftermidnight < 0)

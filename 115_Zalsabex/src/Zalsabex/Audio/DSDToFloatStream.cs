@@ -43,7 +43,7 @@ namespace Zalsabex.Audio
                 throw new InvalidOperationException("SDM block size must be a multiple of 8");
 
             // Holds one converted block, interleaved, so its size is block samples times channels.
-            _output_block = new double[_block_size * (int)_format.Channels];
+            _output_block = new double[_block_size * _format.Channels];
 
             // Native filter state owned by this stream and released in DisposeImp.
             _imp = AudioStreamNative.zalsabex_dsd_lpf_create(backing.Format.SampleRate, backing.Format.Channels);
@@ -135,9 +135,9 @@ namespace Zalsabex.Audio
                         }
 
                         // Byte offsets: samples times channels times 8 bytes per double.
-                        Buffer.BlockCopy(_output_block, _output_block_off * (int)_format.Channels * sizeof(double),
-                                         buf.FloatBuffer, para_out * (int)_format.Channels * sizeof(double),
-                                         n * (int)_format.Channels * sizeof(double));
+                        Buffer.BlockCopy(_output_block, _output_block_off * _format.Channels * sizeof(double),
+                                         buf.FloatBuffer, para_out * _format.Channels * sizeof(double),
+                                         n * _format.Channels * sizeof(double));
 
                         nsamples -= n;
 

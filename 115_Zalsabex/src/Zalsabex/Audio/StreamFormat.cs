@@ -180,7 +180,7 @@ namespace Zalsabex.Audio
         {
             get
             {
-                return BytesPerSample * (int)_channels;
+                return BytesPerSample * _channels;
             }
         }
 

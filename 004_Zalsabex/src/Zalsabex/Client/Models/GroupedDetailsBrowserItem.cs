@@ -43,7 +43,7 @@ namespace Zalsabex.Client.Models
                 return;
             // Integer division maps any index to the start of its page: with PageSize 32, index 70
             // gives page 2, starting at 64.
-            int pageindex = (int)(index / PageSize);
+            int pageindex = index / PageSize;
             int pagestart = pageindex * PageSize;
 
             // Only one request per page is in flight at a time; the start is removed from the set

@@ -269,9 +269,9 @@ namespace Zalsabex.Client.Models
                 var machine_name = device.Properties.GetString("machineName");
                 // Throws on a missing or malformed id. The catch below then logs the failure and
                 // drops the device.
-                var machine_id = Guid.Parse((string)device.Properties.GetString("machineId"));
+                var machine_id = Guid.Parse(device.Properties.GetString("machineId"));
 
-                Guid.Parse((string)device.Properties.GetString("machineId"));
+                Guid.Parse(device.Properties.GetString("machineId"));
 
                 _cx.Post(
                     () =>

@@ -1046,7 +1046,7 @@ namespace Zalsabex.Broker.Music {
 		}
 
 		public static Eldelin.Msg.Common.YearRange ToMessage(this YearRangeValue val) {
-			return (!val.Exists) ? null : new Eldelin.Msg.Common.YearRange { StartYear = (int)val.StartYear, EndYear = (int)val.EndYear };
+			return (!val.Exists) ? null : new Eldelin.Msg.Common.YearRange { StartYear = val.StartYear, EndYear = val.EndYear };
 		}
 
 		/// <summary>

@@ -261,7 +261,7 @@ public partial class MobileSyncManager : IDisposable
 
                     if (item.State == ListenLaterState.Pending)
                     {
-                        if ((string)item.DataType != "performer")
+                        if (item.DataType != "performer")
                         {
                             unplayed_items.Add(item);
                         }
@@ -272,7 +272,7 @@ public partial class MobileSyncManager : IDisposable
                     }
                     else if (item.State == ListenLaterState.Played)
                     {
-                        if ((string)item.DataType != "performer")
+                        if (item.DataType != "performer")
                         {
                             played_items.Add(item);
                         }

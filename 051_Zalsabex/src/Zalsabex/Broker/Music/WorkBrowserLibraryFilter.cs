@@ -60,11 +60,11 @@ namespace Zalsabex.Broker.Music
 				if (filter.RequirePeriods.Count > 0) {
 					// A work with no period compares null against each name and fails any
 					// non-empty requirement.
-					if (!filter.RequirePeriods.All(x => (work.Period?.Name == (string)x)))
+					if (!filter.RequirePeriods.All(x => (work.Period?.Name == x)))
 						return false;
 				}
 				if (filter.ExcludePeriods.Count > 0) {
-					if (filter.ExcludePeriods.Any(x => (work.Period?.Name == (string)x)))
+					if (filter.ExcludePeriods.Any(x => (work.Period?.Name == x)))
 						return false;
 				}
 			} else {
@@ -72,11 +72,11 @@ namespace Zalsabex.Broker.Music
 				if (filter.RequirePeriods.Count > 0) {
 					// In Multi mode the required values are alternatives: matching any one of them
 					// is enough.
-					if (!filter.RequirePeriods.Any(x => (work.Period?.Name == (string)x)))
+					if (!filter.RequirePeriods.Any(x => (work.Period?.Name == x)))
 						return false;
 				}
 				if (filter.ExcludePeriods.Count > 0) {
-					if (filter.ExcludePeriods.Any(x => (work.Period?.Name == (string)x)))
+					if (filter.ExcludePeriods.Any(x => (work.Period?.Name == x)))
 						return false;
 				}
 			}
@@ -84,21 +84,21 @@ namespace Zalsabex.Broker.Music
 			if (filter.FormsMode == default(CriteriaMode)) {
 				// Multit=False
 				if (filter.RequireForms.Count > 0) {
-					if (!filter.RequireForms.All(x => (work.Form?.Name == (string)x)))
+					if (!filter.RequireForms.All(x => (work.Form?.Name == x)))
 						return false;
 				}
 				if (filter.ExcludeForms.Count > 0) {
-					if (filter.ExcludeForms.Any(x => (work.Form?.Name == (string)x)))
+					if (filter.ExcludeForms.Any(x => (work.Form?.Name == x)))
 						return false;
 				}
 			} else {
 				// Multit=True
 				if (filter.RequireForms.Count > 0) {
-					if (!filter.RequireForms.Any(x => (work.Form?.Name == (string)x)))
+					if (!filter.RequireForms.Any(x => (work.Form?.Name == x)))
 						return false;
 				}
 				if (filter.ExcludeForms.Count > 0) {
-					if (filter.ExcludeForms.Any(x => (work.Form?.Name == (string)x)))
+					if (filter.ExcludeForms.Any(x => (work.Form?.Name == x)))
 						return false;
 				}
 			}
@@ -107,21 +107,21 @@ namespace Zalsabex.Broker.Music
 			if (filter.InstrumentationsMode == default(CriteriaMode)) {
 				// Multit=False
 				if (filter.RequireInstrumentations.Count > 0) {
-					if (!filter.RequireInstrumentations.All(x => (work.Instrumentation?.ToDisplayString() == (string)x)))
+					if (!filter.RequireInstrumentations.All(x => (work.Instrumentation?.ToDisplayString() == x)))
 						return false;
 				}
 				if (filter.ExcludeInstrumentations.Count > 0) {
-					if (filter.ExcludeInstrumentations.Any(x => (work.Instrumentation?.ToDisplayString() == (string)x)))
+					if (filter.ExcludeInstrumentations.Any(x => (work.Instrumentation?.ToDisplayString() == x)))
 						return false;
 				}
 			} else {
 				// Multit=True
 				if (filter.RequireInstrumentations.Count > 0) {
-					if (!filter.RequireInstrumentations.Any(x => (work.Instrumentation?.ToDisplayString() == (string)x)))
+					if (!filter.RequireInstrumentations.Any(x => (work.Instrumentation?.ToDisplayString() == x)))
 						return false;
 				}
 				if (filter.ExcludeInstrumentations.Count > 0) {
-					if (filter.ExcludeInstrumentations.Any(x => (work.Instrumentation?.ToDisplayString() == (string)x)))
+					if (filter.ExcludeInstrumentations.Any(x => (work.Instrumentation?.ToDisplayString() == x)))
 						return false;
 				}
 			}

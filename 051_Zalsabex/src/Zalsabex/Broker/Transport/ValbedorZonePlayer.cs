@@ -181,7 +181,7 @@ namespace Zalsabex.Broker.Transport {
         if (!_stopped) {
           throw new InvalidOperationException();
         }
-        _original_samplerate = (int)ps.Stream.Format.SampleRate;
+        _original_samplerate = ps.Stream.Format.SampleRate;
         List<OutputSignalPathElement> paths = _endpoints.Select(ep =>
             new OutputSignalPathElement(OutputSignalPathElementType.Valbedor,
               SignalPathQuality.Lossless, ep.Device.InternalModel, null)).ToList();

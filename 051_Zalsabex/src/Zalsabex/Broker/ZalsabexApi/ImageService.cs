@@ -40,7 +40,7 @@ public class ImageService : ApiService {
             }
     
             var scale = tx.Request.Data.Get("scale");
-            var format = (string)tx.Request.Data.Get("format");
+            var format = tx.Request.Data.Get("format");
     
             Zalsabex.Broker.Api.Image source = null;
             if (imagekey.StartsWith("url:", StringComparison.Ordinal)) {
