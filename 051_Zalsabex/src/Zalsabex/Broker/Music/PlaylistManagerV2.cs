@@ -624,17 +624,17 @@ public partial class PlaylistManagerV2 : SharedObject<PlaylistManagerV2, MediaTh
 	/// </summary>
 	public bool EndMutation(bool mutated)
 	{
-		int num = 0;
-		int num2 = 0;
+		int dirtyPlaylistCount = 0;
+		int dirtyFolderCount = 0;
 		global::PT.Start("save playlists");
 		// The loop works on a snapshot because deleted playlists are removed from the dictionary
 		// inside it.
-		Playlist[] array = _playlists.Values.ToArray();
-		foreach (Playlist playlist in array)
+		Playlist[] playlistSnapshot = _playlists.Values.ToArray();
+		foreach (Playlist playlist in playlistSnapshot)
 		{
 			if (playlist.EndMutation(_library.Env, mutated))
 			{
-				num++;
+				dirtyPlaylistCount++;
 				if (playlist.NeedsSave)
 				{
 					playlist.NeedsSave = false;
@@ -656,13 +656,13 @@ public partial class PlaylistManagerV2 : SharedObject<PlaylistManagerV2, MediaTh
 		}
 		global::PT.End();
 		global::PT.Start("update folders, push data, client lists");
-		bool flag = false;
-		PlaylistFolder[] array2 = _playlistfolders.Values.ToArray();
-		foreach (PlaylistFolder playlistFolder in array2)
+		bool folderChanged = false;
+		PlaylistFolder[] folderSnapshot = _playlistfolders.Values.ToArray();
+		foreach (PlaylistFolder playlistFolder in folderSnapshot)
 		{
 			if (playlistFolder.EndMutation(mutated))
 			{
-				num2++;
+				dirtyFolderCount++;
 				if (playlistFolder.NeedsSave)
 				{
 					playlistFolder.NeedsSave = false;
@@ -678,15 +678,15 @@ public partial class PlaylistManagerV2 : SharedObject<PlaylistManagerV2, MediaTh
 						_library.PlaylistDb.Put(playlistFolder.ToDataMessage());
 					}
 				}
-				flag = true;
+				folderChanged = true;
 			}
 		}
 		// Counts are pushed only when something was dirty, and still through the ten-minute
 		// throttle.
-		if (num > 0 || num2 > 0)
+		if (dirtyPlaylistCount > 0 || dirtyFolderCount > 0)
 		{
 			_UpdatePushData();
-			Log.WriteTrace($"finished updating {num} dirty playlists and {num2} dirty playlist folders");
+			Log.WriteTrace($"finished updating {dirtyPlaylistCount} dirty playlists and {dirtyFolderCount} dirty playlist folders");
 		}
 		global::PT.End();
 		if (_clientlistsneedsort)
@@ -698,7 +698,7 @@ public partial class PlaylistManagerV2 : SharedObject<PlaylistManagerV2, MediaTh
 			global::PT.End();
 			return true;
 		}
-		return flag;
+		return folderChanged;
 	}
 
 	/// <summary>

@@ -710,7 +710,7 @@ namespace Zalsabex.Broker.ZalsabexApi
         {
             try
             {
-                string text = req.Name;
+                string name = req.Name;
                 Base.JDictionary jdictionary = null;
                 // Only JSON bodies are decoded. JSON that is not an object decodes to null and is
                 // treated like a body-less request.
@@ -723,41 +723,41 @@ namespace Zalsabex.Broker.ZalsabexApi
                 // The name is split at the first '/'. For example,
                 // "com.roonlabs.transport:2/control" becomes service "com.roonlabs.transport:2"
                 // and request "control". Any later slashes stay in the request part.
-                int num1 = text.IndexOf('/');
-                if (num1 == -1)
+                int slashIndex = name.IndexOf('/');
+                if (slashIndex == -1)
                 {
                     rcx.Complete("InvalidRequest", new JDictionary {
                         {
                             "message",
-                            string.Format("invalid request: name should look like com.roonlabs.servicename:1/something", text)
+                            string.Format("invalid request: name should look like com.roonlabs.servicename:1/something", name)
                         }
                     });
                     return;
                 }
 
-                var text2 = text.Substring(0, num1);
-                var text3 = text.Substring(num1 + 1);
+                var serviceName = name.Substring(0, slashIndex);
+                var requestName = name.Substring(slashIndex + 1);
                 // Authorization is checked before the service lookup. An unknown service also gets
                 // "Unauthorized", so both cases look the same to the client.
-                if (!_registry.CheckAuthorization(rcx, text2, text3, jdictionary))
+                if (!_registry.CheckAuthorization(rcx, serviceName, requestName, jdictionary))
                 {
                     rcx.Complete("Unauthorized", null);
                     return;
                 }
 
                 ApiService apiservice;
-                if (_registry.LocalServices.TryGetValue(text2, out apiservice))
+                if (_registry.LocalServices.TryGetValue(serviceName, out apiservice))
                 {
                     var apiservicerawrequest = apiservice as ApiServiceRawRequest;
                     // The raw path is used only when the service supports it, the body was not a
                     // JSON object, and a content type is present.
                     if (((apiservicerawrequest != null) && (jdictionary == null)) && (!string.IsNullOrEmpty(req.ContentType)))
                     {
-                        apiservicerawrequest.OnRawRequestReceived(rcx, text2, text3, req);
+                        apiservicerawrequest.OnRawRequestReceived(rcx, serviceName, requestName, req);
                     }
                     else
                     {
-                        apiservice.OnRequestReceived(rcx, text2, text3, jdictionary);
+                        apiservice.OnRequestReceived(rcx, serviceName, requestName, jdictionary);
                     }
                 }
                 else
