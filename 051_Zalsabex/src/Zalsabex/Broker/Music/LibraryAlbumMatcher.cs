@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Zalsabex.Broker.Api;
-using RRD1354 = Zalsabex.BitsManagement.Bits;
+using Bits = Zalsabex.BitsManagement.Bits;
 using Zalsabex.Audio;
 using AlbumRelationshipType = Eldelin.Msg.Metadata.AlbumRelationshipType;
 
@@ -208,7 +208,7 @@ namespace Zalsabex.Broker.Music {
 
          // Passthrough is possible only while this flag reads false. When it reads true, every
          // album goes through the full filter.
-         _passthrough = !RRD1354.Get("zalsabex.broker.core.rrd1354_legacy").GetBool(false);
+         _passthrough = !Bits.Get("zalsabex.broker.core.rrd1354_legacy").GetBool(false);
          if (_passthrough)
             _passthrough = _ComputeUnfiltered();
          if (QueryManager.Trace)
