@@ -365,7 +365,7 @@ namespace Zalsabex.Storage
             }
         }
 
-        // Default ignore patterns used by LocalStorageBackend and CifsBackend (AME-6073)
+        // Default ignore patterns used by LocalStorageBackend and CifsBackend
         // Prior to this they were comprised of various other patterns which doesn't allow callers to easily identify their intent
         public static string [] DefaultIgnorePatterns
         {
@@ -385,7 +385,7 @@ namespace Zalsabex.Storage
             return new string[] { sep + "tmp" + sep, sep + "temp" + sep, sep + ".", ".pmbmf" + sep, sep + "#snapshot" + sep };
         }
 
-        // Mandatory ignore pattersn used by LocalStorageBackend and CifsBackend (AME-5995)
+        // Mandatory ignore pattersn used by LocalStorageBackend and CifsBackend
         public static string [] MandatoryIgnorePatterns
         {
             get

@@ -47,7 +47,7 @@ namespace Zalsabex.Broker {
 		Bit _bit_profile_duplicate_objects = Bits.Get("zalsabex.broker.core.trace_for_duplicates_objects");
 		Bit _bit_profile_duplicate_objects_interval = Bits.Get("zalsabex.broker.core.trace_for_duplicates_objects_interval");
 
-		// RRD-1354 cost probe accumulators (sums per log window; reset after logging)
+		// Cost probe accumulators (sums per log window; reset after logging)
 		long _probe_acc_ticks, _probe_acc_count;     // membership pass cost
 		long _probe_rec_ticks, _probe_rec_members;   // reconcile cost + members walked
 		long _probe_skips, _probe_inversions, _probe_unflagged_inv, _probe_scans;
@@ -275,7 +275,7 @@ namespace Zalsabex.Broker {
 				return;
 			}
 
-			// RRD-1354 cost probe: times the re-sort of the notified items below.
+			// Cost probe: times the re-sort of the notified items below.
 			bool _probe = _bit_cost_probe.GetBool(false) && _itemstoresort.Count > 0;
 			int _probe_k = _itemstoresort.Count;
 			long _probe_t0 = _probe ? Stopwatch.GetTimestamp() : 0;

@@ -377,7 +377,7 @@ namespace Eldelin.Broker.Transport
 
                 _MaybeRecordPlay(natural);
 
-                // DB-206: channel track play logging
+                // Channel track play logging
                 if (_ll_channelplayer is not null && _channel is not null)
                 {
                     _MaybeRecordChannelPlay(natural);
@@ -505,7 +505,7 @@ namespace Eldelin.Broker.Transport
         internal void LL_Pause(bool paused)
         {
             // If we're pausing and then un-pausing while we wait, we want to
-            // cancel the suspend - MUSO-46822
+            // cancel the suspend
             if (paused)
             {
                 // Bumping the sequence on resume makes a delayed suspend that is still pending

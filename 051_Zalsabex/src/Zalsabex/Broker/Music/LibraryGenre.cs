@@ -35,7 +35,7 @@ public class LibraryGenre : LibraryObject<LibraryGenre>, GenreLite, ITextSearchN
 
     // local : number of library objects, like album tracks and works, that reference this genre
     // metadata : number of periodical and edited metadata references to this genre
-    // edit : number of library table references to this genre : TUNEDB-2297
+    // edit : number of library table references to this genre
     private int _local_refcnt, _metadata_refcnt, _edit_refcnt;
 
     private CheapSet<LibraryTag> _tags;

@@ -179,7 +179,7 @@ internal class LibraryTrackMatcher
             _directory = _criteria.RequireInDirectory;
         }
 
-        // Migration bit, see RRD-1354. Implementation routed through BITS so it's easy
+        // Migration bit. Implementation routed through BITS so it's easy
         // to switch easily between the previous version and the new one.
         _passthrough = !Bits.Get("zalsabex.broker.core.rrd1354_legacy").GetBool() && _ComputeUnfiltered();
         if (QueryManager.Trace)
@@ -231,7 +231,6 @@ internal class LibraryTrackMatcher
     // Some common-case boolean/range/most-played checks that must stay cheap.
     // When there is literally nothing to filter on, bypass them all and hit
     // right here.
-    // See RRD-1354
     private bool _ComputeUnfiltered()
     {
         if (_criteria.RequireIsBannedAlbum ||

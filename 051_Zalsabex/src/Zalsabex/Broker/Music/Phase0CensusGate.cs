@@ -1,7 +1,7 @@
 namespace Zalsabex.Broker.Music
 {
 	/// <summary>
-	/// Policy for running the ADR-0001 Phase 0 census: run while a census epoch
+	/// Policy for running the Phase 0 census: run while a census epoch
 	/// lacks an acknowledged completion, suppress once it has. A disabled gate
 	/// never runs.
 	///

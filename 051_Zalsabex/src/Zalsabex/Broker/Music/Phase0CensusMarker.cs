@@ -5,7 +5,7 @@ namespace Zalsabex.Broker.Music
 {
 	/// <summary>
 	/// The persisted record that a census epoch was already completed and accepted:
-	/// the suppression authority behind ADR-0001's one automatic run per census
+	/// the suppression authority behind the one automatic run per census
 	/// epoch.
 	///
 	/// It carries the append-only history of completions, with the most recent

@@ -87,7 +87,7 @@ namespace Eldelin.Broker.Music.Radio
 		/// </summary>
 		private List<TrackLite> _GetLimitToSeedTracks()
 		{
-			// RRD-1305: scan without banned tracks first; only when that finds nothing, scan again allowing banned tracks.
+			// Scan without banned tracks first; only when that finds nothing, scan again allowing banned tracks.
 			var primary = _GetLimitToSeedTracks(false);
 			// A count of one is enough to keep the strict result. The fallback is never merged
 			// with it.
@@ -372,7 +372,7 @@ namespace Eldelin.Broker.Music.Radio
 			// Banned tracks are always refused here, even when the seed list came from the banned
 			// fallback. So a fallback-only seed can end up with an empty pool.
 			bool ok = RadioUtils.CanPlayTrack(_library, track, _profileid, false, allowbanned: false);
-			// RRD-1305 diagnostic: log banned or hidden tracks together with the pick decision.
+			// Diagnostic: log banned or hidden tracks together with the pick decision.
 			if (_rrd1305_bit.GetBool())
 			{
 				var libtrack = track as LibraryTrack;
@@ -427,7 +427,7 @@ namespace Eldelin.Broker.Music.Radio
 			// This is diagnostic output only and is switched by the debug bit.
 			if (_rrd1305_bit.GetBool() && item.Count > 0)
 			{
-				// RRD-1305 diagnostic: report each track added to a seed item, with its banned flag, so we can see
+				// Diagnostic: report each track added to a seed item, with its banned flag, so we can see
 				// whether a banned (is_banned=true) track actually survived into the radio's candidate pool.
 				var guid = _profileid.ToProfileGuid();
 				var sb = new System.Text.StringBuilder();
