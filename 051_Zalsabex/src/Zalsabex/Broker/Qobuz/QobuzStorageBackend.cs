@@ -32,7 +32,7 @@ internal partial class QobuzStorageBackend : StreamingStorageBackend
 
     private readonly object _lock = new();
 
-    public override int CurrentSyncVersion => 6;
+    public override int CurrentSyncVersion => _current_sync_version;
 
     protected override bool HasAuthoritativeFullResyncCompletenessGate => true;
 
@@ -672,8 +672,7 @@ internal partial class QobuzStorageBackend : StreamingStorageBackend
 
     public override string GetDisplayPathOrUrlSync(Sooid filekey)
     {
-        string path = null;
-        return path;
+        return null;
     }
 
     public override void GetLocalPath(Sooid filekey, Callback<string> cb_path)
@@ -683,8 +682,7 @@ internal partial class QobuzStorageBackend : StreamingStorageBackend
 
     public override string GetLocalPathSync(Sooid filekey)
     {
-        string path = null;
-        return path;
+        return null;
     }
 
     public override DeletePreviewStatus PreviewDelete(Sooid filekey, out IDictionary<string, string> out_data)
