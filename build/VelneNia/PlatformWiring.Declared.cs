@@ -1,2 +1,2 @@
-// The one line the composition needs: it names this executable's wiring (048_Zalsabex/src/VelneNia/PlatformWiring.cs).
+// The one line the composition needs: it names this executable's wiring (build/VelneNia/VelneNia/PlatformWiring.cs).
 [assembly: Zalsabex.Platform.PlatformWiring(typeof(VelneNia.PlatformWiring))]

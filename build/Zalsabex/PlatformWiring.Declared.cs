@@ -1,2 +1,2 @@
-// The one line the composition needs: it names this executable's wiring (066_Zalsabex/src/Zalsabex/PlatformWiring.cs).
+// The one line the composition needs: it names this executable's wiring (build/Zalsabex/Zalsabex/PlatformWiring.cs).
 [assembly: Zalsabex.Platform.PlatformWiring(typeof(Zalsabex.PlatformWiring))]

@@ -4,6 +4,6 @@
 set -e
 here=$(dirname "$0")
 out=$1; shift
-name=$(sed -n 's/.*const string DLL = "\(.*\)";/\1/p' "$here/../../068_Zalsabex/src/Zalsabex/Media/Native.cs")
+name=$(sed -n 's/.*const string DLL = "\(.*\)";/\1/p' "$here/../../src/Zalsabex/Media/Native.cs")
 mkdir -p "$out"
 cc -shared -fPIC -O2 -Wall -o "$out/lib$name.so" "$here"/*.c "$@"

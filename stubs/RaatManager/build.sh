@@ -4,6 +4,6 @@
 set -e
 here=$(dirname "$0")
 out=$1; shift
-name=$(sed -n 's/.*DllImport( "\([a-z]*\)".*/\1/p' "$here/../../110_Zalsabex/src/Main.cs" | head -1)
+name=$(sed -n 's/.*DllImport( "\([a-z]*\)".*/\1/p' "$here/../../build/RAATServer/Zalsabex/Main.cs" | head -1)
 mkdir -p "$out"
 cc -shared -fPIC -O2 -Wall -o "$out/lib$name.so" "$here"/*.c -lpthread "$@"
