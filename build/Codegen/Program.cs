@@ -1,5 +1,5 @@
 /// <summary>
-/// The remote-API generator's start: 001's <c>Codegen.main</c> carries F#'s <c>[EntryPoint]</c>,
+/// The remote-API generator's start: <c>Eldelin.Broker.Remoting.Codegen.main</c> carries F#'s <c>[EntryPoint]</c>,
 /// and a C# program starts from a method named <c>Main</c>.
 /// </summary>
 static class Program

@@ -1,7 +1,7 @@
 namespace Zalsabex
 {
     /// <summary>
-    /// RAATServer's start: 110's RAATServerApp.Go is the program's body. The name gives the
+    /// RAATServer's start: RAATServerApp.Go (Zalsabex/Main.cs) is the program's body. The name gives the
     /// program its data directory ("RAATServer" plus the modifier, where the client looks for it).
     /// </summary>
     static class RAATServerProgram

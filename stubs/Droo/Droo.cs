@@ -1,4 +1,4 @@
-// Cairo: a binding to the cairo 2D graphics library with the members 069_QuameRio's DrooSurface,
+// Cairo: a binding to the cairo 2D graphics library with the members QuameRio's DrooSurface,
 // DrooGradient and CanvasWidget call. No registry serves the binding these files were written
 // against, so this is a small replacement bound to the system's cairo (Debian's libcairo2). The
 // files name cairo by its Windows file name, libcairo-2.dll, in their own imports too; the

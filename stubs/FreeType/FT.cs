@@ -1,4 +1,4 @@
-// FreeType binding: the calls and records the text parts use (src/Harfbuzz, 125_Caltevia), bound
+// FreeType binding: the calls and records the text parts use (src/Harfbuzz, src/Caltevia), bound
 // to the system's FreeType library (Debian's libfreetype-dev links libfreetype.so). No registry
 // serves the binding these parts were written against, so this is a small replacement with only
 // what they call. Records follow FreeType's public C layout for 64-bit Linux and macOS, where C

@@ -1,5 +1,5 @@
 /* Part of the replacement for the maker's native media library (see MediaNative.csproj): the audio
- * analysis of 068's AudioExtractionService.Analyze (raltadex_analyze and
+ * analysis of Zalsabex.Media's AudioExtractionService.Analyze (raltadex_analyze and
  * raltadex_analyze_free_spectrogram). The decoder's samples are measured as the library's
  * analysis reads them: EBU R128 loudness (LUFS), loudness range (LU), true and sample peak per
  * channel (dB) by libebur128; length; where the sound starts and ends (above -60 dBFS); a

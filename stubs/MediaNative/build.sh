@@ -1,5 +1,5 @@
 #!/bin/sh
-# Compiles this folder's C files into the shared library under the name that 068's
+# Compiles this folder's C files into the shared library under the name that
 # Zalsabex.Media.Native imports (read from that file). $1: output folder; the rest: libraries to link.
 set -e
 here=$(dirname "$0")

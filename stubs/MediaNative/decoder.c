@@ -1,5 +1,5 @@
 /* Part of the replacement for the maker's native media library (see MediaNative.csproj): the
- * decoder of 068's Decoder and AudioExtractionService (raltadex_decoder_*). It reads from a media
+ * decoder of Zalsabex.Media's Decoder and AudioExtractionService (raltadex_decoder_*). It reads from a media
  * file handle and hands the work on to Debian's libraries: libFLAC for FLAC (and FLAC in Ogg),
  * libmpg123 for MPEG audio, libsndfile for WAV, AIFF and Ogg Vorbis. Samples come out
  * interleaved, as 32-bit integers justified to the top bit (what DspHelper.RepackFrom32 takes)

@@ -1,5 +1,5 @@
 /* Part of the replacement for the maker's native media library (see MediaNative.csproj): the
- * sample arithmetic of the playback path (115's AudioStreamNative as the zone players, bit depth,
+ * sample arithmetic of the playback path (Zalsabex.Audio's AudioStreamNative as the zone players, bit depth,
  * gain, channel map and phase streams call it): integer samples are interleaved little-endian
  * 16-, 24- or 32-bit, floating-point samples interleaved doubles with full scale at 1.0. A count
  * of samples (nsamples) is per channel. Narrowing to fewer bits rounds and clips, with TPDF dither
@@ -178,7 +178,7 @@ void zalsabex_dsp_crossfade(const double *fadein, const double *fadeout, double 
     }
 }
 
-/* The playback path's check for an MQA stream (051's FormatDetectAudioSignal). No MQA decoder or
+/* The playback path's check for an MQA stream (the broker's FormatDetectAudioSignal). No MQA decoder or
  * detector is here, so no stream is recognised as one: 0, with no original rate. */
 int zalsabex_dsp_flags(const int32_t *samples, int channels, int nsamples, int *out_orfs)
 {

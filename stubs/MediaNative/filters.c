@@ -1,5 +1,5 @@
 /* Part of the replacement for the maker's native media library (see MediaNative.csproj): the IIR
- * filter of 115's IIRStream (the parametric equalisers): per channel a cascade of second-order
+ * filter of Zalsabex.Audio's IIRStream (the parametric equalisers): per channel a cascade of second-order
  * sections with a0 = 1, run in transposed direct form II over interleaved doubles, in place or
  * not. A section added for channel -1 goes on every channel. The crossfeed calls of the same class
  * (bs2b_*) are libbs2b's own, which the library is linked against. */

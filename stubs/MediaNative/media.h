@@ -1,5 +1,5 @@
 /* Part of the replacement for the maker's native media library (see MediaNative.csproj): the
- * declarations its C files share. The enum values are those of 068's Zalsabex.Media (IoStatus,
+ * declarations its C files share. The enum values are those of Zalsabex.Media (IoStatus,
  * TagStatus, DecoderStatus, EncoderStatus, FileFormat) and the structs are laid out as the C#
  * side marshals them (a C# bool field in a marshalled struct is a 4-byte int). */
 #ifndef MEDIA_H
@@ -32,7 +32,7 @@ enum fileformat {
     FMT_WMA, FMT_DSF, FMT_DFF, FMT_OGGFLAC, FMT_SMVL, FMT_MKV
 };
 
-/* 068's RaltadexTag, RaltadexTagList, RaltadexCover. */
+/* Zalsabex.Media's RaltadexTag, RaltadexTagList, RaltadexCover. */
 struct media_tag { const char *name; size_t name_len; const char *value; size_t value_len; int32_t has_value; };
 struct media_taglist { size_t count; struct media_tag *tags; int32_t has_value; };
 struct media_cover { void *data; size_t length; int32_t has_value; };

@@ -1,5 +1,5 @@
 #!/bin/sh
-# Compiles this folder's C files into the shared library under the name 110's RAATServer imports
+# Compiles this folder's C files into the shared library under the name the RAATServer imports
 # (read from its DllImport). $1: output folder.
 set -e
 here=$(dirname "$0")

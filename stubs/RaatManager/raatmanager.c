@@ -1,4 +1,4 @@
-/* Stand-in for the maker's native audio device manager (the library 110's RAATServer imports as
+/* Stand-in for the maker's native audio device manager (the library the RAATServer imports as
  * "raatmanager"), which is not here and drives audio devices this machine lacks. A manager is
  * created with its machine's description, logs through the caller's callback, runs until it is
  * stopped and finds no device: it serves no device protocol, so it reports no discovery data

@@ -1,6 +1,6 @@
 // Stand-in for the maker's search service, a server of the maker's that can't be had here. It
-// answers the library search's two calls (076 SearchServiceProxy.Search3 and InstantSearch3) from
-// what the request carries alone, with 076's contracts: no catalogue, no dependencies (Deps is
+// answers the library search's two calls (SearchServiceProxy.Search3 and InstantSearch3) from
+// what the request carries alone, with the proxy's contracts: no catalogue, no dependencies (Deps is
 // empty). search3 answers each list of candidates as its result rows by client id, ordered by the
 // candidate's own score, and the best candidate as the top result; instantsearch3 answers the same
 // candidates, ranked the same way, as its top results. Both take at most `count` of each. Any other

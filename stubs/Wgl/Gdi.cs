@@ -1,4 +1,4 @@
-// Stand-in for the gdi32 pixel-format calls (Windows' device contexts) that 069's WGL loader
+// Stand-in for the gdi32 pixel-format calls (Windows' device contexts) that QuameRio's WGL loader
 // makes: this machine has no device context, so no pixel format is chosen or set.
 using System;
 

@@ -1,5 +1,5 @@
 #!/bin/sh
-# Compiles this folder's C files into libimagescaler.so, the name 038's NativeUtils.scale imports.
+# Compiles this folder's C files into libimagescaler.so, the name Meltelio's NativeUtils.scale imports.
 # $1: output folder; the rest: libraries to link.
 set -e
 here=$(dirname "$0")

@@ -1,4 +1,4 @@
-/* Part of the replacement for the image codec library 038's Meltelio imports as "jpegdds" (see
+/* Part of the replacement for the image codec library Meltelio imports as "jpegdds" (see
  * jpegdds.csproj): BMP decoding (Meltelio.BmpDecoder) by stb_image (Debian's libstb), as packed
  * RGBA rows (4 channels, what the caller copies). The buffer goes back through bmp_free_buf. */
 #include <stb/stb_image.h>

@@ -1,5 +1,5 @@
 #!/bin/sh
-# Compiles this folder's C files into libjpegdds.so, the name 038's Meltelio image codecs import.
+# Compiles this folder's C files into libjpegdds.so, the name Meltelio image codecs import.
 # $1: output folder; the rest: libraries to link.
 set -e
 here=$(dirname "$0")

@@ -1,4 +1,4 @@
-/* Part of the replacement for the image codec library 038's Meltelio imports as "jpegdds" (see
+/* Part of the replacement for the image codec library Meltelio imports as "jpegdds" (see
  * jpegdds.csproj): GIF decoding (Meltelio.GifDecoder) by giflib. The first frame is drawn on the
  * GIF's canvas filled with its background colour, as packed RGB rows (3 channels, what the caller
  * copies); transparent pixels show the background. The buffer goes back through gif_free_buf. */

@@ -1,4 +1,4 @@
-/* Part of the replacement for the image codec library 038's Meltelio imports as "jpegdds" (see
+/* Part of the replacement for the image codec library Meltelio imports as "jpegdds" (see
  * jpegdds.csproj): JPEG decoding and encoding (Meltelio.JpegDecoder, Meltelio.JpegEncoder) by
  * libjpeg. read_jpeg reads the header and picks the output size: the smallest of libjpeg's 1/8
  * steps that still covers the wanted size (the full size when none is wanted), in 3 (RGB) or 4

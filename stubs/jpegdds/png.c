@@ -1,4 +1,4 @@
-/* Part of the replacement for the image codec library 038's Meltelio imports as "jpegdds" (see
+/* Part of the replacement for the image codec library Meltelio imports as "jpegdds" (see
  * jpegdds.csproj): PNG decoding and encoding (Meltelio.PNG) by libpng. DecodeHeader returns a
  * handle with the size and the channels the pixels come out in: 1 (grey), 3 (RGB) or 4 (RGBA,
  * for any image with alpha or transparency); DecodeData writes packed rows into the caller's

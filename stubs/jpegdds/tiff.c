@@ -1,4 +1,4 @@
-/* Part of the replacement for the image codec library 038's Meltelio imports as "jpegdds" (see
+/* Part of the replacement for the image codec library Meltelio imports as "jpegdds" (see
  * jpegdds.csproj): TIFF decoding (Meltelio.TiffDecoder) by libtiff, read from memory.
  * tiff_decode_header gives the first image's size and answers 0, or 1 when libtiff rejects the
  * data; tiff_decode gives it as packed RGBA rows (4 channels, top row first), a buffer that goes

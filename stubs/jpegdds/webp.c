@@ -1,4 +1,4 @@
-/* Part of the replacement for the image codec library 038's Meltelio imports as "jpegdds" (see
+/* Part of the replacement for the image codec library Meltelio imports as "jpegdds" (see
  * jpegdds.csproj): WebP decoding (Meltelio.WebpDecoder) by libwebp. webp_getinfo gives the size
  * and answers non-zero when the data is WebP; webp_decode writes RGBA rows of the given stride
  * into the caller's buffer and returns it, or no pointer on failure. */

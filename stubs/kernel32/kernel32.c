@@ -1,5 +1,5 @@
 /* Stand-in for the Windows kernel32 library, which this machine lacks: the entry points the
- * client's GPU exporters (066's NvOptimusEnablementExporter and
+ * client's GPU exporters (the client program's NvOptimusEnablementExporter and
  * AmdPowerXpressRequestHighPerformanceExporter) call as the client starts, and the server's
  * power request (SetThreadExecutionState, below). GetModuleHandleEx finds a module only
  * when the dynamic loader already holds it under that name (dlopen with RTLD_NOLOAD); the client's

@@ -7,10 +7,10 @@ namespace RemotingClient;
 
 /// <summary>
 /// The backups and search tests' client (tests/Zalsabex.Tests/Backups/BackupsOverRemotingTests.cs,
-/// Transport/ExtensionBrowseTests.cs). It connects through the helper's connection (026
+/// Transport/ExtensionBrowseTests.cs). It connects through the helper's connection (its
 /// ZalsabexBrokerClient: SOOD, the v2 handshake, the session, the Broker service), then:
 /// `RemotingClient backups <broker id> <folder>` makes the calls of the client's backup settings
-/// (004 BrooBackups) on the folder, reached on the server's root drive as its file browser reaches
+/// (Zalsabex.Client's BrooBackups) on the folder, reached on the server's root drive as its file browser reaches
 /// it; `RemotingClient autocomplete <broker id> <text>` makes the client's search as the user types
 /// (Library.UnifiedAutocomplete). Each prints a line for what each call answers. Exits 3 when
 /// another server answered SOOD.
