@@ -5,8 +5,8 @@ using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Sends a list of autocomplete results by reference, its client copy RemoteClasses.cs' proxy;
-/// written as the remoting generator (001) writes it for DataList&lt;AutocompleteResult&gt;, which
-/// UnifiedAutocompleteSearchResults carries.
+/// written as the remoting generator (Codegen) writes it for DataList&lt;AutocompleteResult&gt;,
+/// which UnifiedAutocompleteSearchResults carries.
 /// </summary>
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AutocompleteResult___Adapter : ITypeAdapter {
     readonly IRemotingContext _cx;

@@ -4,7 +4,7 @@ using Base;
 using Zalsabex.Broker.Remoting;
 
 /// <summary>
-/// Sends an album's discs by reference, as the remoting generator (001) writes it for
+/// Sends an album's discs by reference, as the remoting generator (Codegen) writes it for
 /// DataList&lt;Disc&gt;, which AlbumLite carries.
 /// </summary>
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Disc___Adapter : ITypeAdapter {

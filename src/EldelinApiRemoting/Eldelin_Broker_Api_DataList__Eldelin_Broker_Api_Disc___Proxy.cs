@@ -5,7 +5,7 @@ using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// The client's read-only copy of an album's discs, replaced whole from its updates; as the
-/// remoting generator (001) writes it.
+/// remoting generator (Codegen) writes it.
 /// </summary>
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Disc___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Disc___Proxy,Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Disc> {
     readonly IRemotingContext _cx;

@@ -1,6 +1,6 @@
 using Zalsabex.Broker.Remoting;
 
-// GetTypes, in the form 001's generator prints it, written from the adapters in the build: each
+// GetTypes, in the form Codegen prints it, written from the adapters in the build: each
 // adapter's Serialize tags give its properties, its Call cases its method ids and the NotifyEvent ids
 // its Bind hooks up its events. Members are named by the type described, so a name maps back to one
 // id; overloads add their parameters.

@@ -40,7 +40,7 @@ namespace QuameRio
 		void CommitPasswordInput();
 		void ChangePasswordInput(PointF? p, SizeF? s);
 
-		// What the desktop shell (081's RootDesktop) asks of its window; OpenGlWindow is the Windows one.
+		// What the desktop shell (RootDesktop) asks of its window; OpenGlWindow is the Windows one.
 		System.Drawing.Icon Icon { set; }
 		bool IsMaximized { get; }
 		/// <summary>The primary screen's size in engine units.</summary>

@@ -2,7 +2,7 @@ using System.Runtime.CompilerServices;
 using Zalsabex.Platform;
 
 // Under the test host the entry assembly is the runner, so the test assembly declares the one
-// wiring the facades compose from in this process: the server's, compiled in from 029.
+// wiring the facades compose from in this process: the server's, compiled in from build/TeldeVel.
 [assembly: PlatformWiring(typeof(TeldeVel.PlatformWiring))]
 
 namespace Zalsabex.Tests.Platform

@@ -77,7 +77,7 @@ namespace Zalsabex.Broker.Api
     {
         /// <summary>
         /// The property numbers AlbumLite's remoting proxy reads: the ids of AlbumLite's type
-        /// descriptor (033 TypeDirectory), after AlbumLite's own.
+        /// descriptor (src/EldelinApiRemoting's TypeDirectory), after AlbumLite's own.
         /// </summary>
         public enum Property
         {

@@ -11,8 +11,8 @@ namespace Zalsabex.Broker.Api {
 [ByRef]
 public interface AlbumLite : AlbumBase , FavoriteLite , ListenLaterLite {
 	/// <summary>
-	/// The property numbers a remoting proxy reads: the ids of AlbumLite's type descriptor (033
-	/// TypeDirectory), where AlbumBase's follow these.
+	/// The property numbers a remoting proxy reads: the ids of AlbumLite's type descriptor (the
+	/// TypeDirectory in src/EldelinApiRemoting), where AlbumBase's follow these.
 	/// </summary>
 	public new enum Property
 	{

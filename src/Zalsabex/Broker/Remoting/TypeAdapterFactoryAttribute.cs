@@ -4,7 +4,7 @@ namespace Zalsabex.Broker.Remoting
 {
 	/// <summary>
 	/// Names the wire type a generated adapter serves, and for a generic one the hash of its type
-	/// arguments (033's Edit* adapters carry it).
+	/// arguments (the Edit* adapters in src/EldelinApiRemoting carry it).
 	/// </summary>
 	[AttributeUsage(AttributeTargets.Class, Inherited = false, AllowMultiple = false)]
 	public class TypeAdapterFactoryAttribute : Attribute
