@@ -1,7 +1,7 @@
 /* Part of the replacement for the maker's native media library (see MediaNative.csproj): the
- * decoder of Zalsabex.Media's Decoder and AudioExtractionService (raltadex_decoder_*). It reads from a media
- * file handle and hands the work on to Debian's libraries: libFLAC for FLAC (and FLAC in Ogg),
- * libmpg123 for MPEG audio, libsndfile for WAV, AIFF and Ogg Vorbis. Samples come out
+ * decoder of Zalsabex.Media's Decoder and AudioExtractionService (raltadex_decoder_*). It reads
+ * from a media file handle and hands the work on to Debian's libraries: libFLAC for FLAC (and FLAC
+ * in Ogg), libmpg123 for MPEG audio, libsndfile for WAV, AIFF and Ogg Vorbis. Samples come out
  * interleaved, as 32-bit integers justified to the top bit (what DspHelper.RepackFrom32 takes)
  * or as doubles in [-1, 1]. A format none of them decodes (AAC, ALAC, WMA, DSD, ...) still gets a
  * handle, whose calls answer DecoderStatus.ErrorUnsupported. The decoder does not own the file. */

@@ -1,12 +1,12 @@
 /* Part of the replacement for the maker's native media library (see MediaNative.csproj): the
- * sample arithmetic of the playback path (Zalsabex.Audio's AudioStreamNative as the zone players, bit depth,
- * gain, channel map and phase streams call it): integer samples are interleaved little-endian
- * 16-, 24- or 32-bit, floating-point samples interleaved doubles with full scale at 1.0. A count
- * of samples (nsamples) is per channel. Narrowing to fewer bits rounds and clips, with TPDF dither
- * of one step of the output unless the dither type is None; the clipped samples are counted.
- * Fades and crossfades are linear. The resampler, DSD, noise-shaping and convolution calls of the
- * same class are not here (the IIR filter is in filters.c). Also the playback path's MQA check
- * (zalsabex_dsp_flags), which finds none. */
+ * sample arithmetic of the playback path (Zalsabex.Audio's AudioStreamNative as the zone players,
+ * bit depth, gain, channel map and phase streams call it): integer samples are interleaved
+ * little-endian 16-, 24- or 32-bit, floating-point samples interleaved doubles with full scale at
+ * 1.0. A count of samples (nsamples) is per channel. Narrowing to fewer bits rounds and clips,
+ * with TPDF dither of one step of the output unless the dither type is None; the clipped samples
+ * are counted. Fades and crossfades are linear. The resampler, DSD, noise-shaping and convolution
+ * calls of the same class are not here (the IIR filter is in filters.c). Also the playback path's
+ * MQA check (zalsabex_dsp_flags), which finds none. */
 #include <stdint.h>
 #include <string.h>
 #include <math.h>
@@ -178,8 +178,8 @@ void zalsabex_dsp_crossfade(const double *fadein, const double *fadeout, double 
     }
 }
 
-/* The playback path's check for an MQA stream (the broker's FormatDetectAudioSignal). No MQA decoder or
- * detector is here, so no stream is recognised as one: 0, with no original rate. */
+/* The playback path's check for an MQA stream (the broker's FormatDetectAudioSignal). No MQA
+ * decoder or detector is here, so no stream is recognised as one: 0, with no original rate. */
 int zalsabex_dsp_flags(const int32_t *samples, int channels, int nsamples, int *out_orfs)
 {
     (void)samples; (void)channels; (void)nsamples;

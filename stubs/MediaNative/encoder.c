@@ -1,11 +1,11 @@
 /* Part of the replacement for the maker's native media library (see MediaNative.csproj): the
- * encoders. raltadex_encoder_* (Zalsabex.Media's AudioCompressionService and Encoder) write a FLAC file with
- * libFLAC from interleaved 32-bit samples justified to the top bit, as the decoder gives them;
- * the AAC formats have no encoder here, so creating one gives no handle (UnsupportedFormat).
- * The broker's mobile downloads call libFLAC's FLAC__stream_encoder_* and libopusenc's ope_* under this
- * library's name: those are libFLAC's and libopusenc's own, which the library is linked against
- * (a symbol looked up in it is found in them). ope_encoder_music_setup is the one call of that
- * set that libopusenc has not: it sets the bit rate and the music signal type. */
+ * encoders. raltadex_encoder_* (Zalsabex.Media's AudioCompressionService and Encoder) write a FLAC
+ * file with libFLAC from interleaved 32-bit samples justified to the top bit, as the decoder gives
+ * them; the AAC formats have no encoder here, so creating one gives no handle (UnsupportedFormat).
+ * The broker's mobile downloads call libFLAC's FLAC__stream_encoder_* and libopusenc's ope_* under
+ * this library's name: those are libFLAC's and libopusenc's own, which the library is linked
+ * against (a symbol looked up in it is found in them). ope_encoder_music_setup is the one call of
+ * that set that libopusenc has not: it sets the bit rate and the music signal type. */
 #include <stdlib.h>
 #include <uchar.h>
 #include <FLAC/stream_encoder.h>

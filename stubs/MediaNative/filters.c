@@ -1,8 +1,8 @@
 /* Part of the replacement for the maker's native media library (see MediaNative.csproj): the IIR
- * filter of Zalsabex.Audio's IIRStream (the parametric equalisers): per channel a cascade of second-order
- * sections with a0 = 1, run in transposed direct form II over interleaved doubles, in place or
- * not. A section added for channel -1 goes on every channel. The crossfeed calls of the same class
- * (bs2b_*) are libbs2b's own, which the library is linked against. */
+ * filter of Zalsabex.Audio's IIRStream (the parametric equalisers): per channel a cascade of
+ * second-order sections with a0 = 1, run in transposed direct form II over interleaved doubles, in
+ * place or not. A section added for channel -1 goes on every channel. The crossfeed calls of the
+ * same class (bs2b_*) are libbs2b's own, which the library is linked against. */
 #include <stdlib.h>
 
 struct section { double a1, a2, b0, b1, b2, z1, z2; };

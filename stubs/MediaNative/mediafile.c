@@ -1,7 +1,7 @@
 /* Part of the replacement for the maker's native media library (see MediaNative.csproj): the media
- * file handles of Zalsabex.Media's MediaFile classes. A handle reads through the managed callbacks of
- * CustomMediaFile (open_custom), a local file (open, open_local, open_local_wide, open_stdio), or
- * a block of memory (open_ptr); open_buffered wraps another handle in a read buffer and owns it.
+ * file handles of Zalsabex.Media's MediaFile classes. A handle reads through the managed callbacks
+ * of CustomMediaFile (open_custom), a local file (open, open_local, open_local_wide, open_stdio),
+ * or a block of memory (open_ptr); open_buffered wraps another handle in a read buffer and owns it.
  * Every call answers with an IoStatus. Closing a handle calls the close callback it was given. */
 #include <stdio.h>
 #include <stdlib.h>

@@ -2,8 +2,8 @@
  * and cover calls of Zalsabex.Media's TagExtractionService (raltadex_dump_tags, raltadex_dump_cover,
  * raltadex_free_tags, raltadex_free_cover, raltadex_update_tags). Tags are read by Debian's
  * libraries: FLAC's Vorbis comments and pictures by libFLAC, MPEG audio's ID3 tags by libmpg123,
- * the tags of WAV, AIFF and Ogg Vorbis by libsndfile. Names come out as Zalsabex.Media's Tags and the
- * library's MusicTags read them: the usual fields under lower-case names (title, artist,
+ * the tags of WAV, AIFF and Ogg Vorbis by libsndfile. Names come out as Zalsabex.Media's Tags and
+ * the library's MusicTags read them: the usual fields under lower-case names (title, artist,
  * albumartist, album, tracknumber, trackcount, medianumber, mediacount, genre, date, ...), other
  * Vorbis comments and ID3 TXXX fields by their own name in lower case, other ID3 frames by their
  * frame id. Beside them: cover ("[image/png]" or "[image/jpeg]"), cover_size and

@@ -1,6 +1,6 @@
-// Stand-in for dwmapi (Windows' desktop window manager) as QuameRio's Windows window calls it: there is
-// no compositor here, so the timing query leaves the structure as it was (no refresh period) and
-// setting a window attribute fails (E_FAIL).
+// Stand-in for dwmapi (Windows' desktop window manager) as QuameRio's Windows window calls it:
+// there is no compositor here, so the timing query leaves the structure as it was (no refresh
+// period) and setting a window attribute fails (E_FAIL).
 using System;
 
 namespace QuameRio

@@ -1,8 +1,8 @@
-/* Replacement for the maker's image scaler that Meltelio's NativeUtils.scale imports as "imagescaler"
- * (see imagescaler.csproj): scale() resamples an 8-bit image of 1, 3 or 4 channels into the
- * caller's buffer (packed rows of dest_w * channels bytes) with pixman: each destination pixel
- * the average of the source pixels its box covers when shrinking, bilinear when growing, edges
- * padded. It answers 0, or non-zero for bad arguments or a failure. */
+/* Replacement for the maker's image scaler that Meltelio's NativeUtils.scale imports as
+ * "imagescaler" (see imagescaler.csproj): scale() resamples an 8-bit image of 1, 3 or 4 channels
+ * into the caller's buffer (packed rows of dest_w * channels bytes) with pixman: each destination
+ * pixel the average of the source pixels its box covers when shrinking, bilinear when growing,
+ * edges padded. It answers 0, or non-zero for bad arguments or a failure. */
 #include <stdlib.h>
 #include <string.h>
 #include <pixman.h>

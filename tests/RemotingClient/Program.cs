@@ -10,10 +10,10 @@ namespace RemotingClient;
 /// Transport/ExtensionBrowseTests.cs). It connects through the helper's connection (its
 /// ZalsabexBrokerClient: SOOD, the v2 handshake, the session, the Broker service), then:
 /// `RemotingClient backups <broker id> <folder>` makes the calls of the client's backup settings
-/// (Zalsabex.Client's BrooBackups) on the folder, reached on the server's root drive as its file browser reaches
-/// it; `RemotingClient autocomplete <broker id> <text>` makes the client's search as the user types
-/// (Library.UnifiedAutocomplete). Each prints a line for what each call answers. Exits 3 when
-/// another server answered SOOD.
+/// (Zalsabex.Client's BrooBackups) on the folder, reached on the server's root drive as its file
+/// browser reaches it; `RemotingClient autocomplete <broker id> <text>` makes the client's search
+/// as the user types (Library.UnifiedAutocomplete). Each prints a line for what each call answers.
+/// Exits 3 when another server answered SOOD.
 /// </summary>
 internal static class Program
 {

@@ -16,8 +16,8 @@ using Api = Zalsabex.Broker.Api;
 namespace Zalsabex.Tests.Client
 {
     /// <summary>
-    /// The desktop client's models (src/Zalsabex/Client/Models) driven as the screens drive them, on a
-    /// client root whose broker answers from the test.
+    /// The desktop client's models (src/Zalsabex/Client/Models) driven as the screens drive them,
+    /// on a client root whose broker answers from the test.
     /// </summary>
     public class ClientModelsTests
     {

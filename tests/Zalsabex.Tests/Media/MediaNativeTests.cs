@@ -9,8 +9,9 @@ using Xunit;
 namespace Zalsabex.Tests.Media
 {
     /// <summary>
-    /// The media library's jobs through Zalsabex.Media's services and the scanner's reader, on files made here:
-    /// a WAV tone written byte by byte, a FLAC made by the FLAC encoder and tagged by UpdateTags.
+    /// The media library's jobs through Zalsabex.Media's services and the scanner's reader, on
+    /// files made here: a WAV tone written byte by byte, a FLAC made by the FLAC encoder and
+    /// tagged by UpdateTags.
     /// </summary>
     public class MediaNativeTests : IDisposable
     {

@@ -9,7 +9,8 @@ namespace Zalsabex.Broker.Music
 {
     /// <summary>
     /// The members of Api.Library that the other partials hold under other names or not at all:
-    /// the discovery and drops calls that LibraryApi.Discover.Discography.cs and LibraryApi.LookupsAndDrops.cs answer with the client's context first, the
+    /// the discovery and drops calls that LibraryApi.Discover.Discography.cs and
+    /// LibraryApi.LookupsAndDrops.cs answer with the client's context first, the
     /// similar-performers call, the dismissal of recommendations, the corrupt-database simulation,
     /// and the support flags of each.
     /// </summary>

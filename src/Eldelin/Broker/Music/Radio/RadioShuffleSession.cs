@@ -87,7 +87,8 @@ namespace Eldelin.Broker.Music.Radio
 		/// </summary>
 		private List<TrackLite> _GetLimitToSeedTracks()
 		{
-			// Scan without banned tracks first; only when that finds nothing, scan again allowing banned tracks.
+			// Scan without banned tracks first; only when that finds nothing, scan again allowing
+			// banned tracks.
 			var primary = _GetLimitToSeedTracks(false);
 			// A count of one is enough to keep the strict result. The fallback is never merged
 			// with it.
