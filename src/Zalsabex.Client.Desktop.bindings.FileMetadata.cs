@@ -25,12 +25,12 @@ public static class TypeAdapter_Zalsabex_Broker_Api_FileMetadata
     }
     
     /// <summary>
-    /// This getter reads MediaNumber, the same property as media_number, not a separate value taken
-    /// from the filename.
+    /// Reads the filename-derived media number, which is kept apart from the tag value read through
+    /// media_number.
     /// </summary>
     public static Zendazo.Runtime.Value property_get_file_media_number(Zendazo.Runtime.Binding engine, object self)
     {
-        return engine.MakeDynamic(((Zalsabex.Broker.Api.FileMetadata)self).MediaNumber);
+        return engine.MakeDynamic(((Zalsabex.Broker.Api.FileMetadata)self).MediaNumberFromFilename);
     }
     
     public static Zendazo.Runtime.Value property_get_date(Zendazo.Runtime.Binding engine, object self)
@@ -73,12 +73,12 @@ public static class TypeAdapter_Zalsabex_Broker_Api_FileMetadata
     }
     
     /// <summary>
-    /// This setter writes MediaNumber, so assigning file_media_number also changes what
-    /// media_number returns.
+    /// Writes the filename-derived media number, which is kept apart from the tag value set through
+    /// media_number.
     /// </summary>
     public static void property_set_file_media_number(Zendazo.Runtime.Binding engine, object self, Zendazo.Runtime.Value value)
     {
-        ((Zalsabex.Broker.Api.FileMetadata)self).MediaNumber = (int?)engine.CoerceValue(value, typeof(int?));
+        ((Zalsabex.Broker.Api.FileMetadata)self).MediaNumberFromFilename = (int?)engine.CoerceValue(value, typeof(int?));
     }
     
     /// <summary>

@@ -300,6 +300,22 @@ namespace Zalsabex.Tests.ZendazoRuntime
         }
 
         /// <summary>
+        /// Through the generated file metadata adapter, `tags.file_media_number` is the media
+        /// number taken from the filename, not the tag's.
+        /// </summary>
+        [Fact]
+        public void FileMediaNumber_IsTheFilenames()
+        {
+            var b = new Broox();
+            var code = b.Code(s => s.Load("tags").Member("file_media_number").Op(OpCode.Return));
+            b.Dir("_global", "scope", b.Scope("tags"));
+            b.Dir("_global", "code", b.Code(s => { }));
+            var cx = new BrooContext(b.Build(), Array.Empty<string>(), typeof(BrooContext).Assembly);
+            cx.GlobalScope.Set("tags", new Zalsabex.Broker.Api.FileMetadata { MediaNumber = 1, MediaNumberFromFilename = 2 });
+            Assert.Equal(2, new Equation(cx, ((GlobalScope)cx.GlobalScope).Scope, cx.Loader.GetCode(code)).GetNumberValue());
+        }
+
+        /// <summary>
         /// + joins when either side is a string and adds otherwise; == compares loosely.
         /// </summary>
         [Fact]
