@@ -169,5 +169,26 @@ namespace Zalsabex.Tests.Client
 
             Assert.Equal(new[] { "Haydn" }, summary.Composers.Select(c => c.Performer.Name));
         }
+
+        sealed class Words : Browser<string, object>
+        {
+            protected override QueryMethodDelegate QueryMethod => cb => cb(new Result<Api.Query<string>>(new ImmutableQuery<string>(new[] { "a", "b" })));
+            protected override object CreateDefaultFocusRequest() => null;
+        }
+
+        // Every word selected, then a refresh brings a new view whose words are unselected.
+        [Fact]
+        public void Browser_RefreshAfterSelectingAll_CountsNoneSelected()
+        {
+            var words = new Words();
+            words.Refresh();
+            words.CustomSort = null;
+            words.AllSelected = true;
+
+            words.Refresh();
+            words.CustomSort = null;
+
+            Assert.Equal((0, false), (words.SelectedCount, words.AllSelected));
+        }
     }
 }

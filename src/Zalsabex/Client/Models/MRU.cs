@@ -220,6 +220,8 @@ public abstract class Browser< DATATYPE, FOCUSREQUESTTYPE, ELEMENTTYPE > : Brows
 				else
 				{
 					_error = null;
+					// The new view's elements start unselected, so the count starts over with them.
+					_selected_count = 0;
 					_query = result.Value.CreateView<DATATYPE, ELEMENTTYPE> (CreateElement);
 					_query.ElementAdded += (_, element) =>
 					{
