@@ -190,5 +190,21 @@ namespace Zalsabex.Tests.Client
 
             Assert.Equal((0, false), (words.SelectedCount, words.AllSelected));
         }
+
+        // A show without a performance date between two dated ones: the year sections still cover
+        // all three rows, each year on its own row.
+        [Fact]
+        public void ZenvenexAlbumSections_ShowWithoutDate_EveryRowInASection()
+        {
+            Api.AlbumLite Show(NullDate date) => Answers.Create<Api.AlbumLite>(("ShowPerformanceDate", date));
+            var browser = new VirtualZenvenexAlbumBrowserGeneric(null, ZenvenexAlbumQueryType.ArtistReleases);
+            browser.LoadedItems.Add(Show(new NullDate(2001, 5, 1)));
+            browser.LoadedItems.Add(Show(null));
+            browser.LoadedItems.Add(Show(new NullDate(1999, 7, 2)));
+
+            var sections = (ListDataSource<DynamicListSection>)brooexposure_VirtualZenvenexAlbumBrowserGeneric.method_get_sections(browser, 0);
+
+            Assert.Equal(new[] { ("2001", 1), ("", 1), ("1999", 1) }, sections.Select(x => (x.Label, x.ItemCount)));
+        }
     }
 }

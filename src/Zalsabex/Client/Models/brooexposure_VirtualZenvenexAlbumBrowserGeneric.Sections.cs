@@ -12,8 +12,8 @@ namespace Zalsabex.Client.Models
         /// <summary>
         /// Builds list sections as runs of consecutive loaded items with the same show year. For
         /// example, years 2001, 2001, 1999, 2001 give sections 2001×2, 1999×1, 2001×1. Items
-        /// without a date are left out of the counts, so the section totals can fall short of the
-        /// loaded count. An unlabelled leading section covers offset rows.
+        /// without a date make unlabelled runs of their own, so the sections cover every loaded
+        /// row. An unlabelled leading section covers offset rows.
         /// </summary>
         public static IDataSource method_get_sections(VirtualZenvenexAlbumBrowserGeneric browser, int offset) {
             var dynamicList = new ListDataSource<DynamicListSection>();
@@ -27,10 +27,8 @@ namespace Zalsabex.Client.Models
                 
                 for (int i = 0; i < browser._loadedItems.Count; i++) {
                     var item = browser._loadedItems[i];
-                    if (item.ShowPerformanceDate != null) {
-                        string dateStr = item.ShowPerformanceDate.Year.ToString();
-                        performanceDates.Add((i, dateStr));
-                    }
+                    string dateStr = item.ShowPerformanceDate != null ? item.ShowPerformanceDate.Year.ToString() : "";
+                    performanceDates.Add((i, dateStr));
                 }
                 
                 // Group into year sections
