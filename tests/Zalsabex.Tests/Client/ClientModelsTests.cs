@@ -206,5 +206,17 @@ namespace Zalsabex.Tests.Client
 
             Assert.Equal(new[] { ("2001", 1), ("", 1), ("1999", 1) }, sections.Select(x => (x.Label, x.ItemCount)));
         }
+
+        // Tracks ordered by album artist: the jump takes the typed name, as the query looks names up.
+        [Fact]
+        public void TrackFocus_OrderedByAlbumArtist_JumpsByName()
+        {
+            WithRoot(null, Answers.Create<Api.Profile>(), () =>
+            {
+                var focus = new TrackFocus { property_order = Api.TrackOrdering.AlbumPerformedBy };
+
+                Assert.Equal("string", focus.property_jump_type);
+            });
+        }
     }
 }

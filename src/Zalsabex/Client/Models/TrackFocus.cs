@@ -1239,7 +1239,7 @@ namespace Zalsabex.Client.Models
                 {
                     case TrackOrdering.ComposersAndMainPerformers: return "string";
                     case TrackOrdering.ImportDate: return "date";
-                    case TrackOrdering.AlbumPerformedBy: return "numeric";
+                    case TrackOrdering.AlbumPerformedBy: return "string";
                     case TrackOrdering.TrackNumber: return "numeric";
                     case TrackOrdering.TrackTitle: return "string";
                     case TrackOrdering.Date: return "string";
