@@ -169,5 +169,54 @@ namespace Zalsabex.Tests.Client
 
             Assert.Equal(new[] { "Haydn" }, summary.Composers.Select(c => c.Performer.Name));
         }
+
+        sealed class Words : Browser<string, object>
+        {
+            protected override QueryMethodDelegate QueryMethod => cb => cb(new Result<Api.Query<string>>(new ImmutableQuery<string>(new[] { "a", "b" })));
+            protected override object CreateDefaultFocusRequest() => null;
+        }
+
+        // Every word selected, then a refresh brings a new view whose words are unselected.
+        [Fact]
+        public void Browser_RefreshAfterSelectingAll_CountsNoneSelected()
+        {
+            var words = new Words();
+            words.Refresh();
+            words.CustomSort = null;
+            words.AllSelected = true;
+
+            words.Refresh();
+            words.CustomSort = null;
+
+            Assert.Equal((0, false), (words.SelectedCount, words.AllSelected));
+        }
+
+        // A show without a performance date between two dated ones: the year sections still cover
+        // all three rows, each year on its own row.
+        [Fact]
+        public void ZenvenexAlbumSections_ShowWithoutDate_EveryRowInASection()
+        {
+            Api.AlbumLite Show(NullDate date) => Answers.Create<Api.AlbumLite>(("ShowPerformanceDate", date));
+            var browser = new VirtualZenvenexAlbumBrowserGeneric(null, ZenvenexAlbumQueryType.ArtistReleases);
+            browser.LoadedItems.Add(Show(new NullDate(2001, 5, 1)));
+            browser.LoadedItems.Add(Show(null));
+            browser.LoadedItems.Add(Show(new NullDate(1999, 7, 2)));
+
+            var sections = (ListDataSource<DynamicListSection>)brooexposure_VirtualZenvenexAlbumBrowserGeneric.method_get_sections(browser, 0);
+
+            Assert.Equal(new[] { ("2001", 1), ("", 1), ("1999", 1) }, sections.Select(x => (x.Label, x.ItemCount)));
+        }
+
+        // Tracks ordered by album artist: the jump takes the typed name, as the query looks names up.
+        [Fact]
+        public void TrackFocus_OrderedByAlbumArtist_JumpsByName()
+        {
+            WithRoot(null, Answers.Create<Api.Profile>(), () =>
+            {
+                var focus = new TrackFocus { property_order = Api.TrackOrdering.AlbumPerformedBy };
+
+                Assert.Equal("string", focus.property_jump_type);
+            });
+        }
     }
 }
