@@ -39,7 +39,7 @@ public class Eldelin_Broker_Api_MetadataSearchResult_Adapter : Zalsabex.Broker.R
                     int __l1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     // A count of zero gives an empty list, which is different from the field being
                     // absent.
-                    hobj.Albums = new List<Zalsabex.Broker.Api.AlbumLite>(__l1);
+                    hobj.Albums = new List<Zalsabex.Broker.Api.AlbumLite>(Math.Max(0, Math.Min(__l1, r.Length - pos)));
                     for (int i=0; i<__l1; i++) {
                         Zalsabex.Broker.Api.AlbumLite _elem = (Zalsabex.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
                         hobj.Albums.Add(_elem);

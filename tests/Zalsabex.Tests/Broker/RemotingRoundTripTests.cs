@@ -344,6 +344,20 @@ namespace Zalsabex.Tests.Broker
             }
         }
 
+        // A search result whose album count reads negative holds no albums.
+        [Fact]
+        public void MetadataSearchResult_WithANegativeAlbumCount_ReadsNoAlbums()
+        {
+            var s = new MemoryStream();
+            foreach (int i in new[] { 1, 2, -1, 0 })
+                RemotingUtils.WriteFlexInt(i, s);
+            var props = new[] { default(PropertyMapping), new PropertyMapping(1, PropertyType.Object) };
+            var result = new MetadataSearchResult();
+            int pos = 0;
+            new Eldelin_Broker_Api_MetadataSearchResult_Adapter(null).Populate(props, result, true, s.ToArray(), ref pos);
+            Assert.Empty(result.Albums);
+        }
+
         // A v2 connection opens with init frames: the header Pack writes is the one ValidateHeader
         // takes, and another magic is refused.
         [Fact]
