@@ -16189,8 +16189,8 @@ public static partial class TypeDirectory
                     new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.METHODID_DISPOSE,           "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.AlbumLite>::Dispose")
                 },
                 new MemberDescriptor[] {
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.AlbumLite>::ElementAdded"),
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.AlbumLite>::ElementRemoved")
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.AlbumLite>::ElementAdded"),
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.AlbumLite>::ElementRemoved")
                 },
                 new PropertyDescriptor[] {
                     new PropertyDescriptor(Zalsabex.Broker.Api.RemoteQuery.PROPID_COUNT,           "int Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.AlbumLite>::Count", PropertyType.Int),
@@ -16211,8 +16211,8 @@ public static partial class TypeDirectory
                     new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.METHODID_DISPOSE,           "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.Channel>::Dispose")
                 },
                 new MemberDescriptor[] {
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.Channel>::ElementAdded"),
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.Channel>::ElementRemoved")
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.Channel>::ElementAdded"),
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.Channel>::ElementRemoved")
                 },
                 new PropertyDescriptor[] {
                     new PropertyDescriptor(Zalsabex.Broker.Api.RemoteQuery.PROPID_COUNT,           "int Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.Channel>::Count", PropertyType.Int),
@@ -16233,8 +16233,8 @@ public static partial class TypeDirectory
                     new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.METHODID_DISPOSE,           "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.CountryLite>::Dispose")
                 },
                 new MemberDescriptor[] {
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.CountryLite>::ElementAdded"),
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.CountryLite>::ElementRemoved")
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.CountryLite>::ElementAdded"),
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.CountryLite>::ElementRemoved")
                 },
                 new PropertyDescriptor[] {
                     new PropertyDescriptor(Zalsabex.Broker.Api.RemoteQuery.PROPID_COUNT,           "int Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.CountryLite>::Count", PropertyType.Int),
@@ -16255,8 +16255,8 @@ public static partial class TypeDirectory
                     new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.METHODID_DISPOSE,           "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.CreditRoleLite>::Dispose")
                 },
                 new MemberDescriptor[] {
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.CreditRoleLite>::ElementAdded"),
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.CreditRoleLite>::ElementRemoved")
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.CreditRoleLite>::ElementAdded"),
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.CreditRoleLite>::ElementRemoved")
                 },
                 new PropertyDescriptor[] {
                     new PropertyDescriptor(Zalsabex.Broker.Api.RemoteQuery.PROPID_COUNT,           "int Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.CreditRoleLite>::Count", PropertyType.Int),
@@ -16277,8 +16277,8 @@ public static partial class TypeDirectory
                     new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.METHODID_DISPOSE,           "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.FolderItem>::Dispose")
                 },
                 new MemberDescriptor[] {
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.FolderItem>::ElementAdded"),
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.FolderItem>::ElementRemoved")
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.FolderItem>::ElementAdded"),
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.FolderItem>::ElementRemoved")
                 },
                 new PropertyDescriptor[] {
                     new PropertyDescriptor(Zalsabex.Broker.Api.RemoteQuery.PROPID_COUNT,           "int Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.FolderItem>::Count", PropertyType.Int),
@@ -16299,8 +16299,8 @@ public static partial class TypeDirectory
                     new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.METHODID_DISPOSE,           "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.FormLite>::Dispose")
                 },
                 new MemberDescriptor[] {
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.FormLite>::ElementAdded"),
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.FormLite>::ElementRemoved")
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.FormLite>::ElementAdded"),
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.FormLite>::ElementRemoved")
                 },
                 new PropertyDescriptor[] {
                     new PropertyDescriptor(Zalsabex.Broker.Api.RemoteQuery.PROPID_COUNT,           "int Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.FormLite>::Count", PropertyType.Int),
@@ -16321,8 +16321,8 @@ public static partial class TypeDirectory
                     new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.METHODID_DISPOSE,           "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.GenreLite>::Dispose")
                 },
                 new MemberDescriptor[] {
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.GenreLite>::ElementAdded"),
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.GenreLite>::ElementRemoved")
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.GenreLite>::ElementAdded"),
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.GenreLite>::ElementRemoved")
                 },
                 new PropertyDescriptor[] {
                     new PropertyDescriptor(Zalsabex.Broker.Api.RemoteQuery.PROPID_COUNT,           "int Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.GenreLite>::Count", PropertyType.Int),
@@ -16343,8 +16343,8 @@ public static partial class TypeDirectory
                     new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.METHODID_DISPOSE,           "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.HistoryPlay>::Dispose")
                 },
                 new MemberDescriptor[] {
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.HistoryPlay>::ElementAdded"),
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.HistoryPlay>::ElementRemoved")
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.HistoryPlay>::ElementAdded"),
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.HistoryPlay>::ElementRemoved")
                 },
                 new PropertyDescriptor[] {
                     new PropertyDescriptor(Zalsabex.Broker.Api.RemoteQuery.PROPID_COUNT,           "int Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.HistoryPlay>::Count", PropertyType.Int),
@@ -16365,8 +16365,8 @@ public static partial class TypeDirectory
                     new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.METHODID_DISPOSE,           "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.LabelLite>::Dispose")
                 },
                 new MemberDescriptor[] {
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.LabelLite>::ElementAdded"),
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.LabelLite>::ElementRemoved")
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.LabelLite>::ElementAdded"),
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.LabelLite>::ElementRemoved")
                 },
                 new PropertyDescriptor[] {
                     new PropertyDescriptor(Zalsabex.Broker.Api.RemoteQuery.PROPID_COUNT,           "int Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.LabelLite>::Count", PropertyType.Int),
@@ -16387,8 +16387,8 @@ public static partial class TypeDirectory
                     new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.METHODID_DISPOSE,           "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.Performance>::Dispose")
                 },
                 new MemberDescriptor[] {
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.Performance>::ElementAdded"),
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.Performance>::ElementRemoved")
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.Performance>::ElementAdded"),
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.Performance>::ElementRemoved")
                 },
                 new PropertyDescriptor[] {
                     new PropertyDescriptor(Zalsabex.Broker.Api.RemoteQuery.PROPID_COUNT,           "int Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.Performance>::Count", PropertyType.Int),
@@ -16409,8 +16409,8 @@ public static partial class TypeDirectory
                     new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.METHODID_DISPOSE,           "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.PerformerLite>::Dispose")
                 },
                 new MemberDescriptor[] {
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.PerformerLite>::ElementAdded"),
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.PerformerLite>::ElementRemoved")
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.PerformerLite>::ElementAdded"),
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.PerformerLite>::ElementRemoved")
                 },
                 new PropertyDescriptor[] {
                     new PropertyDescriptor(Zalsabex.Broker.Api.RemoteQuery.PROPID_COUNT,           "int Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.PerformerLite>::Count", PropertyType.Int),
@@ -16431,8 +16431,8 @@ public static partial class TypeDirectory
                     new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.METHODID_DISPOSE,           "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.PeriodLite>::Dispose")
                 },
                 new MemberDescriptor[] {
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.PeriodLite>::ElementAdded"),
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.PeriodLite>::ElementRemoved")
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.PeriodLite>::ElementAdded"),
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.PeriodLite>::ElementRemoved")
                 },
                 new PropertyDescriptor[] {
                     new PropertyDescriptor(Zalsabex.Broker.Api.RemoteQuery.PROPID_COUNT,           "int Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.PeriodLite>::Count", PropertyType.Int),
@@ -16453,8 +16453,8 @@ public static partial class TypeDirectory
                     new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.METHODID_DISPOSE,           "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.PlaceLite>::Dispose")
                 },
                 new MemberDescriptor[] {
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.PlaceLite>::ElementAdded"),
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.PlaceLite>::ElementRemoved")
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.PlaceLite>::ElementAdded"),
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.PlaceLite>::ElementRemoved")
                 },
                 new PropertyDescriptor[] {
                     new PropertyDescriptor(Zalsabex.Broker.Api.RemoteQuery.PROPID_COUNT,           "int Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.PlaceLite>::Count", PropertyType.Int),
@@ -16475,8 +16475,8 @@ public static partial class TypeDirectory
                     new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.METHODID_DISPOSE,           "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.PlaylistItem>::Dispose")
                 },
                 new MemberDescriptor[] {
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.PlaylistItem>::ElementAdded"),
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.PlaylistItem>::ElementRemoved")
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.PlaylistItem>::ElementAdded"),
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.PlaylistItem>::ElementRemoved")
                 },
                 new PropertyDescriptor[] {
                     new PropertyDescriptor(Zalsabex.Broker.Api.RemoteQuery.PROPID_COUNT,           "int Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.PlaylistItem>::Count", PropertyType.Int),
@@ -16497,8 +16497,8 @@ public static partial class TypeDirectory
                     new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.METHODID_DISPOSE,           "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.Tag>::Dispose")
                 },
                 new MemberDescriptor[] {
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.Tag>::ElementAdded"),
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.Tag>::ElementRemoved")
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.Tag>::ElementAdded"),
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.Tag>::ElementRemoved")
                 },
                 new PropertyDescriptor[] {
                     new PropertyDescriptor(Zalsabex.Broker.Api.RemoteQuery.PROPID_COUNT,           "int Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.Tag>::Count", PropertyType.Int),
@@ -16519,8 +16519,8 @@ public static partial class TypeDirectory
                     new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.METHODID_DISPOSE,           "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.TagItem>::Dispose")
                 },
                 new MemberDescriptor[] {
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.TagItem>::ElementAdded"),
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.TagItem>::ElementRemoved")
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.TagItem>::ElementAdded"),
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.TagItem>::ElementRemoved")
                 },
                 new PropertyDescriptor[] {
                     new PropertyDescriptor(Zalsabex.Broker.Api.RemoteQuery.PROPID_COUNT,           "int Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.TagItem>::Count", PropertyType.Int),
@@ -16541,8 +16541,8 @@ public static partial class TypeDirectory
                     new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.METHODID_DISPOSE,           "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.TrackLite>::Dispose")
                 },
                 new MemberDescriptor[] {
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.TrackLite>::ElementAdded"),
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.TrackLite>::ElementRemoved")
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.TrackLite>::ElementAdded"),
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.TrackLite>::ElementRemoved")
                 },
                 new PropertyDescriptor[] {
                     new PropertyDescriptor(Zalsabex.Broker.Api.RemoteQuery.PROPID_COUNT,           "int Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.TrackLite>::Count", PropertyType.Int),
@@ -16563,8 +16563,8 @@ public static partial class TypeDirectory
                     new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.METHODID_DISPOSE,           "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.TransportItem>::Dispose")
                 },
                 new MemberDescriptor[] {
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.TransportItem>::ElementAdded"),
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.TransportItem>::ElementRemoved")
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.TransportItem>::ElementAdded"),
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.TransportItem>::ElementRemoved")
                 },
                 new PropertyDescriptor[] {
                     new PropertyDescriptor(Zalsabex.Broker.Api.RemoteQuery.PROPID_COUNT,           "int Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.TransportItem>::Count", PropertyType.Int),
@@ -16585,8 +16585,8 @@ public static partial class TypeDirectory
                     new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.METHODID_DISPOSE,           "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.WorkLite>::Dispose")
                 },
                 new MemberDescriptor[] {
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.WorkLite>::ElementAdded"),
-                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.WorkLite>::ElementRemoved")
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.WorkLite>::ElementAdded"),
+                    new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, "Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.WorkLite>::ElementRemoved")
                 },
                 new PropertyDescriptor[] {
                     new PropertyDescriptor(Zalsabex.Broker.Api.RemoteQuery.PROPID_COUNT,           "int Eldelin.Broker.Api.Query<Zalsabex.Broker.Api.WorkLite>::Count", PropertyType.Int),

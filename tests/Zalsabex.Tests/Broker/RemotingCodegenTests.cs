@@ -34,5 +34,14 @@ namespace Zalsabex.Tests.Broker
             Assert.Contains($"FireEvent({name}_ChangedEvent, h => h(this));", proxy);
             Assert.Contains("_cx.CallMethod(_oid, 1, ms.ToArray(), result => {", proxy);
         }
+
+        [Fact]
+        public void GenQueryRefType_BindsEachQueryEventToTheIdOfItsName()
+        {
+            var env = new Reflection.Env("RemotingThread", new Dictionary<Type, Type>(), 0, 0, 0);
+            var result = (Codegen.GenTypeResult.GenType)Codegen.gen_query_reftyp(env, Reflection.make_reftype(env, typeof(Zalsabex.Broker.Api.Query<string>)));
+            Assert.Contains("RemoteQuery.EVENTID_ELEMENTADDED,   \"Eldelin.Broker.Api.Query<string>::ElementAdded\"", result.Item2);
+            Assert.Contains("RemoteQuery.EVENTID_ELEMENTREMOVED, \"Eldelin.Broker.Api.Query<string>::ElementRemoved\"", result.Item2);
+        }
     }
 }

@@ -344,6 +344,16 @@ namespace Zalsabex.Tests.Broker
             }
         }
 
+        // A query's events stand at the ids RemoteQueryAdapter raises them with, so a peer that
+        // maps them by name hands an added element to ElementAdded.
+        [Fact]
+        public void TypeDirectory_QueryEvents_StandAtTheIdsOfTheirNames()
+        {
+            var events = TypeDirectory.GetTypes(null).SelectMany(t => t.Events).Where(e => e.Name.StartsWith("Eldelin.Broker.Api.Query<")).ToList();
+            Assert.NotEmpty(events);
+            Assert.All(events, e => Assert.Equal(e.Name.EndsWith("::ElementAdded") ? RemoteQuery.EVENTID_ELEMENTADDED : RemoteQuery.EVENTID_ELEMENTREMOVED, e.Id));
+        }
+
         // A search result whose album count reads negative holds no albums.
         [Fact]
         public void MetadataSearchResult_WithANegativeAlbumCount_ReadsNoAlbums()

@@ -52,8 +52,8 @@ namespace Eldelin.Broker.Remoting {
       CodegenUtils.bprintfn(sb, new Line("    },"));
       // The second array lists events, one entry per RemoteQuery event id.
       CodegenUtils.bprintfn(sb, new Line("    new MemberDescriptor[] {"));
-      CodegenUtils.bprintfn(sb, new StrLine("        new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, \"Eldelin.Broker.Api.Query<%s>::ElementAdded\"),")).Invoke(argType);
-      CodegenUtils.bprintfn(sb, new StrLine("        new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   \"Eldelin.Broker.Api.Query<%s>::ElementRemoved\")")).Invoke(argType);
+      CodegenUtils.bprintfn(sb, new StrLine("        new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTADDED,   \"Eldelin.Broker.Api.Query<%s>::ElementAdded\"),")).Invoke(argType);
+      CodegenUtils.bprintfn(sb, new StrLine("        new MemberDescriptor(Zalsabex.Broker.Api.RemoteQuery.EVENTID_ELEMENTREMOVED, \"Eldelin.Broker.Api.Query<%s>::ElementRemoved\")")).Invoke(argType);
       CodegenUtils.bprintfn(sb, new Line("    },"));
       CodegenUtils.bprintfn(sb, new Line("    new PropertyDescriptor[] {"));
       CodegenUtils.bprintfn(sb, new StrLine("        new PropertyDescriptor(Zalsabex.Broker.Api.RemoteQuery.PROPID_COUNT,           \"int Eldelin.Broker.Api.Query<%s>::Count\", PropertyType.Int),")).Invoke(argType);
