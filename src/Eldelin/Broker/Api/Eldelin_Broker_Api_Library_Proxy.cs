@@ -96,6 +96,8 @@ namespace Eldelin.Broker.Api {
                 // therefore never runs its callback on the thread that completes the remote call.
                 ClientContext.BeginInvoke((clientcx) => {
                     using (MemoryStream data = new MemoryStream()) {
+                        RemotingBase.RemotingUtils.WriteGuid(source, data);
+                        RemotingBase.RemotingUtils.WriteGuid(genreid, data);
                         // The number picks the remote method for this object, so it must stay in
                         // step with the remote side's numbering. The genre, performer and work
                         // calls use 450, 452 and 454.
@@ -138,6 +140,9 @@ namespace Eldelin.Broker.Api {
 
                 ClientContext.BeginInvoke((clientcx) => {
                     using (MemoryStream data = new MemoryStream()) {
+                        RemotingBase.RemotingUtils.WriteGuid(source, data);
+                        RemotingBase.RemotingUtils.WriteGuid(performerid, data);
+                        RemotingBase.RemotingUtils.WriteBoolean(include_collaborations, data);
                         _cx.CallMethod(_oid, 452, data.ToArray(), new Base.ResultCallback<byte[]>((result) => {
                             if (result.IsSuccess) {
                                 int ofs = 0;
@@ -171,6 +176,8 @@ namespace Eldelin.Broker.Api {
 
                 ClientContext.BeginInvoke((clientcx) => {
                     using (MemoryStream data = new MemoryStream()) {
+                        RemotingBase.RemotingUtils.WriteGuid(source, data);
+                        RemotingBase.RemotingUtils.WriteGuid(workid, data);
                         _cx.CallMethod(_oid, 454, data.ToArray(), new Base.ResultCallback<byte[]>((result) => {
                             if (result.IsSuccess) {
                                 int ofs = 0;
