@@ -344,6 +344,30 @@ namespace Zalsabex.Tests.Broker
             }
         }
 
+        // A query's events stand at the ids RemoteQueryAdapter raises them with, so a peer that
+        // maps them by name hands an added element to ElementAdded.
+        [Fact]
+        public void TypeDirectory_QueryEvents_StandAtTheIdsOfTheirNames()
+        {
+            var events = TypeDirectory.GetTypes(null).SelectMany(t => t.Events).Where(e => e.Name.StartsWith("Eldelin.Broker.Api.Query<")).ToList();
+            Assert.NotEmpty(events);
+            Assert.All(events, e => Assert.Equal(e.Name.EndsWith("::ElementAdded") ? RemoteQuery.EVENTID_ELEMENTADDED : RemoteQuery.EVENTID_ELEMENTREMOVED, e.Id));
+        }
+
+        // A search result whose album count reads negative holds no albums.
+        [Fact]
+        public void MetadataSearchResult_WithANegativeAlbumCount_ReadsNoAlbums()
+        {
+            var s = new MemoryStream();
+            foreach (int i in new[] { 1, 2, -1, 0 })
+                RemotingUtils.WriteFlexInt(i, s);
+            var props = new[] { default(PropertyMapping), new PropertyMapping(1, PropertyType.Object) };
+            var result = new MetadataSearchResult();
+            int pos = 0;
+            new Eldelin_Broker_Api_MetadataSearchResult_Adapter(null).Populate(props, result, true, s.ToArray(), ref pos);
+            Assert.Empty(result.Albums);
+        }
+
         // A v2 connection opens with init frames: the header Pack writes is the one ValidateHeader
         // takes, and another magic is refused.
         [Fact]
