@@ -26,8 +26,7 @@ namespace Eldelin.Media.FTMSIB
         /// </summary>
         public Cache(string cacheDBPath)
         {
-            // One encrypter is shared by every FileCache and sized to the default block size of
-            // FileCache.Parameters.
+            // One encrypter is shared by every FileCache; each takes its own file number from it.
             _blockEncrypter          = new BlockEncrypter(new FileCache.Parameters().blockSize);
 
             if (Directory.Exists(cacheDBPath))

@@ -53,8 +53,8 @@ public class Cache : IStreamingMediaCache, IDisposable
     private uint _nextFileCacheId = 1;
 
     /// <summary>
-    /// One encrypter is shared by all file caches, sized from the default block size of
-    /// FileCache.Parameters.
+    /// One encrypter is shared by all file caches; each file cache takes its own file number from
+    /// it, so no two blocks share a pad.
     /// </summary>
     private BlockEncrypter _blockEncrypter;
 
@@ -66,8 +66,8 @@ public class Cache : IStreamingMediaCache, IDisposable
 
     public Cache(string cacheDBPath)
     {
-        // The block size comes from default parameters, so a per-file block size set later is not
-        // reflected here.
+        // The encrypter's key does not depend on the block size, so a per-file block size set later
+        // needs nothing here.
         _blockEncrypter = new BlockEncrypter(new FileCache.Parameters().blockSize);
 
 		// Wipe BFC contents

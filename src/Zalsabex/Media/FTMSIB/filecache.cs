@@ -84,6 +84,7 @@ namespace Zalsabex.Media.FTMSIB
         private Parameters _p;
         private string _fileCachePath;
         private BlockEncrypter _blockEncrypter;
+        private ulong _blockEncrypterFile;
         private InterlockHelper _interlockHelper;
         private FileStream _fs;
         /// <summary>
@@ -199,6 +200,7 @@ namespace Zalsabex.Media.FTMSIB
             ShortID += $"/{uri.AbsoluteUri.GetHashCode():X8}";
 
             _blockEncrypter = blockEncrypter;
+            _blockEncrypterFile = blockEncrypter.NewFile();
             _interlockHelper = interlockHelper;
             _lastAccess = DateTimeOffset.UtcNow;
             _p = p;
@@ -544,7 +546,7 @@ namespace Zalsabex.Media.FTMSIB
                             Log.WriteCritical($"FTMSI-B {ShortID} error reading block {i} ({bs} bytes) from file {_fileCachePath}");
                             throw;
                         }
-                        _blockEncrypter.Decrypt(ref buf);
+                        _blockEncrypter.Decrypt(ref buf, _blockEncrypterFile, i);
                         bf = new BlockFuture(buf);
 
                         // hack: as we return a future block, a sleep(20) is added in the caller to avoid
@@ -606,7 +608,7 @@ namespace Zalsabex.Media.FTMSIB
                     _fs.Seek((long)_p.blockSize * i, SeekOrigin.Begin);
                     // Only buf.Length bytes are written, so encryption is expected to keep the
                     // length unchanged.
-                    _fs.Write(_blockEncrypter.Encrypt(buf), 0, buf.Length);
+                    _fs.Write(_blockEncrypter.Encrypt(buf, _blockEncrypterFile, i), 0, buf.Length);
                 }
                 catch (Exception)
                 {
