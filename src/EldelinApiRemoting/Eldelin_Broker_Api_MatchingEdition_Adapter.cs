@@ -46,7 +46,7 @@ public class Eldelin_Broker_Api_MatchingEdition_Adapter : Zalsabex.Broker.Remoti
                     int __l1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     // The count from the stream sizes the list, so an empty list reads back as an
                     // empty list, not as null.
-                    hobj.Tracks = new List<Zalsabex.Broker.Api.TrackLite>(__l1);
+                    hobj.Tracks = new List<Zalsabex.Broker.Api.TrackLite>(Math.Max(0, Math.Min(__l1, r.Length - pos)));
                     for (int i=0; i<__l1; i++) {
                         Zalsabex.Broker.Api.TrackLite _elem = (Zalsabex.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
                         hobj.Tracks.Add(_elem);
@@ -55,7 +55,7 @@ public class Eldelin_Broker_Api_MatchingEdition_Adapter : Zalsabex.Broker.Remoti
                 case 4:
                     Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     int __l2 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                    hobj.Performers = new List<Zalsabex.Broker.Api.PerformerLite>(__l2);
+                    hobj.Performers = new List<Zalsabex.Broker.Api.PerformerLite>(Math.Max(0, Math.Min(__l2, r.Length - pos)));
                     for (int i=0; i<__l2; i++) {
                         Zalsabex.Broker.Api.PerformerLite _elem = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
                         hobj.Performers.Add(_elem);
@@ -82,7 +82,7 @@ public class Eldelin_Broker_Api_MatchingEdition_Adapter : Zalsabex.Broker.Remoti
                     // then each string.
                     Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     int __l3 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                    hobj.ReleaseLabels = new List<string>(__l3);
+                    hobj.ReleaseLabels = new List<string>(Math.Max(0, Math.Min(__l3, r.Length - pos)));
                     for (int i=0; i<__l3; i++) {
                         string _elem = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                         hobj.ReleaseLabels.Add(_elem);
