@@ -1,4 +1,5 @@
 using System.Net.Sockets;
+using System.Threading;
 using Xunit;
 using Zalsabex.Audio.Valbedor;
 
@@ -26,6 +27,18 @@ namespace Zalsabex.Tests.Audio
             client.Receive("V40,0,100,digitaldb");
 
             Assert.Equal((VolumeType.DigitalDb, 0, 100, 40), seen);
+        }
+
+        [Fact]
+        public void Close_ByTheCaller_RaisesClosed()
+        {
+            var client = new Client();
+            using var closed = new ManualResetEventSlim();
+            client.Closed += () => closed.Set();
+
+            client.Close();
+
+            Assert.True(closed.Wait(5000));
         }
     }
 }

@@ -72,8 +72,8 @@ namespace Eldelin.Audio.Valbedor
 
 		public void Close()
 		{
-			Dispose();
 			_Closed();
+			Dispose();
 		}
 
 		private void _BeginReceive()

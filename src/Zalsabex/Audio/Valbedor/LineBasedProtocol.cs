@@ -80,9 +80,9 @@ public class LineBasedProtocol : IDisposable
 
     public void Close()
     {
-        Dispose();
-
         _Closed();
+
+        Dispose();
     }
 
     void _BeginReceive()
