@@ -57,8 +57,8 @@ namespace Eldelin.Broker.Transport
         {
             _input_rate = input_rate;
             _cb         = cb;
-            _input_dsphelper = new DspHelper(bitspersample, 2);
-            _output_dsphelper = new DspHelper(24, 2);
+            _input_dsphelper = new DspHelper(bitspersample, channels);
+            _output_dsphelper = new DspHelper(24, channels);
             _output_rate = output_rate;
             _channels = channels;
             // One block is a fifth of a second of input, e.g. 44100 Hz gives 8820 frames, so each
@@ -76,7 +76,7 @@ namespace Eldelin.Broker.Transport
         {
             get
             {
-                return new StreamFormat(_channels, 24, _output_rate, StreamChannelLayout.Mono, false);
+                return new StreamFormat(_channels, 24, _output_rate, StreamChannelLayout.Unknown, false);
             }
         }
 
