@@ -1756,9 +1756,9 @@ namespace Eldelin.Broker.Transport
         {
             _module._RemoveRaatEndpoint(this);
             _client.Dispose();
-            _client = null;
             _clientstate = null;
             Update();
+            _client = null;
         }
 
         public void SetConfig(string config, ResultCallback cb_result)

@@ -2301,17 +2301,17 @@ namespace Zalsabex.Broker.Transport
         }
 
         /// <summary>
-        /// After the final failed attempt, the client is dropped, so a later Update() sees no
-        /// client and starts a new connection cycle.
+        /// After the final failed attempt, the client is dropped once this Update() has run, so
+        /// that one gives up and a later Update() sees no client and starts a new connection cycle.
         /// </summary>
         void OnConnectionFailed()
         {
             _module._RemoveRaatEndpoint(this);
             _client.Dispose();
-            _client = null;
             _clientstate = null;
 
             Update();
+            _client = null;
         }
 
         /// <summary>
