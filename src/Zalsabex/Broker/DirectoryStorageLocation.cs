@@ -245,10 +245,10 @@ namespace Zalsabex.Broker
 				// disabling/enabling (tho we must be sure to check below)
 				CallingThread.Current.AddPeriodicTimer(TimeSpan.FromSeconds(_empty_dir_rescan_secs), () =>
 				{
-					// Returning true keeps the periodic timer running. That happens when this
-					// retry has been superseded (the sequence moved on), when resources are gone,
-					// or when a backend is already attached. Returning false after posting a check
-					// ends the timer.
+					// Returning true ends the periodic timer. That happens when this retry has
+					// been superseded (the sequence moved on), when resources are gone, or when a
+					// backend is already attached. Returning false after posting a check keeps it
+					// running, so the directory is checked again until it has entries.
 					if (cur_seq != _empty_seq || _dirwatcher == null || _fs == null || _backend != null)
 					{
 						return true;
