@@ -50,5 +50,29 @@ namespace Zalsabex.Tests.Music
 
             Assert.Equal(("la la", (string)null, (string)null), (lyrics.Text, author, publisher));
         }
+
+        // A credit the metadata service sends as a conductor's is kept as one; the broker numbers
+        // its performer in the id store.
+        [Fact]
+        public void CreditData_OfConductorCredit_IsAConductorCredit()
+        {
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "credits-" + Guid.NewGuid().ToString("N"));
+            var db = new Zalsabex.Broker.Database(dir);
+            Zalsabex.Broker.TinySooid.GlobalDb = new Zalsabex.Broker.TinySooidDb(db);
+            try
+            {
+                var credit = new Zalsabex.Broker.Music.CreditData(new Eldelin.Msg.Metadata.Credit
+                    { PerformerId = new Sooid(1, "p1"), Role = "Conductor", Type = Eldelin.Msg.Metadata.CreditType.Conductor });
+
+                Assert.Equal(Zalsabex.Broker.Api.CreditType.Conductor, credit.Type);
+            }
+            finally
+            {
+                Zalsabex.Broker.TinySooid.GlobalDb.Dispose();
+                Zalsabex.Broker.TinySooid.GlobalDb = null;
+                db.Release();
+                System.IO.Directory.Delete(dir, true);
+            }
+        }
     }
 }

@@ -539,6 +539,30 @@ namespace Eldelin.Broker.Music
 				return Api.CreditType.Lyrics;
 			case Msg.Metadata.CreditType.Arrangement:
 				return Api.CreditType.Arrangement;
+			case Msg.Metadata.CreditType.Unknown:
+				return Api.CreditType.Unknown;
+			case Msg.Metadata.CreditType.Composer:
+				return Api.CreditType.Composer;
+			case Msg.Metadata.CreditType.MainPerformer:
+				return Api.CreditType.MainPerformer;
+			case Msg.Metadata.CreditType.Production:
+				return Api.CreditType.Production;
+			case Msg.Metadata.CreditType.Publisher:
+				return Api.CreditType.Publisher;
+			case Msg.Metadata.CreditType.Lyricist:
+				return Api.CreditType.Lyricist;
+			case Msg.Metadata.CreditType.Contributor:
+				return Api.CreditType.Contributor;
+			case Msg.Metadata.CreditType.Supervisor:
+				return Api.CreditType.Supervisor;
+			case Msg.Metadata.CreditType.Speaker:
+				return Api.CreditType.Speaker;
+			case Msg.Metadata.CreditType.Writer:
+				return Api.CreditType.Writer;
+			case Msg.Metadata.CreditType.Engineer:
+				return Api.CreditType.Engineer;
+			case Msg.Metadata.CreditType.Other:
+				return Api.CreditType.Other;
 			}
 			throw new System.InvalidOperationException();
 		}

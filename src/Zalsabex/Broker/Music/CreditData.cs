@@ -30,6 +30,15 @@ namespace Zalsabex.Broker.Music
 			case Eldelin.Msg.Metadata.CreditType.Contributor: return CreditType.Contributor;
 			case Eldelin.Msg.Metadata.CreditType.Supervisor: return CreditType.Supervisor;
 			case Eldelin.Msg.Metadata.CreditType.Speaker: return CreditType.Speaker;
+			case Eldelin.Msg.Metadata.CreditType.Unknown: return CreditType.Unknown;
+			case Eldelin.Msg.Metadata.CreditType.Conductor: return CreditType.Conductor;
+			case Eldelin.Msg.Metadata.CreditType.MainPerformer: return CreditType.MainPerformer;
+			case Eldelin.Msg.Metadata.CreditType.Ensemble: return CreditType.Ensemble;
+			case Eldelin.Msg.Metadata.CreditType.Production: return CreditType.Production;
+			case Eldelin.Msg.Metadata.CreditType.Writer: return CreditType.Writer;
+			case Eldelin.Msg.Metadata.CreditType.Engineer: return CreditType.Engineer;
+			case Eldelin.Msg.Metadata.CreditType.Producer: return CreditType.Producer;
+			case Eldelin.Msg.Metadata.CreditType.Other: return CreditType.Other;
 			default: throw new InvalidOperationException();
 			}
 		}
