@@ -528,9 +528,9 @@ namespace Zalsabex.Broker.Music
                         IList<string> languagePreferences)
                     {
                         Action doget = null;
-                        // Retry delay: the first attempt runs immediately; later attempts wait
-                        // retry × 15 s, e.g. 30 s on the second call, or 15, 30 or 45 minutes when
-                        // desperate is set.
+                        // Retry delay: a failed first attempt is retried immediately; each retry
+                        // comes back here, so a later failure waits retry × 15 s, e.g. 30 s after
+                        // the second call, or 15, 30 or 45 minutes when desperate is set.
                         int delay = ++retry == 1 ? 0
                                   : desperate ? Eldelin.Utils.Random.Next(1, 4) * 15 * 60 * 1000
                                   : retry * 15 * 1000;
@@ -571,19 +571,19 @@ namespace Zalsabex.Broker.Music
                                         {
                                             Log.WriteDebug("[mixes] GetMixes failed, retry in {0}ms (no proxy)", delay);
                                             res = thread.AddOneShotTimer(TimeSpan.FromMilliseconds(delay),
-                                                                           doget);
+                                                                           () => _DoGetMixes(profileid, localtime, cb_result, languagePreferences));
                                         }
                                         else if (r.Status == Status.NetworkError || r.Status == Status.NetworkTimeout)
                                         {
                                             Log.WriteDebug($"[mixes] GetMixes failed, retry in {delay}ms (Status={r.Status})", delay);
                                             res = thread.AddOneShotTimer(TimeSpan.FromMilliseconds(delay),
-                                                                           doget);
+                                                                           () => _DoGetMixes(profileid, localtime, cb_result, languagePreferences));
                                         }
                                         else
                                         {
                                             Log.WriteDebug($"[mixes] GetMixes returned '{r.Status}', retry in {delay}ms", delay);
                                             res = thread.AddOneShotTimer(TimeSpan.FromMilliseconds(delay),
-                                                                           doget);
+                                                                           () => _DoGetMixes(profileid, localtime, cb_result, languagePreferences));
                                         }
 
                                         // Every retry branch sets res, so the caller is told
