@@ -74,5 +74,14 @@ namespace Zalsabex.Tests.Music
                 System.IO.Directory.Delete(dir, true);
             }
         }
+
+        // An album of DSF files is lossless, as each of its tracks is.
+        [Fact]
+        public void LibraryAlbumFormat_OfDsfAlbum_IsLossless()
+        {
+            int dsf = Zalsabex.Broker.Music.TinyFileFormat.Pack(FileFormat.Dsf, 2822400, 1, 2);
+
+            Assert.True(new Zalsabex.Broker.Music.LibraryAlbumFormat(false, dsf, null, Zalsabex.Audio.StreamChannelLayout.Unknown, null).IsLossless);
+        }
     }
 }

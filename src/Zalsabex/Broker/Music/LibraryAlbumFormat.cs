@@ -41,6 +41,8 @@ public struct LibraryAlbumFormat: Zalsabex.Broker.Api.AlbumFormat
 				case Zalsabex.Broker.Api.FileFormat.Flac:
 				case Zalsabex.Broker.Api.FileFormat.Alac:
 				case Zalsabex.Broker.Api.FileFormat.Wav:
+				case Zalsabex.Broker.Api.FileFormat.Dsf:
+				case Zalsabex.Broker.Api.FileFormat.Dff:
 					return true;
 				}
 			}
