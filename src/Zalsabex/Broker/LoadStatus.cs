@@ -462,14 +462,14 @@ namespace Zalsabex.Broker
 
                 _isbackupinprogress = value;
 
-                // The end of a backup also ends startup, but only once transport has finished
-                // loading.
+                // The end of a backup also ends startup, but only once both transport and local
+                // library loading have stopped.
                 if (!_isbackupinprogress)
                 {
                     _islibraryupgradingdatabase = false;
                     _islibrarycleaningdatabase = false;
 
-                    if (!_istransportloading && _isstartup)
+                    if (!_istransportloading && !_islocallibraryloading && _isstartup)
                     {
                         Debug.WriteInfo("[loadstatus] IsStartup {0} => {1}",
                             _isstartup,
