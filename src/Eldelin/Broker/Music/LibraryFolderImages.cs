@@ -238,7 +238,7 @@ namespace Eldelin.Broker.Music
         private void _ImportBestFolderImage(LibraryAlbum album, System.Action cb_done)
         {
             // Writes a cloned album record with the new id, which may be null to clear it. If the
-            // album is no longer in the database, cb_done is not called.
+            // album is no longer in the database, nothing is written, but cb_done is still called.
             Action<long?> set_image_id_and_finish = (imageid) =>
             {
                 MusicDb.LocalAlbum file;
@@ -249,8 +249,8 @@ namespace Eldelin.Broker.Music
                     file = (MusicDb.LocalAlbum)file.Clone();
                     file.BestFolderImageId = imageid;
                     _library.UpdateAlbum(file, null, null);
-                    cb_done();
                 }
+                cb_done();
             };
             
             var best = GetBestFolderImage(album);
