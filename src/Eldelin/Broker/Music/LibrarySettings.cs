@@ -783,10 +783,8 @@ namespace Eldelin.Broker.Music
             else
                 _tracks[track] = work;
 
-            // Both counters move down together, so the gap between total and completed shrinks by
-            // one unit.
+            // Only the total moves down: the unit is dropped from the queue, not completed.
             _q_total--;
-            _q_completed--;
 
             _dirty = true;
         }
@@ -830,7 +828,6 @@ namespace Eldelin.Broker.Music
                 _tracks[track] = work;
 
             _q_total--;
-            _q_completed--;
             _dirty = true;
         }
  
@@ -873,7 +870,6 @@ namespace Eldelin.Broker.Music
                 _tracks[track] = work;
 
             _q_total--;
-            _q_completed--;
             _dirty = true;
         }
 
@@ -1037,7 +1033,6 @@ namespace Eldelin.Broker.Music
             {
                 _dirty = true;
                 _q_total--;
-                _q_completed--;
                 UpdateStatus();
             }
         }
@@ -1064,7 +1059,6 @@ namespace Eldelin.Broker.Music
             {
                 _dirty = true;
                 _q_total--;
-                _q_completed--;
                 UpdateStatus();
             }
         }
