@@ -271,5 +271,40 @@ namespace Zalsabex.Tests.Mobile
             string playlist = (JSON.JsonDecode(info.Content.ReadAsStringAsync().Result) as JDictionary).GetString("hlsPlaylist");
             Assert.Matches(@"(?m)^#EXT-X-TARGETDURATION:\d+$", playlist);
         }
+
+        /// <summary>
+        /// A FLAC file cut short (its header promises 25 s, its frames stop sooner) is transcoded
+        /// as the playback route transcodes it, losslessly and for a lossy quality: once Encode is
+        /// done and the segmentizer disposed, each of the playlist's segments is ready or failed,
+        /// and none is left for a reader to wait on.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Playback_SegmentsOfAFileCutShort_AreAllSettled(bool lossy)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "hls-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                string path = TaggedFiles.Flac(Path.Combine(dir, "cut.flac"), "Cut", "Ada Quill", "Small Tones", 1, seconds: 25, rate: 48000);
+                using (var file = File.OpenWrite(path))
+                    file.SetLength(file.Length / 3);
+                using var env = new Zalsabex.Audio.AudioEnv();
+                using var stream = lossy ? new Zalsabex.Broker.Mobile.TranscodeStream(env, path, new JList(), 48000, 24, true) : new Zalsabex.Broker.Mobile.TranscodeStream(env, path, new JList());
+                var log = new Zalsabex.Logging.Logger("test/hls");
+                Eldelin.Broker.Mobile.HlsSegmentizer segmentizer = lossy ? new Zalsabex.Broker.Mobile.HlsOpusSegmentizer(log, stream, dir, 10, 96000) : new Zalsabex.Broker.Mobile.HlsFlacSegmentizer(log, stream, dir, 10);
+                using (segmentizer)
+                {
+                    Assert.Equal(3, segmentizer.Segments.Count);
+                    Record.Exception(segmentizer.Encode);
+                }
+                Assert.All(segmentizer.Segments, segment => Assert.True(segment.EnsureReady().IsCompleted));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }

@@ -161,11 +161,21 @@ namespace Zalsabex.Broker.Mobile
                         }
                     } while (samples > 0);
                 }
+                // A stream that ends short of its planned length ends the segment being encoded
+                // there, and fails every later one.
+                if (segmentIndex != Segments.Count) FinalizeSegment(segmentIndex++);
+                if (segmentIndex != Segments.Count) throw new EndOfStreamException($"stream ended before segment {segmentIndex}");
+            }
+            catch (Exception e)
+            {
+                // Each segment not yet ready fails with the error, so no reader waits on it forever.
+                foreach (var seg in Segments) seg.NotifyFailed(e);
+                throw;
             }
             finally
             {
                 // The encoder is non-null here only if Encode failed mid-segment. It is deleted
-                // without finishing, so that segment never becomes ready.
+                // without finishing, and the segment has failed above.
                 if (flacEncoder != IntPtr.Zero)
                 {
                     FLAC__stream_encoder_delete(flacEncoder);

@@ -247,6 +247,9 @@ namespace Zalsabex.Broker.Mobile
             var enc = Interlocked.Exchange(ref _enc, IntPtr.Zero);
             if (enc != IntPtr.Zero)
                 ope_encoder_destroy(enc);
+            // A segment that Encode left unfinished (it threw, or the stream ended early) fails,
+            // so no reader waits on it forever.
+            foreach (var seg in Segments) seg.NotifyFailed(new InvalidOperationException($"opus segment {seg.SegmentIndex} was not encoded"));
         }
     }
 }
