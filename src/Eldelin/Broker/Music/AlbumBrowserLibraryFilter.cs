@@ -258,9 +258,8 @@ namespace Eldelin.Broker.Music
                     return false;
             }
 
-            // The performer lists are switched by EnsemblesMode, not by a mode of their own. Both
-            // Performance and Soloist credits count as a performer credit.
-            if (filter.EnsemblesMode == CriteriaMode.Or)
+            // Both Performance and Soloist credits count as a performer credit.
+            if (filter.PerformersMode == CriteriaMode.Or)
             {
                 if (_requireperformers.Length > 0 && !_requireperformers.All(p => album.AnyCredit(cred => (cred.Type == CreditType.Performance || cred.Type == CreditType.Soloist) && cred.Performer == p)))
                     return false;

@@ -183,7 +183,7 @@ namespace Zalsabex.Broker.Music {
 				if(_excludeensembles.Length>0 &&  _excludeensembles.Any(p => album.AnyCredit(cred => cred.Type==CreditType.Ensemble && cred.Performer==p)) ) return false;
 			}
 
-			if(filter.EnsemblesMode==CriteriaMode.And) {
+			if(filter.PerformersMode==CriteriaMode.And) {
 				// Guest and performance credits both count as a performer credit.
 				if(_requireperformers.Length>0 && !_requireperformers.All(p => album.AnyCredit(cred => (cred.Type==CreditType.Performer || cred.Type==CreditType.Performer) && cred.Performer==p)) ) return false;
 				if(_excludeperformers.Length>0 &&  _excludeperformers.Any(p => album.AnyCredit(cred => (cred.Type==CreditType.Performer || cred.Type==CreditType.Performer) && cred.Performer==p)) ) return false;
