@@ -14,7 +14,8 @@ namespace Zalsabex.Broker.Mobile
 
 		/// <summary>
 		/// Builds a page with a single deferred builder. GetGenre runs only when that builder is
-		/// invoked, and IncludeHidden = false keeps hidden items out of the result.
+		/// invoked, and hidden items are in the result only with the include-hidden setting, as in the
+		/// genre browser.
 		/// </summary>
 		public static Page Build(Context cx, string genrename, BrowseSettings settings)
 		{
@@ -23,7 +24,7 @@ namespace Zalsabex.Broker.Mobile
 				{
 					Log.WriteInfo("GetGenre " + genrename);
 					PageItem finalResult;
-					Result<Genre> r = await cx.Api.Library.GetGenre(new GetGenreParameters() { IncludeHidden = false }, genrename);
+					Result<Genre> r = await cx.Api.Library.GetGenre(new GetGenreParameters() { IncludeHidden = settings.IncludeHiddenItems }, genrename);
 					Log.WriteInfo("    result " + r.Status);
 					if (r.IsSuccess)
 					{
