@@ -65,6 +65,8 @@ namespace Zalsabex.Broker.Metadata {
 
             // This is computed once in the constructor and is not recomputed when the lite work
             // raises Changed.
+            _compositionstartdate = _metadataworklite.MD2Work.compositionStartDate.ToNullDateValue();
+            _compositionenddate = _metadataworklite.MD2Work.compositionEndDate.ToNullDateValue();
             _hasworklevelmetadata = _compositionstartdate.HasValue || _compositionenddate.HasValue ||
                                     CatalogNumbers.Count > 0 || _parts.Count > 0;
         }
