@@ -77,13 +77,13 @@ namespace Eldelin.Broker.Music
             // Metadata carries whole seconds while the field holds milliseconds, so a length of
             // 215 becomes 215000; Length divides back down to 215.
             _lengthms = metadata.Length * 1000;
-            // Availability depends on _brokerid and _locationid, so it must be computed after both
-            // are set. A new metadata track starts at Locations.Offline and is never playable.
-            _isavailable = _GetIsAvailable(env.Library.State);
             // An empty broker id falls back to the library's own broker. The album and performers
             // above were already created with the empty id as passed in.
             if (_brokerid == Guid.Empty)
                 _brokerid = env.Library.State.BrokerId;
+            // Availability depends on _brokerid and _locationid, so it must be computed after both
+            // are set. A new metadata track starts at Locations.Offline and is never playable.
+            _isavailable = _GetIsAvailable(env.Library.State);
         }
 
         public BasicTrack(LibraryMutationEnv env, LoadBasicTrack track)
