@@ -533,8 +533,8 @@ namespace Eldelin.Broker.Music
                     return;
                 }
 
-                // if all of the tracks are already named from metadata, don't identify this album
-                if(album.Tracks.All(x=>true))
+                // if all of the tracks are podcasts or audiobooks, don't identify this album
+                if(album.Tracks.All(x=>x.IsPodcast || x.IsAudioBook))
                 {
                     // mark this album to indicate that identification has completed, in order to avoid endless reprocessing
                     foreach(var track in album.Tracks.ToArray())
