@@ -163,7 +163,7 @@ namespace Eldelin.Broker.Music
 			while (reader.Read())
 			{
 					Sooid track_sooid = default(Sooid);
-var track_composert = (track_composers ?? new List<PerformerLiteData>()).ToArray();
+PerformerLiteData[] track_composert;
 
 var track_hash_list = Database.GetTrackHashList(reader, 0, null);
 string part_name = string.Empty;
@@ -178,6 +178,7 @@ int work_part_tag_count = 0;
 							track = Database.DeserializeTracksFromLite(reader, track_hash_list.Count(), track_hash_list).Result;
 							work_part_performance = Database.DeserializeWorkPartPerformance( reader );
 							track_sooid = track.TrackId;
+							track_composert = track.Composers.Select(x => env.GetPerformerById(x.PerformerId)).Where(x => x != null).ToArray();
 	work_part_performance_titles = work_part_performance.LocalMetadata.WorkPerformanceLookup.GetCombinedText();
 							var m = track.AudioFile.Metadata;
 							if ( m != null )
