@@ -55,7 +55,7 @@ namespace Eldelin.Broker.Music
             // do basic clumping for the app data files.
             foreach (var clump in with_conf_data.ToLookup(x => x.ClumpingData.ClumpIdOverride.Value))
             {
-                var numbering_strategy = TrackNumberingStrategy.BestEffortSingleDirectory;
+                var numbering_strategy = TrackNumberingStrategy.BestEffort;
                 // Tracks without a directory count as the empty-string directory, so several such
                 // tracks still count as one directory.
                 var spanning_directories = clump.Select(x=>x.ClumpingData.ClumpingDirectory ?? "").Distinct().Count();

@@ -147,7 +147,7 @@ namespace Zalsabex.Broker.Music
 			}
 
 			foreach (var set in clumping_clump_set.ToLookup(x => x.ClumpingData.ClumpIdOverride.Value)) {
-				TrackNumberingStrategy strategy = TrackNumberingStrategy.BestEffortSingleDirectory;
+				TrackNumberingStrategy strategy = TrackNumberingStrategy.BestEffort;
 
 				if (set.Select(x => x.ClumpingData.ClumpingDirectory ?? "").Distinct().Count() == 1) {
 					strategy = TrackNumberingStrategy.BestEffortSingleDirectory;
