@@ -106,7 +106,7 @@ namespace Zalsabex.Broker.Transport {
           // 静音帧数不能超过请求帧数
           iSilenceFrames = Math.Min(_resync_delay_samples_remaining, frames);
           // 每帧静音数据大小(字节)*静音帧数
-          int iSilenceSize = _format.BytesPerSample * iSilenceFrames;
+          int iSilenceSize = _format.BytesPerFrame * iSilenceFrames;
           // 静音写入输出缓冲区
           for (int x = 0; x < iSilenceSize; x++)
             buf[off++] = 0;
