@@ -467,7 +467,7 @@ namespace Zalsabex.Broker.Transport {
 
 						long played_ns;
 						lock (_lock) {
-							if ((!_last_sample_played.HasValue && _streamframe < _buffer_size) || _isplaying) {
+							if ((!_last_sample_played.HasValue && _streamframe < _buffer_size) && !_isplaying) {
 								played_ns = (now.Ticks - last_send.Ticks) * 100;
 							} 
 							else if (_isplaying) {
