@@ -233,10 +233,11 @@ namespace Zalsabex.Broker.Music
 
         public void GeneratePlaylistImprover(Api.Playlist apiplaylist, ResultCallback cb_result)
         {
-            // A read-only playlist, or one that is not the concrete Playlist type, returns without
-            // invoking cb_result, so the caller gets no callback.
+            // A read-only playlist, or one that is not the concrete Playlist type, has no improver,
+            // so the caller gets InvalidOperation.
             if (apiplaylist is not Playlist playlist || apiplaylist.IsReadOnly)
             {
+                cb_result(Status.InvalidOperation);
                 return;
             }
 
@@ -247,6 +248,7 @@ namespace Zalsabex.Broker.Music
         {
             if (apiplaylist is not Playlist playlist || apiplaylist.IsReadOnly)
             {
+                cb_result(Status.InvalidOperation);
                 return;
             }
 
