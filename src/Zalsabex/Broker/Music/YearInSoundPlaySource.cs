@@ -44,9 +44,8 @@ namespace Zalsabex.Broker.Music {
         }
 
         YearInSoundPlayFormat? _FormatOf(Play play) {
-            // A format lookup is skipped when the play already has a library id, and any exception
-            // from it just leaves the format off.
-            if (_format == null || play.LibraryId != null) {
+            // Any exception from the format lookup just leaves the format off.
+            if (_format == null) {
                 return null;
             }
 
