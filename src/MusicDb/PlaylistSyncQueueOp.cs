@@ -11,6 +11,7 @@ namespace MusicDb
   {
     Insert,
     Remove,
-    Move
+    Move,
+    Update
   }
 }

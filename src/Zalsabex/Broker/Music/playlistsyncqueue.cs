@@ -456,7 +456,7 @@ namespace Zalsabex.Broker.Music
             public override MusicDb.PlaylistSyncQueueItem ToDataMessage()
             {
                 MusicDb.PlaylistSyncQueueItem rv = new();
-                rv.Op = MusicDb.PlaylistSyncQueueOp.Move;
+                rv.Op = MusicDb.PlaylistSyncQueueOp.Update;
                 rv.InsertItems = _trackidsafterinsert.ToList();
                 return rv;
             }
