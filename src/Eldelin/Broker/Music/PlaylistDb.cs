@@ -26,6 +26,7 @@ namespace Eldelin.Broker.Music
         const byte LOAD_PLAYLIST_RECORD  = 11;
         const byte TOP_PLAYLISTS_RECORD  = 12;
         const byte LOAD_PL_FOLDER_RECORD = 13;
+        const byte PL_FOLDER_RECORD      = 14;
 
         private readonly LevelDb.Database _db;
         private readonly LevelDb.KeySpace _ks;
@@ -276,6 +277,16 @@ namespace Eldelin.Broker.Music
             }
         }
 
+        private byte[] _MakePlaylistFolderKey(Sooid playlistfolderid)
+        {
+            using (var stream = new MemoryStream())
+            {
+                BinaryHelper.WriteByte(PL_FOLDER_RECORD, stream);
+                BinaryHelper.WriteSooid(playlistfolderid, stream);
+                return stream.ToArray();
+            }
+        }
+
         private byte[] _MakeTopPlaylistsKey(Sooid profileid, Sooid playlistid)
         {
             using (var stream = new MemoryStream())
@@ -336,6 +347,7 @@ namespace Eldelin.Broker.Music
         {
             using (var batch = _ks.CreateWriteBatch())
             {
+                batch.Delete(_MakePlaylistFolderKey(playlistfolderid));
                 batch.Delete(_MakeLoadPlaylistFolderKey(playlistfolderid));
                 _ks.Write(batch);
             }
@@ -361,13 +373,14 @@ namespace Eldelin.Broker.Music
         }
 
         /// <summary>
-        /// Only the summary record is written for folders; TryGetValue for folders reads that same
-        /// key.
+        /// The full message and its LoadPlaylistFolder summary are written atomically, as for
+        /// playlists; TryGetValue for folders reads the full message.
         /// </summary>
         public LoadPlaylistFolder Put(MusicDb.PlaylistFolder folder)
         {
             using (var batch = _ks.CreateWriteBatch())
             {
+                batch.Put(_MakePlaylistFolderKey(folder.PlaylistFolderId), PELRAVIAMessageHelper.EncodeBinaryMessage(folder));
                 var loadfolder = new LoadPlaylistFolder(folder);
                 var bb = loadfolder.ToByteBuffer();
                 batch.Put(_MakeLoadPlaylistFolderKey(folder.PlaylistFolderId), bb);
@@ -476,8 +489,8 @@ namespace Eldelin.Broker.Music
                 catch (InvalidVersionException)
                 {
                     _UnpackLoadPlaylistFolderKey(kv.Key, out var playlistfolderid);
-                    // This resolves to the folder TryGetValue, which decodes the same summary key
-                    // as a full message.
+                    // This resolves to the folder TryGetValue, which decodes the folder's full
+                    // message.
                     if (TryGetValue(playlistfolderid, out MusicDb.PlaylistFolder playlistfolder))
                     {
                         loadfolder = new LoadPlaylistFolder(playlistfolder);
@@ -590,7 +603,7 @@ namespace Eldelin.Broker.Music
 
         public bool TryGetValue(Sooid playlistid, out MusicDb.PlaylistFolder folder)
         {
-            if (_ks.TryGetValue(_MakeLoadPlaylistFolderKey(playlistid), out var v))
+            if (_ks.TryGetValue(_MakePlaylistFolderKey(playlistid), out var v))
             {
                 try
                 {

@@ -23,6 +23,7 @@ namespace Zalsabex.Broker.Music
         private const byte LOAD_PLAYLIST_RECORD = 11;
         private const byte TOP_PLAYLISTS_RECORD = 12;
         private const byte LOAD_PL_FOLDER_RECORD = 13; 
+        private const byte PL_FOLDER_RECORD = 14;
 
         public int CurrentMigrationVersion => this._state.Music.Library.PlaylistManager.DatabaseMigrationVersion;
 
@@ -309,6 +310,16 @@ namespace Zalsabex.Broker.Music
             }
         }
 
+        private byte[] _MakePlaylistFolderKey(Sooid playlistfolderid)
+        {
+            using (var m = new MemoryStream())
+            {
+                BinaryHelper.WriteByte(PL_FOLDER_RECORD, m);
+                BinaryHelper.WriteSooid(playlistfolderid, m);
+                return m.ToArray();
+            }
+        }
+
         /// <summary>
         /// Profile id comes before playlist id, so all hit counts of one profile sit next to each
         /// other in key order.
@@ -369,6 +380,7 @@ namespace Zalsabex.Broker.Music
         {
             using (var txn = this._ks.BeginTransaction())
             {
+                txn.Delete(this._MakePlaylistFolderKey(playlistfolderid));
                 txn.Delete(this._MakeLoadPlaylistFolderKey(playlistfolderid));
                 txn.Commit(false);
             }
@@ -392,13 +404,14 @@ namespace Zalsabex.Broker.Music
         }
 
         /// <summary>
-        /// Only the load form of a folder is stored, under the load-folder key. The folder
-        /// TryGetValue reads that same key.
+        /// Writes the full message and its load form together in one transaction, as for
+        /// playlists. The folder TryGetValue reads the full message.
         /// </summary>
         public LoadPlaylistFolder Put(MusicDb.PlaylistFolder folder)
         {
             using (var txn = this._ks.BeginTransaction())
             {
+                txn.Put(this._MakePlaylistFolderKey(folder.PlaylistFolderId), ByteBuffer.Get(PELRAVIAMessageHelper.EncodeBinaryMessage(folder)));
                 var pl = new LoadPlaylistFolder(folder);
                 var lp = pl.ToByteBuffer();
                 txn.Put(this._MakeLoadPlaylistFolderKey(folder.PlaylistFolderId), lp);
@@ -512,9 +525,8 @@ namespace Zalsabex.Broker.Music
                 catch (InvalidVersionException) // try upgrading
                 {
                     this._UnpackLoadPlaylistFolderKey(kvp.Key, out Sooid plfolderid);
-                    // Finds the folder by its load-folder key, which holds LoadPlaylistFolder
-                    // bytes rather than an PELRAVIA message. If decoding fails, the catch in that
-                    // TryGetValue returns false and the record is skipped with a warning.
+                    // Rebuilt from the folder's full message. A folder without one, or whose
+                    // message does not decode, is skipped with a warning.
                     if (this.TryGetValue(plfolderid, out MusicDb.PlaylistFolder plfolder))
                     {
                         loadPlFolder = new LoadPlaylistFolder( plfolder );
@@ -611,7 +623,7 @@ namespace Zalsabex.Broker.Music
 
         public bool TryGetValue(Sooid playlistid, out MusicDb.PlaylistFolder folder)
         {
-            if (_ks.TryGetValue(_MakeLoadPlaylistFolderKey(playlistid),
+            if (_ks.TryGetValue(_MakePlaylistFolderKey(playlistid),
                  out byte[] k))
             {
                 try
