@@ -518,15 +518,28 @@ namespace Zalsabex.Broker.Transport
                                 lock (_lock)
                                 {
                                     if (_flacEncoder != IntPtr.Zero) {
-                                        // Finishing flushes the remaining encoded frames through
-                                        // the write callback into the queue. _lock is re-entrant
-                                        // for this thread, so the callback's enqueue does not
-                                        // block.
+                                        // One encoder block of PCM is read and encoded; its FLAC
+                                        // frames reach the queue through the write callback.
+                                        var pcm = new AudioBuffer(_audioStream.Env);
+                                        var nsamples = _audioStream.Read(pcm, (int)_flacBlockSize);
+                                        if (nsamples > 0) {
+                                            var dsphelper = new DspHelper(_streamFormat.BitsPerSample, _streamFormat.Channels);
+                                            int[] samples32 = null;
+                                            dsphelper.EnsureDspBuf(ref samples32, nsamples);
+                                            dsphelper.UnpackTo32(pcm.ByteBuffer, 0, nsamples, samples32, false);
+                                            FLAC__stream_encoder_process_interleaved(_flacEncoder, samples32, (uint)nsamples);
+                                            // loop round to send the output or feed more buffers
+                                            continue;
+                                        }
+                                        // At the end of the stream, finishing flushes the remaining
+                                        // encoded frames through the write callback into the
+                                        // queue. _lock is re-entrant for this thread, so the
+                                        // callback's enqueue does not block.
                                         FLAC__stream_encoder_finish(_flacEncoder); // Causes a call to the write callback before returning.
                                         DeleteFlacEncoder(); // Callback can't run concurrently (both run under _lock), so safe to return once output is dispatched.
                                     }
                                 }
-                                // done, loop round to feed more buffers
+                                // done, loop round to send what is left
                                 _isDone = true;
                             }
                             else
