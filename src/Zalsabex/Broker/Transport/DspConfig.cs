@@ -1233,10 +1233,9 @@ namespace Zalsabex.Broker.Transport
                 {
                     return r * 441 / 480;
                 }
-                // Any rate that is a multiple of neither 44100 nor 48000 throws here. The rate
-                // search below can therefore throw for rates such as 32000 or 22050 once they
-                // reach the remap step.
-                throw new InvalidOperationException();
+                // Any rate that is a multiple of neither 44100 nor 48000, such as 32000 or 22050,
+                // maps to itself, so the rate search below goes on to its next rate.
+                return r;
             };
 
             var plan = new SRCPlan
@@ -1360,7 +1359,7 @@ namespace Zalsabex.Broker.Transport
                     // Halving can leave a rate that is no multiple of 44100 or 48000. For example,
                     // 176400 halves to 88200, 44100 and then 22050, but that last value ends the
                     // loop before any remap. An odd multiple such as 3 * 44100 halves to 66150,
-                    // which the remap step would reject.
+                    // which the remap step maps to itself.
                     fs = fs / 2;
                     ratio *= 2;
                 }
