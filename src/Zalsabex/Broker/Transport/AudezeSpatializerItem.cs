@@ -407,6 +407,7 @@ namespace Zalsabex.Broker.Transport
 					// so the frequency alone has no effect.
 					iir_spec.SecondOrderSections.Add(IIRFilter.EqualizeFrequency(_resonance_frequency, stream.Format.SampleRate, 2.5, _resonance_gain_db));
 				}
+				first.AddFilter(iir_spec);
 				stream = first;
 			}
 
