@@ -644,9 +644,10 @@ namespace Zalsabex.Broker.Music.Radio
                 int idx = 0;
                 foreach (var item in items)
                 {
-                    // An item is kept only if every one of its tracks found at least one copy,
-                    // from the library or from a service. One missing track drops the whole item.
-                    if (item.Tracks.Count > 0 && item.Tracks.All(x => x.Tracks.Count > 0))
+                    // An item is kept only if it is not withdrawn and every one of its tracks found
+                    // at least one copy, from the library or from a service. One missing track
+                    // drops the whole item.
+                    if (!withdraw.Contains(item) && item.Tracks.Count > 0 && item.Tracks.All(x => x.Tracks.Count > 0))
                     {
                         foreach (var track in item.Tracks)
                             track.SortTracks();
