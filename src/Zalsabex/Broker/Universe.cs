@@ -1829,7 +1829,7 @@ namespace Zalsabex.Broker
 			return new PerformerQueryCriteria {
 				Ordering = new PerformerQueryOrdering {
 					Ordering = PerformerOrdering.Name,
-					OrderByLastFirstName = cx.ArtistsSortByLastFirst,
+					OrderByLastFirstName = cx.ComposersSortByLastFirst,
 				},
 				RequireIsComposer = true
 			};
