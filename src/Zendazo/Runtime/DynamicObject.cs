@@ -44,7 +44,7 @@ namespace Zendazo.Runtime
         /// conversions tried, so V = object never converts. Unsupported pairs throw
         /// DynamicMarshalException.
         /// </summary>
-        public static V ObjectToValue<V>(object o)
+        public static V ObjectToValue<V>(object o, Binding binding = null)
         {
             if (o is Value)
             {
@@ -232,12 +232,12 @@ namespace Zendazo.Runtime
 
             // Only the IDictionary<,> interface itself matches, not Dictionary<,> or other
             // implementations. The result is a read-only view whose entries convert on each
-            // access.
+            // access and whose keys are looked up through the binding.
             if (o is ZendazoMap && typeof(V).IsGenericType && typeof(V).GetGenericTypeDefinition() == typeof(IDictionary<,>))
             {
                 Type[] kv = typeof(V).GetGenericArguments();
                 Type dict_t = typeof(IDictionary_Adapter<,>).MakeGenericType(kv);
-                return (V)(dict_t.GetConstructor(new Type[] { typeof(ZendazoMap) }).Invoke(new Object[] { o }));
+                return (V)(dict_t.GetConstructor(new Type[] { typeof(Binding), typeof(ZendazoMap) }).Invoke(new Object[] { binding, o }));
             }
 
             // The same rule applies to lists: only IList<> matches.
@@ -245,7 +245,7 @@ namespace Zendazo.Runtime
             {
                 Type[] kv = typeof(V).GetGenericArguments();
                 Type list_t = typeof(IList_Adapter<>).MakeGenericType(kv);
-                return (V)(list_t.GetConstructor(new Type[] {  typeof(ZendazoList) }).Invoke(new Object[] { o }));
+                return (V)(list_t.GetConstructor(new Type[] { typeof(Binding), typeof(ZendazoList) }).Invoke(new Object[] { binding, o }));
             }
 
 
@@ -327,7 +327,7 @@ namespace Zendazo.Runtime
             get
             {
                 // The index goes straight to the script list, so that list's bounds checks apply.
-                return DynamicMarshal.ObjectToValue<T>(_l._imp[index]);
+                return DynamicMarshal.ObjectToValue<T>(_l._imp[index], _binding);
             }
 
             set
@@ -353,7 +353,7 @@ namespace Zendazo.Runtime
         {
             foreach (var o in _l._imp)
             {
-                yield return DynamicMarshal.ObjectToValue<T>(o);
+                yield return DynamicMarshal.ObjectToValue<T>(o, _binding);
             }
         }
 
@@ -361,7 +361,7 @@ namespace Zendazo.Runtime
         {
             foreach (var o in _l._imp)
             {
-                yield return DynamicMarshal.ObjectToValue<T>(o);
+                yield return DynamicMarshal.ObjectToValue<T>(o, _binding);
             }
         }
     }
@@ -443,7 +443,7 @@ namespace Zendazo.Runtime
             Value val;
             if (_m._imp.TryGetValue(_binding.MakeDynamic(key), out val))
             {
-                value = DynamicMarshal.ObjectToValue<V>(val);
+                value = DynamicMarshal.ObjectToValue<V>(val, _binding);
                 return true;
             }
             value = default(V);
@@ -454,7 +454,7 @@ namespace Zendazo.Runtime
         {
             get
             {
-                return DynamicMarshal.ObjectToValue<V>(_m._imp[_binding.MakeDynamic(key)]);
+                return DynamicMarshal.ObjectToValue<V>(_m._imp[_binding.MakeDynamic(key)], _binding);
             }
 
             set
@@ -486,7 +486,7 @@ namespace Zendazo.Runtime
                 var l = new List<V>();
                 foreach (var kv in _m._imp.Values)
                 {
-                    l.Add(DynamicMarshal.ObjectToValue<V>(kv));
+                    l.Add(DynamicMarshal.ObjectToValue<V>(kv, _binding));
                 }
                 return l;
             }
@@ -496,7 +496,7 @@ namespace Zendazo.Runtime
         {
             foreach (var kv in _m._imp)
             {
-                yield return new KeyValuePair<K, V>(DynamicMarshal.ObjectToValue<K>(kv.Key), DynamicMarshal.ObjectToValue<V>(kv.Value));
+                yield return new KeyValuePair<K, V>(DynamicMarshal.ObjectToValue<K>(kv.Key), DynamicMarshal.ObjectToValue<V>(kv.Value, _binding));
             }
         }
 
@@ -508,7 +508,7 @@ namespace Zendazo.Runtime
         {
             foreach (var kv in _m._imp)
             {
-                yield return new DictionaryEntry(DynamicMarshal.ObjectToValue<K>(kv.Key), DynamicMarshal.ObjectToValue<V>(kv.Value));
+                yield return new DictionaryEntry(DynamicMarshal.ObjectToValue<K>(kv.Key), DynamicMarshal.ObjectToValue<V>(kv.Value, _binding));
             }
         }
     }

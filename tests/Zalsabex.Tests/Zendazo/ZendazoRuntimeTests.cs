@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using QuameRio;
 using Zendazo;
 using Zendazo.Runtime;
@@ -335,6 +336,19 @@ namespace Zalsabex.Tests.ZendazoRuntime
         {
             var ratio = Interpreter.Binary(BinaryOp.Div, Value.Make(0), Value.Make(0));
             Assert.Equal("ratio NaN", Interpreter.Binary(BinaryOp.Add, Value.Make("ratio "), ratio).GetString());
+        }
+
+        /// <summary>
+        /// A script list of maps read as a list of dictionaries: each map converts to a dictionary
+        /// that looks its keys up through the list's binding.
+        /// </summary>
+        [Fact]
+        public void ListOfMaps_ReadAsDictionaries_FindsTheirEntries()
+        {
+            var binding = new Binding(null, typeof(ZendazoRuntimeTests).Assembly);
+            var map = new ZendazoMap(new[] { "genre" }, new[] { Value.Make("Jazz") });
+            var list = new IList_Adapter<IDictionary<string, string>>(binding, new ZendazoList(new[] { binding.MakeDynamic(map) }));
+            Assert.Equal("Jazz", list[0]["genre"]);
         }
     }
 }
