@@ -169,13 +169,13 @@ namespace Eldelin {
 				foreach(var proc in Process.GetProcesses()) {
 					try {
 						if(proc.ProcessName == "VelneNia") {
-							exitingprocs.Add(proc);
 							proc.Kill();
+							exitingprocs.Add(proc);
 						}
 
 						if(proc.ProcessName == "TeldeVel") {
-							exitingprocs.Add(proc);
 							proc.Kill();
+							exitingprocs.Add(proc);
 						}
 					}
 					catch { }

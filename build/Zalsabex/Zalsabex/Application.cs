@@ -251,13 +251,13 @@ namespace Zalsabex
                     {
                         if (p.ProcessName == "VelneNia")
                         {
-                            killed_processes.Add(p);
                             p.Kill();
+                            killed_processes.Add(p);
                         }
                         if (p.ProcessName == "TeldeVel")
                         {
-                            killed_processes.Add(p);
                             p.Kill();
+                            killed_processes.Add(p);
                         }
                     }
                     catch
