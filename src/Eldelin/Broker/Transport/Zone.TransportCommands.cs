@@ -896,6 +896,7 @@ namespace Eldelin.Broker.Transport
                 cb_done.Invoke(new Result(Status.Success));
 
             } else if ( _zonestate == ZoneState.Stopped) {
+                Dirty();
                 _is_delay_play = true;
                 _zonestate = ZoneState.Paused;
                 _savedseekposition = seconds;

@@ -59,6 +59,7 @@ namespace Zalsabex.Broker.Transport
 			}
 			else if ( _zonestate == T.ZoneState.Stopped )
 			{
+				Dirty();
 				_is_delay_play = true;
 				_zonestate = T.ZoneState.Paused;
 				_savedseekposition = seconds;
