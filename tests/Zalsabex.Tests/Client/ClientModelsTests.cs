@@ -191,6 +191,19 @@ namespace Zalsabex.Tests.Client
             Assert.Equal((0, false), (words.SelectedCount, words.AllSelected));
         }
 
+        // A shift-click on the first word before any other click: only that word is selected.
+        [Fact]
+        public void Browser_RangeToggleWithoutAnchor_SelectsOnlyTheClickedWord()
+        {
+            var words = new Words();
+            words.Refresh();
+            words.CustomSort = null;
+
+            words.SelectToggle(words[0], true);
+
+            Assert.Equal(new[] { "a" }, words.SelectedItems);
+        }
+
         // A show without a performance date between two dated ones: the year sections still cover
         // all three rows, each year on its own row.
         [Fact]

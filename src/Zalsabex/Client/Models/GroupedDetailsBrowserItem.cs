@@ -209,7 +209,7 @@ namespace Zalsabex.Client.Models
         {
             if(isrange)
             {
-                SelectRange(_lastselecteditem, item, !item.IsSelected);
+                SelectRange(_lastselecteditem ?? item, item, !item.IsSelected);
             }
             else
             {
@@ -364,7 +364,7 @@ namespace Zalsabex.Client.Models
 
             if (isrange)
             {
-                SelectRange(_lastselecteditem, item, !item.IsSelected);
+                SelectRange(_lastselecteditem ?? item, item, !item.IsSelected);
             }
             else
             {

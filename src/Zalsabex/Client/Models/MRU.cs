@@ -496,9 +496,9 @@ public abstract class Browser< DATATYPE, FOCUSREQUESTTYPE, ELEMENTTYPE > : Brows
 		public override void SelectToggle (ElementBase e, bool isrange)
 		{
 			// A range toggle applies the opposite of the clicked element's current state to the
-			// whole span from the last anchor.
+			// whole span from the last anchor, or to the element alone when there is no anchor.
 			if (isrange)
-				 SelectRange  (_lastselectedelement, e, !e.IsSelected);
+				 SelectRange  (_lastselectedelement ?? e, e, !e.IsSelected);
 			else e.IsSelected = !e.IsSelected;
 
 			_lastselectedelement = e;
