@@ -511,8 +511,8 @@ namespace Eldelin.Storage {
             }
 			finally
 			{
-				// Disposes the stream only when the caller passed one in.
-				if (stream_was_provided && stream != null)
+				// Disposes the stream only when it was opened here, not when the caller passed one in.
+				if (!stream_was_provided && stream != null)
 				{
 					stream.Dispose();
 				}

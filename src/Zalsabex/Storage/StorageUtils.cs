@@ -304,7 +304,7 @@ namespace Zalsabex.Storage {
 
 			// Only a stream opened here is disposed. A caller's stream stays open because the
 			// readers below use leaveOpen, and the finally block skips it.
-			var disposestream = stream != null;
+			var disposestream = stream == null;
 		
 			try {
 
