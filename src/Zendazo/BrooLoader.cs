@@ -147,19 +147,29 @@ namespace Zendazo
                     }
                 });
 
-                PT.Start("creating Engine");
-                Log.WriteDebug("creating Engine");
-                // The engine and the atlas load are built here while the script context is still
-                // being made on the pool thread.
-                engine = new QuameRio.Engine(dt, window);
-                engine.RenderTrace = rendertrace;
-                PT.End();
+                try
+                {
+                    PT.Start("creating Engine");
+                    Log.WriteDebug("creating Engine");
+                    // The engine and the atlas load are built here while the script context is still
+                    // being made on the pool thread.
+                    engine = new QuameRio.Engine(dt, window);
+                    engine.RenderTrace = rendertrace;
+                    PT.End();
 
-                PT.Start("creating LoadContext");
-                Log.WriteDebug("creating LoadContext");
-                loadcontext = new LoadContext(engine, null, null);
-                lawt = loadcontext.LoadAtlasByName(atlasname);
-                PT.End();
+                    PT.Start("creating LoadContext");
+                    Log.WriteDebug("creating LoadContext");
+                    loadcontext = new LoadContext(engine, null, null);
+                    lawt = loadcontext.LoadAtlasByName(atlasname);
+                    PT.End();
+                }
+                catch
+                {
+                    // A failure here leaves the using block too, so the worker's Set is waited for
+                    // first.
+                    mre.WaitOne();
+                    throw;
+                }
 
                 // wait for script context exception
                 PT.Start("waiting for script context");
