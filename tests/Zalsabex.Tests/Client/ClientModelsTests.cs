@@ -207,6 +207,45 @@ namespace Zalsabex.Tests.Client
             Assert.Equal(new[] { ("2001", 1), ("", 1), ("1999", 1) }, sections.Select(x => (x.Label, x.ItemCount)));
         }
 
+        // An export folder as a share mount hands it over; here it is not attached.
+        public interface ExportFolder : Api.FileSystemEntry, Api.IHackAttachedFSEntry { }
+
+        // Two playlists exported together, the first one's item query failing: the group is still
+        // queued with the second one's track (and, its folder not attached, fails at once).
+        [Fact]
+        public void ExportPlaylists_OneItemQueryFails_TheGroupIsStillQueued()
+        {
+            var track = Answers.Create<Api.TrackLite>(("TrackId", 5L), ("Album", Answers.Create<Api.AlbumLite>()));
+            var library = Answers.Create<Api.Library>(("GetTrackExportInfo", (Func<object[], object>)(a =>
+            {
+                ((ResultCallback<IList<Api.TrackExportInfo>>)a[1])(new List<Api.TrackExportInfo> { new Api.TrackExportInfo { Track = track } });
+                return null;
+            })));
+            var failing = Answers.Create<Api.Playlist>(("SupportsVirtualItemsQueryV2", true), ("VirtualItemsQuery", (Func<object[], object>)(a =>
+            {
+                ((ResultCallback<Api.VirtualPlaylistItemQuery>)a[3])(Status.NotFound);
+                return null;
+            })));
+            var items = new List<Api.PlaylistItem> { Answers.Create<Api.PlaylistItem>(("Track", track)) };
+            var listed = Answers.Create<Api.Playlist>(("GetItems", (Func<object[], object>)(a =>
+            {
+                ((ResultCallback<Api.Query<Api.PlaylistItem>>)a[0])(new Result<Api.Query<Api.PlaylistItem>>(
+                    Answers.Create<Api.Query<Api.PlaylistItem>>(("GetEnumerator", (Func<object[], object>)(_ => items.GetEnumerator())))));
+                return null;
+            })));
+            var folder = Answers.Create<ExportFolder>();
+            WithRoot(library, Answers.Create<Api.Profile>(), () =>
+            {
+                typeof(RootBase).GetField("_localbroker", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(RootBase.Instance,
+                    Answers.Create<Api.Root>(("DistributedBroker", Answers.Create<Api.DistributedBroker>(("AllRemoteBrokers", new List<Api.RemoteBroker>().ToDataList())))));
+                var export = new Export(RootBase.Instance);
+
+                export.ExportPlaylists(new[] { failing, listed }, folder, false);
+
+                Assert.Equal(1, export.GroupsActive.Concat(export.GroupsFailed).Single().TrackCount);
+            });
+        }
+
         // Tracks ordered by album artist: the jump takes the typed name, as the query looks names up.
         [Fact]
         public void TrackFocus_OrderedByAlbumArtist_JumpsByName()

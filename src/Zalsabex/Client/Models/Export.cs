@@ -153,6 +153,12 @@ namespace Zalsabex.Client.Models
                   resplquery.Value.GetSelected(async resplitems =>
                   {
                     ExportUtils.Log.WriteDebug("[export] ExportPlaylists after lookup");
+                    if (resplitems.IsFailure)
+                    {
+                      resplquery.Value.Dispose();
+                      complete();
+                      return;
+                    }
                     // Track ids are looked up in batches of up to 1000. Each batch is awaited
                     // before the next starts, so the appends to listtracks and listplaylists are
                     // never interleaved.
@@ -186,11 +192,14 @@ namespace Zalsabex.Client.Models
                   });
                 }
                 else
+                {
                   resplquery.Value.Dispose();
+                  complete();
+                }
               });
             }
             else
-              resplquery.Value.Dispose();
+              complete();
           });
         }
         else
@@ -217,6 +226,8 @@ namespace Zalsabex.Client.Models
               // resplitems.
               resplitems.Value.Dispose();
             }
+            else
+              complete();
           });
         }
       }
