@@ -1232,11 +1232,9 @@ namespace Zalsabex.Tidal
 
 		public void GetHistoryMixes(ResultCallback<IList<Mix>> cb_result)
 		{
-			// The callback reads result.Value without checking success. It relies on GetUserFeed
-			// and GetUserFeedInternal supplying a feed value.
 			GetUserFeed(result =>
 			{
-				cb_result(result.Value.HistoryMixes);
+				if (result.IsSuccess) cb_result(result.Value.HistoryMixes); else cb_result(result.Status);
 			});
 		}
 
@@ -1252,7 +1250,7 @@ namespace Zalsabex.Tidal
 		{
 			GetUserFeed(result =>
 			{
-				cb_result(result.Value.PopularPlaylists);
+				if (result.IsSuccess) cb_result(result.Value.PopularPlaylists); else cb_result(result.Status);
 			});
 		}
 
@@ -1260,7 +1258,7 @@ namespace Zalsabex.Tidal
 		{
 			GetUserFeed(result =>
 			{
-				cb_result(result.Value.EssentialPlaylists);
+				if (result.IsSuccess) cb_result(result.Value.EssentialPlaylists); else cb_result(result.Status);
 			});
 		}
 
@@ -1270,7 +1268,7 @@ namespace Zalsabex.Tidal
 			{
 				GetUserFeed(result =>
 				{
-					cb_result(result.Value.RecentlyUpdatedPlaylists);
+					if (result.IsSuccess) cb_result(result.Value.RecentlyUpdatedPlaylists); else cb_result(result.Status);
 				});
 			}
 			else
@@ -1283,7 +1281,7 @@ namespace Zalsabex.Tidal
 		{
 			GetUserFeed(result =>
 			{
-				cb_result(result.Value.ForgottenFavoritePlaylists);
+				if (result.IsSuccess) cb_result(result.Value.ForgottenFavoritePlaylists); else cb_result(result.Status);
 			});
 		}
 
@@ -1467,9 +1465,9 @@ namespace Zalsabex.Tidal
 					 else
 					 {
 						 Log.WriteWarning("[tidal]: Failed to fetch user feed");
-						 // A failed fetch is returned as a success with an empty feed, so callers
-						 // of the derived getters receive empty lists and no error status.
-						 cb_result(new Result<UserFeed>(new UserFeed()));
+						 // A failed fetch is passed on as the failure, so it is not cached as the
+						 // feed and the mix getters fall back.
+						 cb_result(new Result<UserFeed>(result));
 					 }
 				 });
 		}

@@ -212,6 +212,40 @@ namespace Zalsabex.Tests.Proxies
             }
         }
 
+        sealed class TidalToLoopback : global::Base.EasyHttp.IUrlRewriter
+        {
+            readonly string _baseurl;
+            public TidalToLoopback(string baseurl) { _baseurl = baseurl; }
+            public bool Rewrite(string url, out string rewritten_url)
+            {
+                rewritten_url = url.StartsWith("https://tidal.com/", StringComparison.Ordinal) ? _baseurl + url.Substring("https://tidal.com/".Length) : null;
+                return rewritten_url != null;
+            }
+        }
+
+        [Fact]
+        public async Task TidalUserFeed_ServerError_IsReportedAsAFailure()
+        {
+            using var service = new LoopbackService(500, "text/plain", Encoding.UTF8.GetBytes("down"));
+            var rewriters = global::Base.EasyHttp.UrlRewriters;
+            global::Base.EasyHttp.UrlRewriters = new List<global::Base.EasyHttp.IUrlRewriter> { new TidalToLoopback(service.BaseUrl) };
+            try
+            {
+                var proxy = new Zalsabex.Tidal.Proxy(new FixedUserAgent("test", "test")) { ShowUserFeedPlaylists = true };
+                var reply = new TaskCompletionSource<global::Base.Result<Zalsabex.Tidal.UserFeed>>();
+
+                proxy.GetUserFeed(result => reply.SetResult(result));
+                var result = await reply.Task.WaitAsync(TimeSpan.FromSeconds(30));
+
+                Assert.Equal(global::Base.Status.UnexpectedError, result.Status);
+                Assert.StartsWith("/v2/home/feed/static?", service.PathAndQuery);
+            }
+            finally
+            {
+                global::Base.EasyHttp.UrlRewriters = rewriters;
+            }
+        }
+
         [Fact]
         public async Task EmptyCollectionName_FailsAsInvalidRequestWithoutSending()
         {
