@@ -972,11 +972,11 @@ namespace QuameRio {
 
             if (_vertical) {
               Mezz.MeasureChild(child, margin, cs, mw, mypadding.TotalWidth, Mezz.Exactly(eachinches), 0, clip);
-              measuredwm = child.MeasuredWidth;
+              measuredwm = child.MeasuredHeight;
               size = Math.Max(size, child.MeasuredWidth + margin.TotalWidth);
             } else {
               Mezz.MeasureChild(child, margin, cs, Mezz.Exactly(eachinches), 0, mh, mypadding.TotalHeight, clip);
-              measuredwm = child.MeasuredHeight;
+              measuredwm = child.MeasuredWidth;
               size = Math.Max(size, child.MeasuredHeight + margin.TotalHeight);
             }
 
