@@ -165,7 +165,6 @@ namespace QuameRio
                     // The key is removed before starting further loads, so a new request for this
                     // spec hits the cache instead of joining a finished load.
                     _pending_loads_dict.Remove(new PendingLoadKey(pendingload.Spec, pendingload.Opts));
-                    _UiThread_Update(); // try to start next load even though we have a lot of work resulting from the load as well
                     // One retain per handler, matching the ReleaseImmediate each handler is
                     // expected to call.
                     for (int i = 0; i < pendingload.Handlers.Count; i++)
@@ -178,6 +177,7 @@ namespace QuameRio
                         RetainImmediate(loadresult.Image);
                         ReleaseImmediate(loadresult.Image);
                     }
+                    _UiThread_Update(); // try to start next load even though we have a lot of work resulting from the load as well
                     pendingload.Invoke(loadresult);
                 }
                 else
