@@ -206,7 +206,7 @@ namespace QuameRio
 			Engine engine = this.Engine;
 			engine.StartLayoutPass();
 			var flags = this._flags;
-			if ((flags & Flags.LayoutRequired) != 0) {
+			if ((flags & Flags.ForceLayout) != 0) {
 				this._Measure();
 				// The tail is cleared first so only gravities that anchor to _near set it again.
 				this._tailpos = default(float?);

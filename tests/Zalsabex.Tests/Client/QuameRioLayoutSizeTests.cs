@@ -1,4 +1,6 @@
+using System.Reflection;
 using QuameRio;
+using Zendazo;
 using Xunit;
 
 namespace Zalsabex.Tests.Client
@@ -35,6 +37,24 @@ namespace Zalsabex.Tests.Client
             prop.Set(host, new NullSize(40f, null));
             prop.Set(host, null);
             Assert.Equal(1, host.Dirtied);
+        }
+
+        [Fact]
+        public void Window_WithASizeAndLocation_IsMeasuredAndPlacedOnTheEnginesUpdate()
+        {
+            var b = new Zalsabex.Tests.ZendazoRuntime.Broox();
+            b.Dir("_global", "scope", b.Scope());
+            b.Dir("_global", "code", b.Code(a => { }));
+            var cx = new BrooContext(b.Build(), System.Array.Empty<string>(), typeof(QuameRioLayoutSizeTests).Assembly);
+            var engine = new Engine(null, DispatchProxy.Create<Window, QuameRioBinding.TestWindow>());
+            var window = new WindowWidget(engine, new LoadContext(engine, null, cx)) { Hidden = true };
+            window.Visible = true;
+            window.__sizeprop = new SizeF(100f, 50f);
+            window.method_set_location(3f, 4f);
+
+            engine.Update();
+            Assert.Equal(new SizeF(100f, 50f), window.Size);
+            Assert.Equal(new PointF(3f, 4f), window.Location);
         }
     }
 }
